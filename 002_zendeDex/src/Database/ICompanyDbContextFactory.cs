@@ -1,0 +1,11 @@
+using System;
+
+namespace zendeDex.Database;
+
+/// <summary>
+/// Returns a context for one company's data, chosen by its id.
+/// </summary>
+public interface ICompanyDbContextFactory
+{
+    CompanyDbContext CreateDbContext(Guid companyId);
+}

@@ -1,0 +1,1263 @@
+using System.Text.Json;
+using zendeDex.Database;
+using zendeDex.Models;
+using zendeDex.Models.Banking;
+using zendeDex.Models.Security;
+using zendeDex.Services.Accounting;
+using zendeDex.Services.Security;
+using Microsoft.EntityFrameworkCore;
+
+namespace zendeDex.Services.Banking
+{
+    public sealed partial class BankReconciliationService
+    {
+        private readonly ICompanyDbContextFactory _dbFactory;
+        private readonly GeneralLedgerService _generalLedgerService;
+        private readonly BankMatchingEngine _matchingEngine = new();
+
+        public BankReconciliationService(ICompanyDbContextFactory dbFactory)
+        {
+            _dbFactory = dbFactory;
+            _generalLedgerService = new GeneralLedgerService(dbFactory);
+        }
+
+        public async Task<BankMatchingThresholds> GetThresholdsAsync(
+            Guid companyId,
+            string profileKey = "Default",
+            CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var settings = await db.BankReconciliationSettings
+                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == profileKey, ct);
+
+            if (settings == null)
+            {
+                return new BankMatchingThresholds();
+            }
+
+            return new BankMatchingThresholds
+            {
+                ExactMatchConfidence = settings.ExactMatchConfidence,
+                AutoMatchMinConfidence = settings.AutoMatchMinConfidence,
+                DateFlexibilityDays = settings.DateFlexibilityDays,
+                MinDescriptionSimilarity = settings.MinDescriptionSimilarity,
+                HighConfidenceThreshold = settings.HighConfidenceThreshold,
+                MediumConfidenceThreshold = settings.MediumConfidenceThreshold,
+                CheckAmountAutoMatch = settings.CheckAmountAutoMatch,
+                FeeMinimumMatchConfidence = settings.FeeMinimumMatchConfidence,
+                OverUnderTolerance = settings.OverUnderTolerance,
+                SuspiciousDateDistanceDays = settings.SuspiciousDateDistanceDays
+            };
+        }
+
+        public async Task SaveThresholdsAsync(
+            Guid companyId,
+            BankMatchingThresholds thresholds,
+            string profileKey = "Default",
+            CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var normalizedProfileKey = string.IsNullOrWhiteSpace(profileKey) ? "Default" : profileKey.Trim();
+            var settings = await db.BankReconciliationSettings
+                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == normalizedProfileKey, ct);
+
+            if (settings == null)
+            {
+                settings = new BankReconciliationSetting
+                {
+                    Id = Guid.NewGuid(),
+                    CompanyId = companyId,
+                    ProfileKey = normalizedProfileKey,
+                    CreatedAt = DateTime.UtcNow
+                };
+                db.BankReconciliationSettings.Add(settings);
+            }
+
+            settings.ExactMatchConfidence = thresholds.ExactMatchConfidence;
+            settings.AutoMatchMinConfidence = thresholds.AutoMatchMinConfidence;
+            settings.DateFlexibilityDays = thresholds.DateFlexibilityDays;
+            settings.MinDescriptionSimilarity = thresholds.MinDescriptionSimilarity;
+            settings.HighConfidenceThreshold = thresholds.HighConfidenceThreshold;
+            settings.MediumConfidenceThreshold = thresholds.MediumConfidenceThreshold;
+            settings.CheckAmountAutoMatch = thresholds.CheckAmountAutoMatch;
+            settings.FeeMinimumMatchConfidence = thresholds.FeeMinimumMatchConfidence;
+            settings.OverUnderTolerance = thresholds.OverUnderTolerance;
+            settings.SuspiciousDateDistanceDays = thresholds.SuspiciousDateDistanceDays;
+            settings.UpdatedAt = DateTime.UtcNow;
+
+            await db.SaveChangesAsync(ct);
+        }
+
+        public async Task<IReadOnlyList<string>> GetThresholdProfileKeysAsync(Guid companyId, CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            return await db.BankReconciliationSettings
+                .Where(x => x.CompanyId == companyId)
+                .Select(x => x.ProfileKey)
+                .Distinct()
+                .OrderBy(x => x)
+                .ToListAsync(ct);
+        }
+
+        public async Task<bool> DeleteThresholdProfileAsync(Guid companyId, string profileKey, CancellationToken ct = default)
+        {
+            if (string.IsNullOrWhiteSpace(profileKey))
+            {
+                return false;
+            }
+
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var settings = await db.BankReconciliationSettings
+                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == profileKey.Trim(), ct);
+            if (settings == null)
+            {
+                return false;
+            }
+
+            db.BankReconciliationSettings.Remove(settings);
+            await db.SaveChangesAsync(ct);
+            return true;
+        }
+
+        public async Task<bool> DuplicateThresholdProfileAsync(
+            Guid companyId,
+            string sourceProfileKey,
+            string destinationProfileKey,
+            bool overwrite = false,
+            CancellationToken ct = default)
+        {
+            if (string.IsNullOrWhiteSpace(sourceProfileKey) || string.IsNullOrWhiteSpace(destinationProfileKey))
+            {
+                return false;
+            }
+
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var source = await db.BankReconciliationSettings
+                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == sourceProfileKey.Trim(), ct);
+            if (source == null)
+            {
+                return false;
+            }
+
+            var destKey = destinationProfileKey.Trim();
+            var existing = await db.BankReconciliationSettings
+                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == destKey, ct);
+            if (existing != null && !overwrite)
+            {
+                return false;
+            }
+
+            if (existing == null)
+            {
+                existing = new BankReconciliationSetting
+                {
+                    CompanyId = companyId,
+                    ProfileKey = destKey,
+                    CreatedAt = DateTime.UtcNow
+                };
+                db.BankReconciliationSettings.Add(existing);
+            }
+
+            existing.ExactMatchConfidence = source.ExactMatchConfidence;
+            existing.AutoMatchMinConfidence = source.AutoMatchMinConfidence;
+            existing.DateFlexibilityDays = source.DateFlexibilityDays;
+            existing.MinDescriptionSimilarity = source.MinDescriptionSimilarity;
+            existing.HighConfidenceThreshold = source.HighConfidenceThreshold;
+            existing.MediumConfidenceThreshold = source.MediumConfidenceThreshold;
+            existing.CheckAmountAutoMatch = source.CheckAmountAutoMatch;
+            existing.FeeMinimumMatchConfidence = source.FeeMinimumMatchConfidence;
+            existing.OverUnderTolerance = source.OverUnderTolerance;
+            existing.SuspiciousDateDistanceDays = source.SuspiciousDateDistanceDays;
+            existing.UpdatedAt = DateTime.UtcNow;
+
+            await db.SaveChangesAsync(ct);
+            return true;
+        }
+
+        public async Task<IReadOnlyList<BankStatementOption>> GetStatementOptionsAsync(
+            Guid companyId,
+            CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+
+            return await db.BankStatementImports.AsNoTracking()
+                .Where(x => x.CompanyId == companyId)
+                .OrderByDescending(x => x.ImportedAt)
+                .Select(x => new BankStatementOption(
+                    x.Id,
+                    $"{x.StatementName}  ({x.PeriodStart:MM/dd/yyyy} - {x.PeriodEnd:MM/dd/yyyy})  {x.BankAccountName}"))
+                .ToListAsync(ct);
+        }
+
+        public async Task<IReadOnlyList<BankFeedConnectionDto>> GetFeedConnectionsAsync(
+            Guid companyId,
+            CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var rows = await db.BankFeedConnections.AsNoTracking()
+                .Where(x => x.CompanyId == companyId)
+                .OrderBy(x => x.AccountName)
+                .ThenBy(x => x.ProviderName)
+                .Select(x => new BankFeedConnectionDto(
+                    x.Id,
+                    x.ProviderName,
+                    x.AccountName,
+                    x.ExternalAccountId,
+                    x.FeedEndpointUrl,
+                    x.ApiToken,
+                    x.IsActive,
+                    x.LastSyncedAt,
+                    x.LastSyncMessage))
+                .ToListAsync(ct);
+
+            var staleCutoff = DateTime.UtcNow.AddDays(-3);
+            foreach (var row in rows.Where(x => x.LastSyncedAt == null || x.LastSyncedAt.Value < staleCutoff))
+            {
+                db.AuditTrailLogs.Add(new AuditTrailLog
+                {
+                    CompanyId = companyId,
+                    UserName = "System",
+                    ActionType = "Bank Feed Sync Stale",
+                    Description = row.LastSyncedAt == null
+                        ? $"{row.ProviderName}: Never synced"
+                        : $"{row.ProviderName}: Last synced {row.LastSyncedAt:yyyy-MM-dd HH:mm} UTC"
+                });
+            }
+
+            if (rows.Any(x => x.LastSyncedAt == null || x.LastSyncedAt.Value < staleCutoff))
+            {
+                await db.SaveChangesAsync(ct);
+            }
+
+            return rows;
+        }
+
+        public async Task<BankFeedConnectionDto> SaveFeedConnectionAsync(
+            Guid companyId,
+            string providerName,
+            string accountName,
+            string externalAccountId,
+            string feedEndpointUrl = "",
+            string apiToken = "",
+            bool isActive = true,
+            CancellationToken ct = default)
+        {
+            var provider = (providerName ?? "").Trim();
+            var account = (accountName ?? "").Trim();
+            var extId = (externalAccountId ?? "").Trim();
+
+            if (string.IsNullOrWhiteSpace(provider))
+            {
+                throw new InvalidOperationException("Provider name is required.");
+            }
+
+            if (string.IsNullOrWhiteSpace(account))
+            {
+                throw new InvalidOperationException("Account name is required.");
+            }
+            if (string.IsNullOrWhiteSpace(extId))
+            {
+                throw new InvalidOperationException("External account ID is required.");
+            }
+            if (!(string.IsNullOrWhiteSpace(feedEndpointUrl) ||
+                  Uri.IsWellFormedUriString((feedEndpointUrl ?? string.Empty).Trim(), UriKind.Absolute)))
+            {
+                throw new InvalidOperationException("Feed endpoint URL must be a valid absolute URL.");
+            }
+
+            await EnsureManagementRoleAsync(companyId, "Administrator", "save-bank-feed-connection", ct);
+
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var connection = await db.BankFeedConnections
+                .FirstOrDefaultAsync(x =>
+                        x.CompanyId == companyId &&
+                        x.ProviderName == provider &&
+                        x.ExternalAccountId == extId,
+                    ct);
+            if (connection == null)
+            {
+                connection = new BankFeedConnection
+                {
+                    CompanyId = companyId,
+                    ProviderName = provider,
+                    AccountName = account,
+                    ExternalAccountId = extId,
+                    FeedEndpointUrl = (feedEndpointUrl ?? string.Empty).Trim(),
+                    ApiToken = (apiToken ?? string.Empty).Trim(),
+                    IsActive = isActive,
+                    CreatedAt = DateTime.UtcNow
+                };
+                db.BankFeedConnections.Add(connection);
+            }
+            else
+            {
+                connection.AccountName = account;
+                connection.ExternalAccountId = extId;
+                connection.FeedEndpointUrl = (feedEndpointUrl ?? string.Empty).Trim();
+                connection.ApiToken = (apiToken ?? string.Empty).Trim();
+                connection.IsActive = isActive;
+            }
+
+            db.AuditTrailLogs.Add(new AuditTrailLog
+            {
+                CompanyId = companyId,
+                UserName = "System",
+                ActionType = "Bank Feed Connection Saved",
+                Description = $"{provider} / {account} ({extId}) - Active: {(isActive ? "Yes" : "No")}"
+            });
+
+            await db.SaveChangesAsync(ct);
+
+            return new BankFeedConnectionDto(
+                connection.Id,
+                connection.ProviderName,
+                connection.AccountName,
+                connection.ExternalAccountId,
+                connection.FeedEndpointUrl,
+                connection.ApiToken,
+                connection.IsActive,
+                connection.LastSyncedAt,
+                connection.LastSyncMessage);
+        }
+
+        public async Task<bool> DeleteFeedConnectionAsync(Guid companyId, Guid connectionId, CancellationToken ct = default)
+        {
+            await EnsureManagementRoleAsync(companyId, "Administrator", "delete-bank-feed-connection", ct);
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var connection = await db.BankFeedConnections
+                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == connectionId, ct);
+            if (connection == null)
+            {
+                return false;
+            }
+
+            db.BankFeedConnections.Remove(connection);
+            db.AuditTrailLogs.Add(new AuditTrailLog
+            {
+                CompanyId = companyId,
+                UserName = "System",
+                ActionType = "Bank Feed Connection Deleted",
+                Description = $"{connection.ProviderName} / {connection.AccountName} ({connection.ExternalAccountId})"
+            });
+
+            await db.SaveChangesAsync(ct);
+            return true;
+        }
+
+        public async Task<IReadOnlyList<BankFeedSyncRunDto>> GetRecentFeedSyncRunsAsync(
+            Guid companyId,
+            int take = 20,
+            CancellationToken ct = default)
+        {
+            if (take <= 0)
+            {
+                take = 20;
+            }
+
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            return await db.BankFeedSyncRuns.AsNoTracking()
+                .Where(x => x.CompanyId == companyId)
+                .OrderByDescending(x => x.RequestedAt)
+                .Take(take)
+                .Select(x => new BankFeedSyncRunDto(
+                    x.Id,
+                    x.BankFeedConnectionId,
+                    x.ProviderName,
+                    x.AccountName,
+                    x.RequestedAt,
+                    x.CompletedAt,
+                    x.Success,
+                    x.Message))
+                .ToListAsync(ct);
+        }
+
+        public async Task<BankFeedSyncRunDto> RunFeedSyncFromTransactionsAsync(
+            Guid companyId,
+            Guid connectionProfileId,
+            BankStatementImportRequest request,
+            string triggeredBy = "System",
+            CancellationToken ct = default)
+        {
+            await EnsureManagementRoleAsync(companyId, "Administrator", "run-bank-feed-sync", ct);
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var connection = await db.BankFeedConnections
+                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == connectionProfileId, ct);
+
+            if (connection == null)
+            {
+                throw new InvalidOperationException("The selected bank feed connection profile was not found.");
+            }
+
+            if (!connection.IsActive)
+            {
+                throw new InvalidOperationException("The selected bank feed connection profile is not active.");
+            }
+
+            var requestedAt = DateTime.UtcNow;
+            connection.LastSyncedAt = requestedAt;
+            connection.LastSyncMessage = $"Sync from transactions for {request.StatementName} ({triggeredBy})";
+
+            var statementImportId = await ImportStatementAsync(companyId, request, ct);
+
+            var summary = $"Feed sync completed for {connection.ProviderName}/{connection.AccountName} from {request.Transactions.Count} transactions";
+            connection.LastSyncMessage = summary;
+
+            var run = new BankFeedSyncRun
+            {
+                CompanyId = companyId,
+                BankFeedConnectionId = connection.Id,
+                ProviderName = connection.ProviderName,
+                AccountName = connection.AccountName,
+                RequestedAt = requestedAt,
+                CompletedAt = DateTime.UtcNow,
+                Success = true,
+                Message = summary
+            };
+
+            db.BankFeedSyncRuns.Add(run);
+            db.AuditTrailLogs.Add(new AuditTrailLog
+            {
+                CompanyId = companyId,
+                UserName = triggeredBy,
+                ActionType = "Bank Feed Sync",
+                Description = $"Synced from transactions for {request.StatementName}: {request.Transactions.Count} rows"
+            });
+
+            await db.SaveChangesAsync(ct);
+
+            return new BankFeedSyncRunDto(
+                run.Id,
+                run.BankFeedConnectionId,
+                run.ProviderName,
+                run.AccountName,
+                run.RequestedAt,
+                run.CompletedAt,
+                run.Success,
+                run.Message);
+        }
+
+        public async Task<BankFeedSyncRunDto> RunFeedSyncFromProviderAsync(
+            Guid companyId,
+            Guid connectionProfileId,
+            string triggeredBy = "System",
+            CancellationToken ct = default)
+        {
+            await EnsureManagementRoleAsync(companyId, "Administrator", "run-remote-bank-feed-sync", ct);
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var connection = await db.BankFeedConnections
+                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == connectionProfileId, ct);
+
+            if (connection == null)
+            {
+                throw new InvalidOperationException("The selected bank feed connection profile was not found.");
+            }
+
+            if (!connection.IsActive)
+            {
+                throw new InvalidOperationException("The selected bank feed connection profile is not active.");
+            }
+
+            var requestedAt = DateTime.UtcNow;
+            connection.LastSyncedAt = requestedAt;
+
+            var feed = await FetchFeedFromConnectionAsync(connection, ct);
+
+            var statementRequest = new BankStatementImportRequest(
+                StatementName: $"{connection.ProviderName} {requestedAt:yyyy-MM-dd} Sync",
+                BankAccountName: connection.AccountName,
+                StatementDate: requestedAt.Date,
+                PeriodStart: feed.PeriodStart.Date,
+                PeriodEnd: feed.PeriodEnd.Date,
+                BeginningBalance: feed.BeginningBalance,
+                EndingBalance: feed.EndingBalance,
+                SourceFileName: $"feed:{connection.ProviderName}:{connection.ExternalAccountId}",
+                Transactions: feed.Transactions);
+
+            var statementImportId = await ImportStatementAsync(companyId, statementRequest, ct);
+
+            var summary = $"Feed sync completed for {connection.ProviderName}/{connection.AccountName} ({feed.Transactions.Count} transactions)";
+            connection.LastSyncMessage = summary;
+
+            var run = new BankFeedSyncRun
+            {
+                CompanyId = companyId,
+                BankFeedConnectionId = connection.Id,
+                ProviderName = connection.ProviderName,
+                AccountName = connection.AccountName,
+                RequestedAt = requestedAt,
+                CompletedAt = DateTime.UtcNow,
+                Success = true,
+                Message = summary
+            };
+
+            db.BankFeedSyncRuns.Add(run);
+            db.AuditTrailLogs.Add(new AuditTrailLog
+            {
+                CompanyId = companyId,
+                UserName = triggeredBy,
+                ActionType = "Bank Feed Sync",
+                Description = $"Synced {feed.Transactions.Count} transactions for {connection.ProviderName}/{connection.AccountName}"
+            });
+
+            await db.SaveChangesAsync(ct);
+
+            return new BankFeedSyncRunDto(
+                run.Id,
+                run.BankFeedConnectionId,
+                run.ProviderName,
+                run.AccountName,
+                run.RequestedAt,
+                run.CompletedAt,
+                run.Success,
+                run.Message);
+        }
+
+        /// <summary>
+        /// Parses a CSV using header names (order-independent).
+        /// </summary>
+        public Task<IReadOnlyList<BankTransaction>> ParseCsvPreviewAsync(string csvContent, BankImportColumnMapping mapping, CancellationToken ct = default)
+        {
+            ct.ThrowIfCancellationRequested();
+            var rows = ParseTransactions(csvContent, mapping);
+            return Task.FromResult(rows);
+        }
+
+        public async Task<Guid> ImportStatementAsync(Guid companyId, BankStatementImportRequest request, CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            await AccountingPeriodLockService.EnsureDateUnlockedAsync(db, companyId, request.PeriodEnd, "BankReconciliationImport", ct);
+
+            var statement = new BankStatementImport
+            {
+                CompanyId = companyId,
+                StatementName = request.StatementName.Trim(),
+                BankAccountName = string.IsNullOrWhiteSpace(request.BankAccountName) ? "Primary" : request.BankAccountName.Trim(),
+                StatementDate = request.StatementDate.Date,
+                PeriodStart = request.PeriodStart.Date,
+                PeriodEnd = request.PeriodEnd.Date,
+                BeginningBalance = Round2(request.BeginningBalance),
+                EndingBalance = Round2(request.EndingBalance),
+                SourceFileName = string.IsNullOrWhiteSpace(request.SourceFileName) ? "BankStatement.csv" : request.SourceFileName.Trim(),
+                ImportedAt = DateTime.UtcNow
+            };
+
+            db.BankStatementImports.Add(statement);
+
+            var txRows = request.Transactions.Select(x => new BankTransactionEntry
+            {
+                CompanyId = companyId,
+                StatementId = statement.Id,
+                TransactionDate = x.TransactionDate.Date,
+                Description = x.Description,
+                Amount = Round2(x.Amount),
+                TransactionType = string.IsNullOrWhiteSpace(x.TransactionType) ? "Unknown" : x.TransactionType.Trim(),
+                ExternalReference = x.ExternalReference ?? string.Empty,
+                ReviewStatus = BankTransactionReviewStatus.Uncleared,
+                IsIgnored = false,
+                CreatedAt = DateTime.UtcNow,
+                UpdatedAt = DateTime.UtcNow
+            }).ToList();
+
+            db.BankTransactionEntries.AddRange(txRows);
+            db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
+            {
+                CompanyId = companyId,
+                ActionType = "ImportStatement",
+                EntityType = "BankStatement",
+                EntityId = statement.Id.ToString(),
+                Message = $"Imported {txRows.Count} bank transactions from {statement.SourceFileName}",
+                CreatedAt = DateTime.UtcNow
+            });
+
+            await db.SaveChangesAsync(ct);
+            return statement.Id;
+        }
+
+        public async Task<BankReconciliationWorkspace> GetWorkspaceAsync(
+            Guid companyId,
+            Guid statementId,
+            BankMatchingThresholds thresholds = null,
+            CancellationToken ct = default)
+        {
+            thresholds ??= new BankMatchingThresholds();
+            await using var db = _dbFactory.CreateDbContext(companyId);
+
+            var statement = await db.BankStatementImports.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == statementId, ct)
+                ?? throw new InvalidOperationException("Bank statement was not found.");
+
+            var txEntity = await db.BankTransactionEntries
+                .Where(x => x.CompanyId == companyId && x.StatementId == statementId)
+                .OrderBy(x => x.TransactionDate)
+                .ToListAsync(ct);
+
+            var transactions = txEntity.Select(ToDto).ToList();
+
+            var ledgerRows = await _generalLedgerService.LoadTransactionsAsync(
+                companyId,
+                statement.PeriodStart.AddDays(-thresholds.DateFlexibilityDays),
+                statement.PeriodEnd.AddDays(thresholds.DateFlexibilityDays),
+                "All",
+                ct);
+
+            var cashLedger = ledgerRows
+                .Where(x => x.AccountCode == "1000" || x.AccountCode == "1010")
+                .ToList();
+
+            var suggestions = _matchingEngine.Match(transactions, cashLedger, thresholds);
+
+            var unmatchedBank = transactions
+                .Where(x => !x.MatchedLedgerTransactionId.HasValue && x.ReviewStatus != BankTransactionReviewStatus.Matched)
+                .OrderBy(x => x.TransactionDate)
+                .ToList();
+
+            var unmatchedLedger = cashLedger
+                .Where(l => transactions.All(t => t.MatchedLedgerTransactionId != l.Id))
+                .OrderBy(x => x.TransactionDate)
+                .ToList();
+
+            var summary = BuildSummary(statement, transactions, unmatchedLedger, unmatchedBank.Count);
+            var exceptions = BuildExceptions(transactions, unmatchedBank, unmatchedLedger, suggestions, thresholds);
+
+            return new BankReconciliationWorkspace
+            {
+                Statement = new BankStatementImport
+                {
+                    Id = statement.Id,
+                    CompanyId = statement.CompanyId,
+                    StatementName = statement.StatementName,
+                    BankAccountName = statement.BankAccountName,
+                    StatementDate = statement.StatementDate,
+                    PeriodStart = statement.PeriodStart,
+                    PeriodEnd = statement.PeriodEnd,
+                    BeginningBalance = statement.BeginningBalance,
+                    EndingBalance = statement.EndingBalance,
+                    SourceFileName = statement.SourceFileName,
+                    ImportedAt = statement.ImportedAt
+                },
+                BankTransactions = transactions,
+                UnmatchedLedgerTransactions = unmatchedLedger,
+                Suggestions = suggestions,
+                Summary = summary,
+                Exceptions = exceptions
+            };
+        }
+
+        private static IReadOnlyList<BankReconciliationExceptionItem> BuildExceptions(
+            IReadOnlyList<BankTransaction> allBank,
+            IReadOnlyList<BankTransaction> unmatchedBank,
+            IReadOnlyList<LedgerBookTransaction> unmatchedLedger,
+            IReadOnlyList<LedgerTransactionMatch> suggestions,
+            BankMatchingThresholds thresholds)
+        {
+            var list = new List<BankReconciliationExceptionItem>();
+
+            foreach (var row in allBank.Where(x => x.ReviewStatus == BankTransactionReviewStatus.Duplicate))
+            {
+                list.Add(new BankReconciliationExceptionItem
+                {
+                    Type = BankReconciliationExceptionType.DuplicateBankTransaction,
+                    Severity = "High",
+                    Message = "Possible duplicate bank transaction detected.",
+                    SuggestedAction = "Mark duplicate or ignore duplicate row.",
+                    BankTransactionId = row.Id,
+                    TransactionDate = row.TransactionDate,
+                    Amount = row.Amount
+                });
+            }
+
+            foreach (var row in unmatchedBank.Where(x => x.ReviewStatus == BankTransactionReviewStatus.Uncleared || x.ReviewStatus == BankTransactionReviewStatus.RequiresReview))
+            {
+                list.Add(new BankReconciliationExceptionItem
+                {
+                    Type = BankReconciliationExceptionType.MissingLedgerEntry,
+                    Severity = "Medium",
+                    Message = "Bank transaction has no cleared ledger match.",
+                    SuggestedAction = "Create missing ledger entry or manually match.",
+                    BankTransactionId = row.Id,
+                    TransactionDate = row.TransactionDate,
+                    Amount = row.Amount
+                });
+
+                if ((DateTime.Today - row.TransactionDate.Date).Days > thresholds.SuspiciousDateDistanceDays)
+                {
+                    list.Add(new BankReconciliationExceptionItem
+                    {
+                        Type = BankReconciliationExceptionType.StaleUnmatched,
+                        Severity = "Medium",
+                        Message = "Unmatched transaction is stale.",
+                        SuggestedAction = "Escalate for review or resolve with adjustment.",
+                        BankTransactionId = row.Id,
+                        TransactionDate = row.TransactionDate,
+                        Amount = row.Amount
+                    });
+                }
+            }
+
+            foreach (var row in unmatchedLedger)
+            {
+                list.Add(new BankReconciliationExceptionItem
+                {
+                    Type = BankReconciliationExceptionType.MissingBankEntry,
+                    Severity = "Low",
+                    Message = "Ledger transaction not found in bank statement.",
+                    SuggestedAction = "Verify deposits/checks in transit or bank import coverage.",
+                    LedgerTransactionId = row.Id,
+                    TransactionDate = row.TransactionDate,
+                    Amount = row.Amount
+                });
+            }
+
+            foreach (var suggestion in suggestions.Where(x => x.RequiresReview && !x.IsDuplicate))
+            {
+                list.Add(new BankReconciliationExceptionItem
+                {
+                    Type = BankReconciliationExceptionType.SuspiciousPattern,
+                    Severity = "Medium",
+                    Message = $"Suspicious match pattern ({suggestion.ConfidenceLabel}, {suggestion.DateDistanceDays}d distance).",
+                    SuggestedAction = "Review description/date drift before clearing.",
+                    BankTransactionId = suggestion.BankTransactionId,
+                    LedgerTransactionId = suggestion.LedgerTransactionId
+                });
+            }
+
+            return list
+                .OrderByDescending(x => x.Severity switch { "High" => 3, "Medium" => 2, "Low" => 1, _ => 0 })
+                .ThenByDescending(x => x.TransactionDate ?? DateTime.MinValue)
+                .Take(300)
+                .ToList();
+        }
+
+        public async Task AutoMatchAsync(
+            Guid companyId,
+            Guid statementId,
+            string actor = "System",
+            BankMatchingThresholds thresholds = null,
+            CancellationToken ct = default)
+        {
+            thresholds ??= await GetThresholdsAsync(companyId, ct: ct);
+            await using var db = _dbFactory.CreateDbContext(companyId);
+
+            var txRows = await db.BankTransactionEntries
+                .Where(x => x.CompanyId == companyId && x.StatementId == statementId)
+                .ToListAsync(ct);
+
+            var ledgerRows = await _generalLedgerService.LoadTransactionsAsync(
+                companyId,
+                DateTime.Today.AddDays(-400),
+                DateTime.Today.AddDays(400),
+                "All",
+                ct);
+
+            var cashLedger = ledgerRows.Where(x => x.AccountCode == "1000" || x.AccountCode == "1010").ToList();
+            var suggestions = _matchingEngine.Match(txRows.Select(ToDto).ToList(), cashLedger, thresholds);
+
+            foreach (var suggestion in suggestions)
+            {
+                var bank = txRows.FirstOrDefault(x => x.Id == suggestion.BankTransactionId);
+                if (bank == null)
+                {
+                    continue;
+                }
+
+                if (suggestion.RequiresReview || suggestion.IsSuspicious)
+                {
+                    bank.ReviewStatus = BankTransactionReviewStatus.RequiresReview;
+                    bank.SuspiciousFlag = suggestion.IsSuspicious;
+                    bank.UpdatedAt = DateTime.UtcNow;
+                    continue;
+                }
+
+                bank.ReviewStatus = suggestion.ConfidencePercent >= thresholds.AutoMatchMinConfidence
+                    ? BankTransactionReviewStatus.Matched
+                    : BankTransactionReviewStatus.Cleared;
+                bank.MatchedLedgerTransactionId = suggestion.LedgerTransactionId;
+                bank.MatchConfidence = suggestion.ConfidencePercent;
+                bank.UpdatedAt = DateTime.UtcNow;
+            }
+
+            db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
+            {
+                CompanyId = companyId,
+                StatementId = statementId,
+                ActionType = "AutoMatch",
+                EntityType = "BankStatement",
+                EntityId = statementId.ToString(),
+                Actor = string.IsNullOrWhiteSpace(actor) ? "System" : actor.Trim(),
+                Message = $"Generated {suggestions.Count} matching suggestions.",
+                CreatedAt = DateTime.UtcNow
+            });
+
+            await db.SaveChangesAsync(ct);
+        }
+
+        public async Task UpdateTransactionStatusAsync(
+            Guid companyId,
+            Guid bankTransactionId,
+            BankTransactionReviewStatus status,
+            Guid? matchedLedgerTransactionId = null,
+            decimal confidencePercent = 100m,
+            string actor = "System",
+            CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var tx = await db.BankTransactionEntries.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == bankTransactionId, ct)
+                ?? throw new InvalidOperationException("Bank transaction was not found.");
+
+            var beforeState = new
+            {
+                tx.ReviewStatus,
+                tx.MatchedLedgerTransactionId,
+                tx.MatchConfidence,
+                tx.IsIgnored
+            };
+
+            tx.ReviewStatus = status;
+            tx.MatchedLedgerTransactionId = matchedLedgerTransactionId;
+            tx.MatchConfidence = Round2(confidencePercent);
+            tx.UpdatedAt = DateTime.UtcNow;
+
+            db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
+            {
+                CompanyId = companyId,
+                StatementId = tx.StatementId,
+                ActionType = "MatchDecision",
+                EntityType = "BankTransactionEntry",
+                EntityId = tx.Id.ToString(),
+                Actor = string.IsNullOrWhiteSpace(actor) ? "System" : actor.Trim(),
+                Message = $"Status changed to {status}, match {(matchedLedgerTransactionId.HasValue ? matchedLedgerTransactionId.ToString() : "none")}",
+                BeforeState = JsonSerializer.Serialize(beforeState),
+                AfterState = JsonSerializer.Serialize(new
+                {
+                    tx.ReviewStatus,
+                    tx.MatchedLedgerTransactionId,
+                    tx.MatchConfidence,
+                    tx.IsIgnored
+                }),
+                CreatedAt = DateTime.UtcNow
+            });
+
+            await db.SaveChangesAsync(ct);
+        }
+
+        public async Task<int> ApplyBulkActionAsync(
+            Guid companyId,
+            Guid statementId,
+            BankBulkActionType action,
+            BankMatchingThresholds thresholds = null,
+            string actorRole = "System",
+            CancellationToken ct = default)
+        {
+            thresholds ??= await GetThresholdsAsync(companyId, ct: ct);
+
+            var requiresManagementRole = action is BankBulkActionType.ClearSuggested or BankBulkActionType.ApplyHighConfidenceMatches;
+            if (requiresManagementRole)
+            {
+                await EnsureManagementRoleAsync(companyId, actorRole, "execute-bulk-bank-action", ct);
+            }
+
+            var workspace = await GetWorkspaceAsync(companyId, statementId, thresholds, ct);
+            var suggestionByBankId = workspace.Suggestions
+                .DistinctBy(x => x.BankTransactionId)
+                .ToDictionary(x => x.BankTransactionId, x => x);
+
+            var changed = 0;
+            foreach (var candidate in workspace.BankTransactions.Where(x => !x.IsIgnored))
+            {
+                suggestionByBankId.TryGetValue(candidate.Id, out var suggestion);
+
+                switch (action)
+                {
+                    case BankBulkActionType.ClearSuggested:
+                        if (suggestion != null && suggestion.ConfidencePercent >= thresholds.AutoMatchMinConfidence && !suggestion.RequiresReview)
+                        {
+                            await UpdateTransactionStatusAsync(companyId, candidate.Id, BankTransactionReviewStatus.Matched, suggestion.LedgerTransactionId, suggestion.ConfidencePercent, "BulkAction", ct);
+                            changed++;
+                        }
+                        break;
+                    case BankBulkActionType.MarkReviewed:
+                        if (candidate.ReviewStatus == BankTransactionReviewStatus.Uncleared || candidate.ReviewStatus == BankTransactionReviewStatus.RequiresReview)
+                        {
+                            await UpdateTransactionStatusAsync(companyId, candidate.Id, BankTransactionReviewStatus.RequiresReview, candidate.MatchedLedgerTransactionId, candidate.MatchConfidence, "BulkAction", ct);
+                            changed++;
+                        }
+                        break;
+                    case BankBulkActionType.RejectAllUnmatched:
+                        if (candidate.ReviewStatus == BankTransactionReviewStatus.Uncleared)
+                        {
+                            await UpdateTransactionStatusAsync(companyId, candidate.Id, BankTransactionReviewStatus.Rejected, null, 0, "BulkAction", ct);
+                            changed++;
+                        }
+                        break;
+                    case BankBulkActionType.ApplyHighConfidenceMatches:
+                        if (suggestion != null && suggestion.ConfidencePercent >= thresholds.HighConfidenceThreshold)
+                        {
+                            await UpdateTransactionStatusAsync(companyId, candidate.Id, BankTransactionReviewStatus.Cleared, suggestion.LedgerTransactionId, suggestion.ConfidencePercent, "BulkAction", ct);
+                            changed++;
+                        }
+                        break;
+                    case BankBulkActionType.IgnoreChecks:
+                        if (candidate.TransactionType.Contains("check", StringComparison.OrdinalIgnoreCase))
+                        {
+                            await UpdateTransactionStatusAsync(companyId, candidate.Id, BankTransactionReviewStatus.Ignored, null, 0, "BulkAction", ct);
+                            changed++;
+                        }
+                        break;
+                }
+            }
+
+            return changed;
+        }
+
+        public async Task<bool> ApplyExceptionActionAsync(
+            Guid companyId,
+            Guid bankTransactionId,
+            BankExceptionActionType actionType,
+            string actorRole = "System",
+            CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            var tx = await db.BankTransactionEntries.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == bankTransactionId, ct)
+                ?? throw new InvalidOperationException("Bank transaction was not found.");
+
+            var message = "Updated exception disposition";
+            var desiredStatus = tx.ReviewStatus;
+            var clearMatch = false;
+
+            switch (actionType)
+            {
+                case BankExceptionActionType.IgnoreDuplicate:
+                    desiredStatus = BankTransactionReviewStatus.Ignored;
+                    message = "Marked duplicate as ignored";
+                    break;
+                case BankExceptionActionType.ReclassifyFee:
+                    desiredStatus = BankTransactionReviewStatus.ReconciledFee;
+                    tx.TransactionType = "Bank Fee";
+                    message = "Reclassified as bank fee";
+                    break;
+                case BankExceptionActionType.MarkOutstanding:
+                    desiredStatus = BankTransactionReviewStatus.Outstanding;
+                    message = "Marked as outstanding";
+                    break;
+                case BankExceptionActionType.RejectMatch:
+                    desiredStatus = BankTransactionReviewStatus.Rejected;
+                    clearMatch = true;
+                    message = "Rejected suggested match";
+                    break;
+                case BankExceptionActionType.LeaveUnmatched:
+                    desiredStatus = BankTransactionReviewStatus.Uncleared;
+                    clearMatch = true;
+                    message = "Left on unmatched queue";
+                    break;
+                case BankExceptionActionType.EscalateForReview:
+                    desiredStatus = BankTransactionReviewStatus.RequiresReview;
+                    message = "Escalated for follow-up review";
+                    break;
+                case BankExceptionActionType.CreateAccrual:
+                    desiredStatus = BankTransactionReviewStatus.RequiresReview;
+                    message = "Flagged to create an accrual entry";
+                    break;
+                case BankExceptionActionType.CreateChargeback:
+                    desiredStatus = BankTransactionReviewStatus.RequiresReview;
+                    message = "Flagged to create a chargeback entry";
+                    break;
+                case BankExceptionActionType.AdjustBalanceSheet:
+                    desiredStatus = BankTransactionReviewStatus.RequiresReview;
+                    message = "Flagged for balance-sheet adjustment";
+                    break;
+                case BankExceptionActionType.ReclassifyBankFee:
+                    desiredStatus = BankTransactionReviewStatus.ReconciledFee;
+                    tx.TransactionType = "Bank Fee";
+                    message = "Reclassified into bank fee";
+                    break;
+            }
+
+            if (clearMatch)
+            {
+                tx.MatchedLedgerTransactionId = null;
+                tx.MatchConfidence = 0;
+            }
+
+            tx.ReviewStatus = desiredStatus;
+            tx.UpdatedAt = DateTime.UtcNow;
+
+            db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
+            {
+                CompanyId = companyId,
+                StatementId = tx.StatementId,
+                ActionType = "ResolveException",
+                EntityType = "BankTransactionEntry",
+                EntityId = tx.Id.ToString(),
+                Actor = string.IsNullOrWhiteSpace(actorRole) ? "System" : actorRole.Trim(),
+                Message = message,
+                CreatedAt = DateTime.UtcNow
+            });
+
+            db.AuditTrailLogs.Add(new AuditTrailLog
+            {
+                CompanyId = companyId,
+                UserName = "System",
+                ActionType = "Bank Reconciliation Exception Action",
+                Description = message,
+                LoggedAt = DateTime.UtcNow
+            });
+
+            await db.SaveChangesAsync(ct);
+            return true;
+        }
+
+        private async Task EnsureManagementRoleAsync(Guid companyId, string role, string action, CancellationToken ct)
+        {
+            var resolvedRole = AuthorizationService.ResolveRole(role);
+            var allowed = AuthorizationService.CanAccess(AppCapability.ManagementOperations, resolvedRole);
+
+            await using var db = _dbFactory.CreateDbContext(companyId);
+            db.AuditTrailEntries.Add(AuthorizationService.BuildPolicyAuditEntry(
+                companyId,
+                "BankReconciliation",
+                action,
+                AppCapability.ManagementOperations,
+                role,
+                allowed));
+            await db.SaveChangesAsync(ct);
+
+            if (!allowed)
+            {
+                throw new UnauthorizedAccessException($"Role '{AuthorizationService.ToDisplayLabel(resolvedRole)}' is not allowed to {action}.");
+            }
+        }
+
+        public async Task<Guid> FinalizeReconciliationAsync(Guid companyId, Guid statementId, string actor = "System", string notes = "", CancellationToken ct = default)
+        {
+            var workspace = await GetWorkspaceAsync(companyId, statementId, ct: ct);
+            await using var db = _dbFactory.CreateDbContext(companyId);
+
+            var clearedRefs = workspace.BankTransactions
+                .Where(x => x.ReviewStatus == BankTransactionReviewStatus.Matched && x.MatchedLedgerTransactionId.HasValue)
+                .Select(x => x.MatchedLedgerTransactionId!.Value.ToString())
+                .ToList();
+
+            var unmatchedBankIds = workspace.BankTransactions
+                .Where(x => x.ReviewStatus != BankTransactionReviewStatus.Matched && !x.IsIgnored)
+                .Select(x => x.Id.ToString())
+                .ToList();
+
+            var unmatchedLedgerIds = workspace.UnmatchedLedgerTransactions
+                .Select(x => x.Id.ToString())
+                .ToList();
+
+            var exceptionItems = workspace.Exceptions
+                .Select(x => $"{x.Type}:{x.BankTransactionId?.ToString() ?? "-"}:{x.LedgerTransactionId?.ToString() ?? "-"}")
+                .ToList();
+
+            var history = new BankReconciliationHistory
+            {
+                CompanyId = companyId,
+                StatementId = statementId,
+                StatementName = workspace.Statement.StatementName,
+                ReconciledAt = DateTime.UtcNow,
+                ReconciledBy = string.IsNullOrWhiteSpace(actor) ? "System" : actor.Trim(),
+                Notes = notes?.Trim() ?? string.Empty,
+                ClearedRefsJson = JsonSerializer.Serialize(clearedRefs),
+                UnmatchedBankRefsJson = JsonSerializer.Serialize(unmatchedBankIds),
+                UnmatchedLedgerRefsJson = JsonSerializer.Serialize(unmatchedLedgerIds),
+                ExceptionsJson = JsonSerializer.Serialize(exceptionItems),
+                RawWorkspaceJson = JsonSerializer.Serialize(new
+                {
+                    workspace.Summary.BeginningBalance,
+                    workspace.Summary.EndingBalance,
+                    workspace.Summary.ClearedBalance,
+                    workspace.Summary.Difference,
+                    workspace.Summary.DepositsInTransit,
+                    workspace.Summary.OutstandingChecks,
+                    workspace.Summary.AdjustedBookBalance,
+                    workspace.Summary.UnmatchedTransactions
+                }),
+                CreatedAt = DateTime.UtcNow
+            };
+
+            db.BankReconciliationHistories.Add(history);
+            db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
+            {
+                CompanyId = companyId,
+                StatementId = statementId,
+                ActionType = "FinalizeReconciliation",
+                EntityType = "BankReconciliationHistory",
+                EntityId = history.Id.ToString(),
+                Actor = history.ReconciledBy,
+                Message = "Reconciliation finalized",
+                CreatedAt = DateTime.UtcNow
+            });
+
+            await db.SaveChangesAsync(ct);
+            return history.Id;
+        }
+
+        public async Task<IReadOnlyList<ReconciliationHistoryRecord>> GetHistoryAsync(
+            Guid companyId,
+            CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+
+            var rows = await db.BankReconciliationHistories.AsNoTracking()
+                .Where(x => x.CompanyId == companyId)
+                .OrderByDescending(x => x.ReconciledAt)
+                .Select(x => new ReconciliationHistoryRecord(
+                    x.Id,
+                    x.StatementId,
+                    x.StatementName,
+                    x.ReconciledAt,
+                    x.ReconciledBy,
+                    x.Notes,
+                    0,
+                    0))
+                .ToListAsync(ct);
+
+            return rows;
+        }
+
+        public async Task<BankReconciliationDetailData?> GetDetailForRecordAsync(
+            Guid companyId,
+            Guid reconciliationId,
+            CancellationToken ct = default)
+        {
+            await using var db = _dbFactory.CreateDbContext(companyId);
+
+            var record = await db.BankReconciliationHistories.AsNoTracking()
+                .Where(x => x.CompanyId == companyId && x.Id == reconciliationId)
+                .FirstOrDefaultAsync(ct);
+
+            if (record == null)
+            {
+                return null;
+            }
+
+            var cleared = JsonSerializer.Deserialize<List<string>>(record.ClearedRefsJson) ?? new List<string>();
+            var unmatchedBank = JsonSerializer.Deserialize<List<string>>(record.UnmatchedBankRefsJson) ?? new List<string>();
+            var unmatchedLedger = JsonSerializer.Deserialize<List<string>>(record.UnmatchedLedgerRefsJson) ?? new List<string>();
+            var exceptions = JsonSerializer.Deserialize<List<string>>(record.ExceptionsJson) ?? new List<string>();
+
+            return new BankReconciliationDetailData(
+                record.Id,
+                record.StatementId,
+                record.StatementName,
+                record.ReconciledAt,
+                record.ReconciledBy,
+                record.Notes,
+                cleared,
+                unmatchedBank,
+                unmatchedLedger,
+                exceptions);
+        }
+
+        private static ReconciliationSummary BuildSummary(
+            BankStatementImport statement,
+            IReadOnlyList<BankTransaction> bankTransactions,
+            IReadOnlyList<LedgerBookTransaction> unmatchedLedger,
+            int unmatchedBankCount)
+        {
+            var beginning = Round2(statement.BeginningBalance);
+            var ending = Round2(statement.EndingBalance);
+
+            var cleared = bankTransactions
+                .Where(x => x.ReviewStatus == BankTransactionReviewStatus.Cleared && !x.IsIgnored)
+                .Sum(x => x.Amount);
+            var clearedBalance = Round2(beginning + cleared);
+
+            var depositsInTransit = Round2(unmatchedLedger.Where(x => x.Amount > 0).Sum(x => x.Amount));
+            var outstandingChecks = Round2(Math.Abs(unmatchedLedger.Where(x => x.Amount < 0).Sum(x => x.Amount)));
+            var adjustedBook = Round2(clearedBalance + depositsInTransit - outstandingChecks);
+            var difference = Round2(ending - adjustedBook);
+
+            return new ReconciliationSummary
+            {
+                BeginningBalance = beginning,
+                EndingBalance = ending,
+                ClearedBalance = clearedBalance,
+                DepositsInTransit = depositsInTransit,
+                OutstandingChecks = outstandingChecks,
+                AdjustedBookBalance = adjustedBook,
+                Difference = difference,
+                UnmatchedTransactions = unmatchedBankCount + unmatchedLedger.Count
+            };
+        }
+
+        private static IReadOnlyList<BankTransaction> ParseTransactions(string csvContent, BankImportColumnMapping mapping)
+        {
+            var lines = csvContent.Replace("\r\n", "\n").Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            if (lines.Length <= 1)
+            {
+                return Array.Empty<BankTransaction>();
+            }
+
+            var header = ParseCsvLine(lines[0]);
+            var dateIdx = IndexOf(header, mapping.DateColumn);
+            var descIdx = IndexOf(header, mapping.DescriptionColumn);
+            var amountIdx = IndexOf(header, mapping.AmountColumn);
+            var typeIdx = IndexOf(header, mapping.TypeColumn);
+
+            if (dateIdx < 0 || descIdx < 0 || amountIdx < 0)
+            {
+                return Array.Empty<BankTransaction>();
+            }
+
+            var results = new List<BankTransaction>();
+            for (var i = 1; i < lines.Length; i++)
+            {
+                var parts = ParseCsvLine(lines[i]);
+                if (parts.Count <= Math.Max(dateIdx, Math.Max(descIdx, amountIdx)))
+                {
+                    continue;
+                }
+
+                if (!TryParseDate(parts[dateIdx], out var date)) continue;
+                if (!TryParseDecimal(parts[amountIdx], out var amount)) continue;
+                var type = typeIdx >= 0 && typeIdx < parts.Count ? parts[typeIdx].Trim() : string.Empty;
+                amount = NormalizeAmount(amount, type);
+
+                results.Add(new BankTransaction
+                {
+                    Id = Guid.NewGuid(),
+                    TransactionDate = date.Date,
+                    Description = parts[descIdx].Trim(),
+                    Amount = Round2(amount),
+                    TransactionType = string.IsNullOrWhiteSpace(type) ? GuessType(amount) : type.Trim(),
+                    ExternalReference = string.Empty,
+                    ReviewStatus = BankTransactionReviewStatus.Uncleared
+                });
+            }
+
+            return results;
+        }
+
+        private static BankTransaction ToDto(BankTransactionEntry x)
+        {
+            return new BankTransaction
+            {
+                Id = x.Id,
+                StatementId = x.StatementId,
+                TransactionDate = x.TransactionDate.Date,
+                Description = x.Description,
+                Amount = Round2(x.Amount),
+                TransactionType = x.TransactionType,
+                ExternalReference = x.ExternalReference,
+                ReviewStatus = x.ReviewStatus,
+                IsIgnored = x.IsIgnored,
+                MatchedLedgerTransactionId = x.MatchedLedgerTransactionId,
+                MatchConfidence = Round2(x.MatchConfidence)
+            };
+        }
+
+        private static int IndexOf(IReadOnlyList<string> header, string columnName)
+        {
+            for (var i = 0; i < header.Count; i++)
+            {
+                if (string.Equals(header[i], columnName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return i;
+                }
+            }
+
+            return -1;
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using zendeDex.Database;
+using zendeDex.Models.Bills;
+using Microsoft.EntityFrameworkCore;
+
+namespace zendeDex.Services.Bills;
+
+public sealed partial class BillLedgerService
+{
+    public async Task<IReadOnlyList<RecurringBillEntry>> GetRecurringBillsAsync(Guid companyId, CancellationToken ct = default)
+    {
+        await using var dbx = _companyDbContextFactory.CreateDbContext(companyId);
+        return await dbx.RecurringBillEntries.AsNoTracking().Where(x => x.CompanyId == companyId).OrderBy(x => x.NextDueDate).ToListAsync(ct);
+    }
+
+    public async Task<IReadOnlyList<BillVendor>> GetVendorsAsync(Guid companyId, CancellationToken ct = default)
+    {
+        await using var dbx = _companyDbContextFactory.CreateDbContext(companyId);
+        // Defaults are ensured before reading so the vendor list includes them.
+        await EnsureDefaultsAsync(dbx, companyId, ct);
+        return await dbx.BillVendors.AsNoTracking().Where(x => x.CompanyId == companyId).OrderBy(x => x.Name).ToListAsync(ct);
+    }
+
+    public async Task RecordBillPaymentAsync(Guid companyId, Guid billId, BillPaymentEntry payment, CancellationToken ct = default)
+    {
+        await using var dbx = _companyDbContextFactory.CreateDbContext(companyId);
+        // The payment date must fall in an unlocked accounting period before anything is read or
+        // changed.
+        await zendeDex.Services.Accounting.AccountingPeriodLockService.EnsureDateUnlockedAsync(dbx, companyId, payment.PaymentDate, "Bills", ct);
+        // An unknown bill or one belonging to another company is silently ignored, and no payment
+        // row is written.
+        var bill = await dbx.BillEntries.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == billId, ct);
+        if (bill is not null)
+        {
+            payment.CompanyId = companyId;
+            payment.BillEntryId = billId;
+            payment.CreatedAt = DateTime.UtcNow;
+            if (payment.Id == Guid.Empty) payment.Id = Guid.NewGuid();
+            // Negative payment amounts count as zero, and the running total is capped at the bill
+            // amount. For example, paying 80 against a 100 bill with 50 already paid leaves
+            // AmountPaid at 100.
+            bill.AmountPaid = Math.Min(bill.Amount, bill.AmountPaid + Math.Max(0m, payment.AmountPaid));
+            bill.PaymentMethod = payment.PaymentMethod;
+            bill.UpdatedAt = DateTime.UtcNow;
+            // Status is recomputed after AmountPaid changes so it reflects the new total.
+            bill.Status = ResolveStatus(bill.DueDate, bill.Amount, bill.AmountPaid);
+            dbx.BillPaymentEntries.Add(payment);
+            await dbx.SaveChangesAsync(ct);
+        }
+    }
+
+    private static async Task RefreshStatusesAsync(CompanyDbContext db, Guid companyId, CancellationToken ct = default)
+    {
+        var bills = await db.BillEntries.Where(x => x.CompanyId == companyId).ToListAsync(ct);
+        var changed = false;
+        foreach (var bill in bills)
+        {
+            var next = ResolveStatus(bill.DueDate, bill.Amount, bill.AmountPaid);
+            if (next != bill.Status) { bill.Status = next; bill.UpdatedAt = DateTime.UtcNow; changed = true; }
+        }
+        // Saves only when at least one status differs, avoiding a write on unchanged ledgers.
+        if (changed) await db.SaveChangesAsync(ct);
+    }
+}

@@ -1,0 +1,12 @@
+namespace zendeDex.Services.Expenses;
+
+/// <summary>
+/// Date presets; Custom needs explicit dates.
+/// </summary>
+public enum ExpenseDateRangePreset
+{
+    Today,
+    ThisWeek,
+    ThisMonth,
+    Custom
+}

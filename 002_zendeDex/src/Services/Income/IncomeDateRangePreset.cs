@@ -1,0 +1,12 @@
+namespace zendeDex.Services.Income;
+
+/// <summary>
+/// Date presets; Custom needs explicit dates.
+/// </summary>
+public enum IncomeDateRangePreset
+{
+    Today,
+    ThisWeek,
+    ThisMonth,
+    Custom
+}

@@ -1,0 +1,48 @@
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Graphics.Text;
+using Microsoft.Maui.Layouts;
+using CommunityToolkit.Maui.Alerts;
+using CommunityToolkit.Maui.Markup;
+using PdfSharp.Drawing;
+using PdfSharp.Fonts;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
+using SkiaSharp;
+using SkiaSharp.Views.Maui;
+using SkiaSharp.Views.Maui.Controls;
+using CommunityToolkit.Maui.Core;
+using CommunityToolkit.Maui.Extensions;
+using CommunityToolkit.Maui.Views;
+using zendeDex.Managers;
+using zendeDex.Models;
+using zendeDex.Tools;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.ApplicationModel.Communication;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using zendeDex.Ui;
+using Microsoft.Maui.Storage;
+using zendeDex.Services.Print;
+
+namespace zendeDex.Views.Maui.Modules.Modals.Payroll;
+
+[XamlProcessing(XamlInflator.SourceGen, true /*hideFromIntelliSense*/)]
+[XamlCompilation(XamlCompilationOptions.Skip)]
+public partial class PayrollCorrectionsModuleView : MacSafeContentView
+{
+	/// <summary>
+	/// The view sets no BindingContext itself, so every binding in the layout, including the
+	/// commands, stays empty until a context is assigned from outside.
+	/// </summary>
+	public PayrollCorrectionsModuleView()
+	{
+		// This builds the control tree from the XAML, so the named element PageRoot only exists
+		// after this call; any code added here must follow it.
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,8 @@
+namespace zendeDex.Views.Maui.Modules.Reports;
+using zendeDex.Services.Integrations;
+using zendeDex.Services.Reports;
+using zendeDex.Ui;
+
+public partial class ProfitAndLossReportModuleView : MacSafeContentView
+{
+}
