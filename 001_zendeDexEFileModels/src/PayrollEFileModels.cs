@@ -14,7 +14,7 @@ public enum PayrollEFileFormType
     Nc3
 }
 
-public sealed class NcEmployerInfo
+public sealed class EmployerInfo
 {
     public string EIN { get; set; } = string.Empty;
     public string StateWithholdingAccount { get; set; } = string.Empty;
@@ -24,6 +24,17 @@ public sealed class NcEmployerInfo
     public string PrincipalOfficerTitle { get; set; } = string.Empty;
     public string PrincipalOfficerPhone { get; set; } = string.Empty;
     public string PrincipalOfficerEmail { get; set; } = string.Empty;
+}
+
+public sealed class ReturnHeader94x
+{
+    public string ReturnType { get; set; } = string.Empty;
+    public int TaxYear { get; set; }
+    public string TaxPeriod { get; set; } = string.Empty;
+    public string SoftwareName { get; set; } = string.Empty;
+    public string SoftwareVersion { get; set; } = string.Empty;
+    public string PreparedAtUtc { get; set; } = string.Empty;
+    public EmployerInfo Employer { get; set; } = new();
 }
 
 public sealed class ReturnData941
@@ -88,7 +99,7 @@ public sealed class ReturnHeaderNc
     /// dateTime.
     /// </summary>
     public string PreparedAtUtc { get; set; } = string.Empty;
-    public NcEmployerInfo Employer { get; set; } = new();
+    public EmployerInfo Employer { get; set; } = new();
 }
 
 public sealed class NcWithholdingData
