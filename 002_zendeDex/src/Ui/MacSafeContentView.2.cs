@@ -6,7 +6,7 @@ namespace zendeDex.Ui;
 /// Base <see cref="ContentView"/> that fills its parent and reapplies the platform text fix
 /// whenever its handler or binding context changes.
 /// </summary>
-public class MacSafeContentView : ContentView
+public partial class MacSafeContentView : ContentView
 {
     protected MacSafeContentView()
     {

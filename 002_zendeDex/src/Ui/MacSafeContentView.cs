@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 
 namespace zendeDex.Ui;
 
-public class MacSafeContentView : ContentView
+public partial class MacSafeContentView : ContentView
 {
     /// <summary>
     /// Setter-only shadow: reads need a ContentView-typed reference, and XAML bindings bypass this
