@@ -205,11 +205,11 @@ public sealed class WorkersCompService : IWorkersCompService
                 PayDate: p.PayDate,
                 PeriodStart: p.PeriodStart,
                 PeriodEnd: p.PeriodEnd,
-                EmployeeDisplayName: name,
+                EmployeeName: name,
                 EmployeeId: p.EmployeeId,
                 StateCode: state,
                 ClassCode: code,
-                ClassCodeDescription: desc,
+                Description: desc,
                 GrossPay: p.GrossPay,
                 RatePerHundred: rate,
                 EmployerPremium: p.EmployerWorkersCompPremium));
