@@ -45,7 +45,7 @@ public sealed class FeatureGateService
     public async Task<bool> CanViewPayrollAsync(CancellationToken cancellationToken = default)
     {
         var state = await _onboardingStateService.LoadAsync(cancellationToken).ConfigureAwait(true);
-        return SubscriptionAccessEvaluator.GetPayrollAccessMode(state.Subscription) != SubscriptionPayrollAccessMode.None;
+        return SubscriptionAccessEvaluator.GetPayrollAccessMode(state.Subscription) != Models.Subscription.FeatureAccessMode.Denied;
     }
 
     public async Task<bool> CanAccessAccountingAsync(CancellationToken cancellationToken = default)

@@ -14,11 +14,11 @@ public enum AppDistributionKind
 public interface IAppUpdateCheckService
 {
     /// <summary>
-    /// Manifest URL applies to sideloaded installs; window handle parents any update UI.
+    /// Manifest URL applies to sideloaded installs; the product id names the store listing, if any.
     /// </summary>
     Task<AppUpdateCheckResult> CheckForUpdatesAsync(
         string sideloadManifestUrl,
-        nint ownerWindowHandle,
+        string? sideloadProductId,
         TimeSpan timeout,
         CancellationToken cancellationToken = default);
 }

@@ -65,7 +65,7 @@ public static class SubscriptionAccessEvaluator
         if (subscription.CompanyLimit > 0)
             return subscription.CompanyLimit;
 
-        return PayrollPlanLimits.FallbackForTier(subscription.Tier).CompanyLimit;
+        return PayrollPlanLimits.FallbackForTier(subscription.Tier).maxCompanies;
     }
 
     public static (bool Allowed, string Message) CanAddCompany(SubscriptionProfile subscription, int activeCompanyCount)

@@ -30,11 +30,11 @@ public sealed class WorkspaceSubscriptionAccess
 
     public bool AllowsPayrollMutation => Payroll == FeatureAccessMode.Full;
 
-    public bool AllowsPayrollView => Payroll != FeatureAccessMode.Hidden;
+    public bool AllowsPayrollView => Payroll != FeatureAccessMode.Denied;
 
     public bool AllowsAccountingMutation => Accounting == FeatureAccessMode.Full;
 
-    public bool AllowsAccountingView => Accounting != FeatureAccessMode.Hidden;
+    public bool AllowsAccountingView => Accounting != FeatureAccessMode.Denied;
 
     public bool AllowsAi => Ai == FeatureAccessMode.Full;
 

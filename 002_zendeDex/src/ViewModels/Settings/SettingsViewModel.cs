@@ -133,11 +133,11 @@ public class SettingsViewModel : ViewModelBase
         OpenTermsOfUseFromSettingsCommand = new RelayCommand(() =>
             _navigation.NavigateTo<Landing.LegalDocumentViewModel>(new Landing.LegalDocumentNavigation(
                 Landing.LegalDocumentKind.TermsOfUse,
-                ReturnToLoginOnBack: true)));
+                ReturnToSettings: true)));
         OpenPrivacyPolicyFromSettingsCommand = new RelayCommand(() =>
             _navigation.NavigateTo<Landing.LegalDocumentViewModel>(new Landing.LegalDocumentNavigation(
                 Landing.LegalDocumentKind.PrivacyPolicy,
-                ReturnToLoginOnBack: true)));
+                ReturnToSettings: true)));
         BrowseAutoBackupFolderCommand = new RelayCommand(BrowseAutoBackupFolder);
         SaveRemindersCommand = new AsyncRelayCommand(SaveRemindersAsync);
         SendTestReminderCommand = new AsyncRelayCommand(SendTestReminderAsync);
