@@ -13,16 +13,16 @@ public static class CameraCaptureService
     public static object ResolveOwnerWindow() => Microsoft.Maui.Controls.Application.Current!;
 
     public static Task<string?> PickPhotoFromFileAsync(string? title = null) =>
-        zendeDex.Services.Ui.MacNativeFileDialogs.PickOpenFileAsync(
+        zendeDex.Services.Ui.UiServiceLocator.FilePicker.PickOpenFileAsync(
             string.IsNullOrWhiteSpace(title) ? zendeDex.Resources.Strings.AppResources.Avatar_ChooseFileTitle : title,
             AvatarImageTypes);
 
     /// <summary>
-    /// ownerWindow is accepted for call compatibility and not used; capture goes through the native
-    /// image picker.
+    /// ownerWindow is accepted for call compatibility and not used; capture goes through the
+    /// platform media picker.
     /// </summary>
     public static Task<string?> CapturePhotoToTempFileAsync(object? ownerWindow = null) =>
-        zendeDex.Services.Ui.MacImagePicker.CapturePhotoAsync();
+        CapturePhotoWithMediaPickerAsync();
 
     private static async Task<string?> CapturePhotoWithMediaPickerAsync()
     {
