@@ -8,7 +8,6 @@ using System.Windows.Input;
 using zendeDex.Services.Calendar;
 
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
-using DataFormats = System.Windows.DataFormats;
 
 namespace zendeDex.ViewModels.Calendar;
 
