@@ -8,4 +8,7 @@ namespace zendeDex.Database;
 public interface ICompanyDbContextFactory
 {
     CompanyDbContext CreateDbContext(Guid companyId);
+
+    Task<CompanyDbContext> CreateDbContextAsync(Guid companyId, CancellationToken cancellationToken = default) =>
+        Task.FromResult(CreateDbContext(companyId));
 }

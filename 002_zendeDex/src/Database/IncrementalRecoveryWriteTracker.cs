@@ -5,7 +5,7 @@ namespace zendeDex.Database;
 
 internal static class IncrementalRecoveryWriteTracker
 {
-    public static Task TrackAsync(DbContext context, Guid? companyId, CancellationToken cancellationToken = default)
+    public static Task TrackAsync(DbContext context, Guid? companyId = null, CancellationToken cancellationToken = default)
     {
         // States are read from the change tracker, so this must run before SaveChanges; once a
         // save is accepted, entries turn Unchanged and nothing would be logged.

@@ -121,7 +121,7 @@ namespace zendeDex.Database.CompiledModels
                 typeof(ARInvoiceStatus),
                 propertyInfo: typeof(ARInvoice).GetProperty("Status", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ARInvoice).GetField("<Status>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Status is stored as the enum member's name (ToString) and read back by parsing that
             // name, so renaming a member orphans rows already saved under the old name. Reordering
             // or renumbering members is harmless here, because the numeric value is never written.

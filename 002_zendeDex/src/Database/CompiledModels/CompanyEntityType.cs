@@ -7,7 +7,7 @@ namespace zendeDex.Database.CompiledModels
     /// <summary>
     /// Only annotations are shown for Company, mapping it to the Companies table.
     /// </summary>
-    internal class CompanyEntityType
+    internal partial class CompanyEntityType
     {
         /// <summary>
         /// The null annotations mean Company is stored in a plain table with no schema, view,

@@ -39,7 +39,7 @@ namespace zendeDex.Database.CompiledModels
                 fieldInfo: typeof(PayrollTaxRulesetVersion).GetField("<Id>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 nullable: false,
-                defaultValue: new Guid("00000000-0000-0000-0000-000000000000"),
+                sentinel: new Guid("00000000-0000-0000-0000-000000000000"),
                 valueGenerated: ValueGenerated.OnAdd,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Throw);
@@ -55,7 +55,7 @@ namespace zendeDex.Database.CompiledModels
                 fieldInfo: typeof(PayrollTaxRulesetVersion).GetField("<CapturedAtUtc>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 nullable: false,
-                defaultValue: new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified),
+                sentinel: new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified),
                 valueGenerated: ValueGenerated.Never,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save);
@@ -70,7 +70,7 @@ namespace zendeDex.Database.CompiledModels
                 fieldInfo: typeof(PayrollTaxRulesetVersion).GetField("<CompanyId>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 nullable: false,
-                defaultValue: new Guid("00000000-0000-0000-0000-000000000000"),
+                sentinel: new Guid("00000000-0000-0000-0000-000000000000"),
                 valueGenerated: ValueGenerated.Never,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save);
@@ -110,7 +110,7 @@ namespace zendeDex.Database.CompiledModels
                 fieldInfo: typeof(PayrollTaxRulesetVersion).GetField("<TaxYear>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 nullable: false,
-                defaultValue: 0,
+                sentinel: 0,
                 valueGenerated: ValueGenerated.Never,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save);

@@ -157,7 +157,7 @@ namespace zendeDex.Database.CompiledModels
                 typeof(ProviderComplianceAlert).GetField("<Severity>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 nullable: false,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Severity is stored as its enum name in a TEXT column, not as a number, so renaming
             // an enum member changes what is written and stops rows holding the old name from
             // reading back. Reordering or renumbering members does not affect stored rows.

@@ -177,7 +177,7 @@ namespace zendeDex.Database.CompiledModels
                 fieldInfo: typeof(TimeEntry).GetField("<EntryType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance),
                 valueGenerated: ValueGenerated.Never,
                 propertyAccessMode: PropertyAccessMode.PreferField,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             entryType.TypeMapping = SqliteStringTypeMapping.Default.Clone(
                 comparer: new ValueComparer<TimeEntryType>(
                     (TimeEntryType v1, TimeEntryType v2) => object.Equals(v1, v2),
@@ -316,7 +316,7 @@ namespace zendeDex.Database.CompiledModels
                 fieldInfo: typeof(TimeEntry).GetField("<Status>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance),
                 valueGenerated: ValueGenerated.Never,
                 propertyAccessMode: PropertyAccessMode.PreferField,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             status.TypeMapping = SqliteStringTypeMapping.Default.Clone(
                 comparer: new ValueComparer<TimeEntryStatus>(
                     (TimeEntryStatus v1, TimeEntryStatus v2) => object.Equals(v1, v2),

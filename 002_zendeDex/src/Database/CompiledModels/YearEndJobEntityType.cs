@@ -13,7 +13,7 @@ namespace zendeDex.Database.CompiledModels
     /// Holds only the relational annotations for YearEndJob. The table name must stay
     /// "YearEndJobs", matching the table that EnsureYearEndJobsTable creates.
     /// </summary>
-    internal class YearEndJobEntityType
+    internal partial class YearEndJobEntityType
     {
         public static void CreateAnnotations(RuntimeEntityType runtimeEntityType)
         {
