@@ -199,7 +199,7 @@ public sealed class ReminderEngineService : IReminderEngineService
                     companyId,
                     title: "Payment failed",
                     message: $"{payment.PortalName} payment failed for {payment.PaymentType} ({payment.TaxPeriod}).",
-                    jurisdiction: payment.JurisdictionType == PayrollLiabilityType.Form941Monthly ? "Federal" : payment.StateCode ?? "State",
+                    jurisdiction: payment.JurisdictionType == PaymentJurisdictionType.Federal ? "Federal" : payment.StateCode ?? "State",
                     dueDate: payment.PaymentDate,
                     severity: ReminderSeverity.Critical,
                     alertType: "Payment",
@@ -218,7 +218,7 @@ public sealed class ReminderEngineService : IReminderEngineService
                     companyId,
                     title: "Payment rejected",
                     message: $"{payment.PortalName} payment was rejected for {payment.PaymentType} ({payment.TaxPeriod}).",
-                    jurisdiction: payment.JurisdictionType == PayrollLiabilityType.Form941Monthly ? "Federal" : payment.StateCode ?? "State",
+                    jurisdiction: payment.JurisdictionType == PaymentJurisdictionType.Federal ? "Federal" : payment.StateCode ?? "State",
                     dueDate: payment.PaymentDate,
                     severity: ReminderSeverity.Critical,
                     alertType: "Payment",
@@ -235,7 +235,7 @@ public sealed class ReminderEngineService : IReminderEngineService
                     companyId,
                     title: "Scheduled payment not confirmed",
                     message: $"{payment.PortalName} payment is still scheduled for {payment.PaymentType} ({payment.TaxPeriod}) and has not moved to completed.",
-                    jurisdiction: payment.JurisdictionType == PayrollLiabilityType.Form941Monthly ? "Federal" : payment.StateCode ?? "State",
+                    jurisdiction: payment.JurisdictionType == PaymentJurisdictionType.Federal ? "Federal" : payment.StateCode ?? "State",
                     dueDate: payment.PaymentDate,
                     severity: ReminderSeverity.Warning,
                     alertType: "Payment",
@@ -371,7 +371,7 @@ public sealed class ReminderEngineService : IReminderEngineService
     {
         var alerts = new List<ReminderAlert>();
 
-        await using var companyDb = await _companyDbFactory.CreateAsync(cancellationToken);
+        await using var companyDb = _companyDbFactory.CreateDbContext(companyId);
         // If no company database is available, no time-tracking alerts are produced.
         if (companyDb is null) return alerts;
 

@@ -34,7 +34,7 @@ public sealed class TaxPaymentService : ITaxPaymentService
         _stateServices = stateServices.ToDictionary(s => s.StateCode.ToUpperInvariant(), s => s);
     }
 
-    public async Task<(EftpsPaymentResult Result, PaymentHistory? Payment)> SchedulePaymentAsync(
+    public async Task<(EftpsPaymentResult Result, PaymentHistory? History)> SchedulePaymentAsync(
         Guid companyId,
         EftpsPaymentRequest request,
         EftpsCredentials credentials,
@@ -171,7 +171,7 @@ public sealed class TaxPaymentService : ITaxPaymentService
         throw new InvalidOperationException($"Unsupported federal payment method: {paymentMethod}. Use RecordExternalEftpsPaymentAsync for electronic IRS payments.");
     }
 
-    public async Task<(EftpsPaymentResult Result, PaymentHistory? Payment)> RecordExternalEftpsPaymentAsync(
+    public async Task<(EftpsPaymentResult Result, PaymentHistory? History)> RecordExternalEftpsPaymentAsync(
         Guid companyId,
         EftpsPaymentRequest request,
         string eftpsConfirmationNumber,
@@ -399,7 +399,7 @@ public sealed class TaxPaymentService : ITaxPaymentService
     public Task<EftpsCredentials?> LoadCredentialsAsync(string ein, CancellationToken cancellationToken = default)
         => _credentialStore.LoadAsync(ein, cancellationToken);
 
-    public async Task<(StatePaymentResult Result, PaymentHistory? Payment)> ScheduleStatePaymentAsync(
+    public async Task<(StatePaymentResult Result, PaymentHistory? History)> ScheduleStatePaymentAsync(
         StatePaymentRequest request,
         StatePortalCredentials credentials,
         bool saveCredentials,
@@ -534,7 +534,7 @@ public sealed class TaxPaymentService : ITaxPaymentService
         }, history);
     }
 
-    public async Task<(StatePaymentResult Result, PaymentHistory? Payment)> RecordExternalStatePaymentAsync(
+    public async Task<(StatePaymentResult Result, PaymentHistory? History)> RecordExternalStatePaymentAsync(
         StatePaymentRequest request,
         string portalConfirmationNumber,
         Guid? scheduledPaymentId = null,

@@ -17,4 +17,6 @@ public enum EftpsPaymentType
     Form941BalanceDue = 1,
     Form940Annual = 2,
     FederalPayrollTaxLiability = 3,
+    FederalIncome = 4,
+    Fica = 5,
 }

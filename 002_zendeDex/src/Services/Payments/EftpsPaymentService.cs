@@ -1,6 +1,7 @@
 using System.Text.Json;
 using zendeDex.Database;
 using zendeDex.Models;
+using zendeDex.Models.Eftps;
 using Microsoft.EntityFrameworkCore;
 
 namespace zendeDex.Services.Payments;
@@ -25,7 +26,7 @@ public sealed class EftpsPaymentService : IEftpsPaymentService
         _companyService = companyService;
     }
 
-    public async Task<(bool IsValid, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default)
     {
         var company = await _companyService.GetByIdAsync(companyId, cancellationToken);
         if (company == null)
@@ -68,7 +69,7 @@ public sealed class EftpsPaymentService : IEftpsPaymentService
     {
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         var record = await context.PaymentHistory.FirstOrDefaultAsync(x => x.Id == paymentId, cancellationToken);
-        if (record == null || record.JurisdictionType != TaxJurisdictionType.Federal)
+        if (record == null || record.JurisdictionType != PaymentJurisdictionType.Federal)
         {
             return null;
         }
@@ -208,7 +209,7 @@ public sealed class EftpsPaymentService : IEftpsPaymentService
     {
         await using var context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         var record = await context.PaymentHistory.FirstOrDefaultAsync(x => x.Id == paymentId, cancellationToken);
-        if (record == null || record.JurisdictionType != TaxJurisdictionType.Federal)
+        if (record == null || record.JurisdictionType != PaymentJurisdictionType.Federal)
         {
             return null;
         }

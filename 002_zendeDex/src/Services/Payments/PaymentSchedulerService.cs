@@ -85,7 +85,7 @@ public sealed class PaymentSchedulerService : IPaymentSchedulerService
                      && x.TaxPeriod == row.Period
                      && x.DueDate.Date == row.DueDate.Date
                      && x.Status != PaymentScheduleStatus.Submitted
-                     && x.Status != PaymentScheduleStatus.Confirmed,
+                     && x.Status != PaymentScheduleStatus.Accepted,
                 cancellationToken);
 
             if (exists)
@@ -138,7 +138,7 @@ public sealed class PaymentSchedulerService : IPaymentSchedulerService
                      && x.PaymentType == "NC3AnnualPayment"
                      && x.TaxPeriod == nc3Period
                      && x.Status != PaymentScheduleStatus.Submitted
-                     && x.Status != PaymentScheduleStatus.Confirmed,
+                     && x.Status != PaymentScheduleStatus.Accepted,
                 cancellationToken);
 
             if (!exists)

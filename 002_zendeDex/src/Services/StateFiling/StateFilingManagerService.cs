@@ -34,7 +34,7 @@ public sealed class StateFilingManagerService : IStateFilingManagerService
     /// as Submitted. An unsupported state or missing credentials returns a null record and writes
     /// nothing.
     /// </summary>
-    public async Task<(StateFilingResult Result, StateFilingHistory? SavedRecord)> SubmitFilingAsync(
+    public async Task<(StateFilingResult Result, StateFilingHistory? History)> SubmitFilingAsync(
         StateFilingRequest request,
         bool autoAccept = true,
         CancellationToken cancellationToken = default)
@@ -75,7 +75,7 @@ public sealed class StateFilingManagerService : IStateFilingManagerService
         var now = DateTime.UtcNow;
         var status = result.Success
             ? (autoAccept ? StateFilingStatus.Accepted : StateFilingStatus.Submitted)
-            : StateFilingStatus.Failed;
+            : StateFilingStatus.Rejected;
 
         var history = new StateFilingHistory
         {
