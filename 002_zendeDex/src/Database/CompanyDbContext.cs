@@ -109,12 +109,20 @@ public class CompanyDbContext : DbContext
         modelBuilder.Entity<EmployeeLeaveBalances>().HasKey(x => x.EmployeeId);
         modelBuilder.Entity<EmployeePerformanceNote>().HasKey(x => x.NoteId);
         modelBuilder.Entity<EmployeeI9Record>().HasIndex(x => x.EmployeeId).IsUnique();
-        modelBuilder.Entity<AchProviderTransfer>();
-        modelBuilder.Entity<CheckLayoutSetting>();
-        modelBuilder.Entity<ProviderAuditEvent>();
-        modelBuilder.Entity<ProviderComplianceAlert>();
-        modelBuilder.Entity<ProviderFilingSubmission>();
-        modelBuilder.Entity<ProviderTaxRuleVersionAudit>();
+
+        // EnsureCreated builds the schema from this model, not from the compiled one, so every
+        // table is named as in the compiled model. These types have no DbSet, or more than one,
+        // so their table names are set here.
+        modelBuilder.Entity<Company>().ToTable("Companies");
+        modelBuilder.Entity<EmployeeBenefitEnrollment>().ToTable("EmployeeBenefitEnrollments");
+        modelBuilder.Entity<BillPaymentEntry>().ToTable("BillPaymentEntries");
+        modelBuilder.Entity<EmployeeI9Record>().ToTable("EmployeeI9Records");
+        modelBuilder.Entity<AchProviderTransfer>().ToTable("AchProviderTransfers");
+        modelBuilder.Entity<CheckLayoutSetting>().ToTable("CheckLayoutSettings");
+        modelBuilder.Entity<ProviderAuditEvent>().ToTable("ProviderAuditEvents");
+        modelBuilder.Entity<ProviderComplianceAlert>().ToTable("ProviderComplianceAlerts");
+        modelBuilder.Entity<ProviderFilingSubmission>().ToTable("ProviderFilingSubmissions");
+        modelBuilder.Entity<ProviderTaxRuleVersionAudit>().ToTable("ProviderTaxRuleVersionAudits");
 
         // Rows that belong to an employee are removed with it (ON DELETE CASCADE).
         modelBuilder.Entity<Paycheck>().HasOne<Employee>().WithMany().HasForeignKey(x => x.EmployeeId);
