@@ -20,7 +20,7 @@ namespace zendeDex.Database.CompiledModels
                 "zendeDex.Models.Payroll.PayrollBatch",
                 typeof(PayrollBatch),
                 baseEntityType,
-                propertyCount: 40,
+                propertyCount: 42,
                 keyCount: 1);
 
             var batchId = runtimeEntityType.AddProperty(
@@ -31,6 +31,20 @@ namespace zendeDex.Database.CompiledModels
                 valueGenerated: ValueGenerated.OnAdd,
                 afterSaveBehavior: PropertySaveBehavior.Throw,
                 sentinel: new Guid("00000000-0000-0000-0000-000000000000"));
+
+            var achProviderStatus = runtimeEntityType.AddProperty(
+                "AchProviderStatus",
+                typeof(string),
+                propertyInfo: typeof(PayrollBatch).GetProperty("AchProviderStatus", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(PayrollBatch).GetField("<AchProviderStatus>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                nullable: true);
+
+            var achProviderSubmittedAtUtc = runtimeEntityType.AddProperty(
+                "AchProviderSubmittedAtUtc",
+                typeof(DateTime?),
+                propertyInfo: typeof(PayrollBatch).GetProperty("AchProviderSubmittedAtUtc", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(PayrollBatch).GetField("<AchProviderSubmittedAtUtc>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                nullable: true);
 
             var approvalStatus = runtimeEntityType.AddProperty(
                 "ApprovalStatus",

@@ -3,9 +3,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace zendeDex.Models.Payroll;
 
 /// <summary>
-/// One pay run. The columns follow the PayrollBatches table; Id, PeriodFrom/PeriodTo,
-/// CreatedOnUtc, FinalizedOnUtc and TotalDirectDeposit are other names the code uses for the same
-/// columns. Employees is stored as one JSON text column.
+/// One pay run. The columns follow the PayrollBatches table; Id, PeriodFrom/PeriodTo, CreatedOnUtc,
+/// FinalizedOnUtc, ReviewedOnUtc, ApprovedOnUtc, LockedBy/LockedOnUtc and TotalDirectDeposit are
+/// other names the code uses for the same columns. Employees is stored as one JSON text column.
 /// </summary>
 public class PayrollBatch
 {
@@ -49,6 +49,14 @@ public class PayrollBatch
     public string? ImportedBy { get; set; }
     public DateTime? ImportedOnUtc { get; set; }
     public string? StatePayrollZone { get; set; }
+    public DateTime? AchProviderSubmittedAtUtc { get; set; }
+    public string? AchProviderStatus { get; set; }
+
+    /// <summary>
+    /// Set on a returned copy by the update lock; not stored.
+    /// </summary>
+    [NotMapped]
+    public bool IsLockedForUpdate { get; set; }
 
     [NotMapped]
     public Guid Id { get => BatchId; set => BatchId = value; }
@@ -60,6 +68,14 @@ public class PayrollBatch
     public DateTime CreatedOnUtc { get => CreatedAt; set => CreatedAt = value; }
     [NotMapped]
     public DateTime? FinalizedOnUtc { get => FinalizedAt; set => FinalizedAt = value; }
+    [NotMapped]
+    public DateTime? ReviewedOnUtc { get => ReviewedAt; set => ReviewedAt = value; }
+    [NotMapped]
+    public DateTime? ApprovedOnUtc { get => ApprovedAt; set => ApprovedAt = value; }
+    [NotMapped]
+    public string? LockedBy { get => PeriodLockedBy; set => PeriodLockedBy = value; }
+    [NotMapped]
+    public DateTime? LockedOnUtc { get => PeriodLockedAt; set => PeriodLockedAt = value; }
     [NotMapped]
     public decimal TotalDirectDeposit { get => DirectDepositTotal; set => DirectDepositTotal = value; }
 }
