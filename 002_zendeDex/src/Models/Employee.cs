@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using zendeDex.Models.Portal;
 
 namespace zendeDex.Models;
@@ -56,4 +57,30 @@ public class Employee
     public bool W9OnFile { get; set; }
     public string? WorkersCompCertificateId { get; set; }
     public Guid? WorkersCompClassCodeId { get; set; }
+
+    [NotMapped]
+    public string Name { get => FullName; set => FullName = value; }
+    [NotMapped]
+    public string? Store { get => StoreAssignment; set => StoreAssignment = value; }
+    [NotMapped]
+    public string? EmployeeNumber { get; set; }
+    [NotMapped]
+    public string CreatedBy { get; set; } = string.Empty;
+
+    /// <summary>Contractors (1099) have no taxes withheld; everyone else does.</summary>
+    [NotMapped]
+    public bool IsIndependentContractor => EmploymentType == EmploymentType.Contractor;
+    [NotMapped]
+    public bool CalculateTaxes => !IsIndependentContractor;
+    [NotMapped]
+    public TaxType TaxType => IsIndependentContractor ? TaxType.Employee1099 : TaxType.W2;
+    [NotMapped]
+    public FilingStatus FederalFilingStatus { get; set; } = FilingStatus.Single;
+    [NotMapped]
+    public decimal FederalWithholdingAllowances { get; set; }
+    [NotMapped]
+    public decimal StateWithholdingAllowances { get; set; }
+
+    /// <summary>Display name in "Last, First" order.</summary>
+    public string NameOrder() => $"{LastName}, {FirstName}";
 }

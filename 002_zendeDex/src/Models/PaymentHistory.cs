@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models;
 
 public class PaymentHistory
@@ -34,4 +36,10 @@ public class PaymentHistory
     public DateTime? SubmittedUtc { get; set; }
     public string TaxPeriod { get; set; } = string.Empty;
     public DateTime Timestamp { get; set; }
+
+    /// <summary>Last four characters of BankAccount behind "***"; null when no account is stored.</summary>
+    [NotMapped]
+    public string? MaskedBankAccount => string.IsNullOrWhiteSpace(BankAccount)
+        ? null
+        : BankAccount.Trim().Length <= 4 ? BankAccount.Trim() : $"***{BankAccount.Trim()[^4..]}";
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models;
 
 public class Vendor1099Payment
@@ -13,4 +15,10 @@ public class Vendor1099Payment
     public decimal StateWages { get; set; }
     public Guid VendorId { get; set; }
     public Vendor? Vendor { get; set; }
+
+    /// <summary>Total paid to the vendor: NEC, rent, royalties and other income.</summary>
+    [NotMapped]
+    public decimal Amount => NonEmployeeCompensation + Rent + Royalties + OtherIncome;
+    [NotMapped]
+    public DateTime PaymentDate { get => PayDate; set => PayDate = value; }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Backup;
 
 public class BackupMetadata
@@ -11,4 +13,7 @@ public class BackupMetadata
     public long FileSize { get; set; }
     public string? Notes { get; set; }
     public string Version { get; set; } = string.Empty;
+
+    [NotMapped]
+    public Guid Id { get => BackupId; set => BackupId = value; }
 }

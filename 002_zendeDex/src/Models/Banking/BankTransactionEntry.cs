@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Banking;
 
 public class BankTransactionEntry
@@ -16,4 +18,9 @@ public class BankTransactionEntry
     public DateTime TransactionDate { get; set; }
     public string TransactionType { get; set; } = string.Empty;
     public DateTime UpdatedAt { get; set; }
+
+    [NotMapped]
+    public Guid StatementImportId { get => StatementId; set => StatementId = value; }
+    [NotMapped]
+    public bool SuspiciousFlag { get; set; }
 }

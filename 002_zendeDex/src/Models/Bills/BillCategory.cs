@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Bills;
 
 public class BillCategory
@@ -6,4 +8,9 @@ public class BillCategory
     public Guid CompanyId { get; set; }
     public DateTime CreatedAt { get; set; }
     public string Name { get; set; } = string.Empty;
+
+    [NotMapped]
+    public int SortOrder { get; set; }
+    [NotMapped]
+    public bool IsActive { get; set; } = true;
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.DirectDeposit;
 
 public class DirectDepositAccount
@@ -13,4 +15,9 @@ public class DirectDepositAccount
     public PrenoteStatus PrenoteStatus { get; set; }
     public string? ProviderFundingSourceId { get; set; }
     public string RoutingNumberEncrypted { get; set; } = string.Empty;
+
+    [NotMapped]
+    public DirectDepositStatus Status { get; set; } = DirectDepositStatus.Active;
+    [NotMapped]
+    public bool IsCanada { get; set; }
 }

@@ -21,4 +21,10 @@ public enum PrenoteStatus
     Pending = 0,
     Sent = 1,
     Approved = 2,
+    NotSent = 3,
+}
+
+public enum DirectDepositStatus
+{
+    Active = 0,
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Payroll;
 
 public class PayrollCorrection
@@ -21,4 +23,31 @@ public class PayrollCorrection
     public decimal SickHoursDelta { get; set; }
     public decimal StateTaxAdjustment { get; set; }
     public PayrollCorrectionStatus Status { get; set; }
+
+    [NotMapped]
+    public PayrollCorrectionType Type { get => CorrectionType; set => CorrectionType = value; }
+    [NotMapped]
+    public PayrollCorrectionType AdjustmentType { get => CorrectionType; set => CorrectionType = value; }
+    [NotMapped]
+    public string Reason { get => Description; set => Description = value; }
+    [NotMapped]
+    public DateTime CorrectionDate { get => CreatedAt; set => CreatedAt = value; }
+    [NotMapped]
+    public decimal NetDifference { get => NetPayDelta; set => NetPayDelta = value; }
+    [NotMapped]
+    public decimal DifferenceAmount { get => NetPayDelta; set => NetPayDelta = value; }
+    [NotMapped]
+    public decimal GrossDifference { get; set; }
+    [NotMapped]
+    public decimal OriginalAmount { get; set; }
+    [NotMapped]
+    public decimal CorrectAmount { get; set; }
+    [NotMapped]
+    public DateTime? ReferencePayDate { get; set; }
+    [NotMapped]
+    public DateTime RepaymentDate { get; set; }
+    [NotMapped]
+    public int AdjustmentCycleIndex { get; set; }
+    [NotMapped]
+    public Guid? AdjustmentCycleId { get; set; }
 }
