@@ -1,3 +1,6 @@
+using System.ComponentModel.DataAnnotations.Schema;
+using zendeDex.Models.Payroll;
+
 namespace zendeDex.Models;
 
 public class Paycheck
@@ -57,4 +60,50 @@ public class Paycheck
     public decimal TipCheck { get; set; }
     public decimal TipPay { get; set; }
     public Guid? WorkersCompClassCodeId { get; set; }
+
+    [NotMapped]
+    public Guid CompanyId { get; set; }
+    [NotMapped]
+    public decimal GrossAmount { get => GrossPay; set => GrossPay = value; }
+    [NotMapped]
+    public decimal NetAmount { get => NetPay; set => NetPay = value; }
+    [NotMapped]
+    public DateTime PaymentDate { get => PayDate; set => PayDate = value; }
+    [NotMapped]
+    public int TaxYear => PayDate.Year;
+    [NotMapped]
+    public int? PaycheckNumber => CheckNumber;
+    [NotMapped]
+    public string? CheckNumberSnapshot => CheckNumber?.ToString();
+    [NotMapped]
+    public string? EmployeeNumberSnapshot { get; set; }
+    [NotMapped]
+    public PayDisbursementType DisbursementType => IsDirectDeposit ? PayDisbursementType.DirectDeposit : PayDisbursementType.Check;
+    [NotMapped]
+    public CheckPrintMode PrintMode { get; set; }
+    [NotMapped]
+    public bool IsSupersededByNewBatch { get; set; }
+    [NotMapped]
+    public Guid? SupersededByBatchId { get; set; }
+    [NotMapped]
+    public bool UseBlankW4 { get; set; }
+    [NotMapped]
+    public bool CalculatedAutomatically { get; set; } = true;
+    [NotMapped]
+    public string PayFrequency { get; set; } = string.Empty;
+    [NotMapped]
+    public decimal FederalTaxableWages { get; set; }
+    [NotMapped]
+    public decimal StateTaxable { get; set; }
+    [NotMapped]
+    public decimal MaritalStatusAdjustment { get; set; }
+    [NotMapped]
+    public decimal VoluntaryDeductionTotal { get; set; }
+    [NotMapped]
+    public decimal LegallyRequiredTotal { get; set; }
+    [NotMapped]
+    public string? AttestedWv145WDotsTransmittedBy { get; set; }
+
+    /// <summary>Name for history rows; the paycheck keeps no name, so this is the employee id.</summary>
+    public string GetSafeEmployeeName() => EmployeeId.ToString("D");
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Payroll;
 
 public class PayrollTaxDeferralBalance
@@ -10,4 +12,11 @@ public class PayrollTaxDeferralBalance
     public string LastReason { get; set; } = string.Empty;
     public decimal OutstandingAmount { get; set; }
     public string TaxType { get; set; } = string.Empty;
+
+    [NotMapped]
+    public decimal AccruedAmount { get; set; }
+    [NotMapped]
+    public decimal ConsumedAmount { get; set; }
+    [NotMapped]
+    public List<PayrollTaxDeferralAuditLine> AuditLines { get; set; } = new();
 }

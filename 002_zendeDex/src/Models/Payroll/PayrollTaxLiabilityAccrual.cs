@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Payroll;
 
 public class PayrollTaxLiabilityAccrual
@@ -17,4 +19,29 @@ public class PayrollTaxLiabilityAccrual
     public decimal StateWithholding { get; set; }
     public int TaxQuarter { get; set; }
     public int TaxYear { get; set; }
+
+    [NotMapped]
+    public decimal FederalWithholdingTotal { get => FederalWithholding; set => FederalWithholding = value; }
+    [NotMapped]
+    public decimal SocialSecurityTotal { get => Form941SocialSecurityTax; set => Form941SocialSecurityTax = value; }
+    [NotMapped]
+    public decimal MedicareTotal { get => Form941MedicareTax; set => Form941MedicareTax = value; }
+    [NotMapped]
+    public decimal StateWithholdingTotal { get => StateWithholding; set => StateWithholding = value; }
+    [NotMapped]
+    public string JurisdictionCode { get; set; } = string.Empty;
+    [NotMapped]
+    public string VersionKey { get; set; } = string.Empty;
+    [NotMapped]
+    public decimal AmountTotal { get; set; }
+    [NotMapped]
+    public decimal GrossWagesTotal { get; set; }
+    [NotMapped]
+    public int PayPeriodsPerYearForFtd { get; set; }
+    [NotMapped]
+    public Guid? PayrollTaxRulesetVersionId { get; set; }
+    [NotMapped]
+    public DateTime CreatedOnUtc { get; set; }
+    [NotMapped]
+    public DateTime UpdatedOnUtc { get; set; }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Payroll;
 
 public class PayrollTaxRulesetVersion
@@ -9,4 +11,9 @@ public class PayrollTaxRulesetVersion
     public DateTime? SourceUpdatedAtUtc { get; set; }
     public int TaxYear { get; set; }
     public string VersionKey { get; set; } = string.Empty;
+
+    [NotMapped]
+    public DateTime PublishedOnUtc { get => CapturedAtUtc; set => CapturedAtUtc = value; }
+    [NotMapped]
+    public bool Active { get; set; } = true;
 }

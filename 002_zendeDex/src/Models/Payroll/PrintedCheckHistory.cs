@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Payroll;
 
 public class PrintedCheckHistory
@@ -9,4 +11,21 @@ public class PrintedCheckHistory
     public DateTime PrintedAt { get; set; }
     public DateTime? ReprintedAt { get; set; }
     public bool VoidStatus { get; set; }
+
+    [NotMapped]
+    public Guid PaycheckId { get => CheckId; set => CheckId = value; }
+    [NotMapped]
+    public DateTime PrintedOnUtc { get => PrintedAt; set => PrintedAt = value; }
+    [NotMapped]
+    public Guid CompanyId { get; set; }
+    [NotMapped]
+    public string? EmployeeNumber { get; set; }
+    [NotMapped]
+    public string EmployeeName { get; set; } = string.Empty;
+    [NotMapped]
+    public DateTime PayDate { get; set; }
+    [NotMapped]
+    public decimal NetAmount { get; set; }
+    [NotMapped]
+    public CheckPrintMode PrintMode { get; set; }
 }

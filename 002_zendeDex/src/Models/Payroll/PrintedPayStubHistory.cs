@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Payroll;
 
 public class PrintedPayStubHistory
@@ -9,4 +11,17 @@ public class PrintedPayStubHistory
     public string PrintLayout { get; set; } = string.Empty;
     public DateTime PrintedAt { get; set; }
     public DateTime? ReprintedAt { get; set; }
+
+    [NotMapped]
+    public string Layout { get => PrintLayout; set => PrintLayout = value; }
+    [NotMapped]
+    public DateTime PrintedOnUtc { get => PrintedAt; set => PrintedAt = value; }
+    [NotMapped]
+    public Guid CompanyId { get; set; }
+    [NotMapped]
+    public string? EmployeeNumber { get; set; }
+    [NotMapped]
+    public string EmployeeName { get; set; } = string.Empty;
+    [NotMapped]
+    public decimal NetAmount { get; set; }
 }
