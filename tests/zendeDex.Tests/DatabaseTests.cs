@@ -69,7 +69,7 @@ public class DatabaseTests
         using var cmd = conn.CreateCommand();
         cmd.CommandText = "SELECT COUNT(*) FROM pragma_table_info('Companies') WHERE name IN ('LegalName', 'PayrollAccountStoreId');";
         Assert.Equal(2L, Convert.ToInt64(cmd.ExecuteScalar()));
-        db.Companies.Add(new Company { Id = Guid.NewGuid(), Name = "Acme" });
+        db.Companies.Add(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Acme" });
         db.SaveChanges();
         Assert.Equal("Acme", db.Companies.Single().Name);
     }
