@@ -21,102 +21,13 @@ namespace zendeDex.Services.Banking
             _generalLedgerService = new GeneralLedgerService(dbFactory);
         }
 
-        public async Task<BankMatchingThresholds> GetThresholdsAsync(
-            Guid companyId,
-            string profileKey = "Default",
-            CancellationToken ct = default)
-        {
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            var settings = await db.BankReconciliationSettings
-                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == profileKey, ct);
-
-            if (settings == null)
-            {
-                return new BankMatchingThresholds();
-            }
-
-            return new BankMatchingThresholds
-            {
-                ExactMatchConfidence = settings.ExactMatchConfidence,
-                AutoMatchMinConfidence = settings.AutoMatchMinConfidence,
-                DateFlexibilityDays = settings.DateFlexibilityDays,
-                MinDescriptionSimilarity = settings.MinDescriptionSimilarity,
-                HighConfidenceThreshold = settings.HighConfidenceThreshold,
-                MediumConfidenceThreshold = settings.MediumConfidenceThreshold,
-                CheckAmountAutoMatch = settings.CheckAmountAutoMatch,
-                FeeMinimumMatchConfidence = settings.FeeMinimumMatchConfidence,
-                OverUnderTolerance = settings.OverUnderTolerance,
-                SuspiciousDateDistanceDays = settings.SuspiciousDateDistanceDays
-            };
-        }
-
         public async Task SaveThresholdsAsync(
             Guid companyId,
             BankMatchingThresholds thresholds,
             string profileKey = "Default",
             CancellationToken ct = default)
         {
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            var normalizedProfileKey = string.IsNullOrWhiteSpace(profileKey) ? "Default" : profileKey.Trim();
-            var settings = await db.BankReconciliationSettings
-                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == normalizedProfileKey, ct);
-
-            if (settings == null)
-            {
-                settings = new BankReconciliationSetting
-                {
-                    Id = Guid.NewGuid(),
-                    CompanyId = companyId,
-                    ProfileKey = normalizedProfileKey,
-                    CreatedAt = DateTime.UtcNow
-                };
-                db.BankReconciliationSettings.Add(settings);
-            }
-
-            settings.ExactMatchConfidence = thresholds.ExactMatchConfidence;
-            settings.AutoMatchMinConfidence = thresholds.AutoMatchMinConfidence;
-            settings.DateFlexibilityDays = thresholds.DateFlexibilityDays;
-            settings.MinDescriptionSimilarity = thresholds.MinDescriptionSimilarity;
-            settings.HighConfidenceThreshold = thresholds.HighConfidenceThreshold;
-            settings.MediumConfidenceThreshold = thresholds.MediumConfidenceThreshold;
-            settings.CheckAmountAutoMatch = thresholds.CheckAmountAutoMatch;
-            settings.FeeMinimumMatchConfidence = thresholds.FeeMinimumMatchConfidence;
-            settings.OverUnderTolerance = thresholds.OverUnderTolerance;
-            settings.SuspiciousDateDistanceDays = thresholds.SuspiciousDateDistanceDays;
-            settings.UpdatedAt = DateTime.UtcNow;
-
-            await db.SaveChangesAsync(ct);
-        }
-
-        public async Task<IReadOnlyList<string>> GetThresholdProfileKeysAsync(Guid companyId, CancellationToken ct = default)
-        {
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            return await db.BankReconciliationSettings
-                .Where(x => x.CompanyId == companyId)
-                .Select(x => x.ProfileKey)
-                .Distinct()
-                .OrderBy(x => x)
-                .ToListAsync(ct);
-        }
-
-        public async Task<bool> DeleteThresholdProfileAsync(Guid companyId, string profileKey, CancellationToken ct = default)
-        {
-            if (string.IsNullOrWhiteSpace(profileKey))
-            {
-                return false;
-            }
-
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            var settings = await db.BankReconciliationSettings
-                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == profileKey.Trim(), ct);
-            if (settings == null)
-            {
-                return false;
-            }
-
-            db.BankReconciliationSettings.Remove(settings);
-            await db.SaveChangesAsync(ct);
-            return true;
+            await SaveThresholdProfileAsync(companyId, profileKey, thresholds, ct);
         }
 
         public async Task<bool> DuplicateThresholdProfileAsync(
@@ -126,52 +37,7 @@ namespace zendeDex.Services.Banking
             bool overwrite = false,
             CancellationToken ct = default)
         {
-            if (string.IsNullOrWhiteSpace(sourceProfileKey) || string.IsNullOrWhiteSpace(destinationProfileKey))
-            {
-                return false;
-            }
-
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            var source = await db.BankReconciliationSettings
-                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == sourceProfileKey.Trim(), ct);
-            if (source == null)
-            {
-                return false;
-            }
-
-            var destKey = destinationProfileKey.Trim();
-            var existing = await db.BankReconciliationSettings
-                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == destKey, ct);
-            if (existing != null && !overwrite)
-            {
-                return false;
-            }
-
-            if (existing == null)
-            {
-                existing = new BankReconciliationSetting
-                {
-                    CompanyId = companyId,
-                    ProfileKey = destKey,
-                    CreatedAt = DateTime.UtcNow
-                };
-                db.BankReconciliationSettings.Add(existing);
-            }
-
-            existing.ExactMatchConfidence = source.ExactMatchConfidence;
-            existing.AutoMatchMinConfidence = source.AutoMatchMinConfidence;
-            existing.DateFlexibilityDays = source.DateFlexibilityDays;
-            existing.MinDescriptionSimilarity = source.MinDescriptionSimilarity;
-            existing.HighConfidenceThreshold = source.HighConfidenceThreshold;
-            existing.MediumConfidenceThreshold = source.MediumConfidenceThreshold;
-            existing.CheckAmountAutoMatch = source.CheckAmountAutoMatch;
-            existing.FeeMinimumMatchConfidence = source.FeeMinimumMatchConfidence;
-            existing.OverUnderTolerance = source.OverUnderTolerance;
-            existing.SuspiciousDateDistanceDays = source.SuspiciousDateDistanceDays;
-            existing.UpdatedAt = DateTime.UtcNow;
-
-            await db.SaveChangesAsync(ct);
-            return true;
+            return await CloneThresholdProfileAsync(companyId, sourceProfileKey, destinationProfileKey, overwrite, ct);
         }
 
         public async Task<IReadOnlyList<BankStatementOption>> GetStatementOptionsAsync(
@@ -193,43 +59,7 @@ namespace zendeDex.Services.Banking
             Guid companyId,
             CancellationToken ct = default)
         {
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            var rows = await db.BankFeedConnections.AsNoTracking()
-                .Where(x => x.CompanyId == companyId)
-                .OrderBy(x => x.AccountName)
-                .ThenBy(x => x.ProviderName)
-                .Select(x => new BankFeedConnectionDto(
-                    x.Id,
-                    x.ProviderName,
-                    x.AccountName,
-                    x.ExternalAccountId,
-                    x.FeedEndpointUrl,
-                    x.ApiToken,
-                    x.IsActive,
-                    x.LastSyncedAt,
-                    x.LastSyncMessage))
-                .ToListAsync(ct);
-
-            var staleCutoff = DateTime.UtcNow.AddDays(-3);
-            foreach (var row in rows.Where(x => x.LastSyncedAt == null || x.LastSyncedAt.Value < staleCutoff))
-            {
-                db.AuditTrailLogs.Add(new AuditTrailLog
-                {
-                    CompanyId = companyId,
-                    UserName = "System",
-                    ActionType = "Bank Feed Sync Stale",
-                    Description = row.LastSyncedAt == null
-                        ? $"{row.ProviderName}: Never synced"
-                        : $"{row.ProviderName}: Last synced {row.LastSyncedAt:yyyy-MM-dd HH:mm} UTC"
-                });
-            }
-
-            if (rows.Any(x => x.LastSyncedAt == null || x.LastSyncedAt.Value < staleCutoff))
-            {
-                await db.SaveChangesAsync(ct);
-            }
-
-            return rows;
+            return await GetBankFeedConnectionsAsync(companyId, ct);
         }
 
         public async Task<BankFeedConnectionDto> SaveFeedConnectionAsync(
@@ -267,81 +97,13 @@ namespace zendeDex.Services.Banking
 
             await EnsureManagementRoleAsync(companyId, "Administrator", "save-bank-feed-connection", ct);
 
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            var connection = await db.BankFeedConnections
-                .FirstOrDefaultAsync(x =>
-                        x.CompanyId == companyId &&
-                        x.ProviderName == provider &&
-                        x.ExternalAccountId == extId,
-                    ct);
-            if (connection == null)
-            {
-                connection = new BankFeedConnection
-                {
-                    CompanyId = companyId,
-                    ProviderName = provider,
-                    AccountName = account,
-                    ExternalAccountId = extId,
-                    FeedEndpointUrl = (feedEndpointUrl ?? string.Empty).Trim(),
-                    ApiToken = (apiToken ?? string.Empty).Trim(),
-                    IsActive = isActive,
-                    CreatedAt = DateTime.UtcNow
-                };
-                db.BankFeedConnections.Add(connection);
-            }
-            else
-            {
-                connection.AccountName = account;
-                connection.ExternalAccountId = extId;
-                connection.FeedEndpointUrl = (feedEndpointUrl ?? string.Empty).Trim();
-                connection.ApiToken = (apiToken ?? string.Empty).Trim();
-                connection.IsActive = isActive;
-            }
-
-            db.AuditTrailLogs.Add(new AuditTrailLog
-            {
-                CompanyId = companyId,
-                UserName = "System",
-                ActionType = "Bank Feed Connection Saved",
-                Description = $"{provider} / {account} ({extId}) - Active: {(isActive ? "Yes" : "No")}"
-            });
-
-            await db.SaveChangesAsync(ct);
-
-            return new BankFeedConnectionDto(
-                connection.Id,
-                connection.ProviderName,
-                connection.AccountName,
-                connection.ExternalAccountId,
-                connection.FeedEndpointUrl,
-                connection.ApiToken,
-                connection.IsActive,
-                connection.LastSyncedAt,
-                connection.LastSyncMessage);
+            return await SaveConnectionSettingsAsync(companyId, provider, account, extId, feedEndpointUrl, apiToken, isActive, ct);
         }
 
         public async Task<bool> DeleteFeedConnectionAsync(Guid companyId, Guid connectionId, CancellationToken ct = default)
         {
             await EnsureManagementRoleAsync(companyId, "Administrator", "delete-bank-feed-connection", ct);
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            var connection = await db.BankFeedConnections
-                .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == connectionId, ct);
-            if (connection == null)
-            {
-                return false;
-            }
-
-            db.BankFeedConnections.Remove(connection);
-            db.AuditTrailLogs.Add(new AuditTrailLog
-            {
-                CompanyId = companyId,
-                UserName = "System",
-                ActionType = "Bank Feed Connection Deleted",
-                Description = $"{connection.ProviderName} / {connection.AccountName} ({connection.ExternalAccountId})"
-            });
-
-            await db.SaveChangesAsync(ct);
-            return true;
+            return await DeleteConnectionProfileAsync(companyId, connectionId, ct);
         }
 
         public async Task<IReadOnlyList<BankFeedSyncRunDto>> GetRecentFeedSyncRunsAsync(
@@ -349,26 +111,7 @@ namespace zendeDex.Services.Banking
             int take = 20,
             CancellationToken ct = default)
         {
-            if (take <= 0)
-            {
-                take = 20;
-            }
-
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            return await db.BankFeedSyncRuns.AsNoTracking()
-                .Where(x => x.CompanyId == companyId)
-                .OrderByDescending(x => x.RequestedAt)
-                .Take(take)
-                .Select(x => new BankFeedSyncRunDto(
-                    x.Id,
-                    x.BankFeedConnectionId,
-                    x.ProviderName,
-                    x.AccountName,
-                    x.RequestedAt,
-                    x.CompletedAt,
-                    x.Success,
-                    x.Message))
-                .ToListAsync(ct);
+            return await GetRecentBankFeedRunsCoreAsync(companyId, take, ct);
         }
 
         public async Task<BankFeedSyncRunDto> RunFeedSyncFromTransactionsAsync(
@@ -380,7 +123,7 @@ namespace zendeDex.Services.Banking
         {
             await EnsureManagementRoleAsync(companyId, "Administrator", "run-bank-feed-sync", ct);
             await using var db = _dbFactory.CreateDbContext(companyId);
-            var connection = await db.BankFeedConnections
+            var connection = await db.BankFeedConnectionProfiles
                 .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == connectionProfileId, ct);
 
             if (connection == null)
@@ -393,47 +136,7 @@ namespace zendeDex.Services.Banking
                 throw new InvalidOperationException("The selected bank feed connection profile is not active.");
             }
 
-            var requestedAt = DateTime.UtcNow;
-            connection.LastSyncedAt = requestedAt;
-            connection.LastSyncMessage = $"Sync from transactions for {request.StatementName} ({triggeredBy})";
-
-            var statementImportId = await ImportStatementAsync(companyId, request, ct);
-
-            var summary = $"Feed sync completed for {connection.ProviderName}/{connection.AccountName} from {request.Transactions.Count} transactions";
-            connection.LastSyncMessage = summary;
-
-            var run = new BankFeedSyncRun
-            {
-                CompanyId = companyId,
-                BankFeedConnectionId = connection.Id,
-                ProviderName = connection.ProviderName,
-                AccountName = connection.AccountName,
-                RequestedAt = requestedAt,
-                CompletedAt = DateTime.UtcNow,
-                Success = true,
-                Message = summary
-            };
-
-            db.BankFeedSyncRuns.Add(run);
-            db.AuditTrailLogs.Add(new AuditTrailLog
-            {
-                CompanyId = companyId,
-                UserName = triggeredBy,
-                ActionType = "Bank Feed Sync",
-                Description = $"Synced from transactions for {request.StatementName}: {request.Transactions.Count} rows"
-            });
-
-            await db.SaveChangesAsync(ct);
-
-            return new BankFeedSyncRunDto(
-                run.Id,
-                run.BankFeedConnectionId,
-                run.ProviderName,
-                run.AccountName,
-                run.RequestedAt,
-                run.CompletedAt,
-                run.Success,
-                run.Message);
+            return await SyncBankFeedAsync(companyId, connectionProfileId, request, triggeredBy, ct);
         }
 
         public async Task<BankFeedSyncRunDto> RunFeedSyncFromProviderAsync(
@@ -444,7 +147,7 @@ namespace zendeDex.Services.Banking
         {
             await EnsureManagementRoleAsync(companyId, "Administrator", "run-remote-bank-feed-sync", ct);
             await using var db = _dbFactory.CreateDbContext(companyId);
-            var connection = await db.BankFeedConnections
+            var connection = await db.BankFeedConnectionProfiles
                 .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == connectionProfileId, ct);
 
             if (connection == null)
@@ -457,59 +160,7 @@ namespace zendeDex.Services.Banking
                 throw new InvalidOperationException("The selected bank feed connection profile is not active.");
             }
 
-            var requestedAt = DateTime.UtcNow;
-            connection.LastSyncedAt = requestedAt;
-
-            var feed = await FetchFeedFromConnectionAsync(connection, ct);
-
-            var statementRequest = new BankStatementImportRequest(
-                StatementName: $"{connection.ProviderName} {requestedAt:yyyy-MM-dd} Sync",
-                BankAccountName: connection.AccountName,
-                StatementDate: requestedAt.Date,
-                PeriodStart: feed.PeriodStart.Date,
-                PeriodEnd: feed.PeriodEnd.Date,
-                BeginningBalance: feed.BeginningBalance,
-                EndingBalance: feed.EndingBalance,
-                SourceFileName: $"feed:{connection.ProviderName}:{connection.ExternalAccountId}",
-                Transactions: feed.Transactions);
-
-            var statementImportId = await ImportStatementAsync(companyId, statementRequest, ct);
-
-            var summary = $"Feed sync completed for {connection.ProviderName}/{connection.AccountName} ({feed.Transactions.Count} transactions)";
-            connection.LastSyncMessage = summary;
-
-            var run = new BankFeedSyncRun
-            {
-                CompanyId = companyId,
-                BankFeedConnectionId = connection.Id,
-                ProviderName = connection.ProviderName,
-                AccountName = connection.AccountName,
-                RequestedAt = requestedAt,
-                CompletedAt = DateTime.UtcNow,
-                Success = true,
-                Message = summary
-            };
-
-            db.BankFeedSyncRuns.Add(run);
-            db.AuditTrailLogs.Add(new AuditTrailLog
-            {
-                CompanyId = companyId,
-                UserName = triggeredBy,
-                ActionType = "Bank Feed Sync",
-                Description = $"Synced {feed.Transactions.Count} transactions for {connection.ProviderName}/{connection.AccountName}"
-            });
-
-            await db.SaveChangesAsync(ct);
-
-            return new BankFeedSyncRunDto(
-                run.Id,
-                run.BankFeedConnectionId,
-                run.ProviderName,
-                run.AccountName,
-                run.RequestedAt,
-                run.CompletedAt,
-                run.Success,
-                run.Message);
+            return await RunLiveFeedSyncAsync(companyId, connectionProfileId, triggeredBy, ct);
         }
 
         /// <summary>
@@ -571,75 +222,6 @@ namespace zendeDex.Services.Banking
 
             await db.SaveChangesAsync(ct);
             return statement.Id;
-        }
-
-        public async Task<BankReconciliationWorkspace> GetWorkspaceAsync(
-            Guid companyId,
-            Guid statementId,
-            BankMatchingThresholds thresholds = null,
-            CancellationToken ct = default)
-        {
-            thresholds ??= new BankMatchingThresholds();
-            await using var db = _dbFactory.CreateDbContext(companyId);
-
-            var statement = await db.BankStatementImports.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == statementId, ct)
-                ?? throw new InvalidOperationException("Bank statement was not found.");
-
-            var txEntity = await db.BankTransactionEntries
-                .Where(x => x.CompanyId == companyId && x.StatementId == statementId)
-                .OrderBy(x => x.TransactionDate)
-                .ToListAsync(ct);
-
-            var transactions = txEntity.Select(ToDto).ToList();
-
-            var ledgerRows = await _generalLedgerService.LoadTransactionsAsync(
-                companyId,
-                statement.PeriodStart.AddDays(-thresholds.DateFlexibilityDays),
-                statement.PeriodEnd.AddDays(thresholds.DateFlexibilityDays),
-                "All",
-                ct);
-
-            var cashLedger = ledgerRows
-                .Where(x => x.AccountCode == "1000" || x.AccountCode == "1010")
-                .ToList();
-
-            var suggestions = _matchingEngine.Match(transactions, cashLedger, thresholds);
-
-            var unmatchedBank = transactions
-                .Where(x => !x.MatchedLedgerTransactionId.HasValue && x.ReviewStatus != BankTransactionReviewStatus.Matched)
-                .OrderBy(x => x.TransactionDate)
-                .ToList();
-
-            var unmatchedLedger = cashLedger
-                .Where(l => transactions.All(t => t.MatchedLedgerTransactionId != l.Id))
-                .OrderBy(x => x.TransactionDate)
-                .ToList();
-
-            var summary = BuildSummary(statement, transactions, unmatchedLedger, unmatchedBank.Count);
-            var exceptions = BuildExceptions(transactions, unmatchedBank, unmatchedLedger, suggestions, thresholds);
-
-            return new BankReconciliationWorkspace
-            {
-                Statement = new BankStatementImport
-                {
-                    Id = statement.Id,
-                    CompanyId = statement.CompanyId,
-                    StatementName = statement.StatementName,
-                    BankAccountName = statement.BankAccountName,
-                    StatementDate = statement.StatementDate,
-                    PeriodStart = statement.PeriodStart,
-                    PeriodEnd = statement.PeriodEnd,
-                    BeginningBalance = statement.BeginningBalance,
-                    EndingBalance = statement.EndingBalance,
-                    SourceFileName = statement.SourceFileName,
-                    ImportedAt = statement.ImportedAt
-                },
-                BankTransactions = transactions,
-                UnmatchedLedgerTransactions = unmatchedLedger,
-                Suggestions = suggestions,
-                Summary = summary,
-                Exceptions = exceptions
-            };
         }
 
         private static IReadOnlyList<BankReconciliationExceptionItem> BuildExceptions(
@@ -734,60 +316,7 @@ namespace zendeDex.Services.Banking
             BankMatchingThresholds thresholds = null,
             CancellationToken ct = default)
         {
-            thresholds ??= await GetThresholdsAsync(companyId, ct: ct);
-            await using var db = _dbFactory.CreateDbContext(companyId);
-
-            var txRows = await db.BankTransactionEntries
-                .Where(x => x.CompanyId == companyId && x.StatementId == statementId)
-                .ToListAsync(ct);
-
-            var ledgerRows = await _generalLedgerService.LoadTransactionsAsync(
-                companyId,
-                DateTime.Today.AddDays(-400),
-                DateTime.Today.AddDays(400),
-                "All",
-                ct);
-
-            var cashLedger = ledgerRows.Where(x => x.AccountCode == "1000" || x.AccountCode == "1010").ToList();
-            var suggestions = _matchingEngine.Match(txRows.Select(ToDto).ToList(), cashLedger, thresholds);
-
-            foreach (var suggestion in suggestions)
-            {
-                var bank = txRows.FirstOrDefault(x => x.Id == suggestion.BankTransactionId);
-                if (bank == null)
-                {
-                    continue;
-                }
-
-                if (suggestion.RequiresReview || suggestion.IsSuspicious)
-                {
-                    bank.ReviewStatus = BankTransactionReviewStatus.RequiresReview;
-                    bank.SuspiciousFlag = suggestion.IsSuspicious;
-                    bank.UpdatedAt = DateTime.UtcNow;
-                    continue;
-                }
-
-                bank.ReviewStatus = suggestion.ConfidencePercent >= thresholds.AutoMatchMinConfidence
-                    ? BankTransactionReviewStatus.Matched
-                    : BankTransactionReviewStatus.Cleared;
-                bank.MatchedLedgerTransactionId = suggestion.LedgerTransactionId;
-                bank.MatchConfidence = suggestion.ConfidencePercent;
-                bank.UpdatedAt = DateTime.UtcNow;
-            }
-
-            db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
-            {
-                CompanyId = companyId,
-                StatementId = statementId,
-                ActionType = "AutoMatch",
-                EntityType = "BankStatement",
-                EntityId = statementId.ToString(),
-                Actor = string.IsNullOrWhiteSpace(actor) ? "System" : actor.Trim(),
-                Message = $"Generated {suggestions.Count} matching suggestions.",
-                CreatedAt = DateTime.UtcNow
-            });
-
-            await db.SaveChangesAsync(ct);
+            await ApplyAutoMatchAsync(companyId, statementId, thresholds, actor, ct);
         }
 
         public async Task UpdateTransactionStatusAsync(
@@ -1026,93 +555,11 @@ namespace zendeDex.Services.Banking
             }
         }
 
-        public async Task<Guid> FinalizeReconciliationAsync(Guid companyId, Guid statementId, string actor = "System", string notes = "", CancellationToken ct = default)
-        {
-            var workspace = await GetWorkspaceAsync(companyId, statementId, ct: ct);
-            await using var db = _dbFactory.CreateDbContext(companyId);
-
-            var clearedRefs = workspace.BankTransactions
-                .Where(x => x.ReviewStatus == BankTransactionReviewStatus.Matched && x.MatchedLedgerTransactionId.HasValue)
-                .Select(x => x.MatchedLedgerTransactionId!.Value.ToString())
-                .ToList();
-
-            var unmatchedBankIds = workspace.BankTransactions
-                .Where(x => x.ReviewStatus != BankTransactionReviewStatus.Matched && !x.IsIgnored)
-                .Select(x => x.Id.ToString())
-                .ToList();
-
-            var unmatchedLedgerIds = workspace.UnmatchedLedgerTransactions
-                .Select(x => x.Id.ToString())
-                .ToList();
-
-            var exceptionItems = workspace.Exceptions
-                .Select(x => $"{x.Type}:{x.BankTransactionId?.ToString() ?? "-"}:{x.LedgerTransactionId?.ToString() ?? "-"}")
-                .ToList();
-
-            var history = new BankReconciliationHistory
-            {
-                CompanyId = companyId,
-                StatementId = statementId,
-                StatementName = workspace.Statement.StatementName,
-                ReconciledAt = DateTime.UtcNow,
-                ReconciledBy = string.IsNullOrWhiteSpace(actor) ? "System" : actor.Trim(),
-                Notes = notes?.Trim() ?? string.Empty,
-                ClearedRefsJson = JsonSerializer.Serialize(clearedRefs),
-                UnmatchedBankRefsJson = JsonSerializer.Serialize(unmatchedBankIds),
-                UnmatchedLedgerRefsJson = JsonSerializer.Serialize(unmatchedLedgerIds),
-                ExceptionsJson = JsonSerializer.Serialize(exceptionItems),
-                RawWorkspaceJson = JsonSerializer.Serialize(new
-                {
-                    workspace.Summary.BeginningBalance,
-                    workspace.Summary.EndingBalance,
-                    workspace.Summary.ClearedBalance,
-                    workspace.Summary.Difference,
-                    workspace.Summary.DepositsInTransit,
-                    workspace.Summary.OutstandingChecks,
-                    workspace.Summary.AdjustedBookBalance,
-                    workspace.Summary.UnmatchedTransactions
-                }),
-                CreatedAt = DateTime.UtcNow
-            };
-
-            db.BankReconciliationHistories.Add(history);
-            db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
-            {
-                CompanyId = companyId,
-                StatementId = statementId,
-                ActionType = "FinalizeReconciliation",
-                EntityType = "BankReconciliationHistory",
-                EntityId = history.Id.ToString(),
-                Actor = history.ReconciledBy,
-                Message = "Reconciliation finalized",
-                CreatedAt = DateTime.UtcNow
-            });
-
-            await db.SaveChangesAsync(ct);
-            return history.Id;
-        }
-
         public async Task<IReadOnlyList<ReconciliationHistoryRecord>> GetHistoryAsync(
             Guid companyId,
             CancellationToken ct = default)
         {
-            await using var db = _dbFactory.CreateDbContext(companyId);
-
-            var rows = await db.BankReconciliationHistories.AsNoTracking()
-                .Where(x => x.CompanyId == companyId)
-                .OrderByDescending(x => x.ReconciledAt)
-                .Select(x => new ReconciliationHistoryRecord(
-                    x.Id,
-                    x.StatementId,
-                    x.StatementName,
-                    x.ReconciledAt,
-                    x.ReconciledBy,
-                    x.Notes,
-                    0,
-                    0))
-                .ToListAsync(ct);
-
-            return rows;
+            return await GetReconciliationHistoryAsync(companyId, ct);
         }
 
         public async Task<BankReconciliationDetailData?> GetDetailForRecordAsync(
@@ -1120,33 +567,7 @@ namespace zendeDex.Services.Banking
             Guid reconciliationId,
             CancellationToken ct = default)
         {
-            await using var db = _dbFactory.CreateDbContext(companyId);
-
-            var record = await db.BankReconciliationHistories.AsNoTracking()
-                .Where(x => x.CompanyId == companyId && x.Id == reconciliationId)
-                .FirstOrDefaultAsync(ct);
-
-            if (record == null)
-            {
-                return null;
-            }
-
-            var cleared = JsonSerializer.Deserialize<List<string>>(record.ClearedRefsJson) ?? new List<string>();
-            var unmatchedBank = JsonSerializer.Deserialize<List<string>>(record.UnmatchedBankRefsJson) ?? new List<string>();
-            var unmatchedLedger = JsonSerializer.Deserialize<List<string>>(record.UnmatchedLedgerRefsJson) ?? new List<string>();
-            var exceptions = JsonSerializer.Deserialize<List<string>>(record.ExceptionsJson) ?? new List<string>();
-
-            return new BankReconciliationDetailData(
-                record.Id,
-                record.StatementId,
-                record.StatementName,
-                record.ReconciledAt,
-                record.ReconciledBy,
-                record.Notes,
-                cleared,
-                unmatchedBank,
-                unmatchedLedger,
-                exceptions);
+            return await GetReconciliationDetailAsync(companyId, reconciliationId, ct);
         }
 
         private static ReconciliationSummary BuildSummary(

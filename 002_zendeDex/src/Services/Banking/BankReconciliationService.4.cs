@@ -52,58 +52,6 @@ public sealed partial class BankReconciliationService
         return true;
     }
 
-    public async Task<bool> CloneThresholdProfileAsync(
-        Guid companyId,
-        string sourceProfileKey,
-        string destinationProfileKey,
-        bool overwrite = false,
-        CancellationToken ct = default)
-    {
-        var sourceKey = NormalizeProfileKey(sourceProfileKey);
-        var destinationKey = NormalizeProfileKey(destinationProfileKey);
-
-        // Copying a profile onto itself is refused. Keys differing only by case count as the same
-        // key.
-        if (sourceKey.Equals(destinationKey, StringComparison.OrdinalIgnoreCase))
-            return false;
-
-        await using var db = _dbFactory.CreateDbContext(companyId);
-
-        var source = await db.BankMatchingThresholdProfiles
-            .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == sourceKey, ct);
-
-        if (source is null)
-            return false;
-
-        var destination = await db.BankMatchingThresholdProfiles
-            .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.ProfileKey == destinationKey, ct);
-
-        // A missing destination is created from the source payload whatever overwrite says. An
-        // existing one is replaced only when overwrite is true.
-        if (destination is null)
-        {
-            db.BankMatchingThresholdProfiles.Add(new BankMatchingThresholdProfile
-            {
-                CompanyId = companyId,
-                ProfileKey = destinationKey,
-                ThresholdPayloadJson = source.ThresholdPayloadJson
-            });
-            await db.SaveChangesAsync(ct);
-            return true;
-        }
-
-        if (!overwrite)
-            return false;
-
-        // Only the payload and timestamp are copied. The destination keeps its own key and
-        // identity.
-        destination.ThresholdPayloadJson = source.ThresholdPayloadJson;
-        destination.UpdatedAt = DateTime.UtcNow;
-        await db.SaveChangesAsync(ct);
-
-        return true;
-    }
-
     public async Task ApplyAutoMatchAsync(
         Guid companyId,
         Guid statementId,

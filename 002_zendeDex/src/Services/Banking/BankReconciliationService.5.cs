@@ -8,12 +8,12 @@ namespace zendeDex.Services.Banking;
 
 public sealed partial class BankReconciliationService
 {
-    private async Task<bool> CloneThresholdProfileAsync(
+    public async Task<bool> CloneThresholdProfileAsync(
         Guid companyId,
         string sourceProfileKey,
         string destinationProfileKey,
-        bool overwrite,
-        CancellationToken ct)
+        bool overwrite = false,
+        CancellationToken ct = default)
     {
         sourceProfileKey = NormalizeProfileKey(sourceProfileKey);
         destinationProfileKey = NormalizeProfileKey(destinationProfileKey);
@@ -72,8 +72,8 @@ public sealed partial class BankReconciliationService
     public async Task<Guid> FinalizeReconciliationAsync(
         Guid companyId,
         Guid statementId,
-        string actor,
-        string notes,
+        string actor = "System",
+        string notes = "",
         CancellationToken ct = default)
     {
         await using var db = _dbFactory.CreateDbContext(companyId);

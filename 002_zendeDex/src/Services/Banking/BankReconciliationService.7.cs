@@ -80,7 +80,7 @@ public sealed partial class BankReconciliationService
         return keys.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
     }
 
-    public async Task<BankMatchingThresholds> GetThresholdsAsync(Guid companyId, string? profileKey, CancellationToken ct = default)
+    public async Task<BankMatchingThresholds> GetThresholdsAsync(Guid companyId, string? profileKey = "Default", CancellationToken ct = default)
     {
         profileKey = NormalizeProfileKey(profileKey);
         await using var db = _dbFactory.CreateDbContext(companyId);
@@ -100,93 +100,5 @@ public sealed partial class BankReconciliationService
             SuspiciousDateDistanceDays = row.SuspiciousDateDistanceDays,
             SuspiciousDescriptionSimilarityPercent = row.SuspiciousDescriptionSimilarityPercent
         });
-    }
-
-    /// <summary>
-    /// Builds the reconciliation view for one statement: bank rows in date order with running
-    /// balances, beside the linked ledger account's journal lines for the same period. Throws when
-    /// the statement is not found for this company.
-    /// </summary>
-    public async Task<BankReconciliationWorkspace> GetWorkspaceAsync(
-        Guid companyId,
-        Guid statementId,
-        BankMatchingThresholds thresholds,
-        CancellationToken ct = default)
-    {
-        // Thresholds supplied by the caller are sanitized as well, not only those loaded from
-        // storage.
-        thresholds = SanitizeThresholds(thresholds);
-
-        await using var db = _dbFactory.CreateDbContext(companyId);
-
-        var statement = await db.BankStatementImports
-            .AsNoTracking()
-            .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == statementId, ct)
-            ?? throw new InvalidOperationException("Selected source statement was not found.");
-
-        var bankEntries = await db.BankTransactionEntries
-            .AsNoTracking()
-            .Where(x => x.CompanyId == companyId
-                        && x.StatementImportId == statementId
-                        && x.TransactionDate >= statement.PeriodStart.Date
-                        && x.TransactionDate <= statement.PeriodEnd.Date)
-            .OrderBy(x => x.TransactionDate)
-            .ThenBy(x => x.CreatedUtc)
-            .ToListAsync(ct);
-
-        var startingBalance = Round2(statement.BeginningBalance);
-        var runningBalance = startingBalance;
-        var orderedBankRows = new List<BankTransaction>(bankEntries.Count);
-        foreach (var row in bankEntries)
-        {
-            var amount = Round2(row.Amount);
-            // Debits lower the balance and every other direction raises it, so a direction value
-            // other than "Debit" is counted as a credit. Example: beginning 1000.00, debit 250.00,
-            // then credit 40.10 gives running balances of 750.00 and 790.10.
-            var signed = string.Equals(row.Direction, "Debit", StringComparison.OrdinalIgnoreCase) ? -amount : amount;
-            // Rounding after each step keeps every running balance at two decimals, so the last
-            // row's balance equals the ending balance passed to the workspace.
-            runningBalance = Round2(runningBalance + signed);
-            orderedBankRows.Add(new BankTransaction(
-                row.Id,
-                AlreadyClearedBank: false,
-                row.TransactionDate.Date,
-                string.IsNullOrWhiteSpace(row.Reference) ? row.ExternalTransactionId : row.Reference,
-                BuildLayoutNarrative(row.Merchant, row.Description),
-                Round2(row.Amount),
-                row.Direction,
-                BuildLayoutCode(row.Direction),
-                runningBalance));
-        }
-
-        // The ending balance is computed from the rows, not read from the statement, so it differs
-        // from the imported EndingBalance when rows are missing or fall outside the period.
-        var endingBalance = runningBalance;
-
-        // With no LinkedLedgerCode the filter matches no account and the ledger side is empty. The
-        // code is compared without regard to case.
-        var ledgerTransactions = await db.ChartOfAccounts
-            .AsNoTracking()
-            .Where(x => x.CompanyId == companyId
-                        && x.IsBankAccount
-                        && x.AllowPosting
-                        && x.IsActive
-                        && !string.IsNullOrWhiteSpace(statement.LinkedLedgerCode)
-                        && x.AccountCode.ToLower() == statement.LinkedLedgerCode!.ToLower())
-            .SelectMany(account => account.JournalLines
-                .Where(line => line.TransactionDate.Date >= statement.PeriodStart.Date
-                                && line.TransactionDate.Date <= statement.PeriodEnd.Date)
-                .Select(line => new LedgerBookTransaction(
-                    line.Id,
-                    line.TransactionDate.Date,
-                    line.IsDebit ? Round2(line.Amount) : 0m,
-                    line.IsDebit ? 0m : Round2(line.Amount),
-                    line.Narrative,
-                    line.Reference,
-                    account.AccountCode,
-                    account.AccountName)))
-            .ToListAsync(ct);
-
-        return BuildWorkspace(statement, startingBalance, endingBalance, orderedBankRows, ledgerTransactions, thresholds);
     }
 }

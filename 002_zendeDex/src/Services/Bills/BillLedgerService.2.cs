@@ -38,34 +38,6 @@ public sealed partial class BillLedgerService
         await db.SaveChangesAsync(ct);
     }
 
-    public async Task DeleteCategoryAsync(Guid companyId, Guid categoryId, CancellationToken ct = default)
-    {
-        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
-        // Matching on companyId as well means an id from another company counts as not found.
-        var row = await db.BillCategories.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == categoryId, ct);
-        // A missing row returns without error, so deleting the same id twice does nothing.
-        if (row == null)
-        {
-            return;
-        }
-
-        db.BillCategories.Remove(row);
-        await db.SaveChangesAsync(ct);
-    }
-
-    public async Task DeleteVendorAsync(Guid companyId, Guid vendorId, CancellationToken ct = default)
-    {
-        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
-        var row = await db.BillVendors.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == vendorId, ct);
-        if (row == null)
-        {
-            return;
-        }
-
-        db.BillVendors.Remove(row);
-        await db.SaveChangesAsync(ct);
-    }
-
     public async Task DeleteRecurringEntryAsync(Guid companyId, Guid recurringId, CancellationToken ct = default)
     {
         await using var db = _companyDbContextFactory.CreateDbContext(companyId);

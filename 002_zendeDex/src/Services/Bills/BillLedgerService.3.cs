@@ -11,18 +11,6 @@ namespace zendeDex.Services.Bills;
 
 public sealed partial class BillLedgerService
 {
-    public async Task<IReadOnlyList<BillCategory>> GetCategoriesAsync(Guid companyId, CancellationToken ct)
-    {
-        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
-        // Defaults are ensured before reading, so a company without categories gets them on its
-        // first lookup.
-        await EnsureDefaultsAsync(db, companyId, ct);
-        return await db.BillCategories.AsNoTracking()
-            .Where(x => x.CompanyId == companyId)
-            .OrderBy(x => x.Name)
-            .ToListAsync(ct);
-    }
-
     public async Task<BillEntry?> GetBillAsync(Guid companyId, Guid billId, CancellationToken ct)
     {
         await using var db = _companyDbContextFactory.CreateDbContext(companyId);

@@ -60,7 +60,7 @@ public sealed partial class BillLedgerService
         return rows
             .Select(x => new BillLedgerRow
             {
-                TransactionDateUtc = x.DueDate.ToDateTime(TimeOnly.MinValue, DateTimeKind.Utc),
+                TransactionDateUtc = DateTime.SpecifyKind(x.DueDate.Date, DateTimeKind.Utc),
                 DueDate = x.DueDate,
                 Category = x.Category,
                 Vendor = x.Vendor,

@@ -6,20 +6,6 @@ namespace zendeDex.Services.Bills;
 
 public sealed partial class BillLedgerService
 {
-    public async Task<IReadOnlyList<RecurringBillEntry>> GetRecurringBillsAsync(Guid companyId, CancellationToken ct = default)
-    {
-        await using var dbx = _companyDbContextFactory.CreateDbContext(companyId);
-        return await dbx.RecurringBillEntries.AsNoTracking().Where(x => x.CompanyId == companyId).OrderBy(x => x.NextDueDate).ToListAsync(ct);
-    }
-
-    public async Task<IReadOnlyList<BillVendor>> GetVendorsAsync(Guid companyId, CancellationToken ct = default)
-    {
-        await using var dbx = _companyDbContextFactory.CreateDbContext(companyId);
-        // Defaults are ensured before reading so the vendor list includes them.
-        await EnsureDefaultsAsync(dbx, companyId, ct);
-        return await dbx.BillVendors.AsNoTracking().Where(x => x.CompanyId == companyId).OrderBy(x => x.Name).ToListAsync(ct);
-    }
-
     public async Task RecordBillPaymentAsync(Guid companyId, Guid billId, BillPaymentEntry payment, CancellationToken ct = default)
     {
         await using var dbx = _companyDbContextFactory.CreateDbContext(companyId);
@@ -48,16 +34,4 @@ public sealed partial class BillLedgerService
         }
     }
 
-    private static async Task RefreshStatusesAsync(CompanyDbContext db, Guid companyId, CancellationToken ct = default)
-    {
-        var bills = await db.BillEntries.Where(x => x.CompanyId == companyId).ToListAsync(ct);
-        var changed = false;
-        foreach (var bill in bills)
-        {
-            var next = ResolveStatus(bill.DueDate, bill.Amount, bill.AmountPaid);
-            if (next != bill.Status) { bill.Status = next; bill.UpdatedAt = DateTime.UtcNow; changed = true; }
-        }
-        // Saves only when at least one status differs, avoiding a write on unchanged ledgers.
-        if (changed) await db.SaveChangesAsync(ct);
-    }
 }

@@ -14,31 +14,6 @@ public sealed partial class BillLedgerService
     }
 
     /// <summary>
-    /// Options come from existing bill entries, not from the vendor and category tables. Recurring
-    /// generation does not run here, so templates not yet billed add no options.
-    /// </summary>
-    public async Task<BillFilterOptions> GetFilterOptionsAsync(Guid companyId, CancellationToken ct = default)
-    {
-        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
-        await EnsureDefaultsAsync(db, companyId, ct);
-
-        var bills = await db.BillEntries.AsNoTracking()
-            .Where(x => x.CompanyId == companyId)
-            .ToListAsync(ct);
-
-        // The default window is 60 days back to 90 days ahead.
-        return new BillFilterOptions
-        {
-            StartDate = DateTime.Today.AddDays(-60),
-            EndDate = DateTime.Today.AddDays(90),
-            VendorOptions = BuildOptions(bills.Select(x => x.Vendor)),
-            CategoryOptions = BuildOptions(bills.Select(x => x.Category)),
-            StoreOptions = BuildOptions(bills.Select(x => x.StoreLocation)),
-            StatusOptions = ["All", "Unpaid", "PartiallyPaid", "Paid", "Overdue"]
-        };
-    }
-
-    /// <summary>
     /// TotalBillsDue sums full amounts, including paid bills. Every other total uses the remaining
     /// balance.
     /// </summary>
@@ -336,19 +311,6 @@ public sealed partial class BillLedgerService
         }
     }
 
-    public async Task UpsertVendorAsync(Guid companyId, BillVendor vendor, CancellationToken ct = default)
-    {
-        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
-        vendor.CompanyId = companyId;
-
-        if (vendor.Id == Guid.Empty)
-            db.BillVendors.Add(vendor);
-        else
-            db.BillVendors.Update(vendor);
-
-        await db.SaveChangesAsync(ct);
-    }
-
     /// <summary>
     /// A missing vendor, or one belonging to another company, is silently ignored.
     /// </summary>
@@ -543,4 +505,37 @@ public sealed partial class BillLedgerService
     /// rounding would give 2.34.
     /// </summary>
     private static decimal Round2(decimal v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
+
+    /// <summary>
+    /// Steps one period past the given date. Monthly, quarterly and yearly steps land on the
+    /// template's day of month (else the start date's day), clamped to the month's length, so the
+    /// result is always later than the given date.
+    /// </summary>
+    private static DateTime CalculateNextOccurrence(DateTime current, RecurringFrequency frequency, DateTime? startDate, int? dayOfMonth)
+    {
+        if (frequency == RecurringFrequency.Weekly) return current.Date.AddDays(7);
+        var next = current.Date.AddMonths(frequency switch { RecurringFrequency.Quarterly => 3, RecurringFrequency.Yearly => 12, _ => 1 });
+        var day = dayOfMonth is > 0 ? dayOfMonth.Value : (startDate ?? current).Day;
+        return new DateTime(next.Year, next.Month, Math.Min(day, DateTime.DaysInMonth(next.Year, next.Month)));
+    }
+
+    /// <summary>
+    /// Lower-cased with runs of spaces collapsed, so "ACME  Supply " and "acme supply" match.
+    /// </summary>
+    private static string NormalizeVendorKey(string vendor) =>
+        string.Join(' ', (vendor ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries)).ToLowerInvariant();
+
+    private static string DetectCreatedBy(string notes) => FindNoteTag(notes, "Created by") ?? "System";
+
+    private static string DetectLastUpdatedBy(string notes) => FindNoteTag(notes, "Updated by") ?? DetectCreatedBy(notes);
+
+    /// <summary>
+    /// Reads the value of a "Label: value" line in the bill notes; null when no line has it.
+    /// </summary>
+    private static string? FindNoteTag(string notes, string label) =>
+        (notes ?? string.Empty).Split('\n')
+            .Select(x => x.Trim())
+            .Where(x => x.StartsWith(label + ":", StringComparison.OrdinalIgnoreCase))
+            .Select(x => x[(label.Length + 1)..].Trim())
+            .LastOrDefault(x => x.Length > 0);
 }

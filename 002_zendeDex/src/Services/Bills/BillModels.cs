@@ -11,6 +11,9 @@ namespace zendeDex.Services.Bills
         public string Vendor { get; set; } = "All";
         public string Status { get; set; } = "All";
         public string StoreLocation { get; set; } = "All";
+        public string Store { get => StoreLocation; set => StoreLocation = value; }
+        public bool UnpaidOnly { get; set; }
+        public bool OverdueOnly { get; set; }
     }
 
     /// <summary>
@@ -33,6 +36,15 @@ namespace zendeDex.Services.Bills
         public zendeDex.Models.Bills.BillStatus Status { get; set; }
         public string PaymentMethod { get; set; } = string.Empty;
         public string StoreLocation { get; set; } = string.Empty;
+        public string Notes { get; set; } = string.Empty;
+        public string BillFilePath { get; set; } = string.Empty;
+        public byte[]? BillFileBlob { get; set; }
+        public string BillFileName { get; set; } = string.Empty;
+        public DateTime TransactionDateUtc { get; set; }
+        public string CreatedBy { get; set; } = string.Empty;
+        public string LastStatusUpdateBy { get; set; } = string.Empty;
+        public Guid BillEntryId { get => BillId; set => BillId = value; }
+        public string Store { get => StoreLocation; set => StoreLocation = value; }
     }
 
     public sealed class BillCategorySummary
