@@ -9,4 +9,10 @@ public enum BankTransactionReviewStatus
     Cleared = 1,
     Duplicate = 2,
     RequiresReview = 3,
+    Matched = 4,
+    Suggested = 5,
+    Ignored = 6,
+    Outstanding = 7,
+    ReconciledFee = 8,
+    Rejected = 9,
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using zendeDex.Data;
-using zendeDex.Data.Entities;
 using zendeDex.Models.Accounting;
 using Microsoft.EntityFrameworkCore;
 

@@ -7,6 +7,8 @@ public sealed class BankMatchingThresholds
     public decimal AutoClearThresholdPercent { get; set; } = 88m;
     public int SuspiciousDateDistanceDays { get; set; } = 14;
     public decimal SuspiciousDescriptionSimilarityPercent { get; set; } = 35m;
+    public decimal AutoMatchMinConfidence { get => AutoClearThresholdPercent; set => AutoClearThresholdPercent = value; }
+    public decimal HighConfidenceThreshold { get => HighConfidencePercent; set => HighConfidencePercent = value; }
 }
 
 public sealed class BankMatchingEngine
@@ -144,7 +146,7 @@ public sealed class BankMatchingEngine
         return union == 0 ? 0m : Math.Round((decimal)intersection / union, 4, MidpointRounding.AwayFromZero);
     }
 
-    private static string Normalize(string value)
+    internal static string Normalize(string value)
     {
         if (string.IsNullOrWhiteSpace(value)) return string.Empty;
         var upper = value.Trim().ToUpperInvariant();

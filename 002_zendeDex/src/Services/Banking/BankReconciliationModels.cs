@@ -7,7 +7,17 @@ public enum BankExceptionActionType
 {
     MarkAsReviewed,
     IgnoreTransaction,
-    ClearMatch
+    ClearMatch,
+    IgnoreDuplicate,
+    ReclassifyFee,
+    MarkOutstanding,
+    RejectMatch,
+    LeaveUnmatched,
+    EscalateForReview,
+    CreateAccrual,
+    CreateChargeback,
+    AdjustBalanceSheet,
+    ReclassifyBankFee
 }
 
 /// <summary>
@@ -17,7 +27,12 @@ public enum BankBulkActionType
 {
     MarkUnmatchedAsReview,
     IgnoreUnmatchedBank,
-    ClearHighConfidence
+    ClearHighConfidence,
+    ClearSuggested,
+    MarkReviewed,
+    RejectAllUnmatched,
+    ApplyHighConfidenceMatches,
+    IgnoreChecks
 }
 
 /// <summary>
@@ -30,4 +45,14 @@ public enum BankReconciliationExceptionType
     MissingBankEntry,
     SuspiciousPattern,
     StaleUnmatched
+}
+
+/// <summary>
+/// Confidence band of a suggested match, read from its ConfidenceLabel.
+/// </summary>
+public enum BankMatchConfidence
+{
+    Low,
+    Medium,
+    High
 }

@@ -328,44 +328,7 @@ namespace zendeDex.Services.Banking
             string actor = "System",
             CancellationToken ct = default)
         {
-            await using var db = _dbFactory.CreateDbContext(companyId);
-            var tx = await db.BankTransactionEntries.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == bankTransactionId, ct)
-                ?? throw new InvalidOperationException("Bank transaction was not found.");
-
-            var beforeState = new
-            {
-                tx.ReviewStatus,
-                tx.MatchedLedgerTransactionId,
-                tx.MatchConfidence,
-                tx.IsIgnored
-            };
-
-            tx.ReviewStatus = status;
-            tx.MatchedLedgerTransactionId = matchedLedgerTransactionId;
-            tx.MatchConfidence = Round2(confidencePercent);
-            tx.UpdatedAt = DateTime.UtcNow;
-
-            db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
-            {
-                CompanyId = companyId,
-                StatementId = tx.StatementId,
-                ActionType = "MatchDecision",
-                EntityType = "BankTransactionEntry",
-                EntityId = tx.Id.ToString(),
-                Actor = string.IsNullOrWhiteSpace(actor) ? "System" : actor.Trim(),
-                Message = $"Status changed to {status}, match {(matchedLedgerTransactionId.HasValue ? matchedLedgerTransactionId.ToString() : "none")}",
-                BeforeState = JsonSerializer.Serialize(beforeState),
-                AfterState = JsonSerializer.Serialize(new
-                {
-                    tx.ReviewStatus,
-                    tx.MatchedLedgerTransactionId,
-                    tx.MatchConfidence,
-                    tx.IsIgnored
-                }),
-                CreatedAt = DateTime.UtcNow
-            });
-
-            await db.SaveChangesAsync(ct);
+            await UpdateReviewStatusAsync(companyId, bankTransactionId, status, matchedLedgerTransactionId, confidencePercent, actor, ct);
         }
 
         public async Task<int> ApplyBulkActionAsync(

@@ -1,7 +1,6 @@
 using zendeDex.Database;
 using zendeDex.Models.Banking;
 using zendeDex.Services.Accounting;
-using zendeDex.Utilities;
 using Microsoft.EntityFrameworkCore;
 
 namespace zendeDex.Services.Banking;

@@ -1,6 +1,5 @@
 using zendeDex.Database;
 using zendeDex.Models.Banking;
-using zendeDex.Models.Hr;
 using Microsoft.EntityFrameworkCore;
 
 namespace zendeDex.Services.Banking;
@@ -59,11 +58,11 @@ public sealed partial class BankReconciliationService
         return reconciliations.Select(x => new ReconciliationHistoryRecord
         {
             ReconciliationId = x.Id,
-            StatementName = statements.TryGetValue(x.StatementId, out var statement) ? statement.FileName : string.Empty,
-            AccountName = statement?.AccountName ?? string.Empty,
+            StatementName = statements.TryGetValue(x.StatementId, out var statement) ? statement.StatementName : string.Empty,
+            BankAccountName = statement?.BankAccountName ?? string.Empty,
             CreatedAt = x.CreatedAt,
             IsFinalized = x.IsFinalized,
-            DifferenceAmount = x.DifferenceAmount
+            Difference = x.Difference
         }).ToList();
     }
 
@@ -102,23 +101,20 @@ public sealed partial class BankReconciliationService
         var runs = await db.BankFeedSyncRuns
             .AsNoTracking()
             .Where(x => x.CompanyId == companyId)
-            .OrderByDescending(x => x.RunCompletedAtUtc)
+            .OrderByDescending(x => x.CompletedAtUtc)
             .Take(Math.Clamp(take, 1, 100))
             .ToListAsync(ct);
 
         return runs.Select(x => new BankFeedSyncRunDto
         {
             Id = x.Id,
-            BankFeedConnectionProfileId = x.BankFeedConnectionProfileId,
+            ConnectionProfileId = x.ConnectionProfileId,
             ProviderName = x.ProviderName,
-            StatementName = x.StatementName,
+            AccountName = x.AccountName,
             Status = x.Status,
-            Message = x.Message,
-            StartedAtUtc = x.RunStartedAtUtc,
-            CompletedAtUtc = x.RunCompletedAtUtc,
-            BankAccountNo = x.BankAccountNo,
-            FromDateUtc = x.FromDateUtc,
-            ToDateUtc = x.ToDateUtc
+            ErrorMessage = x.ErrorMessage,
+            StartedAtUtc = x.StartedAtUtc,
+            CompletedAtUtc = x.CompletedAtUtc
         }).ToList();
     }
 }

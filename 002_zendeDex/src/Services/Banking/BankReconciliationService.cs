@@ -1,9 +1,7 @@
 using zendeDex.Models.Banking;
-using zendeDex.Services.Database;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
 using zendeDex.Models.Payroll;
-using zendeDex.Models.Shifts;
 
 namespace zendeDex.Services.Banking;
 
@@ -77,6 +75,8 @@ public sealed class LedgerTransactionMatch
     public bool IsDuplicate { get; set; }
     public bool RequiresReview { get; set; }
     public int DateDistanceDays { get; set; }
+    public decimal ConfidencePercent => ConfidenceScore * 100m;
+    public BankMatchConfidence Confidence => Enum.TryParse<BankMatchConfidence>(ConfidenceLabel, out var band) ? band : BankMatchConfidence.Low;
 }
 
 /// <summary>
@@ -117,6 +117,7 @@ public sealed class BankReconciliationWorkspace
     public IReadOnlyList<BankTransaction> BankTransactions { get; init; } = Array.Empty<BankTransaction>();
     public IReadOnlyList<LedgerBookTransaction> LedgerTransactions { get; init; } = Array.Empty<LedgerBookTransaction>();
     public IReadOnlyList<LedgerTransactionMatch> SuggestedMatches { get; init; } = Array.Empty<LedgerTransactionMatch>();
+    public IReadOnlyList<LedgerTransactionMatch> Suggestions => SuggestedMatches;
     public IReadOnlyList<BankTransaction> UnmatchedBankTransactions { get; init; } = Array.Empty<BankTransaction>();
     public IReadOnlyList<LedgerBookTransaction> UnmatchedLedgerTransactions { get; init; } = Array.Empty<LedgerBookTransaction>();
     public IReadOnlyList<BankReconciliationExceptionItem> Exceptions { get; init; } = Array.Empty<BankReconciliationExceptionItem>();

@@ -1,6 +1,5 @@
 using zendeDex.Database;
 using zendeDex.Models.Bills;
-using zendeDex.Models.Company;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;

@@ -1,6 +1,7 @@
 using System.Text;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
+using zendeDex.Services.Accounting;
 
 namespace zendeDex.Services.Collections;
 
