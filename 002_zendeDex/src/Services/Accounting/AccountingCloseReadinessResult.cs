@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using zendeDex.Data;
 using zendeDex.Models.Accounting;
 using Microsoft.EntityFrameworkCore;
 

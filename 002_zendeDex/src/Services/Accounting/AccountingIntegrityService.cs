@@ -1,5 +1,4 @@
 using System.Linq;
-using zendeDex.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace zendeDex.Services.Accounting;

@@ -56,3 +56,24 @@ public enum BankMatchConfidence
     Medium,
     High
 }
+
+/// <summary>
+/// Status values a bank feed sync run and its profile carry; the same strings the live-feed path
+/// writes.
+/// </summary>
+public static class BankFeedSyncStatus
+{
+    public const string InProgress = "Running";
+    public const string Success = "Success";
+    public const string Failed = "Failed";
+}
+
+/// <summary>
+/// How a sync request authenticates against the feed provider.
+/// </summary>
+public enum BankFeedAuthenticationMode
+{
+    None,
+    ApiKey,
+    OAuthClientCredentials
+}

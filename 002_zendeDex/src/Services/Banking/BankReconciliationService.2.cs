@@ -475,11 +475,10 @@ namespace zendeDex.Services.Banking
             db.ReconciliationAuditTrails.Add(new ReconciliationAuditTrail
             {
                 CompanyId = companyId,
-                StatementId = tx.StatementId,
                 ActionType = "ResolveException",
                 EntityType = "BankTransactionEntry",
                 EntityId = tx.Id.ToString(),
-                Actor = string.IsNullOrWhiteSpace(actorRole) ? "System" : actorRole.Trim(),
+                CreatedBy = string.IsNullOrWhiteSpace(actorRole) ? "System" : actorRole.Trim(),
                 Message = message,
                 CreatedAt = DateTime.UtcNow
             });

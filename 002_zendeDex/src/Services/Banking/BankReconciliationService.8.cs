@@ -89,9 +89,11 @@ public sealed partial class BankReconciliationService
         {
             CompanyId = companyId,
             ConnectionProfileId = profile.Id,
-            SyncTrigger = triggeredBy,
+            ProviderName = profile.ProviderName,
+            AccountName = profile.AccountName,
+            TriggeredBy = triggeredBy ?? "System",
             Status = BankFeedSyncStatus.InProgress,
-            CreatedAtUtc = DateTime.UtcNow
+            StartedAtUtc = DateTime.UtcNow
         };
         db.BankFeedSyncRuns.Add(syncRun);
         // The run is saved as InProgress before any network call, so it already has a row that the
@@ -103,23 +105,23 @@ public sealed partial class BankReconciliationService
             using var client = _httpClientFactory.CreateClient();
             // TrimEnd keeps a base URL that ends in a slash from producing a double slash before
             // the path.
-            using var request = new HttpRequestMessage(HttpMethod.Post, $"{profile.BaseUrl.TrimEnd('/')}/feed/sync")
+            using var request = new HttpRequestMessage(HttpMethod.Post, $"{profile.FeedEndpointUrl.TrimEnd('/')}/feed/sync")
             {
                 Content = new StringContent("{}", System.Text.Encoding.UTF8, "application/json")
             };
-            if (profile.AuthenticationMode == BankFeedAuthenticationMode.ApiKey && !string.IsNullOrWhiteSpace(profile.CredentialProtectedValue))
+            if (AuthenticationModeOf(profile) == BankFeedAuthenticationMode.ApiKey && !string.IsNullOrWhiteSpace(profile.ApiToken))
             {
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
                     "Bearer",
-                    profile.CredentialProtectedValue);
+                    profile.ApiToken);
             }
-            else if (profile.AuthenticationMode == BankFeedAuthenticationMode.OAuthClientCredentials)
+            else if (AuthenticationModeOf(profile) == BankFeedAuthenticationMode.OAuthClientCredentials)
             {
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
                     "Bearer",
                     await GetOAuthAccessTokenAsync(profile, ct));
             }
-            else if (profile.AuthenticationMode == BankFeedAuthenticationMode.ApiKey)
+            else if (AuthenticationModeOf(profile) == BankFeedAuthenticationMode.ApiKey)
             {
                 // Reached only for ApiKey mode with a blank credential. It is thrown inside the
                 // try, so it ends up as a Failed run and is not passed to the caller.
@@ -146,10 +148,10 @@ public sealed partial class BankReconciliationService
             // Any exception, including a failed token request, is stored on both the run and the
             // profile. The run DTO is returned instead of rethrowing.
             syncRun.Status = BankFeedSyncStatus.Failed;
-            syncRun.FailureReason = ex.Message;
-            syncRun.SyncCompletedAtUtc = DateTime.UtcNow;
+            syncRun.ErrorMessage = ex.Message;
+            syncRun.CompletedAtUtc = DateTime.UtcNow;
             profile.LastSyncStatus = BankFeedSyncStatus.Failed;
-            profile.LastSyncMessage = ex.Message;
+            profile.LastSyncAtUtc = syncRun.CompletedAtUtc;
             profile.UpdatedAtUtc = DateTime.UtcNow;
             await db.SaveChangesAsync(ct);
             return ToDto(syncRun);

@@ -80,7 +80,7 @@ public sealed partial class BillLedgerService
         var payments = await db.BillPayments.AsNoTracking()
             .Where(x => x.CompanyId == companyId)
             .GroupBy(x => x.BillEntryId)
-            .Select(g => new { BillId = g.Key, Paid = g.Sum(x => x.Amount) })
+            .Select(g => new { BillId = g.Key, Paid = g.Sum(x => x.AmountPaid) })
             .ToListAsync(ct);
         var paidByBill = payments.ToDictionary(x => x.BillId, x => x.Paid);
 
@@ -101,9 +101,7 @@ public sealed partial class BillLedgerService
                     BalanceRemaining = Round2(x.Amount - paid),
                     Status = ResolveStatus(x.DueDate, x.Amount, paid),
                     Notes = x.Notes,
-                    BillFilePath = x.BillFilePath,
-                    BillFileBlob = x.BillFileBlob,
-                    BillFileName = x.BillFileName
+                    BillFilePath = x.InvoicePath ?? string.Empty
                 };
             })
             .Where(x => x.DueDate.Date >= filter.StartDate.Date && x.DueDate.Date <= filter.EndDate.Date)
@@ -203,11 +201,11 @@ public sealed partial class BillLedgerService
             ?? throw new InvalidOperationException("Bill not found.");
 
         var paid = await db.BillPayments.Where(x => x.CompanyId == companyId && x.BillEntryId == billId)
-            .SumAsync(x => (decimal?)x.Amount, ct) ?? 0m;
+            .SumAsync(x => (decimal?)x.AmountPaid, ct) ?? 0m;
 
         // The stored total is clamped to the range 0 to Amount. Example: Amount 100, already paid
         // 80, payment 50 stores 100. The payment row keeps its own amount.
-        var newTotalPaid = paid + payment.Amount;
+        var newTotalPaid = paid + payment.AmountPaid;
         if (newTotalPaid < 0m) newTotalPaid = 0m;
         if (newTotalPaid > bill.Amount) newTotalPaid = bill.Amount;
 
@@ -346,7 +344,6 @@ public sealed partial class BillLedgerService
                 {
                     CompanyId = companyId,
                     Name = vendor,
-                    IsActive = true,
                     CreatedAt = DateTime.UtcNow
                 });
             }
@@ -361,15 +358,12 @@ public sealed partial class BillLedgerService
                 "Waste collection", "Alcohol license agency", "Union agency", "HST", "Supplies", "Cost of goods"
             };
 
-            // SortOrder starts at 1 and follows the array order.
             for (var i = 0; i < defaultCategories.Length; i++)
             {
                 db.BillCategories.Add(new BillCategory
                 {
                     CompanyId = companyId,
                     Name = defaultCategories[i],
-                    SortOrder = i + 1,
-                    IsActive = true,
                     CreatedAt = DateTime.UtcNow
                 });
             }
@@ -380,8 +374,8 @@ public sealed partial class BillLedgerService
     }
 
     /// <summary>
-    /// Creates at most one bill per active template per call. The exists check keyed on template
-    /// and due date keeps repeated calls from duplicating a bill.
+    /// Creates at most one bill per active template per call. The exists check on vendor, category,
+    /// amount and due date keeps repeated calls from duplicating a bill.
     /// </summary>
     private static async Task GenerateRecurringBillsAsync(CompanyDbContext db, Guid companyId, CancellationToken ct)
     {
@@ -394,7 +388,9 @@ public sealed partial class BillLedgerService
         {
             var exists = await db.BillEntries.AnyAsync(x =>
                 x.CompanyId == companyId &&
-                x.RecurringBillEntryId == recurring.Id &&
+                x.Vendor == recurring.Vendor &&
+                x.Category == recurring.Category &&
+                x.Amount == recurring.Amount &&
                 x.DueDate.Date == recurring.NextDueDate.Date, ct);
 
             if (!exists)
@@ -402,6 +398,7 @@ public sealed partial class BillLedgerService
                 db.BillEntries.Add(new BillEntry
                 {
                     CompanyId = companyId,
+                    BillDate = recurring.NextDueDate.Date,
                     DueDate = recurring.NextDueDate.Date,
                     Vendor = recurring.Vendor,
                     Category = recurring.Category,
@@ -409,8 +406,8 @@ public sealed partial class BillLedgerService
                     Amount = recurring.Amount,
                     AmountPaid = 0m,
                     Status = BillStatus.Unpaid,
-                    Notes = recurring.Notes,
-                    RecurringBillEntryId = recurring.Id,
+                    Description = recurring.Description,
+                    PaymentTerms = recurring.PaymentTerms,
                     CreatedAt = DateTime.UtcNow,
                     UpdatedAt = DateTime.UtcNow
                 });
@@ -425,22 +422,10 @@ public sealed partial class BillLedgerService
                 // ends.
                 nextOccurrence = CalculateNextOccurrence(
                     nextOccurrence,
-                    recurring.Frequency,
-                    recurring.StartDate,
-                    recurring.DayOfMonth);
+                    recurring.Frequency);
             }
 
-            // Once the next date passes EndDate, the template is deactivated and NextDueDate stays
-            // on the last billed date.
-            if (recurring.EndDate.HasValue && nextOccurrence.Date > recurring.EndDate.Value.Date)
-            {
-                recurring.IsActive = false;
-            }
-            else
-            {
-                recurring.NextDueDate = nextOccurrence;
-            }
-            recurring.UpdatedAt = DateTime.UtcNow;
+            recurring.NextDueDate = nextOccurrence;
         }
 
         // Saves new bills and template changes together.
@@ -456,7 +441,7 @@ public sealed partial class BillLedgerService
         var bills = await db.BillEntries.Where(x => x.CompanyId == companyId).ToListAsync(ct);
         var paid = await db.BillPayments.Where(x => x.CompanyId == companyId)
             .GroupBy(x => x.BillEntryId)
-            .Select(g => new { BillId = g.Key, Amount = g.Sum(x => x.Amount) })
+            .Select(g => new { BillId = g.Key, Amount = g.Sum(x => x.AmountPaid) })
             .ToListAsync(ct);
         var paidLookup = paid.ToDictionary(x => x.BillId, x => x.Amount);
 
@@ -507,17 +492,16 @@ public sealed partial class BillLedgerService
     private static decimal Round2(decimal v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
 
     /// <summary>
-    /// Steps one period past the given date. Monthly, quarterly and yearly steps land on the
-    /// template's day of month (else the start date's day), clamped to the month's length, so the
-    /// result is always later than the given date.
+    /// Steps one period past the given date, so the result is always later. Month steps keep the
+    /// day where the month has it: monthly from Jan 31 gives Feb 28.
     /// </summary>
-    private static DateTime CalculateNextOccurrence(DateTime current, RecurringFrequency frequency, DateTime? startDate, int? dayOfMonth)
+    private static DateTime CalculateNextOccurrence(DateTime current, RecurringFrequency frequency) => frequency switch
     {
-        if (frequency == RecurringFrequency.Weekly) return current.Date.AddDays(7);
-        var next = current.Date.AddMonths(frequency switch { RecurringFrequency.Quarterly => 3, RecurringFrequency.Yearly => 12, _ => 1 });
-        var day = dayOfMonth is > 0 ? dayOfMonth.Value : (startDate ?? current).Day;
-        return new DateTime(next.Year, next.Month, Math.Min(day, DateTime.DaysInMonth(next.Year, next.Month)));
-    }
+        RecurringFrequency.Weekly => current.Date.AddDays(7),
+        RecurringFrequency.Quarterly => current.Date.AddMonths(3),
+        RecurringFrequency.Yearly => current.Date.AddYears(1),
+        _ => current.Date.AddMonths(1)
+    };
 
     /// <summary>
     /// Lower-cased with runs of spaces collapsed, so "ACME  Supply " and "acme supply" match.

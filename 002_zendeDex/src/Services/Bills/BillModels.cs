@@ -38,8 +38,6 @@ namespace zendeDex.Services.Bills
         public string StoreLocation { get; set; } = string.Empty;
         public string Notes { get; set; } = string.Empty;
         public string BillFilePath { get; set; } = string.Empty;
-        public byte[]? BillFileBlob { get; set; }
-        public string BillFileName { get; set; } = string.Empty;
         public DateTime TransactionDateUtc { get; set; }
         public string CreatedBy { get; set; } = string.Empty;
         public string LastStatusUpdateBy { get; set; } = string.Empty;
