@@ -40,21 +40,6 @@ public sealed partial class ReportDataService
             .ToListAsync(cancellationToken);
         return rows.Select(x => new ComplianceScoringRowDto(x.CalculatedAtUtc, x.OverallScore, x.PayrollMonth, x.PayrollYear, x.Notes)).ToList();
     }
-    public async Task<IReadOnlyList<BankFeedSyncOpsRowDto>> GetBankFeedSyncOpsAsync(Guid companyId, ReportFilter filter, CancellationToken cancellationToken = default)
-    {
-        await using var db = _companyDbFactory.CreateDbContext(companyId);
-        var start = filter.StartDate.Date;
-        var end = filter.EndDate.Date;
-        var rows = await db.BankFeedSyncRuns.AsNoTracking()
-            .Where(x => x.CompanyId == companyId)
-            .Where(x => x.StartedAtUtc.Date >= start && x.StartedAtUtc.Date <= end)
-            .OrderByDescending(x => x.StartedAtUtc)
-            .Take(500)
-            .ToListAsync(cancellationToken);
-        // A run with no imported statement shows an empty string rather than null.
-        return rows.Select(x => new BankFeedSyncOpsRowDto(x.StartedAtUtc, x.ProviderName, x.AccountName, x.Status, x.ImportedTransactionCount, x.ImportedStatementId?.ToString() ?? string.Empty, x.TriggeredBy, x.ErrorMessage)).ToList();
-    }
-
     /// <summary>
     /// Rows are sorted by the display strings, so an employee with no matching record sorts by
     /// their id text, and a missing plan sorts by the enrollment id text.

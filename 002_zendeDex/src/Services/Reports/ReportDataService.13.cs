@@ -16,25 +16,6 @@ namespace zendeDex.Services.Reports;
 
 public sealed partial class ReportDataService
 {
-    public async Task<IReadOnlyList<ComplianceScoringRowDto>> GetComplianceScoringHistoryAsync(
-        Guid companyId,
-        ReportFilter filter,
-        CancellationToken cancellationToken = default)
-    {
-        await using var db = await _appDbFactory.CreateDbContextAsync(cancellationToken);
-        var history = await db.ComplianceScoreHistory
-            .AsNoTracking()
-            .Where(c => c.CompanyId == companyId && 
-                       c.Timestamp >= filter.StartDate.Date && 
-                       c.Timestamp <= filter.EndDate.Date.AddDays(1))
-            .OrderBy(c => c.Timestamp)
-            .ToListAsync(cancellationToken);
-
-        return [.. history.Select(r => new ComplianceScoringRowDto(
-            r.Timestamp,
-            r.Score))];
-    }
-
     public async Task<IReadOnlyList<DirectDepositBatchRowDto>> GetDirectDepositBatchesAsync(Guid companyId, ReportFilter filter,
         CancellationToken cancellationToken = default)
     {

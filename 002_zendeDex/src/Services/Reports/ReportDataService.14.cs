@@ -11,28 +11,6 @@ namespace zendeDex.Services.Reports;
 /// </summary>
 public sealed partial class ReportDataService
 {
-    public async Task<IReadOnlyList<EmployerContributionSummaryRowDto>> GetEmployerContributionSummaryAsync(Guid companyId, ReportFilter filter, CancellationToken cancellationToken = default)
-    {
-        await using var ctx = _companyDbFactory.CreateDbContext(companyId);
-
-        var paychecks = await ctx.Paychecks
-            .AsNoTracking()
-            .Where(p => !p.IsVoid && p.PayDate.Date >= filter.StartDate.Date && p.PayDate.Date <= filter.EndDate.Date)
-            .ToListAsync(cancellationToken);
-
-        var benefitContributions = await ctx.BenefitContributionTransactions
-            .AsNoTracking()
-            .Where(b => b.PayDate.Date >= filter.StartDate.Date && b.PayDate.Date <= filter.EndDate.Date)
-            .ToListAsync(cancellationToken);
-
-        return
-        [
-            new EmployerContributionSummaryRowDto("Social Security", Round2(paychecks.Sum(x => x.SocialSecurityTax))),
-            new EmployerContributionSummaryRowDto("Medicare", Round2(paychecks.Sum(x => x.MedicareTax))),
-            new EmployerContributionSummaryRowDto("Benefits", Round2(benefitContributions.Sum(x => x.EmployerContributionAmount))),
-        ];
-    }
-
     public async Task<IReadOnlyList<FilingGateExceptionRowDto>> GetFilingGateExceptionsAsync(Guid companyId, ReportFilter filter, CancellationToken cancellationToken = default)
     {
         var exceptions = new List<FilingGateExceptionRowDto>();
@@ -298,34 +276,4 @@ public sealed partial class ReportDataService
         return exceptions;
     }
 
-    public async Task<IReadOnlyList<EFileStatusRowDto>> GetEFileStatusAsync(Guid companyId, ReportFilter filter, CancellationToken cancellationToken = default)
-    {
-        var company = await _companyService.GetByIdAsync(companyId, cancellationToken);
-        // An unknown company yields an empty list rather than an error, because no candidate EINs
-        // can be built without the company row.
-        if (company == null)
-        {
-            return Array.Empty<EFileStatusRowDto>();
-        }
-
-        // Every EIN this company may have filed under.
-        var eins = CandidateEins(company).ToHashSet(StringComparer.OrdinalIgnoreCase);
-
-        // Query the host DB for E-File submission records.
-        await using var ctx = await _appDbFactory.CreateDbContextAsync(cancellationToken);
-        // All submissions in the range are loaded from the host database before the EIN filter
-        // runs in memory, so rows for other companies are read and then discarded.
-        var submissions = await ctx.EFileSubmissionRecords
-            .AsNoTracking()
-            .Where(x => x.SubmittedUtc >= filter.StartDate.Date && x.SubmittedUtc <= filter.EndDate.Date.AddDays(1))
-            .OrderByDescending(x => x.SubmittedUtc)
-            .ToListAsync(cancellationToken);
-
-        // EINs are compared case-insensitively, and submissions with a blank EIN are dropped
-        // before the lookup, so an empty EIN never matches.
-        return submissions
-            .Where(r => !string.IsNullOrWhiteSpace(r.EmployerIdentificationNumber) && eins.Contains(r.EmployerIdentificationNumber))
-            .Select(r => new EFileStatusRowDto(r.FormType, r.Period, r.Status, r.SubmittedUtc, r.AcknowledgedUtc, r.Jurisdiction))
-            .ToList();
-    }
 }

@@ -6,35 +6,6 @@ namespace zendeDex.Services.Reports;
 
 public sealed partial class ReportDataService
 {
-    public async Task<IReadOnlyList<EmployeeEarningsRecordRowDto>> GetEmployeeEarningsRecordAsync(
-        Guid companyId,
-        ReportFilter filter,
-        CancellationToken cancellationToken = default)
-    {
-        var context = await LoadPayrollContextAsync(companyId, filter, cancellationToken);
-
-        // There is one row per employee, and the amounts are rounded to two places after summing.
-        return context.Paychecks
-            .GroupBy(p => p.EmployeeId)
-            .Select(g =>
-            {
-                // Paychecks for an employee missing from the lookup are still reported, under the
-                // employee id in "N" format (32 hex digits, no hyphens).
-                var employee = context.EmployeesById.GetValueOrDefault(g.Key);
-                return new EmployeeEarningsRecordRowDto(
-                    Employee: employee?.FullName ?? g.Key.ToString("N"),
-                    Department: employee?.Department ?? "Unassigned",
-                    GrossEarnings: Round2(g.Sum(x => x.GrossPay)),
-                    NetPay: Round2(g.Sum(x => x.NetPay)),
-                    RegularHours: Round2(g.Sum(x => x.HoursWorked)),
-                    OvertimeHours: Round2(g.Sum(x => x.OvertimeHours)),
-                    Tips: Round2(g.Sum(x => x.TipCash + x.TipCheck + x.TipPay)),
-                    PieceWork: Round2(g.Sum(x => x.PieceWork)));
-            })
-            .OrderBy(x => x.Employee)
-            .ToList();
-    }
-
     public async Task<IReadOnlyList<EmployerContributionSummaryRowDto>> GetEmployerContributionSummaryAsync(
         Guid companyId,
         ReportFilter filter,
@@ -61,82 +32,6 @@ public sealed partial class ReportDataService
             .ToList();
 
         return grouped;
-    }
-
-    public async Task<IReadOnlyList<StateWithholdingSummaryRowDto>> GetStateWithholdingSummaryAsync(
-        Guid companyId,
-        ReportFilter filter,
-        CancellationToken cancellationToken = default)
-    {
-        var context = await LoadPayrollContextAsync(companyId, filter, cancellationToken);
-        var company = await _companyService.GetByIdAsync(companyId, cancellationToken);
-        // The state is used when no company is found or its State is null. Every row gets this one
-        // value, since paychecks are not split by state.
-        var state = company?.State ?? "NC";
-
-        return context.Paychecks
-            .GroupBy(p => $"{p.PayDate:yyyy-MM}")
-            .Select(g => new StateWithholdingSummaryRowDto(
-                State: state,
-                Period: g.Key,
-                Withholding: Round2(g.Sum(x => x.StateWithholding))))
-            .OrderBy(x => x.Period)
-            .ToList();
-    }
-
-    public async Task<IReadOnlyList<FutaSutaSummaryRowDto>> GetFutaSutaSummaryAsync(
-        Guid companyId,
-        ReportFilter filter,
-        CancellationToken cancellationToken = default)
-    {
-        var context = await LoadPayrollContextAsync(companyId, filter, cancellationToken);
-        var gross = context.Paychecks.Sum(x => x.GrossPay);
-        // These are flat rates on the whole period's gross. For example, gross 20,000 gives FUTA
-        // 120.00 and SUTA 540.00.
-        var futa = Round2(gross * 0.006m);
-        var suta = Round2(gross * 0.027m);
-
-        return
-        [
-            new FutaSutaSummaryRowDto("FUTA", Round2(gross), futa),
-            new FutaSutaSummaryRowDto("SUTA", Round2(gross), suta)
-        ];
-    }
-
-    public async Task<IReadOnlyList<W2W3PreviewRowDto>> GetW2W3PreviewAsync(
-        Guid companyId,
-        ReportFilter filter,
-        CancellationToken cancellationToken = default)
-    {
-        var context = await LoadPayrollContextAsync(companyId, filter, cancellationToken);
-
-        var rows = context.Paychecks
-            .GroupBy(p => p.EmployeeId)
-            .Select(g =>
-            {
-                var employee = context.EmployeesById.GetValueOrDefault(g.Key);
-                return new W2W3PreviewRowDto(
-                    EmployeeOrTotal: employee?.FullName ?? g.Key.ToString("N"),
-                    Wages: Round2(g.Sum(x => x.GrossPay)),
-                    FederalWithholding: Round2(g.Sum(x => x.FederalWithholding)),
-                    StateWithholding: Round2(g.Sum(x => x.StateWithholding)),
-                    SocialSecurityTax: Round2(g.Sum(x => x.SocialSecurityTax)),
-                    MedicareTax: Round2(g.Sum(x => x.MedicareTax)));
-            })
-            .OrderBy(x => x.EmployeeOrTotal)
-            .ToList();
-
-        // The W-3 total sums the per-employee values after they are rounded. It is appended after
-        // sorting, so it is always the last row.
-        rows.Add(new W2W3PreviewRowDto(
-            EmployeeOrTotal: "W-3 TOTAL",
-            Wages: Round2(rows.Sum(x => x.Wages)),
-            FederalWithholding: Round2(rows.Sum(x => x.FederalWithholding)),
-            StateWithholding: Round2(rows.Sum(x => x.StateWithholding)),
-            SocialSecurityTax: Round2(rows.Sum(x => x.SocialSecurityTax)),
-            MedicareTax: Round2(rows.Sum(x => x.MedicareTax))));
-
-        return rows;
     }
 
     public async Task<IReadOnlyList<Summary1099RowDto>> GetSummary1099Async(
@@ -205,35 +100,6 @@ public sealed partial class ReportDataService
             .ToList();
     }
 
-    public async Task<IReadOnlyList<PayrollRegisterByCheckDateRowDto>> GetPayrollRegisterByCheckDateAsync(
-        Guid companyId,
-        ReportFilter filter,
-        CancellationToken cancellationToken = default)
-    {
-        var context = await LoadPayrollContextAsync(companyId, filter, cancellationToken);
-
-        return context.Paychecks
-            .OrderBy(p => p.PayDate)
-            .Select(p =>
-            {
-                var employee = context.EmployeesById.GetValueOrDefault(p.EmployeeId);
-                // Register amounts are not rounded, unlike most other reports. Taxes are federal,
-                // state, Social Security and Medicare; deductions are the five deduction fields
-                // added together.
-                var taxes = p.FederalWithholding + p.StateWithholding + p.SocialSecurityTax + p.MedicareTax;
-                var deductions = p.BenefitPreTaxDeductions + p.BenefitPostTaxDeductions + p.GarnishmentWithholding + p.OtherDeductions + p.AdditionalDeductions;
-
-                return new PayrollRegisterByCheckDateRowDto(
-                    CheckDate: p.PayDate,
-                    Employee: employee?.FullName ?? p.EmployeeId.ToString("N"),
-                    GrossPay: p.GrossPay,
-                    EmployeeTaxes: taxes,
-                    Deductions: deductions,
-                    NetPay: p.NetPay);
-            })
-            .ToList();
-    }
-
     public async Task<IReadOnlyList<MultiStoreLaborAllocationRowDto>> GetMultiStoreLaborAllocationAsync(
         Guid companyId,
         ReportFilter filter,
@@ -261,38 +127,6 @@ public sealed partial class ReportDataService
                 EstimatedCost: Round2(g.Sum(x => (x.RegularHours * x.RegularRate) + (x.OvertimeHours * x.OvertimeRate)))))
             .OrderBy(x => x.Store)
             .ThenBy(x => x.Department)
-            .ToList();
-    }
-
-    public async Task<IReadOnlyList<PtoLiabilityRowDto>> GetPtoLiabilityAsync(
-        Guid companyId,
-        ReportFilter filter,
-        CancellationToken cancellationToken = default)
-    {
-        await using var db = _companyDbFactory.CreateDbContext(companyId);
-
-        // This report reads employees and leave balances directly, not the paycheck context, so
-        // the pay period dates and the store filter have no effect here.
-        var employees = await db.Employees.AsNoTracking().ToListAsync(cancellationToken);
-        // ToDictionaryAsync throws if two balance rows share an EmployeeId.
-        var leave = await db.EmployeeLeaveBalances.AsNoTracking()
-            .ToDictionaryAsync(x => x.EmployeeId, cancellationToken);
-
-        return employees.Where(e => !filter.EmployeeId.HasValue || e.Id == filter.EmployeeId.Value)
-            .Where(e => filter.Department == "All" || string.Equals(e.Department, filter.Department, StringComparison.OrdinalIgnoreCase))
-            .Select(e =>
-            {
-                var liability = leave.GetValueOrDefault(e.Id)?.PTORemaining ?? 0m;
-                // PayRate is used when it is positive, and HourlyRate otherwise. An employee with
-                // no leave balance record shows 0 hours and 0 liability.
-                var rate = e.PayRate > 0m ? e.PayRate : e.HourlyRate;
-                return new PtoLiabilityRowDto(
-                    Employee: e.FullName,
-                    PtoHours: Round2(liability),
-                    Rate: Round2(rate),
-                    AccruedLiability: Round2(liability * rate));
-            })
-            .OrderBy(x => x.Employee)
             .ToList();
     }
 

@@ -520,92 +520,6 @@ public sealed partial class ReportDataService
     }
 
     /// <summary>
-    /// Yields EIN before FederalEIN, skipping either when OnlyDigits leaves it blank.
-    /// </summary>
-    private static IEnumerable<string> CandidateEins(Company company)
-    {
-        var federal = OnlyDigits(company.EIN);
-        if (!string.IsNullOrWhiteSpace(federal)) yield return federal;
-
-        var secondary = OnlyDigits(company.FederalEIN);
-        if (!string.IsNullOrWhiteSpace(secondary)) yield return secondary;
-    }
-
-    private sealed class PayrollContext
-    {
-        public List<Paycheck> Paychecks { get; set; } = [];
-        public Dictionary<Guid, Employee> EmployeesById { get; set; } = new();
-    }
-
-    /// <summary>
-    /// Rounds half away from zero: 2.345 gives 2.35, where the default rounding gives 2.34.
-    /// </summary>
-    private static decimal Round2(decimal value) => Math.Round(value, 2, MidpointRounding.AwayFromZero);
-
-    /// <summary>
-    /// Strips "$", "," and trailing "%" before parsing, with invariant culture tried before current
-    /// culture. For example, "$1,234.50" gives 1234.50 and "87%" gives 87.
-    /// </summary>
-    private static bool TryParseDecimal(string value, out decimal number)
-    {
-        var cleaned = (value ?? string.Empty)
-            .Replace("$", string.Empty)
-            .Replace(",", string.Empty)
-            .Trim();
-
-        if (cleaned.EndsWith("%", StringComparison.Ordinal))
-            cleaned = cleaned.TrimEnd('%');
-
-        return decimal.TryParse(cleaned, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out number)
-            || decimal.TryParse(cleaned, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out number);
-    }
-
-    /// <summary>
-    /// High if two or more reviews or an average below 80, Medium if any review or an average below
-    /// 90, else Low. For example, one review with an average of 92 is Medium, and zero reviews with
-    /// 85 is Medium.
-    /// </summary>
-    private static string ResolveRiskBand(int needsReviewCount, decimal averageScore)
-    {
-        if (needsReviewCount >= 2 || averageScore < 80m)
-            return "High";
-
-        if (needsReviewCount > 0 || averageScore < 90m)
-            return "Medium";
-
-        return "Low";
-    }
-
-    /// <summary>
-    /// Any band other than High or Medium gets the Low colours.
-    /// </summary>
-    private static string ResolveRiskBandBackgroundHex(string riskBand)
-    {
-        return riskBand switch
-        {
-            "High" => "#FDECEC",
-            "Medium" => "#FFF8E1",
-            _ => "#E8F5E9"
-        };
-    }
-
-    private static string ResolveRiskBandForegroundHex(string riskBand)
-    {
-        return riskBand switch
-        {
-            "High" => "#991B1B",
-            "Medium" => "#92400E",
-            _ => "#14532D"
-        };
-    }
-
-    public sealed record PayrollSummaryRowDto(string Department, int EmployeeCount, decimal GrossPay, decimal NetPay, decimal TaxTotal);
-
-    public sealed record PayrollDetailRowDto(DateTime PayDate, string Employee, string EmployeeSsnMasked, string Department, decimal Hours, decimal OvertimeHours, decimal GrossPay, decimal NetPay);
-
-    public sealed partial record EmployerTaxesRowDto(string Period, decimal FederalWithholding, decimal SocialSecurityTax, decimal MedicareTax, decimal StateWithholding);
-
-    /// <summary>
     /// Keeps only the listed keys whose JSON value is a number. Names are matched case-sensitively
     /// in the JSON, while lookups in the returned map ignore case. Blank or malformed JSON gives an
     /// empty map.
@@ -709,22 +623,4 @@ public sealed partial class ReportDataService
         }
     }
 
-    /// <summary>
-    /// Checks run in order and the first substring hit wins, so "tax year" lands in FilingPeriod,
-    /// not PayrollTotals. The tests are plain substrings, so "pin" or "ein" also match inside
-    /// longer words. A null or unmatched message gives CompanyInfo.
-    /// </summary>
-    private static string ResolveCorrectionTarget(string message)
-    {
-        var text = (message ?? string.Empty).ToLowerInvariant();
-        if (text.Contains("ein") || text.Contains("employer"))
-            return "EmployerInfo";
-        if (text.Contains("period") || text.Contains("quarter") || text.Contains("year"))
-            return "FilingPeriod";
-        if (text.Contains("signature") || text.Contains("pin"))
-            return "SignatureSettings";
-        if (text.Contains("withholding") || text.Contains("tax") || text.Contains("wage") || text.Contains("variance"))
-            return "PayrollTotals";
-        return "CompanyInfo";
-    }
 }

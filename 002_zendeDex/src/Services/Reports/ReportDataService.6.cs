@@ -1,17 +1,9 @@
-using zendeDex.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace zendeDex.Services.Reports;
 
 public sealed partial class ReportDataService
 {
-    public sealed partial record DirectDepositBatchRowDto(
-        DateTime PayDate,
-        string Employee,
-        string BankName,
-        decimal Amount,
-        string PrenoteStatus);
-
     public sealed partial record EFileStatusRowDto;
 
     /// <summary>

@@ -42,13 +42,4 @@ public sealed partial class ReportDataService
         string StatementId,
         string TriggeredBy,
         string ErrorMessage);
-
-    public sealed partial record AuthorizationPolicyAuditRowDto(
-        DateTime TimestampUtc,
-        string Module,
-        string Capability,
-        string Result,
-        string Role,
-        string Actor,
-        string Action);
 }

@@ -1,5 +1,3 @@
-using zendeDex.Data;
-using zendeDex.Data.Entities;
 using zendeDex.EFile.Models;
 using zendeDex.Models;
 using System.Text.Json;

@@ -33,14 +33,14 @@ public sealed partial class ReportDataService
             return new PayrollFinalizationGateCertificateRowDto(
                 x.TimestampUtc,
                 x.EntityId,
-                d.GetValueOrDefault("GateStatus", "Unknown"),
-                d.GetValueOrDefault("Score", "0"),
-                d.GetValueOrDefault("WarningCount", "0"),
+                d.GetValueOrDefault("Status", "Unknown"),
+                d.GetValueOrDefault("CertificateScore", "0"),
+                d.GetValueOrDefault("TaxComputationWarnings", "0"),
                 d.GetValueOrDefault("PaycheckCount", "0"),
-                d.GetValueOrDefault("GrossTotal", "0"),
-                d.GetValueOrDefault("NetTotal", "0"),
+                d.GetValueOrDefault("TotalGross", "0"),
+                d.GetValueOrDefault("TotalNet", "0"),
                 x.UserName,
-                d.GetValueOrDefault("Recommendations", string.Empty));
+                d.GetValueOrDefault("FollowUpActions", string.Empty));
         }).ToList();
     }
 }

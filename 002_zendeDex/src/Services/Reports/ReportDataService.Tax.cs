@@ -30,14 +30,14 @@ public sealed partial class ReportDataService
         var grouped = rows.GroupBy(x => x.TimestampUtc.Date).Select(g =>
         {
             var snapshots = g.Select(x => ParseCertificateDetails(x.NewValuesJson)).ToList();
-            // GateStatus is compared without regard to case. Statuses other than "Ready" and
+            // Status is compared without regard to case. Statuses other than "Ready" and
             // "Needs Review" still add to the day's total, so the two counts can sum to less than
             // it.
-            var readyCount = snapshots.Count(x => string.Equals(x.GetValueOrDefault("GateStatus", string.Empty), "Ready", StringComparison.OrdinalIgnoreCase));
-            var blockedCount = snapshots.Count(x => string.Equals(x.GetValueOrDefault("GateStatus", string.Empty), "Needs Review", StringComparison.OrdinalIgnoreCase));
+            var readyCount = snapshots.Count(x => string.Equals(x.GetValueOrDefault("Status", string.Empty), "Ready", StringComparison.OrdinalIgnoreCase));
+            var blockedCount = snapshots.Count(x => string.Equals(x.GetValueOrDefault("Status", string.Empty), "Needs Review", StringComparison.OrdinalIgnoreCase));
             // A missing or unparsable Score counts as 0 and still pulls the average down. For
             // example, scores 80, 90 and one unreadable value average to 56.67.
-            var avgScore = snapshots.Count == 0 ? 0m : Round2(snapshots.Select(x => TryParseDecimal(x.GetValueOrDefault("Score", "0"), out var score) ? score : 0m).Average());
+            var avgScore = snapshots.Count == 0 ? 0m : Round2(snapshots.Select(x => TryParseDecimal(x.GetValueOrDefault("CertificateScore", "0"), out var score) ? score : 0m).Average());
             // The band is chosen from the review count and the rounded average, and both colours
             // come from that band.
             var riskBand = ResolveRiskBand(blockedCount, avgScore);

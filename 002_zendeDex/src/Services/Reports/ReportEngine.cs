@@ -98,7 +98,7 @@ public sealed class ReportEngine
             "state-withholding-summary" => ToTable("State Withholding Summary", await _dataService.GetStateWithholdingSummaryAsync(companyId, filter, cancellationToken)),
             "futa-suta-summary" => ToTable("FUTA/SUTA Summary", await _dataService.GetFutaSutaSummaryAsync(companyId, filter, cancellationToken)),
             "w2-w3-preview" => ToTable("W-2/W-3 Preview Report", await _dataService.GetW2W3PreviewAsync(companyId, filter, cancellationToken)),
-            "summary-1099" => ToTable("1099 Summary Report", await _dataService.GetSummary1099Async(companyId, filter, cancellationToken)),
+            "summary-1099" => ToTable("1099 Summary Report", await _dataService.GetVendor1099Summary2Async(companyId, filter, cancellationToken)),
             "efile-status" => ToTable("E-File Status Report", await _dataService.GetEFileStatusAsync(companyId, filter, cancellationToken)),
             "payroll-register-by-check-date" => ToTable("Payroll register (by check date)", await _dataService.GetPayrollRegisterByCheckDateAsync(companyId, filter, cancellationToken)),
             "multi-store-labor-allocation" => ToTable("Multi-store labor allocation report", await _dataService.GetMultiStoreLaborAllocationAsync(companyId, filter, cancellationToken)),
@@ -108,7 +108,7 @@ public sealed class ReportEngine
             "direct-deposit-batch" => ToTable("Direct deposit batch report", await _dataService.GetDirectDepositBatchAsync(companyId, filter, cancellationToken)),
             "retro-pay-audit" => ToTable("Retro pay audit report", await _dataService.GetRetroPayAuditAsync(companyId, filter, cancellationToken)),
             "payroll-corrections-audit" => ToTable("Payroll corrections audit report", await _dataService.GetPayrollCorrectionsAuditAsync(companyId, filter, cancellationToken)),
-            "compliance-scoring" => ToTable("Compliance scoring report", await _dataService.GetComplianceScoringAsync(companyId, filter, cancellationToken)),
+            "compliance-scoring" => ToTable("Compliance scoring report", await _dataService.GetComplianceScoringHistoryAsync(companyId, filter, cancellationToken)),
             "profit-loss-statement" => new ReportDataTable
             { 
                 ReportTitle = "Profit & Loss Statement", 
@@ -171,7 +171,7 @@ public sealed class ReportEngine
             },
             "bank-feed-sync-ops" => ToTable("Bank Feed Sync Ops", await _dataService.GetBankFeedSyncOpsAsync(companyId, filter, cancellationToken)),
             "authorization-policy-audit" => ToTable("Authorization Policy Audit", await _dataService.GetAuthorizationPolicyAuditAsync(companyId, filter, cancellationToken)),
-            "payroll-finalization-gate-certificates" => ToTable("Payroll Finalization Gate Certificates", await _dataService.GetPayrollFinalizationGateCertificatesAsync(companyId, filter, cancellationToken)),
+            "payroll-finalization-gate-certificates" => ToTable("Payroll Finalization Gate Certificates", await _dataService.GetPayrollFinalizationGateCertificateAuditForPeriodAsync(companyId, filter, cancellationToken)),
             "payroll-finalization-risk-trend" => ToTable("Payroll Finalization Risk Trend", await _dataService.GetPayrollFinalizationRiskTrendAsync(companyId, filter, cancellationToken)),
             "ar-ap-collections-automation" => new ReportDataTable
             {
@@ -182,7 +182,7 @@ public sealed class ReportEngine
             "migration-startup-diagnostics" => BuildMigrationDiagnosticsTable(companyId),
             "payroll-tax-replay-audit" => ToTable("Payroll Tax Replay Audit", await _dataService.GetPayrollTaxReplayAuditAsync(companyId, filter, cancellationToken)),
             "payroll-tax-explainability" => ToTable("Payroll Tax Explainability Ledger", await _dataService.GetPayrollTaxExplainabilityAsync(companyId, filter, cancellationToken)),
-            "filing-gate-exceptions" => ToTable("Filing Gate Exceptions", await _dataService.GetFilingGateExceptionsAsync(companyId, filter, cancellationToken)),
+            "filing-gate-exceptions" => ToTable("Filing Gate Exceptions", await _dataService.GetPayrollFilingGateLogRowsAsync(companyId, filter, cancellationToken)),
             "audit-trail" => new ReportDataTable
             {
                 ReportTitle = "Audit Trail",
