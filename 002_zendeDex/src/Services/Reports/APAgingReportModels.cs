@@ -28,3 +28,13 @@ public sealed class APAgingBucketSummary
     public decimal TotalBalance { get; set; }
     public int BillCount { get; set; }
 }
+
+public sealed class APPaymentHistoryRow
+{
+    public Guid BillId { get; set; }
+    public string Vendor { get; set; } = string.Empty;
+    public DateTime PaymentDate { get; set; }
+    public decimal AmountPaid { get; set; }
+    public string PaymentMethod { get; set; } = string.Empty;
+    public string Notes { get; set; } = string.Empty;
+}
