@@ -7,7 +7,17 @@ public enum BankExceptionActionType
 {
     MarkAsReviewed,
     IgnoreTransaction,
-    ClearMatch
+    ClearMatch,
+    IgnoreDuplicate,
+    ReclassifyFee,
+    MarkOutstanding,
+    RejectMatch,
+    LeaveUnmatched,
+    EscalateForReview,
+    CreateAccrual,
+    CreateChargeback,
+    AdjustBalanceSheet,
+    ReclassifyBankFee
 }
 
 /// <summary>
@@ -17,7 +27,12 @@ public enum BankBulkActionType
 {
     MarkUnmatchedAsReview,
     IgnoreUnmatchedBank,
-    ClearHighConfidence
+    ClearHighConfidence,
+    ClearSuggested,
+    MarkReviewed,
+    RejectAllUnmatched,
+    ApplyHighConfidenceMatches,
+    IgnoreChecks
 }
 
 /// <summary>
@@ -30,4 +45,35 @@ public enum BankReconciliationExceptionType
     MissingBankEntry,
     SuspiciousPattern,
     StaleUnmatched
+}
+
+/// <summary>
+/// Confidence band of a suggested match, read from its ConfidenceLabel.
+/// </summary>
+public enum BankMatchConfidence
+{
+    Low,
+    Medium,
+    High
+}
+
+/// <summary>
+/// Status values a bank feed sync run and its profile carry; the same strings the live-feed path
+/// writes.
+/// </summary>
+public static class BankFeedSyncStatus
+{
+    public const string InProgress = "Running";
+    public const string Success = "Success";
+    public const string Failed = "Failed";
+}
+
+/// <summary>
+/// How a sync request authenticates against the feed provider.
+/// </summary>
+public enum BankFeedAuthenticationMode
+{
+    None,
+    ApiKey,
+    OAuthClientCredentials
 }

@@ -14,31 +14,6 @@ public sealed partial class BillLedgerService
     }
 
     /// <summary>
-    /// Options come from existing bill entries, not from the vendor and category tables. Recurring
-    /// generation does not run here, so templates not yet billed add no options.
-    /// </summary>
-    public async Task<BillFilterOptions> GetFilterOptionsAsync(Guid companyId, CancellationToken ct = default)
-    {
-        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
-        await EnsureDefaultsAsync(db, companyId, ct);
-
-        var bills = await db.BillEntries.AsNoTracking()
-            .Where(x => x.CompanyId == companyId)
-            .ToListAsync(ct);
-
-        // The default window is 60 days back to 90 days ahead.
-        return new BillFilterOptions
-        {
-            StartDate = DateTime.Today.AddDays(-60),
-            EndDate = DateTime.Today.AddDays(90),
-            VendorOptions = BuildOptions(bills.Select(x => x.Vendor)),
-            CategoryOptions = BuildOptions(bills.Select(x => x.Category)),
-            StoreOptions = BuildOptions(bills.Select(x => x.StoreLocation)),
-            StatusOptions = ["All", "Unpaid", "PartiallyPaid", "Paid", "Overdue"]
-        };
-    }
-
-    /// <summary>
     /// TotalBillsDue sums full amounts, including paid bills. Every other total uses the remaining
     /// balance.
     /// </summary>
@@ -105,7 +80,7 @@ public sealed partial class BillLedgerService
         var payments = await db.BillPayments.AsNoTracking()
             .Where(x => x.CompanyId == companyId)
             .GroupBy(x => x.BillEntryId)
-            .Select(g => new { BillId = g.Key, Paid = g.Sum(x => x.Amount) })
+            .Select(g => new { BillId = g.Key, Paid = g.Sum(x => x.AmountPaid) })
             .ToListAsync(ct);
         var paidByBill = payments.ToDictionary(x => x.BillId, x => x.Paid);
 
@@ -126,9 +101,7 @@ public sealed partial class BillLedgerService
                     BalanceRemaining = Round2(x.Amount - paid),
                     Status = ResolveStatus(x.DueDate, x.Amount, paid),
                     Notes = x.Notes,
-                    BillFilePath = x.BillFilePath,
-                    BillFileBlob = x.BillFileBlob,
-                    BillFileName = x.BillFileName
+                    BillFilePath = x.InvoicePath ?? string.Empty
                 };
             })
             .Where(x => x.DueDate.Date >= filter.StartDate.Date && x.DueDate.Date <= filter.EndDate.Date)
@@ -228,11 +201,11 @@ public sealed partial class BillLedgerService
             ?? throw new InvalidOperationException("Bill not found.");
 
         var paid = await db.BillPayments.Where(x => x.CompanyId == companyId && x.BillEntryId == billId)
-            .SumAsync(x => (decimal?)x.Amount, ct) ?? 0m;
+            .SumAsync(x => (decimal?)x.AmountPaid, ct) ?? 0m;
 
         // The stored total is clamped to the range 0 to Amount. Example: Amount 100, already paid
         // 80, payment 50 stores 100. The payment row keeps its own amount.
-        var newTotalPaid = paid + payment.Amount;
+        var newTotalPaid = paid + payment.AmountPaid;
         if (newTotalPaid < 0m) newTotalPaid = 0m;
         if (newTotalPaid > bill.Amount) newTotalPaid = bill.Amount;
 
@@ -336,19 +309,6 @@ public sealed partial class BillLedgerService
         }
     }
 
-    public async Task UpsertVendorAsync(Guid companyId, BillVendor vendor, CancellationToken ct = default)
-    {
-        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
-        vendor.CompanyId = companyId;
-
-        if (vendor.Id == Guid.Empty)
-            db.BillVendors.Add(vendor);
-        else
-            db.BillVendors.Update(vendor);
-
-        await db.SaveChangesAsync(ct);
-    }
-
     /// <summary>
     /// A missing vendor, or one belonging to another company, is silently ignored.
     /// </summary>
@@ -384,7 +344,6 @@ public sealed partial class BillLedgerService
                 {
                     CompanyId = companyId,
                     Name = vendor,
-                    IsActive = true,
                     CreatedAt = DateTime.UtcNow
                 });
             }
@@ -399,15 +358,12 @@ public sealed partial class BillLedgerService
                 "Waste collection", "Alcohol license agency", "Union agency", "HST", "Supplies", "Cost of goods"
             };
 
-            // SortOrder starts at 1 and follows the array order.
             for (var i = 0; i < defaultCategories.Length; i++)
             {
                 db.BillCategories.Add(new BillCategory
                 {
                     CompanyId = companyId,
                     Name = defaultCategories[i],
-                    SortOrder = i + 1,
-                    IsActive = true,
                     CreatedAt = DateTime.UtcNow
                 });
             }
@@ -418,8 +374,8 @@ public sealed partial class BillLedgerService
     }
 
     /// <summary>
-    /// Creates at most one bill per active template per call. The exists check keyed on template
-    /// and due date keeps repeated calls from duplicating a bill.
+    /// Creates at most one bill per active template per call. The exists check on vendor, category,
+    /// amount and due date keeps repeated calls from duplicating a bill.
     /// </summary>
     private static async Task GenerateRecurringBillsAsync(CompanyDbContext db, Guid companyId, CancellationToken ct)
     {
@@ -432,7 +388,9 @@ public sealed partial class BillLedgerService
         {
             var exists = await db.BillEntries.AnyAsync(x =>
                 x.CompanyId == companyId &&
-                x.RecurringBillEntryId == recurring.Id &&
+                x.Vendor == recurring.Vendor &&
+                x.Category == recurring.Category &&
+                x.Amount == recurring.Amount &&
                 x.DueDate.Date == recurring.NextDueDate.Date, ct);
 
             if (!exists)
@@ -440,6 +398,7 @@ public sealed partial class BillLedgerService
                 db.BillEntries.Add(new BillEntry
                 {
                     CompanyId = companyId,
+                    BillDate = recurring.NextDueDate.Date,
                     DueDate = recurring.NextDueDate.Date,
                     Vendor = recurring.Vendor,
                     Category = recurring.Category,
@@ -447,8 +406,8 @@ public sealed partial class BillLedgerService
                     Amount = recurring.Amount,
                     AmountPaid = 0m,
                     Status = BillStatus.Unpaid,
-                    Notes = recurring.Notes,
-                    RecurringBillEntryId = recurring.Id,
+                    Description = recurring.Description,
+                    PaymentTerms = recurring.PaymentTerms,
                     CreatedAt = DateTime.UtcNow,
                     UpdatedAt = DateTime.UtcNow
                 });
@@ -463,22 +422,10 @@ public sealed partial class BillLedgerService
                 // ends.
                 nextOccurrence = CalculateNextOccurrence(
                     nextOccurrence,
-                    recurring.Frequency,
-                    recurring.StartDate,
-                    recurring.DayOfMonth);
+                    recurring.Frequency);
             }
 
-            // Once the next date passes EndDate, the template is deactivated and NextDueDate stays
-            // on the last billed date.
-            if (recurring.EndDate.HasValue && nextOccurrence.Date > recurring.EndDate.Value.Date)
-            {
-                recurring.IsActive = false;
-            }
-            else
-            {
-                recurring.NextDueDate = nextOccurrence;
-            }
-            recurring.UpdatedAt = DateTime.UtcNow;
+            recurring.NextDueDate = nextOccurrence;
         }
 
         // Saves new bills and template changes together.
@@ -494,7 +441,7 @@ public sealed partial class BillLedgerService
         var bills = await db.BillEntries.Where(x => x.CompanyId == companyId).ToListAsync(ct);
         var paid = await db.BillPayments.Where(x => x.CompanyId == companyId)
             .GroupBy(x => x.BillEntryId)
-            .Select(g => new { BillId = g.Key, Amount = g.Sum(x => x.Amount) })
+            .Select(g => new { BillId = g.Key, Amount = g.Sum(x => x.AmountPaid) })
             .ToListAsync(ct);
         var paidLookup = paid.ToDictionary(x => x.BillId, x => x.Amount);
 
@@ -543,4 +490,36 @@ public sealed partial class BillLedgerService
     /// rounding would give 2.34.
     /// </summary>
     private static decimal Round2(decimal v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
+
+    /// <summary>
+    /// Steps one period past the given date, so the result is always later. Month steps keep the
+    /// day where the month has it: monthly from Jan 31 gives Feb 28.
+    /// </summary>
+    private static DateTime CalculateNextOccurrence(DateTime current, RecurringFrequency frequency) => frequency switch
+    {
+        RecurringFrequency.Weekly => current.Date.AddDays(7),
+        RecurringFrequency.Quarterly => current.Date.AddMonths(3),
+        RecurringFrequency.Yearly => current.Date.AddYears(1),
+        _ => current.Date.AddMonths(1)
+    };
+
+    /// <summary>
+    /// Lower-cased with runs of spaces collapsed, so "ACME  Supply " and "acme supply" match.
+    /// </summary>
+    private static string NormalizeVendorKey(string vendor) =>
+        string.Join(' ', (vendor ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries)).ToLowerInvariant();
+
+    private static string DetectCreatedBy(string notes) => FindNoteTag(notes, "Created by") ?? "System";
+
+    private static string DetectLastUpdatedBy(string notes) => FindNoteTag(notes, "Updated by") ?? DetectCreatedBy(notes);
+
+    /// <summary>
+    /// Reads the value of a "Label: value" line in the bill notes; null when no line has it.
+    /// </summary>
+    private static string? FindNoteTag(string notes, string label) =>
+        (notes ?? string.Empty).Split('\n')
+            .Select(x => x.Trim())
+            .Where(x => x.StartsWith(label + ":", StringComparison.OrdinalIgnoreCase))
+            .Select(x => x[(label.Length + 1)..].Trim())
+            .LastOrDefault(x => x.Length > 0);
 }
