@@ -170,4 +170,18 @@ public class AppSettings
 
     /// <summary>First-company setup overlay dismissed per store.</summary>
     public Dictionary<string, bool> FirstCompanySetupDismissedByStore { get; set; } = new();
+
+    /// <summary>Same flag as <see cref="OptInCloudBackupEnabled"/>, under the name the backup screen reads.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public bool OptInCloudBackup { get => OptInCloudBackupEnabled; set => OptInCloudBackupEnabled = value; }
+
+    /// <summary>Bulk pay stub reprint pagination: Single or ThreePerPage.</summary>
+    public string BulkPayStubPaginationLayout { get; set; } = "Single";
+
+    /// <summary>Expense Tracker preferences; the basis is Cash or Accrual.</summary>
+    public bool ExpenseTrackerSimpleMode { get; set; }
+    public bool ExpenseIncludePayrollAutoFeed { get; set; } = true;
+    public string ExpenseFinanceAccountingBasis { get; set; } = "Accrual";
+    public bool SplitEmployerTaxOnRemittance { get; set; }
+    public bool ExpenseAllocatePayrollLaborByStore { get; set; }
 }

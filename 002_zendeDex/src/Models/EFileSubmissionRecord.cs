@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models;
 
 public class EFileSubmissionRecord
@@ -28,4 +30,9 @@ public class EFileSubmissionRecord
     public string SubmittedByUser { get; set; } = string.Empty;
     public string SubmittedFromIp { get; set; } = string.Empty;
     public DateTime SubmittedUtc { get; set; }
+
+    [NotMapped]
+    public string EmployerIdentificationNumber { get => EmployerEIN; set => EmployerEIN = value; }
+    [NotMapped]
+    public DateTime FiledDate { get => SubmittedUtc; set => SubmittedUtc = value; }
 }

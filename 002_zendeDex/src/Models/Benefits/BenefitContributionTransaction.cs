@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Benefits;
 
 public class BenefitContributionTransaction
@@ -11,4 +13,15 @@ public class BenefitContributionTransaction
     public bool IsPreTax { get; set; }
     public DateTime PayDate { get; set; }
     public Guid PayrollBatchId { get; set; }
+
+    [NotMapped]
+    public decimal EmployeeAmount { get => EmployeeContributionAmount; set => EmployeeContributionAmount = value; }
+    [NotMapped]
+    public decimal EmployerAmount { get => EmployerContributionAmount; set => EmployerContributionAmount = value; }
+    [NotMapped]
+    public decimal Total => EmployeeContributionAmount + EmployerContributionAmount;
+    [NotMapped]
+    public DateTime PayPeriodDate { get => PayDate; set => PayDate = value; }
+    [NotMapped]
+    public Guid EmployeeId { get; set; }
 }

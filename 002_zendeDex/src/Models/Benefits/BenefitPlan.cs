@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Benefits;
 
 public class BenefitPlan
@@ -16,4 +18,7 @@ public class BenefitPlan
     public bool IsPreTax { get; set; }
     public string Name { get; set; } = string.Empty;
     public BenefitPlanType Type { get; set; }
+
+    [NotMapped]
+    public Guid Id { get => BenefitPlanId; set => BenefitPlanId = value; }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Garnishments;
 
 /// <summary>
@@ -8,7 +10,7 @@ public sealed class GarnishmentOrder
 {
     public Guid GarnishmentId { get; set; } = Guid.NewGuid();
     public Guid EmployeeId { get; set; }
-    public GarnishmentType Type { get; set; } = GarnishmentType.Other;
+    public GarnishmentType Type { get; set; } = Garnishments.GarnishmentType.Other;
     public string IssuingAgency { get; set; } = string.Empty;
     public string CaseNumber { get; set; } = string.Empty;
     public DateTime StartDate { get; set; } = DateTime.Today;
@@ -19,4 +21,17 @@ public sealed class GarnishmentOrder
     public decimal MaxWithholdingPercent { get; set; } = 100m;
     public int Priority { get; set; } = 100;
     public bool Active { get; set; } = true;
+
+    [NotMapped]
+    public Guid Id { get => GarnishmentId; set => GarnishmentId = value; }
+    [NotMapped]
+    public string GarnishmentType => Type.ToString();
+    [NotMapped]
+    public Guid CompanyId { get; set; }
+    [NotMapped]
+    public decimal TotalArrears { get; set; }
+    [NotMapped]
+    public decimal RemittedAmount { get; set; }
+    [NotMapped]
+    public decimal OutstandingArrears { get; set; }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Garnishments;
 
 /// <summary>
@@ -13,4 +15,23 @@ public sealed class GarnishmentTransaction
     public decimal DisposableEarnings { get; set; }
     public GarnishmentRemittanceStatus RemittanceStatus { get; set; }
     public DateTime Timestamp { get; set; } = DateTime.UtcNow;
+
+    [NotMapped]
+    public Guid GarnishmentOrderId { get => GarnishmentId; set => GarnishmentId = value; }
+    [NotMapped]
+    public Guid CompanyId { get; set; }
+    [NotMapped]
+    public Guid EmployeeId { get; set; }
+    [NotMapped]
+    public DateTime PayDate { get; set; }
+    [NotMapped]
+    public DateTime PayPeriodDate { get => PayDate; set => PayDate = value; }
+    [NotMapped]
+    public DateTime? RemittedTimestamp { get; set; }
+    [NotMapped]
+    public decimal ShortfallAmount { get; set; }
+    [NotMapped]
+    public string? ShortfallReason { get; set; }
+    [NotMapped]
+    public string? CreatedBy { get; set; }
 }
