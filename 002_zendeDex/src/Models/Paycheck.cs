@@ -103,6 +103,22 @@ public class Paycheck
     public decimal LegallyRequiredTotal { get; set; }
     [NotMapped]
     public string? AttestedWv145WDotsTransmittedBy { get; set; }
+    [NotMapped]
+    public PaycheckPaymentStatus PaymentStatus { get; set; }
+    [NotMapped]
+    public decimal AmountPaid { get; set; }
+    [NotMapped]
+    public DateTime? VoidedOnUtc { get; set; }
+    [NotMapped]
+    public string? VoidedBy { get; set; }
+    [NotMapped]
+    public int PrintCount { get; set; }
+    [NotMapped]
+    public DateTime? LastPrintedOnUtc { get; set; }
+    [NotMapped]
+    public int PayStubPrintCount { get; set; }
+    [NotMapped]
+    public DateTime? LastPayStubPrintedOnUtc { get; set; }
 
     /// <summary>Name for history rows; the paycheck keeps no name, so this is the employee id.</summary>
     public string GetSafeEmployeeName() => EmployeeId.ToString("D");

@@ -27,6 +27,10 @@ public sealed class GarnishmentOrder
     [NotMapped]
     public string GarnishmentType => Type.ToString();
     [NotMapped]
+    public string OrderType => Type.ToString();
+    [NotMapped]
+    public string AgencyName { get => IssuingAgency; set => IssuingAgency = value; }
+    [NotMapped]
     public Guid CompanyId { get; set; }
     [NotMapped]
     public decimal TotalArrears { get; set; }
