@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Banking;
 
 public class BankFeedConnectionProfile
@@ -16,13 +14,4 @@ public class BankFeedConnectionProfile
     public string LastSyncStatus { get; set; } = string.Empty;
     public string ProviderName { get; set; } = string.Empty;
     public DateTime UpdatedAtUtc { get; set; }
-
-    [NotMapped]
-    public string BaseUrl { get => FeedEndpointUrl; set => FeedEndpointUrl = value; }
-    [NotMapped]
-    public string CredentialProtectedValue { get => ApiToken; set => ApiToken = value; }
-    [NotMapped]
-    public BankFeedAuthenticationMode AuthenticationMode { get; set; }
-    [NotMapped]
-    public string LastSyncMessage { get; set; } = string.Empty;
 }

@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Banking;
 
 public class BankFeedSyncRun
@@ -16,37 +14,4 @@ public class BankFeedSyncRun
     public DateTime StartedAtUtc { get; set; }
     public string Status { get; set; } = string.Empty;
     public string TriggeredBy { get; set; } = string.Empty;
-
-    [NotMapped]
-    public Guid BankFeedConnectionId { get => ConnectionProfileId; set => ConnectionProfileId = value; }
-    [NotMapped]
-    public Guid BankFeedConnectionProfileId { get => ConnectionProfileId; set => ConnectionProfileId = value; }
-    [NotMapped]
-    public DateTime RequestedAt { get => StartedAtUtc; set => StartedAtUtc = value; }
-    [NotMapped]
-    public DateTime CreatedAtUtc { get => StartedAtUtc; set => StartedAtUtc = value; }
-    [NotMapped]
-    public DateTime RunStartedAtUtc { get => StartedAtUtc; set => StartedAtUtc = value; }
-    [NotMapped]
-    public DateTime? CompletedAt { get => CompletedAtUtc; set => CompletedAtUtc = value; }
-    [NotMapped]
-    public DateTime? RunCompletedAtUtc { get => CompletedAtUtc; set => CompletedAtUtc = value; }
-    [NotMapped]
-    public DateTime? SyncCompletedAtUtc { get => CompletedAtUtc; set => CompletedAtUtc = value; }
-    [NotMapped]
-    public string FailureReason { get => ErrorMessage; set => ErrorMessage = value; }
-    [NotMapped]
-    public string? SyncTrigger { get => TriggeredBy; set => TriggeredBy = value ?? string.Empty; }
-    [NotMapped]
-    public bool Success { get; set; }
-    [NotMapped]
-    public string Message { get; set; } = string.Empty;
-    [NotMapped]
-    public string StatementName { get; set; } = string.Empty;
-    [NotMapped]
-    public string BankAccountNo { get; set; } = string.Empty;
-    [NotMapped]
-    public DateTime? FromDateUtc { get; set; }
-    [NotMapped]
-    public DateTime? ToDateUtc { get; set; }
 }

@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Banking;
 
 public class BankMatchingThresholdProfile
@@ -13,7 +11,4 @@ public class BankMatchingThresholdProfile
     public int SuspiciousDateDistanceDays { get; set; }
     public decimal SuspiciousDescriptionSimilarityPercent { get; set; }
     public DateTime UpdatedAtUtc { get; set; }
-
-    [NotMapped]
-    public string ThresholdPayloadJson { get; set; } = string.Empty;
 }

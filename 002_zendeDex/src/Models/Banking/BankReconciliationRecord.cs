@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Banking;
 
 public class BankReconciliationRecord
@@ -21,7 +19,4 @@ public class BankReconciliationRecord
     public DateTime PeriodEnd { get; set; }
     public DateTime PeriodStart { get; set; }
     public Guid StatementId { get; set; }
-
-    [NotMapped]
-    public decimal DifferenceAmount { get => Difference; set => Difference = value; }
 }

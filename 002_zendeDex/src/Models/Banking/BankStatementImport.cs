@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Banking;
 
 public class BankStatementImport
@@ -15,11 +13,4 @@ public class BankStatementImport
     public string SourceFileName { get; set; } = string.Empty;
     public DateTime StatementDate { get; set; }
     public string StatementName { get; set; } = string.Empty;
-
-    [NotMapped]
-    public string FileName { get => SourceFileName; set => SourceFileName = value; }
-    [NotMapped]
-    public string AccountName { get => BankAccountName; set => BankAccountName = value; }
-    [NotMapped]
-    public string? LinkedLedgerCode { get; set; }
 }

@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Banking;
 
 public class BankTransactionEntry
@@ -18,9 +16,4 @@ public class BankTransactionEntry
     public DateTime TransactionDate { get; set; }
     public string TransactionType { get; set; } = string.Empty;
     public DateTime UpdatedAt { get; set; }
-
-    [NotMapped]
-    public Guid StatementImportId { get => StatementId; set => StatementId = value; }
-    [NotMapped]
-    public bool SuspiciousFlag { get; set; }
 }

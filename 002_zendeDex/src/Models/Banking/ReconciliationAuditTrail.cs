@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Banking;
 
 public class ReconciliationAuditTrail
@@ -13,13 +11,4 @@ public class ReconciliationAuditTrail
     public string EntityType { get; set; } = string.Empty;
     public string Message { get; set; } = string.Empty;
     public Guid? ReconciliationId { get; set; }
-
-    [NotMapped]
-    public string Actor { get => CreatedBy; set => CreatedBy = value; }
-    [NotMapped]
-    public Guid StatementId { get; set; }
-    [NotMapped]
-    public string BeforeState { get; set; } = string.Empty;
-    [NotMapped]
-    public string AfterState { get; set; } = string.Empty;
 }

@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Bills;
 
 public class BillCategory
@@ -8,9 +6,4 @@ public class BillCategory
     public Guid CompanyId { get; set; }
     public DateTime CreatedAt { get; set; }
     public string Name { get; set; } = string.Empty;
-
-    [NotMapped]
-    public int SortOrder { get; set; }
-    [NotMapped]
-    public bool IsActive { get; set; } = true;
 }

@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Bills;
 
 public class BillEntry
@@ -21,13 +19,4 @@ public class BillEntry
     public string StoreLocation { get; set; } = string.Empty;
     public DateTime UpdatedAt { get; set; }
     public string Vendor { get; set; } = string.Empty;
-
-    [NotMapped]
-    public Guid? RecurringBillEntryId { get; set; }
-    [NotMapped]
-    public string? BillFilePath { get => InvoicePath; set => InvoicePath = value; }
-    [NotMapped]
-    public byte[]? BillFileBlob { get; set; }
-    [NotMapped]
-    public string? BillFileName { get; set; }
 }

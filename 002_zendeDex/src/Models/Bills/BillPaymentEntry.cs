@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Bills;
 
 public class BillPaymentEntry
@@ -12,7 +10,4 @@ public class BillPaymentEntry
     public string Notes { get; set; } = string.Empty;
     public DateTime PaymentDate { get; set; }
     public string PaymentMethod { get; set; } = string.Empty;
-
-    [NotMapped]
-    public decimal Amount { get => AmountPaid; set => AmountPaid = value; }
 }

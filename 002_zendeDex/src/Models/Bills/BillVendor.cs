@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Bills;
 
 public class BillVendor
@@ -10,7 +8,4 @@ public class BillVendor
     public string DefaultCategory { get; set; } = string.Empty;
     public string DefaultPaymentTerms { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
-
-    [NotMapped]
-    public bool IsActive { get; set; } = true;
 }

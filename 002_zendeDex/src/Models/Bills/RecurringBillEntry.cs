@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace zendeDex.Models.Bills;
 
 public class RecurringBillEntry
@@ -16,15 +14,4 @@ public class RecurringBillEntry
     public string PaymentTerms { get; set; } = string.Empty;
     public string StoreLocation { get; set; } = string.Empty;
     public string Vendor { get; set; } = string.Empty;
-
-    [NotMapped]
-    public DateTime StartDate { get; set; }
-    [NotMapped]
-    public DateTime? EndDate { get; set; }
-    [NotMapped]
-    public int DayOfMonth { get; set; }
-    [NotMapped]
-    public string Notes { get; set; } = string.Empty;
-    [NotMapped]
-    public DateTime UpdatedAt { get; set; }
 }
