@@ -378,17 +378,21 @@ public sealed class ReminderEngineService : IReminderEngineService
         // Covers entries still open from any earlier day. Entries clocked in today are not flagged
         // yet.
         var entries = await companyDb.TimeEntries
-            .Where(x => x.ClockOutTime == null && x.ClockInTime.Date < today)
+            .Where(x => x.ClockOut == null && x.ClockIn.Date < today)
             .ToListAsync(cancellationToken);
+        // Time entries carry only the employee id; names come from the employee records.
+        var names = await companyDb.Employees.AsNoTracking()
+            .ToDictionaryAsync(e => e.Id, e => e.FullName, cancellationToken);
 
         foreach (var entry in entries)
         {
+            var name = names.GetValueOrDefault(entry.EmployeeId, "Unknown employee");
             alerts.Add(NewAlert(
                 companyId,
-                title: $"Open timesheet for {entry.EmployeeNameSnapshot}",
-                message: $"{entry.EmployeeNameSnapshot} is still clocked in from {entry.ClockInTime:d h:mm tt}.",
-                jurisdiction: entry.WorkState ?? "N/A",
-                dueDate: entry.ClockInTime.Date,
+                title: $"Open timesheet for {name}",
+                message: $"{name} is still clocked in from {entry.ClockIn:d h:mm tt}.",
+                jurisdiction: "N/A",
+                dueDate: entry.ClockIn.Date,
                 severity: ReminderSeverity.Critical,
                 alertType: "TimeTracking"));
         }
@@ -398,17 +402,19 @@ public sealed class ReminderEngineService : IReminderEngineService
         var weekStart = today.AddDays(-(int)today.DayOfWeek + (int)DayOfWeek.Sunday);
         // Only closed entries count toward the weekly total, and an employee is reported only
         // above 12 overtime hours.
-        var overtimeRows = await companyDb.TimeEntries
-            .Where(x => x.ClockInTime >= weekStart && x.ClockOutTime != null)
-            .GroupBy(x => new { x.EmployeeId, x.EmployeeNameSnapshot })
+        // Summed after loading: SQLite cannot sum decimal columns in the query.
+        var overtimeRows = (await companyDb.TimeEntries
+            .Where(x => x.ClockIn >= weekStart && x.ClockOut != null)
+            .ToListAsync(cancellationToken))
+            .GroupBy(x => x.EmployeeId)
             .Select(g => new
             {
-                g.Key.EmployeeId,
-                g.Key.EmployeeNameSnapshot,
+                EmployeeId = g.Key,
+                EmployeeNameSnapshot = names.GetValueOrDefault(g.Key, "Unknown employee"),
                 TotalOt = g.Sum(x => x.OvertimeHours)
             })
             .Where(x => x.TotalOt > 12m)
-            .ToListAsync(cancellationToken);
+            .ToList();
 
         foreach (var row in overtimeRows)
         {
