@@ -16,7 +16,7 @@ internal sealed class ProtectedCredentialFile<T>
     public ProtectedCredentialFile(string fileName) => _fileName = fileName;
 
     private string FilePath => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "zendeDex", "Security", _fileName);
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "zendeDex", "Security", _fileName);
 
     public async Task<T?> LoadAsync(string key, CancellationToken cancellationToken)
     {

@@ -17,6 +17,8 @@ internal sealed class TaxWorld
 {
     public TaxWorld(string state = "NC")
     {
+        // The app keeps its files under Documents, which a fresh HOME does not have yet.
+        Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME")!, "Documents"));
         var options = new DbContextOptionsBuilder<AppDbContext>()
             .UseSqlite(DatabasePathHelper.GetSqliteConnectionString())
             .Options;
