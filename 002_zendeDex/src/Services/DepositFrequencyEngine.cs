@@ -113,7 +113,7 @@ public sealed class DepositFrequencyEngine : IDepositFrequencyEngine
     }
 
     /// <summary>The deposit due date for one payday under the given cadence.</summary>
-    internal static DateTime DepositDueDate(DateTime payDate, DepositFrequencyType frequency)
+    public static DateTime DepositDueDate(DateTime payDate, DepositFrequencyType frequency)
     {
         var day = payDate.Date;
         if (frequency != DepositFrequencyType.Semiweekly)
