@@ -8,7 +8,9 @@ public abstract class TempHome : IDisposable
     protected TempHome()
     {
         Home = Path.Combine(Path.GetTempPath(), "zendeDex-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Home);
+        // The folders a desktop has; without them the special-folder paths are empty.
+        foreach (var folder in new[] { "Documents", ".config", ".local/share" })
+            Directory.CreateDirectory(Path.Combine(Home, folder));
         Environment.SetEnvironmentVariable("HOME", Home);
     }
 

@@ -93,6 +93,6 @@ public static class AesFieldEncryption
         // An OS update that changes the version string, or a change of user or machine name,
         // changes this secret and breaks decryption of earlier data.
         var raw = $"{Environment.UserName}|{Environment.MachineName}|{Environment.OSVersion.VersionString}";
-        return SecretProtector.Protect(Encoding.UTF8.GetBytes(raw), MasterEntropy, DataProtectionScope.CurrentUser);
+        return HMACSHA256.HashData(MasterEntropy, Encoding.UTF8.GetBytes(raw));
     }
 }
