@@ -199,7 +199,7 @@ public sealed class ReminderEngineService : IReminderEngineService
                     companyId,
                     title: "Payment failed",
                     message: $"{payment.PortalName} payment failed for {payment.PaymentType} ({payment.TaxPeriod}).",
-                    jurisdiction: payment.JurisdictionType == PayrollLiabilityType.Form941Monthly ? "Federal" : payment.StateCode ?? "State",
+                    jurisdiction: payment.JurisdictionType == PaymentJurisdictionType.Federal ? "Federal" : payment.StateCode ?? "State",
                     dueDate: payment.PaymentDate,
                     severity: ReminderSeverity.Critical,
                     alertType: "Payment",
@@ -218,7 +218,7 @@ public sealed class ReminderEngineService : IReminderEngineService
                     companyId,
                     title: "Payment rejected",
                     message: $"{payment.PortalName} payment was rejected for {payment.PaymentType} ({payment.TaxPeriod}).",
-                    jurisdiction: payment.JurisdictionType == PayrollLiabilityType.Form941Monthly ? "Federal" : payment.StateCode ?? "State",
+                    jurisdiction: payment.JurisdictionType == PaymentJurisdictionType.Federal ? "Federal" : payment.StateCode ?? "State",
                     dueDate: payment.PaymentDate,
                     severity: ReminderSeverity.Critical,
                     alertType: "Payment",
@@ -235,7 +235,7 @@ public sealed class ReminderEngineService : IReminderEngineService
                     companyId,
                     title: "Scheduled payment not confirmed",
                     message: $"{payment.PortalName} payment is still scheduled for {payment.PaymentType} ({payment.TaxPeriod}) and has not moved to completed.",
-                    jurisdiction: payment.JurisdictionType == PayrollLiabilityType.Form941Monthly ? "Federal" : payment.StateCode ?? "State",
+                    jurisdiction: payment.JurisdictionType == PaymentJurisdictionType.Federal ? "Federal" : payment.StateCode ?? "State",
                     dueDate: payment.PaymentDate,
                     severity: ReminderSeverity.Warning,
                     alertType: "Payment",
@@ -371,24 +371,28 @@ public sealed class ReminderEngineService : IReminderEngineService
     {
         var alerts = new List<ReminderAlert>();
 
-        await using var companyDb = await _companyDbFactory.CreateAsync(cancellationToken);
+        await using var companyDb = _companyDbFactory.CreateDbContext(companyId);
         // If no company database is available, no time-tracking alerts are produced.
         if (companyDb is null) return alerts;
 
         // Covers entries still open from any earlier day. Entries clocked in today are not flagged
         // yet.
         var entries = await companyDb.TimeEntries
-            .Where(x => x.ClockOutTime == null && x.ClockInTime.Date < today)
+            .Where(x => x.ClockOut == null && x.ClockIn.Date < today)
             .ToListAsync(cancellationToken);
+        // Time entries carry only the employee id; names come from the employee records.
+        var names = await companyDb.Employees.AsNoTracking()
+            .ToDictionaryAsync(e => e.Id, e => e.FullName, cancellationToken);
 
         foreach (var entry in entries)
         {
+            var name = names.GetValueOrDefault(entry.EmployeeId, "Unknown employee");
             alerts.Add(NewAlert(
                 companyId,
-                title: $"Open timesheet for {entry.EmployeeNameSnapshot}",
-                message: $"{entry.EmployeeNameSnapshot} is still clocked in from {entry.ClockInTime:d h:mm tt}.",
-                jurisdiction: entry.WorkState ?? "N/A",
-                dueDate: entry.ClockInTime.Date,
+                title: $"Open timesheet for {name}",
+                message: $"{name} is still clocked in from {entry.ClockIn:d h:mm tt}.",
+                jurisdiction: "N/A",
+                dueDate: entry.ClockIn.Date,
                 severity: ReminderSeverity.Critical,
                 alertType: "TimeTracking"));
         }
@@ -398,17 +402,19 @@ public sealed class ReminderEngineService : IReminderEngineService
         var weekStart = today.AddDays(-(int)today.DayOfWeek + (int)DayOfWeek.Sunday);
         // Only closed entries count toward the weekly total, and an employee is reported only
         // above 12 overtime hours.
-        var overtimeRows = await companyDb.TimeEntries
-            .Where(x => x.ClockInTime >= weekStart && x.ClockOutTime != null)
-            .GroupBy(x => new { x.EmployeeId, x.EmployeeNameSnapshot })
+        // Summed after loading: SQLite cannot sum decimal columns in the query.
+        var overtimeRows = (await companyDb.TimeEntries
+            .Where(x => x.ClockIn >= weekStart && x.ClockOut != null)
+            .ToListAsync(cancellationToken))
+            .GroupBy(x => x.EmployeeId)
             .Select(g => new
             {
-                g.Key.EmployeeId,
-                g.Key.EmployeeNameSnapshot,
+                EmployeeId = g.Key,
+                EmployeeNameSnapshot = names.GetValueOrDefault(g.Key, "Unknown employee"),
                 TotalOt = g.Sum(x => x.OvertimeHours)
             })
             .Where(x => x.TotalOt > 12m)
-            .ToListAsync(cancellationToken);
+            .ToList();
 
         foreach (var row in overtimeRows)
         {
