@@ -1,7 +1,6 @@
 using zendeDex.Models.Compliance;
 using zendeDex.Models.Liabilities;
 using zendeDex.Models.Reminders;
-using zendeDex.Services.EFile;
 
 namespace zendeDex.Services.Compliance;
 
@@ -63,7 +62,7 @@ public sealed class MultiCompanyComplianceService : IMultiCompanyComplianceServi
                 cancellationToken);
             var alerts = await _reminderEngineService.GetActiveAlertsAsync(company.Id, cancellationToken);
 
-            var upcoming = liabilities.Count(l => l.Status is PayrollLiabilityStatus.Upcoming or PayrollLiabilityStatus.DueSoon);
+            var upcoming = liabilities.Count(l => l.Status is PayrollLiabilityStatus.Upcoming or PayrollLiabilityStatus.Due);
             var overdue = liabilities.Count(l => l.Status == PayrollLiabilityStatus.Overdue);
             // Only today or later counts as next due; null when nothing remains in the window.
             var nextDue = liabilities
