@@ -99,7 +99,7 @@ public class PaymentTests : TempHome
         Assert.True(queued.RequiresStatePortalCompletion);
         Assert.Equal(("NC", "NC DOR"), (row!.StateCode, row.PortalName));
         Assert.Equal("portal-pass", (await world.Payments.LoadStateCredentialsAsync(world.CompanyId, "nc"))!.Password);
-        Assert.True((await new NcDorPaymentService(world.App, world.Payments, world.Companies).ValidateCredentialsAsync(world.CompanyId)).Success);
+        Assert.True((await new NcDorPaymentService(world.App, world.Payments, world.Companies).ValidateCredentialsAsync(world.CompanyId)).IsValid);
 
         var (recorded, completed) = await world.Payments.RecordExternalStatePaymentAsync(request, "NC-778899", row.Id);
         Assert.True(recorded.Success);

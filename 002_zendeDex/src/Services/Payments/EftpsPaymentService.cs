@@ -26,7 +26,7 @@ public sealed class EftpsPaymentService : IEftpsPaymentService
         _companyService = companyService;
     }
 
-    public async Task<(bool Success, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default)
+    public async Task<(bool IsValid, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default)
     {
         var company = await _companyService.GetByIdAsync(companyId, cancellationToken);
         if (company == null)

@@ -22,7 +22,7 @@ public sealed class FederalTaxPaymentService
         var validation = await _eftpsPaymentService.ValidateCredentialsAsync(companyId, cancellationToken);
         // Credentials are checked before submission so a company without valid credentials never
         // reaches the payment system and nothing is audited.
-        if (!validation.Success)
+        if (!validation.IsValid)
         {
             return new FederalTaxPaymentAutomationResult
             {

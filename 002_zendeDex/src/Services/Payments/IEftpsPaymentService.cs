@@ -6,7 +6,7 @@ namespace zendeDex.Services.Payments;
 /// </summary>
 public interface IEftpsPaymentService
 {
-    Task<(bool Success, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default);
+    Task<(bool IsValid, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default);
     /// <summary>
     /// submittedFromIp may be null; submittedByUser is always required.
     /// </summary>

@@ -5,7 +5,7 @@ namespace zendeDex.Services.Payments;
 /// </summary>
 public interface INcDorPaymentService
 {
-    Task<(bool Success, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default);
+    Task<(bool IsValid, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default);
     /// <summary>
     /// submittedFromIp may be null; the payment must already exist, since only its id is passed.
     /// </summary>

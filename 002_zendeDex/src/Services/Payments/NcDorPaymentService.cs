@@ -27,7 +27,7 @@ public sealed class NcDorPaymentService : INcDorPaymentService
         _companyService = companyService;
     }
 
-    public async Task<(bool Success, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default)
+    public async Task<(bool IsValid, string Message)> ValidateCredentialsAsync(Guid companyId, CancellationToken cancellationToken = default)
     {
         var creds = await _taxPaymentService.LoadStateCredentialsAsync(companyId, "NC", cancellationToken);
         if (creds == null)

@@ -233,7 +233,7 @@ public sealed class AlertCenterViewModel : ViewModelBase
             var li = liabilities.FirstOrDefault(x => x.LiabilityId == SelectedAlert.RelatedLiabilityId);
             if (li is not null)
             {
-                if (li.JurisdictionType == JurisdictionType.Federal)
+                if (li.JurisdictionType == LiabilityJurisdictionType.Federal)
                 {
                     // Liability types without a specific EFTPS mapping are paid as a general
                     // federal payroll tax liability.
@@ -280,8 +280,8 @@ public sealed class AlertCenterViewModel : ViewModelBase
                         close,
                         preferredStateCode: li.JurisdictionCode,
                         preferredPaymentType: li.LiabilityType == PayrollLiabilityType.Suta
-                            ? StateTaxPaymentType.SUTA
-                            : StateTaxPaymentType.WithholdingTax,
+                            ? StateTaxPaymentType.Suta
+                            : StateTaxPaymentType.Withholding,
                         preferredAmount: stateRemaining,
                         period: li.Period,
                         depositFrequency: li.ExpectedDepositFrequency,

@@ -559,7 +559,7 @@ public sealed class PayrollLiabilityDashboardViewModel : ViewModelBase
         // Any state liability other than SUTA is paid as state withholding.
         var stateType = liability.LiabilityType == PayrollLiabilityType.Suta
             ? StateTaxPaymentType.Suta
-            : StateTaxPaymentType.StateWithholding;
+            : StateTaxPaymentType.Withholding;
         ModalModuleHost.ShowDialogAsync(
             "Pay State Tax",
             close => new Taxes.PayStateTaxViewModel(

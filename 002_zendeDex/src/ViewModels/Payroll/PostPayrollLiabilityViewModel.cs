@@ -166,7 +166,7 @@ namespace zendeDex.ViewModels.Payroll
                     bool done;
                     // Anything that isn't federal, including any other jurisdiction type, goes
                     // through the state flow.
-                    if (item.JurisdictionType == LiabilityJurisdictionType.Federal)
+                    if (item.JurisdictionType == PaymentJurisdictionType.Federal)
                     {
                         // ConfigureAwait(true) keeps the continuation on the captured context,
                         // because the loop goes on to open more dialogs and set bound properties.

@@ -362,7 +362,7 @@ public sealed class SubmitStateFilingViewModel : ViewModelBase
                 }
             };
 
-            var (result, history) = await _stateFilingManager.SubmitFilingAsync(request, useApi: true);
+            var (result, history) = await _stateFilingManager.SubmitFilingAsync(request, autoAccept: true);
 
             ConfirmationNumber = result.ConfirmationNumber;
             // The status from the history record wins. If there is no history, the success flag

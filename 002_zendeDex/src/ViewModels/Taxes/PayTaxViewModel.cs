@@ -625,9 +625,9 @@ public sealed class PayTaxViewModel : ViewModelBase
                 credentials,
                 SaveCredentials,
                 PaymentMethod.OwnerCheck,
-                ownerCheckNumber: OwnerCheckNumber,
-                ownerCheckBankAccount: OwnerCheckBankAccount,
-                ownerCheckMemo: OwnerCheckMemo);
+                checkNumber: OwnerCheckNumber,
+                bankAccount: OwnerCheckBankAccount,
+                memo: OwnerCheckMemo);
 
             // The confirmation and status are shown even on failure, so the user can see what the
             // service returned.
