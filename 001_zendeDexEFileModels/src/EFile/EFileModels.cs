@@ -13,13 +13,15 @@ public enum EFileSubmissionStatus
     Accepted,
     Rejected,
     PartiallyAccepted,
-    Failed
+    Failed,
+    Unknown
 }
 
 public enum EFileFilingType
 {
     Test,
-    Production
+    Production,
+    Original
 }
 
 /// <summary>

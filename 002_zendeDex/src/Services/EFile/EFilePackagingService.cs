@@ -163,7 +163,7 @@ public sealed class EFilePackagingService
             Period = period,
             EmployerName = employerName,
             EmployerEIN = ein,
-            StateId = jurisdiction == EFileJurisdiction.State ? company.State : null,
+            StateId = jurisdiction == EFileJurisdiction.NC ? company.State : null,
             PayloadFileName = payloadFileName,
             PayloadXml = payloadXml
         };
@@ -237,8 +237,8 @@ public sealed class EFilePackagingService
     private static EFileJurisdiction ResolveJurisdiction(PayrollEFileFormType formType) =>
         formType switch
         {
-            PayrollEFileFormType.Form941 or PayrollEFileFormType.Form940 => EFileJurisdiction.Federal,
-            PayrollEFileFormType.Nc5 or PayrollEFileFormType.Nc3 => EFileJurisdiction.State,
+            PayrollEFileFormType.Form941 or PayrollEFileFormType.Form940 => EFileJurisdiction.IRS,
+            PayrollEFileFormType.Nc5 or PayrollEFileFormType.Nc3 => EFileJurisdiction.NC,
             _ => throw new InvalidOperationException("Unsupported form type.")
         };
 

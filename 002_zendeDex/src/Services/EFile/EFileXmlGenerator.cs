@@ -175,10 +175,10 @@ public sealed class EFileXmlGenerator
     {
         string schemaFile = formType switch
         {
-            PayrollEFileFormType.Irs941 => "IRS941.xsd",
-            PayrollEFileFormType.Irs940 => "IRS940.xsd",
-            PayrollEFileFormType.NcWithholding => "NC5.xsd",
-            PayrollEFileFormType.NcAnnualReconciliation => "NC3.xsd",
+            PayrollEFileFormType.Form941 => "IRS941.xsd",
+            PayrollEFileFormType.Form940 => "IRS940.xsd",
+            PayrollEFileFormType.Nc5 => "NC5.xsd",
+            PayrollEFileFormType.Nc3 => "NC3.xsd",
             _ => throw new ArgumentOutOfRangeException(nameof(formType), formType, null),
         };
 

@@ -49,7 +49,7 @@ public sealed class Federal940Service
         var company = await _companyService.GetByIdAsync(companyId, cancellationToken)
             ?? throw new InvalidOperationException("Company not found.");
         var payload = await _mapper.MapForm940Async(companyId, company, year, cancellationToken);
-        var schemaPath = EFileXmlGenerator.ResolveSchemaPath(zendeDex.EFile.Models.PayrollEFileFormType.Form940Return);
+        var schemaPath = EFileXmlGenerator.ResolveSchemaPath(zendeDex.EFile.Models.PayrollEFileFormType.Form940);
         // Schema validation failure does not throw. The submission is still saved, with status
         // Rejected and the errors serialized as JSON.
         var xmlResult = _xmlGenerator.SerializeAndValidate(payload, schemaPath);

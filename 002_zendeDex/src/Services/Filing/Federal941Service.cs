@@ -51,7 +51,7 @@ public sealed class Federal941Service
         // The quarter is passed through unchecked; the stored period is built from it as "Q" plus
         // the number, for example "Q3".
         var payload = await _mapper.MapForm941Async(companyId, company, year, quarter, cancellationToken);
-        var schemaPath = EFileXmlGenerator.ResolveSchemaPath(zendeDex.EFile.Models.PayrollEFileFormType.Form941Return);
+        var schemaPath = EFileXmlGenerator.ResolveSchemaPath(zendeDex.EFile.Models.PayrollEFileFormType.Form941);
         // Invalid XML is persisted as Rejected instead of throwing, so callers must inspect Status
         // and ValidationErrors.
         var xmlResult = _xmlGenerator.SerializeAndValidate(payload, schemaPath);

@@ -1,17 +1,6 @@
 namespace zendeDex.Services.Forms1099;
 
 /// <summary>
-/// An acknowledgment status that the parser does not recognise is read as Pending.
-/// </summary>
-public enum Forms1099AckStatus
-{
-    Pending,
-    Accepted,
-    Rejected,
-    PartiallyAccepted
-}
-
-/// <summary>
 /// RecordCount and ValidationErrors describe the same generation run as FilePath.
 /// </summary>
 public sealed class FireGenerationResult

@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Serialization;
 using System.Text.Json;
-using zendeDex.EFile.Services.EFile;
 using zendeDex.Models;
 using zendeDex.Models.EFile;
 using zendeDex.Services.EFile.Compliance;

@@ -2,7 +2,6 @@ using System.Text;
 using System.Net.Http.Headers;
 using System.Text.Json;
 using zendeDex.EFile.Models.EFile;
-using zendeDex.EFile.Services.EFile;
 using zendeDex.Models;
 using zendeDex.Services.Compliance;
 using System.Xml.Linq;

@@ -344,7 +344,7 @@ public sealed class SsaProductionSubmissionService
         {
             "Accepted" => EFileSubmissionStatus.Accepted,
             "Rejected" => EFileSubmissionStatus.Rejected,
-            "Partial" => EFileSubmissionStatus.Partial,
+            "Partial" => EFileSubmissionStatus.PartiallyAccepted,
             "Pending" => EFileSubmissionStatus.Pending,
             _ => EFileSubmissionStatus.Failed
         };

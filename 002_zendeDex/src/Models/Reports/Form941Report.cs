@@ -1,0 +1,34 @@
+namespace zendeDex.Models.Reports;
+
+/// <summary>
+/// Quarterly Form 941 figures built by ReportService from a company's posted paychecks. The
+/// monthly accrual lines are filled only when HasAccrualBasedMonthly941 is set.
+/// </summary>
+public class Form941Report
+{
+    public int Quarter { get; set; }
+    public int Year { get; set; }
+    public int NumberOfEmployees { get; set; }
+    public decimal TotalWages { get; set; }
+    public decimal FederalWithholding { get; set; }
+    public decimal SocialSecurityWages { get; set; }
+    public decimal SocialSecurityTax { get; set; }
+    public decimal MedicareWages { get; set; }
+    public decimal MedicareTax { get; set; }
+    public decimal Adjustments { get; set; }
+    public decimal TotalTaxLiability { get; set; }
+
+    public bool HasAccrualBasedMonthly941 { get; set; }
+    public string Form941AccrualMonth1Label { get; set; } = string.Empty;
+    public decimal Form941AccrualMonth1Amount { get; set; }
+    public decimal Form941AccrualMonth1FederalWithholding { get; set; }
+    public decimal Form941AccrualMonth1Form941Fica { get; set; }
+    public string Form941AccrualMonth2Label { get; set; } = string.Empty;
+    public decimal Form941AccrualMonth2Amount { get; set; }
+    public decimal Form941AccrualMonth2FederalWithholding { get; set; }
+    public decimal Form941AccrualMonth2Form941Fica { get; set; }
+    public string Form941AccrualMonth3Label { get; set; } = string.Empty;
+    public decimal Form941AccrualMonth3Amount { get; set; }
+    public decimal Form941AccrualMonth3FederalWithholding { get; set; }
+    public decimal Form941AccrualMonth3Form941Fica { get; set; }
+}
