@@ -349,6 +349,15 @@ internal static partial class EmployerUsAddressSplit
         return street.Length > 0;
     }
 
+    /// <summary>
+    /// A city word starts with a letter and holds only letters, periods, hyphens and apostrophes,
+    /// so house numbers, unit numbers and "#4" never become a city.
+    /// </summary>
+    private static bool IsPlausibleCityToken(string token) =>
+        token.Length > 0
+        && char.IsLetter(token[0])
+        && token.All(ch => char.IsLetter(ch) || ch is '.' or '-' or '\'');
+
     private static string NormalizeState(string? s)
     {
         if (string.IsNullOrWhiteSpace(s))
