@@ -188,4 +188,15 @@ public partial class YearEndSummaryService : IYearEndSummaryService
     /// 0.125 rounds to 0.13 under AwayFromZero, while banker's rounding would give 0.12.
     /// </summary>
     private static decimal Round2(decimal v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
+
+    /// <summary>
+    /// Puts a stored SSN in the form's ###-##-#### mask ("123456789" gives "123-45-6789"); the
+    /// W-2 filed with SSA and the EFW2 built from it need all nine digits. Anything that is not
+    /// nine digits is returned trimmed.
+    /// </summary>
+    private static string MaskSsn(string? ssn)
+    {
+        var digits = TinDisplayHelper.DigitsOnly(ssn);
+        return digits.Length == 9 ? $"{digits[..3]}-{digits[3..5]}-{digits[5..]}" : (ssn ?? string.Empty).Trim();
+    }
 }
