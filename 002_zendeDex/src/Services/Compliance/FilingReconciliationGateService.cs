@@ -2,6 +2,7 @@ using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using zendeDex.Database;
 using zendeDex.Models;
+using static zendeDex.Services.TinDisplayHelper;
 
 namespace zendeDex.Services.Compliance;
 

@@ -199,8 +199,8 @@ public sealed class NcDorProductionService
         await _complianceLogger.LogSubmissionAttemptAsync(
             "NC",
             settings.CurrentEFileEnvironment,
-            success: true,
-            detail: $"OAuth token refreshed via endpoint {tokenEndpoint}.",
+            succeeded: true,
+            details: $"OAuth token refreshed via endpoint {tokenEndpoint}.",
             cancellationToken: cancellationToken);
 
         return new NcTokenResult

@@ -141,8 +141,8 @@ public sealed class NcDorProductionSubmissionService
             record.EmployerName,
             endpoint,
             submittedFromIp,
-            success: true,
-            detail: $"ReceiptId={receipt.ReceiptId};User={submittedByUser}",
+            succeeded: true,
+            details: $"ReceiptId={receipt.ReceiptId};User={submittedByUser}",
             cancellationToken: cancellationToken);
 
         // Polls once right after submitting, so the returned record usually reflects the first

@@ -78,8 +78,8 @@ public sealed class SsaProductionService
         var result = await _efw2GeneratorService.GenerateAsync(
             companyId,
             taxYear,
-            isTest: environment != EFileEnvironment.Production,
-            correctedW2C: correctedW2C,
+            testMode: environment != EFileEnvironment.Production,
+            generateCorrectedW2C: correctedW2C,
             cancellationToken: cancellationToken);
 
         // When validation errors exist, no metadata file is written and nothing is logged. The
@@ -115,8 +115,8 @@ public sealed class SsaProductionService
         await _complianceLogger.LogSubmissionAttemptAsync(
             "SSA",
             environment,
-            accepted: true,
-            message: $"Prepared EFW2 upload files: {result.FilePath}",
+            succeeded: true,
+            details: $"Prepared EFW2 upload files: {result.FilePath}",
             cancellationToken: cancellationToken);
 
         return new SsaPreparationResult

@@ -134,8 +134,8 @@ public sealed class SsaProductionSubmissionService
             submission.EmployerName,
             endpoint,
             submittedFromIp,
-            accepted: true,
-            message: $"ReceiptId={receipt.ReceiptId};User={submittedByUser}",
+            succeeded: true,
+            details: $"ReceiptId={receipt.ReceiptId};User={submittedByUser}",
             cancellationToken: cancellationToken);
 
         // The returned record reflects one poll only, and it may still be Pending.

@@ -1,5 +1,6 @@
 using System.Globalization;
 using zendeDex.Models.Forms1099;
+using static zendeDex.Services.TinDisplayHelper;
 
 namespace zendeDex.Services.Forms1099.Fire;
 

@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using zendeDex.Models.Forms1099;
+using static zendeDex.Services.TinDisplayHelper;
 
 namespace zendeDex.Services.Forms1099.Iris;
 
