@@ -5,7 +5,6 @@ using System.Text.Json;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
-using zendeDex.Services.Database;
 
 namespace zendeDex.Services.Audit;
 

@@ -1,4 +1,4 @@
-using zendeDex.Services.Reports.Builders;
+using Microsoft.EntityFrameworkCore;
 
 namespace zendeDex.Services.Reports;
 
