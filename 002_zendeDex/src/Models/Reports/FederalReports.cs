@@ -1,13 +1,13 @@
 namespace zendeDex.Models.Reports;
 
 /// <summary>
-/// Quarterly Form 941 figures built by ReportService from a company's posted paychecks. The
-/// monthly accrual lines are filled only when HasAccrualBasedMonthly941 is set.
+/// Form 941 totals for one quarter. The monthly accrual lines are filled only when the company
+/// posted payroll accrual rows for the quarter.
 /// </summary>
-public class Form941Report
+public sealed class Form941Report
 {
-    public int Quarter { get; set; }
     public int Year { get; set; }
+    public int Quarter { get; set; }
     public int NumberOfEmployees { get; set; }
     public decimal TotalWages { get; set; }
     public decimal FederalWithholding { get; set; }
@@ -31,4 +31,15 @@ public class Form941Report
     public decimal Form941AccrualMonth3Amount { get; set; }
     public decimal Form941AccrualMonth3FederalWithholding { get; set; }
     public decimal Form941AccrualMonth3Form941Fica { get; set; }
+}
+
+/// <summary>Form 940 FUTA totals for one year.</summary>
+public sealed class Form940Report
+{
+    public int Year { get; set; }
+    public decimal TotalFUTAWages { get; set; }
+    public decimal FUTATaxRate { get; set; }
+    public decimal FUTATax { get; set; }
+    public decimal CreditReduction { get; set; }
+    public decimal TotalDue { get; set; }
 }
