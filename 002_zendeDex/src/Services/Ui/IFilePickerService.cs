@@ -11,7 +11,7 @@ public interface IFilePickerService
     /// <returns>Selected file path, or null when cancelled.</returns>
     Task<string?> PickOpenFileAsync(
         string title,
-        IReadOnlyList<(string DisplayName, IReadOnlyList<string> Extensions)> fileTypes);
+        IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes);
 
     /// <summary>
     /// Pick one file destination for saving.
@@ -24,7 +24,7 @@ public interface IFilePickerService
     Task<string?> PickSaveFileAsync(
         string title,
         string suggestedFileName,
-        IReadOnlyList<(string DisplayName, IReadOnlyList<string> Extensions)> fileTypes,
+        IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes,
         string? initialDirectory = null);
 
     /// <summary>Pick one folder for backup destinations, startup file storage, or similar.</summary>
