@@ -11,11 +11,6 @@ internal static class MacNativeFileDialogs
         IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes,
         string? initialDirectory = null) => Cancelled(title);
 
-    internal static Task<string?> PickOpenFileAsync(
-        string title,
-        IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes) =>
-        Task.FromResult(Cancelled(title));
-
     internal static FolderPickResult? PickFolder(string title, string? initialDirectory)
     {
         Cancelled(title);
