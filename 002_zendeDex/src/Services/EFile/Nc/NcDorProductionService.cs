@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Serialization;
 using System.Text.Json;
-using zendeDex.EFile.Services.EFile;
 using zendeDex.Models;
 using zendeDex.Models.EFile;
 using zendeDex.Services.EFile.Compliance;
@@ -200,8 +199,8 @@ public sealed class NcDorProductionService
         await _complianceLogger.LogSubmissionAttemptAsync(
             "NC",
             settings.CurrentEFileEnvironment,
-            success: true,
-            detail: $"OAuth token refreshed via endpoint {tokenEndpoint}.",
+            succeeded: true,
+            details: $"OAuth token refreshed via endpoint {tokenEndpoint}.",
             cancellationToken: cancellationToken);
 
         return new NcTokenResult
