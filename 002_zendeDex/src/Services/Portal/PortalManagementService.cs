@@ -297,8 +297,8 @@ VALUES (
             insertCmd.Parameters.AddWithValue("$securityStamp", Guid.NewGuid().ToString("N"));
             insertCmd.Parameters.AddWithValue("$concurrencyStamp", Guid.NewGuid().ToString("N"));
             insertCmd.Parameters.AddWithValue("$companyId", companyId.ToString());
-            insertCmd.Parameters.AddWithValue("$linkedEmployeeId", linkedEmployeeId?.ToString());
-            insertCmd.Parameters.AddWithValue("$linkedVendorId", linkedVendorId?.ToString());
+            insertCmd.Parameters.AddWithValue("$linkedEmployeeId", (object?)linkedEmployeeId?.ToString() ?? DBNull.Value);
+            insertCmd.Parameters.AddWithValue("$linkedVendorId", (object?)linkedVendorId?.ToString() ?? DBNull.Value);
             await insertCmd.ExecuteNonQueryAsync(cancellationToken);
             await EnsureUserRoleAsync(conn, userId, roleId, cancellationToken);
             return (userId, email);
@@ -319,8 +319,8 @@ SET CompanyId = $companyId,
     LockoutEnd = NULL
 WHERE Id = $id;";
         updateCmd.Parameters.AddWithValue("$companyId", companyId.ToString());
-        updateCmd.Parameters.AddWithValue("$linkedEmployeeId", linkedEmployeeId?.ToString());
-        updateCmd.Parameters.AddWithValue("$linkedVendorId", linkedVendorId?.ToString());
+        updateCmd.Parameters.AddWithValue("$linkedEmployeeId", (object?)linkedEmployeeId?.ToString() ?? DBNull.Value);
+        updateCmd.Parameters.AddWithValue("$linkedVendorId", (object?)linkedVendorId?.ToString() ?? DBNull.Value);
         updateCmd.Parameters.AddWithValue("$passwordHash", passwordHash);
         updateCmd.Parameters.AddWithValue("$securityStamp", Guid.NewGuid().ToString("N"));
         updateCmd.Parameters.AddWithValue("$concurrencyStamp", Guid.NewGuid().ToString("N"));
