@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using zendeDex.Models;
 using zendeDex.Models.Sync;
-using zendeDex.Services.Provider;
 using Microsoft.AspNetCore.SignalR.Client;
 
 namespace zendeDex.Services.Sync;
