@@ -51,7 +51,7 @@ public interface IPaycheckService
     /// employee and tax year, summed against posted paychecks dated <em>before</em> <paramref name="payDate"/>.
     /// These figures feed the Pub 15-T annualizer.
     /// </summary>
-    Task<(decimal TaxableWagesYtd, decimal FederalIncomeTaxYtd, int SupplementalPaychecksYtd)>
+    Task<(decimal FederalTaxableWagesYtd, decimal FicaTaxableWagesYtd, int PriorPaycheckCount)>
         GetTaxableWagesYtdSnapshotAsync(Guid companyId, Guid employeeId, int taxYear, DateTime payDate,
             CancellationToken cancellationToken = default);
 
@@ -68,7 +68,7 @@ public interface IPaycheckService
     /// Outstanding (unapplied) third-party sick pay amounts for the company, keyed by tax type.
     /// Used to populate the deferral banner on the calculator, run-preview, and review screens.
     /// </summary>
-    Task<(decimal FedDeferred, decimal SsDeferred, decimal MedDeferred, decimal AddlDeferred)>
+    Task<(decimal Federal, decimal State, decimal SocialSecurity, decimal Medicare)>
         GetOutstandingTaxDeferralTotalsAsync(
             Guid companyId, CancellationToken cancellationToken = default);
 
@@ -77,7 +77,7 @@ public interface IPaycheckService
     /// Returns a dictionary mapping each employee ID to a tuple of their outstanding amounts by tax type.
     /// Used to populate batch preview banners with per-employee deferral detail.
     /// </summary>
-    Task<Dictionary<Guid, (decimal Fed, decimal Ss, decimal Med, decimal Add)>> GetOutstandingTaxDeferralsByEmployeesAsync(
+    Task<Dictionary<Guid, (decimal Federal, decimal State, decimal SocialSecurity, decimal Medicare)>> GetOutstandingTaxDeferralsByEmployeesAsync(
         Guid companyId, IReadOnlyCollection<Guid> employeeIds, CancellationToken cancellationToken = default);
 
     /// <summary>YTD withholding-paid minus FIT calculated. Can be positive (over-withheld) or negative.</summary>

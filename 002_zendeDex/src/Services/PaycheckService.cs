@@ -189,7 +189,7 @@ public class PaycheckService : IPaycheckService
         return Round2(Math.Max(0m, supplementalYtd));
     }
 
-    public async Task<Dictionary<Guid, (decimal FederalIncomeTax, decimal StateIncomeTax, decimal SocialSecurityTax, decimal MedicareTax)>>
+    public async Task<Dictionary<Guid, (decimal Federal, decimal State, decimal SocialSecurity, decimal Medicare)>>
         GetOutstandingTaxDeferralsByEmployeesAsync(
             Guid companyId,
             IReadOnlyCollection<Guid> employeeIds,
@@ -222,7 +222,7 @@ public class PaycheckService : IPaycheckService
         return dict;
     }
 
-    public async Task<(decimal FederalIncomeTax, decimal StateIncomeTax, decimal SocialSecurityTax, decimal MedicareTax)>
+    public async Task<(decimal Federal, decimal State, decimal SocialSecurity, decimal Medicare)>
         GetOutstandingTaxDeferralTotalsAsync(Guid companyId, CancellationToken cancellationToken = default)
     {
         await using var db = _companyDbFactory.CreateDbContext(companyId);

@@ -45,10 +45,10 @@ public sealed class PayrollSupportOpsService : IPayrollSupportOpsService
             Context = context
         });
 
-        // Only a result of "error", in any letter case, is logged as Error. Any other value,
+        // Only a result of "error", in any letter case, is logged as Critical. Any other value,
         // including "failed", is logged as Info.
         var severity = string.Equals(result, "error", StringComparison.OrdinalIgnoreCase)
-            ? RecoverySeverity.Error
+            ? RecoverySeverity.Critical
             : RecoverySeverity.Info;
 
         await _recoveryLogService.WriteAsync($"PayrollOps:{operation}",

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Garnishments;
 
 /// <summary>
@@ -19,4 +21,12 @@ public sealed class GarnishmentOrder
     public decimal MaxWithholdingPercent { get; set; } = 100m;
     public int Priority { get; set; } = 100;
     public bool Active { get; set; } = true;
+
+    /// <summary>Remittance running totals the remittance step updates; not stored.</summary>
+    [NotMapped]
+    public decimal TotalArrears { get; set; }
+    [NotMapped]
+    public decimal RemittedAmount { get; set; }
+    [NotMapped]
+    public decimal OutstandingArrears { get; set; }
 }

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace zendeDex.Models.Garnishments;
 
 /// <summary>
@@ -13,4 +15,8 @@ public sealed class GarnishmentTransaction
     public decimal DisposableEarnings { get; set; }
     public GarnishmentRemittanceStatus RemittanceStatus { get; set; }
     public DateTime Timestamp { get; set; } = DateTime.UtcNow;
+
+    /// <summary>When the remittance status was last set; not stored.</summary>
+    [NotMapped]
+    public DateTime? RemittedTimestamp { get; set; }
 }

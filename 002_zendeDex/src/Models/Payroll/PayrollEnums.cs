@@ -5,6 +5,8 @@ public enum PayrollBatchApprovalStatus
     NotReviewed = 0,
     Reviewed = 1,
     Approved = 2,
+    Draft = NotReviewed,
+    Pending = NotReviewed,
 }
 
 /// <summary>
@@ -17,6 +19,13 @@ public enum PayrollBatchStatus
     Finalized = 1,
     Printed = 2,
     Reversed = 3,
+    Open = 4,
+    Calculated = 5,
+    Approved = 6,
+    Paid = 7,
+    Exported = 8,
+    Cancelled = 9,
+    RetroTriggered = 10,
 }
 
 public enum PayrollCorrectionStatus

@@ -319,7 +319,7 @@ public sealed class BenefitCalculationService : IBenefitCalculationService
         // Unknown contribution types give 0. Negative values are clamped to 0.
         return type switch
         {
-            BenefitContributionType.PercentageOfGross => Math.Max(0, grossPay * NormalizePercent(value)),
+            BenefitContributionType.PercentOfGross => Math.Max(0, grossPay * NormalizePercent(value)),
             BenefitContributionType.FixedAmount => Math.Max(0, value),
             _ => 0
         };
@@ -333,7 +333,7 @@ public sealed class BenefitCalculationService : IBenefitCalculationService
     {
         return plan.AnnualLimitType switch
         {
-            AnnualLimitType.IrsLimit => _irsLimits.Value.TryGetValue(plan.Type.ToString(), out var limit) ? limit : null,
+            AnnualLimitType.Irs => _irsLimits.Value.TryGetValue(plan.Type.ToString(), out var limit) ? limit : null,
             AnnualLimitType.Custom => plan.AnnualLimitAmount,
             _ => null
         };

@@ -18,7 +18,7 @@ public interface IWorkersCompService
     Task DeleteClassCodeAsync(Guid companyId, Guid id, CancellationToken cancellationToken = default);
 
     /// <summary>Resolves (employer premium amount, ClassCodeId) for a paycheck.</summary>
-    Task<(decimal EmployerPremiumAmount, Guid? ClassCodeId)> ComputeEmployerPremiumAsync(Guid companyId, Guid? assignedClassCodeId, decimal grossPay, CancellationToken cancellationToken = default);
+    Task<(decimal EmployerPremium, Guid? ClassCodeId)> ComputeEmployerPremiumAsync(Guid companyId, Guid? assignedClassCodeId, decimal grossPay, CancellationToken cancellationToken = default);
 
     /// <summary>WC premium report rows for paychecks in the pay-date period.</summary>
     Task<IReadOnlyList<WorkersCompPremiumExportRow>> GetPremiumHistoryAsync(Guid companyId, DateTime payDateStart, DateTime payDateEnd, CancellationToken cancellationToken = default);

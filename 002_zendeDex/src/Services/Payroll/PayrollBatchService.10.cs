@@ -12,7 +12,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
     /// BatchId, otherwise overwrites the stored row. Status is always reset to Draft, even for a
     /// batch saved earlier with another status.
     /// </summary>
-    public async Task<PayrollBatch> SavePayrollBatchAsync(Guid companyId, PayrollBatch batch, CancellationToken cancellationToken = default)
+    public async Task<PayrollBatch> SaveDraftAsync(Guid companyId, PayrollBatch batch, CancellationToken cancellationToken = default)
     {
         await using CompanyDbContext dbContext = _companyDbFactory.CreateDbContext(companyId);
 
@@ -43,7 +43,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         return batch;
     }
 
-    public async Task UpdateEmployerPayrollTaxRemittanceDateAsync(
+    public async Task SetEmployerPayrollTaxRemittanceDateAsync(
         Guid companyId,
         Guid payrollBatchId,
         DateTime? remittanceDate,

@@ -5,7 +5,6 @@ using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using zendeDex.Database;
-using zendeDex.Infrastructure.Licensing;
 using zendeDex.Models;
 using zendeDex.Models.Audit;
 using zendeDex.Models.Banking;
@@ -14,9 +13,6 @@ using zendeDex.Models.Tax;
 using zendeDex.Services.Audit;
 using zendeDex.Services.Banking;
 using zendeDex.Services.Benefits;
-using zendeDex.Services.Employees;
-using zendeDex.Services.General;
-using zendeDex.Services.Tax;
 
 namespace zendeDex.Services.Payroll;
 
@@ -143,31 +139,6 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         };
     }
 
-    public async Task SetEmployerPayrollTaxRemittanceDateAsync(Guid companyId, Guid payrollBatchId, DateTime? remittanceDate, CancellationToken cancellationToken = default)
-    {
-        try
-        {
-            using var db = CompanyScope.GetContext();
-
-            var batch = await db.PayrollBatches.FirstOrDefaultAsync(x => x.Id == payrollBatchId && x.CompanyId == companyId, cancellationToken).ConfigureAwait(false)
-                        ?? throw new KeyNotFoundException("Payroll batch not found for company.");
-
-            // Only the date part is stored, and the time of day is dropped. Passing null clears a
-            // remittance date already recorded.
-            batch.EmployerPayrollTaxRemittanceDateUtc = remittanceDate?.Date;
-
-            await db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
-        }
-        catch (DbUpdateException ex) when (ex.Message.Contains("EmployerPayrollTaxRemittanceDateUtc", StringComparison.OrdinalIgnoreCase))
-        {
-            throw new InvalidOperationException("Payroll batch remittance tracking schema is missing. Reopen the company database so migration 20260518_AddPayrollBatchEmployerRemittanceDateUtc can run.", ex);
-        }
-        catch (SqliteException ex) when (ex.SqliteErrorCode == 1 && ex.Message.Contains("EmployerPayrollTaxRemittanceDateUtc", StringComparison.OrdinalIgnoreCase))
-        {
-            throw new InvalidOperationException("Payroll batch remittance tracking schema is missing. Reopen the company database so migration 20260518_AddPayrollBatchEmployerRemittanceDateUtc can run.", ex);
-        }
-    }
-
     private static PayrollTaxLiabilityAccrual? TryBuildPayrollTaxLiabilityAccrual(
         Guid companyId,
         PayrollBatch batch,
@@ -214,48 +185,4 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         };
     }
 
-    private static async Task RefreshPayrollTaxLiabilityAccrualInContextAsync(
-        CompanyDbContext db,
-        Guid companyId,
-        Guid payrollBatchId,
-        CancellationToken cancellationToken)
-    {
-        // FirstAsync throws if the batch is missing, so callers must pass a batch that exists for
-        // this company.
-        var batch = await db.PayrollBatches.FirstAsync(b => b.CompanyId == companyId && b.Id == payrollBatchId, cancellationToken).ConfigureAwait(false);
-        var paychecks = await db.Paychecks.Where(p => p.CompanyId == companyId && p.PayrollBatchId == payrollBatchId).AsNoTracking()
-            .ToListAsync(cancellationToken).ConfigureAwait(false);
-        // This lookup is tracked, so the field copies below are saved by the caller's SaveChanges.
-        // At most one accrual per batch is expected, and FirstOrDefault uses only the first one.
-        var existing = await db.Set<PayrollTaxLiabilityAccrual>()
-            .FirstOrDefaultAsync(a => a.CompanyId == companyId && a.PayrollBatchId == payrollBatchId, cancellationToken).ConfigureAwait(false);
-        var built = TryBuildPayrollTaxLiabilityAccrual(companyId, batch, paychecks);
-        if (built is null)
-        {
-            if (existing is not null)
-                db.Remove(existing);
-
-            return;
-        }
-
-        if (existing is null)
-        {
-            db.Add(built);
-            return;
-        }
-
-        // Id, CompanyId and PayrollBatchId are kept so the stored row stays the same record. Any
-        // field added to the accrual must also be copied here.
-        existing.FinalizedUtc = built.FinalizedUtc;
-        existing.PayDate = built.PayDate;
-        existing.TaxYear = built.TaxYear;
-        existing.TaxQuarter = built.TaxQuarter;
-        existing.LiabilityMonth = built.LiabilityMonth;
-        existing.FederalWithholding = built.FederalWithholding;
-        existing.StateWithholding = built.StateWithholding;
-        existing.Form941SocialSecurityTax = built.Form941SocialSecurityTax;
-        existing.Form941MedicareTax = built.Form941MedicareTax;
-        existing.PeriodStart = built.PeriodStart;
-        existing.PeriodEnd = built.PeriodEnd;
-    }
 }

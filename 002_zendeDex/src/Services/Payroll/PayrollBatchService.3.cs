@@ -1,19 +1,15 @@
 using Microsoft.EntityFrameworkCore;
 using zendeDex.Database;
 using zendeDex.Models;
-using zendeDex.Models.Ai;
 using zendeDex.Models.Payroll;
-using zendeDex.UiModels;
-using zendeDex.Services.Payroll.Calculations;
 using zendeDex.Services.Security;
-using zendeDex.Services.Tax;
 namespace zendeDex.Services.Payroll;
 
 public sealed partial class PayrollBatchService : IPayrollBatchService
 {
     public async Task<PayrollBatch?> ApproveBatchAsync(
-        Guid payrollBatchId,
         Guid companyId,
+        Guid payrollBatchId,
         string approvedBy,
         CancellationToken cancellationToken = default)
     {

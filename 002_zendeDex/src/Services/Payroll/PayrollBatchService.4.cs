@@ -1,17 +1,9 @@
 using Microsoft.EntityFrameworkCore;
 using zendeDex.Database;
-using zendeDex.Database.Accounting;
-using zendeDex.Database.Scheduling;
 using zendeDex.Models;
 using zendeDex.Models.Accounting;
-using zendeDex.Models.BusinessPartners;
-using zendeDex.Models.Employees;
 using zendeDex.Models.Payroll;
 using zendeDex.Models.Tax;
-using zendeDex.Services.Interfaces;
-using zendeDex.Services.Journal;
-using zendeDex.Services.Lookups;
-using zendeDex.Services.Scheduling;
 using System.Text.Json;
 using System;
 
@@ -19,7 +11,7 @@ namespace zendeDex.Services.Payroll;
 
 public sealed partial class PayrollBatchService : IPayrollBatchService
 {
-    public async Task<TaxSnapshotCaptureResult> CaptureTaxSnapshotsAsync(
+    private async Task<TaxSnapshotCaptureResult> BuildTaxSnapshotCaptureAsync(
         CompanyDbContext db,
         Guid companyId,
         PayrollBatch batch,

@@ -16,7 +16,7 @@ namespace zendeDex.Services.Payroll
                 .FirstOrDefaultAsync(x => x.BatchId == payrollBatchId, cancellationToken);
 
             // Only draft batches may be removed.
-            if (batch is null || batch.Status != PayrollBatchStatus.Drafted)
+            if (batch is null || batch.Status != PayrollBatchStatus.Draft)
                 return;
 
             db.PayrollBatches.Remove(batch);

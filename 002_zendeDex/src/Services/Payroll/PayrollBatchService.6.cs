@@ -1,11 +1,7 @@
-using zendeDex.Contracts.Payroll;
-using zendeDex.Data;
 using zendeDex.EFile;
 using zendeDex.Models;
 using zendeDex.Models.Payroll;
 using zendeDex.Services.Payroll;
-using zendeDex.Services.TaxEngine;
-using zendeDex.Services.TaxEngine.Packs;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using System.Security.Cryptography;
@@ -14,11 +10,11 @@ namespace zendeDex.Services.Payroll;
 
 public sealed partial class PayrollBatchService : IPayrollBatchService
 {
-    public async Task<PayrollBatch> FinalizeAsync(
+    public async Task<PayrollBatch> FinalizeBatchAsync(
         Guid companyId,
         PayrollBatch batch,
-        IReadOnlyCollection<Paycheck> paychecks,
-        Guid? changedBy,
+        IReadOnlyList<Paycheck> paychecks,
+        string changedBy,
         bool requireApproval = true,
         CancellationToken cancellationToken = default)
     {
@@ -249,8 +245,8 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             companyId,
             paychecks,
             changedBy,
-            void_: false,
-            alternatePayCheckBatchId: batch.BatchId);
+            reverse: false,
+            auditBatchId: batch.BatchId);
 
         try
         {

@@ -6,9 +6,9 @@ namespace zendeDex.Services.Payroll;
 
 public sealed partial class PayrollBatchService : IPayrollBatchService
 {
-    public async Task<PayrollBatch> GetPayrollBatchByIdAsync(
-        Guid payrollBatchId,
+    public async Task<PayrollBatch> GetBatchByIdAsync(
         Guid companyId,
+        Guid payrollBatchId,
         CancellationToken cancellationToken = default)
     {
         await using var dbContext = _companyDbFactory.CreateDbContext(companyId);
@@ -34,7 +34,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
     
     
     
-    public async Task<IReadOnlyList<PrintedCheckHistory>> GetPrintedCheckHistoriesAsync(
+    public async Task<IReadOnlyList<PrintedCheckHistory>> GetPrintedChecksAsync(
     Guid companyId,
     Guid? payrollBatchId = null,
     CancellationToken cancellationToken = default)
@@ -54,7 +54,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             .ToListAsync(cancellationToken);
     }
 
-    public async Task<IReadOnlyList<PrintedPayStubHistory>> GetPrintedPayStubHistoriesAsync(
+    public async Task<IReadOnlyList<PrintedPayStubHistory>> GetPrintedPayStubsAsync(
         Guid companyId,
         Guid? payrollBatchId = null,
         CancellationToken cancellationToken = default)

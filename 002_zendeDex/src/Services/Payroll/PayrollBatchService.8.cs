@@ -21,9 +21,9 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
     /// stamping the print date, and marks the batch as printed. Checks that already
     /// have a printed check history entry are not recorded again.
     /// </summary>
-    public async Task RecordPrintedChecksAsync(
-        Guid payrollBatchId,
+    public async Task RecordBatchPrintedAsync(
         Guid companyId,
+        Guid payrollBatchId,
         IReadOnlyList<Paycheck> checks,
         CancellationToken cancellationToken = default)
     {
@@ -121,8 +121,8 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
     /// Marks a batch as reviewed and clears any earlier approval.
     /// </summary>
     public async Task<PayrollBatch?> MarkReviewedAsync(
-        Guid payrollBatchId,
         Guid companyId,
+        Guid payrollBatchId,
         string? reviewedBy = null,
         CancellationToken cancellationToken = default)
     {

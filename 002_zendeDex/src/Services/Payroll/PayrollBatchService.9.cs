@@ -7,7 +7,7 @@ namespace zendeDex.Services.Payroll;
 
 public sealed partial class PayrollBatchService : IPayrollBatchService
 {
-    public async Task SavePrintedStubsAsync(
+    public async Task RecordPayStubPrintedAsync(
         Guid companyId,
         Guid payrollBatchId,
         IReadOnlyList<Paycheck> stubs,
@@ -76,7 +76,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         }
     }
 
-    public async Task RevertVoidAsync(Guid companyId, Guid checkId, string changedBy, CancellationToken cancellationToken = default)
+    public async Task RevertCheckVoidAsync(Guid companyId, Guid checkId, string changedBy, CancellationToken cancellationToken = default)
     {
         await using var db = _companyDbFactory.CreateDbContext(companyId);
         var row = await db.PrintedCheckHistories.FirstOrDefaultAsync(x => x.CheckId == checkId, cancellationToken);
@@ -90,7 +90,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         if (check is not null)
         {
             check.IsVoid = false;
-            MutateTaxDeferralLedgerForChecks(db, companyId, new[] { check }, changedBy, voidReversal: false, payrollBatchId: check.PayrollBatchId);
+            MutateTaxDeferralLedgerForChecks(db, companyId, new[] { check }, changedBy, reverse: false, auditBatchId: check.PayrollBatchId);
         }
 
         // The accrual is rebuilt only when the check belongs to a batch.

@@ -1,6 +1,5 @@
 using zendeDex.Database;
 using zendeDex.Models;
-using zendeDex.Models.Common;
 using zendeDex.Models.Payroll;
 using Microsoft.EntityFrameworkCore;
 
@@ -12,7 +11,7 @@ namespace zendeDex.Services.Payroll
         /// Returns null when the batch does not exist; calling it again on a locked batch
         /// overwrites the locker and lock time.
         /// </summary>
-        public async Task<PayrollBatch?> LockPayrollBatchAsync(Guid payrollBatchId, Guid companyId, string lockedBy, CancellationToken cancellationToken = default)
+        public async Task<PayrollBatch?> LockPayrollPeriodAsync(Guid companyId, Guid payrollBatchId, string lockedBy, CancellationToken cancellationToken = default)
         {
             await using var db = _companyDbFactory.CreateDbContext(companyId);
             var batch = await db.PayrollBatches.FirstOrDefaultAsync(x => x.BatchId == payrollBatchId, cancellationToken);
@@ -26,7 +25,7 @@ namespace zendeDex.Services.Payroll
             return batch;
         }
 
-        public async Task MarkCheckReprintedAsync(Guid checkId, Guid companyId, string changedBy, CancellationToken cancellationToken = default)
+        public async Task MarkCheckReprintedAsync(Guid companyId, Guid checkId, string changedBy, CancellationToken cancellationToken = default)
         {
             await using var db = _companyDbFactory.CreateDbContext(companyId);
             var printed = await db.PrintedCheckHistories.FirstOrDefaultAsync(x => x.CheckId == checkId, cancellationToken);
@@ -47,7 +46,7 @@ namespace zendeDex.Services.Payroll
             }
         }
 
-        public async Task MarkCheckPayStubReprintedAsync(Guid paycheckId, Guid companyId, string changedBy, CancellationToken cancellationToken = default)
+        public async Task MarkPayStubReprintedAsync(Guid companyId, Guid paycheckId, string changedBy, CancellationToken cancellationToken = default)
         {
             await using var db = _companyDbFactory.CreateDbContext(companyId);
             var printed = await db.PrintedPayStubHistories.FirstOrDefaultAsync(x => x.PaycheckId == paycheckId, cancellationToken);
@@ -68,7 +67,7 @@ namespace zendeDex.Services.Payroll
             }
         }
 
-        public async Task MarkCheckVoidAsync(Guid checkId, Guid companyId, string changedBy, CancellationToken cancellationToken = default)
+        public async Task MarkCheckVoidAsync(Guid companyId, Guid checkId, string changedBy, CancellationToken cancellationToken = default)
         {
             await using var db = _companyDbFactory.CreateDbContext(companyId);
             // The check history is looked up by the same id as the paycheck, and either may be
@@ -89,8 +88,8 @@ namespace zendeDex.Services.Payroll
                     companyId,
                     new[] { paycheck },
                     changedBy,
-                    isReversal: true,
-                    sourcePayrollBatchId: paycheck.PayrollBatchId);
+                    reverse: true,
+                    auditBatchId: paycheck.PayrollBatchId);
                 paycheck.IsVoid = true;
                 // A paycheck with no batch has no accrual to refresh; for one with a batch, the
                 // refresh runs in this same context so it sees the pending void and reversal.

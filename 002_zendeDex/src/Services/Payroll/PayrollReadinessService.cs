@@ -265,6 +265,31 @@ public sealed partial class PayrollReadinessService : IPayrollReadinessService
 		};
 	}
 
+	/// <summary>
+	/// An SSN counts as on file when it is stored in plain or encrypted form.
+	/// </summary>
+	private static ReadinessIssue BuildSsnIssue(Employee employee)
+	{
+		if (!string.IsNullOrWhiteSpace(employee.Ssn) || !string.IsNullOrWhiteSpace(employee.SsnEncrypted))
+		{
+			return new ReadinessIssue
+			{
+				Type = PayrollReadinessIssueType.MissingSSN,
+				Label = "SSN",
+				State = ReadinessState.Completed,
+				Message = "SSN is on file."
+			};
+		}
+
+		return new ReadinessIssue
+		{
+			Type = PayrollReadinessIssueType.MissingSSN,
+			Label = "SSN",
+			State = ReadinessState.Missing,
+			Message = "SSN is required."
+		};
+	}
+
 	private static ReadinessIssue BuildPayFrequencyIssue(Employee employee)
 	{
 		// An enum value that is not defined, such as a cast from a bad number, counts as missing.

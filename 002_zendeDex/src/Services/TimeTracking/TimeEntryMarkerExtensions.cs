@@ -1,6 +1,6 @@
-using Models = zendeDex.Models.TimeTracking;
-
 namespace zendeDex.Services.TimeTracking;
+
+using Models = zendeDex.Models.TimeTracking;
 
 /// <summary>
 /// Các mốc thời gian được lưu ngay trong <see cref="Models.TimeEntry"/> dưới dạng
