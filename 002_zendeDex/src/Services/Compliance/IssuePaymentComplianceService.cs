@@ -75,7 +75,7 @@ public sealed class EmployeeComplianceService
         var alerts = new List<ProviderComplianceAlert>();
 
         var readiness = _readinessService.Evaluate(employee, taxSetup);
-        foreach (var issue in readiness.Where(x => x.State != ReadinessState.Ready))
+        foreach (var issue in readiness.Where(x => x.State != ReadinessState.Completed))
         {
             alerts.Add(new ProviderComplianceAlert
             {
