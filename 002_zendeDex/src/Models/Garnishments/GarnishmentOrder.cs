@@ -32,6 +32,7 @@ public sealed class GarnishmentOrder
     public string AgencyName { get => IssuingAgency; set => IssuingAgency = value; }
     [NotMapped]
     public Guid CompanyId { get; set; }
+    /// <summary>Remittance running totals the remittance step updates; not stored.</summary>
     [NotMapped]
     public decimal TotalArrears { get; set; }
     [NotMapped]
