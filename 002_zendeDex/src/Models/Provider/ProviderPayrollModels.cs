@@ -25,7 +25,8 @@ public enum ProviderSubmissionStatus
     PendingAck,
     Accepted,
     Rejected,
-    Failed
+    Failed,
+    FormattedError
 }
 
 public enum AchTransferStatus
@@ -34,7 +35,10 @@ public enum AchTransferStatus
     Submitted,
     Settled,
     Returned,
-    Cancelled
+    Cancelled,
+    Pending,
+    Processing,
+    Completed
 }
 
 public enum ProviderComplianceSeverity

@@ -18,3 +18,13 @@ public interface IDwollaAchClient
     /// </summary>
     Task<string> CreateTransferAsync(DwollaTransferRequest request, CancellationToken cancellationToken = default);
 }
+
+/// <summary>One Dwolla transfer between two funding sources; the company selects the stored credentials.</summary>
+public sealed class DwollaTransferRequest
+{
+    public Guid CompanyId { get; init; }
+    public string SourceFundingSourceId { get; init; } = string.Empty;
+    public string DestinationFundingSourceId { get; init; } = string.Empty;
+    public decimal Amount { get; init; }
+    public string? CorrelationId { get; init; }
+}

@@ -419,3 +419,12 @@ public sealed class PayrollBatchAchBatchSummary
         $"{PayPeriodStart:MM/dd} – {PayPeriodEnd:MM/dd/yyyy} · Pay {PayDate:MM/dd/yyyy} · DD {DirectDepositTotal:C}"
         + (AchAlreadySubmitted ? " · ACH submitted" : "");
 }
+
+public sealed class PayrollBatchAchSubmissionResult
+{
+    public Guid PayrollBatchId { get; init; }
+    public Guid EmployerDebitTransferId { get; init; }
+    public int EmployeeCreditCount { get; init; }
+    public decimal TotalAmount { get; init; }
+    public string? ProviderTransferId { get; init; }
+}

@@ -49,7 +49,7 @@ public sealed class IrisXmlBuilder
             request.CompanyId,
             request.TaxYear,
             request.TestMode,
-            saveToFile: false,
+            generateCorrectedW2C: false,
             cancellationToken);
 
         // Generator errors end the build before anything is read, wrapped or saved.

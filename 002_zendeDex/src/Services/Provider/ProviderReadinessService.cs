@@ -200,3 +200,10 @@ public sealed class ProviderReadinessReport
     public bool IsReady { get; init; }
     public IReadOnlyList<ProviderReadinessItem> Items { get; init; } = [];
 }
+
+public sealed class ProviderReadinessItem
+{
+    public string Category { get; init; } = string.Empty;
+    public ProviderReadinessStatus Status { get; init; }
+    public string Message { get; init; } = string.Empty;
+}
