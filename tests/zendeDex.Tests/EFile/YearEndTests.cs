@@ -1,0 +1,118 @@
+using System.Globalization;
+using System.Xml.Linq;
+using PdfSharp.Pdf.AcroForms;
+using PdfSharp.Pdf.IO;
+using zendeDex.Models;
+using zendeDex.Models.EFW2;
+using zendeDex.Services;
+using zendeDex.Services.EFW2;
+using zendeDex.Tests.Company;
+
+namespace zendeDex.Tests.EFile;
+
+[Collection("Home")]
+public class YearEndTests : TempHome
+{
+    [Fact]
+    public async Task W2s_W3_and_the_EFW2_file_agree_and_every_record_is_512_characters()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Marie Lee", "123-45-6789", new DateTime(2025, 3, 7), 1000m, 1500m);
+        await world.PayAsync("Bo Diaz", "987654321", new DateTime(2025, 6, 6), 2000m);
+
+        var w2s = await world.YearEnd.GenerateAllW2sAsync(world.Company.Id, 2025);
+        var w3 = await world.YearEnd.GenerateW3Async(world.Company.Id, 2025);
+        Assert.Equal(2, w3.EmployeeCount);
+        Assert.Equal(4500m, w3.TotalWages);
+        Assert.Equal(w2s.Sum(w => w.FederalWithholding), w3.TotalFederalWithholding);
+        Assert.Equal("123-45-6789", w2s.Single(w => w.EmployeeName == "Ann Marie Lee").SSNMasked);
+
+        var result = await new Efw2GeneratorService(new Efw2PayrollMapper(world.Companies, world.YearEnd))
+            .GenerateAsync(world.Company.Id, 2025, testMode: true, generateCorrectedW2C: false);
+        Assert.Empty(result.ValidationErrors);
+        var lines = File.ReadAllLines(result.FilePath);
+        Assert.All(lines, l => Assert.Equal(512, l.Length));
+        Assert.Equal(new[] { "RA", "RE", "RW", "RW", "RT", "RU", "RV", "RV", "RS", "RF" }, lines.Select(l => l[..2]));
+        var ann = lines.Single(l => l.StartsWith("RW123456789"));
+        Assert.Equal("ANN", ann[11..26].Trim());
+        Assert.Equal("MARIE", ann[26..41].Trim());
+        Assert.Equal("00000250000", ann[187..198]);
+        Assert.Equal("0000002", lines.Single(l => l.StartsWith("RT"))[2..9]);
+        Assert.Equal("000000000450000", lines.Single(l => l.StartsWith("RT"))[9..24]);
+    }
+
+    [Theory]
+    [InlineData(1234.565, 11, "00000123457")]
+    [InlineData(0, 7, "0000000")]
+    [InlineData(-12.5, 5, "01250")]
+    public void EFW2_money_fields_are_zero_filled_whole_cents(double amount, int length, string expected)
+        => Assert.Equal(expected, Efw2FieldFormatter.Money((decimal)amount, length));
+
+    [Fact]
+    public async Task Vendor_1099s_feed_the_1096_overlay_FIRE_and_IRIS_files()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.AddVendorAsync("Nail Pro LLC", "98-7654321", new DateTime(2025, 4, 1), 1200m);
+        await world.AddVendorAsync("Landlord Inc", "11-2223333", new DateTime(2025, 4, 1), 0m, rent: 24000m);
+        await world.AddVendorAsync("Small Job", "22-3334444", new DateTime(2024, 4, 1), 500m);
+
+        var nec = Assert.Single(await world.YearEnd1099.GenerateAll1099NecAsync(world.Company.Id, 2025));
+        Assert.Equal("***-**-4321", nec.VendorTIN);
+        Assert.Equal("987654321", nec.VendorTinRaw);
+        var form1096 = await world.YearEnd1099.Generate1096Async(world.Company.Id, 2025);
+        Assert.Equal(2, form1096.TotalForms);
+        Assert.Equal(25200m, form1096.TotalPayments);
+
+        var overlay = new FormOverlayService(new FormFieldMapService());
+        var spec = overlay.Build1099NecOverlay(nec, "B");
+        Assert.Equal("1,200.00", spec.Values["NonEmployeeCompensation"]);
+        Assert.True(spec.Positions.ContainsKey("VendorTIN"));
+        Assert.Equal("25,200.00", overlay.Build1096Overlay(form1096).Values["TotalPayments"]);
+
+        var fire = await new FIREGeneratorService(world.Companies, world.YearEnd1099).GenerateFIREAsync(world.Company.Id, 2025);
+        var records = fire.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).ToList();
+        Assert.All(records, r => Assert.Equal(750, r.Length));
+        // NEC and MISC payees, plus the mapper's all-zero INT and DIV forms for the MISC payee.
+        Assert.Equal(4, records.Count(r => r[0] == 'B'));
+
+        var iris = XDocument.Parse(await new IRISGeneratorService(world.Companies, world.YearEnd1099).GenerateIRISAsync(world.Company.Id, 2025));
+        Assert.Equal("987654321", iris.Root!.Element("Forms")!.Element("Form1099NEC")!.Element("VendorTIN")!.Value);
+    }
+
+    [Fact]
+    public async Task Calibrated_positions_override_the_default_map()
+    {
+        var maps = new FormFieldMapService();
+        await maps.SaveAsync("1096", new Dictionary<string, FormFieldPosition> { ["TotalForms"] = new() { FieldName = "TotalForms", X = 10, Y = 20, FontSize = 9 } });
+
+        var spec = new FormOverlayService(maps).Build1096Overlay(new zendeDex.Models.YearEnd.Form1096Model { TotalForms = 3 });
+        Assert.Equal(10, spec.Positions["TotalForms"].X);
+        Assert.Equal(72, spec.Positions["CompanyName"].X);
+        Assert.Empty(await maps.LoadAsync("Form941"));
+    }
+
+    [Fact]
+    public async Task Official_941_blank_is_prefilled_with_split_EIN_and_money_pairs()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 8, 1), 1234.5m);
+        var report = await world.Reports.GenerateForm941Async(world.Company.Id, 2025, 3);
+        var values = new FormOverlayService(new FormFieldMapService()).GetForm941FieldValues(report, world.Company);
+
+        var blank = await new OfficialGovernmentFormPdfService().GetLocalIrsBlankPdfPathAsync(OfficialFormPdfKind.Form941);
+        Assert.NotNull(blank);
+        var prefill = new OfficialFormPdfPrefillService(new FormFieldMapService());
+        Assert.Null(await prefill.TryPrefillAndGetFileUriAsync(blank!, "Form940", values));
+        var uri = await prefill.TryPrefillAndGetFileUriAsync(blank!, "Form941", values);
+        Assert.NotNull(uri);
+
+        using var doc = PdfReader.Open(new Uri(uri!).LocalPath, PdfDocumentOpenMode.Import);
+        string Field(string path) => ((PdfTextField)doc.AcroForm!.Fields[path]!).Text;
+        Assert.Equal("12", Field("topmostSubform[0].Page1[0].Header[0].EntityArea[0].f1_1[0]"));
+        Assert.Equal("3456789", Field("topmostSubform[0].Page3[0].EIN_Number[0].f1_2[0]"));
+        Assert.Equal("Raleigh", Field("topmostSubform[0].Page1[0].Header[0].EntityArea[0].f1_6[0]"));
+        Assert.Equal("1,234", Field("topmostSubform[0].Page1[0].f1_13[0]"));
+        Assert.Equal("50", Field("topmostSubform[0].Page1[0].f1_14[0]"));
+        Assert.True(((PdfCheckBoxField)doc.AcroForm.Fields["topmostSubform[0].Page1[0].Header[0].ReportForQuarter[0].c1_1[2]"]!).Checked);
+    }
+}
