@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
-using zendeDex.Commands;
 using zendeDex.Models;
 using zendeDex.Models.Portal;
 using zendeDex.Resources.Strings;

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Windows.Input;
 using zendeDex.Models.Onboarding;
+using DeviceInfo = zendeDex.Models.Onboarding.DeviceInfo;
 using zendeDex.Resources.Strings;
 
 namespace zendeDex.ViewModels.Settings;

@@ -12,10 +12,8 @@ public static class ManageDevicesNavigationContexts
     /// </summary>
     public static ManageDevicesNavigationContext ForSignedInDeviceLimit(zendeDex.Services.INavigationService navigation) =>
         new(
-            AddCurrentDeviceFirst: true,
-            ShowSignedInDevicePanels: true,
-            ShowRegisteredDeviceListWhenNotSignedIn: false,
-            OnCloseCompleted: result =>
+            BlockBackUntilThisDeviceActive: true,
+            OnClosed: result =>
             {
                 // Deactivating a device opens a slot, so send the user back to registration
                 // for a fresh chance to sign in.
@@ -32,10 +30,8 @@ public static class ManageDevicesNavigationContexts
     /// </summary>
     public static ManageDevicesNavigationContext ForRemoteDeactivation(zendeDex.Services.INavigationService navigation) =>
         new(
-            AddCurrentDeviceFirst: false,
-            ShowSignedInDevicePanels: false,
-            ShowRegisteredDeviceListWhenNotSignedIn: true,
-            OnCloseCompleted: result =>
+            BackToLogin: true,
+            OnClosed: result =>
             {
                 // Either outcome can let this device register again. Closing with no change leaves
                 // the user where they are.

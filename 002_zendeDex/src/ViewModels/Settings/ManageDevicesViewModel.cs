@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using Microsoft.Maui.Controls;
 using zendeDex.Models.Onboarding;
+using DeviceInfo = zendeDex.Models.Onboarding.DeviceInfo;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
 using zendeDex.Services.Onboarding;

@@ -65,10 +65,8 @@ public partial class DeviceRegistrationPageView : zendeDex.Ui.MacSafeContentView
         if (App.Navigation == null || _vm == null) return;
 
         App.Navigation.NavigateTo<ManageDevicesViewModel>(new ManageDevicesNavigationContext(
-            IsFromRegistration: true,
-            ShowDeactivateButton: true,
-            ShowLicenseHistory: false,
-            CloseResult: result =>
+            FromRegistration: true,
+            OnClosed: result =>
             {
                 // Self-deactivation takes priority over other deactivations; if both flags are set
                 // only the reset path runs. Tasks are fire-and-forget, so exceptions are not
