@@ -363,10 +363,10 @@ public sealed class TimelineService : ITimelineService
     {
         var events = new List<TimelineEvent>();
         var recoveryRoot = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             "zendeDex",
             "Recovery");
-        // The sync log is a per-company JSON-lines file under local application data. When the
+        // The sync log is a per-company JSON-lines file under application data. When the
         // file is absent, this source contributes no events.
         var incrementalPath = Path.Combine(recoveryRoot, $"incremental_{companyId:N}.jsonl");
         if (File.Exists(incrementalPath))
@@ -389,9 +389,9 @@ public sealed class TimelineService : ITimelineService
                     // search its full text.
                     using var doc = JsonDocument.Parse(line);
                     var root = doc.RootElement;
-                    // A missing Timestamp, a non-string Timestamp or one that fails to parse falls
+                    // A missing timestamp, a non-string timestamp or one that fails to parse falls
                     // back to the current time. Such a row then sorts at the top of the timeline.
-                    var ts = root.TryGetProperty("Timestamp", out var tsProp) && tsProp.ValueKind == JsonValueKind.String
+                    var ts = (root.TryGetProperty("TimestampUtc", out var tsProp) || root.TryGetProperty("timestamp", out tsProp)) && tsProp.ValueKind == JsonValueKind.String
                         ? (DateTime.TryParse(tsProp.GetString(), out var parsed) ? parsed : DateTime.UtcNow)
                         : DateTime.UtcNow;
                     events.Add(new TimelineEvent

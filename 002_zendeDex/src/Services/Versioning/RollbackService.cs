@@ -129,7 +129,7 @@ public sealed class RollbackService : IRollbackService
             var payload = await _snapshotService.GetDecryptedPayloadJsonAsync(snapshot, cancellationToken);
             // Deserialize returns null only for a JSON "null" payload. Malformed JSON throws and
             // is reported by the catch below.
-            var envelope = JsonSerializer.Deserialize<SnapshotPayloadEnvelope>(payload);
+            var envelope = JsonSerializer.Deserialize<SnapshotPayloadEnvelope>(payload, new JsonSerializerOptions(JsonSerializerDefaults.Web));
             if (envelope == null)
                 return new RollbackResult { Success = false, Message = "Snapshot payload is invalid." };
 
