@@ -2,7 +2,6 @@ using System.Text;
 using System.Net.Http.Headers;
 using System.Text.Json;
 using zendeDex.EFile.Models.EFile;
-using zendeDex.EFile.Services.EFile;
 using zendeDex.Models;
 using zendeDex.Services.Compliance;
 using System.Xml.Linq;
@@ -142,8 +141,8 @@ public sealed class NcDorProductionSubmissionService
             record.EmployerName,
             endpoint,
             submittedFromIp,
-            success: true,
-            detail: $"ReceiptId={receipt.ReceiptId};User={submittedByUser}",
+            succeeded: true,
+            details: $"ReceiptId={receipt.ReceiptId};User={submittedByUser}",
             cancellationToken: cancellationToken);
 
         // Polls once right after submitting, so the returned record usually reflects the first
