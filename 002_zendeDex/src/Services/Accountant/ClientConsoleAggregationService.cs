@@ -169,7 +169,7 @@ public sealed partial class ClientConsoleAggregationService : IClientConsoleAggr
             cancellationToken);
         var overduePaymentCount = liabilities.Count(l => l.Status == PayrollLiabilityStatus.Overdue);
         var duePaymentCount = liabilities.Count(l =>
-            l.Status == PayrollLiabilityStatus.Pending || l.Status == PayrollLiabilityStatus.Scheduled);
+            l.Status == PayrollLiabilityStatus.Due || l.Status == PayrollLiabilityStatus.PartiallyPaid);
         // Each liability adds only its unpaid, unscheduled remainder, floored at zero. For
         // example, due 500, paid 200 and scheduled 400 adds 0 rather than -100.
         var outstandingPaymentAmount = liabilities.Sum(l =>

@@ -504,10 +504,10 @@ public sealed class AccountingIntegrityService
         await using var db = _dbFactory.CreateDbContext(companyId);
         db.AuditTrailEntries.Add(AuthorizationService.BuildPolicyAuditEntry(
             companyId,
-            moduleName: "AccountingIntegrity",
+            module: "AccountingIntegrity",
             action: action,
             capability: AppCapability.ManagementOperations,
-            roleHeader: role,
+            role: role,
             allowed: allowed));
         await db.SaveChangesAsync(ct);
 

@@ -81,7 +81,7 @@ namespace zendeDex.Services.Bills
         /// <summary>
         /// One entry per day with that day's amount.
         /// </summary>
-        public IReadOnlyList<(DateTime Day, decimal Amount)> Timeline { get; init; } = Array.Empty<(DateTime, decimal)>();
+        public IReadOnlyList<(DateTime Date, decimal Amount)> Timeline { get; init; } = Array.Empty<(DateTime, decimal)>();
         public IReadOnlyList<BillCategorySummary> CategoryRows { get; init; } = Array.Empty<BillCategorySummary>();
         public IReadOnlyList<BillVendorSummary> VendorRows { get; init; } = Array.Empty<BillVendorSummary>();
         /// <summary>
