@@ -1,0 +1,89 @@
+using System.Net;
+using System.Net.Sockets;
+using zendeDex.Models;
+using zendeDex.Models.Backup;
+using zendeDex.Services;
+using zendeDex.Services.Backup;
+using zendeDex.Tests.Company;
+
+namespace zendeDex.Tests.Backup;
+
+/// <summary>Cloud copies through the portal stand-in in stubs/, started on a free local port.</summary>
+[Collection("Home")]
+public class CloudBackupTests : TempHome
+{
+    private static async Task<(Microsoft.AspNetCore.Builder.WebApplication Server, string Url)> StartPortalAsync(string dataFolder)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var server = zendeDex.PortalServer.PortalServer.Create(port, "portal-key", dataFolder);
+        await server.StartAsync();
+        return (server, $"http://127.0.0.1:{port}");
+    }
+
+    private static async Task ConfigureCloudAsync(string url, string apiKey)
+    {
+        var settings = new SettingsService();
+        var s = await settings.LoadAsync();
+        s.OptInCloudBackupEnabled = true;
+        s.OptInCloudBackup = true;
+        s.PortalBackupApiBaseUrl = url;
+        s.PortalBackupApiKey = apiKey;
+        s.PortalBackupUsername = "owner@acme.test";
+        s.PortalBackupStoreId = "HQ-1";
+        s.PortalBackupUserPasscode = "123";
+        await settings.SaveAsync(s);
+    }
+
+    [Fact]
+    public async Task A_backup_uploaded_to_the_cloud_is_listed_downloaded_and_restored()
+    {
+        var (server, url) = await StartPortalAsync(Path.Combine(Home, "portal"));
+        await using var _ = server;
+        await ConfigureCloudAsync(url, "portal-key");
+        var factory = TestDatabases.CreateAppFactory();
+        var companies = new CompanyService(factory);
+        var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Acme Nails", EIN = "12-3456789" });
+
+        var created = await new LocalBackupService(factory, companies).CreateBackupAsync(new BackupCreateOptions
+        {
+            CompanyId = company.Id, Passcode = "4321", IncludeCompanyDatabase = true, RetentionCount = 5, CompanyCloudRetentionCount = 3, UploadToCloud = true
+        });
+        Assert.True(created.Success, created.CloudMessage);
+        Assert.True(created.CloudUploaded, created.CloudMessage);
+
+        var cloud = new CloudBackupService(new SettingsService());
+        var listed = Assert.Single(await cloud.ListAsync(company.Id));
+        Assert.Equal("Acme Nails", listed.CompanyName);
+        Assert.Single(await cloud.ListByStoreAsync("HQ-1"));
+        var downloaded = await cloud.DownloadAsync(company.Id, listed.BackupId, Path.Combine(Home, "dl"));
+        Assert.Equal(await File.ReadAllBytesAsync(created.BackupFilePath), await File.ReadAllBytesAsync(downloaded));
+
+        var restored = await new RestoreService(companies).RestoreAsync(new BackupRestoreRequest { BackupFilePath = downloaded, CompanyPasscode = "4321" });
+        Assert.True(restored.Success, restored.Message);
+    }
+
+    [Fact]
+    public async Task An_upload_with_the_wrong_api_key_is_refused_and_the_local_backup_stays()
+    {
+        var (server, url) = await StartPortalAsync(Path.Combine(Home, "portal"));
+        await using var _ = server;
+        await ConfigureCloudAsync(url, "wrong-key");
+        var factory = TestDatabases.CreateAppFactory();
+        var companies = new CompanyService(factory);
+        var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Acme Nails", EIN = "12-3456789" });
+
+        var created = await new LocalBackupService(factory, companies).CreateBackupAsync(new BackupCreateOptions
+        {
+            CompanyId = company.Id, Passcode = "4321", IncludeCompanyDatabase = true, UploadToCloud = true
+        });
+
+        Assert.True(created.Success);
+        Assert.True(created.CloudAttempted);
+        Assert.False(created.CloudUploaded);
+        Assert.Contains("401", created.CloudMessage);
+        Assert.True(File.Exists(created.BackupFilePath));
+    }
+}
