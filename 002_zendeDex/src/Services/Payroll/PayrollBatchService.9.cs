@@ -66,8 +66,10 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             return;
         }
 
-        // Only non-void checks feed the rebuilt accrual.
-        var checks = await db.Paychecks.Where(x => x.PayrollBatchId == payrollBatchId && !x.IsVoid).ToListAsync(cancellationToken);
+        // Only non-void checks feed the rebuilt accrual. The void flag is tested on the tracked
+        // rows (TryBuildPayrollTaxLiabilityAccrual), not in SQL, so a void or revert pending in
+        // this context counts.
+        var checks = await db.Paychecks.Where(x => x.PayrollBatchId == payrollBatchId).ToListAsync(cancellationToken);
         var accrual = TryBuildPayrollTaxLiabilityAccrual(companyId, batch, checks);
         // When no accrual can be built, the batch is left with none.
         if (accrual is not null)

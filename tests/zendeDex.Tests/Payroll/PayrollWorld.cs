@@ -1,0 +1,110 @@
+using zendeDex.Database;
+using zendeDex.Models;
+using zendeDex.Models.DirectDeposit;
+using zendeDex.Models.Payroll;
+using zendeDex.Services;
+using zendeDex.Services.Benefits;
+using zendeDex.Services.DirectDeposit;
+using zendeDex.Services.Garnishments;
+using zendeDex.Services.Payroll;
+using zendeDex.Services.TimeTracking;
+using zendeDex.Tests.Company;
+
+namespace zendeDex.Tests.Payroll;
+
+/// <summary>
+/// One NC company (app database, company database, synced 2026 tax tables) and the payroll services
+/// wired as NavigationServiceRegistration wires them.
+/// </summary>
+internal sealed class PayrollWorld
+{
+    public static readonly DateTime PayDate = new(2026, 3, 13);
+
+    private PayrollWorld(CompanyService companies, zendeDex.Models.Company company, TaxTableReader reader)
+    {
+        Companies = companies;
+        Company = company;
+        Reader = reader;
+        Employees = new EmployeeService(CompanyDb);
+        Paychecks = new PaycheckService(CompanyDb);
+        TimeTracking = new TimeTrackingService(CompanyDb, new OvertimeCalculationService(), Employees);
+        Calculator = new PayrollCalculator(reader, Paychecks, new TimesheetService(TimeTracking), companies, CompanyDb);
+        Batches = new PayrollBatchService(CompanyDb, Employees, reader, companies);
+        Benefits = new BenefitCalculationService(CompanyDb, companies, Employees);
+        Garnishments = new GarnishmentCalculationService(CompanyDb, Employees);
+    }
+
+    public CompanyDbContextFactory CompanyDb { get; } = new();
+    public CompanyService Companies { get; }
+    public zendeDex.Models.Company Company { get; }
+    public Guid CompanyId => Company.Id;
+    public TaxTableReader Reader { get; }
+    public EmployeeService Employees { get; }
+    public PaycheckService Paychecks { get; }
+    public TimeTrackingService TimeTracking { get; }
+    public PayrollCalculator Calculator { get; }
+    public PayrollBatchService Batches { get; }
+    public BenefitCalculationService Benefits { get; }
+    public GarnishmentCalculationService Garnishments { get; }
+
+    public static async Task<PayrollWorld> CreateAsync()
+    {
+        var app = TestDatabases.CreateAppFactory();
+        var sync = new TaxSyncService(app);
+        await sync.SyncFederalAsync(2026);
+        await sync.SyncStateAsync("NC", 2026);
+        var companies = new CompanyService(app);
+        var company = await companies.AddAsync(new zendeDex.Models.Company
+        {
+            Id = Guid.NewGuid(), Name = "Acme Nails", State = "NC", EIN = "12-3456789", FederalEIN = "12-3456789",
+            StateWithholdingAccount = "NC-1234567", DirectDepositEnabled = true, OriginatingDFI = "053000196", CompanyIdentification = "1123456789"
+        });
+        return new PayrollWorld(companies, company, new TaxTableReader(sync));
+    }
+
+    /// <summary>An active hourly NC employee, biweekly, single with a 2020+ W-4 on file.</summary>
+    public async Task<Employee> AddEmployeeAsync(string name = "Ana Souza", decimal rate = 25m)
+    {
+        var employee = new Employee
+        {
+            Id = Guid.NewGuid(), CompanyId = CompanyId, FullName = name, Ssn = "123-45-6789", Status = EmployeeStatus.Active,
+            PayType = PayType.Hourly, PayRate = rate, PayFrequency = PayFrequency.Biweekly, HireDate = new DateTime(2025, 1, 6),
+            AddressStreet = "1 Main St", AddressCity = "Raleigh", AddressState = "NC", AddressZip = "27601"
+        };
+        await Employees.AddAsync(CompanyId, employee);
+        await using var db = CompanyDb.CreateDbContext(CompanyId);
+        db.EmployeeTaxSetups.Add(new EmployeeTaxSetup { EmployeeId = employee.Id, FilingStatus = "Single", FederalW4Version = "2020OrLater", W4OnFile = true });
+        await db.SaveChangesAsync();
+        return (await Employees.GetByIdAsync(CompanyId, employee.Id))!;
+    }
+
+    /// <summary>A paycheck from the calculator's result, as the run's employee row builds it.</summary>
+    public async Task<Paycheck> CalculatePaycheckAsync(Employee employee, decimal hours, Guid batchId, bool directDeposit = false)
+    {
+        var result = await Calculator.CalculatePayrollAsync(employee, hours, 0m, 0m, 0m, 0m, 0m, PayDate);
+        return new Paycheck
+        {
+            Id = Guid.NewGuid(), EmployeeId = employee.Id, PayrollBatchId = batchId, PayDate = PayDate,
+            PeriodStart = PayDate.AddDays(-13), PeriodEnd = PayDate, HoursWorked = hours, GrossPay = result.GrossPay,
+            FederalWithholding = result.FederalWithholding, StateWithholding = result.StateWithholding, LocalWithholding = result.LocalWithholding,
+            SocialSecurityTax = result.SocialSecurityTax, MedicareTax = result.MedicareTax, NetPay = result.NetPay,
+            IsDirectDeposit = directDeposit, CreatedAt = DateTime.UtcNow
+        };
+    }
+
+    public PayrollBatch NewBatch() => new()
+    {
+        BatchId = Guid.NewGuid(), CompanyId = CompanyId, PayPeriodStart = PayDate.AddDays(-13), PayPeriodEnd = PayDate, PayDate = PayDate, CreatedAt = DateTime.UtcNow
+    };
+
+    /// <summary>Draft, reviewed, approved and finalized, as RunPayrollViewModel drives the batch service.</summary>
+    public async Task<PayrollBatch> RunAsync(params Paycheck[] paychecks)
+    {
+        var batch = await Batches.SaveDraftAsync(CompanyId, NewBatch());
+        foreach (var check in paychecks)
+            check.PayrollBatchId = batch.BatchId;
+        await Batches.MarkReviewedAsync(CompanyId, batch.BatchId, "tester");
+        var approved = await Batches.ApproveBatchAsync(CompanyId, batch.BatchId, "tester");
+        return await Batches.FinalizeBatchAsync(CompanyId, approved, paychecks, "tester");
+    }
+}
