@@ -1,8 +1,22 @@
-using zendeDex.Services;
+using zendeDex.Services.Compliance;
+using zendeDex.Services.EFW2;
+using zendeDex.Services.EFile.Compliance;
+using zendeDex.Services.EFile.MeF;
+using zendeDex.Services.EFile.Nc;
+using zendeDex.Services.EFile.Ssa;
 using zendeDex.Services.EFile;
+using zendeDex.Services.Forms1099.Fire;
+using zendeDex.Services.Forms1099.Iris;
+using zendeDex.Services.Forms1099;
+using zendeDex.Services.Maintenance;
+using zendeDex.Services.Onboarding;
 using zendeDex.Services.Reminders;
+using zendeDex.Services.Security;
 using zendeDex.Services.Subscription;
+using zendeDex.Services.Sync;
+using zendeDex.Services.Timeline;
 using zendeDex.Services.Versioning;
+using zendeDex.Services;
 
 namespace zendeDex;
 
@@ -41,6 +55,34 @@ public partial class App : Application
     public static IEFileTransmissionRepository? EFileTransmissionRepository { get; set; }
     public static IEFileSubmissionRepository? EFileSubmissionRepository { get; set; }
     public static ISnapshotService? SnapshotService { get; set; }
+
+    public static ITimelineService? TimelineService { get; set; }
+    public static IRollbackService? RollbackService { get; set; }
+    public static SsaProductionSubmissionService? SsaProductionSubmissionService { get; set; }
+    public static NcDorProductionService? NcDorProductionService { get; set; }
+    public static SsaProductionService? SsaProductionService { get; set; }
+    public static IrisSubmissionService? IrisSubmissionService { get; set; }
+    public static IrisXmlGenerator? IrisXmlGenerator { get; set; }
+    public static FireSubmissionService? FireSubmissionService { get; set; }
+    public static FireFileGenerator? FireFileGenerator { get; set; }
+    public static Forms1099DataMapper? Forms1099DataMapper { get; set; }
+    public static W3SummaryService? W3SummaryService { get; set; }
+    public static Efw2GeneratorService? Efw2GeneratorService { get; set; }
+    public static EFileSubmissionService? EFileSubmissionService { get; set; }
+    public static EFileErrorInterpreter? EFileErrorInterpreter { get; set; }
+    public static MeFSecurityEnvelopeBuilder? MeFSecurityEnvelopeBuilder { get; set; }
+    public static EFileComplianceLogger? EFileComplianceLogger { get; set; }
+    public static EFilePackagingService? EFilePackagingService { get; set; }
+    public static ISubmissionSimulatorService? SubmissionSimulatorService { get; set; }
+    public static ITransmissionService? TransmissionService { get; set; }
+    public static IEFileService? EFileService { get; set; }
+    public static LockExpirationService? LockExpirationService { get; set; }
+    public static ILockService? LockService { get; set; }
+    public static IOfficialGovernmentFormPdfService? OfficialGovernmentFormPdfService { get; set; }
+    public static IDataMaintenanceService? DataMaintenanceService { get; set; }
+
+    public static CredentialVaultService? CredentialVaultService { get; set; }
+    public static FilingReconciliationGateService? FilingReconciliationGateService { get; set; }
 
     /// <summary>
     /// The window first shows the loading page; the start (App.Start.cs) replaces it with the
