@@ -16,7 +16,22 @@ public sealed class GarnishmentTransaction
     public GarnishmentRemittanceStatus RemittanceStatus { get; set; }
     public DateTime Timestamp { get; set; } = DateTime.UtcNow;
 
-    /// <summary>When the remittance status was last set; not stored.</summary>
+    [NotMapped]
+    public Guid GarnishmentOrderId { get => GarnishmentId; set => GarnishmentId = value; }
+    [NotMapped]
+    public Guid CompanyId { get; set; }
+    [NotMapped]
+    public Guid EmployeeId { get; set; }
+    [NotMapped]
+    public DateTime PayDate { get; set; }
+    [NotMapped]
+    public DateTime PayPeriodDate { get => PayDate; set => PayDate = value; }
     [NotMapped]
     public DateTime? RemittedTimestamp { get; set; }
+    [NotMapped]
+    public decimal ShortfallAmount { get; set; }
+    [NotMapped]
+    public string? ShortfallReason { get; set; }
+    [NotMapped]
+    public string? CreatedBy { get; set; }
 }
