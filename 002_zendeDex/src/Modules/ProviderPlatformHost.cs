@@ -18,7 +18,6 @@ using zendeDex.Services.EFW2;
 using zendeDex.Services.Filing;
 using zendeDex.Services.Filing.States;
 using zendeDex.Services.Liability;
-using zendeDex.Services.Modeling;
 using zendeDex.Services.Payments;
 using zendeDex.Services.Payroll;
 using zendeDex.Services.Provider;
@@ -26,7 +25,6 @@ using zendeDex.Services.Security;
 using zendeDex.Services.StateFiling;
 using zendeDex.Services.StateTax;
 using zendeDex.Services.Tax;
-using zendeDex.Services.Voice;
 
 namespace zendeDex.Modules;
 
