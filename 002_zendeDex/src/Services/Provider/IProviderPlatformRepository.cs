@@ -39,7 +39,7 @@ public interface IProviderPlatformRepository
     /// <summary>
     /// Null payrollBatchId lists transfers for all batches.
     /// </summary>
-    Task<IReadOnlyList<AchProviderTransfer>> ListAchTransfersAsync(Guid companyId, Guid? payrollBatchId, CancellationToken cancellationToken = default);
+    Task<IReadOnlyList<AchProviderTransfer>> ListAchTransfersAsync(Guid companyId, Guid? payrollBatchId = null, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Audit events are only appended and listed; this contract has no update or delete for them.

@@ -4,7 +4,7 @@ using System.Windows.Input;
 using zendeDex.Models.EFile;
 using zendeDex.Models.Provider;
 using zendeDex.Modules;
-using zendeDex.Resources;
+using Strings = zendeDex.Resources.Strings;
 using zendeDex.Services;
 using zendeDex.Services.ACH;
 using zendeDex.Services.Compliance;
