@@ -1,4 +1,3 @@
-using zendeDex.Data;
 using zendeDex.Database;
 using zendeDex.Services.AR;
 using zendeDex.Services.Bills;
