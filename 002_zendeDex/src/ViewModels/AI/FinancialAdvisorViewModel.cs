@@ -233,8 +233,8 @@ public sealed class FinancialAdvisorViewModel : ViewModelBase
             ReplaceItems(StoreInsights, data.StoreInsights);
             ReplaceItems(NetIncomeTrend, data.NetIncomeTrend.Select(x => new LineChartPointItem
             {
-                Label = x.Date.ToString("MMM dd", _culture),
-                Value = x.Amount
+                Label = x.Month.ToString("MMM dd", _culture),
+                Value = x.NetIncome
             }));
 
             // This shows the dates as entered. When BuildFilter swapped a reversed range, the
