@@ -180,6 +180,7 @@ public class AppSettings
 
     /// <summary>Expense Tracker preferences; the basis is Cash or Accrual.</summary>
     public bool ExpenseTrackerSimpleMode { get; set; }
+    public bool IncomeTrackerSimpleMode { get; set; }
     public bool ExpenseIncludePayrollAutoFeed { get; set; } = true;
     public string ExpenseFinanceAccountingBasis { get; set; } = "Accrual";
     public bool SplitEmployerTaxOnRemittance { get; set; }

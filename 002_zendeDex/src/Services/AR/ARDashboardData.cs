@@ -77,15 +77,15 @@ public sealed class ARDashboardData
 
     /// <summary>
     /// The tuple element names exist only at compile time, so UI bindings that look members up by
-    /// name will not see PeriodStart or Amount.
+    /// name will not see Month or Amount.
     /// </summary>
-    public IReadOnlyList<(DateTime PeriodStart, decimal Amount)> PaymentsTrend { get; init; }
+    public IReadOnlyList<(DateTime Month, decimal Amount)> PaymentsTrend { get; init; }
         = Array.Empty<(DateTime, decimal)>();
 
-    public IReadOnlyList<(string Name, decimal Balance)> ByCustomer { get; init; }
+    public IReadOnlyList<(string Customer, decimal Amount)> ByCustomer { get; init; }
         = Array.Empty<(string, decimal)>();
 
-    public IReadOnlyList<(string Category, decimal Balance)> ByCategory { get; init; }
+    public IReadOnlyList<(string Category, decimal Amount)> ByCategory { get; init; }
         = Array.Empty<(string, decimal)>();
 
     public IReadOnlyList<ARInvoiceDetailRow> DetailRows { get; init; }

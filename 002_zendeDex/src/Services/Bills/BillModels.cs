@@ -81,13 +81,13 @@ namespace zendeDex.Services.Bills
         /// <summary>
         /// One entry per day with that day's amount.
         /// </summary>
-        public IReadOnlyList<(DateTime Day, decimal Amount)> Timeline { get; init; } = Array.Empty<(DateTime, decimal)>();
+        public IReadOnlyList<(DateTime Date, decimal Amount)> Timeline { get; init; } = Array.Empty<(DateTime, decimal)>();
         public IReadOnlyList<BillCategorySummary> CategoryRows { get; init; } = Array.Empty<BillCategorySummary>();
         public IReadOnlyList<BillVendorSummary> VendorRows { get; init; } = Array.Empty<BillVendorSummary>();
         /// <summary>
-        /// Each entry pairs an aging label with an amount.
+        /// Each entry pairs a bill status with an amount.
         /// </summary>
-        public IReadOnlyList<(string Aging, decimal Amount)> StatusRows { get; init; } = Array.Empty<(string, decimal)>();
+        public IReadOnlyList<(string Status, decimal Amount)> StatusRows { get; init; } = Array.Empty<(string, decimal)>();
         public IReadOnlyList<BillLedgerRow> LedgerRows { get; init; } = Array.Empty<BillLedgerRow>();
     }
 }

@@ -8,6 +8,7 @@ using zendeDex.Database;
 using zendeDex.Models;
 using zendeDex.Services;
 using zendeDex.Services.AR;
+using zendeDex.ViewModels.Expenses;
 using zendeDex.ViewModels.Income;
 
 namespace zendeDex.ViewModels.AR;

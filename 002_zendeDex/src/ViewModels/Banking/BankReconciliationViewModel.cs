@@ -703,7 +703,7 @@ public sealed class BankReconciliationViewModel : ViewModelBase
             SyncExternalAccountId,
             SyncFeedEndpointUrl,
             SyncApiToken,
-            autoSyncEnabled: true);
+            isActive: true);
         await LoadFeedSyncDataAsync();
         SelectedFeedConnectionId = saved.Id;
         SyncStatusMessage = $"Bank feed connection saved: {saved.ProviderName} / {saved.AccountName}.";

@@ -322,7 +322,7 @@ public sealed class NetIncomeDashboardViewModel : ViewModelBase
                 BillsTimeline,
                 data.BillsTimeline.Select(x => new LineChartPointItem
                 {
-                    Label = x.DueDate.ToString("MMM dd", _culture),
+                    Label = x.Date.ToString("MMM dd", _culture),
                     Value = x.Amount
                 }));
 

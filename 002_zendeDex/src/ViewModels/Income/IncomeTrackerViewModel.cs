@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
 using zendeDex.Resources.Strings;
+using zendeDex.ViewModels.Expenses;
 
 namespace zendeDex.ViewModels.Income
 {
@@ -380,7 +381,7 @@ namespace zendeDex.ViewModels.Income
         {
             try
             {
-                var settings = await _settingsService.GetSettingsAsync().ConfigureAwait(true);
+                var settings = await _settingsService.LoadAsync().ConfigureAwait(true);
                 // The flag is raised just before the assignment, so the setter does not write
                 // straight back the value it just read. The finally block always clears it, even
                 // when loading fails.
@@ -401,9 +402,9 @@ namespace zendeDex.ViewModels.Income
         {
             try
             {
-                var settings = await _settingsService.GetSettingsAsync().ConfigureAwait(true);
+                var settings = await _settingsService.LoadAsync().ConfigureAwait(true);
                 settings.IncomeTrackerSimpleMode = IsSimpleMode;
-                await _settingsService.SaveSettingsAsync(settings).ConfigureAwait(true);
+                await _settingsService.SaveAsync(settings).ConfigureAwait(true);
             }
             catch
             {
@@ -415,11 +416,11 @@ namespace zendeDex.ViewModels.Income
         {
             try
             {
-                var settings = await _settingsService.GetSettingsAsync().ConfigureAwait(true);
+                var settings = await _settingsService.LoadAsync().ConfigureAwait(true);
                 // The flag works the same way as the simple-mode flag: it stops the loaded value
                 // from being saved again.
                 _isApplyingPersistedPaycheckFallback = true;
-                DisableIncomePaycheckFallback = settings.DisableIncomePaycheckFallback;
+                DisableIncomePaycheckFallback = settings.IncomeDisablePaycheckFallbackByCompany.TryGetValue(_companyId.ToString("N"), out var disabled) && disabled;
             }
             catch
             {
@@ -435,9 +436,9 @@ namespace zendeDex.ViewModels.Income
         {
             try
             {
-                var settings = await _settingsService.GetSettingsAsync().ConfigureAwait(true);
-                settings.DisableIncomePaycheckFallback = DisableIncomePaycheckFallback;
-                await _settingsService.SaveSettingsAsync(settings).ConfigureAwait(true);
+                var settings = await _settingsService.LoadAsync().ConfigureAwait(true);
+                settings.IncomeDisablePaycheckFallbackByCompany[_companyId.ToString("N")] = DisableIncomePaycheckFallback;
+                await _settingsService.SaveAsync(settings).ConfigureAwait(true);
             }
             catch
             {
