@@ -2,7 +2,6 @@ using zendeDex.Models.Bills;
 using zendeDex.Services.Bills;
 using zendeDex.Ui;
 using zendeDex.Views;
-using zendeDex.Views.Maui.Common;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Storage;
 namespace zendeDex.Views.Maui.Modules.Accounting;

@@ -10,6 +10,10 @@ namespace zendeDex.Views.Maui.Modules.Accounting
 {
     public partial class ExpenseTrackerModuleView : Ui.MacSafeContentView
     {
+        private Ui.MacSafeContentView PageRoot;
+
+        private Grid OverlayHost;
+
         /// <summary>
         /// Builds the whole visual tree in code; the MemberNotNull attributes promise callers that
         /// PageRoot and OverlayHost are set once this returns. The overlay Border goes into the

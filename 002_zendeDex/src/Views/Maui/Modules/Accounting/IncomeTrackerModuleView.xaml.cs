@@ -15,7 +15,19 @@ public partial class IncomeTrackerModuleView : MacSafeContentView
     public IncomeTrackerModuleView()
     {
         InitializeComponent();
+        // Discarded result; the behavior is built with the view and overlay host and selects a
+        // panel only when the context is an IncomeTrackerViewModel.
+        _ = new ReportDetailOverlayBehavior(
+            OverlayHost,
+            this,
+            ctx => ctx is ViewModels.Income.IncomeTrackerViewModel vm && vm.HasOverlayPanel
+                ? vm.OverlayPanelViewModel
+                : null);
     }
+
+    private MacSafeContentView PageRoot;
+
+    private Grid OverlayHost;
 
     /// <summary>
     /// Order matters: the scroll view is added to the root grid before the overlay, so the overlay
