@@ -9,6 +9,10 @@ namespace zendeDex.Views.Maui.Modules.Reports
 {
     public partial class PricingOptimizationModuleView : global::zendeDex.Ui.MacSafeContentView
     {
+        private global::zendeDex.Ui.MacSafeContentView PageRoot;
+
+        private Grid DetailHost;
+
         /// <summary>
         /// Registers PageRoot and DetailHost by name.
         /// </summary>
