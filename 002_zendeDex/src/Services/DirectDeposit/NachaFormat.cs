@@ -1,22 +1,18 @@
 namespace zendeDex.Services.DirectDeposit;
 
 /// <summary>
-/// Numeric field helpers shared by the NACHA builder and file generator: digits only, right-justified
-/// and zero-filled, as ACH numeric fields are.
+/// Field helpers shared by the NACHA builder and file generator: the digits of a value, placed in a
+/// fixed-width field the way ACH account fields are (left-justified, blank-filled).
 /// </summary>
 internal static class NachaFormat
 {
     public static string Digits(string? value) => new((value ?? string.Empty).Where(char.IsDigit).ToArray());
 
-    /// <summary>Keeps the digits, zero-fills on the left and keeps the rightmost <paramref name="width"/>.</summary>
-    public static string PadNumbers(string? value, int width)
-    {
-        var digits = Digits(value).PadLeft(width, '0');
-        return digits[^width..];
-    }
+    /// <summary>Keeps the digits, left-justified and blank-filled (or cut) to <paramref name="width"/>.</summary>
+    public static string PadNumbers(string? value, int width) => Digits(value).PadRight(width)[..width];
 
     /// <summary>The routing number's digits (9 for an ABA number); the 8-digit DFI id is its first 8.</summary>
-    public static string NormalizeRouting(string? routing) => PadNumbers(routing, 9);
+    public static string NormalizeRouting(string? routing) => Digits(routing).PadLeft(9, '0');
 
     /// <summary>The ABA check digit: the 9th digit when given, else computed from the first 8 (weights 3, 7, 1).</summary>
     public static string RoutingCheckDigit(string? routing)
