@@ -71,4 +71,21 @@ public class PayrollRunTests : TempHome
             Assert.Equal(batch.BatchId, (await db.PayrollTaxLiabilityAccruals.SingleAsync()).PayrollBatchId);
         }
     }
+
+    [Fact]
+    public async Task The_readiness_gate_flags_a_missing_ssn_and_w4_and_passes_a_complete_employee()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var readiness = new zendeDex.Services.Payroll.PayrollReadinessService();
+        var setup = new EmployeeTaxSetup { EmployeeId = employee.Id, FilingStatus = "Single", W4OnFile = true };
+        employee.Dob = new DateTime(1990, 5, 1);
+        employee.StoreAssignment = "Main";
+
+        Assert.All(readiness.Evaluate(employee, setup), x => Assert.Equal(zendeDex.Services.Payroll.ReadinessState.Completed, x.State));
+        employee.Ssn = string.Empty;
+        employee.SsnEncrypted = null;
+        var missing = readiness.Evaluate(employee, null).Where(x => x.State == zendeDex.Services.Payroll.ReadinessState.Missing).Select(x => x.Type);
+        Assert.Equal([zendeDex.Services.Payroll.PayrollReadinessIssueType.MissingTaxSetup, zendeDex.Services.Payroll.PayrollReadinessIssueType.MissingSSN], missing);
+    }
 }

@@ -20,8 +20,9 @@ internal sealed class PayrollWorld
 {
     public static readonly DateTime PayDate = new(2026, 3, 13);
 
-    private PayrollWorld(CompanyService companies, zendeDex.Models.Company company, TaxTableReader reader)
+    private PayrollWorld(zendeDex.Services.Diagnostics.AppDbContextFactory app, CompanyService companies, zendeDex.Models.Company company, TaxTableReader reader)
     {
+        App = app;
         Companies = companies;
         Company = company;
         Reader = reader;
@@ -34,6 +35,7 @@ internal sealed class PayrollWorld
         Garnishments = new GarnishmentCalculationService(CompanyDb, Employees);
     }
 
+    public zendeDex.Services.Diagnostics.AppDbContextFactory App { get; }
     public CompanyDbContextFactory CompanyDb { get; } = new();
     public CompanyService Companies { get; }
     public zendeDex.Models.Company Company { get; }
@@ -59,7 +61,7 @@ internal sealed class PayrollWorld
             Id = Guid.NewGuid(), Name = "Acme Nails", State = "NC", EIN = "12-3456789", FederalEIN = "12-3456789",
             StateWithholdingAccount = "NC-1234567", DirectDepositEnabled = true, OriginatingDFI = "053000196", CompanyIdentification = "1123456789"
         });
-        return new PayrollWorld(companies, company, new TaxTableReader(sync));
+        return new PayrollWorld(app, companies, company, new TaxTableReader(sync));
     }
 
     /// <summary>An active hourly NC employee, biweekly, single with a 2020+ W-4 on file.</summary>
