@@ -10,7 +10,7 @@ public sealed class GarnishmentOrder
 {
     public Guid GarnishmentId { get; set; } = Guid.NewGuid();
     public Guid EmployeeId { get; set; }
-    public GarnishmentType Type { get; set; } = GarnishmentType.Other;
+    public GarnishmentType Type { get; set; } = Garnishments.GarnishmentType.Other;
     public string IssuingAgency { get; set; } = string.Empty;
     public string CaseNumber { get; set; } = string.Empty;
     public DateTime StartDate { get; set; } = DateTime.Today;
@@ -22,6 +22,16 @@ public sealed class GarnishmentOrder
     public int Priority { get; set; } = 100;
     public bool Active { get; set; } = true;
 
+    [NotMapped]
+    public Guid Id { get => GarnishmentId; set => GarnishmentId = value; }
+    [NotMapped]
+    public string GarnishmentType => Type.ToString();
+    [NotMapped]
+    public string OrderType => Type.ToString();
+    [NotMapped]
+    public string AgencyName { get => IssuingAgency; set => IssuingAgency = value; }
+    [NotMapped]
+    public Guid CompanyId { get; set; }
     /// <summary>Remittance running totals the remittance step updates; not stored.</summary>
     [NotMapped]
     public decimal TotalArrears { get; set; }
