@@ -92,6 +92,10 @@ public class FederalEFileTests : TempHome
         var acknowledged = (await submissions.GetByIdAsync(record.Id))!;
         Assert.Equal("Accepted", acknowledged.Status);
         Assert.NotNull(acknowledged.AcknowledgedUtc);
+
+        var summary = await new EFileAnalyticsService(submissions).GetSummaryAsync(new EFileAnalyticsFilter { FormType = "Form941" });
+        Assert.Equal((1, 1, 100d), (summary.TotalSubmissions, summary.AcceptedCount, summary.SuccessRatePercent));
+        Assert.Empty((await new EFileAnalyticsService(submissions).GetSummaryAsync(new EFileAnalyticsFilter { Jurisdiction = "NC" })).FilteredSubmissions);
     }
 
     [Theory]
