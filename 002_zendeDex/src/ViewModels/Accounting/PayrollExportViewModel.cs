@@ -308,8 +308,8 @@ public sealed class PayrollExportViewModel : ViewModelBase
     private async Task RefreshDeferredWidgetAsync()
     {
         var totals = await _paycheckService.GetOutstandingTaxDeferralTotalsAsync(_companyId);
-        DeferredFederalOutstanding = totals.FederalAmount;
-        DeferredStateOutstanding = totals.StateAmount;
+        DeferredFederalOutstanding = totals.Federal;
+        DeferredStateOutstanding = totals.State;
     }
 
     private async Task RefreshSelectedBatchDeferredAsync()
@@ -329,8 +329,8 @@ public sealed class PayrollExportViewModel : ViewModelBase
         var map = await _paycheckService.GetOutstandingTaxDeferralsByEmployeesAsync(_companyId, employeeIds);
         // These are all the employees' outstanding deferrals, not only what this batch deferred,
         // so they can include amounts carried over from earlier runs.
-        SelectedBatchDeferredFederal = map.Values.Sum(x => x.FederalAmount);
-        SelectedBatchDeferredState = map.Values.Sum(x => x.StateAmount);
+        SelectedBatchDeferredFederal = map.Values.Sum(x => x.Federal);
+        SelectedBatchDeferredState = map.Values.Sum(x => x.State);
     }
 
     private async Task LoadPresetsAsync()

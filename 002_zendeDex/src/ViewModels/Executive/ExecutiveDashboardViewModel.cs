@@ -485,8 +485,8 @@ public sealed class ExecutiveDashboardViewModel : ViewModelBase
             _companyId,
             _billLedgerService,
             onSaved: () => _ = RefreshAsync(),
-            onCancel: () => DetailOverlayViewModel = null,
-            editingBillId: null);
+            close: () => DetailOverlayViewModel = null,
+            editBillId: null);
     }
 
     private void OpenAddInvoice()
@@ -494,7 +494,7 @@ public sealed class ExecutiveDashboardViewModel : ViewModelBase
         DetailOverlayViewModel = new AddInvoiceViewModel(
             _companyId,
             _arService,
-            onCompleted: saved =>
+            close: saved =>
             {
                 DetailOverlayViewModel = null;
                 if (saved)
@@ -518,8 +518,8 @@ public sealed class ExecutiveDashboardViewModel : ViewModelBase
             _companyId,
             _largestBillId.Value,
             _billLedgerService,
-            onPaid: () => _ = RefreshAsync(),
-            onCancel: () => DetailOverlayViewModel = null);
+            onSaved: () => _ = RefreshAsync(),
+            close: () => DetailOverlayViewModel = null);
     }
 
     private ExecutiveDashboardFilter BuildFilter()

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows.Input;
 using zendeDex.Services.Reports;
 using zendeDex.Ui;
+using zendeDex.ViewModels.Expenses;
 using zendeDex.ViewModels.Income;
 
 namespace zendeDex.ViewModels.Reports;

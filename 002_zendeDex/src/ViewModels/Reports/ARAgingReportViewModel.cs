@@ -4,6 +4,7 @@ using System.Windows.Input;
 using zendeDex.Services.AR;
 using zendeDex.Ui;
 using zendeDex.ViewModels.AR;
+using zendeDex.ViewModels.Expenses;
 using zendeDex.ViewModels.Income;
 
 namespace zendeDex.ViewModels.Reports;

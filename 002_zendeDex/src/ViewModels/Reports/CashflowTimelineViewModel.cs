@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using zendeDex.Services.Reports;
+using zendeDex.ViewModels.Expenses;
 using zendeDex.ViewModels.Income;
 
 namespace zendeDex.ViewModels.Reports;

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using zendeDex.Services.Accounting;
+using zendeDex.Services.Collections;
 
 namespace zendeDex.ViewModels.Reports;
 
