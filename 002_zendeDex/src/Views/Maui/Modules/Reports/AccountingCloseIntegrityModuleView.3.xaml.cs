@@ -1,6 +1,5 @@
 using zendeDex.Models.Accounting;
 using zendeDex.Services.Accounting;
-using zendeDex.Services.TaxLaw;
 using zendeDex.Ui;
 using Microsoft.Maui.Controls;
 

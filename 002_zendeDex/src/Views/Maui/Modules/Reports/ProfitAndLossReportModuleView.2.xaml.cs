@@ -1,5 +1,4 @@
 namespace zendeDex.Views.Maui.Modules.Reports;
-using zendeDex.Services.Integrations;
 using zendeDex.Services.Reports;
 using zendeDex.Ui;
 
