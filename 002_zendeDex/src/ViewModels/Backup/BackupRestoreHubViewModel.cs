@@ -62,7 +62,7 @@ public sealed class BackupRestoreHubViewModel : ViewModelBase
             cloudBackupService,
             settingsService,
             close,
-            showBackupSourceGroupHeader: !workspaceCompanyId.HasValue,
+            isStandalone: !workspaceCompanyId.HasValue,
             workspaceCompanyId,
             workspaceCompany);
 

@@ -353,7 +353,7 @@ public sealed class BackupViewModel : ViewModelBase
         StatusMessage = result.Success
             ? string.Format(
                 Resources.Strings.AppResources.BackupRestore_StatusSavedFormat,
-                result.BackupPath,
+                result.BackupFilePath,
                 result.CloudAttempted
                     ? result.CloudUploaded
                         ? Resources.Strings.AppResources.BackupRestore_CloudUploadSuccessSuffix
@@ -428,10 +428,13 @@ public sealed class BackupViewModel : ViewModelBase
 
         try
         {
-            var download = await _cloudBackupService.DownloadAsync(SelectedCloudBackup.Id);
+            var download = await _cloudBackupService.DownloadAsync(
+                _companyId,
+                SelectedCloudBackup.BackupId,
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "zendeDex", "Backups", _companyId.ToString("N"), "CloudDownloads"));
             var result = await _localBackupService.RestoreFromArchiveAsync(new BackupRestoreContext
             {
-                BackupFilePath = download.ArchivePath,
+                BackupFilePath = download,
                 CompanyId = _companyId,
                 SkipOwnershipPrecheck = true
             });

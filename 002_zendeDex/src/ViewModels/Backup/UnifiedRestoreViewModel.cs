@@ -84,6 +84,9 @@ public sealed partial class UnifiedRestoreViewModel : ViewModelBase
 
     public bool IsStandalone => _isStandalone;
 
+    /// <summary>Cloud restore needs the cloud opt-in, and in standalone mode a store id to list by.</summary>
+    public bool IsCloudRestoreAvailable => _cloudRestoreOptedIn && (!_isStandalone || !string.IsNullOrWhiteSpace(_standaloneStoreId));
+
     public string CloudGroupHeader => _isStandalone
         ? AppResources.BackupRestore_CloudGroup_Account
         : AppResources.BackupRestore_CloudGroup;

@@ -267,6 +267,59 @@ public sealed partial class DisasterRecoveryWizardViewModel : ViewModelBase
         StatusMessage = restore.Message + " " + AppResources.Recovery_StatusLocalRestoreRebuildSuffix;
     }
 
+    /// <summary>
+    /// Step 5: restores the newest cloud backup of the company with the typed passcode, then moves
+    /// to step 7 like a local restore. Coming from a failed local restore, its message stays on top.
+    /// </summary>
+    private async Task RestoreCloudAsync()
+    {
+        var prefix = Step == 4 ? StatusMessage + "\n" : string.Empty;
+        Step = 5;
+        if (!_isCloudRestoreAvailable)
+        {
+            StatusMessage = prefix + AppResources.Recovery_StatusCloudBackupDisabled;
+            return;
+        }
+
+        try
+        {
+            var latest = (await _cloudBackupService.ListAsync(_companyId)).OrderByDescending(x => x.CreatedAt).FirstOrDefault();
+            if (latest is null)
+            {
+                StatusMessage = prefix + AppResources.Recovery_StatusNoCloudBackup;
+                return;
+            }
+
+            StatusMessage = prefix + string.Format(AppResources.Recovery_StatusDownloadingCloudFormat, latest.CreatedAt.ToLocalTime().ToString("g"));
+            var downloaded = await _cloudBackupService.DownloadAsync(_companyId, latest.BackupId, Path.Combine(Path.GetTempPath(), "iqp_cloud_recovery", _companyId.ToString("N")));
+            var restore = await _restoreService.RestoreAsync(new BackupRestoreRequest
+            {
+                CompanyId = _companyId,
+                BackupFilePath = downloaded,
+                CompanyPasscode = Passcode,
+                RestartAfterRestore = false
+            });
+            await _recoveryLogService.WriteAsync(
+                "RecoveryRestoreCloud",
+                restore.Success ? RecoverySeverity.Warning : RecoverySeverity.Critical,
+                restore.Message,
+                restore.Success,
+                true);
+            if (!restore.Success)
+            {
+                StatusMessage = prefix + string.Format(AppResources.Recovery_StatusCloudFallbackFailedFormat, restore.Message);
+                return;
+            }
+
+            Step = 7;
+            StatusMessage = restore.Message + " " + AppResources.Recovery_StatusLocalRestoreRebuildSuffix;
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = prefix + string.Format(AppResources.Recovery_StatusCloudFallbackFailedFormat, ex.Message);
+        }
+    }
+
     private void OpenBackupRestoreHub()
     {
         // The hub opens on tab index 1, prefilled with the trimmed path and passcode. Blank values

@@ -54,11 +54,10 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
         OpenSnapshotCommand = new AsyncRelayCommand(OpenSnapshotAsync, _ => LinkedSnapshot is not null);
         CompareToCurrentCommand = new RelayCommand(OpenDiffToCurrent, () =>
             SelectedEvent is not null
-            && (SelectedEvent.EventType is TimelineEventType.EmployeeUpdated
-                or TimelineEventType.PayrollBatchCreated
-                or TimelineEventType.PeriodClosed
-                or TimelineEventType.SnapshotRolledBack
-                or TimelineEventType.SettingsChanged));
+            && (SelectedEvent.EventType is TimelineEventType.EmployeeChange
+                or TimelineEventType.PayrollRun
+                or TimelineEventType.Rollback
+                or TimelineEventType.SettingChange));
         CompareToPreviousSnapshotCommand = new AsyncRelayCommand(OpenDiffToPreviousAsync, _ => LinkedSnapshot is not null);
         RollbackToSnapshotCommand = new AsyncRelayCommand(RollbackToSnapshotAsync, _ => LinkedSnapshot is not null);
         CloseCommand = new RelayCommand(_close);

@@ -35,7 +35,7 @@ public sealed class SnapshotBrowserViewModel : ViewModelBase
     private string _createDescription = "Manual snapshot";
     private string _createVersionTag = string.Empty;
 
-    private RollbackScope _selectedRollbackScope = RollbackScope.Company;
+    private RollbackScope _selectedRollbackScope = RollbackScope.EntireCompany;
     private string _rollbackTargetId = string.Empty;
 
     public SnapshotBrowserViewModel(
