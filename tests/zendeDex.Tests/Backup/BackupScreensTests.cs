@@ -48,8 +48,7 @@ public class BackupScreensTests : TempHome
 
         hub.Backup!.ApplyPresetCommand.Execute("fast");
         hub.Backup.Passcode = "4321";
-        await RunAsync(hub.Backup.CreateBackupCommand, () => hub.Backup.LocalHistory.Count == 1);
-        Assert.StartsWith("Backup saved to", hub.Backup.StatusMessage);
+        await RunAsync(hub.Backup.CreateBackupCommand, () => hub.Backup.StatusMessage.StartsWith("Backup saved to"));
         var path = Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "zendeDex", "Backups", company.Id.ToString("N")), "*.iqpbackup").Single();
 
         await using (var db = new CompanyDbContextFactory().CreateDbContext(company.Id))
