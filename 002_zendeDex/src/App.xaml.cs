@@ -84,6 +84,8 @@ public partial class App : Application
     public static CredentialVaultService? CredentialVaultService { get; set; }
     public static FilingReconciliationGateService? FilingReconciliationGateService { get; set; }
 
+    public static DeviceHeartbeatService? DeviceHeartbeat { get; set; }
+
     /// <summary>
     /// The window first shows the loading page; the start (App.Start.cs) replaces it with the
     /// shell once the services are up.
