@@ -86,6 +86,9 @@ public partial class App : Application
 
     public static DeviceHeartbeatService? DeviceHeartbeat { get; set; }
 
+    public static MeFProductionSubmissionService? MeFProductionSubmissionService { get; set; }
+    public static NcDorProductionSubmissionService? NcDorProductionSubmissionService { get; set; }
+
     /// <summary>
     /// The window first shows the loading page; the start (App.Start.cs) replaces it with the
     /// shell once the services are up.
