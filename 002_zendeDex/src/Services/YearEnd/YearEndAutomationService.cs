@@ -2,7 +2,6 @@ using zendeDex.EFile;
 using zendeDex.Database;
 using zendeDex.Models;
 using zendeDex.Models.YearEnd;
-using zendeDex.Reports.Services;
 using zendeDex.Services.Compliance;
 using zendeDex.Services.Calendar;
 using zendeDex.Services.Portal;
