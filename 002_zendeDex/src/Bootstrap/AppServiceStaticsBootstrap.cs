@@ -14,7 +14,6 @@ using zendeDex.Services.EFW2;
 using zendeDex.Services.Forms1099;
 using zendeDex.Services.Forms1099.Fire;
 using zendeDex.Services.Forms1099.Iris;
-using zendeDex.Services.Lan;
 using zendeDex.Services.Maintenance;
 using zendeDex.Services.Payments;
 using zendeDex.Services.Payroll;
