@@ -13,7 +13,7 @@ public sealed class CashflowTimelineViewModel : ViewModelBase
     private readonly CashflowAggregationService _service;
     private readonly CashflowExportService _exportService;
     private readonly Action _backToCenter;
-    private readonly global::System.Globalization.CultureInfo _culture = Ui.AppFormatCulture.Number;
+    private readonly global::System.Globalization.CultureInfo _culture = zendeDex.Ui.AppFormatCulture.Number;
 
     private DateTime _startDate = DateTime.Today.AddMonths(-3);
     private DateTime _endDate = DateTime.Today;

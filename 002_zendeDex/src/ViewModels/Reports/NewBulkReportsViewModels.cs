@@ -20,9 +20,9 @@ public sealed class BulkPaycheckRow
     public string EmployeeName { get; }
     public string RelationLabel { get; }
     public string PeriodDisplay => $"{Paycheck.PeriodStart:d} – {Paycheck.PeriodEnd:d}";
-    public string PayDateDisplay => Paycheck.PayDate.ToString("d", Ui.AppFormatCulture.Number);
-    public string CheckNumberDisplay => Paycheck.CheckNumber?.ToString(Ui.AppFormatCulture.Number) ?? "—";
-    public string NetPayDisplay => Ui.AppFormatCulture.FormatCurrency(Paycheck.NetPay, "C");
+    public string PayDateDisplay => Paycheck.PayDate.ToString("d", zendeDex.Ui.AppFormatCulture.Number);
+    public string CheckNumberDisplay => Paycheck.CheckNumber?.ToString(zendeDex.Ui.AppFormatCulture.Number) ?? "—";
+    public string NetPayDisplay => zendeDex.Ui.AppFormatCulture.FormatCurrency(Paycheck.NetPay, "C");
 }
 
 public sealed class BulkLabelValueItem

@@ -90,7 +90,7 @@ public sealed class ProfitAndLossReportViewModel : ViewModelBase
     private readonly ProfitAndLossService _service;
     private readonly ProfitAndLossExportService _exportService;
     private readonly Action _backToCenter;
-    private readonly CultureInfo _culture = Ui.AppFormatCulture.Number;
+    private readonly CultureInfo _culture = zendeDex.Ui.AppFormatCulture.Number;
     private readonly Dictionary<string, decimal> _kpiTargets = new();
 
     private ProfitAndLossDatePreset _selectedDatePreset = ProfitAndLossDatePreset.ThisMonth;
