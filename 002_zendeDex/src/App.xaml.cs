@@ -1,3 +1,4 @@
+using zendeDex.Modules;
 using zendeDex.Services.Compliance;
 using zendeDex.Services.EFW2;
 using zendeDex.Services.EFile.Compliance;
@@ -88,6 +89,11 @@ public partial class App : Application
 
     public static MeFProductionSubmissionService? MeFProductionSubmissionService { get; set; }
     public static NcDorProductionSubmissionService? NcDorProductionSubmissionService { get; set; }
+
+    public static ProviderPlatformServices? ProviderPlatform { get; set; }
+    public static EFileAcknowledgmentService? EFileAcknowledgmentService { get; set; }
+    public static ComplianceAggregationService? ComplianceAggregationService { get; set; }
+    public static EFileAnalyticsService? EFileAnalyticsService { get; set; }
 
     /// <summary>
     /// The window first shows the loading page; the start (App.Start.cs) replaces it with the
