@@ -97,11 +97,11 @@ internal sealed class ProviderWorld
         return new ProviderWorld(companies, company, options);
     }
 
-    /// <summary>Runs a bound command the way a button does and waits until it has finished.</summary>
-    public static async Task RunAsync(ICommand command)
+    /// <summary>Runs a bound command the way a button does and waits until it has finished (or until done holds).</summary>
+    public static async Task RunAsync(ICommand command, Func<bool>? done = null)
     {
         command.Execute(null);
-        for (var i = 0; i < 500 && !command.CanExecute(null); i++)
+        for (var i = 0; i < 500 && !(done?.Invoke() ?? command.CanExecute(null)); i++)
             await Task.Delay(20);
     }
 }
