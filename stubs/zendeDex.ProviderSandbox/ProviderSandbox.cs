@@ -121,7 +121,7 @@ public sealed class ProviderSandbox(string dwollaKey, string dwollaSecret, strin
     }
 
     /// <summary>
-    /// The manifest must name the tax year and the transmitter EFIN and the return data must parse;
+    /// The manifest must name the tax year and the transmitter EFIN or payer EIN, and the return data must parse;
     /// otherwise the whole transmission is rejected. Each recipient TIN must have nine digits; when
     /// only some do, the transmission is partially accepted.
     /// </summary>
@@ -131,8 +131,10 @@ public sealed class ProviderSandbox(string dwollaKey, string dwollaSecret, strin
         string Value(string name) => envelope.Descendants().FirstOrDefault(x => x.Name.LocalName == name)?.Value.Trim() ?? "";
         if (!int.TryParse(Value("TaxYear"), out _))
             errors.Add(new IrisError("X0001", "Tax year is missing from the manifest."));
-        if (Value("TransmitterEfin").Length != 6 || !Value("TransmitterEfin").All(char.IsDigit))
-            errors.Add(new IrisError("X0002", "Transmitter EFIN must be six digits."));
+        var efin = new string(Value("TransmitterEfin").Where(char.IsDigit).ToArray());
+        var payerEin = new string(Value("PayerEIN").Where(char.IsDigit).ToArray());
+        if (efin.Length != 6 && payerEin.Length != 9)
+            errors.Add(new IrisError("X0002", "The manifest needs a six-digit transmitter EFIN or a nine-digit payer EIN."));
         XDocument? payload = null;
         try { payload = XDocument.Parse(Value("ReturnData")); }
         catch { errors.Add(new IrisError("X0003", "Return data is not well-formed XML.")); }

@@ -52,7 +52,8 @@ internal sealed class ProviderWorld
             EftpsPaymentService = new EftpsPaymentService(app, taxPayments, companies),
             Efw2GeneratorService = null!,
             W3SummaryService = null!,
-            LegacyIrisXmlGenerator = null!,
+            LegacyIrisXmlGenerator = new zendeDex.Services.Forms1099.Iris.IrisXmlGenerator(
+                new zendeDex.Services.Forms1099.Forms1099DataMapper(companies, new YearEnd1099SummaryService(CompanyDb, companies))),
             LegacyIrisSubmissionService = new zendeDex.Services.Forms1099.Iris.IrisSubmissionService(),
             MefProductionSubmissionService = null!,
             NcDorFilingService = new NcDorFilingService(),
