@@ -235,14 +235,14 @@ public sealed class AddBillViewModel : ViewModelBase
             return;
         }
 
-        // The edit id is reused, so a save updates that bill; otherwise a new id is made. Dates
-        // keep only the day part. Notes are stored untrimmed, while Description gets the trimmed
-        // notes, or "Bill entry" when the notes are blank.
+        // The edit id is reused, so a save updates that bill; otherwise the empty id makes the
+        // ledger add a new one. Dates keep only the day part. Notes are stored untrimmed, while
+        // Description gets the trimmed notes, or "Bill entry" when the notes are blank.
         await _ledgerService.UpsertBillAsync(
             _companyId,
             new BillEntry
             {
-                Id = _editBillId ?? Guid.NewGuid(),
+                Id = _editBillId ?? Guid.Empty,
                 BillDate = BillDate.Date,
                 DueDate = DueDate.Date,
                 Vendor = Vendor.Trim(),
