@@ -7,7 +7,7 @@ namespace zendeDex.Services.Payroll;
 
 public sealed partial class PayrollBatchService : IPayrollBatchService
 {
-    public async Task SavePrintedStubsAsync(
+    public async Task RecordPayStubPrintedAsync(
         Guid companyId,
         Guid payrollBatchId,
         IReadOnlyList<Paycheck> stubs,
@@ -66,8 +66,10 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             return;
         }
 
-        // Only non-void checks feed the rebuilt accrual.
-        var checks = await db.Paychecks.Where(x => x.PayrollBatchId == payrollBatchId && !x.IsVoid).ToListAsync(cancellationToken);
+        // Only non-void checks feed the rebuilt accrual. The void flag is tested on the tracked
+        // rows (TryBuildPayrollTaxLiabilityAccrual), not in SQL, so a void or revert pending in
+        // this context counts.
+        var checks = await db.Paychecks.Where(x => x.PayrollBatchId == payrollBatchId).ToListAsync(cancellationToken);
         var accrual = TryBuildPayrollTaxLiabilityAccrual(companyId, batch, checks);
         // When no accrual can be built, the batch is left with none.
         if (accrual is not null)
@@ -76,7 +78,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         }
     }
 
-    public async Task RevertVoidAsync(Guid companyId, Guid checkId, string changedBy, CancellationToken cancellationToken = default)
+    public async Task RevertCheckVoidAsync(Guid companyId, Guid checkId, string changedBy, CancellationToken cancellationToken = default)
     {
         await using var db = _companyDbFactory.CreateDbContext(companyId);
         var row = await db.PrintedCheckHistories.FirstOrDefaultAsync(x => x.CheckId == checkId, cancellationToken);
@@ -90,7 +92,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         if (check is not null)
         {
             check.IsVoid = false;
-            MutateTaxDeferralLedgerForChecks(db, companyId, new[] { check }, changedBy, voidReversal: false, payrollBatchId: check.PayrollBatchId);
+            MutateTaxDeferralLedgerForChecks(db, companyId, new[] { check }, changedBy, reverse: false, auditBatchId: check.PayrollBatchId);
         }
 
         // The accrual is rebuilt only when the check belongs to a batch.
