@@ -22,6 +22,7 @@ using zendeDex.Services.Reminders;
 using zendeDex.Services.Security;
 using zendeDex.Services.StateFiling;
 using zendeDex.Services.StateTax;
+using NcDorPaymentService = zendeDex.Services.StateTax.NcDorPaymentService;
 using zendeDex.Services.Timeline;
 using zendeDex.Services.Ui;
 using zendeDex.Services.Versioning;
