@@ -22,6 +22,9 @@ public static class ConsolePlatform
             new Func<bool>(() => loop.IsMainThread),
             new Action<Action>(action => ((IDispatcher)loop).Dispatch(action)));
 
+        // A Mac home always has a Documents folder, where the app keeps its data; a fresh HOME
+        // here gets one as the platform would have it.
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Documents");
         var fileSystem = new AppFileSystem();
         Internal(typeof(FileSystem), "SetCurrent", fileSystem);
         Internal(typeof(Preferences), "SetDefault", new FilePreferences(fileSystem.AppDataDirectory));

@@ -39,7 +39,7 @@ public static class ServiceRegistrationExtensions
         // waits until something asks for the factory. The out value is discarded.
         services.AddSingleton<AppDbContextFactory>(_ =>
         {
-            return AppDatabaseBootstrap.Initialize(out _);
+            return AppDatabaseBootstrap.Initialize(out var _);
         });
         // Forwards the interface to the same AppDbContextFactory instance, so both resolve one
         // object and initialization runs once.
