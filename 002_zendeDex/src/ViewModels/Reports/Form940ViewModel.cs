@@ -10,12 +10,9 @@ using zendeDex.Models.Reports;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
 using zendeDex.Services.EFile;
-using zendeDex.Views.Reports;
-using zendeDex.Views.Setup;
 using zendeDex.Services.Ui;
 using zendeDex.Services.Ui.Compat;
 using zendeDex.ViewModels.Calibration;
-using static zendeDex.Services.AuditLogService;
 
 namespace zendeDex.ViewModels.Reports;
 
