@@ -722,7 +722,7 @@ public sealed class PayTaxViewModel : ViewModelBase
             var text = BuildEftpsPaymentClipboardText();
             // WPF clipboard access can throw when another process holds the clipboard. The catch
             // turns that into a status message.
-            Clipboard.SetText(text);
+            System.Windows.Clipboard.SetText(text);
             StatusMessage = AppResources.PayTax_CopiedPaymentDetails;
         }
         catch (Exception ex)
