@@ -9,6 +9,8 @@ using zendeDex.Resources.Strings;
 
 public partial class PayrollLiabilityDetailModuleView : global::zendeDex.Ui.MacSafeContentView
 {
+    private PayrollLiabilityDetailModuleView PageRoot;
+
     /// <summary>
     /// Builds the whole visual tree in code and registers this view as "PageRoot" in its name
     /// scope.

@@ -1,14 +1,9 @@
-using zendeDex.Data;
 using zendeDex.Models;
-using zendeDex.Services.PayrollApp;
-using zendeDex.Services.PayrollApp.Forms.Output941;
 using zendeDex.Ui;
-using zendeDex.ViewModels.Modules.Tabs.Tax;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Media;
-using zendeDex.Views.Maui.Dialogs;
 using zendeDex.Resources.Strings;
 
 namespace zendeDex.Views.Maui.Modules.Modals.Taxes;
