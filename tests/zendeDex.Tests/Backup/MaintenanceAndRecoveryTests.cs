@@ -5,6 +5,7 @@ using zendeDex.Database;
 using zendeDex.Models.Audit;
 using zendeDex.Models.Recovery;
 using zendeDex.Services;
+using zendeDex.Services.Backup;
 using zendeDex.Services.Maintenance;
 using zendeDex.Services.Recovery;
 using zendeDex.Tests.Company;
@@ -91,5 +92,36 @@ public class MaintenanceAndRecoveryTests : TempHome
 
         Assert.True(result.HasCritical);
         Assert.Equal(RecoverySeverity.Critical, result.Issues.Single(i => i.Check == "CompanyDbIntegrity").Severity);
+    }
+
+    [Fact]
+    public async Task Auto_repair_rebuilds_the_missing_folders_and_queue_and_salvage_copies_the_employees_to_a_new_company()
+    {
+        var factory = TestDatabases.CreateAppFactory();
+        var companies = new CompanyService(factory);
+        var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Acme Nails", EIN = "12-3456789" });
+        await new EmployeeService(new CompanyDbContextFactory()).AddAsync(company.Id, new zendeDex.Models.Employee { Id = Guid.NewGuid(), CompanyId = company.Id, FirstName = "Ana", LastName = "Souza" });
+        var settings = new SettingsService();
+        var repair = new AutoRepairService(factory, new CompanyDbContextFactory(), companies, new RecoveryLogService(factory), new IncrementalRecoveryLogService(),
+            new CloudBackupService(settings), new RestoreService(companies), settings);
+        var checker = new IntegrityChecker(factory);
+        var before = await checker.CheckAsync(company.Id);
+        Assert.Contains(before.Issues, i => i.Check == "SyncQueue");
+        Assert.Contains(before.Issues, i => i.Check == "Documents");
+
+        var result = await repair.RepairAsync(company.Id, before);
+
+        Assert.True(result.Success, string.Join("; ", result.Actions));
+        var after = await checker.CheckAsync(company.Id);
+        Assert.DoesNotContain(after.Issues, i => i.Check is "SyncQueue" or "Documents");
+        Assert.Contains(await new RecoveryLogService(factory).GetRecentAsync(), l => l.Action == "AutoRepair" && l.Repaired);
+
+        var salvagedId = await repair.CreateSalvagedCompanyAsync(company.Id);
+
+        Assert.Equal("Acme Nails (Salvaged)", (await companies.GetByIdAsync(salvagedId))!.Name);
+        await using var db = new CompanyDbContextFactory().CreateDbContext(salvagedId);
+        var copy = await db.Employees.SingleAsync();
+        Assert.Equal("Ana", copy.FirstName);
+        Assert.Equal(salvagedId, copy.CompanyId);
     }
 }

@@ -7,6 +7,7 @@ using zendeDex.Database;
 using zendeDex.Models;
 using zendeDex.Models.Backup;
 using zendeDex.Services.Security;
+using zendeDex.Services.Ui;
 
 namespace zendeDex.Services.Backup;
 
@@ -206,6 +207,11 @@ public sealed class RestoreService : IRestoreService
         if (safetyPath is not null)
         {
             message += $" Safety snapshot: {safetyPath}";
+        }
+
+        if (request.RestartAfterRestore)
+        {
+            UiServiceLocator.Lifecycle.RestartApplication();
         }
 
         return new BackupRestoreResult { Success = true, Message = message };
