@@ -547,14 +547,14 @@ public sealed class BackupViewModel : ViewModelBase
             foreach (var companyId in companyIds)
             {
                 var companyDocuments = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                     "zendeDex",
                     "Documents",
                     "Companies",
                     companyId.ToString());
 
                 var yearEndDocuments = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                     "zendeDex",
                     "YearEnd",
                     companyId.ToString("N"));
@@ -583,7 +583,7 @@ public sealed class BackupViewModel : ViewModelBase
             if (IncludeSettings)
             {
                 var settingsPath = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                     "zendeDex",
                     "settings.json");
 
