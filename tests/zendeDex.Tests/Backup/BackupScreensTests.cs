@@ -44,7 +44,7 @@ public class BackupScreensTests : TempHome
         var settings = new SettingsService();
         var local = new LocalBackupService(factory, companies);
         var hub = new BackupRestoreHubViewModel(local, new CloudBackupService(settings), companies, settings, new RestoreService(companies), () => { },
-            includeBackupTab: true, workspaceCompanyId: company.Id, workspaceCompany: company, initialTabIndex: 0, initialBackupPath: null, initialPasscode: null);
+            openedInModalDialog: true, companyId: company.Id, company: company);
 
         hub.Backup!.ApplyPresetCommand.Execute("fast");
         hub.Backup.Passcode = "4321";

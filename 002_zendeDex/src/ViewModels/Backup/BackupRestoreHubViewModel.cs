@@ -24,20 +24,20 @@ public sealed class BackupRestoreHubViewModel : ViewModelBase
         ISettingsService settingsService,
         IRestoreService restoreService,
         Action close,
-        bool includeBackupTab,
-        Guid? workspaceCompanyId,
-        Company? workspaceCompany,
-        int initialTabIndex,
-        string? initialBackupPath,
-        string? initialPasscode)
+        bool openedInModalDialog = false,
+        Guid? companyId = null,
+        Company? company = null,
+        int initialTabIndex = 0,
+        string? initialRestoreBackupFilePath = null,
+        string? initialPasscode = null)
     {
         CloseCommand = new RelayCommand(close);
 
         // The Create Backup tab needs a workspace company id and company plus both backup
         // services; if any is missing the hub shows only Restore and Backup stays null.
-        ShowBackupTab = includeBackupTab
-            && workspaceCompanyId.HasValue
-            && workspaceCompany != null
+        ShowBackupTab = openedInModalDialog
+            && companyId.HasValue
+            && company != null
             && localBackupService != null
             && cloudBackupService != null;
 
@@ -46,8 +46,8 @@ public sealed class BackupRestoreHubViewModel : ViewModelBase
             // The inner close callback is a no-op, so closing from the Backup tab does not close
             // the hub; the hub's CloseCommand handles that.
             Backup = new BackupViewModel(
-                workspaceCompanyId!.Value,
-                workspaceCompany!,
+                companyId!.Value,
+                company!,
                 localBackupService,
                 cloudBackupService,
                 settingsService,
@@ -62,15 +62,15 @@ public sealed class BackupRestoreHubViewModel : ViewModelBase
             cloudBackupService,
             settingsService,
             close,
-            isStandalone: !workspaceCompanyId.HasValue,
-            workspaceCompanyId,
-            workspaceCompany);
+            isStandalone: !companyId.HasValue,
+            companyId,
+            company);
 
         // Blank or whitespace prefill values are ignored so the restore view model's own defaults
         // stay.
-        if (!string.IsNullOrWhiteSpace(initialBackupPath))
+        if (!string.IsNullOrWhiteSpace(initialRestoreBackupFilePath))
         {
-            Restore.BackupFilePath = initialBackupPath;
+            Restore.BackupFilePath = initialRestoreBackupFilePath;
         }
 
         if (!string.IsNullOrWhiteSpace(initialPasscode))

@@ -534,9 +534,9 @@ public sealed class DataMaintenanceViewModel : ViewModelBase
                 _settingsService,
                 _restoreService,
                 close,
-                launchedFromCompanyContext: true,
-                initialCompanyId: company.Id,
-                initialCompany: company));
+                openedInModalDialog: true,
+                companyId: company.Id,
+                company: company));
     }
 
     /// <summary>
