@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using zendeDex.Services.Reports;
+using zendeDex.ViewModels.Expenses;
 using zendeDex.ViewModels.Income;
 
 namespace zendeDex.ViewModels.Reports;
@@ -12,7 +13,7 @@ public sealed class CashflowTimelineViewModel : ViewModelBase
     private readonly CashflowAggregationService _service;
     private readonly CashflowExportService _exportService;
     private readonly Action _backToCenter;
-    private readonly global::System.Globalization.CultureInfo _culture = Ui.AppFormatCulture.Number;
+    private readonly global::System.Globalization.CultureInfo _culture = zendeDex.Ui.AppFormatCulture.Number;
 
     private DateTime _startDate = DateTime.Today.AddMonths(-3);
     private DateTime _endDate = DateTime.Today;

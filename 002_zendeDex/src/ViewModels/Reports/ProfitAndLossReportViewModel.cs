@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Windows.Input;
 using zendeDex.Services.Reports;
+using zendeDex.ViewModels.Expenses;
 using zendeDex.ViewModels.Income;
 
 namespace zendeDex.ViewModels.Reports;
@@ -89,7 +90,7 @@ public sealed class ProfitAndLossReportViewModel : ViewModelBase
     private readonly ProfitAndLossService _service;
     private readonly ProfitAndLossExportService _exportService;
     private readonly Action _backToCenter;
-    private readonly CultureInfo _culture = Ui.AppFormatCulture.Number;
+    private readonly CultureInfo _culture = zendeDex.Ui.AppFormatCulture.Number;
     private readonly Dictionary<string, decimal> _kpiTargets = new();
 
     private ProfitAndLossDatePreset _selectedDatePreset = ProfitAndLossDatePreset.ThisMonth;
