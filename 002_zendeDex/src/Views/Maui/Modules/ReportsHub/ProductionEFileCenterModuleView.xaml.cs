@@ -1,4 +1,3 @@
-using zendeDex.Maui.Presenters;
 using zendeDex.Ui;
 using Microsoft.Maui.ApplicationModel;
 using System.IO.Compression;
@@ -25,6 +24,9 @@ namespace zendeDex.Views.Maui.Modules.ReportsHub;
 
 public partial class ProductionEFileCenterModuleView : MacSafeContentView
 {
+    /// <summary>The view itself; the row buttons bind their commands through its BindingContext.</summary>
+    private MacSafeContentView PageRoot;
+
     public ProductionEFileCenterModuleView()
     {
         InitializeComponent();
