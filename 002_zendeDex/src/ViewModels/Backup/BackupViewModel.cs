@@ -353,7 +353,7 @@ public sealed class BackupViewModel : ViewModelBase
         StatusMessage = result.Success
             ? string.Format(
                 Resources.Strings.AppResources.BackupRestore_StatusSavedFormat,
-                result.BackupPath,
+                result.BackupFilePath,
                 result.CloudAttempted
                     ? result.CloudUploaded
                         ? Resources.Strings.AppResources.BackupRestore_CloudUploadSuccessSuffix
@@ -428,10 +428,13 @@ public sealed class BackupViewModel : ViewModelBase
 
         try
         {
-            var download = await _cloudBackupService.DownloadAsync(SelectedCloudBackup.Id);
+            var download = await _cloudBackupService.DownloadAsync(
+                _companyId,
+                SelectedCloudBackup.BackupId,
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "zendeDex", "Backups", _companyId.ToString("N"), "CloudDownloads"));
             var result = await _localBackupService.RestoreFromArchiveAsync(new BackupRestoreContext
             {
-                BackupFilePath = download.ArchivePath,
+                BackupFilePath = download,
                 CompanyId = _companyId,
                 SkipOwnershipPrecheck = true
             });
@@ -544,14 +547,14 @@ public sealed class BackupViewModel : ViewModelBase
             foreach (var companyId in companyIds)
             {
                 var companyDocuments = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                     "zendeDex",
                     "Documents",
                     "Companies",
                     companyId.ToString());
 
                 var yearEndDocuments = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                     "zendeDex",
                     "YearEnd",
                     companyId.ToString("N"));
@@ -580,7 +583,7 @@ public sealed class BackupViewModel : ViewModelBase
             if (IncludeSettings)
             {
                 var settingsPath = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                     "zendeDex",
                     "settings.json");
 
