@@ -1,16 +1,19 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using zendeDex.Models;
 using zendeDex.Models.Backup;
 using zendeDex.Services;
 using zendeDex.Services.Backup;
+using zendeDex.Services.Recovery;
+using zendeDex.Services.Sync;
 using zendeDex.Tests.Company;
 
 namespace zendeDex.Tests.Backup;
 
-/// <summary>Cloud copies through the portal stand-in in stubs/, started on a free local port.</summary>
+/// <summary>Cloud copies and record locks through the portal stand-in in stubs/, started on a free local port.</summary>
 [Collection("Home")]
-public class CloudBackupTests : TempHome
+public class PortalTests : TempHome
 {
     private static async Task<(Microsoft.AspNetCore.Builder.WebApplication Server, string Url)> StartPortalAsync(string dataFolder)
     {
@@ -85,5 +88,34 @@ public class CloudBackupTests : TempHome
         Assert.False(created.CloudUploaded);
         Assert.Contains("401", created.CloudMessage);
         Assert.True(File.Exists(created.BackupFilePath));
+    }
+
+    [Fact]
+    public async Task A_record_held_on_another_device_is_refused_until_its_release_reaches_the_lock_hub()
+    {
+        var (server, url) = await StartPortalAsync(Path.Combine(Home, "portal"));
+        await using var _ = server;
+        await ConfigureCloudAsync(url, "portal-key");
+        var companyId = Guid.NewGuid();
+        using var other = new HttpClient { BaseAddress = new Uri(url) };
+        other.DefaultRequestHeaders.Add("X-Backup-Api-Key", "portal-key");
+        var held = await (await other.PostAsJsonAsync("/api/lock/acquire", new { companyId, entityName = "Employee", entityId = "E1", lockedByUserId = "clerk", lockedByDeviceId = "tablet", lockType = 0, durationSeconds = 300 }))
+            .Content.ReadFromJsonAsync<System.Text.Json.JsonElement>();
+        var locks = new LockService(new SettingsService(), new RecoveryLogService(TestDatabases.CreateAppFactory()));
+
+        var refused = await locks.AcquireLockAsync(companyId, "Employee", "E1");
+        Assert.False(refused.Granted);
+        Assert.Contains("clerk", refused.Message);
+
+        var released = new TaskCompletionSource<string>();
+        locks.LockChanged += (_, e) => released.TrySetResult(e.EventType);
+        await other.PostAsJsonAsync("/api/lock/release", new { companyId, lockId = held.GetProperty("lock").GetProperty("lockId").GetGuid(), lockedByUserId = "clerk", lockedByDeviceId = "tablet" });
+        Assert.Equal("released", await released.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+
+        var granted = await locks.AcquireLockAsync(companyId, "Employee", "E1");
+        Assert.True(granted.Granted);
+        Assert.False(granted.IsOfflineMode);
+        Assert.True(locks.CanEdit(companyId, "Employee", "E1"));
+        Assert.Equal(granted.Lock!.LockId, (await locks.GetStatusAsync(companyId, "Employee", "E1"))!.LockId);
     }
 }
