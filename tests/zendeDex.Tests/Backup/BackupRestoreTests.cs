@@ -95,4 +95,27 @@ public class BackupRestoreTests : TempHome
         Assert.Contains(message, result.Message);
         Assert.False(Directory.Exists(SafetyFolder) && Directory.EnumerateFiles(SafetyFolder).Any());
     }
+
+    [Fact]
+    public async Task The_automatic_backup_before_payroll_uses_the_saved_passphrase_which_a_blank_passcode_restore_falls_back_to()
+    {
+        var (factory, companies, company) = await CompanyWithEmployeeAsync();
+        var settings = new SettingsService();
+        var saved = await settings.LoadAsync();
+        saved.BackupEncryptionPassphrase = "saved-pass";
+        saved.AutoBackupBeforeYearEndRun = false;
+        await settings.SaveAsync(saved);
+        var local = new LocalBackupService(factory, companies);
+        var scheduler = new AutoBackupScheduler(settings, local);
+
+        await scheduler.RunForTriggerAsync(company.Id, company.Name, null!, BackupTrigger.BeforeYearEndRun);
+        Assert.Empty(await local.GetHistoryAsync(company.Id));
+        await scheduler.RunForTriggerAsync(company.Id, company.Name, null!, BackupTrigger.BeforePayrollRun);
+
+        var backup = Assert.Single(await local.GetHistoryAsync(company.Id));
+        Assert.Equal("Auto backup trigger: BeforePayrollRun", backup.Notes);
+        var file = Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "zendeDex", "Backups", company.Id.ToString("N"))).Single();
+        var result = await new RestoreService(companies).RestoreAsync(new BackupRestoreRequest { BackupFilePath = file, CompanyPasscode = "" });
+        Assert.True(result.Success, result.Message);
+    }
 }

@@ -371,6 +371,12 @@ public sealed class RestoreService : IRestoreService
             throw new FileNotFoundException("Backup file not found.", backupFilePath);
         }
 
+        // A blank passcode falls back to the saved backup passphrase, the one automatic backups use.
+        if (string.IsNullOrWhiteSpace(passcode))
+        {
+            passcode = (await new SettingsService().LoadAsync(cancellationToken)).BackupEncryptionPassphrase ?? string.Empty;
+        }
+
         if (string.IsNullOrWhiteSpace(passcode))
         {
             throw new InvalidOperationException("Enter the backup passcode.");
@@ -382,6 +388,18 @@ public sealed class RestoreService : IRestoreService
             await BackupCrypto.DecryptFileAsync(backupFilePath, zipPath, passcode, cancellationToken);
         }
         catch (CryptographicException)
+        {
+            throw new InvalidDataException("The passcode is wrong or the backup file is damaged.");
+        }
+
+        // A wrong passcode can still end in valid padding; the result is then no zip.
+        try
+        {
+            using (ZipFile.OpenRead(zipPath))
+            {
+            }
+        }
+        catch (InvalidDataException)
         {
             throw new InvalidDataException("The passcode is wrong or the backup file is damaged.");
         }
