@@ -32,8 +32,8 @@ public partial class Form1096PreviewModuleView : zendeDex.Ui.MacSafeContentView
         _handler = (_, e) =>
         {
             if (e.PropertyName is null
-                    or nameof(ViewModelBase.OverlayContent)
-                    or nameof(zendeDex.ViewModels.YearEnd.Form1096PreviewViewModel.SelectedCopy))
+                    or "OverlayContent"
+                    or "SelectedCopy")
             {
                 // Change notifications may arrive off the UI thread, so the render spec is only
                 // assigned on the main thread.

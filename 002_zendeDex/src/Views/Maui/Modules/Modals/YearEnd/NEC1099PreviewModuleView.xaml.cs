@@ -37,7 +37,7 @@ public partial class NEC1099PreviewModuleView : zendeDex.Ui.MacSafeContentView
             // A null property name signals that every property changed, so it also triggers a
             // redraw.
             if (e.PropertyName is null
-                or nameof(ViewModelBase.OverlayContent)
+                or "OverlayContent"
                 or "SelectedCopy")
             {
                 // PropertyChanged may be raised off the UI thread, and the preview must be set on

@@ -1,6 +1,6 @@
-using zendeDex.Services.EFile;
+using zendeDex.Models;
 
-namespace zendeDex.Models;
+namespace zendeDex.Services.EFile;
 
 /// <summary>
 /// Filters of the e-file analytics dashboard. Null dates are open ends; a text filter that is
