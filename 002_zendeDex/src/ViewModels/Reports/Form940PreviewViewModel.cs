@@ -7,7 +7,7 @@ namespace zendeDex.ViewModels.Reports;
 
 public sealed class Form940PreviewViewModel : OfficialFormPreviewViewModel
 {
-    public Form940PreviewViewModel(FrameworkElement overlay, IPdfExportService pdf, IFormOverlayService formOverlay, Company company, Form940Report report, Action closeWindow)
+    public Form940PreviewViewModel(object overlay, IPdfExportService pdf, IFormOverlayService formOverlay, Company company, Form940Report report, Action closeWindow)
         : base(
             overlay,
             pdf,

@@ -15,7 +15,7 @@ namespace zendeDex.ViewModels.Reports;
 public sealed class Form941PreviewViewModel : OfficialFormPreviewViewModel
 {
     public Form941PreviewViewModel(
-        FrameworkElement overlay,
+        object overlay,
         IPdfExportService pdf,
         IFormOverlayService formOverlay,
         Company company,
