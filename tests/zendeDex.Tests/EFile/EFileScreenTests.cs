@@ -1,0 +1,191 @@
+using PdfSharp.Pdf.IO;
+using zendeDex.EFile.Models;
+using zendeDex.Models;
+using zendeDex.Services;
+using zendeDex.Services.Compliance;
+using zendeDex.Services.EFile;
+using zendeDex.Services.EFile.Compliance;
+using zendeDex.Services.EFile.MeF;
+using zendeDex.Services.EFW2;
+using zendeDex.Services.Security;
+using zendeDex.Services.Ui;
+using zendeDex.Tests.Company;
+using zendeDex.ViewModels.EFile;
+using zendeDex.ViewModels.EFW2;
+using zendeDex.ViewModels.Reports;
+using zendeDex.ViewModels.Vendors;
+using zendeDex.ViewModels.YearEnd;
+
+namespace zendeDex.Tests.EFile;
+
+/// <summary>The e-file and year-end screens driven through their view models, as the window would.</summary>
+[Collection("Home")]
+public class EFileScreenTests : TempHome
+{
+    private readonly FormOverlayService _overlay = new(new FormFieldMapService());
+    private readonly PdfExportService _pdf = new(null!);
+
+    public EFileScreenTests()
+    {
+        // No platform here: as the console host does, MAUI is given a main thread (every thread, run inline).
+        typeof(Microsoft.Maui.ApplicationModel.MainThread)
+            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
+            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    }
+
+    [Fact]
+    public async Task Form941_official_preview_exports_its_PDF()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m, 2000m);
+        var report = await world.Reports.GenerateForm941Async(world.Company.Id, 2025, 2);
+
+        var vm = new Form941PreviewViewModel(_overlay.BuildForm941Overlay(report, world.Company), _pdf, _overlay, world.Company, report, () => { });
+        Assert.Contains("3,000.00", vm.PdfFieldValues.Values);
+        vm.ExportCommand.Execute(null);
+
+        var pdf = await FindAsync("Form941_Official_Q2_2025.pdf");
+        Assert.Equal(1, PdfReader.Open(pdf, PdfDocumentOpenMode.Import).PageCount);
+    }
+
+    [Fact]
+    public async Task W2_and_W3_previews_export_their_PDFs()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m);
+        var w2 = Assert.Single(await world.YearEnd.GenerateAllW2sAsync(world.Company.Id, 2025));
+        var w3 = await world.YearEnd.GenerateW3Async(world.Company.Id, 2025);
+
+        var previousPicker = UiServiceLocator.FilePicker;
+        UiServiceLocator.FilePicker = new AcceptSuggestedName();
+        try
+        {
+            var w2Preview = new W2PreviewViewModel(w2, world.Company, _overlay, _pdf, () => { }) { SelectedCopy = "B" };
+            w2Preview.ExportCommand.Execute(null);
+            new W3PreviewViewModel(w3, world.Company, _overlay, _pdf, () => { }).ExportCommand.Execute(null);
+
+            Assert.True(File.Exists(await FindAsync("W2_Ann_Lee_2025_CopyB.pdf")));
+            Assert.True(File.Exists(await FindAsync("W3_2025.pdf")));
+        }
+        finally
+        {
+            UiServiceLocator.FilePicker = previousPicker;
+        }
+    }
+
+    [Fact]
+    public async Task EFW2_screen_writes_the_file_and_the_W3_totals()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m, 500m);
+        var mapper = new Efw2PayrollMapper(world.Companies, world.YearEnd);
+
+        var vm = new Efw2GenerationViewModel(world.Companies, new Efw2GeneratorService(mapper), new W3SummaryService(mapper), null, world.Company.Id)
+        {
+            SelectedYear = 2025
+        };
+        await Until(() => vm.SelectedCompany is not null, () => "no company");
+        vm.GenerateEfw2FileCommand.Execute(null);
+        await Until(() => vm.OutputFilePath.Length > 0, () => vm.StatusMessage);
+        Assert.Empty(vm.ValidationErrors);
+        Assert.Contains(File.ReadLines(vm.OutputFilePath), l => l.StartsWith("RW123456789"));
+
+        vm.GenerateW3SummaryCommand.Execute(null);
+        await Until(() => vm.W3SummaryText.Length > 0, () => vm.StatusMessage);
+        Assert.Contains("Number of W-2s: 1", vm.W3SummaryText);
+        Assert.Contains("1,500.00", vm.W3SummaryText);
+    }
+
+    [Fact]
+    public async Task Vendor_screen_stores_a_picked_address_as_one_line_and_masks_the_TIN()
+    {
+        var world = await EFileWorld.CreateAsync();
+        var vm = new CompanyVendorsHomeViewModel(world.Company.Id, new Vendor1099DataService(world.CompanyDb), () => { })
+        {
+            NewName = "Nail Pro LLC",
+            NewTin = "98-7654321",
+            NewIsContractor = true
+        };
+        vm.ApplyNewAddressSuggestion("9 Elm St, Durham, NC 27701");
+        vm.AddVendorCommand.Execute(null);
+        await Until(() => vm.Vendors.Count == 1, () => vm.StatusMessage);
+
+        Assert.Equal("9 Elm St, Durham, NC 27701", vm.Vendors[0].Address);
+        vm.SelectedVendor = vm.Vendors[0];
+        Assert.Equal(("9 Elm St", "Durham", "NC", "27701"), (vm.EditStreet, vm.EditCity, vm.EditState, vm.EditZip));
+        Assert.Equal("***-**-4321", vm.EditTinDisplay);
+    }
+
+    [Fact]
+    public async Task Production_center_queues_the_package_and_keeps_it_behind_the_production_gate()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 2, 7), 4000m);
+        var transmissions = new EFileTransmissionRepository(world.App);
+        var submissions = new EFileSubmissionRepository(world.App);
+        var packaging = new EFilePackagingService(new PayrollToEFileMapper(world.Reports), new EFileXmlGenerator(), transmissions);
+        await packaging.CreateTransmissionPackageAsync(world.Company.Id, world.Company, PayrollEFileFormType.Form941, 2025, 1);
+        var settings = new SettingsService();
+        var logger = new EFileComplianceLogger();
+        var gate = new FilingReconciliationGateService(world.CompanyDb, world.App);
+        var mef = new MeFProductionSubmissionService(submissions, packaging, settings, new CredentialVaultService(logger),
+            new MeFSecurityEnvelopeBuilder(), new EFileErrorMapper(), logger, gate);
+        var interpreter = new EFileErrorInterpreter(new EFileErrorMapper());
+        var dialog = new RecordingDialog();
+        var previousDialog = UiServiceLocator.Dialog;
+        UiServiceLocator.Dialog = dialog;
+        try
+        {
+            var vm = new ProductionEFileCenterViewModel(world.Company.Id, world.Companies, transmissions, submissions, packaging,
+                mef, null, null, settings, gate, null, interpreter);
+            await Until(() => vm.IrsQueue.Count == 1, () => vm.StatusMessage);
+            Assert.False(vm.IsProductionMode);
+
+            vm.RunReadinessCheckCommand.Execute(null);
+            await Until(() => vm.ProductionReadinessLabel.Contains("critical"), () => vm.ProductionReadinessLabel);
+            Assert.Contains("IRS: Environment must be set to Production.", vm.ReadinessMessages);
+            Assert.Contains("SSA: production service is not available.", vm.ReadinessMessages);
+            Assert.Contains(vm.GateIssues, i => i.Source == "Gate" && i.Severity == "Critical" && i.CorrectionTarget == EFileCorrectionTarget.PayrollTotals);
+
+            vm.SelectedIrsQueueItem = vm.IrsQueue[0];
+            vm.SubmitSelectedIrsCommand.Execute(null);
+            await Until(() => vm.StatusMessage.Contains("failed"), () => vm.StatusMessage);
+            Assert.Contains("only allowed in Production mode", Assert.Single(dialog.Alerts));
+            Assert.Empty(await submissions.GetProductionAsync());
+        }
+        finally
+        {
+            UiServiceLocator.Dialog = previousDialog;
+        }
+    }
+
+    private async Task<string> FindAsync(string fileName)
+    {
+        string? Find() => Directory.EnumerateFiles(Home, fileName, SearchOption.AllDirectories).FirstOrDefault();
+        await Until(() => Find() is not null, () => fileName + " was not written");
+        return Find()!;
+    }
+
+    private static async Task Until(Func<bool> condition, Func<string> status)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition(), status());
+    }
+
+    /// <summary>The user accepts the save dialog's suggested name and folder.</summary>
+    private sealed class AcceptSuggestedName : IFilePickerService
+    {
+        public Task<string?> PickOpenFileAsync(string title, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes) => Task.FromResult<string?>(null);
+        public Task<string?> PickSaveFileAsync(string title, string suggestedFileName, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes, string? initialDirectory = null)
+            => Task.FromResult<string?>(Path.Combine(initialDirectory!, suggestedFileName));
+        public Task<FolderPickResult?> PickFolderAsync(string title, string? initialDirectory = null) => Task.FromResult<FolderPickResult?>(null);
+    }
+
+    private sealed class RecordingDialog : IDialogService
+    {
+        public List<string> Alerts { get; } = new();
+        public Task ShowAlertAsync(string title, string message, string cancel = "OK") { Alerts.Add(message); return Task.CompletedTask; }
+        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(false);
+    }
+}
