@@ -159,6 +159,88 @@ public class EFileScreenTests : TempHome
         }
     }
 
+    [Theory]
+    [InlineData("123456", "Accepted")]
+    [InlineData("12345", "Rejected")]
+    public async Task Production_center_files_a_941_with_the_MeF_stand_in_and_reads_its_acknowledgment(string efin, string expectedStatus)
+    {
+        var world = await EFileWorld.CreateAsync();
+        var payDate = DateTime.Today.AddDays(-10);
+        await world.PayAsync("Ann Lee", "123456789", payDate, 4000m);
+        await using (var db = world.CompanyDb.CreateDbContext(world.Company.Id))
+        {
+            // The payroll run's tax snapshot, which the reconciliation gate replays.
+            foreach (var check in db.Paychecks.ToList())
+                db.PayrollTaxComputationSnapshots.Add(new zendeDex.Models.Payroll.PayrollTaxComputationSnapshot
+                {
+                    Id = Guid.NewGuid(), CompanyId = world.Company.Id, PaycheckId = check.Id, EmployeeId = check.EmployeeId,
+                    PayDate = check.PayDate, FederalWithholding = check.FederalWithholding, SocialSecurityTax = check.SocialSecurityTax,
+                    MedicareTax = check.MedicareTax, StateWithholding = check.StateWithholding, ValidationStatus = "Pass"
+                });
+            await db.SaveChangesAsync();
+        }
+
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        await using var agencies = zendeDex.EFileAgencies.EFileAgencies.Create(port, Path.Combine(Home, "agencies"), new("mefuser", "pw"));
+        await agencies.StartAsync();
+
+        var settings = new SettingsService();
+        var s = await settings.LoadAsync();
+        s.CurrentEFileEnvironment = zendeDex.Models.EFile.EFileEnvironment.Production;
+        s.IrsProductionEndpoint = $"http://127.0.0.1:{port}/mef/submit";
+        await settings.SaveAsync(s);
+        var logger = new EFileComplianceLogger();
+        var vault = new CredentialVaultService(logger);
+        using var rsa = System.Security.Cryptography.RSA.Create(2048);
+        await vault.SaveIrsCredentialsAsync(world.Company.Id, new zendeDex.Models.EFile.Credentials.IrsCredentials
+        {
+            EFIN = efin, SoftwareId = "ZDX00001", MeFUserId = "mefuser", MeFPasswordEncrypted = vault.EncryptSecret("pw"),
+            TdsCertificate = [1, 2, 3], TdsPrivateKey = rsa.ExportPkcs8PrivateKey()
+        });
+
+        var transmissions = new EFileTransmissionRepository(world.App);
+        var submissions = new EFileSubmissionRepository(world.App);
+        var packaging = new EFilePackagingService(new PayrollToEFileMapper(world.Reports), new EFileXmlGenerator(), transmissions);
+        await packaging.CreateTransmissionPackageAsync(world.Company.Id, world.Company, PayrollEFileFormType.Form941, payDate.Year, (payDate.Month + 2) / 3);
+        var gate = new FilingReconciliationGateService(world.CompanyDb, world.App);
+        var mef = new MeFProductionSubmissionService(submissions, packaging, settings, vault, new MeFSecurityEnvelopeBuilder(), new EFileErrorMapper(), logger, gate);
+        var vm = new ProductionEFileCenterViewModel(world.Company.Id, world.Companies, transmissions, submissions, packaging,
+            mef, null, null, settings, gate, null, new EFileErrorInterpreter(new EFileErrorMapper()));
+        await Until(() => vm.IrsQueue.Count == 1, () => vm.StatusMessage);
+        Assert.True(vm.IsProductionMode);
+
+        vm.SelectedIrsQueueItem = vm.IrsQueue[0];
+        vm.SubmitSelectedIrsCommand.Execute(null);
+        await Until(() => vm.StatusMessage.Contains("submitted"), () => vm.StatusMessage);
+
+        var row = Assert.Single(vm.ProductionHistory);
+        Assert.Equal(expectedStatus, row.Status);
+        Assert.Equal(expectedStatus == "Accepted" ? 0 : 1, vm.IrsQueue.Count);
+        var dialog = new RecordingDialog();
+        var previousDialog = UiServiceLocator.Dialog;
+        UiServiceLocator.Dialog = dialog;
+        try
+        {
+            vm.SelectedHistoryItem = row;
+            vm.ViewGateCertificateCommand.Execute(null);
+        }
+        finally
+        {
+            UiServiceLocator.Dialog = previousDialog;
+        }
+
+        Assert.Contains("\"IsPass\":true", Assert.Single(dialog.Alerts));
+        if (expectedStatus == "Rejected")
+        {
+            var issue = Assert.Single(vm.GateIssues);
+            Assert.Equal(("Ack", EFileCorrectionTarget.SignatureSettings), (issue.Source, issue.CorrectionTarget));
+            Assert.True(vm.RetrySubmissionCommand.CanExecute(null));
+        }
+    }
+
     private async Task<string> FindAsync(string fileName)
     {
         string? Find() => Directory.EnumerateFiles(Home, fileName, SearchOption.AllDirectories).FirstOrDefault();
