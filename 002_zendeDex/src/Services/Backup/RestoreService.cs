@@ -7,6 +7,7 @@ using zendeDex.Database;
 using zendeDex.Models;
 using zendeDex.Models.Backup;
 using zendeDex.Services.Security;
+using zendeDex.Services.Ui;
 
 namespace zendeDex.Services.Backup;
 
@@ -208,6 +209,11 @@ public sealed class RestoreService : IRestoreService
             message += $" Safety snapshot: {safetyPath}";
         }
 
+        if (request.RestartAfterRestore)
+        {
+            UiServiceLocator.Lifecycle.RestartApplication();
+        }
+
         return new BackupRestoreResult { Success = true, Message = message };
     }
 
@@ -365,6 +371,12 @@ public sealed class RestoreService : IRestoreService
             throw new FileNotFoundException("Backup file not found.", backupFilePath);
         }
 
+        // A blank passcode falls back to the saved backup passphrase, the one automatic backups use.
+        if (string.IsNullOrWhiteSpace(passcode))
+        {
+            passcode = (await new SettingsService().LoadAsync(cancellationToken)).BackupEncryptionPassphrase ?? string.Empty;
+        }
+
         if (string.IsNullOrWhiteSpace(passcode))
         {
             throw new InvalidOperationException("Enter the backup passcode.");
@@ -376,6 +388,18 @@ public sealed class RestoreService : IRestoreService
             await BackupCrypto.DecryptFileAsync(backupFilePath, zipPath, passcode, cancellationToken);
         }
         catch (CryptographicException)
+        {
+            throw new InvalidDataException("The passcode is wrong or the backup file is damaged.");
+        }
+
+        // A wrong passcode can still end in valid padding; the result is then no zip.
+        try
+        {
+            using (ZipFile.OpenRead(zipPath))
+            {
+            }
+        }
+        catch (InvalidDataException)
         {
             throw new InvalidDataException("The passcode is wrong or the backup file is damaged.");
         }
