@@ -173,7 +173,7 @@ public class UserManagementViewModel : ViewModelBase
                 _settingsService,
                 _restoreService,
                 close,
-                showUserManagementCrossLink: true,
+                openedInModalDialog: true,
                 companyId: _companyId,
                 company: Company));
     }

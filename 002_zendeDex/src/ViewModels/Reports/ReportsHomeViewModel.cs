@@ -420,8 +420,8 @@ public class ReportsHomeViewModel : ViewModelBase
                 _settingsService,
                 _restoreService,
                 close,
-                isReportsMenuSurface: true,
-                adminCompanyId: _companyId,
+                openedInModalDialog: true,
+                companyId: _companyId,
                 company: Company));
     }
 
