@@ -32,8 +32,8 @@ internal sealed class TaxWorld
         };
         Companies = new OneCompany(Company);
         Engine = new DepositFrequencyEngine(CompanyDb, Companies);
-        Liabilities = new PayrollLiabilityService(
-            new ReportService(CompanyDb, new TaxTableReader(new TaxSyncService(App))), App, CompanyDb, Companies, Engine, null!);
+        Reports = new ReportService(CompanyDb, new TaxTableReader(new TaxSyncService(App)));
+        Liabilities = new PayrollLiabilityService(Reports, App, CompanyDb, Companies, Engine, null!);
         Payments = new TaxPaymentService(App, new EftpsAutomationService(), new EftpsCredentialStore(), new StatePortalCredentialStore(),
             [new NcDorPaymentService(), new ScDorPaymentService(), new VaTaxPaymentService(), new GenericStateTaxPaymentService("GA")]);
         Reminders = new ReminderEngineService(Liabilities, Engine, App, CompanyDb);
@@ -45,6 +45,7 @@ internal sealed class TaxWorld
     public Guid CompanyId => Company.Id;
     public ICompanyService Companies { get; }
     public DepositFrequencyEngine Engine { get; }
+    public ReportService Reports { get; }
     public PayrollLiabilityService Liabilities { get; }
     public TaxPaymentService Payments { get; }
     public ReminderEngineService Reminders { get; }
