@@ -12,6 +12,7 @@ using zendeDex.Services.StateFiling;
 using zendeDex.Services.Ui;
 using zendeDex.Tests.Company;
 using zendeDex.ViewModels.Calendar;
+using zendeDex.ViewModels.Compliance;
 using zendeDex.ViewModels.Dashboard;
 using zendeDex.ViewModels.StateFiling;
 using zendeDex.ViewModels.Taxes;
@@ -167,6 +168,26 @@ public class TaxScreenTests : TempHome
         Assert.StartsWith("BEGIN:VCALENDAR", ics);
         Assert.Contains("NC", ics);
         Assert.DoesNotContain("941", ics);
+    }
+
+    [Fact]
+    public async Task Compliance_widget_shows_the_score_and_opens_the_full_report()
+    {
+        var world = new TaxWorld();
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 15), 10000m);
+        var scoring = new ComplianceScoringService(world.Liabilities, world.Engine, world.Reminders, world.App);
+        ComplianceReportViewModel? report = null;
+        var widget = new ComplianceWidgetViewModel(world.CompanyId, scoring, () => report = new ComplianceReportViewModel(world.CompanyId, scoring));
+        await Settle(() => widget.IsBusy);
+
+        Assert.StartsWith("Last updated", widget.StatusMessage);
+        Assert.InRange(widget.TopFactors.Count, 1, 3);
+        Assert.True(widget.TopFactors.First().WeightImpact < 0);
+        widget.OpenFullReportCommand.Execute(null);
+        await Settle(() => report!.IsBusy);
+        Assert.Equal(widget.Score, report!.Score);
+        Assert.Contains("overdue", report.OutstandingLiabilities, StringComparison.OrdinalIgnoreCase);
+        Assert.StartsWith("• Resolve overdue liabilities", report.Recommendations);
     }
 
     /// <summary>The user's answer to the save dialog.</summary>
