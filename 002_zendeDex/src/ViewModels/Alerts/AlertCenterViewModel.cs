@@ -256,14 +256,12 @@ public sealed class AlertCenterViewModel : ViewModelBase
                             _reportService,
                             _taxPaymentService,
                             close,
-                            preferredPaymentType: payType,
-                            preferredAmount: remaining,
-                            period: li.Period,
-                            depositFrequency: li.ExpectedDepositFrequency,
-                            nextDayRequired: li.IsNextDayRequired,
-                            paymentContext: TaxLiabilityPaymentContext.FromSummary(li),
-                            prefillNetPayQuickPayGuid: null,
-                            allowNetPayOnlyAmountEntry: false));
+                            initialPaymentType: payType,
+                            initialAmount: remaining,
+                            initialTaxPeriod: li.Period,
+                            initialExpectedFrequency: li.ExpectedDepositFrequency,
+                            initialNextDayRequired: li.IsNextDayRequired,
+                            taxLiabilityContext: TaxLiabilityPaymentContext.FromSummary(li)));
                     return;
                 }
 
@@ -278,16 +276,14 @@ public sealed class AlertCenterViewModel : ViewModelBase
                         _reportService,
                         _taxPaymentService,
                         close,
-                        preferredStateCode: li.JurisdictionCode,
-                        preferredPaymentType: li.LiabilityType == PayrollLiabilityType.Suta
+                        initialStateCode: li.JurisdictionCode,
+                        initialPaymentType: li.LiabilityType == PayrollLiabilityType.Suta
                             ? StateTaxPaymentType.Suta
                             : StateTaxPaymentType.Withholding,
-                        preferredAmount: stateRemaining,
-                        period: li.Period,
-                        depositFrequency: li.ExpectedDepositFrequency,
-                        paymentContext: TaxLiabilityPaymentContext.FromSummary(li),
-                        prefillNetPayQuickPayGuid: null,
-                        allowNetPayOnlyAmountEntry: false));
+                        initialAmount: stateRemaining,
+                        initialTaxPeriod: li.Period,
+                        initialExpectedFrequency: li.ExpectedDepositFrequency,
+                        taxLiabilityContext: TaxLiabilityPaymentContext.FromSummary(li)));
                 return;
             }
         }

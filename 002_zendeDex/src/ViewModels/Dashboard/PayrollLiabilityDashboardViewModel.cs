@@ -546,10 +546,10 @@ public sealed class PayrollLiabilityDashboardViewModel : ViewModelBase
                     close,
                     paymentType,
                     remainingBefore,
-                    period: liability.Period,
-                    expectedDepositFrequency: liability.ExpectedDepositFrequency,
-                    isNextDayRequired: liability.IsNextDayRequired,
-                    liabilityPaymentContext: TaxLiabilityPaymentContext.FromSummary(liability)));
+                    initialTaxPeriod: liability.Period,
+                    initialExpectedFrequency: liability.ExpectedDepositFrequency,
+                    initialNextDayRequired: liability.IsNextDayRequired,
+                    taxLiabilityContext: TaxLiabilityPaymentContext.FromSummary(liability)));
             LogPaymentActionAsync(liability, "federal_pay_window_closed");
             // Liabilities are reloaded after the payment dialog is launched.
             _ = RefreshAsync();
@@ -568,12 +568,12 @@ public sealed class PayrollLiabilityDashboardViewModel : ViewModelBase
                 _reportService,
                 _taxPaymentService,
                 close,
-                stateCode: liability.JurisdictionCode,
-                defaultPaymentType: stateType,
-                defaultInitialFillAmount: remainingBefore,
-                period: liability.Period,
-                expectedDepositFrequency: liability.ExpectedDepositFrequency,
-                liabilityPaymentContext: TaxLiabilityPaymentContext.FromSummary(liability)));
+                initialStateCode: liability.JurisdictionCode,
+                initialPaymentType: stateType,
+                initialAmount: remainingBefore,
+                initialTaxPeriod: liability.Period,
+                initialExpectedFrequency: liability.ExpectedDepositFrequency,
+                taxLiabilityContext: TaxLiabilityPaymentContext.FromSummary(liability)));
         LogPaymentActionAsync(liability, "state_pay_window_closed");
         _ = RefreshAsync();
     }

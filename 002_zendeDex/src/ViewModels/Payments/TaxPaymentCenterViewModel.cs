@@ -8,6 +8,7 @@ using zendeDex.Models;
 using zendeDex.Models.StateTax;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
+using zendeDex.Services.Diagnostics;
 using zendeDex.Services.Payments;
 using zendeDex.Services.Ui;
 using zendeDex.Views.Payments;

@@ -4,6 +4,7 @@ using zendeDex.Database;
 using zendeDex.Models;
 using zendeDex.Models.Liabilities;
 using zendeDex.Services;
+using zendeDex.Services.Diagnostics;
 using zendeDex.Services.Payments;
 using zendeDex.Resources.Strings;
 using zendeDex.Views.Payments;
@@ -116,6 +117,67 @@ namespace zendeDex.ViewModels.Payroll
         {
             _shell.ShowPayrollLiabilities();
             _close();
+        }
+
+        /// <summary>
+        /// Opens the guided EFTPS payment for this quarter's 941, prefilled with what the quarter
+        /// still owes (this run's estimate when no liability row is found yet).
+        /// </summary>
+        private Task PayFederal941Async() =>
+            PayGuidedAsync(l => l.JurisdictionType == LiabilityJurisdictionType.Federal
+                                && l.LiabilityType is PayrollLiabilityType.Form941Deposit or PayrollLiabilityType.Form941Quarterly,
+                FederalApproxThisRun,
+                (close, amount, period, li) => new ViewModels.Taxes.PayTaxViewModel(
+                    _companyId, _company, _reportService, _taxPaymentService, close,
+                    Models.Eftps.EftpsPaymentType.Form941Deposit, amount, period,
+                    li?.ExpectedDepositFrequency, li?.IsNextDayRequired ?? false,
+                    li is null ? null : TaxLiabilityPaymentContext.FromSummary(li),
+                    openEftpsTabOnLoad: true, guidedAutoPayMode: true),
+                "Pay Federal Payroll Tax (EFTPS)");
+
+        /// <summary>
+        /// Opens the guided state portal payment for this quarter's withholding in the company's
+        /// state.
+        /// </summary>
+        private Task PayStateWithholdingAsync() =>
+            PayGuidedAsync(l => l.JurisdictionType == LiabilityJurisdictionType.State
+                                && l.LiabilityType == PayrollLiabilityType.StateWithholding,
+                StateApproxThisRun,
+                (close, amount, period, li) => new ViewModels.Taxes.PayStateTaxViewModel(
+                    _companyId, _company, _reportService, _taxPaymentService, close,
+                    li?.JurisdictionCode ?? _company.State, Models.StateTax.StateTaxPaymentType.Withholding, amount, period,
+                    li?.ExpectedDepositFrequency, li is null ? null : TaxLiabilityPaymentContext.FromSummary(li),
+                    openPortalTabOnLoad: true, guidedAutoPayMode: true),
+                "Pay State Tax");
+
+        private async Task PayGuidedAsync(
+            Func<PayrollLiabilitySummary, bool> match,
+            decimal fallbackAmount,
+            Func<Action, decimal, string, PayrollLiabilitySummary?, object> createViewModel,
+            string title)
+        {
+            IsBusy = true;
+            StatusMessage = string.Empty;
+            try
+            {
+                var quarterStart = new DateTime(_payDate.Year, ((_payDate.Month - 1) / 3 * 3) + 1, 1);
+                var liabilities = await _payrollLiabilityService.GetLiabilitiesAsync(
+                    _companyId, new DateRange(quarterStart, quarterStart.AddMonths(3).AddDays(-1)));
+                var liability = liabilities.FirstOrDefault(match);
+                var amount = liability is null
+                    ? fallbackAmount
+                    : Math.Max(0m, liability.AmountDue - liability.AmountPaid - liability.AmountScheduled);
+                var period = liability?.Period ?? $"{quarterStart.Year}-Q{((quarterStart.Month - 1) / 3) + 1}";
+                await Services.Ui.ModalModuleHost.ShowDialogAsync(title, close => createViewModel(close, amount, period, liability)).ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                StatusMessage = "Could not open the payment: " + ex.Message;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace zendeDex.ViewModels.Reports;
 public sealed class Nc3PreviewViewModel : OfficialFormPreviewViewModel
 {
     public Nc3PreviewViewModel(
-        FrameworkElement overlay,
+        object overlay,
         IPdfExportService pdf,
         IFormOverlayService formOverlay,
         Company company,

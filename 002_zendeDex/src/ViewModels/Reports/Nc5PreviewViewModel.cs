@@ -13,7 +13,7 @@ namespace zendeDex.ViewModels.Reports;
 public sealed class Nc5PreviewViewModel : OfficialFormPreviewViewModel
 {
     public Nc5PreviewViewModel(
-        FrameworkElement overlay,
+        object overlay,
         IPdfExportService pdf,
         IFormOverlayService formOverlay,
         Company company,

@@ -9,9 +9,11 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using zendeDex.Models;
+using zendeDex.Models.EFile;
 using zendeDex.Models.Reports;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
+using zendeDex.Services.EFile;
 using zendeDex.Services.Ui;
 using zendeDex.ViewModels.Calibration;
 
@@ -349,6 +351,12 @@ public partial class Nc5ViewModel : ViewModelBase
         return $"NC5_{SelectedYear}_{periodPart}.pdf";
     }
 
+    private string SuggestedNc5XmlFileName()
+    {
+        string periodPart = PeriodKind == Nc5PeriodKind.Month ? $"M{SelectedMonth:00}" : $"Q{SelectedQuarter}";
+        return $"NC5_{SelectedYear}_{periodPart}.xml";
+    }
+
     private string SuggestedNc5OfficialFileName()
     {
         // The file name uses the picker selections, not Report.Year or Report.Period. If the
@@ -407,11 +415,9 @@ public partial class Nc5ViewModel : ViewModelBase
         if (Report == null)
             return;
 
-        // The overlay spec is cast to FrameworkElement below, so the returned overlay must be a UI
-        // element or the cast throws.
         FormOverlayRenderSpec overlay = _formOverlayService.BuildNc5Overlay(Report, Company);
         ModalModuleHost.ShowAsync("NC-5 (official overlay)", close =>
-            new Nc5PreviewViewModel((FrameworkElement)overlay, _pdfExportService, _formOverlayService, Company, SelectedYear, SuggestedNc5OfficialFileName(), Report.Period, Report, close));
+            new Nc5PreviewViewModel(overlay, _pdfExportService, _formOverlayService, Company, SelectedYear, SuggestedNc5OfficialFileName(), Report.Period, Report, close));
     }
 
     private async Task GenerateEFileAsync()
@@ -443,6 +449,73 @@ public partial class Nc5ViewModel : ViewModelBase
         catch (Exception ex)
         {
             await UiDialogHelper.ShowInfoAsync("NC-5 E-File", "Failed to generate e-file XML: " + ex.Message).ConfigureAwait(true);
+        }
+    }
+
+    /// <summary>
+    /// Validates the NC-5 XML, wraps it in the NC envelope with the service bureau metadata and
+    /// packages both into the zip the user picks; the submission window sends that zip.
+    /// </summary>
+    private async Task GenerateTransmissionAsync()
+    {
+        if (Report == null)
+            return;
+
+        try
+        {
+            _eFileService.SetCompanyContext(Company);
+            string payloadXml = await _eFileService.GenerateNc5XmlAsync(Report);
+            string schemaPath = Path.Combine(AppContext.BaseDirectory, "Resources", "Schemas", "NC5.xsd");
+            if (!await _eFileService.ValidateXmlAsync(payloadXml, schemaPath))
+            {
+                string errors = string.Join(Environment.NewLine, _eFileService.ValidationErrors);
+                await UiDialogHelper.ShowInfoAsync("NC-5 Transmission", "XML validation failed:" + Environment.NewLine + errors).ConfigureAwait(true);
+                return;
+            }
+
+            var meta = new TransmissionMetadata
+            {
+                TimestampUtc = DateTime.UtcNow,
+                SoftwareId = "zendeDex",
+                SoftwareVersion = ServiceBureauTransmissionHelper.ResolveSoftwareVersion(),
+                EmployerEIN = Company.EIN ?? string.Empty,
+                EmployerName = Company.Name,
+                EmployerAddress = Company.Address ?? string.Empty,
+                ReturnType = "NC5",
+                TaxYear = Report.Year,
+                Period = Report.Period,
+                EroName = "ERO_PLACEHOLDER",
+                EroId = "ERO_ID_PLACEHOLDER",
+                EmployerPin = "PIN_PLACEHOLDER"
+            };
+
+            AppSettings appSettings = await _settingsService.LoadAsync();
+            string? irsSoftwareId = await ServiceBureauTransmissionHelper.GetIrsSoftwareIdFromVaultAsync(App.CredentialVaultService, _companyId);
+            ServiceBureauTransmissionHelper.ApplyFromAppSettings(appSettings, meta, irsSoftwareId);
+            if (ServiceBureauTransmissionHelper.UsesPlaceholderEro(meta)
+                && !await UiDialogHelper.ShowYesNoAsync(
+                    AppResources.ServiceBureau_TransmissionEroNotConfiguredTitle,
+                    AppResources.ServiceBureau_TransmissionEroNotConfiguredPrompt))
+            {
+                return;
+            }
+
+            string envelopeXml = await _transmissionService.BuildNcEnvelopeAsync(payloadXml, meta);
+            string startFolder = TransmissionOutputPaths.GetDefaultTransmissionDirectory(Company.Name, Report.Year);
+            Directory.CreateDirectory(startFolder);
+            string? zipPath = await TransmissionDialogHelper.PickSaveZipAsync("NC-5 Transmission", "NC5_Transmission.zip", startFolder);
+            if (string.IsNullOrWhiteSpace(zipPath))
+                return;
+
+            zipPath = await _transmissionService.PackageAsZipAsync(envelopeXml, payloadXml, zipPath);
+            _lastTransmissionZipPath = zipPath;
+            await UiDialogHelper.ShowInfoAsync("NC-5 Transmission", $"Transmission package created:{Environment.NewLine}{zipPath}").ConfigureAwait(true);
+            ModalModuleHost.ShowAsync("NC-5 Transmission Preview", close =>
+                new TransmissionPreviewViewModel("NC-5 Transmission Preview", envelopeXml, payloadXml, meta, zipPath, close));
+        }
+        catch (Exception ex)
+        {
+            await UiDialogHelper.ShowInfoAsync("NC-5 Transmission", "Failed to generate transmission package: " + ex.Message).ConfigureAwait(true);
         }
     }
 

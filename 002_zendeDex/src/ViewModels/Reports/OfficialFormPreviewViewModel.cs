@@ -24,7 +24,7 @@ public class OfficialFormPreviewViewModel : ViewModelBase
     private string _officialSourceStatus = string.Empty;
 
     protected OfficialFormPreviewViewModel(
-        FrameworkElement overlayContent,
+        object overlayContent,
         IPdfExportService pdfExportService,
         Company company,
         int year,
@@ -57,7 +57,7 @@ public class OfficialFormPreviewViewModel : ViewModelBase
         CloseCommand = new RelayCommand(closeWindow, (Func<bool>?)null);
     }
 
-    public FrameworkElement OverlayContent { get; }
+    public object OverlayContent { get; }
 
     public IReadOnlyDictionary<string, string> PdfFieldValues { get; }
 

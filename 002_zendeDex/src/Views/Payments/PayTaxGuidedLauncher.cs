@@ -35,12 +35,10 @@ public static class PayTaxGuidedLauncher
                     ParseFederalPaymentType(scheduledPayment.PaymentType),
                     scheduledPayment.Amount,
                     scheduledPayment.TaxPeriod,
-                    prefillDepositFrequency: null,
-                    isAmendment: false,
-                    originalFilingSessionId: null,
-                    continueFilingPaymentId: scheduledPayment.Id,
-                    isGuidedFederalFiling: true,
-                    isGuidedStateFiling: true),
+                    initialExpectedFrequency: null,
+                    linkedScheduledPaymentId: scheduledPayment.Id,
+                    openEftpsTabOnLoad: true,
+                    guidedAutoPayMode: true),
                 () => vm?.LastRecordSucceeded == true);
         }
 
@@ -73,9 +71,9 @@ public static class PayTaxGuidedLauncher
                     scheduledPayment.TaxPeriod,
                     null,
                     null,
-                    continueFilingPaymentId: scheduledPayment.Id,
-                    isGuidedStateFiling: true,
-                    useWorkflowSteps: true),
+                    linkedScheduledPaymentId: scheduledPayment.Id,
+                    openPortalTabOnLoad: true,
+                    guidedAutoPayMode: true),
                 () => vm?.LastRecordSucceeded == true);
         }
 
