@@ -7,5 +7,5 @@ public class EmployeeAuditLog
     public string ChangedBy { get; set; } = string.Empty;
     public string Details { get; set; } = string.Empty;
     public Guid EmployeeId { get; set; }
-    public DateTime Timestamp { get; set; }
+    public DateTime Timestamp { get; set; } = DateTime.UtcNow;
 }
