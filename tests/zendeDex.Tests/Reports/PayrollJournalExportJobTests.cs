@@ -12,20 +12,7 @@ public class PayrollJournalExportJobTests : TempHome
     [Fact]
     public async Task A_pay_run_exports_as_a_balanced_iif_journal_and_lands_in_the_export_history()
     {
-        var world = new ReportWorld();
-        var batchId = Guid.NewGuid();
-        var payDate = DateTime.Today.AddDays(-1);
-        await world.PostPaycheckAsync(payDate, batchId);
-        await using (var db = world.CompanyDb.CreateDbContext(world.CompanyId))
-        {
-            db.PayrollBatches.Add(new PayrollBatch
-            {
-                BatchId = batchId, CompanyId = world.CompanyId, PayDate = payDate, PayPeriodStart = payDate.AddDays(-13), PayPeriodEnd = payDate,
-                Status = PayrollBatchStatus.Finalized, CreatedAt = DateTime.UtcNow
-            });
-            await db.SaveChangesAsync();
-        }
-
+        var (world, batchId, payDate) = await PostPayRunAsync();
         var builder = new PayrollJournalBuilder(world.CompanyDb, new AccountMappingService(world.App, world.Companies), world.Companies);
         var service = new PayrollJournalExportService(builder, world.App, world.Companies,
             [new DesktopIifJournalExporter(), new OnlineCsvJournalExporter(), new XeroExporter(), new WaveExporter(), new GenericCsvExporter()]);
@@ -46,5 +33,36 @@ public class PayrollJournalExportJobTests : TempHome
         Assert.Equal((path, 3, "QuickBooks Desktop (IIF)"), (history.FilePath, history.EntryCount, history.ExportFormat));
         await Assert.ThrowsAsync<InvalidOperationException>(() =>
             service.ExportAsync(world.CompanyId, batchId, AccountingBasis.Cash, "Sage", Path.Combine(Home, "journals")));
+    }
+
+    [Fact]
+    public async Task A_journal_with_a_side_mapped_to_a_blank_account_is_refused_as_unbalanced()
+    {
+        var (world, batchId, _) = await PostPayRunAsync();
+        var mappings = new AccountMappingService(world.App, world.Companies);
+        var chart = (await mappings.GetMappingsAsync(world.CompanyId)).ToList();
+        var federal = chart.Single(x => x.ComponentKey == "FederalWithholdingLiability");
+        (federal.AccountCode, federal.AccountName) = ("", "");
+        await mappings.SaveMappingsAsync(world.CompanyId, chart);
+
+        var error = await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            new PayrollJournalBuilder(world.CompanyDb, mappings, world.Companies).BuildAsync(world.CompanyId, batchId, AccountingBasis.Cash));
+        Assert.Contains("not balanced", error.Message);
+    }
+
+    private static async Task<(ReportWorld World, Guid BatchId, DateTime PayDate)> PostPayRunAsync()
+    {
+        var world = new ReportWorld();
+        var batchId = Guid.NewGuid();
+        var payDate = DateTime.Today.AddDays(-1);
+        await world.PostPaycheckAsync(payDate, batchId);
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        db.PayrollBatches.Add(new PayrollBatch
+        {
+            BatchId = batchId, CompanyId = world.CompanyId, PayDate = payDate, PayPeriodStart = payDate.AddDays(-13), PayPeriodEnd = payDate,
+            Status = PayrollBatchStatus.Finalized, CreatedAt = DateTime.UtcNow
+        });
+        await db.SaveChangesAsync();
+        return (world, batchId, payDate);
     }
 }

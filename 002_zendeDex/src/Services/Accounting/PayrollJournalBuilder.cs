@@ -174,8 +174,8 @@ public sealed class PayrollJournalBuilder : IPayrollJournalBuilder
 
     private static bool ValidateBalanced(IReadOnlyList<PayrollJournalEntry> entries)
     {
-        decimal debits = entries.Sum(x => x.Amount);
-        decimal credits = entries.Sum(x => x.Amount);
+        decimal debits = entries.Where(x => !string.IsNullOrWhiteSpace(x.DebitAccount)).Sum(x => x.Amount);
+        decimal credits = entries.Where(x => !string.IsNullOrWhiteSpace(x.CreditAccount)).Sum(x => x.Amount);
         return Math.Abs(debits - credits) < 0.01m;
     }
 

@@ -452,7 +452,7 @@ public sealed partial class ReportCenterViewModel : ViewModelBase
                         new CompanyDbContextFactory(),
                         new zendeDex.Services.AR.ARAggregationService(new CompanyDbContextFactory()),
                         new zendeDex.Services.Bills.BillLedgerService(new CompanyDbContextFactory())),
-                    new zendeDex.Services.Accounting.CollectionsAutomationExportService(),
+                    new zendeDex.Services.Collections.CollectionsAutomationExportService(),
                     () => _openViewer(this),
                     card.StartDate,
                     card.EndDate);
