@@ -10,6 +10,10 @@ namespace zendeDex.Views.Maui.Modules.Reports;
 
 public partial class APAgingReportModuleView : MacSafeContentView
 {
+    private MacSafeContentView PageRoot;
+
+    private Grid DetailHost;
+
     /// <summary>
     /// Applied as a dynamic resource so caption labels follow changes to the font-size resource at
     /// runtime.

@@ -1,7 +1,5 @@
 using System;
-using zendeDex.Data;
 using zendeDex.Services;
-using zendeDex.Services.OwnerPortal;
 using zendeDex.Services.Reports;
 using zendeDex.Ui;
 using Microsoft.Maui.Controls;
@@ -21,9 +19,4 @@ public sealed class APAgingReportInput
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class APAgingReportModuleView : MacSafeContentView
 {
-    public APAgingReportModuleView()
-    {
-        // Builds the compiled XAML tree; named elements stay null until this runs.
-        InitializeComponent();
-    }
 }

@@ -12,4 +12,16 @@ public partial class AccountingCloseIntegrityModuleView : Ui.MacSafeContentView
     {
         InitializeComponent();
     }
+
+    /// <summary>
+    /// Chains to the parameterless constructor so the XAML loads before the binding context is
+    /// assigned.
+    /// </summary>
+    public AccountingCloseIntegrityModuleView(ViewModels.Reports.AccountingCloseIntegrityViewModel viewModel)
+        : this()
+    {
+        // Row Unlock buttons find UnlockLockCommand through PageRoot's BindingContext, so this
+        // view model must be set here.
+        BindingContext = viewModel;
+    }
 }

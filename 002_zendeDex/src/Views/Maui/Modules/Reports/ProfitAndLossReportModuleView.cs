@@ -10,6 +10,10 @@ namespace zendeDex.Views.Maui.Modules.Reports
 {
     public partial class ProfitAndLossReportModuleView : global::zendeDex.Ui.MacSafeContentView
     {
+        private global::zendeDex.Ui.MacSafeContentView PageRoot;
+
+        private Grid DetailHost;
+
         /// <summary>
         /// Builds the whole screen in code. The scroll view and the detail overlay share one grid
         /// cell, and the overlay is added second so it draws on top when visible.
