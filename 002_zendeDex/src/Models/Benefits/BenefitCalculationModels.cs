@@ -20,6 +20,8 @@ public class BenefitCalculationResult
     public IReadOnlyList<BenefitDeductionLine> Lines { get; set; } = Array.Empty<BenefitDeductionLine>();
     public decimal TotalEmployeeDeductions => Lines.Sum(x => x.EmployeeAmount);
     public decimal TotalEmployerContributions => Lines.Sum(x => x.EmployerAmount);
+    public decimal TotalPreTaxEmployee => Lines.Where(x => x.IsPreTax).Sum(x => x.EmployeeAmount);
+    public decimal TotalPostTaxEmployee => Lines.Where(x => !x.IsPreTax).Sum(x => x.EmployeeAmount);
 }
 
 /// <summary>Amounts excluded from the federal income tax and FICA bases, and imputed income added to both.</summary>

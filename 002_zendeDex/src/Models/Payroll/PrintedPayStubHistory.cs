@@ -24,4 +24,6 @@ public class PrintedPayStubHistory
     public string EmployeeName { get; set; } = string.Empty;
     [NotMapped]
     public decimal NetAmount { get; set; }
+    [NotMapped]
+    public bool ReprintSelected { get; set; }
 }

@@ -265,7 +265,7 @@ public sealed class GarnishmentSetupViewModel : ViewModelBase
             entityName: "GarnishmentOrder",
             entityId: $"{_companyId:N}-orders",
             lockType: RecordLockType.Record,
-            metadataId: null,
+            fieldName: null,
             requestOverrideIfExpired: requestOverrideIfExpired);
 
         _activeLock = result.Lock;

@@ -147,6 +147,8 @@ public partial class PaycheckHistoryViewModel : ViewModelBase
 
     public bool IsSearchActive => !string.IsNullOrWhiteSpace(_paycheckSearchQuery);
 
+    public bool IsDateFilterActive => _payDateFilterFrom.HasValue || _payDateFilterTo.HasValue;
+
     /// <summary>True when either substring search or pay-date range is restricting what is shown.</summary>
     public bool IsAnyFilterActive => IsSearchActive || IsDateFilterActive;
 
@@ -562,6 +564,9 @@ public partial class PaycheckHistoryViewModel : ViewModelBase
 
         return source.Where(row => RowMatchesPaycheckSearch(row, q));
     }
+
+    private static bool RowMatchesPaycheckSearch(PaycheckHistoryRow row, string query) =>
+        CheckSearchMatcher.Matches(query, CheckSearchMatcher.CheckSearchTarget.FromPaycheck(row.Paycheck, null, row.RelationLabel));
 
     private async Task VoidPaycheckAsync(object? parameter)
     {

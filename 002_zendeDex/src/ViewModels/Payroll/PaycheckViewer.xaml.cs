@@ -83,7 +83,7 @@ namespace zendeDex.ViewModels.Payroll
                 var layoutName = PaycheckCheckPreviewRenderer.ResolveLayoutStorageTemplateName(
                     string.IsNullOrWhiteSpace(_company.CheckTemplateName) ? "StandardThreeCheck" : _company.CheckTemplateName,
                     _company.CheckThreeUpPreprintLayout);
-                var layout = await _checkLayoutService.GetLayoutAsync(_companyId, layoutName);
+                var layout = await _checkLayoutService.GetLayoutAsync(_companyId, layoutName, null);
                 // Seeding runs after the fetch and gets that layout, so it has to come second.
                 await _checkLayoutService.EnsureLayoutSeededAsync(_companyId, layout);
 
@@ -92,8 +92,7 @@ namespace zendeDex.ViewModels.Payroll
                     _company,
                     _paycheck,
                     _payeeName,
-                    layout,
-                    showBankLogo: true);
+                    layout);
 
                 // Command enablement depends on CheckPreview, which WPF does not watch, so a
                 // requery is forced to refresh the Print and Export buttons.

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using zendeDex.Models.Companies;
 using zendeDex.Models.Liabilities;
 using zendeDex.Models.Payroll;
 using zendeDex.Services;

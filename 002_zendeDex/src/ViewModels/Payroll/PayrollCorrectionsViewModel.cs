@@ -124,6 +124,9 @@ public sealed partial class PayrollCorrectionsViewModel : ViewModelBase
         }
     }
 
+    /// <summary>A posted paycheck (one with a batch) is selected, so its dates can be corrected.</summary>
+    public bool CanApplyPostedDateCorrection => SelectedOriginalPaycheck?.PayrollBatchId is not null;
+
     public Paycheck SelectedOriginalPaycheck
     {
         get => _selectedOriginalPaycheck;

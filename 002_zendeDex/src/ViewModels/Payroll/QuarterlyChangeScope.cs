@@ -4,7 +4,7 @@ namespace zendeDex.ViewModels.Payroll;
 public enum QuarterlyChangeScope
 {
     /// <summary>Current employee only.</summary>
-    Employee,
+    SelectedEmployee,
 
     /// <summary>All active employees for the quarter.</summary>
     AllEmployees

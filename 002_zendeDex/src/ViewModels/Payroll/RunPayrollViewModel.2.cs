@@ -1,24 +1,15 @@
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Windows;
-using zendeDex.Authorization;
-using zendeDex.Data;
-using zendeDex.Internal;
 using zendeDex.Models;
 using zendeDex.Models.Payroll;
 using zendeDex.Services;
-using zendeDex.Services.Auth;
-using zendeDex.Services.Company;
 using zendeDex.Services.Compliance;
 using zendeDex.Services.Copilot;
-using zendeDex.Services.Employees;
-using zendeDex.Services.Notifications;
 using zendeDex.Services.Payroll;
-using zendeDex.Services.Payroll.Efile;
 using zendeDex.Services.Reports;
 using zendeDex.Services.Ui;
 using zendeDex.Resources.Strings;
-using zendeDex.Services.Settings;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
@@ -383,7 +374,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
             // Iterates a copy so a reload replacing Employees cannot break the loop.
             foreach (var row in Employees.ToList())
             {
-                await RecalculateRowAsync(row, auto: false).ConfigureAwait(false);
+                await RecalculateRowAsync(row, logOverride: false).ConfigureAwait(false);
                 // Yields between rows so the grid can paint while the preview fills in.
                 await Task.Yield();
             }

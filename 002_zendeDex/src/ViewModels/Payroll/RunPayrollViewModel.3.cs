@@ -100,7 +100,7 @@ namespace zendeDex.ViewModels.Payroll
                 row.ImportedOvertimeHours = row.OvertimeHours;
                 row.ImportedPtoHours = row.PtoHours;
                 row.ImportedSickHours = row.SickHours;
-                await RecalculateRowAsync(row, showWarningDialog: false);
+                await RecalculateRowAsync(row, logOverride: false);
             }
             _suppressRowAutoRecalc = false;
             // Batch totals are recalculated once after all rows are updated rather than once per
@@ -206,7 +206,7 @@ namespace zendeDex.ViewModels.Payroll
                 }
 
                 row.SourceImported = true;
-                await RecalculateRowAsync(row, showWarningDialog: false);
+                await RecalculateRowAsync(row, logOverride: false);
             }
 
             // New salon id mappings are saved and also copied onto the in-memory employee, so the
@@ -307,7 +307,7 @@ namespace zendeDex.ViewModels.Payroll
 
         private async Task RecalculateRowAndBatchTotalsAsync(PayrollRunEmployeeRow row)
         {
-            await RecalculateRowAsync(row, showWarningDialog: false);
+            await RecalculateRowAsync(row, logOverride: false);
             UpdateBatchTotalsFromRows();
             RaiseDeferredProjectionChanged();
             ScheduleSimplePreflightRefresh();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using zendeDex.Services;
+using zendeDex.Services.Copilot;
 using zendeDex.Resources.Strings;
 using zendeDex.Ui;
 using zendeDex.Models;
@@ -27,14 +28,14 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
             // the inclusive quarter bounds.
             snapshots.AddRange(checks
                 .Where(x => !x.IsVoid && x.PayDate.Date >= quarterStart && x.PayDate.Date <= quarterEnd)
-                .Select(x => QuarterlyPeriodSnapshot.FromPaycheck(x)));
+                .Select(x => QuarterlyPeriodSnapshot.FromPaycheck(x, false)));
         }
 
         // Paychecks of all employees that share period start, period end and pay date (compared by
         // date only) collapse into one company-level snapshot per pay run.
         var grouped = snapshots
             .GroupBy(x => new { PStart = x.PeriodStart.Date, PEnd = x.PeriodEnd.Date, Pay = x.PayDate.Date })
-            .Select(g => QuarterlyPeriodSnapshot.Aggregate(g.ToList()))
+            .Select(g => QuarterlyPeriodSnapshot.Aggregate(g.ToList(), false))
             .ToList();
 
         // The draft is built from the rows as they stand now, so unsaved edits show up in the
@@ -137,7 +138,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         {
             // Blocked rows do not raise a notice one by one during a batch recalculation;
             // preflight reports them afterwards.
-            await RecalculateRowAsync(row, notifyIfBlocked: false).ConfigureAwait(false);
+            await RecalculateRowAsync(row, logOverride: false).ConfigureAwait(false);
         }
 
         // ConfigureAwait(false) may resume off the UI thread, so row totals and bound properties
@@ -388,7 +389,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
                     "Open employee tax setup before finalization."));
             }
 
-            await RecalculateRowAsync(row, notifyIfBlocked: false);
+            await RecalculateRowAsync(row, logOverride: false);
         }
 
         UpdateBatchTotalsFromRows();

@@ -9,6 +9,8 @@ using zendeDex.Models.Payroll;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
 using zendeDex.Services.Benefits;
+using zendeDex.Services.Copilot;
+using zendeDex.Services.Diagnostics;
 using zendeDex.Services.Garnishments;
 using zendeDex.Services.Payments;
 using zendeDex.Services.Payroll;

@@ -329,7 +329,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
                     }).ConfigureAwait(false);
             }
 
-            await OpenCheckPrintingWindowAsync(paychecks, batch.BatchId, company, autoOpenPdfs: true).ConfigureAwait(false);
+            await OpenCheckPrintingWindowAsync(paychecks, batch.BatchId, company, returnHomeAfterPrint: true).ConfigureAwait(false);
             await TryShowPostPayrollLiabilitiesAsync(company, paychecks, PayDate).ConfigureAwait(false);
             await InvokePayrollUiAsync(AdvanceSimpleWizardAfterFinalize).ConfigureAwait(false);
             // Once the run succeeds the lock is released and taken again, so lock state and the

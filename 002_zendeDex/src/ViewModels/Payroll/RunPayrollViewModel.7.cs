@@ -5,15 +5,11 @@ using System.Text.Json;
 using System.Windows;
 using System.Windows.Input;
 using zendeDex.Models;
-using zendeDex.Models.Approval;
-using zendeDex.Models.Employees;
 using zendeDex.Models.Payroll;
 using zendeDex.Resources.Strings;
-using zendeDex.Services.Interfaces;
 using zendeDex.Services.Payroll;
 using zendeDex.Services.Ui;
 using zendeDex.ViewModels.DirectDeposit;
-using zendeDex.Services.PrintExport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -223,7 +223,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         // The mode preference is loaded before employees so the layout is settled when rows
         // arrive.
         await LoadSimpleWizardUiModePreferenceAsync().ConfigureAwait(false);
-        await LoadEmployeesAsync(refreshDraftAfterLoad: false).ConfigureAwait(false);
+        await LoadEmployeesAsync(forceReload: false).ConfigureAwait(false);
     }
 
     private async Task LoadSimpleWizardUiModePreferenceAsync()
@@ -299,7 +299,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         // A Next press during loading waits for the load to finish instead of acting on a partial
         // employee list.
         if (IsLoadingEmployees)
-            await LoadEmployeesAsync(refreshDraftAfterLoad: false).ConfigureAwait(true);
+            await LoadEmployeesAsync(forceReload: false).ConfigureAwait(true);
         if (HasEmployeesLoadFailed)
         {
             StatusMessage = AppResources.RunPayroll_EmployeesLoadFailed;

@@ -9,9 +9,6 @@ using zendeDex.Models;
 using zendeDex.Models.Payroll;
 using zendeDex.Services;
 using zendeDex.Services.Payroll.SalonManagement;
-using zendeDex.Services.Payroll.PieceWork;
-using zendeDex.Services.Payroll.Tax;
-using zendeDex.Services.Templates;
 using zendeDex.Views.Payroll;
 using Microsoft.Extensions.DependencyInjection;
 

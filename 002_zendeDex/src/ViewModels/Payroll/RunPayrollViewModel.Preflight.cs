@@ -1,9 +1,6 @@
 using System.Linq;
 using System.Windows.Input;
-using zendeDex.Commands;
 using zendeDex.Models;
-using zendeDex.Models.Common;
-using zendeDex.Models.Employees;
 using zendeDex.Models.Liabilities;
 using zendeDex.Models.Payroll;
 using zendeDex.Services;

@@ -6,28 +6,388 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Microsoft.EntityFrameworkCore;
-using zendeDex.Data;
 using zendeDex.Models;
-using zendeDex.Models.Import;
 using zendeDex.Models.Payroll;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
-using zendeDex.Services.Configuration;
-using zendeDex.Services.Employees;
-using zendeDex.Services.Import;
 using zendeDex.Services.Payroll;
-using zendeDex.Services.Payroll.Compliance;
 using zendeDex.Services.Security;
 using zendeDex.Services.Subscription;
-using zendeDex.Services.Tax;
-using zendeDex.Services.Tax.EmployerModel;
 using zendeDex.Services.Copilot;
 using Microsoft.Maui.Storage;
+using zendeDex.Models.Sync;
+using zendeDex.Services.Backup;
+using zendeDex.Services.Benefits;
+using zendeDex.Services.DirectDeposit;
+using zendeDex.Services.Garnishments;
+using zendeDex.Services.Payroll.SalonManagement;
+using zendeDex.Services.TimeTracking;
 
 namespace zendeDex.ViewModels.Payroll;
 
 public sealed partial class RunPayrollViewModel : ViewModelBase
 {
+    /// <summary>Tax columns shown when the company has not chosen its own.</summary>
+    private static readonly string[] DefaultEnabledTaxFieldKeys =
+    [
+        "federal_withholding", "state_withholding", "local_withholding", "social_security", "medicare",
+        "other_deductions", "benefit_pre_tax", "benefit_post_tax", "benefit_employer", "garnishment"
+    ];
+
+    /// <summary>Pay columns shown when the company has not chosen its own.</summary>
+    private static readonly string[] DefaultEnabledPayrollFieldKeys =
+    [
+        "overtime", "pto", "sick", "holiday", "piece_work", "bonus", "commission", "tip_cash", "tip_check"
+    ];
+
+    /// <summary>Row inputs whose edit recalculates the row's pay and taxes.</summary>
+    private static readonly HashSet<string> AutoRecalcInputFields = new(StringComparer.Ordinal)
+    {
+        nameof(PayrollRunEmployeeRow.RegularHours),
+        nameof(PayrollRunEmployeeRow.OvertimeHours),
+        nameof(PayrollRunEmployeeRow.PtoHours),
+        nameof(PayrollRunEmployeeRow.SickHours),
+        nameof(PayrollRunEmployeeRow.HolidayHours),
+        nameof(PayrollRunEmployeeRow.Bonus),
+        nameof(PayrollRunEmployeeRow.Commission),
+        nameof(PayrollRunEmployeeRow.PieceWork),
+        nameof(PayrollRunEmployeeRow.TipCash),
+        nameof(PayrollRunEmployeeRow.TipCheck),
+        nameof(PayrollRunEmployeeRow.AdditionalDeductions),
+        nameof(PayrollRunEmployeeRow.IsDirectDeposit)
+    };
+
+    private readonly Guid _companyId;
+    private readonly IEmployeeService _employeeService;
+    private readonly ICompanyService _companyService;
+    private readonly IPaycheckService _paycheckService;
+    private readonly IPayrollBatchService _payrollBatchService;
+    private readonly IPayrollCalculator _calculator;
+    private readonly ITimesheetService _timesheetService;
+    private readonly ISalonManagementPayrollImportService _salonImportService;
+    private readonly IBenefitCalculationService _benefitCalculationService;
+    private readonly IGarnishmentCalculationService _garnishmentCalculationService;
+    private readonly IWorkersCompService _workersCompService;
+    private readonly IPayrollReadinessService _payrollReadinessService;
+    private readonly IPayrollLiabilityService _payrollLiabilityService;
+    private readonly ITaxPaymentService _taxPaymentService;
+    private readonly IReportService _reportService;
+    private readonly INachaFileGenerator _nachaFileGenerator;
+    private readonly IPdfExportService _pdfExportService;
+    private readonly IYtdCalculator _ytdCalculator;
+    private readonly IYtdAdjustmentService _ytdAdjustmentService;
+    private readonly IPayrollCorrectionService _payrollCorrectionService;
+    private readonly IPayrollReversalService _payrollReversalService;
+    private readonly IRetroPayService _retroPayService;
+    private readonly IAutoBackupScheduler _autoBackupScheduler;
+    private readonly ISettingsService? _settingsService;
+    private readonly ICompanyShellNavigation _shell;
+
+    // Single-employee and selected-employees runs, and dates handed in by the calendar.
+    private readonly Employee? _seedEmployee;
+    private readonly HashSet<Guid>? _includedEmployeeIds;
+    private readonly DateTime? _preferredPayPeriodStart;
+    private readonly DateTime? _preferredPayPeriodEnd;
+    private readonly DateTime? _preferredPayDate;
+
+    private readonly SemaphoreSlim _employeesLoadLock = new(1, 1);
+    private readonly Dictionary<Guid, Paycheck?> _latestPriorPaycheckByEmployee = new();
+
+    private DateTime _payPeriodStart;
+    private DateTime _payPeriodEnd;
+    private DateTime _payDate;
+    private PayrollRunEmployeeRow? _selectedRow;
+    private PayrollBatch? _currentBatch;
+    private decimal _batchGross;
+    private decimal _batchNet;
+    private decimal _batchTaxes;
+    private decimal _deferredFederalOutstanding;
+    private decimal _deferredStateOutstanding;
+    private decimal _deferredSocialSecurityOutstanding;
+    private decimal _deferredMedicareOutstanding;
+    private decimal _outstandingFederalCarryforwardTotal;
+    private string _checkLayout = "StandardThreeCheckClassic";
+    private int _startingCheckNumber = 1001;
+    private string _statusMessage = string.Empty;
+    private bool _isReadOnlyLockMode;
+    private string _lockBannerMessage = string.Empty;
+    private RecordLock? _activeLock;
+    private string _preflightSummary = string.Empty;
+    private string _approvalStatusSummary = string.Empty;
+    private string _copilotPrompt = string.Empty;
+    private string _copilotSummary = string.Empty;
+    private string _copilotRecommendationSummary = string.Empty;
+    private PayrollCopilotPlaybookOption? _selectedCopilotPlaybook;
+    private string _finalizationReadinessStatus = string.Empty;
+    private string _finalizationReadinessScoreDisplay = string.Empty;
+    private string _finalizationReadinessSummary = string.Empty;
+    private string _finalizationReadinessLastEvaluatedDisplay = string.Empty;
+    private string _quarterlyChangeSummary = string.Empty;
+    private string _quarterlyChangeWindowTitle = string.Empty;
+    private QuarterlyChangeMetric _selectedQuarterlyChangeMetric = QuarterlyChangeMetric.Gross;
+    private QuarterlyChangeScope _quarterlyChangeScope = QuarterlyChangeScope.SelectedEmployee;
+    private bool _isCardEntryMode;
+    private bool _isSimpleMode = true;
+    private RunPayrollSimpleWizardStep _simpleWizardStep = RunPayrollSimpleWizardStep.Period;
+    private bool _hasSavedDraftForPeriod;
+    private bool _isPayrollProcessing;
+    private bool _isLoadingEmployees;
+    private bool _hasEmployeesLoadFailed;
+    private bool _employeesInitialLoadComplete;
+    private string _lastCompliancePackPath = string.Empty;
+
+    // Company settings read when employees load.
+    private CompanyPaySchedule _companyPaySchedule;
+    private bool _isPayrollScheduled;
+    private DateTime _firstPayrollDate = DateTime.Today;
+    private DateTime? _lastPayrollRunDate;
+    private decimal _companySutaRateNormalized;
+    private int _federalCarryforwardSpreadPays = 4;
+    private decimal _payrollDeltaAnomalyThresholdPercent = 20m;
+    private bool _requirePayrollApprovalBeforeFinalize = true;
+    private HashSet<string> _enabledTaxFieldKeys = new(DefaultEnabledTaxFieldKeys, StringComparer.OrdinalIgnoreCase);
+    private HashSet<string> _enabledPayrollFieldKeys = new(DefaultEnabledPayrollFieldKeys, StringComparer.OrdinalIgnoreCase);
+
+    // Re-entrancy guards for dates, row edits and drafts.
+    private bool _isAutoFillingPayrollDates;
+    private bool _isApplyingPayPeriodDates;
+    private bool _suppressRowAutoRecalc;
+    private bool _suppressDraftAutoSave;
+    private bool _suppressDraftPrompt;
+    private bool _payrollDraftRestored;
+    private (DateTime Start, DateTime End, DateTime PayDate)? _draftPromptAnsweredForPeriod;
+    private CancellationTokenSource? _draftAutoSaveDebounce;
+    private int _draftAutoSaveGeneration;
+    private CancellationTokenSource? _simplePreflightRefreshDebounce;
+
+    // Duplicate-period checks and the company passcode bypass.
+    private int _duplicateOverlapCoreCount;
+    private bool _duplicatePeriodBlocksWizard;
+    private string _duplicatePeriodBannerMessage = string.Empty;
+    private bool _duplicateOverlapPasscodeOverrideActive;
+    private DateTime _duplicateOverridePeriodStart;
+    private DateTime _duplicateOverridePeriodEnd;
+    private DateTime _duplicateOverridePayDate;
+
+    public RunPayrollViewModel(
+        Guid companyId,
+        IEmployeeService employeeService,
+        ICompanyService companyService,
+        IPaycheckService paycheckService,
+        IPayrollBatchService payrollBatchService,
+        IPayrollCalculator calculator,
+        ITimesheetService timesheetService,
+        ISalonManagementPayrollImportService salonImportService,
+        IBenefitCalculationService benefitCalculationService,
+        IGarnishmentCalculationService garnishmentCalculationService,
+        IWorkersCompService workersCompService,
+        IPayrollReadinessService payrollReadinessService,
+        IPayrollLiabilityService payrollLiabilityService,
+        ITaxPaymentService taxPaymentService,
+        IReportService reportService,
+        INachaFileGenerator nachaFileGenerator,
+        IPdfExportService pdfExportService,
+        IYtdCalculator ytdCalculator,
+        IYtdAdjustmentService ytdAdjustmentService,
+        IPayrollCorrectionService payrollCorrectionService,
+        IPayrollReversalService payrollReversalService,
+        IRetroPayService retroPayService,
+        IAutoBackupScheduler autoBackupScheduler,
+        ISettingsService? settingsService,
+        ICompanyShellNavigation shell,
+        Employee? seedEmployee = null,
+        IReadOnlyCollection<Guid>? includedEmployeeIds = null,
+        DateTime? payPeriodStart = null,
+        DateTime? payPeriodEnd = null,
+        DateTime? payDate = null)
+    {
+        _companyId = companyId;
+        _employeeService = employeeService;
+        _companyService = companyService;
+        _paycheckService = paycheckService;
+        _payrollBatchService = payrollBatchService;
+        _calculator = calculator;
+        _timesheetService = timesheetService;
+        _salonImportService = salonImportService;
+        _benefitCalculationService = benefitCalculationService;
+        _garnishmentCalculationService = garnishmentCalculationService;
+        _workersCompService = workersCompService;
+        _payrollReadinessService = payrollReadinessService;
+        _payrollLiabilityService = payrollLiabilityService;
+        _taxPaymentService = taxPaymentService;
+        _reportService = reportService;
+        _nachaFileGenerator = nachaFileGenerator;
+        _pdfExportService = pdfExportService;
+        _ytdCalculator = ytdCalculator;
+        _ytdAdjustmentService = ytdAdjustmentService;
+        _payrollCorrectionService = payrollCorrectionService;
+        _payrollReversalService = payrollReversalService;
+        _retroPayService = retroPayService;
+        _autoBackupScheduler = autoBackupScheduler;
+        _settingsService = settingsService;
+        _shell = shell;
+        _seedEmployee = seedEmployee;
+        _includedEmployeeIds = includedEmployeeIds is null ? null : new HashSet<Guid>(includedEmployeeIds);
+        _preferredPayPeriodStart = payPeriodStart?.Date;
+        _preferredPayPeriodEnd = payPeriodEnd?.Date;
+        _preferredPayDate = payDate?.Date;
+        _payPeriodStart = DateTime.Today;
+        _payPeriodEnd = DateTime.Today;
+        _payDate = DateTime.Today;
+
+        Employees = new ObservableCollection<PayrollRunEmployeeRow>();
+        Employees.CollectionChanged += OnPayrollEmployeesCollectionChanged;
+        CheckLayouts = new ObservableCollection<string> { "StandardThreeCheckClassic", "StandardThreeCheckPreprint" };
+        PreflightIssues = new ObservableCollection<PayrollPreflightIssue>();
+        FinalizationReadinessBlockers = new ObservableCollection<string>();
+        FinalizationReadinessRecommendations = new ObservableCollection<string>();
+        CopilotInsights = new ObservableCollection<PayrollCopilotInsight>();
+        CopilotScenarios = new ObservableCollection<PayrollCopilotScenarioRow>();
+        CopilotPlaybooks = new ObservableCollection<PayrollCopilotPlaybookOption>
+        {
+            new("Restaurant", "Fill hourly staff from recent history, include tips and overtime."),
+            new("Retail", "Fill hourly staff from recent history, include overtime."),
+            new("Office", "Fill salary staff from recent history."),
+            new("Mixed Workforce", "Fill all employees from recent history, include tips.")
+        };
+        QuarterlyPayrollChangeBars = new ObservableCollection<QuarterlyPayrollChangeBar>();
+        TopQuarterlyChanges = new ObservableCollection<PayrollTopChangeItem>();
+        QuarterlyChangeMetricOptions = new ObservableCollection<QuarterlyChangeMetricOption>
+        {
+            new(QuarterlyChangeMetric.Gross, "Gross pay"),
+            new(QuarterlyChangeMetric.Net, "Net pay"),
+            new(QuarterlyChangeMetric.Hours, "Hours")
+        };
+
+        // Edits, imports and payroll posting follow the record lock and the subscription gate.
+        ImportTimesheetsCommand = new AsyncRelayCommand(ImportTimesheetsAsync, _ => IsEditEnabled);
+        ImportSalonManagementCommand = new AsyncRelayCommand(ImportSalonManagementAsync, _ => IsEditEnabled);
+        RecalculateCommand = new AsyncRelayCommand(RecalculateBatchAsync, _ => IsEditEnabled);
+        OpenCheckPrintingCommand = new AsyncRelayCommand(OpenCheckPrintingAsync, _ => IsEditEnabled && Employees.Count > 0);
+        GenerateNachaFileCommand = new AsyncRelayCommand(GenerateNachaAsync, _ => IsEditEnabled);
+        OpenNachaUploadCommand = new AsyncRelayCommand(OpenNachaUploadAsync, _ => !string.IsNullOrWhiteSpace(CurrentBatch?.NachaFilePath));
+        OpenSupplementalPayrollCommand = new AsyncRelayCommand(OpenSupplementalPayrollAsync, _ => IsEditEnabled);
+        OpenPayrollCorrectionsCommand = new AsyncRelayCommand(OpenPayrollCorrectionsAsync, _ => IsEditEnabled);
+        MarkReviewedCommand = new AsyncRelayCommand(MarkReviewedAsync, _ => IsEditEnabled && Employees.Count > 0);
+        ApproveBatchCommand = new AsyncRelayCommand(ApproveBatchAsync, _ => IsEditEnabled && IsBatchReviewed);
+        LockPeriodCommand = new AsyncRelayCommand(LockPeriodAsync, _ => IsEditEnabled && CurrentBatch is not null && !IsPeriodLocked);
+        RunPayrollCommand = new AsyncRelayCommand(FinalizePayrollAsync, _ => IsEditEnabled && !IsPayrollProcessing);
+        SaveForLaterCommand = new AsyncRelayCommand(SaveForLaterAsync, _ => IsEditEnabled);
+        RunCopilotCommand = new AsyncRelayCommand(RunCopilotAsync, _ => IsEditEnabled);
+        QuickGeneratePayrollCommand = new AsyncRelayCommand(QuickGeneratePayrollAsync, _ => IsEditEnabled);
+        ApplyCopilotPlaybookCommand = new RelayCommand(ApplyCopilotPlaybook, () => SelectedCopilotPlaybook is not null);
+        RefreshCopilotRecommendationCommand = new AsyncRelayCommand(RecommendCopilotPlaybookAsync);
+        RunPreflightCommand = new AsyncRelayCommand(EvaluatePreflightAsync);
+        RunReadinessGateCommand = new AsyncRelayCommand(EvaluatePreflightAsync);
+        RequestDuplicatePayrollPasscodeBypassCommand = new AsyncRelayCommand(RequestDuplicatePayrollPasscodeBypassAsync, _ => CanRequestDuplicatePayrollPasscodeBypass);
+        ExportReadinessCertificateCommand = new AsyncRelayCommand(ExportCompliancePackAsync);
+        OpenCompliancePackViewerCommand = new RelayCommand(OpenCompliancePackViewer);
+        BackCommand = new AsyncRelayCommand(ReleaseAndBackAsync);
+        OpenSetupGuideCommand = new RelayCommand(() => _shell.OpenSetupGuide());
+        RequestLockCommand = new AsyncRelayCommand(RequestLockAsync);
+        ShowListEntryModeCommand = new RelayCommand(() => IsCardEntryMode = false);
+        ShowCardEntryModeCommand = new RelayCommand(() => IsCardEntryMode = true);
+        PrevEmployeeCommand = new RelayCommand(MoveToPreviousEmployee, () => CanMoveToPreviousEmployee);
+        NextEmployeeCommand = new RelayCommand(MoveToNextEmployee, () => CanMoveToNextEmployee);
+        OpenQuarterlyChangeWindowCommand = new RelayCommand(p => _ = OpenQuarterlyChangeWindowAsync(p));
+        JumpToEmployeeFromTopChangeCommand = new RelayCommand(JumpToEmployeeFromTopChange);
+        ReloadEmployeesCommand = new AsyncRelayCommand(ReloadEmployeesAsync, _ => !IsLoadingEmployees);
+        InitializeInclusionCommands();
+        InitializeSimpleWizardCommands();
+
+        if (App.LockService is not null)
+            App.LockService.LockChanged += OnLockChanged;
+
+        _ = InitializePayrollRunAsync();
+    }
+
+    public ObservableCollection<PayrollRunEmployeeRow> Employees { get; }
+
+    public bool IsPayrollProcessing
+    {
+        get => _isPayrollProcessing;
+        private set
+        {
+            if (SetProperty(ref _isPayrollProcessing, value))
+            {
+                OnPropertyChanged(nameof(IsPayrollDraftEditable));
+                OnPropertyChanged(nameof(IsSimplePayrollGridReadOnly));
+                CommandManager.InvalidateRequerySuggested();
+            }
+        }
+    }
+
+    public bool IsLoadingEmployees
+    {
+        get => _isLoadingEmployees;
+        private set
+        {
+            if (SetProperty(ref _isLoadingEmployees, value))
+                NotifyPayrollEmployeeSummaryChanged();
+        }
+    }
+
+    public bool HasEmployeesLoadFailed
+    {
+        get => _hasEmployeesLoadFailed;
+        private set
+        {
+            if (SetProperty(ref _hasEmployeesLoadFailed, value))
+                NotifyPayrollEmployeeSummaryChanged();
+        }
+    }
+
+    public string StateWithholdingRunNotice { get; private set; } = string.Empty;
+
+    public int PayrollEmployeeCount => Employees.Count;
+
+    /// <summary>True once the rows of this run are loaded and at least one employee is on it.</summary>
+    public bool IsPayrollEmployeesReady => !IsLoadingEmployees && !HasEmployeesLoadFailed && Employees.Count > 0;
+
+    public string EmployeesLoadStatusLine =>
+        IsLoadingEmployees ? "Loading employees..."
+        : HasEmployeesLoadFailed ? "Employees could not be loaded."
+        : $"Employees loaded for run: {Employees.Count}";
+
+    public bool IsPayrollFinalized => CurrentBatch?.Status is PayrollBatchStatus.Finalized or PayrollBatchStatus.RetroTriggered;
+
+    /// <summary>Rows take input while the run is editable, not finalized and not posting.</summary>
+    public bool IsPayrollDraftEditable => IsEditEnabled && !IsPayrollFinalized && !IsPayrollProcessing;
+
+    // The advanced sidebar's panels.
+    public bool ShowAdvancedWorkflowPanel => IsAdvancedMode && Employees.Count > 0;
+
+    public bool ShowAdvancedComplianceExpander => IsAdvancedMode && PreflightIssues.Count > 0;
+
+    public bool ShowAdvancedApprovalSection => IsAdvancedMode && CurrentBatch is not null;
+
+    public bool ShowAdvancedCopilotExpander => IsAdvancedMode && IsEditEnabled && Employees.Count > 0;
+
+    public bool ShowAdvancedDraftToolsExpander => IsAdvancedMode && IsPayrollDraftEditable;
+
+    public bool ShowAdvancedPostPayrollExpander => IsAdvancedMode && IsPayrollFinalized;
+
+    /// <summary>Where the run stands: draft, reviewed, approved, locked or finalized.</summary>
+    public string AdvancedWorkflowStatusLine =>
+        CurrentBatch is null ? $"Draft (not saved) | {PreflightSummary}"
+        : IsPayrollFinalized ? $"Finalized {CurrentBatch.PayDate:d}"
+        : $"{CurrentBatch.ApprovalStatus}{(IsPeriodLocked ? ", period locked" : string.Empty)} | {PreflightSummary}";
+
+    private void NotifyAdvancedLayoutChanged()
+    {
+        OnPropertyChanged(nameof(ShowAdvancedWorkflowPanel));
+        OnPropertyChanged(nameof(ShowAdvancedComplianceExpander));
+        OnPropertyChanged(nameof(ShowAdvancedApprovalSection));
+        OnPropertyChanged(nameof(ShowAdvancedCopilotExpander));
+        OnPropertyChanged(nameof(ShowAdvancedDraftToolsExpander));
+        OnPropertyChanged(nameof(ShowAdvancedPostPayrollExpander));
+        OnPropertyChanged(nameof(AdvancedWorkflowStatusLine));
+        OnPropertyChanged(nameof(IsPayrollFinalized));
+        OnPropertyChanged(nameof(IsPayrollDraftEditable));
+        OnPropertyChanged(nameof(IsSimplePayrollGridReadOnly));
+        OnPropertyChanged(nameof(IsSimplePayrollFinalized));
+    }
+
     public bool HasSavedDraftForPeriod
     {
         get => _hasSavedDraftForPeriod;

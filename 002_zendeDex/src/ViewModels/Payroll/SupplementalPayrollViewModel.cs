@@ -213,8 +213,8 @@ public sealed class SupplementalPayrollViewModel : ViewModelBase
             EmployeeId = SelectedEmployee.Id,
             OriginalPayrollBatchId = Guid.Empty,
             CorrectionType = RetroPayAmount > 0m
-                ? PayrollCorrectionType.RetroactiveRaise
-                : PayrollCorrectionType.SupplementalCheck,
+                ? PayrollCorrectionType.RetroPay
+                : PayrollCorrectionType.Supplemental,
             Description = "Supplemental payroll check (bonus/commission/retro).",
             BonusDelta = BonusAmount,
             CommissionDelta = CommissionAmount,

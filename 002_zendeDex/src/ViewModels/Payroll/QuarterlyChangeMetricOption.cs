@@ -1,0 +1,4 @@
+namespace zendeDex.ViewModels.Payroll;
+
+/// <summary>A choice of the quarterly change chart's metric picker.</summary>
+public sealed record QuarterlyChangeMetricOption(QuarterlyChangeMetric Value, string Label);
