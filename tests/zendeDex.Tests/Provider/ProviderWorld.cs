@@ -52,7 +52,8 @@ internal sealed class ProviderWorld
             EftpsPaymentService = new EftpsPaymentService(app, taxPayments, companies),
             Efw2GeneratorService = null!,
             W3SummaryService = null!,
-            LegacyIrisXmlGenerator = null!,
+            LegacyIrisXmlGenerator = new zendeDex.Services.Forms1099.Iris.IrisXmlGenerator(
+                new zendeDex.Services.Forms1099.Forms1099DataMapper(companies, new YearEnd1099SummaryService(CompanyDb, companies))),
             LegacyIrisSubmissionService = new zendeDex.Services.Forms1099.Iris.IrisSubmissionService(),
             MefProductionSubmissionService = null!,
             NcDorFilingService = new NcDorFilingService(),
@@ -97,11 +98,11 @@ internal sealed class ProviderWorld
         return new ProviderWorld(companies, company, options);
     }
 
-    /// <summary>Runs a bound command the way a button does and waits until it has finished.</summary>
-    public static async Task RunAsync(ICommand command)
+    /// <summary>Runs a bound command the way a button does and waits until it has finished (or until done holds).</summary>
+    public static async Task RunAsync(ICommand command, Func<bool>? done = null)
     {
         command.Execute(null);
-        for (var i = 0; i < 500 && !command.CanExecute(null); i++)
+        for (var i = 0; i < 500 && !(done?.Invoke() ?? command.CanExecute(null)); i++)
             await Task.Delay(20);
     }
 }
