@@ -353,6 +353,22 @@ public partial class AddCompanyViewModel : ViewModelBase
     }
 
     /// <summary>
+    /// Nine digits, with or without the dash after the first two (12-3456789).
+    /// </summary>
+    private static bool HasValidEin(string? value)
+    {
+        return !string.IsNullOrWhiteSpace(value) && Regex.IsMatch(value.Trim(), @"^\d{2}-?\d{7}$");
+    }
+
+    /// <summary>
+    /// A five-digit ZIP, with an optional -1234 extension.
+    /// </summary>
+    private static bool HasValidZip(string? value)
+    {
+        return !string.IsNullOrWhiteSpace(value) && Regex.IsMatch(value.Trim(), @"^\d{5}(?:-\d{4})?$");
+    }
+
+    /// <summary>
     /// Composes "street\ncity, ST zip". For example, "12 Main St", "Springfield", "il", "62701"
     /// gives "12 Main St\nSpringfield, IL 62701". The comma is added only when a state is present.
     /// No Address change notification is raised.

@@ -145,6 +145,58 @@ public sealed partial class AccountRegistrationViewModel : ViewModelBase
     }
 
     /// <summary>
+    /// Asks the server to text a code to the phone; the challenge id it answers is what the
+    /// verification step sends back.
+    /// </summary>
+    private async Task SendOtpAsync()
+    {
+        if (RegistrationLocked)
+        {
+            StatusMessage = L("Register_Status_Locked");
+            return;
+        }
+
+        if (string.IsNullOrWhiteSpace(Username) || string.IsNullOrWhiteSpace(StoreId) || string.IsNullOrWhiteSpace(Phone)
+            || string.IsNullOrWhiteSpace(Passcode) || Passcode.Trim() != ConfirmPasscode.Trim())
+        {
+            StatusMessage = L("Register_Error_RegisterValidation");
+            return;
+        }
+
+        try
+        {
+            var response = await _apiService.RequestActivationOtpAsync(new ActivationOtpRequest
+            {
+                Username = Username.Trim(),
+                StoreId = StoreId.Trim(),
+                Phone = Phone.Trim()
+            });
+
+            _challengeId = ExtractChallengeId(response);
+            if (string.IsNullOrWhiteSpace(_challengeId))
+            {
+                StatusMessage = L("Register_Error_OtpServerError");
+                return;
+            }
+
+            IsOtpSent = true;
+            StatusMessage = string.Format(L("Registration_OtpRequestedFormat"), Phone.Trim());
+        }
+        catch (OnboardingApiException ex)
+        {
+            StatusMessage = MapOtpRequestError(ex);
+        }
+        catch (HttpRequestException)
+        {
+            StatusMessage = L("Login_Error_NoNetwork");
+        }
+        catch
+        {
+            StatusMessage = L("Register_Error_OtpServerError");
+        }
+    }
+
+    /// <summary>
     /// This step only confirms the code and saves the pending data. The account itself is created
     /// later, during device registration, using the saved token and passcode.
     /// </summary>

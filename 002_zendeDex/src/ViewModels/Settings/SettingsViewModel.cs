@@ -144,7 +144,7 @@ public class SettingsViewModel : ViewModelBase
         RefreshSmsCreditCommand = new AsyncRelayCommand(RefreshSmsCreditAsync);
         BuySmsCreditCommand = new RelayCommand(_ => OpenSmsCreditPurchaseUrl());
         OpenManageDevicesCommand = new RelayCommand(() =>
-            _navigation.NavigateTo<zendeDex.ViewModels.Auth.ManageDevicesViewModel>());
+            _navigation.NavigateTo<ManageDevicesViewModel>());
 
         // These three loads are started without awaiting them, so they run at the same time and
         // may finish in any order. Each one only touches its own group of properties.
@@ -590,9 +590,9 @@ public class SettingsViewModel : ViewModelBase
         var settings = await _settingsService.LoadAsync();
         Theme = string.IsNullOrWhiteSpace(settings.Theme) ? "Light" : settings.Theme.Trim();
         SelectedUiFontScale = settings.UiFontScale;
-        // raiseSelectionChanged is false so that loading the stored state does not look like a
+        // notify is false so that loading the stored state does not look like a
         // user selection.
-        DefaultUsState.SetCode(settings.DefaultState, raiseSelectionChanged: false);
+        DefaultUsState.SetCode(settings.DefaultState, notify: false);
         AutoUpdateTaxTables = settings.AutoUpdateTaxTables;
         RequireDualApprovalForTaxTableImport = settings.RequireDualApprovalForTaxTableImport;
         DataFolderPath = settings.DataFolderPath;
