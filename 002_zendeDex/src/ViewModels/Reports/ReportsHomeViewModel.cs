@@ -11,6 +11,7 @@ using zendeDex.Services.Analytics;
 using zendeDex.Services.Backup;
 using zendeDex.Services.Benefits;
 using zendeDex.Services.Calendar;
+using zendeDex.Services.Diagnostics;
 using zendeDex.Services.Payroll;
 using zendeDex.Services.StateFiling;
 using zendeDex.Services.TimeTracking;
