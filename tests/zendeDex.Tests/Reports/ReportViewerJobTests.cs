@@ -38,12 +38,12 @@ public class ReportViewerJobTests : TempHome
 
         viewer.ColumnOptions.Single(c => c.Name == "NetPay").IsSelected = false;
         viewer.ExportCsvCommand.Execute(null);
-        var csv = await File.ReadAllLinesAsync(await ExportedPathAsync(viewer, "CSV exported: "));
+        var csv = await File.ReadAllLinesAsync(await StatusAfterAsync(viewer, "CSV exported: "));
         Assert.Equal(string.Join(",", table.Columns.Where(c => c != "NetPay")), csv[0]);
         Assert.Contains("Pat Lee", csv[1]);
 
         viewer.ExportPdfCommand.Execute(null);
-        var pdf = await File.ReadAllBytesAsync(await ExportedPathAsync(viewer, "PDF exported: "));
+        var pdf = await File.ReadAllBytesAsync(await StatusAfterAsync(viewer, "PDF exported: "));
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
     }
 
@@ -82,13 +82,35 @@ public class ReportViewerJobTests : TempHome
         Assert.Equal([EFileCorrectionTarget.EmployerInfo, EFileCorrectionTarget.PayrollTotals], opened);
     }
 
+    [Fact]
+    public async Task A_saved_preset_is_offered_again_for_the_same_report_and_a_system_name_is_refused()
+    {
+        var table = new ReportDataTable { ReportTitle = "Payroll Summary Report", Columns = ["Department", "GrossPay", "NetPay"], Rows = [] };
+        var viewer = new ReportViewerViewModel(table, new ExportService(), () => { }, _ => { }, "Owner View", maskSensitiveData: false);
+        viewer.PresetNameInput = "HR Safe";
+        viewer.SavePresetCommand.Execute(null);
+        await StatusAfterAsync(viewer, "'HR Safe' is a system preset");
+
+        viewer.ColumnOptions.Single(c => c.Name == "NetPay").IsSelected = false;
+        viewer.PresetNameInput = "Payroll desk";
+        viewer.SavePresetCommand.Execute(null);
+        await StatusAfterAsync(viewer, "Preset saved: ");
+
+        var reopened = new ReportViewerViewModel(table, new ExportService(), () => { }, _ => { }, "payroll desk", maskSensitiveData: true);
+        for (var i = 0; i < 100 && reopened.SelectedPreset is null; i++)
+            await Task.Delay(50);
+        Assert.Equal("Payroll desk", reopened.SelectedPreset?.PresetName);
+        Assert.Equal(["Department", "GrossPay"], reopened.VisibleColumns);
+        Assert.False(reopened.MaskSensitiveData);
+    }
+
     private static Dictionary<string, string> Row(string reference, string severity, string amount, string target, string account) =>
         new(StringComparer.OrdinalIgnoreCase)
         {
             ["Reference"] = reference, ["Severity"] = severity, ["Amount"] = amount, ["CorrectionTarget"] = target, ["BankAccountNumber"] = account
         };
 
-    private static async Task<string> ExportedPathAsync(ReportViewerViewModel viewer, string prefix)
+    private static async Task<string> StatusAfterAsync(ReportViewerViewModel viewer, string prefix)
     {
         for (var i = 0; i < 100 && !viewer.StatusMessage.StartsWith(prefix); i++)
             await Task.Delay(50);
