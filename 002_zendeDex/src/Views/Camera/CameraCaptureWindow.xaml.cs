@@ -1,5 +1,4 @@
 using System;
-using zendeDex.ViewModels.Camera;
 
 namespace zendeDex.Views.Camera;
 
