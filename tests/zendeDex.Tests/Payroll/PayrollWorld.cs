@@ -69,7 +69,7 @@ internal sealed class PayrollWorld
     {
         var employee = new Employee
         {
-            Id = Guid.NewGuid(), CompanyId = CompanyId, FullName = name, Ssn = "123-45-6789", Status = EmployeeStatus.Active,
+            Id = Guid.NewGuid(), CompanyId = CompanyId, FullName = name, Ssn = "123-45-6789", Status = EmployeeStatus.Active, IsActive = true,
             PayType = PayType.Hourly, PayRate = rate, PayFrequency = PayFrequency.Biweekly, HireDate = new DateTime(2025, 1, 6),
             AddressStreet = "1 Main St", AddressCity = "Raleigh", AddressState = "NC", AddressZip = "27601"
         };

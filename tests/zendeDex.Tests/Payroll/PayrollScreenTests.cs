@@ -1,0 +1,195 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Maui.ApplicationModel;
+using zendeDex.Models;
+using zendeDex.Models.DirectDeposit;
+using zendeDex.Models.Garnishments;
+using zendeDex.Services;
+using zendeDex.Services.DirectDeposit;
+using zendeDex.Services.Printing;
+using zendeDex.Services.Ui;
+using zendeDex.Tests.Company;
+using zendeDex.ViewModels.DirectDeposit;
+using zendeDex.ViewModels.Garnishments;
+using zendeDex.ViewModels.Payroll;
+using zendeDex.ViewModels.TimeTracking;
+
+namespace zendeDex.Tests.Payroll;
+
+/// <summary>Payroll jobs run through their view models as the window runs them.</summary>
+[Collection("Home")]
+public class PayrollScreenTests : TempHome
+{
+    public PayrollScreenTests()
+    {
+        // No platform here: as the console host does, MAUI is given a main thread (every thread, run inline)
+        // and a launcher, which is where the print path hands its PDF.
+        typeof(MainThread).GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
+            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        typeof(Launcher).GetMethod("SetDefault", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(null, [Opened]);
+    }
+
+    private RecordingLauncher Opened { get; } = new();
+
+    [Fact]
+    public async Task Clocking_in_and_out_needs_the_pin_and_leaves_a_closed_entry()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var vm = new ClockInOutViewModel(world.CompanyId, world.Employees, world.TimeTracking, () => { });
+        await Until(() => vm.SelectedEmployee is not null, () => vm.StatusMessage);
+
+        vm.Pin = "0000";
+        vm.ClockInCommand.Execute(null);
+        await Until(() => vm.StatusMessage == "PIN validation failed.", () => vm.StatusMessage);
+        Assert.Null(vm.OpenShift);
+
+        vm.Pin = "6789";
+        vm.ClockInCommand.Execute(null);
+        await Until(() => vm.OpenShift is not null, () => vm.StatusMessage);
+        vm.ClockOutCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Clocked out"), () => vm.StatusMessage);
+
+        var entry = Assert.Single(await world.TimeTracking.GetPendingApprovalsAsync(world.CompanyId));
+        Assert.Equal((employee.Id, "Main"), (entry.EmployeeId, entry.StoreId));
+        Assert.NotNull(entry.ClockOut);
+    }
+
+    [Fact]
+    public async Task The_nacha_upload_step_reads_the_file_totals_and_records_the_batch_as_sent()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        await world.Employees.SaveDirectDepositAccountAsync(world.CompanyId, new DirectDepositAccount
+        {
+            Id = Guid.NewGuid(), EmployeeId = employee.Id, BankName = "Chase", RoutingNumberEncrypted = "021000021",
+            AccountNumberEncrypted = "123456789", PrenoteStatus = PrenoteStatus.Approved, DepositType = DepositAllocationType.Remainder
+        });
+        var check = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty, directDeposit: true);
+        var batch = await world.RunAsync(check);
+        var generator = new NachaFileGenerator(world.Companies, world.CompanyDb, new NachaBatchBuilder(),
+            new PrenoteService(world.CompanyDb, world.Employees), world.Employees);
+        var file = await generator.GenerateFileAsync(world.CompanyId, batch.BatchId);
+
+        var vm = new UploadNachaViewModel(world.CompanyId, batch.BatchId, file.FilePath, generator, () => { });
+        await Until(() => vm.RecordCount > 0, () => vm.StatusMessage);
+        vm.MarkSentCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Batch marked sent"), () => vm.StatusMessage);
+
+        Assert.Equal((1, check.NetPay, 10), (vm.EmployeeCount, vm.TotalAmount, vm.RecordCount));
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        Assert.NotNull((await db.PayrollBatches.SingleAsync()).NachaSentAt);
+        Assert.Contains(await world.Companies.GetAuditLogsAsync(world.CompanyId), x => x.Action == "NachaFileUploaded");
+    }
+
+    [Fact]
+    public async Task Printing_numbers_the_paper_checks_sends_the_check_and_stub_pdfs_to_the_printer_and_fills_the_registers()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var ana = await world.AddEmployeeAsync();
+        var ben = await world.AddEmployeeAsync("Ben Ortiz", 20m);
+        var checks = new[] { await world.CalculatePaycheckAsync(ana, 80m, Guid.Empty), await world.CalculatePaycheckAsync(ben, 40m, Guid.Empty) };
+        var batch = await world.RunAsync(checks);
+        var printed = 0;
+        var vm = new CheckPrintingViewModel(world.CompanyId, world.Company, world.Batches, world.Paychecks, world.Employees, world.Companies,
+            new CheckLayoutService(world.CompanyDb), new SettingsService(), new PdfExportService(new MauiPrintService()),
+            checks, batch.BatchId, passcode => world.Companies.ValidatePasscodeAsync(world.CompanyId, passcode), () => { }, () => printed++);
+        await Until(() => vm.PreviewPage.Fields.Count > 0 && vm.FilteredPrintQueue.All(x => x.EmployeeName.Length > 0), () => vm.StatusMessage);
+        Assert.True(vm.HasPendingPrintTasks);
+
+        vm.StartingCheckNumber = 2001;
+        vm.ApplyStartNumbersCommand.Execute(null);
+        vm.PrintPaychecksCommand.Execute(null);
+        await Until(() => vm.FilteredHistoryRows.Count == 2, () => vm.StatusMessage);
+        vm.PrintPayStubsCommand.Execute(null);
+        await Until(() => vm.FilteredStubHistory.Count == 2, () => vm.StatusMessage);
+
+        Assert.Equal(2, Opened.Files.Count);
+        Assert.All(Opened.Files, path => Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(path), 0, 4)));
+        Assert.Equal([2001, 2002], vm.FilteredHistoryRows.OrderBy(x => x.CheckNumber).Select(x => x.CheckNumber));
+        Assert.Equal(("Ana Souza", 2001), vm.FilteredHistoryRows.Select(x => (x.EmployeeName, x.CheckNumber)).Single(x => x.CheckNumber == 2001));
+        Assert.False(vm.HasPendingPrintTasks);
+        Assert.Equal(2, printed);
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        Assert.Equal(2, await db.PrintedCheckHistories.CountAsync());
+        Assert.Equal(2001, (await db.Paychecks.SingleAsync(x => x.EmployeeId == ana.Id)).CheckNumber);
+    }
+
+    [Fact]
+    public async Task Reprinting_a_register_row_needs_the_company_passcode()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await world.Companies.SetPasscodeAsync(world.CompanyId, "4321", requireOnOpen: false);
+        var check = await world.CalculatePaycheckAsync(await world.AddEmployeeAsync(), 80m, Guid.Empty);
+        check.CheckNumber = 1001;
+        var batch = await world.RunAsync(check);
+        await world.Batches.RecordBatchPrintedAsync(world.CompanyId, batch.BatchId, [check]);
+        var vm = new CheckPrintingViewModel(world.CompanyId, world.Company, world.Batches, world.Paychecks, world.Employees, world.Companies,
+            new CheckLayoutService(world.CompanyDb), new SettingsService(), new PdfExportService(new MauiPrintService()),
+            [check], batch.BatchId, passcode => world.Companies.ValidatePasscodeAsync(world.CompanyId, passcode), () => { });
+        await Until(() => vm.FilteredHistoryRows.Count == 1, () => vm.StatusMessage);
+        vm.FilteredHistoryRows[0].ReprintSelected = true;
+
+        vm.Passcode = "1111";
+        vm.ReprintMarkedChecksCommand.Execute(null);
+        await Until(() => vm.StatusMessage.Contains("passcode"), () => vm.StatusMessage);
+        Assert.Empty(Opened.Files);
+
+        vm.Passcode = "4321";
+        vm.ReprintMarkedChecksCommand.Execute(null);
+        await Until(() => vm.FilteredHistoryRows.Any(x => x.ReprintedAt.HasValue), () => vm.StatusMessage);
+        Assert.Single(Opened.Files);
+    }
+
+    [Fact]
+    public async Task Garnishment_withholdings_are_remitted_per_agency_sent_then_confirmed()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        await world.Garnishments.SaveOrderAsync(world.CompanyId, new GarnishmentOrder
+        {
+            EmployeeId = employee.Id, Type = GarnishmentType.ChildSupport, IssuingAgency = "NC Child Support", CaseNumber = "CS-1",
+            StartDate = new DateTime(2026, 1, 1), OrderAmountType = GarnishmentOrderAmountType.FixedAmount, OrderAmountValue = 100m
+        });
+        var check = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty);
+        var batch = await world.RunAsync(check);
+        await world.Garnishments.RecordBatchTransactionsAsync(world.CompanyId, batch.BatchId, [check]);
+
+        var vm = new GarnishmentRemittanceViewModel(world.CompanyId, world.Garnishments, new PdfExportService(null!), () => { });
+        await Until(() => vm.Rows.Count == 1, () => vm.StatusMessage);
+        Assert.Equal(("NC Child Support", 1, 100m), (vm.Rows[0].Agency, vm.Rows[0].TransactionCount, vm.Rows[0].TotalAmount));
+
+        vm.MarkSentCommand.Execute(null);
+        await Until(() => vm.StatusMessage.Contains("marked sent"), () => vm.StatusMessage);
+        Assert.Single(vm.Rows);
+        vm.MarkConfirmedCommand.Execute(null);
+        await Until(() => vm.StatusMessage.Contains("marked confirmed"), () => vm.StatusMessage);
+        Assert.Empty(vm.Rows);
+        Assert.Equal(GarnishmentRemittanceStatus.Confirmed, Assert.Single(await world.Garnishments.GetTransactionsAsync(world.CompanyId)).RemittanceStatus);
+    }
+
+    private static async Task Until(Func<bool> condition, Func<string> status)
+    {
+        for (var i = 0; i < 200 && !condition(); i++)
+            await Task.Delay(25);
+        Assert.True(condition(), status());
+    }
+
+    /// <summary>The launcher the print path opens its PDF with; records the files.</summary>
+    private sealed class RecordingLauncher : ILauncher
+    {
+        public List<string> Files { get; } = new();
+
+        public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(false);
+
+        public Task<bool> OpenAsync(Uri uri) => Task.FromResult(false);
+
+        public Task<bool> OpenAsync(OpenFileRequest request)
+        {
+            Files.Add(request.File.FullPath);
+            return Task.FromResult(true);
+        }
+
+        public Task<bool> TryOpenAsync(Uri uri) => Task.FromResult(false);
+    }
+}
