@@ -40,9 +40,9 @@ public static class ResponsiveCardTabBarHelper
                 if (child is not Button b)
                     continue;
                 FlexLayout.SetGrow(b, wideAct ? 1f : 0f);
-                // Basis 0 with grow 1 splits the width evenly; -1 keeps each button at its natural
+                // Basis 0 with grow 1 splits the width evenly; Auto keeps each button at its natural
                 // size so the row overflows into the scroll view.
-                FlexLayout.SetBasis(b, wideAct ? 0 : -1f);
+                FlexLayout.SetBasis(b, wideAct ? 0 : Microsoft.Maui.Layouts.FlexBasis.Auto);
                 FlexLayout.SetShrink(b, wideAct ? 1f : 0f);
                 b.HorizontalOptions = wideAct ? LayoutOptions.Fill : LayoutOptions.Start;
             }
