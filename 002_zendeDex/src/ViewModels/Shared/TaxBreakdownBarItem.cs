@@ -15,5 +15,5 @@ public sealed class TaxBreakdownBarItem
     /// SharePercent is on a 0–100 scale, so 25 gives 0.25 for a progress bar.
     /// </summary>
     public double ProgressFraction => SharePercent / 100d;
-    public string AmountDisplay => Amount.FormatCurrency();
+    public string AmountDisplay => AppFormatCulture.FormatCurrency(Amount);
 }
