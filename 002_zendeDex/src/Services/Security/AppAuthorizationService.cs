@@ -10,9 +10,10 @@ namespace zendeDex.Services.Security;
 /// </summary>
 public sealed class AppAuthorizationService
 {
-    /// <summary>Maps a stored role name (any case) to a role; blank or unknown names give Unknown.</summary>
+    /// <summary>Maps a stored role name (any case; "Administrator" is Admin) to a role; blank or unknown names give Unknown.</summary>
     public AppUserRole ResolveRole(string? role)
-        => Enum.TryParse<AppUserRole>((role ?? string.Empty).Trim(), ignoreCase: true, out var parsed)
+        => string.Equals((role ?? string.Empty).Trim(), "Administrator", StringComparison.OrdinalIgnoreCase) ? AppUserRole.Admin
+           : Enum.TryParse<AppUserRole>((role ?? string.Empty).Trim(), ignoreCase: true, out var parsed)
            && Enum.IsDefined(parsed)
             ? parsed
             : AppUserRole.Unknown;
