@@ -30,8 +30,11 @@ public sealed class ARDashboardViewModel : ViewModelBase
     private readonly Dictionary<string, decimal> _kpiTargets = new();
     private ARAgingData? _latestAging;
 
+    public Company Company { get; }
+
     public ARDashboardViewModel(Company company)
     {
+        Company = company;
         _companyId = company.Id;
         _companyName = company.Name;
         _service = new ARAggregationService(new CompanyDbContextFactory());
