@@ -771,9 +771,9 @@ public class TaxSyncViewModel : ViewModelBase
             // written.
             await App.SnapshotService.CreateSettingsSnapshotAsync(
                 companyId: Guid.Empty,
-                reason: $"Mandatory snapshot before auto tax-table apply {SelectedYear}.",
-                source: "Pre-TaxTableAutoApply",
-                createdBy: Environment.UserName).ConfigureAwait(true);
+                description: $"Mandatory snapshot before auto tax-table apply {SelectedYear}.",
+                versionTag: "Pre-TaxTableAutoApply",
+                createdByUserId: Environment.UserName).ConfigureAwait(true);
 
             var compared = 0;
             var updated = 0;
@@ -964,9 +964,9 @@ public class TaxSyncViewModel : ViewModelBase
             // table or audit change.
             await App.SnapshotService.CreateSettingsSnapshotAsync(
                 companyId: Guid.Empty,
-                reason: $"Mandatory snapshot before tax-table import {SelectedState} {SelectedYear}.",
-                source: "Pre-TaxTableImport",
-                createdBy: Environment.UserName).ConfigureAwait(true);
+                description: $"Mandatory snapshot before tax-table import {SelectedState} {SelectedYear}.",
+                versionTag: "Pre-TaxTableImport",
+                createdByUserId: Environment.UserName).ConfigureAwait(true);
 
             var sourceSha = ComputeSha256(_validatedImportJson);
             var versionTag = BuildVersionTag(_validatedImportJson, SelectedYear);

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using zendeDex.Data;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
 
