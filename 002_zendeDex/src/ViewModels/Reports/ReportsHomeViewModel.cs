@@ -11,6 +11,7 @@ using zendeDex.Services.Analytics;
 using zendeDex.Services.Backup;
 using zendeDex.Services.Benefits;
 using zendeDex.Services.Calendar;
+using zendeDex.Services.Diagnostics;
 using zendeDex.Services.Payroll;
 using zendeDex.Services.StateFiling;
 using zendeDex.Services.TimeTracking;
@@ -420,8 +421,8 @@ public class ReportsHomeViewModel : ViewModelBase
                 _settingsService,
                 _restoreService,
                 close,
-                isReportsMenuSurface: true,
-                adminCompanyId: _companyId,
+                openedInModalDialog: true,
+                companyId: _companyId,
                 company: Company));
     }
 

@@ -534,9 +534,9 @@ public sealed class DataMaintenanceViewModel : ViewModelBase
                 _settingsService,
                 _restoreService,
                 close,
-                launchedFromCompanyContext: true,
-                initialCompanyId: company.Id,
-                initialCompany: company));
+                openedInModalDialog: true,
+                companyId: company.Id,
+                company: company));
     }
 
     /// <summary>
@@ -601,23 +601,4 @@ public sealed class ManualBackupScopeOption
 
     public string Key { get; }
     public string Label { get; }
-}
-
-/// <summary>
-/// This records where the e-file guide returns to; CompanyId is set only when returning to a
-/// company workspace.
-/// </summary>
-public sealed class EFilePayrollGuideContext
-{
-    public EFilePayrollGuideBackTarget BackTarget { get; init; }
-    public Guid? CompanyId { get; init; }
-
-    public static EFilePayrollGuideContext ForMainMenu()
-        => new() { BackTarget = EFilePayrollGuideBackTarget.CompanyList };
-
-    public static EFilePayrollGuideContext ForSettings()
-        => new() { BackTarget = EFilePayrollGuideBackTarget.Settings };
-
-    public static EFilePayrollGuideContext ForCompanyWorkspace(Guid companyId)
-        => new() { BackTarget = EFilePayrollGuideBackTarget.CompanyWorkspace, CompanyId = companyId };
 }
