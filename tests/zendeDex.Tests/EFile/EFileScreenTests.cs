@@ -248,7 +248,7 @@ public class EFileScreenTests : TempHome
         return Find()!;
     }
 
-    private static async Task Until(Func<bool> condition, Func<string> status)
+    internal static async Task Until(Func<bool> condition, Func<string> status)
     {
         for (var i = 0; i < 100 && !condition(); i++)
             await Task.Delay(50);
@@ -256,7 +256,7 @@ public class EFileScreenTests : TempHome
     }
 
     /// <summary>The user accepts the save dialog's suggested name and folder.</summary>
-    private sealed class AcceptSuggestedName : IFilePickerService
+    internal sealed class AcceptSuggestedName : IFilePickerService
     {
         public Task<string?> PickOpenFileAsync(string title, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes) => Task.FromResult<string?>(null);
         public Task<string?> PickSaveFileAsync(string title, string suggestedFileName, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes, string? initialDirectory = null)
@@ -264,10 +264,11 @@ public class EFileScreenTests : TempHome
         public Task<FolderPickResult?> PickFolderAsync(string title, string? initialDirectory = null) => Task.FromResult<FolderPickResult?>(null);
     }
 
-    private sealed class RecordingDialog : IDialogService
+    /// <summary>Keeps each alert's text and answers every question with <paramref name="confirm"/>.</summary>
+    internal sealed class RecordingDialog(bool confirm = false) : IDialogService
     {
         public List<string> Alerts { get; } = new();
         public Task ShowAlertAsync(string title, string message, string cancel = "OK") { Alerts.Add(message); return Task.CompletedTask; }
-        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(false);
+        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(confirm);
     }
 }

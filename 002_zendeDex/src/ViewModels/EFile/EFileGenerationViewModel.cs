@@ -30,6 +30,39 @@ public sealed class EFileGenerationViewModel : ViewModelBase
     private string _validationStatus;
     private bool _isBusy;
 
+    public EFileGenerationViewModel(
+        Guid companyId,
+        Company company,
+        PayrollToEFileMapper mapper,
+        EFileXmlGenerator xmlGenerator,
+        IEFileService eFileService,
+        EFilePackagingService packagingService,
+        Action navigateToOutbox,
+        PayrollEFileFormType formType)
+    {
+        _companyId = companyId;
+        _company = company;
+        _mapper = mapper;
+        _xmlGenerator = xmlGenerator;
+        _eFileService = eFileService;
+        _packagingService = packagingService;
+        _navigateToOutbox = navigateToOutbox;
+
+        AvailableForms = Enum.GetValues<PayrollEFileFormType>();
+        AvailableYears = new ObservableCollection<int> { DateTime.Today.Year, DateTime.Today.Year - 1, DateTime.Today.Year - 2 };
+        AvailableQuarters = new[] { 1, 2, 3, 4 };
+        ValidationErrors = new ObservableCollection<string>();
+        _selectedFormType = formType;
+        _selectedYear = AvailableYears[0];
+        _selectedQuarter = ((DateTime.Today.Month - 1) / 3) + 1;
+        _outputPath = string.Empty;
+        _validationStatus = string.Empty;
+
+        GenerateXmlCommand = new AsyncRelayCommand(GenerateAsync, CanGenerateXml);
+        CreateTransmissionPackageCommand = new AsyncRelayCommand(CreateTransmissionPackageAsync, CanCreateTransmissionPackage);
+        OpenXmlCommand = new RelayCommand(OpenXml, CanOpenXml);
+    }
+
     public IReadOnlyList<PayrollEFileFormType> AvailableForms { get; }
     public ObservableCollection<int> AvailableYears { get; }
     public IReadOnlyList<int> AvailableQuarters { get; }

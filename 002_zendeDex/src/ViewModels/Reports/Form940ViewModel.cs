@@ -150,7 +150,7 @@ public class Form940ViewModel : ViewModelBase
         // Example: selected year 2024 gives "Form940_2024.pdf".
         var defaultFile = $"Form940_{SelectedYear}.pdf";
         await ReportPdfUiHelper.TryExportPdfAsync(
-            _reportContainer,
+            GetExportSurface(),
             HasReport,
             _pdfExportService,
             Company,
@@ -162,11 +162,37 @@ public class Form940ViewModel : ViewModelBase
     private void Print()
     {
         ReportPdfUiHelper.TryPrint(
-            _reportContainer,
+            GetExportSurface(),
             HasReport,
             _pdfExportService,
             "Form 940 Summary",
             "Form 940 Summary");
+    }
+
+    /// <summary>
+    /// The on-screen visual when the view has registered one; otherwise the results as a plain
+    /// text PDF spec, as the NC-5 screen does.
+    /// </summary>
+    private object? GetExportSurface()
+    {
+        if (Report is null || _reportContainer is not null)
+            return _reportContainer;
+        return new PdfTextDocumentSpec
+        {
+            Title = AppResources.Form940_InternalTitle,
+            Lines =
+            [
+                Company?.Name ?? string.Empty,
+                $"{AppResources.Common_Year}: {Report.Year}",
+                $"{AppResources.Form940_TotalFutaWages}: {Report.TotalFUTAWages:C}",
+                $"{AppResources.Form940_FutaTaxRate}: {Report.FUTATaxRate:P2}",
+                $"{AppResources.Form940_FutaTax}: {Report.FUTATax:C}",
+                $"{AppResources.Form940_CreditReduction}: {Report.CreditReduction:C}",
+                $"{AppResources.Form940_TotalDueInternal}: {Report.TotalDue:C}",
+                string.Empty,
+                AppResources.Form940_Disclaimer
+            ]
+        };
     }
 
     private void PreviewOfficialForm()

@@ -158,7 +158,7 @@ public class Form941ViewModel : ViewModelBase
         // preview name.
         var defaultFile = $"Form941_{SelectedYear}_Q{SelectedQuarter}.pdf";
         await ReportPdfUiHelper.TryExportPdfAsync(
-            _reportContainer,
+            GetExportSurface(),
             HasReport,
             _pdfExportService,
             Company,
@@ -170,11 +170,41 @@ public class Form941ViewModel : ViewModelBase
     private void Print()
     {
         ReportPdfUiHelper.TryPrint(
-            _reportContainer,
+            GetExportSurface(),
             HasReport,
             _pdfExportService,
             "Form 941 Summary",
             "Form 941 Summary");
+    }
+
+    /// <summary>
+    /// The on-screen visual when the view has registered one; otherwise the results as a plain
+    /// text PDF spec, as the NC-5 screen does.
+    /// </summary>
+    private object? GetExportSurface()
+    {
+        if (Report is null || _reportContainer is not null)
+            return _reportContainer;
+        return new PdfTextDocumentSpec
+        {
+            Title = AppResources.Form941_InternalTitle,
+            Lines =
+            [
+                Company?.Name ?? string.Empty,
+                $"{AppResources.Form941_QuarterYear}: Q{Report.Quarter} {Report.Year}",
+                $"{AppResources.Form941_NumberOfEmployees}: {Report.NumberOfEmployees}",
+                $"{AppResources.Form941_TotalWages}: {Report.TotalWages:C}",
+                $"{AppResources.Form941_FederalWithholding}: {Report.FederalWithholding:C}",
+                $"{AppResources.Form941_SocialSecurityWages}: {Report.SocialSecurityWages:C}",
+                $"{AppResources.Form941_SocialSecurityTax}: {Report.SocialSecurityTax:C}",
+                $"{AppResources.Form941_MedicareWages}: {Report.MedicareWages:C}",
+                $"{AppResources.Form941_MedicareTax}: {Report.MedicareTax:C}",
+                $"{AppResources.Form941_Adjustments}: {Report.Adjustments:C}",
+                $"{AppResources.Form941_TotalTaxLiabilityInternal}: {Report.TotalTaxLiability:C}",
+                string.Empty,
+                AppResources.Form941_Disclaimer
+            ]
+        };
     }
 
     private void PreviewOfficialForm()
