@@ -241,6 +241,69 @@ public class EFileScreenTests : TempHome
         }
     }
 
+    [Fact]
+    public async Task Generated_941_goes_through_the_outbox_and_an_unreadable_package_is_corrected_from_the_dashboard()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 2, 7), 4000m);
+        var transmissions = new EFileTransmissionRepository(world.App);
+        var submissions = new EFileSubmissionRepository(world.App);
+        var packaging = new EFilePackagingService(new PayrollToEFileMapper(world.Reports), new EFileXmlGenerator(), transmissions);
+        // The code's own *.test hosts do not resolve here: the receipt and acknowledgment come from its local fallback.
+        var offline = new HttpClient(new FederalEFileTests.UnreachableHandler());
+        var submitter = new EFileSubmissionService(submissions, packaging, offline);
+        var acks = new EFileAcknowledgmentService(submissions, new EFileErrorMapper(), offline);
+
+        var outboxOpened = false;
+        var generator = new EFileGenerationViewModel(world.Company.Id, world.Company, new PayrollToEFileMapper(world.Reports), new EFileXmlGenerator(),
+            new EFileService(), packaging, () => outboxOpened = true, PayrollEFileFormType.Form941) { SelectedYear = 2025, SelectedQuarter = 1 };
+        generator.GenerateXmlCommand.Execute(null);
+        await Until(() => !generator.IsBusy, () => generator.ValidationStatus);
+        Assert.Equal("Valid XML generated.", generator.ValidationStatus);
+        Assert.EndsWith("Form941_2025_Q1.xml", generator.OutputPath);
+        generator.CreateTransmissionPackageCommand.Execute(null);
+        await Until(() => outboxOpened, () => generator.ValidationStatus);
+
+        var dashboardOpened = false;
+        var outbox = new EFileOutboxViewModel(transmissions, packaging, submitter, acks, () => dashboardOpened = true);
+        await Until(() => outbox.Records.Count == 1, () => outbox.StatusMessage);
+        outbox.SelectedRecord = outbox.Records[0];
+        outbox.SubmitSelectedCommand.Execute(null);
+        await Until(() => dashboardOpened, () => outbox.StatusMessage);
+
+        // A second filing of the same package whose file is damaged before the acknowledgment is read.
+        var second = await submitter.SubmitTransmissionRecordAsync(outbox.Records[0]);
+        var good = await File.ReadAllBytesAsync(second.PackagePath);
+        await File.WriteAllTextAsync(second.PackagePath, "not a zip");
+        EFileCorrectionTarget? navigatedTo = null;
+        EFileErrorPanelViewModel? panel = null;
+        var dashboard = new EFileDashboardViewModel(world.Company.Id, world.Company, submissions, submitter, acks, packaging,
+            new EFileErrorInterpreter(new EFileErrorMapper()), null, second.Id, target => navigatedTo = target, p => panel = p);
+        await Until(() => dashboard.SelectedSubmission?.Id == second.Id, () => dashboard.StatusMessage);
+        Assert.Contains(dashboard.Submissions, s => s.Status == "Accepted");
+        dashboard.PollAcknowledgmentCommand.Execute(null);
+        await Until(() => dashboard.SelectedSubmission!.Status == "Rejected", () => dashboard.SelectedSubmission!.Status);
+        Assert.True(dashboard.RetrySubmissionCommand.CanExecute(null));
+
+        dashboard.OpenErrorPanelCommand.Execute(null);
+        var error = Assert.Single(panel!.Errors);
+        Assert.Equal("X0000-008", error.Code);
+        panel.SelectedError = error;
+        panel.NavigateToErrorCommand.Execute(null);
+        Assert.Equal(error.CorrectionTarget, navigatedTo);
+
+        await File.WriteAllBytesAsync(second.PackagePath, good);
+        panel.RegenerateXmlCommand.Execute(null);
+        await Until(() => panel.StatusMessage.StartsWith("Regenerated"), () => panel.StatusMessage);
+        Assert.Equal("CorrectedRepackaged", dashboard.SelectedSubmission!.Status);
+        var before = dashboard.Submissions.Count;
+        panel.ResubmitCorrectedReturnCommand.Execute(null);
+        await Until(() => panel.StatusMessage.StartsWith("Corrected return resubmitted"), () => panel.StatusMessage);
+        var corrected = (await submissions.GetAllAsync()).OrderBy(s => s.SubmittedUtc).Last();
+        Assert.Equal(before + 1, (await submissions.GetAllAsync()).Count);
+        Assert.Equal("Accepted", (await acks.PollAcknowledgmentAsync(corrected.Id)).Status);
+    }
+
     private async Task<string> FindAsync(string fileName)
     {
         string? Find() => Directory.EnumerateFiles(Home, fileName, SearchOption.AllDirectories).FirstOrDefault();

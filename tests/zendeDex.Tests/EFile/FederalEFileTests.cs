@@ -134,7 +134,7 @@ public class FederalEFileTests : TempHome
         Assert.Equal("k", (await vault.LoadProviderPlatformCredentialsAsync(companyId))!.DwollaKey);
     }
 
-    private sealed class UnreachableHandler : HttpMessageHandler
+    internal sealed class UnreachableHandler : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             => throw new HttpRequestException("Name or service not known (" + request.RequestUri!.Host + ")");
