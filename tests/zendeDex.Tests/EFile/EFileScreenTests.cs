@@ -27,10 +27,7 @@ public class EFileScreenTests : TempHome
 
     public EFileScreenTests()
     {
-        // No platform here: as the console host does, MAUI is given a main thread (every thread, run inline).
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        EFileWorld.UseInlineMainThread();
     }
 
     [Fact]

@@ -27,9 +27,7 @@ public class FilingScreenTests : TempHome, IDisposable
 
     public FilingScreenTests()
     {
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        EFileWorld.UseInlineMainThread();
         UiServiceLocator.Dialog = _dialog;
         UiServiceLocator.FilePicker = new AcceptSuggestedName();
     }

@@ -6,13 +6,20 @@ using zendeDex.Models;
 using zendeDex.Models.EFW2;
 using zendeDex.Services;
 using zendeDex.Services.EFW2;
+using zendeDex.Services.Calendar;
+using zendeDex.Services.Compliance;
+using zendeDex.Services.Portal;
+using zendeDex.Services.YearEnd;
 using zendeDex.Tests.Company;
+using zendeDex.ViewModels.YearEnd;
 
 namespace zendeDex.Tests.EFile;
 
 [Collection("Home")]
 public class YearEndTests : TempHome
 {
+    public YearEndTests() => EFileWorld.UseInlineMainThread();
+
     [Fact]
     public async Task W2s_W3_and_the_EFW2_file_agree_and_every_record_is_512_characters()
     {
@@ -114,5 +121,43 @@ public class YearEndTests : TempHome
         Assert.Equal("1,234", Field("topmostSubform[0].Page1[0].f1_13[0]"));
         Assert.Equal("50", Field("topmostSubform[0].Page1[0].f1_14[0]"));
         Assert.True(((PdfCheckBoxField)doc.AcroForm.Fields["topmostSubform[0].Page1[0].Header[0].ReportForQuarter[0].c1_1[2]"]!).Checked);
+    }
+
+    [Fact]
+    public async Task Year_end_run_packages_every_form_and_shows_up_in_the_history()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m);
+        await world.AddVendorAsync("Bo Fix LLC", "987654321", new DateTime(2025, 6, 1), 800m);
+        var overlay = new FormOverlayService(new FormFieldMapService());
+        var pdf = new PdfExportService(null!);
+        var engine = new DepositFrequencyEngine(world.CompanyDb, world.Companies);
+        var liabilities = new PayrollLiabilityService(world.Reports, world.App, world.CompanyDb, world.Companies, engine, null!);
+        var reminders = new ReminderEngineService(liabilities, engine, world.App, world.CompanyDb);
+        var portal = new PortalManagementService(world.CompanyDb);
+        // Wired as NavigationServiceRegistration wires it.
+        var automation = new YearEndAutomationService(world.App, world.CompanyDb, world.Companies, new EmployeeService(world.CompanyDb),
+            new Vendor1099DataService(world.CompanyDb), world.YearEnd, world.YearEnd1099, new FIREGeneratorService(world.Companies, world.YearEnd1099),
+            new IRISGeneratorService(world.Companies, world.YearEnd1099), new Efw2BuilderService(world.Companies, world.YearEnd), overlay, pdf, portal,
+            new ComplianceScoringService(liabilities, engine, reminders, world.App), reminders, new ComplianceCalendarBuilder(liabilities, reminders, engine, world.Companies),
+            new CalendarExportService(), new YearEndPackageBuilder(pdf));
+
+        var vm = new RunYearEndViewModel(world.Company.Id, world.Companies, automation, portal, () => { }) { SelectedYear = 2025 };
+        for (var i = 0; i < 100 && vm.SelectedCompany is null; i++)
+            await Task.Delay(50);
+        vm.RunYearEndCommand.Execute(null);
+        for (var i = 0; i < 400 && (vm.IsBusy || vm.ProgressText == "Ready."); i++)
+            await Task.Delay(50);
+
+        Assert.True(vm.ProgressText == "Completed.", vm.LogsText);
+        Assert.True(File.Exists(vm.PackagePath));
+        using (var zip = System.IO.Compression.ZipFile.OpenRead(vm.PackagePath))
+            Assert.Contains(zip.Entries, e => e.Name.Contains("W2", StringComparison.OrdinalIgnoreCase));
+
+        var history = new YearEndHistoryViewModel(world.Company.Id, automation, () => { });
+        for (var i = 0; i < 100 && history.Jobs.Count == 0; i++)
+            await Task.Delay(50);
+        Assert.Equal(2025, Assert.Single(history.Jobs).Year);
+        Assert.Equal("Loaded 1 year-end run(s).", history.StatusMessage);
     }
 }
