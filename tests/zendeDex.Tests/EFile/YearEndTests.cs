@@ -5,12 +5,17 @@ using PdfSharp.Pdf.IO;
 using zendeDex.Models;
 using zendeDex.Models.EFW2;
 using zendeDex.Services;
+using zendeDex.Services.EFile;
 using zendeDex.Services.EFW2;
+using zendeDex.Services.Forms1099;
+using zendeDex.Services.Forms1099.Fire;
+using zendeDex.Services.Forms1099.Iris;
 using zendeDex.Services.Calendar;
 using zendeDex.Services.Compliance;
 using zendeDex.Services.Portal;
 using zendeDex.Services.YearEnd;
 using zendeDex.Tests.Company;
+using zendeDex.ViewModels.Forms1099;
 using zendeDex.ViewModels.YearEnd;
 
 namespace zendeDex.Tests.EFile;
@@ -84,6 +89,60 @@ public class YearEndTests : TempHome
 
         var iris = XDocument.Parse(await new IRISGeneratorService(world.Companies, world.YearEnd1099).GenerateIRISAsync(world.Company.Id, 2025));
         Assert.Equal("987654321", iris.Root!.Element("Forms")!.Element("Form1099NEC")!.Element("VendorTIN")!.Value);
+    }
+
+    [Fact]
+    public async Task Filing_center_lists_the_payees_and_test_files_FIRE_and_IRIS_with_fix_suggestions_for_each_acknowledgment()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.AddVendorAsync("Nail Pro LLC", "98-7654321", new DateTime(2025, 4, 1), 1200m);
+        await world.AddVendorAsync("Landlord Inc", "11-2223333", new DateTime(2025, 4, 1), 0m, rent: 24000m);
+        var mapper = new Forms1099DataMapper(world.Companies, world.YearEnd1099);
+        // The code's own *.test hosts do not resolve here: receipts and acknowledgments come from its sandbox fallback.
+        var offline = new HttpClient(new FederalEFileTests.UnreachableHandler());
+        var vm = new Forms1099DashboardViewModel(world.Companies, mapper, new FireFileGenerator(mapper), new IrisXmlGenerator(mapper),
+            new FireSubmissionService(offline), new IrisSubmissionService(offline), new EFileErrorInterpreter(new EFileErrorMapper()), null, world.Company.Id)
+        { SelectedYear = 2025 };
+        await Until(() => vm.StatusMessage == "Loaded 2 payee form rows for 2025.", () => vm.StatusMessage);
+        Assert.Equal(["1099-NEC", "1099-MISC"], vm.Payees.Select(p => p.FormType));
+        vm.FixErrorsCommand.Execute(null);
+        Assert.Equal("No errors to fix.", vm.StatusMessage);
+
+        vm.Generate1096SummaryCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("1096 summary"), () => vm.StatusMessage);
+        Assert.StartsWith("1096 summary: forms=2, payments=25,200.00", vm.StatusMessage);
+
+        vm.GenerateFireFileCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("FIRE file generated"), () => vm.StatusMessage);
+        Assert.True(File.Exists(vm.FireFilePath));
+        vm.SubmitFireTestCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("FIRE test submission"), () => vm.StatusMessage);
+        AssertSuggestions(vm, "FIRE test submission: Good.");
+
+        vm.GenerateIrisXmlCommand.Execute(null);
+        await Until(() => vm.StatusMessage == "IRIS XML generated and packaged.", () => vm.StatusMessage);
+        vm.SubmitIrisTestCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("IRIS test submission"), () => vm.StatusMessage);
+        AssertSuggestions(vm, null);
+        vm.FixErrorsCommand.Execute(null);
+        Assert.Equal("Applied guided suggestions. Regenerate file and resubmit.", vm.StatusMessage);
+    }
+
+    /// <summary>A clean acknowledgment asks for nothing; each error code gets its interpreted fix.</summary>
+    private static void AssertSuggestions(Forms1099DashboardViewModel vm, string? cleanStatus)
+    {
+        var suggestion = Assert.Single(vm.ErrorFixSuggestions);
+        if (vm.StatusMessage == cleanStatus)
+            Assert.Equal("No correction required.", suggestion);
+        else
+            Assert.Matches(@"^[ER]\d+ - .+ \| Suggested fix: .+", suggestion);
+    }
+
+    private static async Task Until(Func<bool> condition, Func<string> status)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition(), status());
     }
 
     [Fact]
