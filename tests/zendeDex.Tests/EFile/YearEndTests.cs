@@ -5,14 +5,26 @@ using PdfSharp.Pdf.IO;
 using zendeDex.Models;
 using zendeDex.Models.EFW2;
 using zendeDex.Services;
+using zendeDex.Services.EFile;
 using zendeDex.Services.EFW2;
+using zendeDex.Services.Forms1099;
+using zendeDex.Services.Forms1099.Fire;
+using zendeDex.Services.Forms1099.Iris;
+using zendeDex.Services.Calendar;
+using zendeDex.Services.Compliance;
+using zendeDex.Services.Portal;
+using zendeDex.Services.YearEnd;
 using zendeDex.Tests.Company;
+using zendeDex.ViewModels.Forms1099;
+using zendeDex.ViewModels.YearEnd;
 
 namespace zendeDex.Tests.EFile;
 
 [Collection("Home")]
 public class YearEndTests : TempHome
 {
+    public YearEndTests() => EFileWorld.UseInlineMainThread();
+
     [Fact]
     public async Task W2s_W3_and_the_EFW2_file_agree_and_every_record_is_512_characters()
     {
@@ -80,6 +92,60 @@ public class YearEndTests : TempHome
     }
 
     [Fact]
+    public async Task Filing_center_lists_the_payees_and_test_files_FIRE_and_IRIS_with_fix_suggestions_for_each_acknowledgment()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.AddVendorAsync("Nail Pro LLC", "98-7654321", new DateTime(2025, 4, 1), 1200m);
+        await world.AddVendorAsync("Landlord Inc", "11-2223333", new DateTime(2025, 4, 1), 0m, rent: 24000m);
+        var mapper = new Forms1099DataMapper(world.Companies, world.YearEnd1099);
+        // The code's own *.test hosts do not resolve here: receipts and acknowledgments come from its sandbox fallback.
+        var offline = new HttpClient(new FederalEFileTests.UnreachableHandler());
+        var vm = new Forms1099DashboardViewModel(world.Companies, mapper, new FireFileGenerator(mapper), new IrisXmlGenerator(mapper),
+            new FireSubmissionService(offline), new IrisSubmissionService(offline), new EFileErrorInterpreter(new EFileErrorMapper()), null, world.Company.Id)
+        { SelectedYear = 2025 };
+        await Until(() => vm.StatusMessage == "Loaded 2 payee form rows for 2025.", () => vm.StatusMessage);
+        Assert.Equal(["1099-NEC", "1099-MISC"], vm.Payees.Select(p => p.FormType));
+        vm.FixErrorsCommand.Execute(null);
+        Assert.Equal("No errors to fix.", vm.StatusMessage);
+
+        vm.Generate1096SummaryCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("1096 summary"), () => vm.StatusMessage);
+        Assert.StartsWith("1096 summary: forms=2, payments=25,200.00", vm.StatusMessage);
+
+        vm.GenerateFireFileCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("FIRE file generated"), () => vm.StatusMessage);
+        Assert.True(File.Exists(vm.FireFilePath));
+        vm.SubmitFireTestCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("FIRE test submission"), () => vm.StatusMessage);
+        AssertSuggestions(vm, "FIRE test submission: Good.");
+
+        vm.GenerateIrisXmlCommand.Execute(null);
+        await Until(() => vm.StatusMessage == "IRIS XML generated and packaged.", () => vm.StatusMessage);
+        vm.SubmitIrisTestCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("IRIS test submission"), () => vm.StatusMessage);
+        AssertSuggestions(vm, null);
+        vm.FixErrorsCommand.Execute(null);
+        Assert.Equal("Applied guided suggestions. Regenerate file and resubmit.", vm.StatusMessage);
+    }
+
+    /// <summary>A clean acknowledgment asks for nothing; each error code gets its interpreted fix.</summary>
+    private static void AssertSuggestions(Forms1099DashboardViewModel vm, string? cleanStatus)
+    {
+        var suggestion = Assert.Single(vm.ErrorFixSuggestions);
+        if (vm.StatusMessage == cleanStatus)
+            Assert.Equal("No correction required.", suggestion);
+        else
+            Assert.Matches(@"^[ER]\d+ - .+ \| Suggested fix: .+", suggestion);
+    }
+
+    private static async Task Until(Func<bool> condition, Func<string> status)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition(), status());
+    }
+
+    [Fact]
     public async Task Calibrated_positions_override_the_default_map()
     {
         var maps = new FormFieldMapService();
@@ -114,5 +180,43 @@ public class YearEndTests : TempHome
         Assert.Equal("1,234", Field("topmostSubform[0].Page1[0].f1_13[0]"));
         Assert.Equal("50", Field("topmostSubform[0].Page1[0].f1_14[0]"));
         Assert.True(((PdfCheckBoxField)doc.AcroForm.Fields["topmostSubform[0].Page1[0].Header[0].ReportForQuarter[0].c1_1[2]"]!).Checked);
+    }
+
+    [Fact]
+    public async Task Year_end_run_packages_every_form_and_shows_up_in_the_history()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m);
+        await world.AddVendorAsync("Bo Fix LLC", "987654321", new DateTime(2025, 6, 1), 800m);
+        var overlay = new FormOverlayService(new FormFieldMapService());
+        var pdf = new PdfExportService(null!);
+        var engine = new DepositFrequencyEngine(world.CompanyDb, world.Companies);
+        var liabilities = new PayrollLiabilityService(world.Reports, world.App, world.CompanyDb, world.Companies, engine, null!);
+        var reminders = new ReminderEngineService(liabilities, engine, world.App, world.CompanyDb);
+        var portal = new PortalManagementService(world.CompanyDb);
+        // Wired as NavigationServiceRegistration wires it.
+        var automation = new YearEndAutomationService(world.App, world.CompanyDb, world.Companies, new EmployeeService(world.CompanyDb),
+            new Vendor1099DataService(world.CompanyDb), world.YearEnd, world.YearEnd1099, new FIREGeneratorService(world.Companies, world.YearEnd1099),
+            new IRISGeneratorService(world.Companies, world.YearEnd1099), new Efw2BuilderService(world.Companies, world.YearEnd), overlay, pdf, portal,
+            new ComplianceScoringService(liabilities, engine, reminders, world.App), reminders, new ComplianceCalendarBuilder(liabilities, reminders, engine, world.Companies),
+            new CalendarExportService(), new YearEndPackageBuilder(pdf));
+
+        var vm = new RunYearEndViewModel(world.Company.Id, world.Companies, automation, portal, () => { }) { SelectedYear = 2025 };
+        for (var i = 0; i < 100 && vm.SelectedCompany is null; i++)
+            await Task.Delay(50);
+        vm.RunYearEndCommand.Execute(null);
+        for (var i = 0; i < 400 && (vm.IsBusy || vm.ProgressText == "Ready."); i++)
+            await Task.Delay(50);
+
+        Assert.True(vm.ProgressText == "Completed.", vm.LogsText);
+        Assert.True(File.Exists(vm.PackagePath));
+        using (var zip = System.IO.Compression.ZipFile.OpenRead(vm.PackagePath))
+            Assert.Contains(zip.Entries, e => e.Name.Contains("W2", StringComparison.OrdinalIgnoreCase));
+
+        var history = new YearEndHistoryViewModel(world.Company.Id, automation, () => { });
+        for (var i = 0; i < 100 && history.Jobs.Count == 0; i++)
+            await Task.Delay(50);
+        Assert.Equal(2025, Assert.Single(history.Jobs).Year);
+        Assert.Equal("Loaded 1 year-end run(s).", history.StatusMessage);
     }
 }
