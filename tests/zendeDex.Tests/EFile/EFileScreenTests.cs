@@ -6,6 +6,8 @@ using zendeDex.Services.Compliance;
 using zendeDex.Services.EFile;
 using zendeDex.Services.EFile.Compliance;
 using zendeDex.Services.EFile.MeF;
+using zendeDex.Services.EFile.Nc;
+using zendeDex.Services.EFile.Ssa;
 using zendeDex.Services.EFW2;
 using zendeDex.Services.Security;
 using zendeDex.Services.Ui;
@@ -299,6 +301,42 @@ public class EFileScreenTests : TempHome
         var corrected = (await submissions.GetAllAsync()).OrderBy(s => s.SubmittedUtc).Last();
         Assert.Equal(before + 1, (await submissions.GetAllAsync()).Count);
         Assert.Equal("Accepted", (await acks.PollAcknowledgmentAsync(corrected.Id)).Status);
+    }
+
+    [Fact]
+    public async Task Credential_manager_keeps_a_company_s_credentials_and_refuses_local_edits_behind_the_managed_relay()
+    {
+        var world = await EFileWorld.CreateAsync();
+        var settings = new SettingsService();
+        var logger = new EFileComplianceLogger();
+        var vault = new CredentialVaultService(logger);
+        CredentialManagerViewModel Screen() => new(world.Companies, settings, vault,
+            new SsaProductionService(vault, new Efw2GeneratorService(new Efw2PayrollMapper(world.Companies, world.YearEnd)), settings, logger),
+            new NcDorProductionService(vault, settings, logger), logger, world.Company.Id, world.Company.Name, world.Company.EIN);
+
+        var vm = Screen();
+        await Until(() => vm.SaveCredentialsCommand.CanExecute(null), () => vm.StatusMessage);
+        vm.IrsEFIN = " 123456 ";
+        vm.IrsMeFPassword = " secret ";
+        vm.SaveCredentialsCommand.Execute(null);
+        await Until(() => vm.StatusMessage == zendeDex.Resources.Strings.AppResources.CredentialManager_CredentialsSaved, () => vm.StatusMessage);
+        Assert.Equal("123456", (await vault.LoadIrsCredentialsAsync(world.Company.Id))!.EFIN);
+        Assert.Null(await vault.LoadIrsCredentialsAsync());
+
+        var reopened = Screen();
+        await Until(() => reopened.IrsEFIN == "123456", () => reopened.StatusMessage);
+        Assert.Equal(" secret ", reopened.IrsMeFPassword);
+        reopened.ValidateCredentialsCommand.Execute(null);
+        await Until(() => reopened.ValidationMessages.Count > 0, () => reopened.StatusMessage);
+        Assert.DoesNotContain(zendeDex.Resources.Strings.AppResources.CredentialManager_AllGroupsValid, reopened.ValidationMessages);
+
+        var s = await settings.LoadAsync();
+        s.UseManagedEFileApiRelay = true;
+        await settings.SaveAsync(s);
+        var relayed = Screen();
+        await Until(() => relayed.UseManagedApiRelay, () => relayed.StatusMessage);
+        Assert.False(relayed.SaveCredentialsCommand.CanExecute(null));
+        Assert.Equal(string.Empty, relayed.IrsEFIN);
     }
 
     private async Task<string> FindAsync(string fileName)
