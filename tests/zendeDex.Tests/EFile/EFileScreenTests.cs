@@ -301,6 +301,49 @@ public class EFileScreenTests : TempHome
         var corrected = (await submissions.GetAllAsync()).OrderBy(s => s.SubmittedUtc).Last();
         Assert.Equal(before + 1, (await submissions.GetAllAsync()).Count);
         Assert.Equal("Accepted", (await acks.PollAcknowledgmentAsync(corrected.Id)).Status);
+
+        var analytics = new EFileAnalyticsDashboardViewModel(new EFileAnalyticsService(submissions));
+        await Until(() => analytics.TotalSubmissions == 3, () => analytics.StatusMessage);
+        Assert.Equal(2, analytics.AcceptedCount);
+        analytics.SelectedStatus = "Accepted";
+        await Until(() => analytics.Submissions.Count == 2, () => analytics.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Vendor_1099_data_entered_on_screen_gives_the_1099_NEC_and_its_preview_PDF()
+    {
+        var world = await EFileWorld.CreateAsync();
+        var dialog = new RecordingDialog();
+        var previousDialog = UiServiceLocator.Dialog;
+        var previousPicker = UiServiceLocator.FilePicker;
+        UiServiceLocator.Dialog = dialog;
+        UiServiceLocator.FilePicker = new AcceptSuggestedName();
+        try
+        {
+            var vm = new Vendor1099ManageViewModel(world.Company.Id, new Vendor1099DataService(world.CompanyDb), 2025, () => { })
+            {
+                NewName = "Nail Pro LLC", NewTin = " 98-7654321 ", NewAddress = "9 Elm St, Durham, NC 27701"
+            };
+            vm.AddVendorCommand.Execute(null);
+            await Until(() => vm.SelectedVendor is not null, () => string.Join(" ", dialog.Alerts));
+            // A payment with no income box is refused.
+            vm.AddPaymentCommand.Execute(null);
+            await Until(() => dialog.Alerts.Count == 2, () => string.Join(" ", dialog.Alerts));
+            Assert.Equal(zendeDex.Resources.Strings.AppResources.CompanyVendors_PaymentNeedsIncomeBox, dialog.Alerts[^1]);
+            vm.PayNec = 1200m;
+            vm.AddPaymentCommand.Execute(null);
+            await Until(() => dialog.Alerts.Contains("Payment recorded."), () => string.Join(" ", dialog.Alerts));
+
+            var nec = await world.YearEnd1099.Generate1099NecAsync(world.Company.Id, vm.SelectedVendor!.Id, 2025);
+            Assert.Equal((1200m, "98-7654321"), (nec.NonEmployeeCompensation, vm.SelectedVendor.Tin));
+            new NEC1099PreviewViewModel(nec, world.Company, _overlay, _pdf, () => { }) { SelectedCopy = "B" }.ExportCommand.Execute(null);
+            Assert.True(File.Exists(await FindAsync("1099NEC_Nail_Pro_LLC_2025_CopyB.pdf")));
+        }
+        finally
+        {
+            UiServiceLocator.Dialog = previousDialog;
+            UiServiceLocator.FilePicker = previousPicker;
+        }
     }
 
     [Fact]
