@@ -6,6 +6,8 @@ using zendeDex.Services.Compliance;
 using zendeDex.Services.EFile;
 using zendeDex.Services.EFile.Compliance;
 using zendeDex.Services.EFile.MeF;
+using zendeDex.Services.EFile.Nc;
+using zendeDex.Services.EFile.Ssa;
 using zendeDex.Services.EFW2;
 using zendeDex.Services.Security;
 using zendeDex.Services.Ui;
@@ -299,6 +301,85 @@ public class EFileScreenTests : TempHome
         var corrected = (await submissions.GetAllAsync()).OrderBy(s => s.SubmittedUtc).Last();
         Assert.Equal(before + 1, (await submissions.GetAllAsync()).Count);
         Assert.Equal("Accepted", (await acks.PollAcknowledgmentAsync(corrected.Id)).Status);
+
+        var analytics = new EFileAnalyticsDashboardViewModel(new EFileAnalyticsService(submissions));
+        await Until(() => analytics.TotalSubmissions == 3, () => analytics.StatusMessage);
+        Assert.Equal(2, analytics.AcceptedCount);
+        analytics.SelectedStatus = "Accepted";
+        await Until(() => analytics.Submissions.Count == 2, () => analytics.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Vendor_1099_data_entered_on_screen_gives_the_1099_NEC_and_its_preview_PDF()
+    {
+        var world = await EFileWorld.CreateAsync();
+        var dialog = new RecordingDialog();
+        var previousDialog = UiServiceLocator.Dialog;
+        var previousPicker = UiServiceLocator.FilePicker;
+        UiServiceLocator.Dialog = dialog;
+        UiServiceLocator.FilePicker = new AcceptSuggestedName();
+        try
+        {
+            var vm = new Vendor1099ManageViewModel(world.Company.Id, new Vendor1099DataService(world.CompanyDb), 2025, () => { })
+            {
+                NewName = "Nail Pro LLC", NewTin = " 98-7654321 ", NewAddress = "9 Elm St, Durham, NC 27701"
+            };
+            vm.AddVendorCommand.Execute(null);
+            await Until(() => vm.SelectedVendor is not null, () => string.Join(" ", dialog.Alerts));
+            // A payment with no income box is refused.
+            vm.AddPaymentCommand.Execute(null);
+            await Until(() => dialog.Alerts.Count == 2, () => string.Join(" ", dialog.Alerts));
+            Assert.Equal(zendeDex.Resources.Strings.AppResources.CompanyVendors_PaymentNeedsIncomeBox, dialog.Alerts[^1]);
+            vm.PayNec = 1200m;
+            vm.AddPaymentCommand.Execute(null);
+            await Until(() => dialog.Alerts.Contains("Payment recorded."), () => string.Join(" ", dialog.Alerts));
+
+            var nec = await world.YearEnd1099.Generate1099NecAsync(world.Company.Id, vm.SelectedVendor!.Id, 2025);
+            Assert.Equal((1200m, "98-7654321"), (nec.NonEmployeeCompensation, vm.SelectedVendor.Tin));
+            new NEC1099PreviewViewModel(nec, world.Company, _overlay, _pdf, () => { }) { SelectedCopy = "B" }.ExportCommand.Execute(null);
+            Assert.True(File.Exists(await FindAsync("1099NEC_Nail_Pro_LLC_2025_CopyB.pdf")));
+        }
+        finally
+        {
+            UiServiceLocator.Dialog = previousDialog;
+            UiServiceLocator.FilePicker = previousPicker;
+        }
+    }
+
+    [Fact]
+    public async Task Credential_manager_keeps_a_company_s_credentials_and_refuses_local_edits_behind_the_managed_relay()
+    {
+        var world = await EFileWorld.CreateAsync();
+        var settings = new SettingsService();
+        var logger = new EFileComplianceLogger();
+        var vault = new CredentialVaultService(logger);
+        CredentialManagerViewModel Screen() => new(world.Companies, settings, vault,
+            new SsaProductionService(vault, new Efw2GeneratorService(new Efw2PayrollMapper(world.Companies, world.YearEnd)), settings, logger),
+            new NcDorProductionService(vault, settings, logger), logger, world.Company.Id, world.Company.Name, world.Company.EIN);
+
+        var vm = Screen();
+        await Until(() => vm.SaveCredentialsCommand.CanExecute(null), () => vm.StatusMessage);
+        vm.IrsEFIN = " 123456 ";
+        vm.IrsMeFPassword = " secret ";
+        vm.SaveCredentialsCommand.Execute(null);
+        await Until(() => vm.StatusMessage == zendeDex.Resources.Strings.AppResources.CredentialManager_CredentialsSaved, () => vm.StatusMessage);
+        Assert.Equal("123456", (await vault.LoadIrsCredentialsAsync(world.Company.Id))!.EFIN);
+        Assert.Null(await vault.LoadIrsCredentialsAsync());
+
+        var reopened = Screen();
+        await Until(() => reopened.IrsEFIN == "123456", () => reopened.StatusMessage);
+        Assert.Equal(" secret ", reopened.IrsMeFPassword);
+        reopened.ValidateCredentialsCommand.Execute(null);
+        await Until(() => reopened.ValidationMessages.Count > 0, () => reopened.StatusMessage);
+        Assert.DoesNotContain(zendeDex.Resources.Strings.AppResources.CredentialManager_AllGroupsValid, reopened.ValidationMessages);
+
+        var s = await settings.LoadAsync();
+        s.UseManagedEFileApiRelay = true;
+        await settings.SaveAsync(s);
+        var relayed = Screen();
+        await Until(() => relayed.UseManagedApiRelay, () => relayed.StatusMessage);
+        Assert.False(relayed.SaveCredentialsCommand.CanExecute(null));
+        Assert.Equal(string.Empty, relayed.IrsEFIN);
     }
 
     private async Task<string> FindAsync(string fileName)
