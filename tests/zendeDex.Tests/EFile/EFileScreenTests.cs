@@ -48,6 +48,34 @@ public class EFileScreenTests : TempHome
     }
 
     [Fact]
+    public async Task Form941_XML_preview_saves_the_file_where_the_dialog_suggests()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m);
+        var efile = new EFileService();
+        efile.SetCompanyContext(world.Company);
+        var xml = await efile.Generate941XmlAsync(await world.Reports.GenerateForm941Async(world.Company.Id, 2025, 2));
+        var dialog = new RecordingDialog();
+        var previousDialog = UiServiceLocator.Dialog;
+        var previousPicker = UiServiceLocator.FilePicker;
+        UiServiceLocator.Dialog = dialog;
+        UiServiceLocator.FilePicker = new AcceptSuggestedName();
+        try
+        {
+            var folder = Path.Combine(Home, "efile");
+            new XmlPreviewViewModel(xml, "Form 941 E-File XML", efile, folder, "Form941_Q2.xml", () => { }).SaveXmlCommand.Execute(null);
+            await Until(() => dialog.Alerts.Count > 0, () => "no answer");
+            Assert.Equal("XML saved successfully.", dialog.Alerts[0]);
+            Assert.Equal(xml, await File.ReadAllTextAsync(Path.Combine(folder, "Form941_Q2.xml")));
+        }
+        finally
+        {
+            UiServiceLocator.Dialog = previousDialog;
+            UiServiceLocator.FilePicker = previousPicker;
+        }
+    }
+
+    [Fact]
     public async Task W2_and_W3_previews_export_their_PDFs()
     {
         var world = await EFileWorld.CreateAsync();
