@@ -66,6 +66,7 @@ public static class ReportEmbedViewFactory
             ExecutiveDetailViewModel => new ExecutiveDetailModuleView(),
             FinancialAdvisorDetailViewModel => new FinancialAdvisorDetailModuleView(),
             PricingDetailViewModel => new PricingDetailModuleView(),
+            ApplyPriceViewModel => new ApplyPriceModuleView(),
             BankReconciliationDetailViewModel => new BankReconciliationDetailModuleView(),
             ReconciliationHistoryViewModel => new ReconciliationHistoryModuleView(),
             AuditTrailDetailViewModel => new AuditTrailDetailModuleView(),

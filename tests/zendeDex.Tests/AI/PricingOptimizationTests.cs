@@ -65,4 +65,33 @@ public class PricingOptimizationTests : TempHome
         Assert.Equal((44m, row.RecommendedPrice, "Main", "owner"), (priceOverride.OldPrice, priceOverride.NewPrice, priceOverride.StoreLocation, priceOverride.AppliedBy));
         Assert.Equal("PricingOptimization", (await db.AuditTrailEntries.SingleAsync()).Module);
     }
+
+    [Theory]
+    [InlineData("SelectedStores", "North, north,, South", "North|South")]
+    [InlineData("SelectedStores", " ", "North")]
+    [InlineData("AllStores", "", "Main|Store A|Store B")]
+    public async Task Applying_a_price_writes_one_override_per_store_of_the_scope(string scope, string storesText, string expected)
+    {
+        var companyId = Guid.NewGuid();
+        var factory = new CompanyDbContextFactory();
+        var applied = 0;
+        var apply = new ApplyPriceViewModel(companyId, "Acme Salon",
+            new PricingRecommendation { ItemName = "Pedicure", Store = "Main", CurrentPrice = 30m, RecommendedPrice = 32.5m },
+            ["North", "South"], new PricingOptimizationService(factory), () => { applied++; return Task.CompletedTask; }, () => { })
+        {
+            SelectedScope = scope,
+            SelectedStoresText = storesText,
+            AppliedBy = " "
+        };
+
+        apply.ApplyCommand.Execute(null);
+        await WaitAsync(() => applied == 1);
+
+        await using var db = factory.CreateDbContext(companyId);
+        var rows = await db.AIPriceOverrides.OrderBy(x => x.StoreLocation).ToListAsync();
+        Assert.Equal(expected.Split('|'), rows.Select(x => x.StoreLocation));
+        Assert.All(rows, x => Assert.Equal((scope, "System", 32.5m), (x.Scope, x.AppliedBy, x.NewPrice)));
+        Assert.Equal(rows.Count, await db.AuditTrailEntries.CountAsync());
+        Assert.Equal($"Applied price to {rows.Count:N0} scope target(s).", apply.StatusMessage);
+    }
 }
