@@ -4,6 +4,13 @@ using Microsoft.Maui.Controls.Xaml;
 
     public partial class EmployeeCardModuleView : global::zendeDex.Ui.MacSafeContentView
     {
+        public EmployeeCardModuleView()
+        {
+            InitializeComponent();
+            // The named tab chip elements exist only once the XAML is loaded.
+            global::zendeDex.Ui.ResponsiveCardTabBarHelper.Wire(TabChipBarHost, TabChipBarRoot, TabChipBar, TabChipBarScroll);
+        }
+
         /// <summary>
         /// Typed binding from an EmployeeAuditLog to its Details text: the getter always reports
         /// success, the setter writes edits back, and the handler list watches the source's
