@@ -120,6 +120,10 @@ public class Paycheck
     [NotMapped]
     public DateTime? LastPayStubPrintedOnUtc { get; set; }
 
+    /// <summary>Employee taxes withheld on the check: federal, state and local withholding, Social Security and Medicare.</summary>
+    [NotMapped]
+    public decimal TaxesTotal => FederalWithholding + StateWithholding + LocalWithholding + SocialSecurityTax + MedicareTax;
+
     /// <summary>Name for history rows; the paycheck keeps no name, so this is the employee id.</summary>
     public string GetSafeEmployeeName() => EmployeeId.ToString("D");
 }

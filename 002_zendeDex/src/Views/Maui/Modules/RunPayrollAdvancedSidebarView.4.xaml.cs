@@ -1,3 +1,4 @@
+using CommunityToolkit.Maui.Views;
 using zendeDex.ViewModels.Payroll;
 
 namespace zendeDex.Views.Maui.Modules;
@@ -7,6 +8,12 @@ public partial class RunPayrollAdvancedSidebarView : ContentView
     public RunPayrollAdvancedSidebarView()
     {
         InitializeComponent();
+        // The period, workflow, readiness and approval/copilot sections are built in code and bind
+        // to the inherited RunPayrollViewModel.
+        AdvancedSectionsHost.Children.Add(CreatePayrollPeriodSection());
+        AdvancedSectionsHost.Children.Add(BuildAdvancedSidebarSection());
+        AdvancedSectionsHost.Children.Add(BuildFinalizationReadinessSection(FindConverter("StringToColorConverter")!));
+        AdvancedSectionsHost.Children.Add(BuildApprovalAndCopilotSection());
         BindingContextChanged += OnBindingContextChanged;
     }
 

@@ -6,17 +6,6 @@ namespace zendeDex.Views.Maui.Modules;
 public partial class RunPayrollEmployeeListView : ContentView
 {
     /// <summary>
-    /// A pay run employee list whose optional pay and deduction columns show or hide through one
-    /// bool switch each on RunPayrollViewModel.
-    /// </summary>
-    public RunPayrollEmployeeListView()
-    {
-        // Build the XAML tree first; the column bindings resolve against RunPayrollViewModel only
-        // once it is the binding context.
-        InitializeComponent();
-    }
-
-    /// <summary>
     /// Binding.Create with a lambda gives a compiled, typed binding instead of a string path, so a
     /// renamed view model property fails at build time. Each call returns a new BindingBase, so
     /// every column gets its own instance. The lambda is static so it captures nothing and reads

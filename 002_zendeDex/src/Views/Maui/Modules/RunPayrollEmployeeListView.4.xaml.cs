@@ -2,10 +2,8 @@ using System.Diagnostics.CodeAnalysis;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
-using zendeDex.Data.Entities;
 using zendeDex.Services;
 using zendeDex.ViewModels.Payroll;
-using zendeDex.Views.Maui.Controls;
 
 namespace zendeDex.Views.Maui.Modules;
 

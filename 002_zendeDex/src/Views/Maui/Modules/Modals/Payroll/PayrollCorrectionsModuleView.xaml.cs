@@ -7,8 +7,6 @@ using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Text;
 using Microsoft.Maui.Layouts;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Markup;
 using PdfSharp.Drawing;
 using PdfSharp.Fonts;
 using PdfSharp.Pdf;
@@ -16,22 +14,15 @@ using PdfSharp.Pdf.IO;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
-using CommunityToolkit.Maui.Views;
-using zendeDex.Managers;
 using zendeDex.Models;
-using zendeDex.Tools;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using zendeDex.Ui;
 using Microsoft.Maui.Storage;
-using zendeDex.Services.Print;
 
 namespace zendeDex.Views.Maui.Modules.Modals.Payroll;
 
-[XamlProcessing(XamlInflator.SourceGen, true /*hideFromIntelliSense*/)]
 [XamlCompilation(XamlCompilationOptions.Skip)]
 public partial class PayrollCorrectionsModuleView : MacSafeContentView
 {

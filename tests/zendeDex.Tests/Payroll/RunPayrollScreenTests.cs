@@ -1,0 +1,130 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Maui.ApplicationModel;
+using zendeDex.Models;
+using zendeDex.Models.Payroll;
+using zendeDex.Services;
+using zendeDex.Services.Accounting;
+using zendeDex.Services.Backup;
+using zendeDex.Services.DirectDeposit;
+using zendeDex.Services.Payroll;
+using zendeDex.Services.Payroll.SalonManagement;
+using zendeDex.Services.Ui;
+using zendeDex.Tests.Company;
+using zendeDex.ViewModels.Payroll;
+
+namespace zendeDex.Tests.Payroll;
+
+/// <summary>The payroll run and the paycheck history through their view models.</summary>
+[Collection("Home")]
+public class RunPayrollScreenTests : TempHome, IDisposable
+{
+    public RunPayrollScreenTests()
+    {
+        typeof(MainThread).GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
+            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        // The user answers Yes to the run's confirmations (finalize over advisory warnings, void a check).
+        UiServiceLocator.Dialog = new YesDialog();
+    }
+
+    public new void Dispose()
+    {
+        UiServiceLocator.Dialog = new MauiDialogService();
+        base.Dispose();
+    }
+
+    [Fact]
+    public async Task Payroll_is_run_from_the_screen_hours_recalculate_approve_and_finalize()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var shell = new Shell();
+        var vm = NewRun(world, shell, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.PayPeriodStart == PayrollWorld.PayDate.AddDays(-13), () => vm.StatusMessage);
+
+        var row = Assert.Single(vm.Employees);
+        row.RegularHours = 80m;
+        vm.RecalculateCommand.Execute(null);
+        await Until(() => vm.BatchGross == 2000m, () => vm.StatusMessage);
+        vm.MarkReviewedCommand.Execute(null);
+        await Until(() => vm.IsBatchReviewed, () => vm.StatusMessage);
+        vm.ApproveBatchCommand.Execute(null);
+        await Until(() => vm.IsBatchApproved, () => vm.StatusMessage);
+        vm.RunPayrollCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Payroll batch finalized") || vm.StatusMessage.StartsWith("Run payroll failed") || vm.StatusMessage.Contains("blocked"), () => vm.StatusMessage);
+
+        Assert.StartsWith("Payroll batch finalized with 1 paychecks", vm.StatusMessage);
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        var check = await db.Paychecks.SingleAsync();
+        Assert.Equal((employee.Id, 2000m, 156.15m), (check.EmployeeId, check.GrossPay, check.FederalWithholding));
+        Assert.Equal(PayrollBatchStatus.Finalized, (await db.PayrollBatches.SingleAsync()).Status);
+    }
+
+    [Fact]
+    public async Task A_paycheck_is_voided_from_the_history_and_restored()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var check = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty);
+        await world.RunAsync(check);
+        var vm = new PaycheckHistoryViewModel(world.CompanyId, employee.Id, employee.FullName, world.Paychecks, world.Companies, world.Employees,
+            new YtdCalculator(world.CompanyDb), new PdfExportService(null!), world.Calculator, new PayrollCorrectionService(world.CompanyDb, world.Employees),
+            new PayrollReversalService(world.CompanyDb, world.Employees), new YtdAdjustmentService(new YtdCalculator(world.CompanyDb), world.Employees),
+            world.Batches, new SettingsService(), new Shell());
+        await Until(() => vm.Paychecks.Count == 1, () => vm.StatusMessage);
+
+        vm.VoidPaycheckCommand.Execute(vm.Paychecks[0]);
+        await Until(() => vm.Paychecks.Count == 1 && vm.Paychecks[0].Paycheck.IsVoid, () => vm.StatusMessage);
+        vm.RevertVoidPaycheckCommand.Execute(vm.Paychecks[0]);
+        await Until(() => vm.Paychecks.Count == 1 && !vm.Paychecks[0].Paycheck.IsVoid, () => vm.StatusMessage);
+    }
+
+    private static RunPayrollViewModel NewRun(PayrollWorld world, ICompanyShellNavigation shell, DateTime? start = null, DateTime? end = null, DateTime? pay = null)
+    {
+        var app = world.App;
+        var settings = new SettingsService();
+        var reports = new ReportService(world.CompanyDb, world.Reader);
+        var liabilities = new PayrollLiabilityService(reports, app, world.CompanyDb, world.Companies,
+            new DepositFrequencyEngine(world.CompanyDb, world.Companies), new AccountMappingService(app, world.Companies));
+        var ytd = new YtdCalculator(world.CompanyDb);
+        return new RunPayrollViewModel(world.CompanyId, world.Employees, world.Companies, world.Paychecks, world.Batches, world.Calculator,
+            new zendeDex.Services.TimeTracking.TimesheetService(world.TimeTracking), new SalonManagementPayrollImportService(), world.Benefits, world.Garnishments,
+            new WorkersCompService(world.CompanyDb), new PayrollReadinessService(), liabilities,
+            new TaxPaymentService(app, new EftpsAutomationService(), new EftpsCredentialStore(), new StatePortalCredentialStore(), []), reports,
+            new NachaFileGenerator(world.Companies, world.CompanyDb, new NachaBatchBuilder(), new PrenoteService(world.CompanyDb, world.Employees), world.Employees),
+            new PdfExportService(new MauiPrintService()), ytd, new YtdAdjustmentService(ytd, world.Employees),
+            new PayrollCorrectionService(world.CompanyDb, world.Employees), new PayrollReversalService(world.CompanyDb, world.Employees),
+            new RetroPayService(new zendeDex.Services.TimeTracking.TimesheetService(world.TimeTracking), world.Calculator),
+            new AutoBackupScheduler(settings, new LocalBackupService(app, world.Companies)), settings, shell,
+            payPeriodStart: start, payPeriodEnd: end, payDate: pay);
+    }
+
+    private static async Task Until(Func<bool> condition, Func<string> status)
+    {
+        for (var i = 0; i < 400 && !condition(); i++)
+            await Task.Delay(25);
+        Assert.True(condition(), status());
+    }
+
+    private sealed class YesDialog : IDialogService
+    {
+        public Task ShowAlertAsync(string title, string message, string cancel = "OK") => Task.CompletedTask;
+        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(true);
+    }
+
+    private sealed class Shell : ICompanyShellNavigation
+    {
+        public List<string> Calls { get; } = new();
+        public void ShowHome() => Calls.Add(nameof(ShowHome));
+        public void OpenSetupGuide() => Calls.Add(nameof(OpenSetupGuide));
+        public void ShowEmployeeList() => Calls.Add(nameof(ShowEmployeeList));
+        public void ShowAddEmployee(Guid? employeeId) => Calls.Add(nameof(ShowAddEmployee));
+        public void ShowPayrollSchedule() => Calls.Add(nameof(ShowPayrollSchedule));
+        public void ShowPayrollCalendar() => Calls.Add(nameof(ShowPayrollCalendar));
+        public void ShowPayrollLiabilities() => Calls.Add(nameof(ShowPayrollLiabilities));
+        public void ShowRunPayroll() => Calls.Add(nameof(ShowRunPayroll));
+        public void ShowRunPayroll(DateTime payPeriodStart, DateTime payPeriodEnd, DateTime payDate) => Calls.Add(nameof(ShowRunPayroll));
+        public void ShowRunPayroll(IReadOnlyCollection<Guid> employeeIds) => Calls.Add(nameof(ShowRunPayroll));
+        public void ShowRunPayroll(Employee employee) => Calls.Add(nameof(ShowRunPayroll));
+        public void ShowPaycheckHistory(Guid employeeId) => Calls.Add(nameof(ShowPaycheckHistory));
+    }
+}
