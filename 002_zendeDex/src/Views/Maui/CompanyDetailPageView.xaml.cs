@@ -3,6 +3,7 @@ using zendeDex.Ui;
 using zendeDex.ViewModels;
 using System.ComponentModel;
 using System.Windows.Input;
+using Microsoft.Maui.Controls.Shapes;
 
 namespace zendeDex.Views.Maui;
 
