@@ -8,6 +8,8 @@ namespace zendeDex.Views.Maui.Modules.ReportsHub;
 
 public partial class ComplianceCenterModuleView : global::zendeDex.Ui.MacSafeContentView
 {
+    private ComplianceCenterModuleView PageRoot;
+
     /// <summary>
     /// PageRoot always ends up as this view, which the attribute promises to the nullable analysis.
     /// </summary>
