@@ -62,7 +62,7 @@ public partial class CompanyListPageView : MacSafeContentView
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.Fill
         };
-        pageGrid.SetValue(Layout.PaddingProperty, FindAppResource("UiPagePadding"));
+        pageGrid.SetValue(Microsoft.Maui.Controls.Layout.PaddingProperty, FindAppResource("UiPagePadding"));
 
         // Subscription banner
         var subscriptionBanner = new Border

@@ -1,0 +1,112 @@
+using zendeDex.ViewModels;
+
+namespace zendeDex.Views.Maui;
+
+/// <summary>
+/// The company list page: the tree is built in code (CompanyListPageView.xaml.cs); here are its
+/// named elements, the captions the rows read from this view, and the bindings of every text to
+/// CompanyListViewModel, whose text properties follow the UI language.
+/// </summary>
+public partial class CompanyListPageView
+{
+    public static readonly BindableProperty OpenCompanyButtonTextProperty =
+        BindableProperty.Create(nameof(OpenCompanyButtonText), typeof(string), typeof(CompanyListPageView), string.Empty);
+
+    public static readonly BindableProperty OpenCompanyCardButtonTextProperty =
+        BindableProperty.Create(nameof(OpenCompanyCardButtonText), typeof(string), typeof(CompanyListPageView), string.Empty);
+
+    public static readonly BindableProperty PasscodePlaceholderTextProperty =
+        BindableProperty.Create(nameof(PasscodePlaceholderText), typeof(string), typeof(CompanyListPageView), string.Empty);
+
+    private ContentView PageRoot;
+    private Label SubscriptionBannerTitleLabel;
+    private Label SubscriptionBannerBodyLabel;
+    private Button SubscriptionRenewButton;
+    private Button SubscriptionDismissButton;
+    private Label PageTitleLabel;
+    private Label PageSubtitleLabel;
+    private Label AccountSummaryLabel;
+    private Label PasscodeBannerTitleLabel;
+    private Label PasscodeBannerBodyLabel;
+    private Button SetPasscodeButton;
+    private Button PasscodeNotNowButton;
+    private SearchBar SearchBar;
+    private Label BusinessCategoryLabel;
+    private Picker BusinessCategoryPicker;
+    private Label ViewModeLabel;
+    private Picker ViewModePicker;
+    private Label SearchResultSummaryLabel;
+    private Label FirstCompanySetupTitleLabel;
+    private Label FirstCompanySetupSubtitleLabel;
+    private Label FirstCompanySetupAccountLabel;
+    private Button AddFirstCompanyButton;
+    private Button ScanLocalCompaniesButton;
+    private Button RestoreBackupButton;
+    private Button SwitchAccountButton;
+    private Label EmptyStateLabel;
+    private CollectionView CardCollectionView;
+    private CollectionView ListCollectionView;
+
+    public CompanyListPageView()
+    {
+        InitializeComponent();
+
+        SetBinding(OpenCompanyButtonTextProperty, new Binding(nameof(CompanyListViewModel.OpenCompanyText)));
+        SetBinding(OpenCompanyCardButtonTextProperty, new Binding(nameof(CompanyListViewModel.OpenCompanyCardText)));
+        SetBinding(PasscodePlaceholderTextProperty, new Binding(nameof(CompanyListViewModel.PasscodePlaceholder)));
+
+        BindText(SubscriptionBannerTitleLabel, nameof(CompanyListViewModel.SubscriptionBannerTitle));
+        BindText(SubscriptionBannerBodyLabel, nameof(CompanyListViewModel.SubscriptionBannerBody));
+        BindText(SubscriptionRenewButton, nameof(CompanyListViewModel.SubscriptionBannerRenewText));
+        BindText(SubscriptionDismissButton, nameof(CompanyListViewModel.SubscriptionBannerDismissText));
+        BindText(PageTitleLabel, nameof(CompanyListViewModel.PageTitle));
+        BindText(PageSubtitleLabel, nameof(CompanyListViewModel.PageSubtitle));
+        BindText(AccountSummaryLabel, nameof(CompanyListViewModel.CurrentAccountSummary));
+        BindText(PasscodeBannerTitleLabel, nameof(CompanyListViewModel.PasscodeBannerTitle));
+        BindText(PasscodeBannerBodyLabel, nameof(CompanyListViewModel.PasscodeBannerBody));
+        BindText(SetPasscodeButton, nameof(CompanyListViewModel.PasscodeBannerSetText));
+        BindText(PasscodeNotNowButton, nameof(CompanyListViewModel.PasscodeBannerNotNowText));
+        SearchBar.SetBinding(SearchBar.PlaceholderProperty, new Binding(nameof(CompanyListViewModel.SearchPlaceholder)));
+        BindText(BusinessCategoryLabel, nameof(CompanyListViewModel.BusinessCategoryLabel));
+        BindText(ViewModeLabel, nameof(CompanyListViewModel.ViewModeLabel));
+        BindText(SearchResultSummaryLabel, nameof(CompanyListViewModel.SearchResultSummary));
+        BindText(FirstCompanySetupTitleLabel, nameof(CompanyListViewModel.FirstCompanySetupTitle));
+        BindText(FirstCompanySetupSubtitleLabel, nameof(CompanyListViewModel.FirstCompanySetupSubtitle));
+        FirstCompanySetupAccountLabel.SetBinding(Label.TextProperty, new MultiBinding
+        {
+            Bindings =
+            {
+                new Binding(nameof(CompanyListViewModel.FirstCompanySetupAccountLabel)),
+                new Binding(nameof(CompanyListViewModel.CurrentAccountSummary))
+            },
+            StringFormat = "{0}: {1}"
+        });
+        BindText(AddFirstCompanyButton, nameof(CompanyListViewModel.FirstCompanySetupAddCompany));
+        BindText(ScanLocalCompaniesButton, nameof(CompanyListViewModel.FirstCompanySetupScanDevice));
+        BindText(RestoreBackupButton, nameof(CompanyListViewModel.FirstCompanySetupRestoreBackup));
+        BindText(SwitchAccountButton, nameof(CompanyListViewModel.FirstCompanySetupSwitchAccount));
+        BindText(EmptyStateLabel, nameof(CompanyListViewModel.EmptyStateMessage));
+        CardCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(CompanyListViewModel.Companies)));
+        ListCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(CompanyListViewModel.Companies)));
+    }
+
+    /// <summary>Caption of every row's open button.</summary>
+    public string OpenCompanyButtonText => (string)GetValue(OpenCompanyButtonTextProperty);
+
+    /// <summary>Caption of every row's company card button.</summary>
+    public string OpenCompanyCardButtonText => (string)GetValue(OpenCompanyCardButtonTextProperty);
+
+    /// <summary>Placeholder of every row's passcode entry.</summary>
+    public string PasscodePlaceholderText => (string)GetValue(PasscodePlaceholderTextProperty);
+
+    private static void BindText(Label label, string path) => label.SetBinding(Label.TextProperty, new Binding(path));
+
+    private static void BindText(Button button, string path) => button.SetBinding(Button.TextProperty, new Binding(path));
+
+    /// <summary>Typing a new passcode clears the row's message about the last attempt.</summary>
+    private void OnPasscodeEntryTextChanged(object? sender, TextChangedEventArgs e)
+    {
+        if (sender is Entry { BindingContext: CompanyListRowViewModel row } && !string.IsNullOrEmpty(e.NewTextValue))
+            row.InlineStatusMessage = string.Empty;
+    }
+}
