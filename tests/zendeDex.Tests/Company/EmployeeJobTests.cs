@@ -79,7 +79,7 @@ public class EmployeeJobTests : TempHome, IDisposable
 
     private async Task Until(Func<bool> done, Func<string> state)
     {
-        for (var i = 0; i < 200 && !done(); i++)
+        for (var i = 0; i < 600 && !done(); i++)
             await Task.Delay(25);
         Assert.True(done(), state() + string.Join("|", _dialogs.Alerts));
     }

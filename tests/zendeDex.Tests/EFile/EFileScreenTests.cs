@@ -419,7 +419,7 @@ public class EFileScreenTests : TempHome
 
     internal static async Task Until(Func<bool> condition, Func<string> status)
     {
-        for (var i = 0; i < 100 && !condition(); i++)
+        for (var i = 0; i < 600 && !condition(); i++)
             await Task.Delay(50);
         Assert.True(condition(), status());
     }

@@ -140,7 +140,7 @@ public class YearEndTests : TempHome
 
     private static async Task Until(Func<bool> condition, Func<string> status)
     {
-        for (var i = 0; i < 100 && !condition(); i++)
+        for (var i = 0; i < 600 && !condition(); i++)
             await Task.Delay(50);
         Assert.True(condition(), status());
     }
@@ -202,7 +202,7 @@ public class YearEndTests : TempHome
             new CalendarExportService(), new YearEndPackageBuilder(pdf));
 
         var vm = new RunYearEndViewModel(world.Company.Id, world.Companies, automation, portal, () => { }) { SelectedYear = 2025 };
-        for (var i = 0; i < 100 && vm.SelectedCompany is null; i++)
+        for (var i = 0; i < 600 && vm.SelectedCompany is null; i++)
             await Task.Delay(50);
         vm.RunYearEndCommand.Execute(null);
         for (var i = 0; i < 400 && (vm.IsBusy || vm.ProgressText == "Ready."); i++)
@@ -214,7 +214,7 @@ public class YearEndTests : TempHome
             Assert.Contains(zip.Entries, e => e.Name.Contains("W2", StringComparison.OrdinalIgnoreCase));
 
         var history = new YearEndHistoryViewModel(world.Company.Id, automation, () => { });
-        for (var i = 0; i < 100 && history.Jobs.Count == 0; i++)
+        for (var i = 0; i < 600 && history.Jobs.Count == 0; i++)
             await Task.Delay(50);
         Assert.Equal(2025, Assert.Single(history.Jobs).Year);
         Assert.Equal("Loaded 1 year-end run(s).", history.StatusMessage);

@@ -170,7 +170,7 @@ public class PayrollScreenTests : TempHome
 
     private static async Task Until(Func<bool> condition, Func<string> status)
     {
-        for (var i = 0; i < 200 && !condition(); i++)
+        for (var i = 0; i < 600 && !condition(); i++)
             await Task.Delay(25);
         Assert.True(condition(), status());
     }

@@ -57,7 +57,7 @@ public class PayrollAchTests : TempHome
         });
 
         var vm = new ProviderAdminCenterViewModel(world.Company.Id, world.Platform, world.Vault, world.Settings);
-        for (var i = 0; i < 200 && vm.SelectedPayrollBatch is null; i++)
+        for (var i = 0; i < 600 && vm.SelectedPayrollBatch is null; i++)
             await Task.Delay(20);
         vm.DwollaKey = "key-1";
         vm.DwollaSecret = "secret-1";

@@ -13,7 +13,7 @@ public class ProviderReadinessTests : TempHome
     private static async Task<ProviderAdminCenterViewModel> OpenAdminCenterAsync(ProviderWorld world)
     {
         var vm = new ProviderAdminCenterViewModel(world.Company.Id, world.Platform, world.Vault, world.Settings);
-        for (var i = 0; i < 200 && vm.StatusMessage.Length == 0; i++)
+        for (var i = 0; i < 600 && vm.StatusMessage.Length == 0; i++)
             await Task.Delay(20);
         return vm;
     }

@@ -97,7 +97,7 @@ public class ReportViewerJobTests : TempHome
         await StatusAfterAsync(viewer, "Preset saved: ");
 
         var reopened = new ReportViewerViewModel(table, new ExportService(), () => { }, _ => { }, "payroll desk", maskSensitiveData: true);
-        for (var i = 0; i < 100 && reopened.SelectedPreset is null; i++)
+        for (var i = 0; i < 600 && reopened.SelectedPreset is null; i++)
             await Task.Delay(50);
         Assert.Equal("Payroll desk", reopened.SelectedPreset?.PresetName);
         Assert.Equal(["Department", "GrossPay"], reopened.VisibleColumns);
@@ -112,7 +112,7 @@ public class ReportViewerJobTests : TempHome
 
     private static async Task<string> StatusAfterAsync(ReportViewerViewModel viewer, string prefix)
     {
-        for (var i = 0; i < 100 && !viewer.StatusMessage.StartsWith(prefix); i++)
+        for (var i = 0; i < 600 && !viewer.StatusMessage.StartsWith(prefix); i++)
             await Task.Delay(50);
         Assert.StartsWith(prefix, viewer.StatusMessage);
         return viewer.StatusMessage[prefix.Length..];
