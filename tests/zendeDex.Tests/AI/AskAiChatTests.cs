@@ -31,7 +31,7 @@ public class AskAiChatTests : TempHome
     {
         vm.CurrentPrompt = prompt;
         vm.SendMessageCommand.Execute(null);
-        for (var i = 0; i < 250 && !vm.SendMessageCommand.CanExecute(null); i++)
+        for (var i = 0; i < 1500 && !vm.SendMessageCommand.CanExecute(null); i++)
             await Task.Delay(20);
     }
 

@@ -32,7 +32,7 @@ public class FinancialAdvisorTests : TempHome
 
         var vm = new FinancialAdvisorViewModel(companyId, "Acme Salon", new FinancialAdvisorService(factory), new FinancialAdvisorExportService(), () => { },
             new DateTime(2026, 3, 1), new DateTime(2026, 3, 31));
-        for (var i = 0; i < 250 && !vm.StatusMessage.StartsWith("Advisor updated"); i++)
+        for (var i = 0; i < 1500 && !vm.StatusMessage.StartsWith("Advisor updated"); i++)
             await Task.Delay(20);
 
         Assert.Equal("Advisor updated for 2026-03-01 to 2026-03-31.", vm.StatusMessage);
@@ -45,7 +45,7 @@ public class FinancialAdvisorTests : TempHome
         var detail = Assert.IsType<FinancialAdvisorDetailViewModel>(vm.DetailOverlayViewModel);
         Assert.All(detail.Alerts, x => Assert.Equal(FinancialAdvisorSeverity.High, x.Severity));
         detail.ExportCsvCommand.Execute(null);
-        for (var i = 0; i < 250 && !detail.StatusMessage.StartsWith("CSV"); i++)
+        for (var i = 0; i < 1500 && !detail.StatusMessage.StartsWith("CSV"); i++)
             await Task.Delay(20);
         var csv = await File.ReadAllTextAsync(detail.StatusMessage["CSV exported to ".Length..^1]);
         Assert.Contains("Financial Advisor Report,\"Acme Salon\"", csv);

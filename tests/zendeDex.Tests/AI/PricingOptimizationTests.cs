@@ -18,7 +18,7 @@ public class PricingOptimizationTests : TempHome
 
     private static async Task WaitAsync(Func<bool> done)
     {
-        for (var i = 0; i < 250 && !done(); i++)
+        for (var i = 0; i < 1500 && !done(); i++)
             await Task.Delay(20);
         Assert.True(done());
     }

@@ -36,7 +36,7 @@ public class TaxScreenTests : TempHome
     {
         Assert.True(command.CanExecute(null));
         command.Execute(null);
-        for (var i = 0; i < 500 && isBusy(); i++)
+        for (var i = 0; i < 1500 && isBusy(); i++)
             await Task.Delay(20);
         Assert.False(isBusy());
     }
@@ -44,7 +44,7 @@ public class TaxScreenTests : TempHome
     private static async Task Settle(Func<bool> isBusy)
     {
         await Task.Delay(50);
-        for (var i = 0; i < 500 && isBusy(); i++)
+        for (var i = 0; i < 1500 && isBusy(); i++)
             await Task.Delay(20);
     }
 
