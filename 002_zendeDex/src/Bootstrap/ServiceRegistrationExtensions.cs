@@ -67,6 +67,7 @@ public static class ServiceRegistrationExtensions
         services.AddSingleton<IOvertimeCalculationService, OvertimeCalculationService>();
         services.AddSingleton<ITimeTrackingService, TimeTrackingService>();
         services.AddSingleton<ITimesheetService, TimesheetService>();
+        services.AddSingleton<zendeDex.Services.Payroll.SalonManagement.ISalonManagementPayrollImportService, zendeDex.Services.Payroll.SalonManagement.SalonManagementPayrollImportService>();
         services.AddSingleton<IPayrollCalculator, PayrollCalculator>();
 
         return services;

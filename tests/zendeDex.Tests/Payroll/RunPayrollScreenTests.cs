@@ -78,6 +78,8 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         await Until(() => vm.Paychecks.Count == 1 && !vm.Paychecks[0].Paycheck.IsVoid, () => vm.StatusMessage);
     }
 
+    internal static RunPayrollViewModel NewRun(PayrollWorld world, DateTime start, DateTime end, DateTime pay) => NewRun(world, new Shell(), start, end, pay);
+
     private static RunPayrollViewModel NewRun(PayrollWorld world, ICompanyShellNavigation shell, DateTime? start = null, DateTime? end = null, DateTime? pay = null)
     {
         var app = world.App;
