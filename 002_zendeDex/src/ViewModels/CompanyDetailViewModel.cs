@@ -381,8 +381,17 @@ public class CompanyDetailViewModel : ViewModelBase, ICompanyShellNavigation
             _companyId, company.Name, company.FederalEIN ?? company.EIN),
         "Compliance" => Create<ComplianceReportViewModel>(_companyId),
         "PortalManagement" => Create<Portal.PortalManagementViewModel>(_companyId),
+        "Report" => Create<Reports.ReportsHomeViewModel>(_companyId, company),
+        "Alerts" => Create<Alerts.AlertCenterViewModel>(_companyId, company, (Action)OnAlertsChanged),
+        "YearEnd" => Create<YearEnd.YearEndHomeViewModel>(_companyId, company),
+        "Users" => Create<UserManagementViewModel>(_companyId, company),
+        "AskAI" => new AI.AskAiChatViewModel(company.Name,
+            new Services.AI.OpenAiChatAssistantService(Get<ISettingsService>()), ShowHome, ShowHome),
         _ => null
     };
+
+    /// <summary>A dismissed alert can change the compliance picture the home page shows.</summary>
+    private void OnAlertsChanged() => _modules.Remove("Home");
 
     private T Create<T>(params object[] arguments) => ActivatorUtilities.CreateInstance<T>(_services, arguments);
 

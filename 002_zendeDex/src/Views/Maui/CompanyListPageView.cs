@@ -86,8 +86,8 @@ public partial class CompanyListPageView
         BindText(RestoreBackupButton, nameof(CompanyListViewModel.FirstCompanySetupRestoreBackup));
         BindText(SwitchAccountButton, nameof(CompanyListViewModel.FirstCompanySetupSwitchAccount));
         BindText(EmptyStateLabel, nameof(CompanyListViewModel.EmptyStateMessage));
-        CardCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(CompanyListViewModel.Companies)));
-        ListCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(CompanyListViewModel.Companies)));
+        CardCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(CompanyListViewModel.FilteredCompaniesView)));
+        ListCollectionView.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(CompanyListViewModel.FilteredCompaniesView)));
     }
 
     /// <summary>Caption of every row's open button.</summary>
