@@ -165,7 +165,7 @@ public class Nc3ViewModel : ViewModelBase
     {
         string fileName = $"NC3_{SelectedYear}.pdf";
         await ReportPdfUiHelper.TryExportPdfAsync(
-            _reportContainer,
+            GetExportSurface(),
             HasReport,
             _pdfExportService,
             Company,
@@ -177,11 +177,35 @@ public class Nc3ViewModel : ViewModelBase
     private void Print()
     {
         ReportPdfUiHelper.TryPrint(
-            _reportContainer,
+            GetExportSurface(),
             HasReport,
             _pdfExportService,
             "NC-3 Summary",
             "NC-3 Summary");
+    }
+
+    /// <summary>
+    /// The on-screen visual when the view has registered one; otherwise the results as a plain
+    /// text PDF spec, as the NC-5 screen does (nothing calls SetReportContainer today).
+    /// </summary>
+    private object? GetExportSurface()
+    {
+        if (Report is null || _reportContainer is not null)
+            return _reportContainer;
+        return new PdfTextDocumentSpec
+        {
+            Title = AppResources.Nc3_InternalTitle,
+            Lines =
+            [
+                Company?.Name ?? string.Empty,
+                $"{AppResources.Common_Year}: {Report.Year}",
+                $"{AppResources.Nc3_TotalNcWithholding}: {Report.TotalStateWithholding:C}",
+                $"{AppResources.Nc3_TotalWages}: {Report.TotalWages:C}",
+                $"{AppResources.Nc3_EmployeesWithPay}: {Report.EmployeeCount}",
+                string.Empty,
+                AppResources.Nc3_Disclaimer
+            ]
+        };
     }
 
     /// <summary>

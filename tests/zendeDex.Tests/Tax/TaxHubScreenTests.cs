@@ -1,0 +1,181 @@
+using Microsoft.EntityFrameworkCore;
+using zendeDex.Models;
+using zendeDex.Models.Liabilities;
+using zendeDex.Models.Onboarding;
+using zendeDex.Models.Reminders;
+using zendeDex.Models.Reports;
+using zendeDex.Services;
+using zendeDex.Services.Onboarding;
+using zendeDex.Services.EFile.Compliance;
+using zendeDex.Services.Payments;
+using zendeDex.Services.Security;
+using zendeDex.Services.Subscription;
+using zendeDex.Services.Ui;
+using zendeDex.Tests.Company;
+using zendeDex.ViewModels.Alerts;
+using zendeDex.ViewModels.Dashboard;
+using zendeDex.ViewModels.Payments;
+using zendeDex.ViewModels.Payroll;
+using zendeDex.ViewModels.Reports;
+using static zendeDex.Tests.EFile.EFileScreenTests;
+
+namespace zendeDex.Tests.Tax;
+
+/// <summary>
+/// The tax screens that sit in the start cycle (liability dashboard, alert center, payment center,
+/// post-payroll prompt, NC-3/NC-5), driven through their bound commands.
+/// </summary>
+[Collection("Home")]
+public class TaxHubScreenTests : TempHome, IDisposable
+{
+    private static readonly int LastYear = DateTime.Today.Year - 1;
+    private readonly RecordingDialog _dialog = new(confirm: true);
+    private readonly IDialogService _previousDialog = UiServiceLocator.Dialog;
+    private readonly IFilePickerService _previousPicker = UiServiceLocator.FilePicker;
+
+    public TaxHubScreenTests()
+    {
+        zendeDex.Tests.EFile.EFileWorld.UseInlineMainThread();
+        UiServiceLocator.Dialog = _dialog;
+        UiServiceLocator.FilePicker = new AcceptSuggestedName();
+    }
+
+    void IDisposable.Dispose()
+    {
+        UiServiceLocator.Dialog = _previousDialog;
+        UiServiceLocator.FilePicker = _previousPicker;
+        App.FeatureGate = null!;
+        App.CredentialVaultService = null;
+        Dispose();
+    }
+
+    private string Written(string pattern) => Directory.EnumerateFiles(Home, pattern, SearchOption.AllDirectories).FirstOrDefault() ?? string.Empty;
+
+    [Fact]
+    public async Task Liability_dashboard_refresh_is_refused_without_a_plan_and_loads_once_a_trial_runs()
+    {
+        var world = new TaxWorld();
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 13), 3000m);
+        var states = new OnboardingStateService(new SettingsService());
+        App.FeatureGate = new FeatureGateService(states);
+        var vm = new PayrollLiabilityDashboardViewModel(world.CompanyId, world.Company, world.Reports, world.Payments, world.Liabilities, world.Companies);
+        await Until(() => !vm.IsBusy && vm.StatusMessage.Length > 0, () => vm.StatusMessage);
+        Assert.DoesNotContain("Loaded", vm.StatusMessage);
+        Assert.Empty(vm.UnpaidLiabilities);
+
+        var state = await states.LoadAsync();
+        SubscriptionPayloadMapper.Apply(state, """{"status":"trialing","plan":"pro","trialEndUtc":"2999-01-01T00:00:00Z"}""");
+        await states.SaveAsync(state);
+        vm.SelectedRangePreset = LiabilityDateRangePreset.Custom;
+        vm.CustomStartDate = new DateTime(LastYear, 1, 1);
+        vm.CustomEndDate = new DateTime(LastYear, 12, 31);
+        await Until(() => !vm.IsBusy, () => vm.StatusMessage);
+        vm.RefreshCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Loaded"), () => vm.StatusMessage);
+        Assert.Contains(vm.UnpaidLiabilities, l => l.LiabilityType == PayrollLiabilityType.Form941Quarterly);
+    }
+
+    [Fact]
+    public async Task Alert_center_lists_saved_alerts_most_severe_first_and_dismisses_the_selected_one()
+    {
+        var world = new TaxWorld();
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 13), 3000m);
+        await world.Reminders.SaveAlertsAsync(await world.Reminders.GenerateAlertsAsync(world.CompanyId, new DateTime(LastYear, 5, 5)));
+        var total = await world.Reminders.GetActiveAlertCountAsync(world.CompanyId);
+        var changes = 0;
+        var vm = new AlertCenterViewModel(world.CompanyId, world.Company, world.Reminders, world.Liabilities, world.Reports, world.Payments, () => changes++);
+        await Until(() => !vm.IsBusy && vm.StatusMessage.Length > 0, () => vm.StatusMessage);
+        Assert.Equal($"{total} active alert(s).", vm.StatusMessage);
+        Assert.Equal(ReminderSeverity.Critical, vm.SelectedAlert!.Severity);
+        var dismissed = vm.SelectedAlert.AlertId;
+
+        vm.DismissCommand.Execute(null);
+        await Until(() => vm.StatusMessage == $"{total - 1} active alert(s).", () => vm.StatusMessage);
+        Assert.DoesNotContain(vm.Alerts, a => a.AlertId == dismissed);
+        Assert.Equal(2, changes);
+    }
+
+    [Fact]
+    public async Task Payment_center_generates_the_auto_pay_schedule_once()
+    {
+        var world = new TaxWorld();
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 13), 3000m);
+        var nc = new NcDorPaymentService(world.App, world.Payments, world.Companies);
+        var eftps = new EftpsPaymentService(world.App, world.Payments, world.Companies);
+        var scheduler = new PaymentSchedulerService(world.App, world.Companies, world.Liabilities, eftps, nc);
+        var vm = new TaxPaymentCenterViewModel(world.CompanyId, world.Companies, world.Payments, scheduler, eftps, nc, world.Reports);
+        vm.RefreshCommand.Execute(null);
+        await Until(() => !vm.IsBusy && vm.StatusMessage.StartsWith("Loaded"), () => vm.StatusMessage);
+        Assert.True(vm.IsAutoPayEnabled);
+
+        vm.GenerateScheduleCommand.Execute(null);
+        await Until(() => !vm.IsBusy && vm.StatusMessage.StartsWith("Generated"), () => vm.StatusMessage);
+        var scheduled = vm.UpcomingPayments.Count + vm.ScheduledPayments.Count;
+        Assert.True(scheduled > 0);
+        await using (var db = world.App.CreateDbContext())
+            Assert.Equal(scheduled, await db.PaymentHistory.CountAsync());
+
+        vm.GenerateScheduleCommand.Execute(null);
+        await Until(() => !vm.IsBusy && vm.StatusMessage.StartsWith("No new payment tasks"), () => vm.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Post_payroll_prompt_pay_federal_looks_up_the_quarter_and_builds_the_guided_EFTPS_window()
+    {
+        var world = new TaxWorld();
+        var payDate = new DateTime(LastYear, 2, 13);
+        await world.PostPaychecksAsync(payDate, 3000m);
+        var eftps = new EftpsPaymentService(world.App, world.Payments, world.Companies);
+        var scheduler = new PaymentSchedulerService(world.App, world.Companies, world.Liabilities, eftps, new NcDorPaymentService(world.App, world.Payments, world.Companies));
+        var vm = new PostPayrollLiabilityViewModel(world.CompanyId, world.Company, [], payDate, 759.0049m, 120m,
+            world.Liabilities, world.Reports, world.Payments, scheduler, eftps, () => { }, null!);
+        Assert.Equal(($"{LastYear} Q1", 759.00m), (vm.QuarterLabel, vm.FederalApproxThisRun));
+
+        vm.PayFederal941Command.Execute(null);
+        await Until(() => !vm.IsBusy, () => vm.StatusMessage);
+        // The quarter's liability lookup and the payment view model ran; the test host has no app
+        // styles, so building the EFTPS payment window (its card at 11:11) is where the path stops.
+        Assert.Equal("Could not open the payment: Position 11:11. StaticResource not found for key UiFormCard", vm.StatusMessage);
+        Assert.True(vm.PayFederal941Command.CanExecute(null));
+    }
+
+    [Fact]
+    public async Task Nc5_screen_makes_the_report_its_PDF_and_the_transmission_package()
+    {
+        var world = new TaxWorld();
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 13), 10000m);
+        var vm = new Nc5ViewModel(world.CompanyId, world.Reports, new PdfExportService(null!), new FormOverlayService(new FormFieldMapService()),
+            new EFileService(), new TransmissionService(new DigitalSignatureService()),
+            new SubmissionSimulatorService(new AckBuilderService(), world.App), new SettingsService(), world.Company);
+        vm.SelectedYear = LastYear;
+        vm.PeriodKind = Nc5PeriodKind.Quarter;
+        vm.SelectedQuarter = 1;
+
+        vm.GenerateReportCommand.Execute(null);
+        await Until(() => vm.Report is not null && !vm.IsBusy, () => vm.StatusMessage + string.Join(" ", _dialog.Alerts));
+        Assert.Equal(400m, vm.Report!.TotalStateWithholding);
+        vm.ExportCommand.Execute(null);
+        await Until(() => Written("*.pdf").Length > 0, () => string.Join(" ", _dialog.Alerts));
+
+        App.CredentialVaultService = new CredentialVaultService(new EFileComplianceLogger());
+        vm.GenerateTransmissionCommand.Execute(null);
+        await Until(() => Written("*.zip").Length > 0, () => string.Join(" ", _dialog.Alerts));
+    }
+
+    [Fact]
+    public async Task Nc3_export_writes_the_results_PDF_though_the_view_registers_no_surface()
+    {
+        var world = new TaxWorld();
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 13), 10000m);
+        var vm = new Nc3ViewModel(world.CompanyId, world.Reports, new PdfExportService(null!), new FormOverlayService(new FormFieldMapService()),
+            new EFileService(), new TransmissionService(new DigitalSignatureService()),
+            new SubmissionSimulatorService(new AckBuilderService(), world.App), new SettingsService(), world.Company);
+        vm.SelectedYear = LastYear;
+
+        vm.GenerateReportCommand.Execute(null);
+        await Until(() => vm.HasReport, () => string.Join(" ", _dialog.Alerts));
+        vm.ExportCommand.Execute(null);
+        await Until(() => Written($"NC3_{LastYear}.pdf").Length > 0, () => string.Join(" ", _dialog.Alerts));
+        Assert.DoesNotContain(_dialog.Alerts, a => a.Contains("Generate", StringComparison.OrdinalIgnoreCase));
+    }
+}
