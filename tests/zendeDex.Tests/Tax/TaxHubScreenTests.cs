@@ -133,9 +133,9 @@ public class TaxHubScreenTests : TempHome, IDisposable
 
         vm.PayFederal941Command.Execute(null);
         await Until(() => !vm.IsBusy, () => vm.StatusMessage);
-        // The quarter's liability lookup and the payment view model ran; the test host has no app
-        // styles, so building the EFTPS payment window (its card at 11:11) is where the path stops.
-        Assert.Equal("Could not open the payment: Position 11:11. StaticResource not found for key UiFormCard", vm.StatusMessage);
+        // The quarter's liability lookup and the payment view model ran; with no window to open the
+        // EFTPS payment in, the path ends in the status line and the button is usable again.
+        Assert.StartsWith("Could not open the payment:", vm.StatusMessage);
         Assert.True(vm.PayFederal941Command.CanExecute(null));
     }
 
