@@ -1,8 +1,10 @@
 using Microsoft.Maui.Controls;
+using zendeDex.Models.AR;
 using zendeDex.Models.Bills;
 using zendeDex.Models.Expenses;
 using zendeDex.Models.Income;
 using zendeDex.Services;
+using zendeDex.Services.AR;
 using zendeDex.Services.Bills;
 using zendeDex.Services.Expenses;
 using zendeDex.Services.Income;
@@ -25,7 +27,7 @@ public class StatementScreenJobTests : TempHome
         Application.Current ??= new App(new Microsoft.Extensions.DependencyInjection.ServiceCollection().BuildServiceProvider());
     }
 
-    /// <summary>Income 500.00, a 120.00 expense and a paid 80.00 bill, all ten days ago.</summary>
+    /// <summary>Income 500.00, a 120.00 expense and a paid 80.00 bill ten days ago; an overdue 200.00 rent bill; a 300.00 invoice due five days ago.</summary>
     private static async Task<ReportWorld> CompanyWithBooksAsync()
     {
         var world = new ReportWorld();
@@ -34,8 +36,15 @@ public class StatementScreenJobTests : TempHome
             new IncomeTransaction { CompanyId = world.CompanyId, TransactionDate = day, Amount = 500m, Description = "Cuts" });
         await new ExpenseLedgerService(world.CompanyDb).AddEntryAsync(world.CompanyId,
             new ExpenseEntry { CompanyId = world.CompanyId, ExpenseDate = day, Amount = 120m, Category = "Supplies", Vendor = "Sally", StoreLocation = "Main", PaymentMethod = "Card" });
-        await new BillLedgerService(world.CompanyDb).UpsertBillAsync(world.CompanyId,
-            new BillEntry { BillDate = day, DueDate = day.AddDays(5), Amount = 80m, AmountPaid = 80m, Status = BillStatus.Paid, Category = "Utilities", Vendor = "Power Co", StoreLocation = "Main" });
+        var bills = new BillLedgerService(world.CompanyDb);
+        var power = new BillEntry { BillDate = day, DueDate = day.AddDays(5), Amount = 80m, Category = "Utilities", Vendor = "Power Co", StoreLocation = "Main" };
+        await bills.UpsertBillAsync(world.CompanyId, power);
+        await bills.RecordPaymentAsync(world.CompanyId, power.Id, new BillPaymentEntry { AmountPaid = 80m, PaymentDate = day, PaymentMethod = "Card" });
+        await bills.UpsertBillAsync(world.CompanyId,
+            new BillEntry { BillDate = day.AddDays(-40), DueDate = day.AddDays(-20), Amount = 200m, Status = BillStatus.Overdue, Category = "Rent", Vendor = "Landlord", StoreLocation = "Main" });
+        await new ARAggregationService(world.CompanyDb).UpsertInvoiceAsync(world.CompanyId,
+            new ARInvoice { CustomerName = "Spa Group", InvoiceDate = day, DueDate = day.AddDays(5), Category = "Services", StoreLocation = "Main" },
+            [new ARInvoiceLineItem { Description = "Event styling", Quantity = 1, Rate = 300m }]);
         return world;
     }
 
@@ -60,6 +69,39 @@ public class StatementScreenJobTests : TempHome
         Assert.Same(detail, ((BindableObject)Assert.Single(host.Children)).BindingContext);
         pnl.CloseDetailCommand.Execute(null);
         Assert.Empty(host.Children);
+    }
+
+    public static TheoryData<string> Statements => ["cashflow", "ap-aging", "ar-aging"];
+
+    [Theory]
+    [MemberData(nameof(Statements))]
+    public async Task Cashflow_and_aging_statements_compute_the_books_and_mount_their_detail_overlay(string statement)
+    {
+        var world = await CompanyWithBooksAsync();
+        var (start, end) = (DateTime.Today.AddDays(-90), DateTime.Today);
+        dynamic vm = statement switch
+        {
+            "cashflow" => new CashflowStatementViewModel(world.CompanyId, "Acme Salon", new CashflowAggregationService(world.CompanyDb), new CashflowExportService(), () => { }, start, end),
+            "ap-aging" => new APAgingReportViewModel(world.CompanyId, "Acme Salon", new APAgingService(world.CompanyDb), new APAgingExportService(), () => { }, start, end),
+            _ => new ARAgingReportViewModel(world.CompanyId, "Acme Salon", new ARAggregationService(world.CompanyDb), new ARExportService(), () => { }, start, end),
+        };
+        var host = new Grid();
+        var view = new ContentView();
+        _ = new ReportDetailOverlayBehavior(host, view, context => context is null ? null : (object?)((dynamic)context).DetailOverlayViewModel);
+        view.BindingContext = vm;
+        await Until(() => ((string)vm.StatusMessage).Contains("generated"), () => (string)vm.StatusMessage);
+
+        // Cash in 500.00 less the 120.00 expense and the 80.00 bill payment; the unpaid rent is payable; the invoice is receivable.
+        var (figure, expected) = statement switch
+        {
+            "cashflow" => ((string)vm.NetOperatingDisplay, "300.00"),
+            "ap-aging" => ((string)vm.TotalOutstandingDisplay, "200.00"),
+            _ => ((string)vm.StatusMessage, "300.00"),
+        };
+        Assert.Contains(expected, figure);
+        ((System.Windows.Input.ICommand)vm.OpenDetailCommand).Execute(null);
+        await Until(() => (bool)vm.HasDetailOverlay, () => (string)vm.StatusMessage);
+        Assert.Same((object)vm.DetailOverlayViewModel, ((BindableObject)Assert.Single(host.Children)).BindingContext);
     }
 
     internal static async Task Until(Func<bool> condition, Func<string> status)
