@@ -8,8 +8,11 @@ using zendeDex.Services.AR;
 using zendeDex.Services.Bills;
 using zendeDex.Services.Expenses;
 using zendeDex.Services.Income;
+using zendeDex.Services.Executive;
 using zendeDex.Services.Reports;
 using zendeDex.Tests.Company;
+using zendeDex.ViewModels.Bills;
+using zendeDex.ViewModels.Executive;
 using zendeDex.ViewModels.Reports;
 using zendeDex.Views.Maui.Modules.Reports;
 
@@ -24,6 +27,7 @@ public class StatementScreenJobTests : TempHome
         typeof(Microsoft.Maui.ApplicationModel.MainThread)
             .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
             .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        Microsoft.Maui.Dispatching.DispatcherProvider.SetCurrent(new InlineDispatcher());
         Application.Current ??= new App(new Microsoft.Extensions.DependencyInjection.ServiceCollection().BuildServiceProvider());
     }
 
@@ -104,10 +108,45 @@ public class StatementScreenJobTests : TempHome
         Assert.Same((object)vm.DetailOverlayViewModel, ((BindableObject)Assert.Single(host.Children)).BindingContext);
     }
 
+    [Fact]
+    public async Task Executive_dashboard_quick_pay_opens_the_largest_open_bill_in_its_overlay_and_records_the_payment()
+    {
+        var world = await CompanyWithBooksAsync();
+        var dashboard = new ExecutiveDashboardViewModel(world.CompanyId, "Acme Salon", new ExecutiveDashboardService(world.CompanyDb),
+            new ExecutiveExportService(), () => { }, DateTime.Today.AddDays(-90), DateTime.Today);
+        var host = new Grid();
+        var view = new ContentView();
+        _ = new ReportDetailOverlayBehavior(host, view, vm => (vm as ExecutiveDashboardViewModel)?.DetailOverlayViewModel);
+        view.BindingContext = dashboard;
+        await Until(() => dashboard.StatusMessage.Contains("generated"), () => dashboard.StatusMessage);
+
+        dashboard.QuickPayBillCommand.Execute(null);
+        var pay = Assert.IsType<PayBillViewModel>(dashboard.DetailOverlayViewModel);
+        Assert.Same(pay, ((BindableObject)Assert.Single(host.Children)).BindingContext);
+        pay.AmountPaid = 200m;
+        pay.SaveCommand.Execute(null);
+        await Until(() => dashboard.DetailOverlayViewModel is null, () => pay.StatusMessage);
+
+        Assert.Empty(host.Children);
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        Assert.Equal(200m, db.BillPayments.AsEnumerable().Where(p => p.AmountPaid == 200m).Sum(p => p.AmountPaid));
+        Assert.Equal("Landlord", db.BillEntries.Single(b => b.Id == db.BillPayments.Single(p => p.AmountPaid == 200m).BillEntryId).Vendor);
+    }
+
     internal static async Task Until(Func<bool> condition, Func<string> status)
     {
         for (var i = 0; i < 600 && !condition(); i++)
             await Task.Delay(50);
         Assert.True(condition(), status());
+    }
+
+    /// <summary>Mounted views update their bindings inline, as on a main thread.</summary>
+    private sealed class InlineDispatcher : Microsoft.Maui.Dispatching.IDispatcher, Microsoft.Maui.Dispatching.IDispatcherProvider
+    {
+        public bool IsDispatchRequired => false;
+        public bool Dispatch(Action action) { action(); return true; }
+        public bool DispatchDelayed(TimeSpan delay, Action action) => throw new NotSupportedException();
+        public Microsoft.Maui.Dispatching.IDispatcherTimer CreateTimer() => throw new NotSupportedException();
+        public Microsoft.Maui.Dispatching.IDispatcher GetForCurrentThread() => this;
     }
 }
