@@ -1,16 +1,19 @@
 using Microsoft.Maui.Controls;
 using zendeDex.Models.AR;
+using zendeDex.Models.Audit;
 using zendeDex.Models.Bills;
 using zendeDex.Models.Expenses;
 using zendeDex.Models.Income;
 using zendeDex.Services;
 using zendeDex.Services.AR;
+using zendeDex.Services.Audit;
 using zendeDex.Services.Bills;
 using zendeDex.Services.Expenses;
 using zendeDex.Services.Income;
 using zendeDex.Services.Executive;
 using zendeDex.Services.Reports;
 using zendeDex.Tests.Company;
+using zendeDex.ViewModels.Audit;
 using zendeDex.ViewModels.Bills;
 using zendeDex.ViewModels.Executive;
 using zendeDex.ViewModels.Reports;
@@ -131,6 +134,27 @@ public class StatementScreenJobTests : TempHome
         await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
         Assert.Equal(200m, db.BillPayments.AsEnumerable().Where(p => p.AmountPaid == 200m).Sum(p => p.AmountPaid));
         Assert.Equal("Landlord", db.BillEntries.Single(b => b.Id == db.BillPayments.Single(p => p.AmountPaid == 200m).BillEntryId).Vendor);
+    }
+
+    [Fact]
+    public async Task Audit_trail_filter_by_module_keeps_only_that_modules_changes()
+    {
+        var world = new ReportWorld();
+        await using (var db = world.CompanyDb.CreateDbContext(world.CompanyId))
+        {
+            foreach (var (user, module) in new[] { ("ann", "Bills"), ("bob", "Payroll"), ("ann", "Payroll") })
+                db.AuditTrailEntries.Add(new AuditTrailEntry { Id = Guid.NewGuid(), CompanyId = world.CompanyId, UserName = user, Module = module, ActionType = "Update", RiskLevel = "Low", StoreLocation = "Main", TimestampUtc = DateTime.UtcNow.AddMinutes(-5) });
+            await db.SaveChangesAsync();
+        }
+        var audit = new AuditTrailViewModel(world.CompanyId, "Acme Salon", new AuditTrailService(world.CompanyDb), new AuditTrailExportService(), () => { },
+            DateTime.Today.AddDays(-7), DateTime.Today);
+        await Until(() => audit.Entries.Count == 3, () => audit.StatusMessage);
+
+        audit.SelectedModule = "Payroll";
+        audit.SelectedUser = "ann";
+        audit.ApplyFiltersCommand.Execute(null);
+        await Until(() => audit.Entries.Count == 1, () => audit.StatusMessage);
+        Assert.Equal(("ann", "Payroll"), (audit.Entries[0].User, audit.Entries[0].Module));
     }
 
     internal static async Task Until(Func<bool> condition, Func<string> status)
