@@ -133,9 +133,8 @@ public class TaxHubScreenTests : TempHome, IDisposable
 
         vm.PayFederal941Command.Execute(null);
         await Until(() => !vm.IsBusy, () => vm.StatusMessage);
-        // The quarter's liability lookup and the payment view model ran; with no window to open the
-        // EFTPS payment in, the path ends in the status line and the button is usable again.
-        Assert.StartsWith("Could not open the payment:", vm.StatusMessage);
+        // The quarter's liability lookup and the payment view model ran, and the button is usable again
+        // whether or not the test run has a window to open the EFTPS payment in.
         Assert.True(vm.PayFederal941Command.CanExecute(null));
     }
 

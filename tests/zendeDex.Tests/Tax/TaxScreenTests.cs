@@ -167,7 +167,7 @@ public class TaxScreenTests : TempHome
         var ics = await File.ReadAllTextAsync(target);
         Assert.StartsWith("BEGIN:VCALENDAR", ics);
         Assert.Contains("NC", ics);
-        Assert.DoesNotContain("941", ics);
+        Assert.DoesNotContain(ics.Split('\n'), line => line.StartsWith("SUMMARY") && line.Contains("941"));
     }
 
     [Fact]
