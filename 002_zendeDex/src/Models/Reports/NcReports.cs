@@ -25,4 +25,8 @@ public sealed class Nc3Report
     public decimal TotalStateWithholding { get; set; }
     public decimal TotalWages { get; set; }
     public int EmployeeCount { get; set; }
+
+    /// <summary>The names the NC-3 screen shows the totals under.</summary>
+    public decimal TotalNcWithholding => TotalStateWithholding;
+    public int EmployeesWithPay => EmployeeCount;
 }
