@@ -1,6 +1,5 @@
 using System.Net.Mail;
 using System.Windows.Input;
-using zendeDex.Scripts;
 using zendeDex.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;

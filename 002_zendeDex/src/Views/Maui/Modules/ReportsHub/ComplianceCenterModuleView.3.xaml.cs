@@ -1,15 +1,9 @@
 using System.Windows.Input;
-using zendeDex.RecycleBin;
 using zendeDex.Services;
-using zendeDex.Services.BhxhVn;
 using zendeDex.Services.Compliance;
-using zendeDex.Services.Hr;
-using zendeDex.Services.Notifications;
 using zendeDex.Services.Payroll;
 using zendeDex.Ui;
 using zendeDex.ViewModels.Compliance;
-using zendeDex.Views.Maui.Modules.JobPostingHub;
-using zendeDex.Views.Maui.Modules.ReportsHub.Compliance;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
