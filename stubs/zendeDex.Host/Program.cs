@@ -12,4 +12,6 @@ var window = ConsolePlatform.Launch();
 var shown = loop.RunUntil(() => ConsolePlatform.CurrentViewModel(window) is not null, TimeSpan.FromSeconds(120));
 Console.WriteLine(ConsolePlatform.Describe(window));
 loop.RunUntil(() => false, TimeSpan.FromSeconds(seconds));
+// The first screen (the update gate) routes on by itself; print what the window shows by then.
+Console.WriteLine(ConsolePlatform.Describe(window));
 return shown ? 0 : 1;

@@ -108,6 +108,8 @@ public static class NavigationServiceRegistration
             sp.GetRequiredService<ICompanyService>(),
             sp.GetRequiredService<IYearEnd1099SummaryService>()));
         services.AddSingleton<IEftpsCredentialStore, EftpsCredentialStore>();
+        // Settings wipes the e-file credentials through the vault the statics bootstrap made.
+        services.AddSingleton(_ => App.CredentialVaultService!);
         services.AddSingleton<IAddressAutocompleteService, AddressAutocompleteService>();
         services.AddSingleton<zendeDex.Services.Sync.ILockService>(sp =>
             new LockService(sp.GetRequiredService<ISettingsService>(),
@@ -327,8 +329,8 @@ public static class NavigationServiceRegistration
             // never sees a navigator without a main shell.
             App.Navigation = navigation;
 
-            // Defer Login navigation until after app startup completes to prevent crashes
-            _ = NavigateInitialExperienceAsync(navigation, services.GetRequiredService<OnboardingStateService>());
+            // The update gate checks the sideload manifest, then routes to landing or login itself.
+            navigation.NavigateTo<StartupUpdateGateViewModel>();
         }
         catch
         {

@@ -100,6 +100,10 @@ public sealed class StartupUpdateGateViewModel : ViewModelBase
     {
         try
         {
+            // Lets the navigation that built this gate show it first: with no manifest the whole
+            // sequence can finish without a real wait and would be overwritten by the gate.
+            await Task.Yield();
+
             // Not awaited, so the skip delay runs alongside the settings load and the update
             // check.
             _ = StartSkipAvailabilityTimerAsync();

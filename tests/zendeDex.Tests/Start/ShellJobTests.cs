@@ -1,0 +1,213 @@
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.Extensions.DependencyInjection;
+using zendeDex.Bootstrap;
+using zendeDex.Models.Onboarding;
+using zendeDex.Services;
+using zendeDex.Services.Onboarding;
+using zendeDex.Services.Security;
+using zendeDex.Services.Subscription;
+using zendeDex.Services.Sync;
+using zendeDex.Services.Ui;
+using zendeDex.Tests.Company;
+using zendeDex.ViewModels;
+using zendeDex.ViewModels.Billing;
+using zendeDex.ViewModels.Landing;
+using zendeDex.ViewModels.Onboarding;
+using zendeDex.ViewModels.Settings;
+using zendeDex.ViewModels.Subscription;
+using static zendeDex.Tests.Company.AccountJobTests;
+
+namespace zendeDex.Tests.Start;
+
+/// <summary>
+/// The shell's own jobs, with the main window view model and the navigation service taken from the
+/// program's service registration and attached the way StartApplicationShell attaches them.
+/// </summary>
+[Collection("Home")]
+public class ShellJobTests : TempHome, IDisposable
+{
+    private sealed class Answers : IDialogService, IAppLifecycleService
+    {
+        public List<string> Alerts { get; } = new();
+        public bool ShutDown { get; private set; }
+        public Task ShowAlertAsync(string title, string message, string cancel = "OK") { Alerts.Add(message); return Task.CompletedTask; }
+        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(true);
+        public void ShutdownApplication() => ShutDown = true;
+        public void RestartApplication() { }
+    }
+
+    static ShellJobTests() =>
+        typeof(Microsoft.Maui.ApplicationModel.MainThread)
+            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+
+    private readonly IDialogService _previousDialog = UiServiceLocator.Dialog;
+    private readonly Answers _answers = new();
+    private readonly ServiceProvider _services;
+    private readonly NavigationService _navigation;
+    private readonly MainWindowViewModel _main;
+
+    public ShellJobTests()
+    {
+        _services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
+        AppServiceStaticsBootstrap.Wire(_services);
+        App.FeatureGate = _services.GetRequiredService<FeatureGateService>();
+        UiServiceLocator.Dialog = _answers;
+        UiServiceLocator.Lifecycle = _answers;
+        _navigation = _services.GetRequiredService<NavigationService>();
+        _main = _services.GetRequiredService<MainWindowViewModel>();
+        _navigation.AttachMain(_main);
+        App.Navigation = _navigation;
+    }
+
+    void IDisposable.Dispose()
+    {
+        UiServiceLocator.Dialog = _previousDialog;
+        UiServiceLocator.Lifecycle = null!;
+        App.Navigation = null!;
+        App.FeatureGate = null!;
+        _services.Dispose();
+        Dispose();
+    }
+
+    private async Task<OnboardingState> SignInAsync(string storeId)
+    {
+        var api = _services.GetRequiredService<IOnboardingApiService>();
+        await api.RegisterAccountAsync(new AccountRegistrationRequest { Username = "mai", StoreId = storeId, Phone = "7045550177", Passcode = "2468" });
+        var reply = await api.LoginAccountAsync(new AccountLoginRequest { Username = "mai", StoreId = storeId, Passcode = "2468" });
+        var states = _services.GetRequiredService<OnboardingStateService>();
+        var state = await states.LoadAsync();
+        state.StoreId = storeId;
+        state.AccountFullName = "mai";
+        state.AuthToken = System.Text.Json.JsonDocument.Parse(reply).RootElement.GetProperty("token").GetString()!;
+        await states.SaveAsync(state);
+        return state;
+    }
+
+    [Fact]
+    public async Task The_update_gate_shows_the_manifest_message_then_routes_a_new_user_to_landing()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        using var http = new HttpListener();
+        http.Prefixes.Add($"http://127.0.0.1:{port}/");
+        http.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await http.GetContextAsync();
+            var body = """{"version":"999.0.0","downloadUrl":"http://127.0.0.1/dl","message":"Version 999 is ready."}"""u8.ToArray();
+            await context.Response.OutputStream.WriteAsync(body);
+            context.Response.Close();
+        });
+        var settings = _services.GetRequiredService<ISettingsService>();
+        var saved = await settings.LoadAsync();
+        saved.SideloadUpdateManifestUrl = $"http://127.0.0.1:{port}/manifest.json";
+        await settings.SaveAsync(saved);
+
+        _navigation.NavigateTo<StartupUpdateGateViewModel>();
+        var gate = Assert.IsType<StartupUpdateGateViewModel>(_main.CurrentViewModel);
+
+        await Until(() => _main.CurrentViewModel is LandingPageViewModel, () => gate.StatusLine);
+        Assert.Equal("Version 999 is ready.", gate.StatusLine);
+        Assert.False(gate.CanSkip);
+    }
+
+    [Fact]
+    public async Task Switch_account_and_exit_end_the_session_and_release_the_record_locks()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        await SignInAsync("SW-1");
+        var companyId = Guid.NewGuid();
+        Assert.True((await App.LockService.AcquireLockAsync(companyId, "Employee", "e-1")).Granted);
+
+        _main.SwitchAccountCommand.Execute(null);
+        await Until(() => _main.CurrentViewModel is LoginViewModel, () => _main.CurrentViewModel?.GetType().Name ?? "nothing");
+        var state = await _services.GetRequiredService<OnboardingStateService>().LoadAsync();
+        Assert.True(string.IsNullOrEmpty(state.AuthToken));
+        Assert.False(App.LockService.CanEdit(companyId, "Employee", "e-1"));
+        Assert.Equal(string.Empty, _main.CurrentAccountSummary);
+
+        Assert.True((await App.LockService.AcquireLockAsync(companyId, "Employee", "e-2")).Granted);
+        _main.ExitAppCommand.Execute(null);
+        await Until(() => _answers.ShutDown, () => "still running");
+        Assert.False(App.LockService.CanEdit(companyId, "Employee", "e-2"));
+    }
+
+    [Fact]
+    public async Task Refreshing_package_status_shows_the_unpaid_banner_and_the_billing_portal_opens_bridged()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        var state = await SignInAsync("PK-1");
+
+        _main.RefreshSubscriptionStatusCommand.Execute(null);
+        await Until(() => _answers.Alerts.Count > 0, () => _main.SubscriptionStatusNotice);
+        var refreshed = await _services.GetRequiredService<OnboardingStateService>().LoadAsync();
+        Assert.Equal("expired", refreshed.Subscription.Status);
+        Assert.Equal(SubscriptionPayloadMapper.BuildRefreshSummary(refreshed.Subscription), _main.SubscriptionStatusNotice);
+        Assert.False(_main.CanAccessPayroll);
+
+        _main.OpenBillingPortalCommand.Execute(null);
+        await Until(() => _main.CurrentViewModel is BillingPortalViewModel, () => _main.SubscriptionStatusNotice);
+        var portal = (BillingPortalViewModel)_main.CurrentViewModel!;
+        Assert.Contains("/auth/bridge?token=" + Uri.EscapeDataString(state.AuthToken), portal.PortalUrl);
+        portal.BackToDashboardCommand.Execute(null);
+        Assert.IsType<CompanyListViewModel>(_main.CurrentViewModel);
+    }
+
+    [Fact]
+    public async Task A_chosen_plan_starts_its_trial_and_store_setup_adds_the_store_and_station()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        await SignInAsync("ST-1");
+        _navigation.NavigateTo<StoreSetupViewModel>();
+        ((StoreSetupViewModel)_main.CurrentViewModel!).BackCommand.Execute(null);
+        var plans = Assert.IsType<SubscriptionSelectionViewModel>(_main.CurrentViewModel);
+        plans.SelectedPlan = plans.Plans.Single(p => p.Tier == SubscriptionTier.Growth);
+
+        plans.ContinueCommand.Execute(null);
+        await Until(() => _main.CurrentViewModel is StoreSetupViewModel, () => plans.StatusMessage);
+        var states = _services.GetRequiredService<OnboardingStateService>();
+        Assert.Equal(SubscriptionTier.Growth, (await states.LoadAsync()).Subscription.Tier);
+
+        var store = (StoreSetupViewModel)_main.CurrentViewModel!;
+        await Until(() => store.StoreCode == "ST-1", () => store.StoreCode);
+        store.StoreName = "Lotus Nails";
+        store.ContinueCommand.Execute(null);
+        await Until(() => _main.CurrentViewModel is CompanyListViewModel, () => store.StatusMessage);
+        Assert.True((await states.LoadAsync()).Completed);
+        // Behind the gate: the chosen trial is not confirmed by the account server.
+        Assert.False(await App.FeatureGate.CanAccessPayrollAsync());
+    }
+
+    [Fact]
+    public async Task Settings_save_theme_font_size_and_integration_keys_and_turning_the_relay_on_wipes_e_file_credentials()
+    {
+        Microsoft.Maui.Controls.Application.Current ??= new App(_services);
+        var vault = Directory.CreateDirectory(Path.Combine(CredentialVaultService.VaultDirectory, "workspace")).FullName;
+        File.WriteAllText(Path.Combine(vault, "irs.vault"), "sealed");
+        _main.SettingsCommand.Execute(null);
+        var settings = Assert.IsType<SettingsViewModel>(_main.CurrentViewModel);
+        var fontScales = _services.GetRequiredService<IUiFontScaleService>();
+        await Until(() => settings.Theme == "Light", () => settings.Theme);
+
+        settings.ThemePickerIndex = 1;
+        settings.FontScalePickerIndex = fontScales.Presets.Count - 1;
+        settings.UseManagedEFileApiRelay = true;
+        settings.ManagedEFileApiBaseUrl = " http://127.0.0.1:5071 ";
+        settings.ManagedEFileApiKey = "relay-key";
+        settings.AskAiPosApiBaseUrl = "http://127.0.0.1:5089";
+        settings.SaveCommand.Execute(null);
+
+        await Until(() => settings.StatusMessage.Length > 0, () => "not saved");
+        Assert.Contains("1 local credential file", settings.StatusMessage);
+        Assert.False(File.Exists(Path.Combine(vault, "irs.vault")));
+        var saved = await new SettingsService().LoadAsync();
+        Assert.Equal(("Dark", fontScales.Presets[^1], "http://127.0.0.1:5071", "relay-key", "http://127.0.0.1:5089"),
+            (saved.Theme, saved.UiFontScale, saved.ManagedEFileApiBaseUrl, saved.ManagedEFileApiKey, saved.AskAiPosApiBaseUrl));
+        Assert.Equal(Microsoft.Maui.ApplicationModel.AppTheme.Dark, Microsoft.Maui.Controls.Application.Current!.UserAppTheme);
+        Assert.Equal(fontScales.Presets[^1], fontScales.CurrentPreset);
+    }
+}
