@@ -210,4 +210,30 @@ public class ShellJobTests : TempHome, IDisposable
         Assert.Equal(Microsoft.Maui.ApplicationModel.AppTheme.Dark, Microsoft.Maui.Controls.Application.Current!.UserAppTheme);
         Assert.Equal(fontScales.Presets[^1], fontScales.CurrentPreset);
     }
+
+    [Fact]
+    public async Task Manage_devices_from_settings_lists_the_store_devices_and_deactivates_another_one()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        var state = await SignInAsync("DV-1");
+        var api = _services.GetRequiredService<IOnboardingApiService>();
+        foreach (var device in new[] { "office", "till" })
+            await api.RegisterDeviceAsync(new DeviceRegistrationRequest { DeviceId = device, StoreId = "DV-1" }, state.AuthToken);
+        var states = _services.GetRequiredService<OnboardingStateService>();
+        state = await states.LoadAsync();
+        state.DeviceId = "office";
+        await states.SaveAsync(state);
+
+        _main.SettingsCommand.Execute(null);
+        ((SettingsViewModel)_main.CurrentViewModel!).OpenManageDevicesCommand.Execute(null);
+        var devices = Assert.IsType<ManageDevicesViewModel>(_main.CurrentViewModel);
+        await Until(() => devices.Devices.Count == 2 && devices.IsNotBusy, () => devices.StatusMessage);
+        Assert.True(devices.Devices.Single(d => d.DeviceId == "office").IsThisDevice);
+
+        var till = devices.Devices.Single(d => d.DeviceId == "till");
+        till.RemoveCommand.Execute(null);
+        await Until(() => till.Status != "active", () => devices.StatusMessage);
+        Assert.Equal("revoked", (await api.SendDeviceHeartbeatAsync(state.AuthToken, "till")).Status);
+        Assert.True((await api.SendDeviceHeartbeatAsync(state.AuthToken, "office")).Success);
+    }
 }
