@@ -186,12 +186,15 @@ public class ShellJobTests : TempHome, IDisposable
     public async Task Settings_save_theme_font_size_and_integration_keys_and_turning_the_relay_on_wipes_e_file_credentials()
     {
         Microsoft.Maui.Controls.Application.Current ??= new App(_services);
+        // Wire makes the vault once per process; other screen tests set it back to null.
+        App.CredentialVaultService ??= new CredentialVaultService(new zendeDex.Services.EFile.Compliance.EFileComplianceLogger());
         var vault = Directory.CreateDirectory(Path.Combine(CredentialVaultService.VaultDirectory, "workspace")).FullName;
         File.WriteAllText(Path.Combine(vault, "irs.vault"), "sealed");
         _main.SettingsCommand.Execute(null);
         var settings = Assert.IsType<SettingsViewModel>(_main.CurrentViewModel);
         var fontScales = _services.GetRequiredService<IUiFontScaleService>();
-        await Until(() => settings.Theme == "Light", () => settings.Theme);
+        // The load ends with the role preview (an accountant may run bulk actions); edits before that would be overwritten.
+        await Until(() => settings.PermissionPreviewRows[1].IsAllowed, () => settings.Theme);
 
         settings.ThemePickerIndex = 1;
         settings.FontScalePickerIndex = fontScales.Presets.Count - 1;
