@@ -1,12 +1,17 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using zendeDex.Models;
 using zendeDex.Models.DirectDeposit;
 using zendeDex.Models.Garnishments;
+using zendeDex.Models.Payroll;
 using zendeDex.Services;
 using zendeDex.Services.DirectDeposit;
 using zendeDex.Services.Printing;
 using zendeDex.Services.Ui;
+using zendeDex.Bootstrap;
+using zendeDex.Ui;
+using zendeDex.ViewModels.Reports;
 using zendeDex.Tests.Company;
 using zendeDex.ViewModels.DirectDeposit;
 using zendeDex.ViewModels.Garnishments;
@@ -166,6 +171,96 @@ public class PayrollScreenTests : TempHome
         await Until(() => vm.StatusMessage.Contains("marked confirmed"), () => vm.StatusMessage);
         Assert.Empty(vm.Rows);
         Assert.Equal(GarnishmentRemittanceStatus.Confirmed, Assert.Single(await world.Garnishments.GetTransactionsAsync(world.CompanyId)).RemittanceStatus);
+    }
+
+    [Fact]
+    public async Task The_pay_stub_viewer_exports_and_prints_the_stub_its_view_shows()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var check = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty);
+        await world.RunAsync(check);
+        var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
+        Microsoft.Maui.Controls.Application.Current ??= new App(services);
+        var previousPicker = UiServiceLocator.FilePicker;
+        UiServiceLocator.FilePicker = new SaveInFolderPicker(Home);
+        try
+        {
+            var ytd = await new YtdCalculator(world.CompanyDb).GetYtdAsync(world.CompanyId, employee.Id, 2026, PayrollWorld.PayDate);
+            var vm = new PayStubViewerViewModel(check, employee, world.Company, ytd, new PdfExportService(new MauiPrintService()), () => { },
+                PayStubDisplayOptions.FromCompany(world.Company));
+            // As ModalModuleHost does: the view for the view model, bound to it.
+            ModalModuleViewFactory.CreateView(vm);
+
+            vm.ExportPdfCommand.Execute(null);
+            await Until(() => File.Exists(Path.Combine(Home, "PayStub_Ana_Souza_20260313.pdf")), () => "no stub exported");
+            vm.PrintCommand.Execute(null);
+            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(Assert.Single(Opened.Files)), 0, 4));
+        }
+        finally
+        {
+            UiServiceLocator.FilePicker = previousPicker;
+        }
+    }
+
+    [Fact]
+    public async Task Bulk_reprint_lists_the_posted_checks_of_the_date_range_and_prints_their_stubs()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var ana = await world.AddEmployeeAsync();
+        var ben = await world.AddEmployeeAsync("Ben Ortiz", 20m);
+        await world.RunAsync(await world.CalculatePaycheckAsync(ana, 80m, Guid.Empty), await world.CalculatePaycheckAsync(ben, 40m, Guid.Empty));
+        var vm = new PayrollBulkReprintViewModel(world.CompanyId, world.Paychecks, world.Companies, world.Employees,
+            new PdfExportService(new MauiPrintService()), () => { }, false, new SettingsService(), world.Batches);
+
+        vm.PayDateFrom = new DateTime(2026, 4, 1);
+        vm.PayDateTo = new DateTime(2026, 4, 30);
+        vm.RefreshCommand.Execute(null);
+        await Until(() => vm.StatusMessage == "Loaded 0 pay stubs.", () => vm.StatusMessage);
+        Assert.Empty(vm.Rows);
+        vm.PayDateFrom = new DateTime(2026, 3, 1);
+        vm.PayDateTo = new DateTime(2026, 3, 31);
+        vm.RefreshCommand.Execute(null);
+        await Until(() => vm.Rows.Count == 2, () => vm.StatusMessage);
+
+        vm.PrintAllPayStubsCommand.Execute(null);
+        await Until(() => vm.StatusMessage == "Sent 2 pay stubs to the printer.", () => vm.StatusMessage);
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(Assert.Single(Opened.Files)), 0, 4));
+    }
+
+    [Fact]
+    public async Task A_draft_paycheck_is_deleted_from_the_history_and_audited()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var draft = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty);
+        draft.PayrollBatchId = null;
+        await world.Paychecks.AddAsync(world.CompanyId, draft);
+        var previousDialog = UiServiceLocator.Dialog;
+        UiServiceLocator.Dialog = new YesDialog();
+        try
+        {
+            // The employee's paycheck history as the company workspace opens it.
+            var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
+            AppServiceStaticsBootstrap.Wire(services);
+            var workspace = new zendeDex.ViewModels.CompanyDetailViewModel(services, new zendeDex.Tests.Company.AccountJobTests.RecordingNavigation(),
+                services.GetRequiredService<ICompanyService>(), services.GetRequiredService<zendeDex.Services.Onboarding.OnboardingStateService>(),
+                new zendeDex.ViewModels.Compliance.CompanyComplianceNavigationTarget { CompanyId = world.CompanyId, StartModuleKey = "Employee" });
+            await Until(() => workspace.SelectedModuleKey == "Employee", () => "workspace not open");
+            workspace.ShowPaycheckHistory(employee.Id);
+            await Until(() => workspace.CurrentCompanyModuleViewModel is PaycheckHistoryViewModel { Paychecks.Count: 1 }, () => "no history");
+            var vm = (PaycheckHistoryViewModel)workspace.CurrentCompanyModuleViewModel!;
+
+            Assert.True(vm.DeleteDraftPaycheckCommand.CanExecute(vm.Paychecks[0]));
+            vm.DeleteDraftPaycheckCommand.Execute(vm.Paychecks[0]);
+            await Until(() => vm.Paychecks.Count == 0, () => vm.StatusMessage);
+            Assert.Empty(await world.Paychecks.GetByEmployeeAsync(world.CompanyId, employee.Id));
+            Assert.Contains(await world.Employees.GetAuditLogsAsync(world.CompanyId, employee.Id), x => x.Action == "DraftPaycheckDeleted");
+        }
+        finally
+        {
+            UiServiceLocator.Dialog = previousDialog;
+        }
     }
 
     private static async Task Until(Func<bool> condition, Func<string> status)

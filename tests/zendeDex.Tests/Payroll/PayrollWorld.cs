@@ -64,13 +64,13 @@ internal sealed class PayrollWorld
         return new PayrollWorld(app, companies, company, new TaxTableReader(sync));
     }
 
-    /// <summary>An active hourly NC employee, biweekly, single with a 2020+ W-4 on file.</summary>
+    /// <summary>An active hourly NC employee, biweekly, single with a 2020+ W-4 on file, ready for payroll.</summary>
     public async Task<Employee> AddEmployeeAsync(string name = "Ana Souza", decimal rate = 25m)
     {
         var employee = new Employee
         {
             Id = Guid.NewGuid(), CompanyId = CompanyId, FullName = name, Ssn = "123-45-6789", Status = EmployeeStatus.Active, IsActive = true,
-            PayType = PayType.Hourly, PayRate = rate, PayFrequency = PayFrequency.Biweekly, HireDate = new DateTime(2025, 1, 6),
+            PayType = PayType.Hourly, PayRate = rate, PayFrequency = PayFrequency.Biweekly, HireDate = new DateTime(2025, 1, 6), Dob = new DateTime(1990, 5, 1), StoreAssignment = "Main",
             AddressStreet = "1 Main St", AddressCity = "Raleigh", AddressState = "NC", AddressZip = "27601"
         };
         await Employees.AddAsync(CompanyId, employee);
@@ -109,4 +109,21 @@ internal sealed class PayrollWorld
         var approved = await Batches.ApproveBatchAsync(CompanyId, batch.BatchId, "tester");
         return await Batches.FinalizeBatchAsync(CompanyId, approved, paychecks, "tester");
     }
+}
+
+/// <summary>The save picker a user answers with the suggested name in the given folder.</summary>
+internal sealed class SaveInFolderPicker(string folder) : zendeDex.Services.Ui.IFilePickerService
+{
+    public Task<string?> PickOpenFileAsync(string title, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes) => Task.FromResult<string?>(null);
+    public Task<string?> PickSaveFileAsync(string title, string suggestedFileName, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes, string? initialDirectory = null)
+        => Task.FromResult<string?>(Path.Combine(folder, suggestedFileName));
+    public Task<zendeDex.Services.Ui.FolderPickResult?> PickFolderAsync(string title, string? initialDirectory = null) => Task.FromResult<zendeDex.Services.Ui.FolderPickResult?>(null);
+}
+
+/// <summary>The user answers Yes to every question; the alerts shown are kept.</summary>
+internal sealed class YesDialog : zendeDex.Services.Ui.IDialogService
+{
+    public List<string> Alerts { get; } = new();
+    public Task ShowAlertAsync(string title, string message, string cancel = "OK") { lock (Alerts) Alerts.Add(message); return Task.CompletedTask; }
+    public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(true);
 }

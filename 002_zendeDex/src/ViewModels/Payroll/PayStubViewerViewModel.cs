@@ -59,7 +59,7 @@ public sealed partial class PayStubViewerViewModel : ViewModelBase
 
     public PayStubModel Stub { get; }
 
-    public FrameworkElement? PayStubElement { get; set; }
+    public object? PayStubElement { get; set; }
 
     public decimal LumpTaxTotal { get; }
 
@@ -230,7 +230,7 @@ public sealed partial class PayStubViewerViewModel : ViewModelBase
         return decimal.Round(paycheck.GrossPay * rate, 2, MidpointRounding.AwayFromZero);
     }
 
-    private void PrintStub(FrameworkElement? element)
+    private void PrintStub(object? element)
     {
         // Nothing happens if no element is available to render.
         if (element is null || _pdfExportService is null)
@@ -241,7 +241,7 @@ public sealed partial class PayStubViewerViewModel : ViewModelBase
             $"Pay Stub - {Stub.EmployeeName} - {Stub.PayDate:d}");
     }
 
-    private async Task ExportPdfAsync(FrameworkElement? element)
+    private async Task ExportPdfAsync(object? element)
     {
         if (element is null || _pdfExportService is null)
             return;

@@ -49,17 +49,17 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
                 CompanyDepositFrequency = company?.DepositFrequency,
                 CompanyFilingFrequency = company?.FilingFrequency
             },
-            Period = new
+            PayrollWindow = new
             {
                 PayPeriodStart,
                 PayPeriodEnd,
                 PayDate
             },
-            Finalization = new
+            Readiness = new
             {
-                Status = FinalizationReadinessStatus,
-                ScoreDisplay = FinalizationReadinessScoreDisplay,
-                Summary = FinalizationReadinessSummary,
+                FinalizationReadinessStatus,
+                FinalizationReadinessScoreDisplay,
+                FinalizationReadinessSummary,
                 Blockers = FinalizationReadinessBlockers.ToList(),
                 Recommendations = FinalizationReadinessRecommendations.ToList(),
                 PreflightSummary,
@@ -79,7 +79,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
                 IsReadOnlyLockMode,
                 ExportedBy = Environment.UserName
             },
-            Totals = new
+            FinancialTotals = new
             {
                 BatchGross,
                 BatchTaxes,
@@ -89,7 +89,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
                 ProjectedDeferredFederalOutstanding,
                 ProjectedDeferredStateOutstanding
             },
-            Employees = Employees.Select(x => new
+            EmployeePayrollRows = Employees.Select(x => new
             {
                 x.Employee.Id,
                 Name = x.EmployeeName,
@@ -116,19 +116,19 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
                 x.GarnishmentWithholding,
                 x.TaxFallbackNote
             }).ToList(),
-            SupportBundlePath = supportBundlePath
+            ExternalSupportBundlePath = supportBundlePath
         };
 
         // The hash covers the compact serialization of the payload alone, not the indented file
-        // text written later. To check a saved pack, re-serialize its Payload compactly with the
+        // text written later. To check a saved pack, re-serialize its Evidence compactly with the
         // same property order and compare. Hashing the file bytes as written will not match.
         var payloadHash = ComputeSha256(JsonSerializer.Serialize(payload, new JsonSerializerOptions { WriteIndented = false }));
         var packWithHash = new
         {
             ExportType = "PayrollComplianceEvidencePack",
-            ExportedAt = DateTime.Now,
-            PayloadSha256 = payloadHash,
-            Payload = payload
+            GeneratedAtLocal = DateTime.Now,
+            EvidenceHashSha256 = payloadHash,
+            Evidence = payload
         };
 
         var dialog = new SaveFileDialog

@@ -29,6 +29,8 @@ public partial class PayStubViewerModuleView : Ui.MacSafeContentView
         // Set here rather than bound, so the preview refreshes only when the binding context
         // changes.
         PreviewTextLabel.Text = PayStubDocumentBuilder.FormatPreviewText(document);
+        // Export PDF and Print render the document the preview shows.
+        vm.PayStubElement = document;
     }
 #pragma warning restore MAUIX2001
 }

@@ -1,0 +1,171 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.ApplicationModel;
+using zendeDex.Bootstrap;
+using zendeDex.Models;
+using zendeDex.Models.Payroll;
+using zendeDex.Models.TimeTracking;
+using zendeDex.Services;
+using zendeDex.Services.Onboarding;
+using zendeDex.Services.Payroll;
+using zendeDex.Services.Ui;
+using zendeDex.Tests.Company;
+using zendeDex.ViewModels;
+using zendeDex.ViewModels.Compliance;
+using zendeDex.ViewModels.EmployeeScreens;
+using zendeDex.ViewModels.Payroll;
+using static zendeDex.Tests.Company.AccountJobTests;
+
+namespace zendeDex.Tests.Payroll;
+
+/// <summary>The run's copilot, change chart and compliance pack; schedule, calendar, corrections and supplemental pay.</summary>
+[Collection("Home")]
+public class PayrollToolScreenTests : TempHome, IDisposable
+{
+    private readonly IFilePickerService _previousPicker = UiServiceLocator.FilePicker;
+    private readonly IDialogService _previousDialog = UiServiceLocator.Dialog;
+    private readonly YesDialog _dialog = new();
+
+    public PayrollToolScreenTests()
+    {
+        typeof(MainThread).GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
+            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        UiServiceLocator.FilePicker = new SaveInFolderPicker(Home);
+        UiServiceLocator.Dialog = _dialog;
+    }
+
+    void IDisposable.Dispose()
+    {
+        UiServiceLocator.FilePicker = _previousPicker;
+        UiServiceLocator.Dialog = _previousDialog;
+        Dispose();
+    }
+
+    [Fact]
+    public async Task Copilot_compliance_pack_and_quarterly_chart_work_on_a_run()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await world.AddEmployeeAsync();
+        var vm = RunPayrollScreenTests.NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
+        vm.Employees[0].RegularHours = 80m;
+        vm.RecalculateCommand.Execute(null);
+        await Until(() => vm.BatchGross == 2000m, () => vm.StatusMessage);
+
+        vm.CopilotPrompt = "hourly overtime";
+        vm.RunCopilotCommand.Execute(null);
+        await Until(() => vm.CopilotInsights.Count > 0, () => vm.CopilotSummary);
+
+        vm.ExportReadinessCertificateCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Compliance evidence exported"), () => vm.StatusMessage + string.Join("; ", _dialog.Alerts));
+        var pack = Assert.Single(Directory.GetFiles(Home, "PayrollComplianceEvidence_*.json"));
+        var viewer = new PayrollCompliancePackViewerViewModel(pack, () => { });
+        await Until(() => viewer.StatusMessage.StartsWith("Loaded"), () => viewer.StatusMessage);
+        Assert.Contains("Acme Nails", viewer.CompanyText);
+        Assert.Equal("1 row(s)", viewer.EmployeesText);
+
+        vm.MarkReviewedCommand.Execute(null);
+        await Until(() => vm.IsBatchReviewed, () => vm.StatusMessage);
+        vm.ApproveBatchCommand.Execute(null);
+        await Until(() => vm.IsBatchApproved, () => vm.StatusMessage);
+        vm.RunPayrollCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Payroll batch finalized"), () => vm.StatusMessage);
+        // With no window the chart host returns at once; the bars it shows are built first.
+        vm.OpenQuarterlyChangeWindowCommand.Execute("all");
+        await Until(() => vm.QuarterlyPayrollChangeBars.Count > 0, () => vm.QuarterlyChangeSummary);
+    }
+
+    [Fact]
+    public async Task Schedule_and_calendar_open_from_the_workspace_and_a_draft_day_continues_the_run()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await world.AddEmployeeAsync();
+        var draft = world.NewBatch();
+        draft.PayDate = DateTime.Today;
+        draft.PayPeriodStart = DateTime.Today.AddDays(-13);
+        draft.PayPeriodEnd = DateTime.Today;
+        await world.Batches.SaveDraftAsync(world.CompanyId, draft);
+        var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
+        AppServiceStaticsBootstrap.Wire(services);
+        var workspace = new CompanyDetailViewModel(services, new RecordingNavigation(), services.GetRequiredService<ICompanyService>(),
+            services.GetRequiredService<OnboardingStateService>(), new CompanyComplianceNavigationTarget { CompanyId = world.CompanyId, StartModuleKey = "Employee" });
+        await Until(() => workspace.CurrentCompanyModuleViewModel is EmployeeListViewModel, () => workspace.SelectedModuleKey ?? "");
+
+        ((EmployeeListViewModel)workspace.CurrentCompanyModuleViewModel!).SchedulePayrollCommand.Execute(null);
+        var schedule = Assert.IsType<PayrollScheduleViewModel>(workspace.CurrentCompanyModuleViewModel);
+        await Until(() => schedule.StatusMessage.StartsWith("Configure"), () => schedule.StatusMessage);
+        schedule.SelectedPaySchedule = CompanyPaySchedule.Weekly;
+        schedule.FirstPayrollDate = new DateTime(2026, 1, 2);
+        schedule.SaveCommand.Execute(null);
+        await Until(() => schedule.StatusMessage.StartsWith("Payroll schedule saved"), () => schedule.StatusMessage);
+        Assert.Equal((CompanyPaySchedule.Weekly, new DateTime(2026, 1, 2)), ((await world.Companies.GetByIdAsync(world.CompanyId))!.PaySchedule, schedule.FirstPayrollDate));
+
+        workspace.ShowPayrollCalendarCommand.Execute(null);
+        var calendar = Assert.IsType<PayrollCalendarViewModel>(workspace.CurrentCompanyModuleViewModel);
+        await Until(() => calendar.Days.Any(x => x.Date == DateTime.Today), () => calendar.StatusMessage);
+        calendar.SelectDayCommand.Execute(calendar.Days.First(x => x.Date == DateTime.Today));
+        await Until(() => calendar.SelectedDayDetail is not null, () => calendar.StatusMessage);
+        Assert.Equal(1, calendar.SelectedDayDetail!.PayrollBatchCount);
+        calendar.ContinuePayrollCommand.Execute(null);
+        var run = Assert.IsType<RunPayrollViewModel>(workspace.CurrentCompanyModuleViewModel);
+        Assert.Equal(DateTime.Today, run.PayDate);
+    }
+
+    [Fact]
+    public async Task A_posted_check_is_corrected_and_its_batch_reversed()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var original = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty);
+        var batch = await world.RunAsync(original);
+        var ytd = new YtdCalculator(world.CompanyDb);
+        var vm = new PayrollCorrectionsViewModel(world.CompanyId, world.Company, world.Companies, world.Employees, world.Paychecks, world.Calculator,
+            ytd, new PdfExportService(null!), new PayrollCorrectionService(world.CompanyDb, world.Employees),
+            new PayrollReversalService(world.CompanyDb, world.Employees), new YtdAdjustmentService(ytd, world.Employees), () => { });
+        await Until(() => vm.OriginalPaychecks.Count == 1, () => vm.StatusMessage);
+
+        vm.SelectedOriginalPaycheck = vm.OriginalPaychecks[0];
+        vm.RegularHoursDelta = 8m;
+        vm.Description = "Missed Saturday shift";
+        vm.FinalizeCorrectionCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Correction finalized"), () => vm.StatusMessage);
+        await using (var db = world.CompanyDb.CreateDbContext(world.CompanyId))
+            Assert.Equal(200m, (await db.Paychecks.SingleAsync(x => x.IsCorrection)).GrossPay);
+
+        vm.SelectedOriginalPaycheck = vm.OriginalPaychecks.Single(x => x.PayrollBatchId == batch.BatchId);
+        vm.ReverseOriginalBatchCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Batch reversed"), () => vm.StatusMessage);
+        await using (var db = world.CompanyDb.CreateDbContext(world.CompanyId))
+            Assert.Contains(await db.Paychecks.Where(x => x.IsCorrection).ToListAsync(), x => x.GrossPay == -2000m);
+    }
+
+    [Fact]
+    public async Task A_bonus_with_retro_pay_is_issued_as_a_supplemental_check()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var monday = new DateTime(2026, 3, 2);
+        var entry = await world.TimeTracking.AddOrUpdateEntryAsync(world.CompanyId, new TimeEntry
+        {
+            EmployeeId = employee.Id, StoreId = "Main", ClockIn = monday.AddHours(8), ClockOut = monday.AddHours(16)
+        }, "manager", "timecard");
+        await world.TimeTracking.ApproveAsync(world.CompanyId, entry.EntryId, "manager");
+        var ytd = new YtdCalculator(world.CompanyDb);
+        var vm = new SupplementalPayrollViewModel(world.CompanyId, world.Company, world.Employees, world.Calculator,
+            new PayrollCorrectionService(world.CompanyDb, world.Employees), new RetroPayService(new zendeDex.Services.TimeTracking.TimesheetService(world.TimeTracking), world.Calculator),
+            new YtdAdjustmentService(ytd, world.Employees), () => { });
+        await Until(() => vm.SelectedEmployee is not null, () => vm.StatusMessage);
+
+        (vm.OldRate, vm.NewRate, vm.RetroFrom, vm.RetroTo) = (25m, 27m, monday.AddDays(-1), monday.AddDays(5));
+        vm.CalculateRetroCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Retro computed"), () => vm.StatusMessage);
+        Assert.Equal(16m, vm.RetroPayAmount);
+        vm.BonusAmount = 484m;
+        vm.IssueSupplementalCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Supplemental check issued"), () => vm.StatusMessage);
+
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        var check = await db.Paychecks.SingleAsync();
+        Assert.Equal((500m, 500m, 110m, true), (check.GrossPay, check.SupplementalWagesAmount, check.FederalWithholding, check.IsCorrection));
+    }
+}
