@@ -46,6 +46,8 @@ public class PayrollToolScreenTests : TempHome, IDisposable
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync();
+        // The app's statics (the support-ops service the pack links its bundle from) as the start wires them for this home.
+        AppServiceStaticsBootstrap.Wire(new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider());
         var vm = RunPayrollScreenTests.NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
         await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
         vm.Employees[0].RegularHours = 80m;
@@ -57,7 +59,7 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         await Until(() => vm.CopilotInsights.Count > 0, () => vm.CopilotSummary);
 
         vm.ExportReadinessCertificateCommand.Execute(null);
-        await Until(() => vm.StatusMessage.StartsWith("Compliance evidence exported"), () => vm.StatusMessage + string.Join("; ", _dialog.Alerts));
+        await Until(() => vm.StatusMessage.EndsWith("(support bundle linked)"), () => vm.StatusMessage + string.Join("; ", _dialog.Alerts));
         var pack = Assert.Single(Directory.GetFiles(Home, "PayrollComplianceEvidence_*.json"));
         var viewer = new PayrollCompliancePackViewerViewModel(pack, () => { });
         await Until(() => viewer.StatusMessage.StartsWith("Loaded"), () => viewer.StatusMessage);

@@ -203,6 +203,7 @@ public sealed class TimeTrackingService : ITimeTrackingService
         existing.LunchMinutes = entry.LunchMinutes;
         existing.Notes = entry.Notes;
         existing.EntryType = entry.EntryType;
+        existing.IsSynced = entry.IsSynced;
         existing.UpdatedAt = DateTime.UtcNow;
 
         await ApplyHourBreakdownAsync(db, existing, cancellationToken);
