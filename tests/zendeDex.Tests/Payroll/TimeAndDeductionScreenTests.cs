@@ -69,7 +69,7 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task A_manager_corrects_approves_rejects_and_adds_entries_under_the_record_lock()
+    public async Task A_manager_corrects_approves_and_rejects_entries_under_the_record_lock()
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
