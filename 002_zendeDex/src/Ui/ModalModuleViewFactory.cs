@@ -247,6 +247,12 @@ public static class ModalModuleViewFactory
             JsonTextPreviewViewModel =>
                 new JsonTextPreviewModuleView(),
 
+            ViewModels.Auth.PasscodeSetupViewModel =>
+                new PasscodeSetupModuleView(),
+
+            ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel =>
+                new DiscoverLocalCompaniesModuleView(),
+
             _ =>
                 new PlaceholderModuleView(viewModel.GetType().Name)
         };

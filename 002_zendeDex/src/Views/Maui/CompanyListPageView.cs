@@ -1,4 +1,9 @@
+using Microsoft.Extensions.DependencyInjection;
+using zendeDex.Resources.Strings;
+using zendeDex.Services.Onboarding;
+using zendeDex.Services.Ui;
 using zendeDex.ViewModels;
+using zendeDex.ViewModels.Auth;
 
 namespace zendeDex.Views.Maui;
 
@@ -46,6 +51,7 @@ public partial class CompanyListPageView
     private Label EmptyStateLabel;
     private CollectionView CardCollectionView;
     private CollectionView ListCollectionView;
+    private CompanyListViewModel? _hostedViewModel;
 
     public CompanyListPageView()
     {
@@ -102,6 +108,50 @@ public partial class CompanyListPageView
     private static void BindText(Label label, string path) => label.SetBinding(Label.TextProperty, new Binding(path));
 
     private static void BindText(Button button, string path) => button.SetBinding(Button.TextProperty, new Binding(path));
+
+    /// <summary>The list asks its page for the passcode dialog and the scan for companies on this machine.</summary>
+    protected override void OnBindingContextChanged()
+    {
+        base.OnBindingContextChanged();
+        if (_hostedViewModel is not null)
+        {
+            _hostedViewModel.SetPasscodeRequested -= OnSetPasscodeRequested;
+            _hostedViewModel.OpenDiscoverLocalCompaniesRequested -= OnOpenDiscoverLocalCompaniesRequested;
+        }
+
+        _hostedViewModel = BindingContext as CompanyListViewModel;
+        if (_hostedViewModel is null)
+            return;
+        _hostedViewModel.SetPasscodeRequested += OnSetPasscodeRequested;
+        _hostedViewModel.OpenDiscoverLocalCompaniesRequested += OnOpenDiscoverLocalCompaniesRequested;
+    }
+
+    /// <summary>A saved passcode hides the banner for good; a cancelled dialog leaves it as it was.</summary>
+    private void OnSetPasscodeRequested(object? sender, EventArgs e)
+    {
+        var list = (CompanyListViewModel)sender!;
+        _ = ModalModuleHost.ShowDialogAsync(AppResources.PasscodeSetup_DialogTitle, close =>
+        {
+            var setup = new PasscodeSetupViewModel(
+                App.Services.GetRequiredService<IOnboardingApiService>(),
+                App.Services.GetRequiredService<OnboardingStateService>());
+            setup.CloseRequested += async (_, saved) =>
+            {
+                close();
+                if (saved)
+                    await list.OnPasscodeSavedAsync();
+            };
+            return setup;
+        });
+    }
+
+    /// <summary>Companies attached in the scan join the list once the dialog closes.</summary>
+    private async void OnOpenDiscoverLocalCompaniesRequested(object? sender, EventArgs e)
+    {
+        var list = (CompanyListViewModel)sender!;
+        await ModalModuleHost.ShowDialogAsync(AppResources.DiscoverCompanies_Title, list.CreateDiscoverViewModel);
+        await list.RefreshAsync();
+    }
 
     /// <summary>Typing a new passcode clears the row's message about the last attempt.</summary>
     private void OnPasscodeEntryTextChanged(object? sender, TextChangedEventArgs e)
