@@ -10,8 +10,14 @@ using static zendeDex.Tests.Company.AccountJobTests;
 namespace zendeDex.Tests.AI;
 
 [Collection("Home")]
-public class PricingDetailTests : TempHome
+public class PricingDetailTests : TempHome, IDisposable
 {
+    void IDisposable.Dispose()
+    {
+        ProgramWindow.Stop();
+        Dispose();
+    }
+
     [Fact]
     public async Task The_pricing_card_of_the_report_center_opens_a_recommendations_detail_that_exports_it_as_csv()
     {

@@ -21,8 +21,14 @@ namespace zendeDex.Tests.Backup;
 
 /// <summary>Backup, cloud restore, year-end backup and the timeline reached from the company menu, with the program's services.</summary>
 [Collection("Home")]
-public class ProgramPathTests : TempHome
+public class ProgramPathTests : TempHome, IDisposable
 {
+    void IDisposable.Dispose()
+    {
+        ProgramWindow.Stop();
+        Dispose();
+    }
+
     private sealed class Yes : IDialogService
     {
         public Task ShowAlertAsync(string title, string message, string cancel = "OK") => Task.CompletedTask;

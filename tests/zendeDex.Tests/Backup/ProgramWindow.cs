@@ -20,14 +20,33 @@ internal static class ProgramWindow
             .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
             .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
 
+    private static (zendeDex.Services.Versioning.ISnapshotService?, zendeDex.Services.Versioning.IRollbackService?, zendeDex.Services.Timeline.ITimelineService?, zendeDex.Modules.ProviderPlatformServices?) _kept;
+    private static zendeDex.Services.EFile.IEFileTransmissionRepository? _keptRepository;
+    private static zendeDex.Services.Sync.ILockService? _keptLocks;
+
+    /// <summary>
+    /// Wire builds most statics (snapshot services, provider platform, ...) only on its first call
+    /// (App.EFileTransmissionRepository unset); they are built afresh for this test's home and the
+    /// earlier ones (and the lock service every call replaces) put back by Stop.
+    /// </summary>
     public static ServiceProvider Start()
     {
+        _kept = (App.SnapshotService, App.RollbackService, App.TimelineService, App.ProviderPlatform);
+        (App.SnapshotService, App.RollbackService, App.TimelineService, App.ProviderPlatform) = (null, null, null, null);
+        (_keptRepository, _keptLocks) = (App.EFileTransmissionRepository, App.LockService);
+        App.EFileTransmissionRepository = null;
         var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
         AppServiceStaticsBootstrap.Wire(services);
         var app = Application.Current ??= new App(services);
         if (app.Windows.Count == 0)
             ((IApplication)app).CreateWindow(new ActivationState(new MauiContext(services)));
         return services;
+    }
+
+    public static void Stop()
+    {
+        (App.SnapshotService, App.RollbackService, App.TimelineService, App.ProviderPlatform) = _kept;
+        (App.EFileTransmissionRepository, App.LockService) = (_keptRepository, _keptLocks);
     }
 
     /// <summary>The module of a company menu key, opened in the company workspace.</summary>

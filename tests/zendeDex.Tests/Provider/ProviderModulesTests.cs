@@ -15,8 +15,14 @@ namespace zendeDex.Tests.Provider;
 
 /// <summary>The filing, tax-payment and liability modules of the provider platform the start composes (App.ProviderPlatform), each run once.</summary>
 [Collection("Home")]
-public class ProviderModulesTests : TempHome
+public class ProviderModulesTests : TempHome, IDisposable
 {
+    void IDisposable.Dispose()
+    {
+        ProgramWindow.Stop();
+        Dispose();
+    }
+
     [Fact]
     public async Task The_composed_filing_payment_and_liability_modules_store_their_submissions_and_audit_events()
     {
