@@ -306,6 +306,9 @@ public class CompanyDetailViewModel : ViewModelBase, ICompanyShellNavigation
     private async Task InitializeAsync(string startModuleKey)
     {
         SelectedCompany = await _companyService.GetByIdAsync(_companyId).ConfigureAwait(true);
+        // An opened company gets its daily or weekly automatic backup once that schedule is due.
+        if (SelectedCompany is not null)
+            _ = Get<Services.Backup.IAutoBackupScheduler>().RunScheduledIfDueAsync(_companyId, SelectedCompany.Name, string.Empty);
         await RefreshSubscriptionStatusIndicatorAsync().ConfigureAwait(true);
         ShowModule(startModuleKey);
     }

@@ -9,6 +9,7 @@ using zendeDex.Services;
 using zendeDex.Services.Backup;
 using zendeDex.Services.Ui;
 using zendeDex.Tests.Company;
+using zendeDex.ViewModels;
 using zendeDex.ViewModels.Backup;
 using zendeDex.ViewModels.Reports;
 using zendeDex.ViewModels.Timeline;
@@ -112,8 +113,26 @@ public class ProgramPathTests : TempHome, IDisposable
         yearEnd.RunYearEndCommand.Execute(null);
         await ProgramWindow.ModalAsync<RunYearEndViewModel>();
 
-        var backup = Assert.Single(await services.GetRequiredService<ILocalBackupService>().GetHistoryAsync(company.Id));
-        Assert.Equal("Auto backup trigger: BeforeYearEndRun", backup.Notes);
+        Assert.Single(await services.GetRequiredService<ILocalBackupService>().GetHistoryAsync(company.Id), backup => backup.Notes == "Auto backup trigger: BeforeYearEndRun");
+    }
+
+    [Fact]
+    public async Task Opening_a_company_makes_its_scheduled_backup_once_the_schedule_is_due()
+    {
+        var (services, company) = await CompanyWithAnaAsync();
+        var settingsService = services.GetRequiredService<ISettingsService>();
+        var settings = await settingsService.LoadAsync();
+        settings.BackupEncryptionPassphrase = "saved-pass";
+        await settingsService.SaveAsync(settings);
+        var backups = services.GetRequiredService<ILocalBackupService>();
+
+        await ProgramWindow.OpenModuleAsync<CompanyHomeViewModel>(services, company.Id, "Home");
+        await Until(() => backups.GetHistoryAsync(company.Id).Result.Count == 1, () => "no scheduled backup");
+        await ProgramWindow.OpenModuleAsync<CompanyHomeViewModel>(services, company.Id, "Home");
+        await Task.Delay(500);
+
+        var backup = Assert.Single(await backups.GetHistoryAsync(company.Id));
+        Assert.Equal("Auto backup trigger: Scheduled", backup.Notes);
     }
 
     [Fact]
