@@ -86,6 +86,43 @@ public class ShellJobTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task The_company_list_page_opens_the_passcode_dialog_and_the_scan_that_attaches_a_company_database_found_here()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        await SignInAsync("PC-1");
+        App.Services = _services;
+        var app = Microsoft.Maui.Controls.Application.Current ??= new App(_services);
+        if (app.Windows.Count == 0)
+            ((Microsoft.Maui.IApplication)app).CreateWindow(null);
+        var window = app.Windows[0];
+        object? Top() => (window.Navigation.ModalStack.LastOrDefault() as Microsoft.Maui.Controls.NavigationPage)?.CurrentPage
+            is Microsoft.Maui.Controls.ContentPage { Content: { } content } ? content.BindingContext : null;
+        var orphanId = Guid.NewGuid();
+        await using (new zendeDex.Database.CompanyDbContextFactory().CreateDbContext(orphanId)) { }
+        _navigation.NavigateTo<CompanyListViewModel>();
+        var list = Assert.IsType<CompanyListViewModel>(_main.CurrentViewModel);
+        _ = new zendeDex.Views.Maui.CompanyListPageView { BindingContext = list };
+
+        list.SetPasscodeFromBannerCommand.Execute(null);
+        await Until(() => Top() is zendeDex.ViewModels.Auth.PasscodeSetupViewModel, () => "no passcode dialog");
+        var setup = (zendeDex.ViewModels.Auth.PasscodeSetupViewModel)Top()!;
+        setup.NewPasscode = setup.ConfirmPasscode = "8642";
+        setup.SaveCommand.Execute(null);
+        await Until(() => window.Navigation.ModalStack.Count == 0, () => setup.StatusMessage);
+        var state = await _services.GetRequiredService<OnboardingStateService>().LoadAsync();
+        Assert.Equal("passcode", state.LastLoginMethod);
+        Assert.Contains("\"token\"", await _services.GetRequiredService<IOnboardingApiService>().LoginAccountAsync(new AccountLoginRequest { Username = "mai", StoreId = "PC-1", Passcode = "8642" }));
+
+        list.ScanLocalCompaniesCommand.Execute(null);
+        await Until(() => Top() is zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel { Candidates.Count: 1 }, () => "no scan dialog");
+        var scan = (zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel)Top()!;
+        scan.AttachCommand.Execute(scan.Candidates[0]);
+        await Until(() => scan.Candidates.Count == 0, () => scan.StatusMessage);
+        scan.CloseCommand.Execute(null);
+        await Until(() => list.Companies.Any(row => row.Company.Id == orphanId), () => scan.StatusMessage);
+    }
+
+    [Fact]
     public async Task The_update_gate_shows_the_manifest_message_then_routes_a_new_user_to_landing()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
