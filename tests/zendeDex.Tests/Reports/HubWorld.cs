@@ -1,0 +1,100 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls;
+using zendeDex.Bootstrap;
+using zendeDex.Database;
+using zendeDex.Models;
+using zendeDex.Models.Payroll;
+using zendeDex.Services;
+using zendeDex.Services.Onboarding;
+using zendeDex.ViewModels;
+using zendeDex.ViewModels.Compliance;
+using zendeDex.ViewModels.Reports;
+using static zendeDex.Tests.Company.AccountJobTests;
+
+namespace zendeDex.Tests.Reports;
+
+/// <summary>
+/// The program's services and a window, a company opened on its "Report" menu key: the reports hub
+/// as the workspace builds it. Modules the hub opens as dialogs land on the window's modal stack.
+/// </summary>
+internal sealed class HubWorld
+{
+    static HubWorld()
+    {
+        typeof(Microsoft.Maui.ApplicationModel.MainThread)
+            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        // A desktop opens an exported file with its default application; here that opener does nothing.
+        var bin = Path.Combine(Path.GetTempPath(), "zendeDex-tests-opener");
+        Directory.CreateDirectory(bin);
+        File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\nexit 0\n");
+        File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+    }
+
+    private HubWorld(ServiceProvider services, Window window, zendeDex.Models.Company company, ReportsHomeViewModel hub) =>
+        (Services, Window, Company, Hub) = (services, window, company, hub);
+
+    public ServiceProvider Services { get; }
+    public Window Window { get; }
+    public zendeDex.Models.Company Company { get; }
+    public ReportsHomeViewModel Hub { get; }
+
+    public static async Task<HubWorld> OpenAsync()
+    {
+        var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
+        AppServiceStaticsBootstrap.Wire(services);
+        Application.Current ??= new App(services);
+        // The app keeps its first window; dialogs go there (a test before may have left one open).
+        var window = Application.Current.Windows.FirstOrDefault() ?? (Window)((Microsoft.Maui.IApplication)Application.Current).CreateWindow(null);
+        while (window.Navigation.ModalStack.Count > 0)
+            await window.Navigation.PopModalAsync();
+        var companies = services.GetRequiredService<ICompanyService>();
+        var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Lotus Salon", EIN = "12-3456789", DefaultStore = "Main" });
+        var workspace = new CompanyDetailViewModel(services, new RecordingNavigation(), companies,
+            services.GetRequiredService<OnboardingStateService>(),
+            new CompanyComplianceNavigationTarget { CompanyId = company.Id, StartModuleKey = "Report" });
+        await Until(() => workspace.CurrentCompanyModuleViewModel is ReportsHomeViewModel, () => "the reports hub did not open");
+        return new HubWorld(services, window, company, (ReportsHomeViewModel)workspace.CurrentCompanyModuleViewModel!);
+    }
+
+    /// <summary>The view model of the dialog the last command pushed.</summary>
+    public async Task<T> DialogAsync<T>()
+    {
+        await Until(() => Window.Navigation.ModalStack.LastOrDefault() is NavigationPage { CurrentPage: ContentPage { Content.BindingContext: T } },
+            () => "no " + typeof(T).Name + " dialog");
+        return (T)((ContentPage)((NavigationPage)Window.Navigation.ModalStack[^1]).CurrentPage).Content.BindingContext;
+    }
+
+    /// <summary>Opens the report center in the hub's slot and generates the card; returns what opened in the slot.</summary>
+    public async Task<T> GenerateCardAsync<T>(string key)
+    {
+        Hub.ShowReportCenterCommand.Execute(null);
+        await Until(() => Hub.CurrentReport is ReportCenterViewModel { Cards.Count: 44 }, () => "the report center did not load");
+        var center = (ReportCenterViewModel)Hub.CurrentReport!;
+        center.Cards.Single(c => c.Definition.Key == key).GenerateReportCommand.Execute(null);
+        await Until(() => Hub.CurrentReport is T, () => center.StatusMessage);
+        return (T)Hub.CurrentReport!;
+    }
+
+    /// <summary>Pat Lee paid 1,000.00 gross in an approved run; returns the run's id.</summary>
+    public async Task<Guid> PostApprovedRunAsync(DateTime payDate)
+    {
+        var batchId = Guid.NewGuid();
+        await using var db = new CompanyDbContextFactory().CreateDbContext(Company.Id);
+        var employee = new Employee { Id = Guid.NewGuid(), CompanyId = Company.Id, FirstName = "Pat", LastName = "Lee", FullName = "Pat Lee", Department = "Styling", HireDate = payDate.AddYears(-1) };
+        db.Employees.Add(employee);
+        db.Paychecks.Add(new Paycheck
+        {
+            Id = Guid.NewGuid(), EmployeeId = employee.Id, PayrollBatchId = batchId, PayDate = payDate, PeriodStart = payDate.AddDays(-13), PeriodEnd = payDate,
+            HoursWorked = 80m, GrossPay = 1000m, FederalWithholding = 100m, StateWithholding = 40m, SocialSecurityTax = 62m, MedicareTax = 14.5m, NetPay = 783.5m
+        });
+        db.PayrollBatches.Add(new PayrollBatch
+        {
+            BatchId = batchId, CompanyId = Company.Id, PayDate = payDate, PayPeriodStart = payDate.AddDays(-13), PayPeriodEnd = payDate,
+            Status = PayrollBatchStatus.Approved, CreatedAt = DateTime.UtcNow
+        });
+        await db.SaveChangesAsync();
+        return batchId;
+    }
+}
