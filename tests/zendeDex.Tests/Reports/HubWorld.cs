@@ -66,15 +66,35 @@ internal sealed class HubWorld
         return (T)((ContentPage)((NavigationPage)Window.Navigation.ModalStack[^1]).CurrentPage).Content.BindingContext;
     }
 
-    /// <summary>Opens the report center in the hub's slot and generates the card; returns what opened in the slot.</summary>
+    /// <summary>Opens the report center in the hub's slot and generates the card over the last 90 days; returns what opened in the slot.</summary>
     public async Task<T> GenerateCardAsync<T>(string key)
     {
         Hub.ShowReportCenterCommand.Execute(null);
         await Until(() => Hub.CurrentReport is ReportCenterViewModel { Cards.Count: 44 }, () => "the report center did not load");
         var center = (ReportCenterViewModel)Hub.CurrentReport!;
-        center.Cards.Single(c => c.Definition.Key == key).GenerateReportCommand.Execute(null);
+        var card = center.Cards.Single(c => c.Definition.Key == key);
+        card.StartDate = DateTime.Today.AddDays(-90);
+        card.GenerateReportCommand.Execute(null);
         await Until(() => Hub.CurrentReport is T, () => center.StatusMessage);
         return (T)Hub.CurrentReport!;
+    }
+
+    /// <summary>Runs a detail screen's CSV, Excel and PDF export buttons; returns the three files, each checked to hold data.</summary>
+    public static async Task<string[]> ExportAllAsync(object detail)
+    {
+        string Status() => (string)detail.GetType().GetProperty("StatusMessage")!.GetValue(detail)!;
+        var paths = new List<string>();
+        foreach (var label in new[] { "CSV", "Excel", "PDF" })
+        {
+            var command = label == "PDF" ? "ExportPdfCommand" : "Export" + (label == "CSV" ? "Csv" : "Excel") + "Command";
+            ((System.Windows.Input.ICommand)detail.GetType().GetProperty(command)!.GetValue(detail)!).Execute(null);
+            await Until(() => Status().StartsWith(label + " exported: "), Status);
+            paths.Add(Status()[(label.Length + " exported: ".Length)..]);
+            Assert.True(new FileInfo(paths[^1]).Length > 0, paths[^1]);
+        }
+
+        Assert.StartsWith("%PDF", File.ReadAllText(paths[2]));
+        return paths.ToArray();
     }
 
     /// <summary>Pat Lee paid 1,000.00 gross in an approved run; returns the run's id.</summary>

@@ -19,7 +19,7 @@ public class ReportViewerJobTests : TempHome
     }
 
     [Fact]
-    public async Task A_generated_payroll_detail_report_is_searched_and_exported_as_csv_and_pdf_as_shown()
+    public async Task A_generated_payroll_detail_report_is_searched_and_exported_as_csv_excel_and_pdf_as_shown()
     {
         var world = new ReportWorld();
         await world.PostPaycheckAsync(DateTime.Today.AddDays(-3), Guid.NewGuid());
@@ -41,6 +41,10 @@ public class ReportViewerJobTests : TempHome
         var csv = await File.ReadAllLinesAsync(await StatusAfterAsync(viewer, "CSV exported: "));
         Assert.Equal(string.Join(",", table.Columns.Where(c => c != "NetPay")), csv[0]);
         Assert.Contains("Pat Lee", csv[1]);
+
+        viewer.ExportExcelCommand.Execute(null);
+        var sheet = System.Xml.Linq.XDocument.Load(await StatusAfterAsync(viewer, "Excel exported: "));
+        Assert.Contains(sheet.Descendants(), e => e.Name.LocalName == "Data" && e.Value == "Pat Lee");
 
         viewer.ExportPdfCommand.Execute(null);
         var pdf = await File.ReadAllBytesAsync(await StatusAfterAsync(viewer, "PDF exported: "));
