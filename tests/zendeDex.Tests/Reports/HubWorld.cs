@@ -24,12 +24,19 @@ internal sealed class HubWorld
         typeof(Microsoft.Maui.ApplicationModel.MainThread)
             .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
             .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        // The PDF fonts are set up as the app's start does.
+        zendeDex.Services.Reports.PdfSharpFontBootstrapper.EnsureConfigured();
         // A desktop opens an exported file with its default application; here that opener does nothing.
         var bin = Path.Combine(Path.GetTempPath(), "zendeDex-tests-opener");
         Directory.CreateDirectory(bin);
         File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\nexit 0\n");
         File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+    }
+
+    /// <summary>Gives the main thread and the file opener set up above to tests that use no hub.</summary>
+    public static void UseDesktop()
+    {
     }
 
     private HubWorld(ServiceProvider services, Window window, zendeDex.Models.Company company, ReportsHomeViewModel hub) =>
