@@ -1,0 +1,96 @@
+using zendeDex.Database;
+using zendeDex.Models.Banking;
+using zendeDex.Models.Expenses;
+using zendeDex.Models.Income;
+using zendeDex.Services.Banking;
+using zendeDex.Services.Expenses;
+using zendeDex.Services.Income;
+using zendeDex.Tests.Company;
+using zendeDex.Tests.Reports;
+using zendeDex.ViewModels.Banking;
+using static zendeDex.Tests.Company.AccountJobTests;
+
+namespace zendeDex.Tests.Accounting;
+
+/// <summary>The bank reconciliation card of the report center, opened from the reports hub and driven through its buttons.</summary>
+[Collection("Home")]
+public class ReconciliationScreenJobTests : TempHome
+{
+    [Fact]
+    public async Task A_statement_is_matched_by_hand_its_fee_exception_exported_and_reclassified_then_finalized_and_exported_from_history()
+    {
+        var world = await HubWorld.OpenAsync();
+        var companyId = world.Company.Id;
+        var factory = new CompanyDbContextFactory();
+        await new IncomeAggregationService(factory).AddManualIncomeAsync(companyId, new IncomeTransaction { TransactionDate = DateTime.Today.AddDays(-2), Amount = 500m, Description = "Card batch deposit" });
+        await new ExpenseLedgerService(factory).AddEntryAsync(companyId,
+            new ExpenseEntry { ExpenseDate = DateTime.Today.AddDays(-6), Vendor = "Office Depot", Category = "Supplies", Amount = 75m, PaymentMethod = "Card", StoreLocation = "Main" });
+        var screen = await world.GenerateCardAsync<BankReconciliationViewModel>("bank-reconciliation");
+        var service = new BankReconciliationService(factory);
+        // The file picker has no window here; the rows it would preview come from the same parser.
+        string Day(int back) => DateTime.Today.AddDays(-back).ToString("yyyy-MM-dd");
+        foreach (var row in await service.ParseCsvPreviewAsync(
+            $"Date,Description,Amount\n{Day(2)},Card batch deposit,500.00\n{Day(0)},POS 4471 ODP,-75.00\n{Day(0)},Monthly service fee,-12.00\n", new BankImportColumnMapping()))
+            screen.ImportPreview.Add(row);
+        (screen.BeginningBalance, screen.EndingBalance) = (0m, 413m);
+
+        screen.ImportStatementCommand.Execute(null);
+        await Until(() => screen.BankTransactions.Count == 3, () => screen.StatusMessage);
+        screen.AutoMatchCommand.Execute(null);
+        await Until(() => screen.StatusMessage == "Auto-match completed.", () => screen.StatusMessage);
+
+        screen.SelectedBankTransaction = screen.BankTransactions.Single(t => t.Amount == -75m);
+        screen.SelectedLedgerTransaction = screen.LedgerTransactions.Single(t => Math.Abs(t.Amount) == 75m);
+        screen.MatchSelectedCommand.Execute(null);
+        await Until(() => screen.StatusMessage == "Manual match applied and marked as cleared.", () => screen.StatusMessage);
+        Assert.Equal(BankTransactionReviewStatus.Cleared, screen.BankTransactions.Single(t => t.Amount == -75m).ReviewStatus);
+
+        var fee = screen.BankTransactions.Single(t => t.Amount == -12m);
+        screen.ExportExceptionsCsvCommand.Execute(null);
+        await Until(() => screen.StatusMessage.StartsWith("Exception CSV exported: "), () => screen.StatusMessage);
+        Assert.Contains(fee.Id.ToString(), await File.ReadAllTextAsync(screen.StatusMessage["Exception CSV exported: ".Length..]));
+        screen.ExportExceptionsPdfCommand.Execute(null);
+        await Until(() => screen.StatusMessage.StartsWith("Exception PDF exported: "), () => screen.StatusMessage);
+        screen.SelectedException = screen.Exceptions.First(e => e.BankTransactionId == fee.Id);
+        screen.SelectedExceptionAction = BankExceptionActionType.ReclassifyFee;
+        screen.ApplyExceptionActionCommand.Execute(null);
+        await Until(() => screen.StatusMessage == "Applied exception action 'ReclassifyFee'.", () => screen.StatusMessage);
+        Assert.Equal(BankTransactionReviewStatus.ReconciledFee, screen.BankTransactions.Single(t => t.Id == fee.Id).ReviewStatus);
+
+        screen.FinalizeCommand.Execute(null);
+        await Until(() => screen.StatusMessage.StartsWith("Reconciliation saved"), () => screen.StatusMessage);
+        screen.OpenHistoryCommand.Execute(null);
+        var history = Assert.IsType<ReconciliationHistoryViewModel>(screen.DetailOverlayViewModel);
+        await Until(() => history.Records.Count == 1, () => history.StatusMessage);
+        history.SelectedRecord = history.Records[0];
+        history.ExportSelectedCommand.Execute(null);
+        await Until(() => history.StatusMessage.StartsWith("PDF exported: "), () => history.StatusMessage);
+        Assert.True(File.Exists(history.StatusMessage["PDF exported: ".Length..]));
+        history.OpenSelectedCommand.Execute(null);
+        await Until(() => screen.DetailOverlayViewModel is BankReconciliationDetailViewModel, () => screen.StatusMessage);
+        var files = await HubWorld.ExportAllAsync(screen.DetailOverlayViewModel!);
+        Assert.Contains("Card batch deposit", await File.ReadAllTextAsync(files[0]));
+    }
+
+    [Fact]
+    public async Task A_threshold_profile_is_created_from_the_screen_and_cloned_with_its_values()
+    {
+        var world = await HubWorld.OpenAsync();
+        var screen = await world.GenerateCardAsync<BankReconciliationViewModel>("bank-reconciliation");
+        await Until(() => screen.ThresholdProfiles.Contains("Default"), () => screen.StatusMessage);
+
+        screen.HighConfidenceThreshold = 97m;
+        screen.NewThresholdProfileKey = "Strict";
+        screen.CreateThresholdProfileCommand.Execute(null);
+        await Until(() => screen.StatusMessage == "Threshold profile 'Strict' created.", () => screen.StatusMessage);
+        screen.NewThresholdProfileKey = "Strict copy";
+        screen.DuplicateThresholdProfileCommand.Execute(null);
+        await Until(() => screen.StatusMessage == "Threshold profile cloned to 'Strict copy'.", () => screen.StatusMessage);
+
+        Assert.Equal(["Default", "Strict", "Strict copy"], screen.ThresholdProfiles);
+        screen.SelectedThresholdProfileKey = "Default";
+        await Until(() => screen.HighConfidenceThreshold != 97m, () => screen.StatusMessage);
+        screen.SelectedThresholdProfileKey = "Strict copy";
+        await Until(() => screen.HighConfidenceThreshold == 97m, () => screen.StatusMessage);
+    }
+}
