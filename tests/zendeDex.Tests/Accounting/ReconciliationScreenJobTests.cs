@@ -19,7 +19,7 @@ public class ReconciliationScreenJobTests : TempHome
     [Fact]
     public async Task A_statement_is_matched_by_hand_its_fee_exception_exported_and_reclassified_then_finalized_and_exported_from_history()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         var companyId = world.Company.Id;
         var factory = new CompanyDbContextFactory();
         await new IncomeAggregationService(factory).AddManualIncomeAsync(companyId, new IncomeTransaction { TransactionDate = DateTime.Today.AddDays(-2), Amount = 500m, Description = "Card batch deposit" });
@@ -75,7 +75,7 @@ public class ReconciliationScreenJobTests : TempHome
     [Fact]
     public async Task A_threshold_profile_is_created_from_the_screen_and_cloned_with_its_values()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         var screen = await world.GenerateCardAsync<BankReconciliationViewModel>("bank-reconciliation");
         await Until(() => screen.ThresholdProfiles.Contains("Default"), () => screen.StatusMessage);
 
@@ -92,5 +92,32 @@ public class ReconciliationScreenJobTests : TempHome
         await Until(() => screen.HighConfidenceThreshold != 97m, () => screen.StatusMessage);
         screen.SelectedThresholdProfileKey = "Strict copy";
         await Until(() => screen.HighConfidenceThreshold == 97m, () => screen.StatusMessage);
+    }
+
+    [Fact]
+    public async Task A_feed_connection_saved_on_the_screen_syncs_the_providers_statement_into_the_workspace()
+    {
+        var statement = Path.Combine(Home, "feed.csv");
+        var day = DateTime.Today.ToString("yyyy-MM-dd");
+        await File.WriteAllTextAsync(statement, $"Date,Description,Amount,Type\n{day},Card batch deposit,500.00,Credit\n{day},Monthly fee,12.00,Debit\n");
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        await using var provider = zendeDex.BankFeedServer.BankFeedServer.Create(port, "feed-secret", statement);
+        await provider.StartAsync();
+        using var world = await HubWorld.OpenAsync();
+        var screen = await world.GenerateCardAsync<BankReconciliationViewModel>("bank-reconciliation");
+
+        (screen.SyncProviderName, screen.SyncAccountName, screen.SyncExternalAccountId) = ("Local Bank", "Operating", "ACC-1");
+        (screen.SyncFeedEndpointUrl, screen.SyncApiToken) = ($"http://127.0.0.1:{port}/transactions", "feed-secret");
+        screen.SaveFeedConnectionCommand.Execute(null);
+        await Until(() => screen.SyncStatusMessage.StartsWith("Bank feed connection saved"), () => screen.SyncStatusMessage);
+        screen.RunLiveFeedSyncCommand.Execute(null);
+        await Until(() => screen.SyncStatusMessage.StartsWith("Live sync"), () => screen.SyncStatusMessage);
+
+        Assert.Equal("Live sync completed with 2 transaction(s).", screen.SyncStatusMessage);
+        await Until(() => screen.BankTransactions.Count == 2, () => screen.StatusMessage);
+        Assert.Equal("Success", Assert.Single(screen.FeedSyncRuns).Status);
     }
 }

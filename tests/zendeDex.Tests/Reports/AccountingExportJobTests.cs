@@ -12,7 +12,7 @@ public class AccountingExportJobTests : TempHome
     [Fact]
     public async Task A_remapped_wage_account_reaches_every_journal_format_and_each_export_is_in_the_history()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         await world.PostApprovedRunAsync(DateTime.Today.AddDays(-1));
 
         world.Hub.OpenAccountMappingWindowCommand.Execute(null);
@@ -42,7 +42,7 @@ public class AccountingExportJobTests : TempHome
     [Fact]
     public async Task A_saved_journal_column_preset_is_applied_and_deleted_but_a_system_preset_stays()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         world.Hub.OpenPayrollExportWindowCommand.Execute(null);
         var export = await world.DialogAsync<PayrollExportViewModel>();
         await Until(() => export.Presets.Count == 3, () => export.StatusMessage);
@@ -65,7 +65,7 @@ public class AccountingExportJobTests : TempHome
     [Fact]
     public async Task Labor_analytics_from_the_hub_exports_its_snapshot_as_json()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         await world.PostApprovedRunAsync(DateTime.Today.AddDays(-3));
         world.Hub.ShowLaborCostAnalyticsCommand.Execute(null);
         var labor = Assert.IsType<LaborCostAnalyticsDashboardViewModel>(world.Hub.CurrentReport);

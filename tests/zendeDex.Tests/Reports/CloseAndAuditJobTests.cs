@@ -40,7 +40,7 @@ public class CloseAndAuditJobTests : TempHome
     [Fact]
     public async Task A_scan_finds_an_overpaid_bill_that_auto_repair_fixes_then_the_period_is_locked_and_the_history_exported()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         var companyId = world.Company.Id;
         await BooksAsync(companyId);
         await using (var db = _factory.CreateDbContext(companyId))
@@ -85,7 +85,7 @@ public class CloseAndAuditJobTests : TempHome
     [Fact]
     public async Task A_read_only_role_cannot_lock_or_repair_and_the_refusal_is_in_the_audit_trail_which_exports_its_detail()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         var companyId = world.Company.Id;
         var close = await world.GenerateCardAsync<AccountingCloseIntegrityViewModel>("accounting-close-integrity");
         close.OperatorRole = "Client";
@@ -112,7 +112,7 @@ public class CloseAndAuditJobTests : TempHome
     [Fact]
     public async Task Collections_runs_the_overdue_invoice_reminder_and_queues_the_overdue_bill_then_exports_the_runs()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         await BooksAsync(world.Company.Id);
         var collections = await world.GenerateCardAsync<CollectionsAutomationViewModel>("ar-ap-collections-automation");
         await Until(() => collections.StatusMessage.StartsWith("Loaded"), () => collections.StatusMessage);
@@ -142,7 +142,7 @@ public class CloseAndAuditJobTests : TempHome
     [Fact]
     public async Task The_cashflow_timeline_and_the_executive_detail_show_the_books_and_the_detail_exports_them()
     {
-        var world = await HubWorld.OpenAsync();
+        using var world = await HubWorld.OpenAsync();
         await BooksAsync(world.Company.Id);
 
         var timeline = await world.GenerateCardAsync<CashflowTimelineViewModel>("cashflow-timeline");

@@ -16,8 +16,9 @@ namespace zendeDex.Tests.Reports;
 /// <summary>
 /// The program's services and a window, a company opened on its "Report" menu key: the reports hub
 /// as the workspace builds it. Modules the hub opens as dialogs land on the window's modal stack.
+/// Disposing closes the window and drops the record locks, so tests after it run without them again.
 /// </summary>
-internal sealed class HubWorld
+internal sealed class HubWorld : IDisposable
 {
     static HubWorld()
     {
@@ -52,10 +53,7 @@ internal sealed class HubWorld
         var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
         AppServiceStaticsBootstrap.Wire(services);
         Application.Current ??= new App(services);
-        // The app keeps its first window; dialogs go there (a test before may have left one open).
-        var window = Application.Current.Windows.FirstOrDefault() ?? (Window)((Microsoft.Maui.IApplication)Application.Current).CreateWindow(null);
-        while (window.Navigation.ModalStack.Count > 0)
-            await window.Navigation.PopModalAsync();
+        var window = (Window)((Microsoft.Maui.IApplication)Application.Current).CreateWindow(null);
         var companies = services.GetRequiredService<ICompanyService>();
         var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Lotus Salon", EIN = "12-3456789", DefaultStore = "Main" });
         var workspace = new CompanyDetailViewModel(services, new RecordingNavigation(), companies,
@@ -63,6 +61,13 @@ internal sealed class HubWorld
             new CompanyComplianceNavigationTarget { CompanyId = company.Id, StartModuleKey = "Report" });
         await Until(() => workspace.CurrentCompanyModuleViewModel is ReportsHomeViewModel, () => "the reports hub did not open");
         return new HubWorld(services, window, company, (ReportsHomeViewModel)workspace.CurrentCompanyModuleViewModel!);
+    }
+
+    public void Dispose()
+    {
+        ((Microsoft.Maui.IWindow)Window).Destroying();
+        // The record locks Wire set keep their log in this test's HOME, which goes away with the test.
+        App.LockService = null;
     }
 
     /// <summary>The view model of the dialog the last command pushed.</summary>
