@@ -63,12 +63,21 @@ public class AccountingExportJobTests : TempHome
     }
 
     [Fact]
-    public async Task Labor_analytics_from_the_hub_exports_its_snapshot_as_json()
+    public async Task Labor_analytics_from_the_hub_switches_between_months_and_days_and_exports_its_snapshot_as_json()
     {
         using var world = await HubWorld.OpenAsync();
-        await world.PostApprovedRunAsync(DateTime.Today.AddDays(-3));
+        var (older, recent) = (DateTime.Today.AddMonths(-3), DateTime.Today.AddDays(-3));
+        await world.PostApprovedRunAsync(older);
+        await world.PostApprovedRunAsync(recent);
         world.Hub.ShowLaborCostAnalyticsCommand.Execute(null);
         var labor = Assert.IsType<LaborCostAnalyticsDashboardViewModel>(world.Hub.CurrentReport);
+        await Until(() => labor.WagesCost == 1000m, () => labor.StatusMessage);
+
+        labor.Last12MonthsCommand.Execute(null);
+        await Until(() => labor.WagesCost == 2000m, () => labor.StatusMessage);
+        Assert.Equal([older.ToString("yyyy-MM"), recent.ToString("yyyy-MM")], labor.Trend.Select(t => t.BucketLabel));
+        Assert.All(labor.Trend, t => Assert.Equal(1000m, t.Wages));
+        labor.Last30DaysCommand.Execute(null);
         await Until(() => labor.WagesCost == 1000m, () => labor.StatusMessage);
 
         labor.ExportJsonCommand.Execute(null);
