@@ -120,22 +120,44 @@ public class TaxHubScreenTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task Post_payroll_prompt_pay_federal_looks_up_the_quarter_and_builds_the_guided_EFTPS_window()
+    public async Task Post_payroll_prompt_pay_federal_opens_the_quarter_s_EFTPS_payment_which_records_the_payment_and_closes()
     {
         var world = new TaxWorld();
         var payDate = new DateTime(LastYear, 2, 13);
         await world.PostPaychecksAsync(payDate, 3000m);
         var eftps = new EftpsPaymentService(world.App, world.Payments, world.Companies);
         var scheduler = new PaymentSchedulerService(world.App, world.Companies, world.Liabilities, eftps, new NcDorPaymentService(world.App, world.Payments, world.Companies));
-        var vm = new PostPayrollLiabilityViewModel(world.CompanyId, world.Company, [], payDate, 759.0049m, 120m,
+        var vm = new PostPayrollLiabilityViewModel(world.CompanyId, world.Company, [], payDate, 1.0049m, 120m,
             world.Liabilities, world.Reports, world.Payments, scheduler, eftps, () => { }, null!);
-        Assert.Equal(($"{LastYear} Q1", 759.00m), (vm.QuarterLabel, vm.FederalApproxThisRun));
+        Assert.Equal(($"{LastYear} Q1", 1.00m), (vm.QuarterLabel, vm.FederalApproxThisRun));
 
-        vm.PayFederal941Command.Execute(null);
-        await Until(() => !vm.IsBusy, () => vm.StatusMessage);
-        // The quarter's liability lookup and the payment view model ran, and the button is usable again
-        // whether or not the test run has a window to open the EFTPS payment in.
-        Assert.True(vm.PayFederal941Command.CanExecute(null));
+        // The app's window, which the payment opens in (as a modal page).
+        var previous = Microsoft.Maui.Controls.Application.Current;
+        var app = new App(new Microsoft.Extensions.DependencyInjection.ServiceCollection().BuildServiceProvider());
+        Microsoft.Maui.Controls.Application.Current = app;
+        try
+        {
+            var window = (Microsoft.Maui.Controls.Window)((Microsoft.Maui.IApplication)app).CreateWindow(null);
+            vm.PayFederal941Command.Execute(null);
+            await Until(() => window.Navigation.ModalStack.Count == 1, () => vm.StatusMessage);
+            var page = (Microsoft.Maui.Controls.NavigationPage)window.Navigation.ModalStack[0];
+            var pay = (zendeDex.ViewModels.Taxes.PayTaxViewModel)((Microsoft.Maui.Controls.ContentPage)page.CurrentPage).Content.BindingContext;
+            // The quarter's 941 liability (3000 x 25.3%), not this run's estimate.
+            Assert.Equal((759m, $"{LastYear}-Q1"), (pay.Amount, pay.TaxPeriod));
+
+            pay.ExternalEftpsConfirmation = "270512345678901";
+            pay.RecordExternalEftpsPaymentCommand.Execute(null);
+            await Until(() => !vm.IsBusy && window.Navigation.ModalStack.Count == 0, () => pay.StatusMessage + vm.StatusMessage);
+        }
+        finally
+        {
+            Microsoft.Maui.Controls.Application.Current = previous;
+        }
+
+        await using var db = world.App.CreateDbContext();
+        var row = await db.PaymentHistory.SingleAsync();
+        Assert.Equal((PaymentScheduleStatus.Completed, 759m, "270512345678901"), (row.Status, row.Amount, row.ConfirmationNumber));
+        Assert.Empty(vm.StatusMessage);
     }
 
     [Fact]
