@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using zendeDex.Models;
 using zendeDex.Models.Liabilities;
 using zendeDex.Models.Onboarding;
@@ -117,6 +118,63 @@ public class TaxHubScreenTests : TempHome, IDisposable
 
         vm.GenerateScheduleCommand.Execute(null);
         await Until(() => !vm.IsBusy && vm.StatusMessage.StartsWith("No new payment tasks"), () => vm.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Payment_center_polls_an_unconfirmed_EFTPS_task_to_rejected_and_retries_it_into_a_recorded_payment()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        // The scheduler looks one month back and six ahead.
+        await world.PostPaychecksAsync(DateTime.Today, 3000m);
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.CompanyId, "Report");
+        reports.ShowTaxPaymentCenterCommand.Execute(null);
+        var center = await program.ModalAsync<TaxPaymentCenterViewModel>();
+        center.RefreshCommand.Execute(null);
+        await Until(() => !center.IsBusy && center.StatusMessage.StartsWith("Loaded"), () => center.StatusMessage);
+        center.GenerateScheduleCommand.Execute(null);
+        await Until(() => !center.IsBusy && center.StatusMessage.StartsWith("Generated"), () => center.StatusMessage);
+        var task = center.UpcomingPayments.Concat(center.ScheduledPayments).First(p => p.JurisdictionType == PaymentJurisdictionType.Federal);
+
+        center.PollStatusCommand.Execute(task);
+        await Until(() => !center.IsBusy && center.StatusMessage == "Payment status refreshed.", () => center.StatusMessage);
+        var rejected = Assert.Single(center.FailedPayments);
+        Assert.Equal((task.Id, PaymentScheduleStatus.Rejected), (rejected.Id, rejected.Status));
+
+        center.RetryPaymentCommand.Execute(rejected);
+        await Until(() => !center.IsBusy && center.StatusMessage == "Credential validation failed: EFTPS credentials are missing.", () => center.StatusMessage);
+
+        await program.Services.GetRequiredService<IEftpsCredentialStore>().SaveAsync(
+            new zendeDex.Models.Eftps.EftpsCredentials { EIN = world.Company.EIN, EftpsPin = "1234", EftpsInternetPassword = "eftps-pass" });
+        center.RetryPaymentCommand.Execute(rejected);
+        var pay = await program.ModalAsync<zendeDex.ViewModels.Taxes.PayTaxViewModel>();
+        pay.ExternalEftpsConfirmation = "270512345678901";
+        pay.RecordExternalEftpsPaymentCommand.Execute(null);
+        await Until(() => !center.IsBusy && center.StatusMessage == "Payment recorded from EFTPS.", () => center.StatusMessage + pay.StatusMessage);
+        Assert.Contains(center.CompletedPayments, p => p.Id == task.Id && p.ConfirmationNumber == "270512345678901");
+    }
+
+    [Fact]
+    public async Task Payment_history_refreshes_a_state_payment_scheduled_for_today_to_completed()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        var (_, scheduled) = await program.Services.GetRequiredService<ITaxPaymentService>().ScheduleStatePaymentAsync(
+            new zendeDex.Models.StateTax.StatePaymentRequest { CompanyId = world.CompanyId, StateCode = "NC", Amount = 400m, PaymentDate = DateTime.Today, TaxPeriod = $"{LastYear}-Q4" },
+            new zendeDex.Models.StateTax.StatePortalCredentials { CompanyId = world.CompanyId, StateCode = "NC", Username = "acme", Password = "portal-pass" },
+            saveCredentials: false);
+        Assert.Equal(PaymentScheduleStatus.Scheduled, scheduled!.Status);
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.CompanyId, "Report");
+
+        reports.OpenPaymentHistoryWindowCommand.Execute(null);
+        var history = await program.ModalAsync<zendeDex.ViewModels.Taxes.PaymentHistoryViewModel>();
+        await Until(() => !history.IsBusy && history.StatusMessage == "Loaded 1 payment record(s).", () => history.StatusMessage);
+        history.SelectedPayment = history.Payments[0];
+        history.RefreshStatusCommand.Execute(null);
+        await Until(() => !history.IsBusy && history.StatusMessage == "Status refreshed: Completed.", () => history.StatusMessage);
+        Assert.Equal(PaymentScheduleStatus.Completed, Assert.Single(history.Payments).Status);
     }
 
     [Fact]
