@@ -21,6 +21,7 @@ internal sealed class ProgramWindow : IDisposable
     {
         zendeDex.Tests.EFile.EFileWorld.UseInlineMainThread();
         Services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
+        App.FeatureGate = Services.GetRequiredService<FeatureGateService>();
         AppServiceStaticsBootstrap.Wire(Services);
         var app = new App(Services);
         Application.Current = app;

@@ -77,6 +77,40 @@ public class TaxHubScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Liability_dashboard_opens_the_quarter_s_detail_where_an_adjustment_needs_a_reason_and_changes_what_is_owed()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 13), 3000m);
+        var states = program.Services.GetRequiredService<OnboardingStateService>();
+        var state = await states.LoadAsync();
+        SubscriptionPayloadMapper.Apply(state, """{"status":"trialing","plan":"pro","trialEndUtc":"2999-01-01T00:00:00Z"}""");
+        await states.SaveAsync(state);
+        var dashboard = await program.OpenModuleAsync<PayrollLiabilityDashboardViewModel>(world.CompanyId, "PayrollLiabilities");
+        dashboard.SelectedRangePreset = LiabilityDateRangePreset.Custom;
+        dashboard.CustomStartDate = new DateTime(LastYear, 1, 1);
+        dashboard.CustomEndDate = new DateTime(LastYear, 12, 31);
+        await Until(() => !dashboard.IsBusy, () => dashboard.StatusMessage);
+        dashboard.RefreshCommand.Execute(null);
+        await Until(() => dashboard.StatusMessage.StartsWith("Loaded"), () => dashboard.StatusMessage);
+
+        dashboard.ViewDetailCommand.Execute(dashboard.UnpaidLiabilities.First(l => l.LiabilityType == PayrollLiabilityType.Form941Quarterly));
+        var detail = await program.ModalAsync<PayrollLiabilityDetailViewModel>();
+        Assert.Equal(759m, detail.Detail.Summary.OutstandingBalance);
+        detail.AdjustmentAmount = -59m;
+        detail.SaveAdjustmentCommand.Execute(null);
+        await Until(() => !detail.IsBusy && _dialog.Alerts.Contains("Please enter a reason for this adjustment."), () => detail.StatusMessage);
+        Assert.Empty(detail.Adjustments);
+
+        detail.AdjustmentReason = "Prior-quarter credit";
+        detail.SaveAdjustmentCommand.Execute(null);
+        await Until(() => !detail.IsBusy && detail.StatusMessage == "Adjustment saved and detail refreshed.", () => detail.StatusMessage);
+        Assert.Equal(-59m, Assert.Single(detail.Adjustments).AdjustmentAmount);
+        Assert.Equal(700m, detail.Detail.Summary.OutstandingBalance);
+    }
+
+    [Fact]
     public async Task Alert_center_lists_saved_alerts_most_severe_first_and_dismisses_the_selected_one()
     {
         var world = new TaxWorld();
