@@ -500,7 +500,7 @@ public sealed class AccountStore
                 }
                 else
                 {
-                    smsError = "insufficient_credits";
+                    smsError = "out_of_credit";
                 }
             }
         }

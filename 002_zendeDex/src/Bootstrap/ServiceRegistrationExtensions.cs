@@ -122,6 +122,20 @@ public static class ServiceRegistrationExtensions
                 CrashLog.Write("TaxTableBootstrap", ex);
             }
         });
+
+        // The day's deadline alerts are saved, then the reminders that are due go out.
+        _ = Task.Run(async () =>
+        {
+            try
+            {
+                await ActivatorUtilities.CreateInstance<Services.Scheduler.DailyReminderScheduler>(services).RunIfDueAsync(DateTime.Today).ConfigureAwait(false);
+                await App.LiabilityReminderDispatcher!.DispatchAsync().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                CrashLog.Write("DailyReminders", ex);
+            }
+        });
     }
 
     private static void RegisterDeviceHeartbeatHandlers(IServiceProvider services)
