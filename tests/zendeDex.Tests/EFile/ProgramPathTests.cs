@@ -1,0 +1,160 @@
+using zendeDex.Resources.Strings;
+using zendeDex.Services.Ui;
+using zendeDex.Tests.Company;
+using zendeDex.Tests.Tax;
+using zendeDex.ViewModels.Calibration;
+using zendeDex.ViewModels.EFile;
+using zendeDex.ViewModels.Reports;
+using zendeDex.ViewModels.Vendors;
+using zendeDex.ViewModels.YearEnd;
+using static zendeDex.Tests.EFile.EFileScreenTests;
+
+namespace zendeDex.Tests.EFile;
+
+/// <summary>
+/// E-file and year-end screens reached the way the program reaches them: the company menu, the
+/// reports hub's slot and the modal windows, with the services the start wires.
+/// </summary>
+[Collection("Home")]
+public class ProgramPathTests : TempHome, IDisposable
+{
+    private readonly RecordingDialog _dialog = new(confirm: true);
+    private readonly IDialogService _previousDialog = UiServiceLocator.Dialog;
+    private readonly IFilePickerService _previousPicker = UiServiceLocator.FilePicker;
+
+    public ProgramPathTests()
+    {
+        UiServiceLocator.Dialog = _dialog;
+        UiServiceLocator.FilePicker = new AcceptSuggestedName();
+    }
+
+    void IDisposable.Dispose()
+    {
+        UiServiceLocator.Dialog = _previousDialog;
+        UiServiceLocator.FilePicker = _previousPicker;
+        App.FeatureGate = null!;
+        Dispose();
+    }
+
+    [Fact]
+    public async Task Vendors_menu_edits_a_vendor_records_and_removes_a_payment_then_deletes_the_vendor()
+    {
+        var world = await EFileWorld.CreateAsync();
+        using var program = new ProgramWindow();
+        var vm = await program.OpenModuleAsync<CompanyVendorsHomeViewModel>(world.Company.Id, "Vendors");
+        vm.NewName = "Nail Pro LLC";
+        vm.NewTin = "98-7654321";
+        vm.AddVendorCommand.Execute(null);
+        await Until(() => vm.SelectedVendor is not null && vm.StatusMessage == AppResources.CompanyVendors_StatusAdded, () => vm.StatusMessage);
+
+        (vm.EditName, vm.EditStreet, vm.EditCity, vm.EditState, vm.EditZip) = ("Nail Pro Supply LLC", "1 Main St", "Raleigh", "NC", "27601");
+        vm.SaveVendorCommand.Execute(null);
+        await Until(() => vm.StatusMessage == AppResources.CompanyVendors_StatusSaved, () => vm.StatusMessage);
+        Assert.Equal(("Nail Pro Supply LLC", "1 Main St, Raleigh, NC 27601"), (vm.Vendors[0].Name, vm.Vendors[0].Address));
+
+        vm.PaymentDate = new DateTime(vm.SelectedYear, 3, 1);
+        vm.PayNec = 900m;
+        vm.AddPaymentCommand.Execute(null);
+        await Until(() => vm.PaymentsForYear.Count == 1, () => vm.StatusMessage);
+        vm.DeletePaymentCommand.Execute(vm.PaymentsForYear[0].Id);
+        await Until(() => vm.StatusMessage == AppResources.CompanyVendors_StatusPaymentRemoved, () => vm.StatusMessage);
+        Assert.Empty(vm.PaymentsForYear);
+
+        vm.DeleteVendorCommand.Execute(null);
+        await Until(() => vm.StatusMessage == AppResources.CompanyVendors_StatusDeleted, () => vm.StatusMessage);
+        Assert.Empty(vm.Vendors);
+        await using var db = world.CompanyDb.CreateDbContext(world.Company.Id);
+        Assert.Empty(db.Vendors);
+    }
+
+    [Fact]
+    public async Task Form_941_calibration_window_opens_from_the_form_and_closes()
+    {
+        var world = await EFileWorld.CreateAsync();
+        using var program = new ProgramWindow();
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.Company.Id, "Report");
+        reports.ShowForm941Command.Execute(null);
+        var form = Assert.IsType<Form941ViewModel>(reports.CurrentReport);
+        // The platform offers no calibration, so the form hides the button; the window itself still opens.
+        Assert.False(form.IsFormCalibrationSupported);
+
+        form.OpenCalibrationCommand.Execute(null);
+        var calibration = await program.ModalAsync<FormCalibrationViewModel>();
+        Assert.Equal("Form 941", calibration.DisplayName);
+        calibration.CloseCommand.Execute(null);
+        await Until(() => program.Window.Navigation.ModalStack.Count == 0, () => "calibration window still open");
+    }
+
+    [Fact]
+    public async Task Reports_hub_takes_a_941_from_the_generator_through_the_outbox_dashboard_retry_and_analytics()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 2, 7), 4000m);
+        using var program = new ProgramWindow();
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.Company.Id, "Report");
+
+        reports.ShowGenerate941XmlCommand.Execute(null);
+        var generator = Assert.IsType<EFileGenerationViewModel>(reports.CurrentReport);
+        (generator.SelectedYear, generator.SelectedQuarter) = (2025, 1);
+        generator.GenerateXmlCommand.Execute(null);
+        await Until(() => generator.ValidationStatus == "Valid XML generated.", () => generator.ValidationStatus);
+        generator.CreateTransmissionPackageCommand.Execute(null);
+        await Until(() => reports.CurrentReport is EFileOutboxViewModel, () => generator.ValidationStatus);
+
+        var outbox = (EFileOutboxViewModel)reports.CurrentReport!;
+        await Until(() => outbox.Records.Count == 1, () => outbox.StatusMessage);
+        outbox.SelectedRecord = outbox.Records[0];
+        outbox.SubmitSelectedCommand.Execute(null);
+        await Until(() => reports.CurrentReport is EFileDashboardViewModel, () => outbox.StatusMessage);
+
+        // The package is damaged before its acknowledgment is read: rejected, and a retry files it again once it is whole.
+        var dashboard = (EFileDashboardViewModel)reports.CurrentReport!;
+        await Until(() => dashboard.Submissions.Count == 1, () => dashboard.StatusMessage);
+        dashboard.SelectedSubmission = dashboard.Submissions[0];
+        var path = dashboard.SelectedSubmission.PackagePath;
+        var good = await File.ReadAllBytesAsync(path);
+        await File.WriteAllTextAsync(path, "not a zip");
+        dashboard.PollAcknowledgmentCommand.Execute(null);
+        await Until(() => dashboard.Submissions.Any(s => s.Status == "Rejected"), () => string.Join(",", dashboard.Submissions.Select(s => s.Status)));
+        dashboard.SelectedSubmission = dashboard.Submissions.Single(s => s.Status == "Rejected");
+        await File.WriteAllBytesAsync(path, good);
+        dashboard.RetrySubmissionCommand.Execute(null);
+        await Until(() => dashboard.Submissions.Count == 2, () => string.Join(" ", _dialog.Alerts));
+
+        dashboard.ViewAnalyticsCommand.Execute(null);
+        var analytics = Assert.IsType<EFileAnalyticsDashboardViewModel>(reports.CurrentReport);
+        await Until(() => analytics.TotalSubmissions == 2, () => analytics.StatusMessage);
+        var retried = dashboard.Submissions.Single(s => s.Status != "Rejected");
+        analytics.SelectedSubmission = analytics.Submissions.Single(s => s.Id == retried.Id);
+        analytics.OpenSelectedSubmissionCommand.Execute(null);
+        var reopened = Assert.IsType<EFileDashboardViewModel>(reports.CurrentReport);
+        await Until(() => reopened.SelectedSubmission?.Id == retried.Id, () => reopened.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Year_end_menu_runs_the_close_in_its_window_and_the_history_window_lists_the_run_and_its_logs()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m);
+        using var program = new ProgramWindow();
+        var home = await program.OpenModuleAsync<YearEndHomeViewModel>(world.Company.Id, "YearEnd");
+
+        home.RunYearEndCommand.Execute(null);
+        var run = await program.ModalAsync<RunYearEndViewModel>();
+        await Until(() => run.SelectedCompany is not null, () => run.ProgressText);
+        run.SelectedYear = 2025;
+        run.RunYearEndCommand.Execute(null);
+        await Until(() => !run.IsBusy && run.ProgressText != "Ready.", () => run.ProgressText);
+        Assert.True(run.ProgressText == "Completed.", run.ProgressText);
+        run.CloseCommand.Execute(null);
+        await Until(() => program.Window.Navigation.ModalStack.Count == 0, () => "run window still open");
+
+        home.OpenYearEndHistoryCommand.Execute(null);
+        var history = await program.ModalAsync<YearEndHistoryViewModel>();
+        await Until(() => history.StatusMessage == "Loaded 1 year-end run(s).", () => history.StatusMessage);
+        history.SelectedJob = history.Jobs[0];
+        history.ViewLogsCommand.Execute(null);
+        await Until(() => _dialog.Alerts.Any(a => a.Contains("Year: 2025")), () => string.Join(" ", _dialog.Alerts));
+        Assert.Contains(_dialog.Alerts, a => a.Contains(".zip"));
+    }
+}
