@@ -4,6 +4,8 @@
 // content (well-formed, the ids, counts and totals it carries, the credentials sent), kept in the
 // data folder, answered with a receipt, and its acknowledgment poll answers Accepted or Rejected
 // from that check with the Errors/ErrorCode/ErrorMessage/ErrorField elements the program parses.
+// It also stands in for the managed e-file relay's credential summary: the credentials the relay
+// holds for a company (relay/{companyId}.json in the data folder), masked, with what is missing.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net.Http.Headers;
@@ -17,13 +19,22 @@ namespace zendeDex.EFileAgencies;
 public sealed record AgencyAccounts(
     string? MeFUser = null, string? MeFPassword = null,
     string? BsoUser = null, string? BsoPassword = null,
-    string? NcClientId = null, string? NcClientSecret = null);
+    string? NcClientId = null, string? NcClientSecret = null,
+    string? RelayApiKey = null);
 
 public static class EFileAgencies
 {
     private static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
     private static readonly XNamespace Ds = "http://www.w3.org/2000/09/xmldsig#";
     private static readonly XNamespace Mef = "urn:us:gov:treasury:irs:ext:mef";
+
+    /// <summary>The settings the relay needs per jurisdiction, and the summary member each is shown in.</summary>
+    private static readonly Dictionary<string, (string Setting, string Summary)[]> RelaySettings = new()
+    {
+        ["IRS"] = [("EFIN", "EfinMasked"), ("SoftwareId", "SoftwareIdMasked"), ("MeFUserId", "MefUserIdMasked")],
+        ["SSA"] = [("SubmitterId", "SubmitterIdMasked"), ("BsoUsername", "BsoUsernameMasked")],
+        ["NC"] = [("ApiKey", "NcApiKeyMasked"), ("ClientId", "NcClientIdMasked")],
+    };
 
     public static WebApplication Create(int port, string dataFolder, AgencyAccounts accounts)
     {
@@ -107,6 +118,32 @@ public static class EFileAgencies
         {
             var path = Path.Combine(dataFolder, Safe(agency), Safe(id) + ".ack.xml");
             return File.Exists(path) ? Results.Text(File.ReadAllText(path), "application/xml") : Results.NotFound();
+        });
+
+        app.MapGet("/api/efile/relay/credential-summary", (HttpRequest request, Guid companyId, string jurisdiction) =>
+        {
+            var bearer = AuthenticationHeaderValue.TryParse(request.Headers.Authorization, out var auth) && auth.Scheme == "Bearer" ? auth.Parameter : null;
+            if (string.IsNullOrEmpty(bearer) || (accounts.RelayApiKey is { } key && bearer != key))
+                return Results.Unauthorized();
+            var code = jurisdiction.ToUpperInvariant();
+            if (!RelaySettings.TryGetValue(code, out var settings))
+                return Results.BadRequest("Unknown jurisdiction.");
+
+            var path = Path.Combine(dataFolder, "relay", companyId.ToString("D") + ".json");
+            var held = File.Exists(path) ? System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(path))?[code] : null;
+            var summary = new Dictionary<string, object> { ["Jurisdiction"] = code, ["LastCheckedUtc"] = DateTime.UtcNow };
+            var missing = new List<string>();
+            foreach (var (setting, member) in settings)
+            {
+                var value = held?[setting]?.GetValue<string>().Trim() ?? string.Empty;
+                if (value.Length == 0)
+                    missing.Add(setting);
+                summary[member] = value.Length <= 4 ? new string('*', value.Length) : new string('*', value.Length - 4) + value[^4..];
+            }
+
+            summary["IsConfigured"] = missing.Count == 0;
+            summary["MissingSettings"] = missing;
+            return Results.Json(summary);
         });
 
         return app;

@@ -1,4 +1,8 @@
+using Microsoft.Extensions.DependencyInjection;
+using zendeDex.Models;
+using zendeDex.Models.EFile;
 using zendeDex.Resources.Strings;
+using zendeDex.Services;
 using zendeDex.Services.Ui;
 using zendeDex.Tests.Company;
 using zendeDex.Tests.Tax;
@@ -156,5 +160,43 @@ public class ProgramPathTests : TempHome, IDisposable
         history.ViewLogsCommand.Execute(null);
         await Until(() => _dialog.Alerts.Any(a => a.Contains("Year: 2025")), () => string.Join(" ", _dialog.Alerts));
         Assert.Contains(_dialog.Alerts, a => a.Contains(".zip"));
+    }
+
+    [Fact]
+    public async Task EFile_setup_shows_the_managed_relay_s_masked_credentials_and_saves_the_environment_and_Form_8655()
+    {
+        var world = await EFileWorld.CreateAsync();
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var data = Path.Combine(Home, "agencies");
+        await using var relay = zendeDex.EFileAgencies.EFileAgencies.Create(port, data, new(RelayApiKey: "relay-key"));
+        await relay.StartAsync();
+        Directory.CreateDirectory(Path.Combine(data, "relay"));
+        await File.WriteAllTextAsync(Path.Combine(data, "relay", $"{world.Company.Id:D}.json"),
+            """{"IRS":{"EFIN":"123456","SoftwareId":"ZD2025SW","MeFUserId":"acmemef"},"SSA":{"SubmitterId":"SUB12345"}}""");
+        using var program = new ProgramWindow();
+        var settings = program.Services.GetRequiredService<ISettingsService>();
+        var s = await settings.LoadAsync();
+        (s.UseManagedEFileApiRelay, s.ManagedEFileApiBaseUrl, s.ManagedEFileApiKey) = (true, $"http://127.0.0.1:{port}/", "relay-key");
+        await settings.SaveAsync(s);
+
+        var vm = await program.OpenModuleAsync<CredentialManagerViewModel>(world.Company.Id, "EFileSetup");
+        await Until(() => vm.NcRelayLastChecked.Length > 0, () => vm.IrsRelayMissingSettings);
+        Assert.True(vm.IrsRelayConfigured);
+        Assert.Equal(("**3456", "BsoUsername", "ApiKey; ClientId"), (vm.IrsRelayEfinMasked, vm.SsaRelayMissingSettings, vm.NcRelayMissingSettings));
+        Assert.False(vm.SaveCredentialsCommand.CanExecute(null));
+
+        vm.SelectedEnvironment = EFileEnvironment.Production;
+        vm.SaveEnvironmentCommand.Execute(null);
+        await Until(() => vm.StatusMessage == string.Format(AppResources.CredentialManager_EnvironmentSetFormat, EFileEnvironment.Production), () => vm.StatusMessage);
+        Assert.Equal(EFileEnvironment.Production, (await settings.LoadAsync()).CurrentEFileEnvironment);
+
+        (vm.Form8655Status, vm.Form8655ReferenceNumber) = (Form8655AuthorizationStatus.Approved, " 8655-001 ");
+        vm.SaveForm8655AuthorizationCommand.Execute(null);
+        await Until(() => vm.StatusMessage == AppResources.CredentialManager_Form8655Saved, () => vm.StatusMessage);
+        var company = await program.Services.GetRequiredService<ICompanyService>().GetByIdAsync(world.Company.Id);
+        Assert.Equal((Form8655AuthorizationStatus.Approved, "8655-001"), (company.Form8655Status, company.Form8655ReferenceNumber));
     }
 }
