@@ -3,6 +3,8 @@ using zendeDex.Models;
 using zendeDex.Models.EFile;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
+using zendeDex.Services.EFile;
+using zendeDex.EFile.Models;
 using zendeDex.Services.Ui;
 using zendeDex.Tests.Company;
 using zendeDex.Tests.Tax;
@@ -198,5 +200,27 @@ public class ProgramPathTests : TempHome, IDisposable
         await Until(() => vm.StatusMessage == AppResources.CredentialManager_Form8655Saved, () => vm.StatusMessage);
         var company = await program.Services.GetRequiredService<ICompanyService>().GetByIdAsync(world.Company.Id);
         Assert.Equal((Form8655AuthorizationStatus.Approved, "8655-001"), (company.Form8655Status, company.Form8655ReferenceNumber));
+    }
+
+    [Fact]
+    public async Task Production_center_from_the_reports_hub_checks_readiness_with_every_agency_wired_and_routes_a_gate_issue_to_its_form()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 2, 7), 4000m);
+        using var program = new ProgramWindow();
+        await App.EFilePackagingService!.CreateTransmissionPackageAsync(world.Company.Id, world.Company, PayrollEFileFormType.Form941, 2025, 1);
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.Company.Id, "Report");
+
+        reports.ShowProductionEFileCenterCommand.Execute(null);
+        var center = Assert.IsType<ProductionEFileCenterViewModel>(reports.CurrentReport);
+        await Until(() => center.IrsQueue.Count == 1, () => center.StatusMessage);
+        center.RunReadinessCheckCommand.Execute(null);
+        await Until(() => center.ReadinessMessages.Count > 0 && center.GateIssues.Count > 0, () => center.ProductionReadinessLabel);
+        Assert.Contains("IRS: Environment must be set to Production.", center.ReadinessMessages);
+        Assert.DoesNotContain(center.ReadinessMessages, m => m.Contains("not available"));
+
+        var issue = center.GateIssues.First(i => i.CorrectionTarget == EFileCorrectionTarget.PayrollTotals);
+        center.OpenCorrectionTargetCommand.Execute(issue);
+        Assert.IsType<Form940ViewModel>(reports.CurrentReport);
     }
 }

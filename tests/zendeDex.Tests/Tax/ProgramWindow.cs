@@ -31,6 +31,9 @@ internal sealed class ProgramWindow : IDisposable
     public ServiceProvider Services { get; }
     public Window Window { get; }
 
+    /// <summary>The company workspace the last OpenModuleAsync opened.</summary>
+    public CompanyDetailViewModel? Workspace { get; private set; }
+
     /// <summary>Registers the company with the program, as adding it on the company list does.</summary>
     public Task AddCompanyAsync(zendeDex.Models.Company company) => Services.GetRequiredService<ICompanyService>().AddAsync(company);
 
@@ -41,6 +44,7 @@ internal sealed class ProgramWindow : IDisposable
         var workspace = new CompanyDetailViewModel(Services, new RecordingNavigation(), companies,
             Services.GetRequiredService<OnboardingStateService>(),
             new CompanyComplianceNavigationTarget { CompanyId = companyId, StartModuleKey = key });
+        Workspace = workspace;
         await Until(() => workspace.CurrentCompanyModuleViewModel is T, () => workspace.CurrentCompanyModuleViewModel?.GetType().Name ?? "nothing open");
         return (T)workspace.CurrentCompanyModuleViewModel!;
     }

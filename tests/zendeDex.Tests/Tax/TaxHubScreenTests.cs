@@ -111,6 +111,24 @@ public class TaxHubScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Company_home_compliance_widget_scores_the_overdue_quarter_and_opens_the_compliance_report_in_the_workspace()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        await world.PostPaychecksAsync(DateTime.Today.AddMonths(-5), 10000m);
+        var home = await program.OpenModuleAsync<zendeDex.ViewModels.CompanyHomeViewModel>(world.CompanyId, "Home");
+        var widget = home.ComplianceWidget;
+        await Until(() => !widget.IsBusy && widget.StatusMessage.StartsWith("Last updated"), () => widget.StatusMessage);
+        Assert.True(widget.Score < 100);
+
+        widget.OpenFullReportCommand.Execute(null);
+        var report = Assert.IsType<zendeDex.ViewModels.Compliance.ComplianceReportViewModel>(program.Workspace!.CurrentCompanyModuleViewModel);
+        await Until(() => !report.IsBusy && report.Score == widget.Score, () => report.Recommendations);
+        Assert.Contains("overdue", report.OutstandingLiabilities, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
     public async Task Alert_center_lists_saved_alerts_most_severe_first_and_dismisses_the_selected_one()
     {
         var world = new TaxWorld();
@@ -250,6 +268,37 @@ public class TaxHubScreenTests : TempHome, IDisposable
         var row = await db.PaymentHistory.SingleAsync();
         Assert.Equal((PaymentScheduleStatus.Completed, 759m, "270512345678901"), (row.Status, row.Amount, row.ConfirmationNumber));
         Assert.Empty(vm.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Reports_hub_state_filing_window_files_the_quarter_and_the_history_window_shows_its_details()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 15), 10000m);
+        // Kept as the state payment window keeps them when the user ticks "save credentials".
+        await new StatePortalCredentialStore().SaveAsync(new zendeDex.Models.StateTax.StatePortalCredentials { CompanyId = world.CompanyId, StateCode = "NC", Username = "acme", Password = "pw" });
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.CompanyId, "Report");
+
+        reports.OpenSubmitStateFilingWindowCommand.Execute(null);
+        var submit = await program.ModalAsync<zendeDex.ViewModels.StateFiling.SubmitStateFilingViewModel>();
+        await Until(() => !submit.IsBusy, () => submit.StatusMessage);
+        submit.Period = $"{LastYear}-Q1";
+        submit.PrefillFromLiabilityCommand.Execute(null);
+        await Until(() => !submit.IsBusy && submit.WithholdingAmount == 400m, () => submit.StatusMessage);
+        (submit.WagesPaid, submit.EmployeeCount) = (10000m, 1);
+        submit.SubmitFilingCommand.Execute(null);
+        await Until(() => !submit.IsBusy && submit.ConfirmationNumber.StartsWith("NCDOR-F-"), () => submit.StatusMessage);
+        submit.CloseCommand.Execute(null);
+        await Until(() => program.Window.Navigation.ModalStack.Count == 0, () => "filing window still open");
+
+        reports.OpenStateFilingHistoryWindowCommand.Execute(null);
+        var history = await program.ModalAsync<zendeDex.ViewModels.StateFiling.StateFilingHistoryViewModel>();
+        await Until(() => history.Rows.Count == 1, () => history.StatusMessage);
+        history.SelectedRow = history.Rows[0];
+        history.ViewDetailsCommand.Execute(null);
+        Assert.Contains(_dialog.Alerts, a => a.Contains("Confirmation: " + submit.ConfirmationNumber) && a.Contains("Amount Filed: 400.00"));
     }
 
     [Fact]
