@@ -223,4 +223,80 @@ public class ProgramPathTests : TempHome, IDisposable
         center.OpenCorrectionTargetCommand.Execute(issue);
         Assert.IsType<Form940ViewModel>(reports.CurrentReport);
     }
+
+    [Fact]
+    public async Task Production_center_uploads_the_EFW2_from_the_year_end_screen_to_SSA_and_files_the_NC_5_with_NC_DOR()
+    {
+        var world = await EFileWorld.CreateAsync();
+        var payDate = DateTime.Today.AddDays(-10);
+        await world.PayAsync("Ann Lee", "123456789", payDate, 4000m);
+        await using (var db = world.CompanyDb.CreateDbContext(world.Company.Id))
+        {
+            // The payroll run's tax snapshot, which the reconciliation gate replays.
+            foreach (var check in db.Paychecks.ToList())
+                db.PayrollTaxComputationSnapshots.Add(new zendeDex.Models.Payroll.PayrollTaxComputationSnapshot
+                {
+                    Id = Guid.NewGuid(), CompanyId = world.Company.Id, PaycheckId = check.Id, EmployeeId = check.EmployeeId,
+                    PayDate = check.PayDate, FederalWithholding = check.FederalWithholding, SocialSecurityTax = check.SocialSecurityTax,
+                    MedicareTax = check.MedicareTax, StateWithholding = check.StateWithholding, ValidationStatus = "Pass"
+                });
+            await db.SaveChangesAsync();
+        }
+
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        await using var agencies = zendeDex.EFileAgencies.EFileAgencies.Create(port, Path.Combine(Home, "agencies"),
+            new(BsoUser: "bsouser", BsoPassword: "bso-pw", NcClientId: "nc-client", NcClientSecret: "nc-secret"));
+        await agencies.StartAsync();
+        using var program = new ProgramWindow();
+        var settings = program.Services.GetRequiredService<ISettingsService>();
+        var s = await settings.LoadAsync();
+        s.CurrentEFileEnvironment = EFileEnvironment.Production;
+        (s.SsaProductionEndpoint, s.NcProductionEndpoint, s.NcProductionTokenEndpoint) =
+            ($"http://127.0.0.1:{port}/ssa/upload", $"http://127.0.0.1:{port}/nc/efile", $"http://127.0.0.1:{port}/nc/oauth/token");
+        await settings.SaveAsync(s);
+        var vault = App.CredentialVaultService!;
+        await vault.SaveSsaCredentialsAsync(world.Company.Id, new zendeDex.Models.EFile.Credentials.SsaCredentials
+        {
+            SubmitterId = "SUB12345", TransmitterPin = "1111", EmployerPin = "2222", BsoUsername = "bsouser", BsoPasswordEncrypted = vault.EncryptSecret("bso-pw")
+        });
+        await vault.SaveNcDorCredentialsAsync(world.Company.Id, new zendeDex.Models.EFile.Credentials.NcDorCredentials
+        {
+            ApiKey = "nc-api", ClientId = "nc-client", ClientSecretEncrypted = vault.EncryptSecret("nc-secret")
+        });
+        await App.EFilePackagingService!.CreateTransmissionPackageAsync(world.Company.Id, world.Company, PayrollEFileFormType.Nc5, payDate.Year, (payDate.Month + 2) / 3);
+
+        var yearEnd = await program.OpenModuleAsync<YearEndHomeViewModel>(world.Company.Id, "YearEnd");
+        yearEnd.OpenEfw2GenerationCommand.Execute(null);
+        var efw2 = await program.ModalAsync<zendeDex.ViewModels.EFW2.Efw2GenerationViewModel>();
+        await Until(() => efw2.SelectedCompany is not null, () => efw2.StatusMessage);
+        efw2.SelectedYear = payDate.Year;
+        efw2.GenerateEfw2FileCommand.Execute(null);
+        await Until(() => File.Exists(efw2.OutputFilePath), () => efw2.StatusMessage);
+
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.Company.Id, "Report");
+        reports.ShowProductionEFileCenterCommand.Execute(null);
+        var center = Assert.IsType<ProductionEFileCenterViewModel>(reports.CurrentReport);
+        await Until(() => center.NcQueue.Count == 1, () => center.StatusMessage);
+        // What AddSsaQueueFile queues once the file is picked (the console host's native open panel has no window and cancels).
+        center.SsaQueue.Add(ProductionSsaQueueItem.FromFile(efw2.OutputFilePath, world.Company.Name, world.Company.EIN));
+        center.SelectedSsaQueueItem = center.SsaQueue[0];
+        center.SubmitSelectedSsaCommand.Execute(null);
+        await Until(() => center.StatusMessage.StartsWith("SSA") && center.SsaQueue.Count == 0, () => center.StatusMessage);
+
+        center.SelectedNcQueueItem = center.NcQueue[0];
+        center.SubmitSelectedNcCommand.Execute(null);
+        await Until(() => center.StatusMessage.StartsWith("NC "), () => center.StatusMessage);
+        Assert.Contains("submitted", center.StatusMessage);
+
+        foreach (var agency in new[] { "SSA", "NC" })
+        {
+            center.SelectedHistoryItem = center.ProductionHistory.Single(r => r.Record.Jurisdiction == agency);
+            center.PollAcknowledgmentCommand.Execute(null);
+            await Until(() => center.ProductionHistory.Single(r => r.Record.Jurisdiction == agency).Status == "Accepted",
+                () => agency + ": " + center.ProductionHistory.Single(r => r.Record.Jurisdiction == agency).Record.ErrorMessagesJson);
+        }
+    }
 }

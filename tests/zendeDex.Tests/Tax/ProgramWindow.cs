@@ -22,6 +22,9 @@ internal sealed class ProgramWindow : IDisposable
         zendeDex.Tests.EFile.EFileWorld.UseInlineMainThread();
         Services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
         App.FeatureGate = Services.GetRequiredService<FeatureGateService>();
+        // A fresh start for this test's home: the statics the start wires only once are wired again.
+        App.EFileTransmissionRepository = null;
+        App.SnapshotService = null;
         AppServiceStaticsBootstrap.Wire(Services);
         var app = new App(Services);
         Application.Current = app;

@@ -196,6 +196,7 @@ public sealed class PayrollToEFileMapper
         return new EmployerInfo
         {
             EIN = company.EIN ?? company.FederalEIN ?? string.Empty,
+            StateWithholdingAccount = company.StateWithholdingAccount ?? string.Empty,
             LegalName = string.IsNullOrWhiteSpace(company.LegalName) ? company.Name : company.LegalName,
             Address = company.Address ?? string.Empty,
             PrincipalOfficerName = (company.OwnerPrincipalName ?? string.Empty).Trim(),
