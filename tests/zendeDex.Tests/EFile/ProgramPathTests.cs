@@ -299,4 +299,40 @@ public class ProgramPathTests : TempHome, IDisposable
                 () => agency + ": " + center.ProductionHistory.Single(r => r.Record.Jurisdiction == agency).Record.ErrorMessagesJson);
         }
     }
+
+    [Fact]
+    public async Task Year_end_menu_previews_and_saves_the_1099_MISC_the_1096_the_FIRE_file_and_the_IRIS_XML()
+    {
+        var year = DateTime.Today.Year - 1;
+        var world = await EFileWorld.CreateAsync();
+        await world.AddVendorAsync("Nail Pro LLC", "98-7654321", new DateTime(year, 4, 1), 1200m);
+        var landlord = await world.AddVendorAsync("Landlord Inc", "11-2223333", new DateTime(year, 4, 1), 0m, rent: 24000m);
+        using var program = new ProgramWindow();
+        var home = await program.OpenModuleAsync<YearEndHomeViewModel>(world.Company.Id, "YearEnd");
+        await Until(() => home.Vendors.Count == 2, () => home.StatusMessage);
+        home.SelectedYear = year;
+        home.SelectedVendor = home.Vendors.Single(v => v.Id == landlord.Id);
+
+        home.Generate1099MiscCommand.Execute(null);
+        var misc = await program.ModalAsync<MISC1099PreviewViewModel>();
+        misc.ExportCommand.Execute(null);
+        await Until(() => _dialog.Alerts.Any(a => a.StartsWith("PDF exported to:")), () => string.Join(" ", _dialog.Alerts));
+        Assert.Contains(_dialog.Alerts, a => a.Contains("1099MISC_Landlord_Inc_"));
+
+        home.Generate1096Command.Execute(null);
+        var form1096 = await program.ModalAsync<Form1096PreviewViewModel>();
+        form1096.ExportCommand.Execute(null);
+        await Until(() => Directory.EnumerateFiles(Home, "*1096*.pdf", SearchOption.AllDirectories).Any(), () => string.Join(" ", _dialog.Alerts));
+
+        home.GenerateFireCommand.Execute(null);
+        var fire = await program.ModalAsync<FIREPreviewViewModel>();
+        fire.SaveCommand.Execute(null);
+        home.GenerateIrisCommand.Execute(null);
+        var iris = await program.ModalAsync<IRISPreviewViewModel>();
+        iris.SaveCommand.Execute(null);
+        string Saved(string name) => Directory.EnumerateFiles(Home, name, SearchOption.AllDirectories).FirstOrDefault() ?? string.Empty;
+        await Until(() => _dialog.Alerts.Contains("FIRE file saved.") && _dialog.Alerts.Contains("IRIS XML saved."), () => string.Join(" ", _dialog.Alerts));
+        Assert.Equal(fire.ContentText, await File.ReadAllTextAsync(Saved($"FIRE_{year}.txt")));
+        Assert.Contains("987654321", await File.ReadAllTextAsync(Saved($"IRIS_{year}.xml")));
+    }
 }
