@@ -335,4 +335,25 @@ public class ProgramPathTests : TempHome, IDisposable
         Assert.Equal(fire.ContentText, await File.ReadAllTextAsync(Saved($"FIRE_{year}.txt")));
         Assert.Contains("987654321", await File.ReadAllTextAsync(Saved($"IRIS_{year}.xml")));
     }
+
+    [Fact]
+    public async Task Year_end_menu_opens_the_1099_filing_center_which_test_files_the_FIRE_file()
+    {
+        var year = DateTime.Today.Year - 1;
+        var world = await EFileWorld.CreateAsync();
+        await world.AddVendorAsync("Nail Pro LLC", "98-7654321", new DateTime(year, 4, 1), 1200m);
+        using var program = new ProgramWindow();
+        var home = await program.OpenModuleAsync<YearEndHomeViewModel>(world.Company.Id, "YearEnd");
+        home.SelectedYear = year;
+
+        home.OpenForms1099FilingCenterCommand.Execute(null);
+        var center = await program.ModalAsync<zendeDex.ViewModels.Forms1099.Forms1099DashboardViewModel>();
+        await Until(() => center.StatusMessage == $"Loaded 1 payee form rows for {year}.", () => center.StatusMessage);
+        center.GenerateFireFileCommand.Execute(null);
+        await Until(() => center.StatusMessage.StartsWith("FIRE file generated"), () => center.StatusMessage);
+        // The code's own *.test host does not resolve here: the receipt comes from its sandbox fallback.
+        center.SubmitFireTestCommand.Execute(null);
+        await Until(() => center.StatusMessage.StartsWith("FIRE test submission"), () => center.StatusMessage);
+        Assert.Single(center.ErrorFixSuggestions);
+    }
 }
