@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using zendeDex.Models;
 using zendeDex.Models.Liabilities;
 using zendeDex.Models.Onboarding;
@@ -76,6 +77,58 @@ public class TaxHubScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Liability_dashboard_opens_the_quarter_s_detail_where_an_adjustment_needs_a_reason_and_changes_what_is_owed()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 13), 3000m);
+        var states = program.Services.GetRequiredService<OnboardingStateService>();
+        var state = await states.LoadAsync();
+        SubscriptionPayloadMapper.Apply(state, """{"status":"trialing","plan":"pro","trialEndUtc":"2999-01-01T00:00:00Z"}""");
+        await states.SaveAsync(state);
+        var dashboard = await program.OpenModuleAsync<PayrollLiabilityDashboardViewModel>(world.CompanyId, "PayrollLiabilities");
+        dashboard.SelectedRangePreset = LiabilityDateRangePreset.Custom;
+        dashboard.CustomStartDate = new DateTime(LastYear, 1, 1);
+        dashboard.CustomEndDate = new DateTime(LastYear, 12, 31);
+        await Until(() => !dashboard.IsBusy, () => dashboard.StatusMessage);
+        dashboard.RefreshCommand.Execute(null);
+        await Until(() => dashboard.StatusMessage.StartsWith("Loaded"), () => dashboard.StatusMessage);
+
+        dashboard.ViewDetailCommand.Execute(dashboard.UnpaidLiabilities.First(l => l.LiabilityType == PayrollLiabilityType.Form941Quarterly));
+        var detail = await program.ModalAsync<PayrollLiabilityDetailViewModel>();
+        Assert.Equal(759m, detail.Detail.Summary.OutstandingBalance);
+        detail.AdjustmentAmount = -59m;
+        detail.SaveAdjustmentCommand.Execute(null);
+        await Until(() => !detail.IsBusy && _dialog.Alerts.Contains("Please enter a reason for this adjustment."), () => detail.StatusMessage);
+        Assert.Empty(detail.Adjustments);
+
+        detail.AdjustmentReason = "Prior-quarter credit";
+        detail.SaveAdjustmentCommand.Execute(null);
+        await Until(() => !detail.IsBusy && detail.StatusMessage == "Adjustment saved and detail refreshed.", () => detail.StatusMessage);
+        Assert.Equal(-59m, Assert.Single(detail.Adjustments).AdjustmentAmount);
+        Assert.Equal(700m, detail.Detail.Summary.OutstandingBalance);
+    }
+
+    [Fact]
+    public async Task Company_home_compliance_widget_scores_the_overdue_quarter_and_opens_the_compliance_report_in_the_workspace()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        await world.PostPaychecksAsync(DateTime.Today.AddMonths(-5), 10000m);
+        var home = await program.OpenModuleAsync<zendeDex.ViewModels.CompanyHomeViewModel>(world.CompanyId, "Home");
+        var widget = home.ComplianceWidget;
+        await Until(() => !widget.IsBusy && widget.StatusMessage.StartsWith("Last updated"), () => widget.StatusMessage);
+        Assert.True(widget.Score < 100);
+
+        widget.OpenFullReportCommand.Execute(null);
+        var report = Assert.IsType<zendeDex.ViewModels.Compliance.ComplianceReportViewModel>(program.Workspace!.CurrentCompanyModuleViewModel);
+        await Until(() => !report.IsBusy && report.Score == widget.Score, () => report.Recommendations);
+        Assert.Contains("overdue", report.OutstandingLiabilities, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
     public async Task Alert_center_lists_saved_alerts_most_severe_first_and_dismisses_the_selected_one()
     {
         var world = new TaxWorld();
@@ -120,22 +173,132 @@ public class TaxHubScreenTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task Post_payroll_prompt_pay_federal_looks_up_the_quarter_and_builds_the_guided_EFTPS_window()
+    public async Task Payment_center_polls_an_unconfirmed_EFTPS_task_to_rejected_and_retries_it_into_a_recorded_payment()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        // The scheduler looks one month back and six ahead.
+        await world.PostPaychecksAsync(DateTime.Today, 3000m);
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.CompanyId, "Report");
+        reports.ShowTaxPaymentCenterCommand.Execute(null);
+        var center = await program.ModalAsync<TaxPaymentCenterViewModel>();
+        center.RefreshCommand.Execute(null);
+        await Until(() => !center.IsBusy && center.StatusMessage.StartsWith("Loaded"), () => center.StatusMessage);
+        center.GenerateScheduleCommand.Execute(null);
+        await Until(() => !center.IsBusy && center.StatusMessage.StartsWith("Generated"), () => center.StatusMessage);
+        var task = center.UpcomingPayments.Concat(center.ScheduledPayments).First(p => p.JurisdictionType == PaymentJurisdictionType.Federal);
+
+        center.PollStatusCommand.Execute(task);
+        await Until(() => !center.IsBusy && center.StatusMessage == "Payment status refreshed.", () => center.StatusMessage);
+        var rejected = Assert.Single(center.FailedPayments);
+        Assert.Equal((task.Id, PaymentScheduleStatus.Rejected), (rejected.Id, rejected.Status));
+
+        center.RetryPaymentCommand.Execute(rejected);
+        await Until(() => !center.IsBusy && center.StatusMessage == "Credential validation failed: EFTPS credentials are missing.", () => center.StatusMessage);
+
+        await program.Services.GetRequiredService<IEftpsCredentialStore>().SaveAsync(
+            new zendeDex.Models.Eftps.EftpsCredentials { EIN = world.Company.EIN, EftpsPin = "1234", EftpsInternetPassword = "eftps-pass" });
+        center.RetryPaymentCommand.Execute(rejected);
+        var pay = await program.ModalAsync<zendeDex.ViewModels.Taxes.PayTaxViewModel>();
+        pay.ExternalEftpsConfirmation = "270512345678901";
+        pay.RecordExternalEftpsPaymentCommand.Execute(null);
+        await Until(() => !center.IsBusy && center.StatusMessage == "Payment recorded from EFTPS.", () => center.StatusMessage + pay.StatusMessage);
+        Assert.Contains(center.CompletedPayments, p => p.Id == task.Id && p.ConfirmationNumber == "270512345678901");
+    }
+
+    [Fact]
+    public async Task Payment_history_refreshes_a_state_payment_scheduled_for_today_to_completed()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        var (_, scheduled) = await program.Services.GetRequiredService<ITaxPaymentService>().ScheduleStatePaymentAsync(
+            new zendeDex.Models.StateTax.StatePaymentRequest { CompanyId = world.CompanyId, StateCode = "NC", Amount = 400m, PaymentDate = DateTime.Today, TaxPeriod = $"{LastYear}-Q4" },
+            new zendeDex.Models.StateTax.StatePortalCredentials { CompanyId = world.CompanyId, StateCode = "NC", Username = "acme", Password = "portal-pass" },
+            saveCredentials: false);
+        Assert.Equal(PaymentScheduleStatus.Scheduled, scheduled!.Status);
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.CompanyId, "Report");
+
+        reports.OpenPaymentHistoryWindowCommand.Execute(null);
+        var history = await program.ModalAsync<zendeDex.ViewModels.Taxes.PaymentHistoryViewModel>();
+        await Until(() => !history.IsBusy && history.StatusMessage == "Loaded 1 payment record(s).", () => history.StatusMessage);
+        history.SelectedPayment = history.Payments[0];
+        history.RefreshStatusCommand.Execute(null);
+        await Until(() => !history.IsBusy && history.StatusMessage == "Status refreshed: Completed.", () => history.StatusMessage);
+        Assert.Equal(PaymentScheduleStatus.Completed, Assert.Single(history.Payments).Status);
+    }
+
+    [Fact]
+    public async Task Post_payroll_prompt_pay_federal_opens_the_quarter_s_EFTPS_payment_which_records_the_payment_and_closes()
     {
         var world = new TaxWorld();
         var payDate = new DateTime(LastYear, 2, 13);
         await world.PostPaychecksAsync(payDate, 3000m);
         var eftps = new EftpsPaymentService(world.App, world.Payments, world.Companies);
         var scheduler = new PaymentSchedulerService(world.App, world.Companies, world.Liabilities, eftps, new NcDorPaymentService(world.App, world.Payments, world.Companies));
-        var vm = new PostPayrollLiabilityViewModel(world.CompanyId, world.Company, [], payDate, 759.0049m, 120m,
+        var vm = new PostPayrollLiabilityViewModel(world.CompanyId, world.Company, [], payDate, 1.0049m, 120m,
             world.Liabilities, world.Reports, world.Payments, scheduler, eftps, () => { }, null!);
-        Assert.Equal(($"{LastYear} Q1", 759.00m), (vm.QuarterLabel, vm.FederalApproxThisRun));
+        Assert.Equal(($"{LastYear} Q1", 1.00m), (vm.QuarterLabel, vm.FederalApproxThisRun));
 
-        vm.PayFederal941Command.Execute(null);
-        await Until(() => !vm.IsBusy, () => vm.StatusMessage);
-        // The quarter's liability lookup and the payment view model ran, and the button is usable again
-        // whether or not the test run has a window to open the EFTPS payment in.
-        Assert.True(vm.PayFederal941Command.CanExecute(null));
+        // The app's window, which the payment opens in (as a modal page).
+        var previous = Microsoft.Maui.Controls.Application.Current;
+        var app = new App(new Microsoft.Extensions.DependencyInjection.ServiceCollection().BuildServiceProvider());
+        Microsoft.Maui.Controls.Application.Current = app;
+        try
+        {
+            var window = (Microsoft.Maui.Controls.Window)((Microsoft.Maui.IApplication)app).CreateWindow(null);
+            vm.PayFederal941Command.Execute(null);
+            await Until(() => window.Navigation.ModalStack.Count == 1, () => vm.StatusMessage);
+            var page = (Microsoft.Maui.Controls.NavigationPage)window.Navigation.ModalStack[0];
+            var pay = (zendeDex.ViewModels.Taxes.PayTaxViewModel)((Microsoft.Maui.Controls.ContentPage)page.CurrentPage).Content.BindingContext;
+            // The quarter's 941 liability (3000 x 25.3%), not this run's estimate.
+            Assert.Equal((759m, $"{LastYear}-Q1"), (pay.Amount, pay.TaxPeriod));
+
+            pay.ExternalEftpsConfirmation = "270512345678901";
+            pay.RecordExternalEftpsPaymentCommand.Execute(null);
+            await Until(() => !vm.IsBusy && window.Navigation.ModalStack.Count == 0, () => pay.StatusMessage + vm.StatusMessage);
+        }
+        finally
+        {
+            Microsoft.Maui.Controls.Application.Current = previous;
+        }
+
+        await using var db = world.App.CreateDbContext();
+        var row = await db.PaymentHistory.SingleAsync();
+        Assert.Equal((PaymentScheduleStatus.Completed, 759m, "270512345678901"), (row.Status, row.Amount, row.ConfirmationNumber));
+        Assert.Empty(vm.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Reports_hub_state_filing_window_files_the_quarter_and_the_history_window_shows_its_details()
+    {
+        using var program = new ProgramWindow();
+        var world = new TaxWorld();
+        await program.AddCompanyAsync(world.Company);
+        await world.PostPaychecksAsync(new DateTime(LastYear, 2, 15), 10000m);
+        // Kept as the state payment window keeps them when the user ticks "save credentials".
+        await new StatePortalCredentialStore().SaveAsync(new zendeDex.Models.StateTax.StatePortalCredentials { CompanyId = world.CompanyId, StateCode = "NC", Username = "acme", Password = "pw" });
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.CompanyId, "Report");
+
+        reports.OpenSubmitStateFilingWindowCommand.Execute(null);
+        var submit = await program.ModalAsync<zendeDex.ViewModels.StateFiling.SubmitStateFilingViewModel>();
+        await Until(() => !submit.IsBusy, () => submit.StatusMessage);
+        submit.Period = $"{LastYear}-Q1";
+        submit.PrefillFromLiabilityCommand.Execute(null);
+        await Until(() => !submit.IsBusy && submit.WithholdingAmount == 400m, () => submit.StatusMessage);
+        (submit.WagesPaid, submit.EmployeeCount) = (10000m, 1);
+        submit.SubmitFilingCommand.Execute(null);
+        await Until(() => !submit.IsBusy && submit.ConfirmationNumber.StartsWith("NCDOR-F-"), () => submit.StatusMessage);
+        submit.CloseCommand.Execute(null);
+        await Until(() => program.Window.Navigation.ModalStack.Count == 0, () => "filing window still open");
+
+        reports.OpenStateFilingHistoryWindowCommand.Execute(null);
+        var history = await program.ModalAsync<zendeDex.ViewModels.StateFiling.StateFilingHistoryViewModel>();
+        await Until(() => history.Rows.Count == 1, () => history.StatusMessage);
+        history.SelectedRow = history.Rows[0];
+        history.ViewDetailsCommand.Execute(null);
+        Assert.Contains(_dialog.Alerts, a => a.Contains("Confirmation: " + submit.ConfirmationNumber) && a.Contains("Amount Filed: 400.00"));
     }
 
     [Fact]
