@@ -308,7 +308,7 @@ public class CompanyDetailViewModel : ViewModelBase, ICompanyShellNavigation
         SelectedCompany = await _companyService.GetByIdAsync(_companyId).ConfigureAwait(true);
         // An opened company gets its daily or weekly automatic backup once that schedule is due.
         if (SelectedCompany is not null)
-            _ = Get<Services.Backup.IAutoBackupScheduler>().RunScheduledIfDueAsync(_companyId, SelectedCompany.Name, string.Empty);
+            _ = _services.GetService<Services.Backup.IAutoBackupScheduler>()?.RunScheduledIfDueAsync(_companyId, SelectedCompany.Name, string.Empty);
         await RefreshSubscriptionStatusIndicatorAsync().ConfigureAwait(true);
         ShowModule(startModuleKey);
     }

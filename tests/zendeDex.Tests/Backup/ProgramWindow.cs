@@ -37,9 +37,9 @@ internal static class ProgramWindow
         App.EFileTransmissionRepository = null;
         var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
         AppServiceStaticsBootstrap.Wire(services);
-        var app = Application.Current ??= new App(services);
-        if (app.Windows.Count == 0)
-            ((IApplication)app).CreateWindow(new ActivationState(new MauiContext(services)));
+        // A fresh app whose only window is where this test's screens open.
+        var app = Application.Current = new App(services);
+        ((IApplication)app).CreateWindow(new ActivationState(new MauiContext(services)));
         return services;
     }
 

@@ -52,7 +52,8 @@ internal sealed class HubWorld : IDisposable
     {
         var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
         AppServiceStaticsBootstrap.Wire(services);
-        Application.Current ??= new App(services);
+        // A fresh app whose only window is this one, where the hub's dialogs open.
+        Application.Current = new App(services);
         var window = (Window)((Microsoft.Maui.IApplication)Application.Current).CreateWindow(null);
         var companies = services.GetRequiredService<ICompanyService>();
         var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Lotus Salon", EIN = "12-3456789", DefaultStore = "Main" });

@@ -91,10 +91,9 @@ public class ShellJobTests : TempHome, IDisposable
         await using var server = await AccountServerTests.StartAccountServerAsync();
         await SignInAsync("PC-1");
         App.Services = _services;
-        var app = Microsoft.Maui.Controls.Application.Current ??= new App(_services);
-        if (app.Windows.Count == 0)
-            ((Microsoft.Maui.IApplication)app).CreateWindow(null);
-        var window = app.Windows[0];
+        var app = new App(_services);
+        Microsoft.Maui.Controls.Application.Current = app;
+        var window = (Microsoft.Maui.Controls.Window)((Microsoft.Maui.IApplication)app).CreateWindow(null);
         object? Top() => (window.Navigation.ModalStack.LastOrDefault() as Microsoft.Maui.Controls.NavigationPage)?.CurrentPage
             is Microsoft.Maui.Controls.ContentPage { Content: { } content } ? content.BindingContext : null;
         var orphanId = Guid.NewGuid();
@@ -108,9 +107,8 @@ public class ShellJobTests : TempHome, IDisposable
         var setup = (zendeDex.ViewModels.Auth.PasscodeSetupViewModel)Top()!;
         setup.NewPasscode = setup.ConfirmPasscode = "8642";
         setup.SaveCommand.Execute(null);
-        await Until(() => window.Navigation.ModalStack.Count == 0, () => setup.StatusMessage);
-        var state = await _services.GetRequiredService<OnboardingStateService>().LoadAsync();
-        Assert.Equal("passcode", state.LastLoginMethod);
+        var states = _services.GetRequiredService<OnboardingStateService>();
+        await Until(() => window.Navigation.ModalStack.Count == 0 && states.LoadAsync().Result.LastLoginMethod == "passcode", () => setup.StatusMessage);
         Assert.Contains("\"token\"", await _services.GetRequiredService<IOnboardingApiService>().LoginAccountAsync(new AccountLoginRequest { Username = "mai", StoreId = "PC-1", Passcode = "8642" }));
 
         list.ScanLocalCompaniesCommand.Execute(null);
