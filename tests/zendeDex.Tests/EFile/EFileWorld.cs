@@ -83,6 +83,20 @@ internal sealed class EFileWorld
         return employee;
     }
 
+    /// <summary>The payroll run's tax snapshot of each paycheck, which the reconciliation gate replays.</summary>
+    public async Task SnapshotPaychecksAsync()
+    {
+        await using var db = CompanyDb.CreateDbContext(Company.Id);
+        foreach (var check in db.Paychecks.ToList())
+            db.PayrollTaxComputationSnapshots.Add(new zendeDex.Models.Payroll.PayrollTaxComputationSnapshot
+            {
+                Id = Guid.NewGuid(), CompanyId = Company.Id, PaycheckId = check.Id, EmployeeId = check.EmployeeId,
+                PayDate = check.PayDate, FederalWithholding = check.FederalWithholding, SocialSecurityTax = check.SocialSecurityTax,
+                MedicareTax = check.MedicareTax, StateWithholding = check.StateWithholding, ValidationStatus = "Pass"
+            });
+        await db.SaveChangesAsync();
+    }
+
     public async Task<Vendor> AddVendorAsync(string name, string tin, DateTime payDate, decimal nonEmployeeCompensation, decimal rent = 0m)
     {
         await using var db = CompanyDb.CreateDbContext(Company.Id);

@@ -230,18 +230,7 @@ public class ProgramPathTests : TempHome, IDisposable
         var world = await EFileWorld.CreateAsync();
         var payDate = DateTime.Today.AddDays(-10);
         await world.PayAsync("Ann Lee", "123456789", payDate, 4000m);
-        await using (var db = world.CompanyDb.CreateDbContext(world.Company.Id))
-        {
-            // The payroll run's tax snapshot, which the reconciliation gate replays.
-            foreach (var check in db.Paychecks.ToList())
-                db.PayrollTaxComputationSnapshots.Add(new zendeDex.Models.Payroll.PayrollTaxComputationSnapshot
-                {
-                    Id = Guid.NewGuid(), CompanyId = world.Company.Id, PaycheckId = check.Id, EmployeeId = check.EmployeeId,
-                    PayDate = check.PayDate, FederalWithholding = check.FederalWithholding, SocialSecurityTax = check.SocialSecurityTax,
-                    MedicareTax = check.MedicareTax, StateWithholding = check.StateWithholding, ValidationStatus = "Pass"
-                });
-            await db.SaveChangesAsync();
-        }
+        await world.SnapshotPaychecksAsync();
 
         var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         listener.Start();
