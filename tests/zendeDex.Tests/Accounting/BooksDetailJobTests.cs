@@ -115,8 +115,6 @@ public class BooksDetailJobTests : TempHome
         recurring.NextDueDate = DateTime.Today;
         recurring.AddCommand.Execute(null);
         await Until(() => recurring.StatusMessage == "Recurring bill added.", () => recurring.StatusMessage);
-        // A template is added inactive; its row's checkbox turns it on.
-        recurring.Items.Single().IsActive = true;
         recurring.SaveAllCommand.Execute(null);
         await Until(() => tracker.LedgerRows.Any(r => r.Vendor == "Water Co"), () => tracker.StatusMessage);
 

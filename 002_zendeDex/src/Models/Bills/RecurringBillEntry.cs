@@ -9,7 +9,7 @@ public class RecurringBillEntry
     public DateTime CreatedAt { get; set; }
     public string Description { get; set; } = string.Empty;
     public RecurringFrequency Frequency { get; set; }
-    public bool IsActive { get; set; }
+    public bool IsActive { get; set; } = true;
     public DateTime NextDueDate { get; set; }
     public string PaymentTerms { get; set; } = string.Empty;
     public string StoreLocation { get; set; } = string.Empty;
