@@ -675,7 +675,7 @@ public sealed class ForgotPasscodeViewModel : ViewModelBase
         };
     }
 
-    private static string ExtractVerificationToken(string payload)
+    internal static string ExtractVerificationToken(string payload)
     {
         if (string.IsNullOrWhiteSpace(payload))
             return string.Empty;

@@ -266,7 +266,7 @@ public sealed class LoginViewModel : ViewModelBase
                 StoreId = StoreId.Trim(),
                 Passcode = Passcode.Trim()
             }).ConfigureAwait(true);
-            token = ExtractToken(payload);
+            token = ForgotPasscodeViewModel.ExtractVerificationToken(payload);
             if (string.IsNullOrWhiteSpace(token))
             {
                 StatusMessage = L("Login_Status_LoginTokenMissing");
@@ -407,7 +407,7 @@ public sealed class LoginViewModel : ViewModelBase
                 Username = string.IsNullOrWhiteSpace(Username) ? null : Username.Trim()
             }).ConfigureAwait(true);
 
-            var token = ExtractToken(payload);
+            var token = ForgotPasscodeViewModel.ExtractVerificationToken(payload);
             if (string.IsNullOrWhiteSpace(token))
             {
                 StatusMessage = L("Login_Status_LoginTokenMissing");
@@ -532,28 +532,6 @@ public sealed class LoginViewModel : ViewModelBase
         {
             return false;
         }
-    }
-
-    /// <summary>The session token is read from verificationToken, token or accessToken, in that order.</summary>
-    private static string ExtractToken(string payload)
-    {
-        if (string.IsNullOrWhiteSpace(payload))
-            return string.Empty;
-
-        try
-        {
-            using var document = JsonDocument.Parse(payload);
-            foreach (var name in new[] { "verificationToken", "token", "accessToken" })
-            {
-                if (document.RootElement.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String)
-                    return value.GetString() ?? string.Empty;
-            }
-        }
-        catch (JsonException)
-        {
-        }
-
-        return string.Empty;
     }
 
     private string L(string key) => _localizer[key];
