@@ -11,6 +11,7 @@ using zendeDex.Services.Sync;
 using zendeDex.Services.Ui;
 using zendeDex.Tests.Company;
 using zendeDex.ViewModels;
+using zendeDex.ViewModels.Accountant;
 using zendeDex.ViewModels.Billing;
 using zendeDex.ViewModels.Landing;
 using zendeDex.ViewModels.Onboarding;
@@ -30,9 +31,10 @@ public class ShellJobTests : TempHome, IDisposable
     private sealed class Answers : IDialogService, IAppLifecycleService
     {
         public List<string> Alerts { get; } = new();
+        public List<string> Questions { get; } = new();
         public bool ShutDown { get; private set; }
         public Task ShowAlertAsync(string title, string message, string cancel = "OK") { Alerts.Add(message); return Task.CompletedTask; }
-        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(true);
+        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") { Questions.Add(message); return Task.FromResult(true); }
         public void ShutdownApplication() => ShutDown = true;
         public void RestartApplication() { }
     }
@@ -273,5 +275,109 @@ public class ShellJobTests : TempHome, IDisposable
         await Until(() => till.Status != "active", () => devices.StatusMessage);
         Assert.Equal("revoked", (await api.SendDeviceHeartbeatAsync(state.AuthToken, "till")).Status);
         Assert.True((await api.SendDeviceHeartbeatAsync(state.AuthToken, "office")).Success);
+    }
+
+    [Fact]
+    public async Task The_heartbeat_offers_the_device_list_for_a_new_device_and_a_deactivated_device_leaves_the_workspace_for_it()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        var state = await SignInAsync("HB-1");
+        var api = _services.GetRequiredService<IOnboardingApiService>();
+        await api.RegisterDeviceAsync(new DeviceRegistrationRequest { DeviceId = "office", StoreId = "HB-1" }, state.AuthToken);
+        var states = _services.GetRequiredService<OnboardingStateService>();
+        state = await states.LoadAsync();
+        (state.DeviceId, state.Completed, state.LastLoginMethod) = ("office", true, "passcode");
+        await states.SaveAsync(state);
+        await api.RegisterDeviceAsync(new DeviceRegistrationRequest { DeviceId = "till", MachineName = "Front till", StoreId = "HB-1" }, state.AuthToken);
+        // The start's own wiring (InitializeAppServicesAsync), without its tax-table and reminder runs.
+        App.Services = _services;
+        typeof(ServiceRegistrationExtensions).GetMethod("RegisterDeviceHeartbeatHandlers", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(null, [_services]);
+        var heartbeat = _services.GetRequiredService<DeviceHeartbeatService>();
+
+        heartbeat.Start();
+        await Until(() => _main.CurrentViewModel is ManageDevicesViewModel, () => string.Join("|", _answers.Questions));
+        Assert.Contains("Front till", Assert.Single(_answers.Questions));
+
+        _navigation.NavigateTo<CompanyListViewModel>();
+        var companyId = Guid.NewGuid();
+        Assert.True((await App.LockService.AcquireLockAsync(companyId, "Employee", "e-1")).Granted);
+        await api.DeactivateDeviceAsync(state.AuthToken, "office");
+        // The next beat now rather than in two minutes: a second Start while running sends none.
+        heartbeat.Stop();
+        heartbeat.Start();
+        await Until(() => _main.CurrentViewModel is ManageDevicesViewModel && _main.RequiresWorkstationActivation, () => string.Join("|", _answers.Alerts));
+        Assert.Equal(zendeDex.Resources.Strings.AppResources.ManageDevices_RemoteDeactivatedBody, Assert.Single(_answers.Alerts));
+        Assert.False(App.LockService.CanEdit(companyId, "Employee", "e-1"));
+        // The device's registration ends here; its sign-in stays, so its owner can reactivate it.
+        Assert.Equal((state.AuthToken, false), ((await states.LoadAsync()).AuthToken, (await states.LoadAsync()).Completed));
+    }
+
+    [Fact]
+    public async Task Forgot_passcode_looks_up_the_phone_s_accounts_and_signs_in_to_the_chosen_one_with_the_texted_code()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        var api = _services.GetRequiredService<IOnboardingApiService>();
+        foreach (var store in new[] { "FP-1", "FP-2" })
+            await api.RegisterAccountAsync(new AccountRegistrationRequest { Username = "an", StoreId = store, Phone = "919-555-0103", Passcode = "1357" });
+        _navigation.NavigateTo<LoginViewModel>();
+        ((LoginViewModel)_main.CurrentViewModel!).ForgotPasscodeCommand.Execute(null);
+        var forgot = Assert.IsType<ForgotPasscodeViewModel>(_main.CurrentViewModel);
+
+        forgot.Phone = "919 555 0103";
+        await Until(() => forgot.ShowAccountPicker && forgot.StoreOptions.Count == 2, () => forgot.StatusMessage);
+        forgot.SelectedStoreOption = forgot.StoreOptions.Single(o => o.StoreId == "FP-2");
+        forgot.SendOtpCommand.Execute(null);
+        await Until(() => forgot.IsOtpSent, () => forgot.StatusMessage);
+        forgot.OtpCode = AccountServerTests.LastCodeSentTo(server.Store, "919-555-0103");
+        forgot.VerifyOtpCommand.Execute(null);
+
+        await Until(() => _main.CurrentViewModel is CompanyListViewModel, () => forgot.StatusMessage);
+        var state = await _services.GetRequiredService<OnboardingStateService>().LoadAsync();
+        Assert.Equal(("FP-2", "an", "otp"), (state.StoreId, state.AccountFullName, state.LastLoginMethod));
+        var devices = await api.GetDevicesAsync(state.AuthToken, state.DeviceId);
+        Assert.True(Assert.Single(devices.Devices).IsThisDevice);
+    }
+
+    [Fact]
+    public void The_setup_guide_shows_the_payroll_guide_copies_it_and_goes_back_to_the_company_list()
+    {
+        _main.SetupGuideCommand.Execute(null);
+        var guide = Assert.IsType<EFilePayrollGuideViewModel>(_main.CurrentViewModel);
+        Assert.Equal(zendeDex.Services.Documentation.EFilePayrollGuideContentLoader.LoadHtml(), guide.HtmlContent);
+        Assert.Contains("<h1>E-file payroll guide</h1>", guide.HtmlContent);
+        Assert.Equal(zendeDex.Resources.Strings.AppResources.EFilePayrollGuide_BackToCompanyList, guide.BackButtonCaption);
+
+        guide.CopyHtmlCommand.Execute(null);
+        Assert.Equal(zendeDex.Resources.Strings.AppResources.EFilePayrollGuide_CopyHtmlDone, guide.StatusMessage);
+        guide.BackCommand.Execute(null);
+        Assert.IsType<CompanyListViewModel>(_main.CurrentViewModel);
+    }
+
+    [Fact]
+    public async Task The_client_console_is_refused_on_the_unpaid_plan_and_queues_a_bulk_941_once_the_account_server_says_paid()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        await SignInAsync("CC-1");
+        var company = await _services.GetRequiredService<ICompanyService>().AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Acme", EIN = "12-3456789", IsActive = true });
+        _main.RefreshSubscriptionStatusCommand.Execute(null);
+        await Until(() => _answers.Alerts.Count == 1, () => _main.SubscriptionStatusNotice);
+
+        _main.AccountantConsoleCommand.Execute(null);
+        await Until(() => _main.CurrentViewModel is BillingPortalViewModel, () => _main.CurrentViewModel?.GetType().Name ?? "nothing");
+        Assert.False(string.IsNullOrEmpty(_main.UpgradeNotice));
+
+        server.Store.MarkPaid("CC-1", "growth", DateTime.UtcNow.AddMonths(1));
+        _main.RefreshSubscriptionStatusCommand.Execute(null);
+        await Until(() => _answers.Alerts.Count == 2 && _main.CanAccessAccounting, () => _main.SubscriptionStatusNotice);
+        _main.AccountantConsoleCommand.Execute(null);
+        await Until(() => _main.CurrentViewModel is ClientConsoleViewModel, () => _main.CurrentViewModel?.GetType().Name ?? "nothing");
+        var console = (ClientConsoleViewModel)_main.CurrentViewModel!;
+        await Until(() => console.Companies.Count == 1 && !console.IsBusy, () => console.StatusMessage);
+
+        console.Companies[0].IsSelected = true;
+        console.File941ForSelectedCommand.Execute(null);
+        await Until(() => console.BulkActionHistory.Count == 1, () => console.StatusMessage);
+        Assert.Equal((company.Id, "Queued (Stub)"), (console.BulkActionHistory[0].CompanyId, console.BulkActionHistory[0].Status));
     }
 }
