@@ -63,4 +63,72 @@ public class CompanyCardEditTests : TempHome
             App.FeatureGate = null!;
         }
     }
+
+    private sealed class Picks(string? path) : IFilePickerService
+    {
+        public Task<string?> PickOpenFileAsync(string title, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes) => Task.FromResult(path);
+        public Task<string?> PickSaveFileAsync(string title, string suggestedFileName, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes, string? initialDirectory = null) => Task.FromResult<string?>(null);
+        public Task<FolderPickResult?> PickFolderAsync(string title, string? initialDirectory = null) => Task.FromResult<FolderPickResult?>(null);
+    }
+
+    [Fact]
+    public async Task The_card_sets_and_clears_the_avatar_reveals_the_data_file_and_backups_folder_and_opens_the_backup_center()
+    {
+        var (previousDialog, previousPicker, previousServices, previousPath) = (UiServiceLocator.Dialog, UiServiceLocator.FilePicker, App.Services, Environment.GetEnvironmentVariable("PATH"));
+        var services = zendeDex.Tests.Backup.ProgramWindow.Start();
+        App.Services = services;
+        // The Mac's "open" (Finder reveal), here a script that notes what it was asked to show.
+        var bin = Directory.CreateDirectory(Path.Combine(Home, "bin")).FullName;
+        var opened = Path.Combine(Home, "opened.txt");
+        File.WriteAllText(Path.Combine(bin, "open"), $"#!/bin/sh\necho \"$@\" >> '{opened}'\n");
+        File.SetUnixFileMode(Path.Combine(bin, "open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + previousPath);
+        try
+        {
+            UiServiceLocator.Dialog = new Yes();
+            var navigation = services.GetRequiredService<NavigationService>();
+            var main = services.GetRequiredService<MainWindowViewModel>();
+            navigation.AttachMain(main);
+            var companies = services.GetRequiredService<ICompanyService>();
+            var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Lotus Salon", EIN = "12-3456789", IsActive = true });
+            await using (new zendeDex.Database.CompanyDbContextFactory().CreateDbContext(company.Id)) { }
+            var photo = Path.Combine(Home, "logo.png");
+            File.WriteAllBytes(photo, [0x89, 0x50, 0x4E, 0x47]);
+            navigation.NavigateTo<CompanyCardViewModel>(company.Id);
+            var card = Assert.IsType<CompanyCardViewModel>(main.CurrentViewModel);
+            await Until(() => card.Company.Id == company.Id && !App.LockService.CanEdit(company.Id, "CompanyCard", Guid.NewGuid().ToString("N")), () => card.StatusMessage);
+
+            UiServiceLocator.FilePicker = new Picks(photo);
+            card.PickCompanyAvatarCommand.Execute(null);
+            await Until(() => (companies.GetByIdAsync(company.Id).Result!.AvatarImagePath ?? "").EndsWith("avatar.png"), () => card.StatusMessage);
+            var avatar = card.Company.AvatarImagePath!;
+            Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(avatar));
+            UiServiceLocator.FilePicker = new Picks(null);
+            card.PickCompanyAvatarCommand.Execute(null);
+            card.ClearCompanyAvatarCommand.Execute(null);
+            await Until(() => companies.GetByIdAsync(company.Id).Result!.AvatarImagePath is null, () => card.StatusMessage);
+            Assert.False(File.Exists(avatar));
+
+            card.OpenCompanyDataFileCommand.Execute(null);
+            Assert.Equal(AppResources.CompanyCard_StatusOpenedCompanyDataFileLocation, card.StatusMessage);
+            card.OpenCompanyBackupsFolderCommand.Execute(null);
+            Assert.Equal(AppResources.CompanyCard_StatusOpenedCompanyBackupsFolder, card.StatusMessage);
+            await Until(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 2, () => "nothing revealed");
+            var lines = File.ReadAllLines(opened);
+            Assert.Equal("-R " + zendeDex.Database.DatabasePathHelper.GetCompanyDatabaseFilePath(company.Id), lines[0]);
+            Assert.True(Directory.Exists(lines[1]) && lines[1].Contains(company.Id.ToString("N")), lines[1]);
+
+            card.OpenBackupCenterCommand.Execute(null);
+            var hub = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.Backup.BackupRestoreHubViewModel>();
+            Assert.Equal((true, 0), (hub.ShowBackupTab, hub.SelectedTabIndex));
+            Assert.Equal(AppResources.CompanyCard_StatusOpenedBackupCenter, card.StatusMessage);
+        }
+        finally
+        {
+            (UiServiceLocator.Dialog, UiServiceLocator.FilePicker, App.Services) = (previousDialog, previousPicker, previousServices);
+            Environment.SetEnvironmentVariable("PATH", previousPath);
+            zendeDex.Tests.Backup.ProgramWindow.Stop();
+            services.Dispose();
+        }
+    }
 }
