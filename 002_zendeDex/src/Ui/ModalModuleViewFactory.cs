@@ -253,6 +253,9 @@ public static class ModalModuleViewFactory
             ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel =>
                 new DiscoverLocalCompaniesModuleView(),
 
+            ViewModels.AccountSetup.FirstCompanySetupViewModel =>
+                new FirstCompanySetupModuleView(),
+
             _ =>
                 new PlaceholderModuleView(viewModel.GetType().Name)
         };

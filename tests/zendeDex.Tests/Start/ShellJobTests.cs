@@ -88,7 +88,7 @@ public class ShellJobTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task The_company_list_page_opens_the_passcode_dialog_and_the_scan_that_attaches_a_company_database_found_here()
+    public async Task The_company_list_page_offers_first_company_setup_whose_scan_attaches_a_database_found_here_then_sets_the_passcode()
     {
         await using var server = await AccountServerTests.StartAccountServerAsync();
         await SignInAsync("PC-1");
@@ -104,6 +104,19 @@ public class ShellJobTests : TempHome, IDisposable
         var list = Assert.IsType<CompanyListViewModel>(_main.CurrentViewModel);
         _ = new zendeDex.Views.Maui.CompanyListPageView { BindingContext = list };
 
+        // No company yet: the first-company prompt; its scan attaches the database found on this machine.
+        await Until(() => Top() is zendeDex.ViewModels.AccountSetup.FirstCompanySetupViewModel, () => "no first-company prompt");
+        var prompt = (zendeDex.ViewModels.AccountSetup.FirstCompanySetupViewModel)Top()!;
+        prompt.DontShowAgain = true;
+        prompt.ScanDeviceCommand.Execute(null);
+        await Until(() => Top() is zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel { Candidates.Count: 1 }, () => "no scan dialog");
+        var scan = (zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel)Top()!;
+        scan.AttachCommand.Execute(scan.Candidates[0]);
+        await Until(() => scan.Candidates.Count == 0, () => scan.StatusMessage);
+        scan.CloseCommand.Execute(null);
+        await Until(() => list.Companies.Any(row => row.Company.Id == orphanId), () => scan.StatusMessage);
+        Assert.True((await _services.GetRequiredService<ISettingsService>().LoadAsync()).FirstCompanySetupDismissedByStore["PC-1"]);
+
         list.SetPasscodeFromBannerCommand.Execute(null);
         await Until(() => Top() is zendeDex.ViewModels.Auth.PasscodeSetupViewModel, () => "no passcode dialog");
         var setup = (zendeDex.ViewModels.Auth.PasscodeSetupViewModel)Top()!;
@@ -112,14 +125,6 @@ public class ShellJobTests : TempHome, IDisposable
         var states = _services.GetRequiredService<OnboardingStateService>();
         await Until(() => window.Navigation.ModalStack.Count == 0 && states.LoadAsync().Result.LastLoginMethod == "passcode", () => setup.StatusMessage);
         Assert.Contains("\"token\"", await _services.GetRequiredService<IOnboardingApiService>().LoginAccountAsync(new AccountLoginRequest { Username = "mai", StoreId = "PC-1", Passcode = "8642" }));
-
-        list.ScanLocalCompaniesCommand.Execute(null);
-        await Until(() => Top() is zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel { Candidates.Count: 1 }, () => "no scan dialog");
-        var scan = (zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel)Top()!;
-        scan.AttachCommand.Execute(scan.Candidates[0]);
-        await Until(() => scan.Candidates.Count == 0, () => scan.StatusMessage);
-        scan.CloseCommand.Execute(null);
-        await Until(() => list.Companies.Any(row => row.Company.Id == orphanId), () => scan.StatusMessage);
     }
 
     [Fact]

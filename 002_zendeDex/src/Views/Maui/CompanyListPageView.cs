@@ -2,7 +2,9 @@ using Microsoft.Extensions.DependencyInjection;
 using zendeDex.Resources.Strings;
 using zendeDex.Services.Onboarding;
 using zendeDex.Services.Ui;
+using zendeDex.Services;
 using zendeDex.ViewModels;
+using zendeDex.ViewModels.AccountSetup;
 using zendeDex.ViewModels.Auth;
 
 namespace zendeDex.Views.Maui;
@@ -124,6 +126,40 @@ public partial class CompanyListPageView
             return;
         _hostedViewModel.SetPasscodeRequested += OnSetPasscodeRequested;
         _hostedViewModel.OpenDiscoverLocalCompaniesRequested += OnOpenDiscoverLocalCompaniesRequested;
+        _ = OfferFirstCompanySetupAsync(_hostedViewModel);
+    }
+
+    /// <summary>
+    /// With no company yet, the first-company prompt opens unless it was turned off for this store;
+    /// closing it ("remind later") goes on to Add Company like its add button.
+    /// </summary>
+    private static async Task OfferFirstCompanySetupAsync(CompanyListViewModel list)
+    {
+        await list.RefreshAsync();
+        var storeId = (await App.Services.GetRequiredService<OnboardingStateService>().LoadAsync()).StoreId;
+        var settingsService = App.Services.GetRequiredService<ISettingsService>();
+        var settings = await settingsService.LoadAsync();
+        if (list.HasAnyCompanies || settings.FirstCompanySetupDismissedByStore.GetValueOrDefault(storeId))
+            return;
+
+        await ModalModuleHost.ShowDialogAsync(AppResources.FirstCompanySetup_Title, close => new FirstCompanySetupViewModel(
+            list.CurrentAccountSummary,
+            async choice =>
+            {
+                close();
+                if (choice.DontShowAgain)
+                {
+                    settings.FirstCompanySetupDismissedByStore[storeId] = true;
+                    await settingsService.SaveAsync(settings);
+                }
+
+                (choice.Action switch
+                {
+                    FirstCompanySetupCloseAction.ScanDevice => list.ScanLocalCompaniesCommand,
+                    FirstCompanySetupCloseAction.RestoreBackup => list.RestoreFromBackupCommand,
+                    _ => list.AddFirstCompanyCommand
+                }).Execute(null);
+            }));
     }
 
     /// <summary>A saved passcode hides the banner for good; a cancelled dialog leaves it as it was.</summary>
