@@ -306,7 +306,7 @@ public sealed class ForgotPasscodeViewModel : ViewModelBase
         }
         catch (OnboardingApiException ex)
         {
-            StatusMessage = MapOtpRequestError(ex);
+            StatusMessage = MapOtpRequestError(ex, _localizer);
         }
         catch (HttpRequestException)
         {
@@ -358,7 +358,7 @@ public sealed class ForgotPasscodeViewModel : ViewModelBase
         }
         catch (OnboardingApiException ex)
         {
-            StatusMessage = MapOtpVerifyError(ex);
+            StatusMessage = MapOtpVerifyError(ex, _localizer);
         }
         catch (HttpRequestException)
         {
@@ -652,26 +652,26 @@ public sealed class ForgotPasscodeViewModel : ViewModelBase
     /// The statuses are split so that rate limiting and delivery outages show their own messages.
     /// Every other status falls back to the generic server error.
     /// </summary>
-    private string MapOtpRequestError(OnboardingApiException ex)
+    internal static string MapOtpRequestError(OnboardingApiException ex, Localizer localizer)
     {
         return ex.StatusCode switch
         {
-            HttpStatusCode.BadRequest => L("Login_Error_OtpInvalidInput"),
-            HttpStatusCode.NotFound => L("Login_Error_OtpAccountNotFound"),
-            HttpStatusCode.TooManyRequests => L("Login_Error_OtpRateLimited"),
+            HttpStatusCode.BadRequest => localizer["Login_Error_OtpInvalidInput"],
+            HttpStatusCode.NotFound => localizer["Login_Error_OtpAccountNotFound"],
+            HttpStatusCode.TooManyRequests => localizer["Login_Error_OtpRateLimited"],
             HttpStatusCode.BadGateway or HttpStatusCode.ServiceUnavailable or HttpStatusCode.GatewayTimeout
-                => L("Login_Error_OtpDeliveryUnavailable"),
-            _ => L("Login_Error_OtpServerError")
+                => localizer["Login_Error_OtpDeliveryUnavailable"],
+            _ => localizer["Login_Error_OtpServerError"]
         };
     }
 
-    private string MapOtpVerifyError(OnboardingApiException ex)
+    internal static string MapOtpVerifyError(OnboardingApiException ex, Localizer localizer)
     {
         return ex.StatusCode switch
         {
-            HttpStatusCode.BadRequest => L("Login_Error_OtpInvalidCode"),
-            HttpStatusCode.TooManyRequests => L("Login_Error_OtpRateLimited"),
-            _ => L("Login_Error_OtpServerError")
+            HttpStatusCode.BadRequest => localizer["Login_Error_OtpInvalidCode"],
+            HttpStatusCode.TooManyRequests => localizer["Login_Error_OtpRateLimited"],
+            _ => localizer["Login_Error_OtpServerError"]
         };
     }
 

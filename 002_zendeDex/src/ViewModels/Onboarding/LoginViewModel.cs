@@ -363,15 +363,7 @@ public sealed class LoginViewModel : ViewModelBase
         }
         catch (OnboardingApiException ex)
         {
-            StatusMessage = ex.StatusCode switch
-            {
-                HttpStatusCode.BadRequest => L("Login_Error_OtpInvalidInput"),
-                HttpStatusCode.NotFound => L("Login_Error_OtpAccountNotFound"),
-                HttpStatusCode.TooManyRequests => L("Login_Error_OtpRateLimited"),
-                HttpStatusCode.BadGateway or HttpStatusCode.ServiceUnavailable or HttpStatusCode.GatewayTimeout
-                    => L("Login_Error_OtpDeliveryUnavailable"),
-                _ => L("Login_Error_OtpServerError")
-            };
+            StatusMessage = ForgotPasscodeViewModel.MapOtpRequestError(ex, _localizer);
         }
         catch (HttpRequestException)
         {
@@ -422,12 +414,7 @@ public sealed class LoginViewModel : ViewModelBase
         }
         catch (OnboardingApiException ex)
         {
-            StatusMessage = ex.StatusCode switch
-            {
-                HttpStatusCode.BadRequest => L("Login_Error_OtpInvalidCode"),
-                HttpStatusCode.TooManyRequests => L("Login_Error_OtpRateLimited"),
-                _ => L("Login_Error_OtpServerError")
-            };
+            StatusMessage = ForgotPasscodeViewModel.MapOtpVerifyError(ex, _localizer);
         }
         catch (HttpRequestException)
         {
