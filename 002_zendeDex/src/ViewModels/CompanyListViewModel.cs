@@ -122,12 +122,15 @@ namespace zendeDex.ViewModels
             SwitchAccountCommand = new RelayCommand(() => _navigation.RequestSwitchAccountAsync());
             // These three tasks are started without waiting for them to finish, so they may
             // complete in any order. Each one sets independent state.
-            _ = InitializeAsync();
+            Initialization = InitializeAsync();
             _ = LoadPasscodeBannerStateAsync();
             _ = LoadSubscriptionBannerStateAsync(skipServerSync: false);
         }
 
         public ObservableCollection<CompanyListRowViewModel> Companies { get; }
+
+        /// <summary>The list's first load, which its page waits for before offering first-company setup.</summary>
+        public Task Initialization { get; }
         public ICollectionView FilteredCompaniesView { get; }
         public ObservableCollection<string> ViewModes { get; }
         public ObservableCollection<string> BusinessCategoryOptions { get; }

@@ -135,7 +135,7 @@ public partial class CompanyListPageView
     /// </summary>
     private static async Task OfferFirstCompanySetupAsync(CompanyListViewModel list)
     {
-        await list.RefreshAsync();
+        await list.Initialization;
         var storeId = (await App.Services.GetRequiredService<OnboardingStateService>().LoadAsync()).StoreId;
         var settingsService = App.Services.GetRequiredService<ISettingsService>();
         var settings = await settingsService.LoadAsync();
