@@ -22,10 +22,7 @@ public class AskAiChatTests : TempHome
     }
 
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static AskAiChatTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static AskAiChatTests() => InlineMainThread.Use();
 
     private static async Task SendAsync(AskAiChatViewModel vm, string prompt)
     {

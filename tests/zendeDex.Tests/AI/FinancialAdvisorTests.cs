@@ -12,10 +12,7 @@ namespace zendeDex.Tests.AI;
 [Collection("Home")]
 public class FinancialAdvisorTests : TempHome
 {
-    static FinancialAdvisorTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static FinancialAdvisorTests() => InlineMainThread.Use();
 
     [Fact]
     public async Task Advisor_compares_the_period_with_the_one_before_and_exports_the_high_alerts()

@@ -11,10 +11,7 @@ namespace zendeDex.Tests.AI;
 [Collection("Home")]
 public class PricingOptimizationTests : TempHome
 {
-    static PricingOptimizationTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static PricingOptimizationTests() => InlineMainThread.Use();
 
     private static async Task WaitAsync(Func<bool> done)
     {

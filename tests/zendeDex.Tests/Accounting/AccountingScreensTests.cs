@@ -28,10 +28,7 @@ public class AccountingScreensTests : TempHome, IDisposable
     private readonly zendeDex.Services.Ui.IDialogService _previousDialog = zendeDex.Services.Ui.UiServiceLocator.Dialog;
 
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static AccountingScreensTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static AccountingScreensTests() => InlineMainThread.Use();
 
     /// <summary>An error a command shows goes into the failure message of the step that waits.</summary>
     public AccountingScreensTests()

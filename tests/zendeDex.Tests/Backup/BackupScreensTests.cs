@@ -21,10 +21,7 @@ public class BackupScreensTests : TempHome
     }
 
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static BackupScreensTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static BackupScreensTests() => InlineMainThread.Use();
 
     private static async Task RunAsync(ICommand command, Func<bool> done)
     {

@@ -15,10 +15,7 @@ namespace zendeDex.Tests.Backup;
 internal static class ProgramWindow
 {
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static ProgramWindow() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static ProgramWindow() => InlineMainThread.Use();
 
     private static (zendeDex.Services.Versioning.ISnapshotService?, zendeDex.Services.Versioning.IRollbackService?, zendeDex.Services.Timeline.ITimelineService?, zendeDex.Modules.ProviderPlatformServices?) _kept;
     private static zendeDex.Services.EFile.IEFileTransmissionRepository? _keptRepository;

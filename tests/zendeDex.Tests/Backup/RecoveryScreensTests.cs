@@ -26,10 +26,7 @@ public class RecoveryScreensTests : TempHome
     }
 
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static RecoveryScreensTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static RecoveryScreensTests() => InlineMainThread.Use();
 
     private static async Task Until(Func<bool> done)
     {

@@ -30,10 +30,7 @@ public class RestoreTimelineScreensTests : TempHome, IDisposable
         public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(true);
     }
 
-    static RestoreTimelineScreensTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static RestoreTimelineScreensTests() => InlineMainThread.Use();
 
     private readonly IDialogService _previousDialog = UiServiceLocator.Dialog;
     private readonly AppDbContextFactory _app;

@@ -17,10 +17,7 @@ namespace zendeDex.Tests.Company;
 public class AccountJobTests : TempHome
 {
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static AccountJobTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static AccountJobTests() => InlineMainThread.Use();
 
     internal sealed class RecordingNavigation : INavigationService
     {

@@ -20,10 +20,7 @@ public class CompanyCardEditTests : TempHome
         public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(true);
     }
 
-    static CompanyCardEditTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static CompanyCardEditTests() => InlineMainThread.Use();
 
     [Fact]
     public async Task The_card_holds_the_record_lock_archives_then_deletes_the_company_and_lets_the_lock_go()

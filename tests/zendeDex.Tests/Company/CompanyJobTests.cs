@@ -29,10 +29,7 @@ public class CompanyJobTests : TempHome, IDisposable
     private readonly RecordingDialog _dialog = new();
     private readonly OnboardingStateService _states = new(new SettingsService());
 
-    static CompanyJobTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static CompanyJobTests() => InlineMainThread.Use();
 
     public CompanyJobTests()
     {

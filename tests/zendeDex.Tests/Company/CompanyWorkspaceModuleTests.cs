@@ -26,10 +26,7 @@ public class CompanyWorkspaceModuleTests : TempHome
     };
 
     // Screens that hand work to the main thread run it inline here.
-    static CompanyWorkspaceModuleTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static CompanyWorkspaceModuleTests() => InlineMainThread.Use();
 
     [Theory]
     [MemberData(nameof(MenuKeys))]

@@ -59,10 +59,7 @@ public class EmployeeJobTests : TempHome, IDisposable
     private readonly RecordingShell _shell = new();
 
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static EmployeeJobTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static EmployeeJobTests() => InlineMainThread.Use();
 
     public EmployeeJobTests()
     {

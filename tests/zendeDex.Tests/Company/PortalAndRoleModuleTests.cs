@@ -15,10 +15,7 @@ namespace zendeDex.Tests.Company;
 [Collection("Home")]
 public class PortalAndRoleModuleTests : TempHome
 {
-    static PortalAndRoleModuleTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static PortalAndRoleModuleTests() => InlineMainThread.Use();
 
     [Fact]
     public async Task The_portal_menu_invites_an_employee_and_the_users_menu_saves_the_access_role()

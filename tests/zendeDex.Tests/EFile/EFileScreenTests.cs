@@ -29,7 +29,7 @@ public class EFileScreenTests : TempHome
 
     public EFileScreenTests()
     {
-        EFileWorld.UseInlineMainThread();
+        InlineMainThread.Use();
     }
 
     [Fact]

@@ -34,11 +34,6 @@ internal sealed class EFileWorld
     public YearEndSummaryService YearEnd { get; }
     public YearEnd1099SummaryService YearEnd1099 { get; }
 
-    /// <summary>No platform here: as the console host does, MAUI is given a main thread (every thread, run inline).</summary>
-    public static void UseInlineMainThread() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
 
     public static async Task<EFileWorld> CreateAsync(string ein = "12-3456789")
     {

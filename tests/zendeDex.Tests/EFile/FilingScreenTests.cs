@@ -27,7 +27,7 @@ public class FilingScreenTests : TempHome, IDisposable
 
     public FilingScreenTests()
     {
-        EFileWorld.UseInlineMainThread();
+        InlineMainThread.Use();
         UiServiceLocator.Dialog = _dialog;
         UiServiceLocator.FilePicker = new AcceptSuggestedName();
     }

@@ -23,7 +23,7 @@ namespace zendeDex.Tests.EFile;
 [Collection("Home")]
 public class YearEndTests : TempHome
 {
-    public YearEndTests() => EFileWorld.UseInlineMainThread();
+    public YearEndTests() => InlineMainThread.Use();
 
     [Fact]
     public async Task W2s_W3_and_the_EFW2_file_agree_and_every_record_is_512_characters()

@@ -28,8 +28,7 @@ public class PayrollScreenTests : TempHome
     {
         // No platform here: as the console host does, MAUI is given a main thread (every thread, run inline)
         // and a launcher, which is where the print path hands its PDF.
-        typeof(MainThread).GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         typeof(Launcher).GetMethod("SetDefault", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
             .Invoke(null, [Opened]);
     }

@@ -28,8 +28,7 @@ public class PayrollToolScreenTests : TempHome, IDisposable
 
     public PayrollToolScreenTests()
     {
-        typeof(MainThread).GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         UiServiceLocator.FilePicker = new SaveInFolderPicker(Home);
         UiServiceLocator.Dialog = _dialog;
     }

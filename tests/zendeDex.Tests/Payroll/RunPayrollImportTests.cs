@@ -22,8 +22,7 @@ public class RunPayrollImportTests : TempHome, IDisposable
 
     public RunPayrollImportTests()
     {
-        typeof(MainThread).GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         UiServiceLocator.Dialog = new QuietDialog();
     }
 

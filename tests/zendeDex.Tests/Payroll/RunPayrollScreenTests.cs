@@ -20,8 +20,7 @@ public class RunPayrollScreenTests : TempHome, IDisposable
 {
     public RunPayrollScreenTests()
     {
-        typeof(MainThread).GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         // The user answers Yes to the run's confirmations (finalize over advisory warnings, void a check).
         UiServiceLocator.Dialog = new YesDialog();
     }

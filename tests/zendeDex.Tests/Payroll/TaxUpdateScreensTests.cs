@@ -22,9 +22,7 @@ public class TaxUpdateScreensTests : TempHome
     public TaxUpdateScreensTests()
     {
         // No platform here: as the console host does, MAUI is given a main thread (every thread, run inline).
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
     }
 
     private static async Task Until(Func<bool> done)

@@ -26,8 +26,7 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
 
     public TimeAndDeductionScreenTests()
     {
-        typeof(MainThread).GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         UiServiceLocator.FilePicker = new SaveInFolderPicker(Home);
         UiServiceLocator.Dialog = new YesDialog();
     }

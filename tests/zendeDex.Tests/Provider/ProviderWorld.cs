@@ -22,10 +22,7 @@ using Company = zendeDex.Models.Company;
 internal sealed class ProviderWorld
 {
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static ProviderWorld() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static ProviderWorld() => InlineMainThread.Use();
 
     private ProviderWorld(CompanyService companies, Company company, ProviderPlatformOptions? options)
     {

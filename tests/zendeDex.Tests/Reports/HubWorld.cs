@@ -22,9 +22,7 @@ internal sealed class HubWorld : IDisposable
 {
     static HubWorld()
     {
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         // The PDF fonts are set up as the app's start does.
         zendeDex.Services.Reports.PdfSharpFontBootstrapper.EnsureConfigured();
         // A desktop opens an exported file with its default application; here that opener does nothing.

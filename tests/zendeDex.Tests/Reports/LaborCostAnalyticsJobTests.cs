@@ -12,9 +12,7 @@ public class LaborCostAnalyticsJobTests : TempHome
     public async Task The_dashboard_totals_the_last_30_days_of_paychecks_and_exports_them_as_csv()
     {
         // No platform here: as the console host does, MAUI is given a main thread (here: every thread, run inline).
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         var world = new ReportWorld();
         await world.PostPaycheckAsync(DateTime.Today.AddDays(-3), Guid.NewGuid());
         var vm = new LaborCostAnalyticsDashboardViewModel(world.CompanyId, world.Company, new EmployeeService(world.CompanyDb),

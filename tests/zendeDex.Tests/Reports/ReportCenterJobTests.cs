@@ -11,10 +11,7 @@ namespace zendeDex.Tests.Reports;
 public class ReportCenterJobTests : TempHome
 {
     // No platform here: as the console host does, MAUI is given a main thread (every thread, run inline).
-    static ReportCenterJobTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static ReportCenterJobTests() => InlineMainThread.Use();
 
     [Fact]
     public async Task A_payroll_card_generates_its_table_into_the_viewer_which_exports_it_as_csv()

@@ -12,9 +12,7 @@ public class ReportViewerJobTests : TempHome
     // inline); the PDF fonts are set up as the app's start does.
     static ReportViewerJobTests()
     {
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         PdfSharpFontBootstrapper.EnsureConfigured();
     }
 

@@ -10,10 +10,7 @@ namespace zendeDex.Tests.Reports;
 [Collection("Home")]
 public class ReportsHubJobTests : TempHome
 {
-    static ReportsHubJobTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static ReportsHubJobTests() => InlineMainThread.Use();
 
     [Fact]
     public async Task The_hub_opens_the_report_center_which_opens_the_profit_and_loss_statement_in_its_slot()

@@ -27,9 +27,7 @@ public class StatementScreenJobTests : TempHome
     // A main thread that runs everything inline, and the program's App for the styles the views look up.
     static StatementScreenJobTests()
     {
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+        InlineMainThread.Use();
         Microsoft.Maui.Dispatching.DispatcherProvider.SetCurrent(new InlineDispatcher());
         Application.Current ??= new App(new Microsoft.Extensions.DependencyInjection.ServiceCollection().BuildServiceProvider());
     }

@@ -39,10 +39,7 @@ public class ShellJobTests : TempHome, IDisposable
         public void RestartApplication() { }
     }
 
-    static ShellJobTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static ShellJobTests() => InlineMainThread.Use();
 
     private readonly IDialogService _previousDialog = UiServiceLocator.Dialog;
     private readonly Answers _answers = new();

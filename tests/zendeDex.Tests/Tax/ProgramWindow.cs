@@ -19,7 +19,7 @@ internal sealed class ProgramWindow : IDisposable
 
     public ProgramWindow()
     {
-        zendeDex.Tests.EFile.EFileWorld.UseInlineMainThread();
+        InlineMainThread.Use();
         Services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
         App.FeatureGate = Services.GetRequiredService<FeatureGateService>();
         // A fresh start for this test's home: the statics the start wires only once are wired again.

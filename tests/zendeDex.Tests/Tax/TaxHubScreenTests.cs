@@ -36,7 +36,7 @@ public class TaxHubScreenTests : TempHome, IDisposable
 
     public TaxHubScreenTests()
     {
-        zendeDex.Tests.EFile.EFileWorld.UseInlineMainThread();
+        InlineMainThread.Use();
         UiServiceLocator.Dialog = _dialog;
         UiServiceLocator.FilePicker = new AcceptSuggestedName();
     }

@@ -26,10 +26,7 @@ public class TaxScreenTests : TempHome
     private static readonly int LastYear = DateTime.Today.Year - 1;
 
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
-    static TaxScreenTests() =>
-        typeof(Microsoft.Maui.ApplicationModel.MainThread)
-            .GetMethod("SetCustomImplementation", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!
-            .Invoke(null, [new Func<bool>(() => true), new Action<Action>(action => action())]);
+    static TaxScreenTests() => InlineMainThread.Use();
 
     /// <summary>Commands run as async void, as a button runs them; waits until the screen is idle again.</summary>
     private static async Task RunAsync(ICommand command, Func<bool> isBusy)
