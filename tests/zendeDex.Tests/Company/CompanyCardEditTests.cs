@@ -111,9 +111,11 @@ public class CompanyCardEditTests : TempHome
             card.OpenCompanyBackupsFolderCommand.Execute(null);
             Assert.Equal(AppResources.CompanyCard_StatusOpenedCompanyBackupsFolder, card.StatusMessage);
             await Until(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 2, () => "nothing revealed");
+            // The two reveals run as separate processes, so their lines may come in either order.
             var lines = File.ReadAllLines(opened);
-            Assert.Equal("-R " + zendeDex.Database.DatabasePathHelper.GetCompanyDatabaseFilePath(company.Id), lines[0]);
-            Assert.True(Directory.Exists(lines[1]) && lines[1].Contains(company.Id.ToString("N")), lines[1]);
+            Assert.Contains("-R " + zendeDex.Database.DatabasePathHelper.GetCompanyDatabaseFilePath(company.Id), lines);
+            var folder = Assert.Single(lines, line => !line.StartsWith("-R "));
+            Assert.True(Directory.Exists(folder) && folder.Contains(company.Id.ToString("N")), folder);
 
             card.OpenBackupCenterCommand.Execute(null);
             var hub = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.Backup.BackupRestoreHubViewModel>();

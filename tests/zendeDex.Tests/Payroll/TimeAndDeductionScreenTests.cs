@@ -164,7 +164,8 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
         (workersComp.ExportStart, workersComp.ExportEnd) = (new DateTime(2026, 3, 1), new DateTime(2026, 3, 31));
         workersComp.ExportCsvCommand.Execute(null);
         var premiums = Path.Combine(Home, "workers-comp-premium-20260301-20260331.csv");
-        await Until(() => File.Exists(premiums), () => workersComp.StatusMessage);
+        // The status names the file once it is written.
+        await Until(() => workersComp.StatusMessage.Contains(premiums), () => workersComp.StatusMessage);
         Assert.Contains(",\"Ana Souza\",", File.ReadAllText(premiums));
         Assert.Contains(",\"NC\",\"8017\",\"Retail store\",2000.00,1.5000,30.00", File.ReadAllText(premiums));
     }
