@@ -35,7 +35,7 @@ public class AskAiChatTests : TempHome
     [Fact]
     public async Task Chat_is_refused_behind_the_plan_gate_and_answered_by_the_relay_once_the_plan_includes_AI()
     {
-        var port = FreePort();
+        var port = Loopback.FreePort();
         await using var relay = zendeDex.AskAiRelay.AskAiRelay.Create(port);
         await relay.StartAsync();
         var settingsService = new SettingsService();
@@ -85,12 +85,4 @@ public class AskAiChatTests : TempHome
         }
     }
 
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
 }

@@ -35,10 +35,7 @@ public class AskAiMenuTests : TempHome, IDisposable
     public async Task The_company_menu_refuses_AskAI_unpaid_and_opens_the_chat_once_the_account_server_says_paid()
     {
         await using var account = await AccountServerTests.StartAccountServerAsync();
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         await using var relay = zendeDex.AskAiRelay.AskAiRelay.Create(port);
         await relay.StartAsync();
         var services = ProgramWindow.Start();

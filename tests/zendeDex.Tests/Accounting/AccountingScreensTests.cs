@@ -207,10 +207,7 @@ public class AccountingScreensTests : TempHome, IDisposable
         var statement = Path.Combine(Home, "feed.csv");
         var day = DateTime.Today.ToString("yyyy-MM-dd");
         await File.WriteAllTextAsync(statement, $"Date,Description,Amount,Type\n{day},Card batch deposit,500.00,Credit\n{day},Monthly fee,12.00,Debit\n");
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         await using var provider = zendeDex.BankFeedServer.BankFeedServer.Create(port, "feed-secret", statement);
         await provider.StartAsync();
         var service = new BankReconciliationService(new CompanyDbContextFactory());

@@ -100,10 +100,7 @@ public class ReconciliationScreenJobTests : TempHome
         var statement = Path.Combine(Home, "feed.csv");
         var day = DateTime.Today.ToString("yyyy-MM-dd");
         await File.WriteAllTextAsync(statement, $"Date,Description,Amount,Type\n{day},Card batch deposit,500.00,Credit\n{day},Monthly fee,12.00,Debit\n");
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         await using var provider = zendeDex.BankFeedServer.BankFeedServer.Create(port, "feed-secret", statement);
         await provider.StartAsync();
         using var world = await HubWorld.OpenAsync();

@@ -17,10 +17,7 @@ public class PortalTests : TempHome
 {
     private static async Task<(Microsoft.AspNetCore.Builder.WebApplication Server, string Url)> StartPortalAsync(string dataFolder)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         var server = zendeDex.PortalServer.PortalServer.Create(port, "portal-key", dataFolder);
         await server.StartAsync();
         return (server, $"http://127.0.0.1:{port}");

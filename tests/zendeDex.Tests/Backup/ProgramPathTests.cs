@@ -53,10 +53,7 @@ public class ProgramPathTests : TempHome, IDisposable
     [Fact]
     public async Task A_backup_copied_to_the_cloud_is_restored_from_the_cloud_after_verify_and_preview_with_a_safety_snapshot()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         await using var portal = zendeDex.PortalServer.PortalServer.Create(port, "portal-key", Path.Combine(Home, "portal"));
         await portal.StartAsync();
         var (services, company) = await CompanyWithAnaAsync();

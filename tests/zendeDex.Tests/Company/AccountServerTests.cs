@@ -29,10 +29,7 @@ public class AccountServerTests : TempHome
 
     internal static async Task<AccountServerScope> StartAccountServerAsync()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         var server = zendeDex.AccountServer.AccountServer.Create(port);
         await server.StartAsync();
         foreach (var name in new[] { "NAILSUPPLY_POS_API_BASE_URL", "BackendApi__BaseUrl" })

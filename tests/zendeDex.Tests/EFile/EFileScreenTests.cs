@@ -196,10 +196,7 @@ public class EFileScreenTests : TempHome
         await world.PayAsync("Ann Lee", "123456789", payDate, 4000m);
         await world.SnapshotPaychecksAsync();
 
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         await using var agencies = zendeDex.EFileAgencies.EFileAgencies.Create(port, Path.Combine(Home, "agencies"), new("mefuser", "pw"));
         await agencies.StartAsync();
 

@@ -168,10 +168,7 @@ public class ProgramPathTests : TempHome, IDisposable
     public async Task EFile_setup_shows_the_managed_relay_s_masked_credentials_and_saves_the_environment_and_Form_8655()
     {
         var world = await EFileWorld.CreateAsync();
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         var data = Path.Combine(Home, "agencies");
         await using var relay = zendeDex.EFileAgencies.EFileAgencies.Create(port, data, new(RelayApiKey: "relay-key"));
         await relay.StartAsync();
@@ -232,10 +229,7 @@ public class ProgramPathTests : TempHome, IDisposable
         await world.PayAsync("Ann Lee", "123456789", payDate, 4000m);
         await world.SnapshotPaychecksAsync();
 
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         await using var agencies = zendeDex.EFileAgencies.EFileAgencies.Create(port, Path.Combine(Home, "agencies"),
             new(BsoUser: "bsouser", BsoPassword: "bso-pw", NcClientId: "nc-client", NcClientSecret: "nc-secret"));
         await agencies.StartAsync();

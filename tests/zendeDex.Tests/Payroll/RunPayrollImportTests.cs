@@ -52,7 +52,7 @@ public class RunPayrollImportTests : TempHome, IDisposable
         var employee = await world.AddEmployeeAsync();
         var appointments = Path.Combine(Home, "appointments.json");
         await File.WriteAllTextAsync(appointments, JsonSerializer.Serialize(Book(), new JsonSerializerOptions(JsonSerializerDefaults.Web)));
-        var port = FreePort();
+        var port = Loopback.FreePort();
         await using var salon = zendeDex.SalonServer.SalonServer.Create(port, "staff-key", appointments);
         await salon.StartAsync();
         world.Company.SalonManagementBaseUrl = $"http://127.0.0.1:{port}/";
@@ -150,15 +150,6 @@ public class RunPayrollImportTests : TempHome, IDisposable
         public void ShowRunPayroll(IReadOnlyCollection<Guid> employeeIds) { }
         public void ShowRunPayroll(Employee employee) { }
         public void ShowPaycheckHistory(Guid employeeId) { }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     private static async Task Until(Func<bool> condition, Func<string> status)

@@ -15,10 +15,7 @@ public class IrisFilingTests : TempHome
     [Fact]
     public async Task A_1099_NEC_filing_goes_to_the_IRIS_intake_and_its_acknowledgment_is_recorded()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         var sandbox = new zendeDex.ProviderSandbox.ProviderSandbox("key", "secret", "iris-client", "iris-secret");
         await using var server = sandbox.Create(port);
         await server.StartAsync();

@@ -13,19 +13,10 @@ namespace zendeDex.Tests.Provider;
 [Collection("Home")]
 public class PayrollAchTests : TempHome
 {
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     [Fact]
     public async Task A_finalized_batch_is_previewed_provisioned_and_paid_through_the_provider()
     {
-        var port = FreePort();
+        var port = Loopback.FreePort();
         var sandbox = new zendeDex.ProviderSandbox.ProviderSandbox("key-1", "secret-1", "iris-client", "iris-secret");
         sandbox.AddFundingSource("employer-src", "Acme operating");
         sandbox.AddFundingSource("settle-src", "Provider settlement");

@@ -127,10 +127,7 @@ public class ShellJobTests : TempHome, IDisposable
     [Fact]
     public async Task The_update_gate_shows_the_manifest_message_then_routes_a_new_user_to_landing()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         using var http = new HttpListener();
         http.Prefixes.Add($"http://127.0.0.1:{port}/");
         http.Start();
