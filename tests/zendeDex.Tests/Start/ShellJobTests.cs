@@ -93,8 +93,6 @@ public class ShellJobTests : TempHome, IDisposable
         var app = new App(_services);
         Microsoft.Maui.Controls.Application.Current = app;
         var window = (Microsoft.Maui.Controls.Window)((Microsoft.Maui.IApplication)app).CreateWindow(null);
-        object? Top() => (window.Navigation.ModalStack.LastOrDefault() as Microsoft.Maui.Controls.NavigationPage)?.CurrentPage
-            is Microsoft.Maui.Controls.ContentPage { Content: { } content } ? content.BindingContext : null;
         var orphanId = Guid.NewGuid();
         await using (new zendeDex.Database.CompanyDbContextFactory().CreateDbContext(orphanId)) { }
         _navigation.NavigateTo<CompanyListViewModel>();
@@ -102,12 +100,11 @@ public class ShellJobTests : TempHome, IDisposable
         _ = new zendeDex.Views.Maui.CompanyListPageView { BindingContext = list };
 
         // No company yet: the first-company prompt; its scan attaches the database found on this machine.
-        await Until(() => Top() is zendeDex.ViewModels.AccountSetup.FirstCompanySetupViewModel, () => "no first-company prompt");
-        var prompt = (zendeDex.ViewModels.AccountSetup.FirstCompanySetupViewModel)Top()!;
+        var prompt = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.AccountSetup.FirstCompanySetupViewModel>();
         prompt.DontShowAgain = true;
         prompt.ScanDeviceCommand.Execute(null);
-        await Until(() => Top() is zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel { Candidates.Count: 1 }, () => "no scan dialog");
-        var scan = (zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel)Top()!;
+        var scan = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel>();
+        await Until(() => scan.Candidates.Count == 1, () => scan.StatusMessage);
         scan.AttachCommand.Execute(scan.Candidates[0]);
         await Until(() => scan.Candidates.Count == 0, () => scan.StatusMessage);
         scan.CloseCommand.Execute(null);
@@ -115,8 +112,7 @@ public class ShellJobTests : TempHome, IDisposable
         Assert.True((await _services.GetRequiredService<ISettingsService>().LoadAsync()).FirstCompanySetupDismissedByStore["PC-1"]);
 
         list.SetPasscodeFromBannerCommand.Execute(null);
-        await Until(() => Top() is zendeDex.ViewModels.Auth.PasscodeSetupViewModel, () => "no passcode dialog");
-        var setup = (zendeDex.ViewModels.Auth.PasscodeSetupViewModel)Top()!;
+        var setup = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.Auth.PasscodeSetupViewModel>();
         setup.NewPasscode = setup.ConfirmPasscode = "8642";
         setup.SaveCommand.Execute(null);
         var states = _services.GetRequiredService<OnboardingStateService>();
