@@ -384,7 +384,9 @@ public class EFileScreenTests : TempHome
         await Until(() => reopened.IrsEFIN == "123456", () => reopened.StatusMessage);
         Assert.Equal(" secret ", reopened.IrsMeFPassword);
         reopened.ValidateCredentialsCommand.Execute(null);
-        await Until(() => reopened.ValidationMessages.Count > 0, () => reopened.StatusMessage);
+        // The status reports the count once every group has been checked.
+        await Until(() => reopened.ValidationMessages.Count > 0 && reopened.StatusMessage == string.Format(
+            zendeDex.Resources.Strings.AppResources.CredentialManager_ValidationCompletedFormat, reopened.ValidationMessages.Count), () => reopened.StatusMessage);
         Assert.DoesNotContain(zendeDex.Resources.Strings.AppResources.CredentialManager_AllGroupsValid, reopened.ValidationMessages);
 
         var s = await settings.LoadAsync();

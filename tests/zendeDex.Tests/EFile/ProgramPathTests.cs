@@ -212,7 +212,9 @@ public class ProgramPathTests : TempHome, IDisposable
         var center = Assert.IsType<ProductionEFileCenterViewModel>(reports.CurrentReport);
         await Until(() => center.IrsQueue.Count == 1, () => center.StatusMessage);
         center.RunReadinessCheckCommand.Execute(null);
-        await Until(() => center.ReadinessMessages.Count > 0 && center.GateIssues.Count > 0, () => center.ProductionReadinessLabel);
+        // The label gives the verdict once every agency and transmission has been checked.
+        await Until(() => center.ReadinessMessages.Count > 0 && center.GateIssues.Count > 0
+            && center.ProductionReadinessLabel.StartsWith("Production readiness:"), () => center.ProductionReadinessLabel);
         Assert.Contains("IRS: Environment must be set to Production.", center.ReadinessMessages);
         Assert.DoesNotContain(center.ReadinessMessages, m => m.Contains("not available"));
 
