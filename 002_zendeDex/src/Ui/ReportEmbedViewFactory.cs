@@ -55,6 +55,7 @@ public static class ReportEmbedViewFactory
             EFileGenerationViewModel => new EFileGenerationModuleView(),
             EFileOutboxViewModel => new EFileOutboxModuleView(),
             EFileDashboardViewModel => new EFileDashboardModuleView(),
+            EFileErrorPanelViewModel => new EFileErrorPanelModuleView(),
             EFileAnalyticsDashboardViewModel => new EFileAnalyticsModuleView(),
             ProductionEFileCenterViewModel => new ProductionEFileCenterModuleView(),
             ProviderAdminCenterViewModel => new ProviderAdminCenterModuleView(),

@@ -123,6 +123,11 @@ public class ProgramPathTests : TempHome, IDisposable
         dashboard.PollAcknowledgmentCommand.Execute(null);
         await Until(() => dashboard.Submissions.Any(s => s.Status == "Rejected"), () => string.Join(",", dashboard.Submissions.Select(s => s.Status)));
         dashboard.SelectedSubmission = dashboard.Submissions.Single(s => s.Status == "Rejected");
+        dashboard.OpenErrorPanelCommand.Execute(null);
+        var panel = Assert.IsType<EFileErrorPanelViewModel>(reports.CurrentReport);
+        var panelView = Assert.IsType<zendeDex.Views.Maui.Modules.ReportsHub.EFileErrorPanelModuleView>(zendeDex.Ui.ReportEmbedViewFactory.CreateView(panel));
+        var errors = panelView.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.CollectionView>().Single().ItemsSource;
+        Assert.Equal("X0000-008", Assert.IsType<EFileInterpretedError>(Assert.Single(errors)).Code);
         await File.WriteAllBytesAsync(path, good);
         dashboard.RetrySubmissionCommand.Execute(null);
         await Until(() => dashboard.Submissions.Count == 2, () => string.Join(" ", _dialog.Alerts));
