@@ -15,7 +15,7 @@ namespace zendeDex.Services;
 
 /// <summary>
 /// Writes payroll render specs to PDF files and prints them by exporting to a temporary PDF first.
-/// Only the three spec types handled in AppendSurface are accepted.
+/// Only the three spec types handled in AppendSurface are accepted, bare or as a FrameworkElement's Tag.
 /// </summary>
 public class PdfExportService : IPdfExportService
 {
@@ -122,6 +122,9 @@ public class PdfExportService : IPdfExportService
                 break;
             case CheckPrintRenderSpec check:
                 AppendCheckPrintPage(doc, check);
+                break;
+            case System.Windows.FrameworkElement { Tag: { } content }:
+                AppendSurface(doc, content, paperSize);
                 break;
             default:
                 throw new NotSupportedException(

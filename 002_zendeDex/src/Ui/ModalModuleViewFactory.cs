@@ -229,6 +229,9 @@ public static class ModalModuleViewFactory
             PayStubViewerViewModel =>
                 new PayStubViewerModuleView(),
 
+            PaycheckViewerViewModel =>
+                new PaycheckViewerModuleView(),
+
             Vendor1099ManageViewModel =>
                 new Vendor1099ManageModuleView(),
 

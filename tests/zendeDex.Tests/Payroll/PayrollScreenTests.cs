@@ -262,6 +262,49 @@ public class PayrollScreenTests : TempHome
         }
     }
 
+    [Fact]
+    public async Task A_paper_paycheck_viewed_from_the_history_shows_the_check_and_exports_and_prints_it()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var check = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty);
+        await world.RunAsync(check);
+        var services = zendeDex.Tests.Backup.ProgramWindow.Start();
+        var previousPicker = UiServiceLocator.FilePicker;
+        UiServiceLocator.FilePicker = new SaveInFolderPicker(Home);
+        try
+        {
+            var workspace = new zendeDex.ViewModels.CompanyDetailViewModel(services, new zendeDex.Tests.Company.AccountJobTests.RecordingNavigation(),
+                services.GetRequiredService<ICompanyService>(), services.GetRequiredService<zendeDex.Services.Onboarding.OnboardingStateService>(),
+                new zendeDex.ViewModels.Compliance.CompanyComplianceNavigationTarget { CompanyId = world.CompanyId, StartModuleKey = "Employee" });
+            await Until(() => workspace.SelectedModuleKey == "Employee", () => "workspace not open");
+            workspace.ShowPaycheckHistory(employee.Id);
+            await Until(() => workspace.CurrentCompanyModuleViewModel is PaycheckHistoryViewModel { Paychecks.Count: 1 }, () => "no history");
+            var history = (PaycheckHistoryViewModel)workspace.CurrentCompanyModuleViewModel!;
+
+            history.ViewPaycheckCommand.Execute(history.Paychecks[0]);
+            var viewer = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<PaycheckViewerViewModel>();
+            await Until(() => viewer.CheckPreview is not null, () => "no check preview");
+            var modal = (NavigationPage)Microsoft.Maui.Controls.Application.Current!.Windows[0].Page!.Navigation.ModalStack[^1];
+            Assert.IsType<zendeDex.Views.Maui.Modules.Modals.Payroll.PaycheckViewerModuleView>(((ContentPage)modal.CurrentPage).Content);
+
+            viewer.ExportPdfCommand.Execute(null);
+            var pdf = Path.Combine(Home, "Paycheck_Ana_Souza_20260313.pdf");
+            await Until(() => File.Exists(pdf), () => "no check exported");
+            var page = PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).Pages[0];
+            var text = System.Text.Encoding.Latin1.GetString(page.Contents.CreateSingleContent().Stream.UnfilteredValue);
+            Assert.Contains("(Ana Souza) Tj", text);
+            Assert.Contains(check.NetPay.ToString("N2", System.Globalization.CultureInfo.CurrentCulture), text);
+            viewer.PrintCommand.Execute(null);
+            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(Assert.Single(Opened.Files)), 0, 4));
+        }
+        finally
+        {
+            UiServiceLocator.FilePicker = previousPicker;
+            zendeDex.Tests.Backup.ProgramWindow.Stop();
+        }
+    }
+
     private static async Task Until(Func<bool> condition, Func<string> status)
     {
         for (var i = 0; i < 600 && !condition(); i++)

@@ -149,7 +149,25 @@ public static class PaycheckCheckPreviewRenderer
         string? checkTemplateOverride = null,
         bool? checkThreeUpPreprintOverride = null)
     {
-        return null!;
+        var signaturePngBytes = CheckPrintingViewModel.DecodeSignature(company.CheckSignatureImageEncrypted);
+        var page = CheckPrintPreviewBuilder.BuildPage(
+            ResolveLayoutStorageTemplateName(
+                checkTemplateOverride ?? (string.IsNullOrWhiteSpace(company.CheckTemplateName) ? "StandardThreeCheck" : company.CheckTemplateName),
+                checkThreeUpPreprintOverride ?? company.CheckThreeUpPreprintLayout),
+            layoutSnapshot,
+            company,
+            [paycheck],
+            _ => payeeName,
+            signaturePngBytes ?? [],
+            company.CheckSignatureScalePercent,
+            company.CheckFaceFontScalePercent,
+            includePayPeriodOnCheck,
+            customBottomText ?? string.Empty,
+            pageLabel: string.Empty,
+            paperSize: company.CheckPaperSize);
+        var spec = CheckPrintPreviewBuilder.ToRenderSpec(page, signaturePngBytes);
+        // The element carries the render spec, which the PDF export and the viewer draw.
+        return new FrameworkElement { Width = spec.Width, Height = spec.Height, Tag = spec };
     }
 
     public static FrameworkElement BuildStandardThreeCheckSheet(

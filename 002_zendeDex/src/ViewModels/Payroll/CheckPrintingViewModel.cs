@@ -811,7 +811,7 @@ public sealed class CheckPrintingViewModel : ViewModelBase
 
     private static string? NullIfBlank(string value) => string.IsNullOrWhiteSpace(value) ? null : value;
 
-    private static byte[]? DecodeSignature(string? base64)
+    internal static byte[]? DecodeSignature(string? base64)
     {
         if (string.IsNullOrWhiteSpace(base64))
             return null;
