@@ -282,7 +282,9 @@ public class PayrollScreenTests : TempHome
             await Until(() => workspace.CurrentCompanyModuleViewModel is PaycheckHistoryViewModel { Paychecks.Count: 1 }, () => "no history");
             var history = (PaycheckHistoryViewModel)workspace.CurrentCompanyModuleViewModel!;
 
-            history.ViewPaycheckCommand.Execute(history.Paychecks[0]);
+            // The row's View paycheck button on the history screen.
+            var screen = new zendeDex.Views.Maui.Modules.PaycheckHistoryModuleView { BindingContext = history };
+            ViewButtons.For(screen, history.ViewPaycheckCommand, history.Paychecks[0]).Command.Execute(history.Paychecks[0]);
             var viewer = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<PaycheckViewerViewModel>();
             await Until(() => viewer.CheckPreview is not null, () => "no check preview");
             var modal = (NavigationPage)Microsoft.Maui.Controls.Application.Current!.Windows[0].Page!.Navigation.ModalStack[^1];
