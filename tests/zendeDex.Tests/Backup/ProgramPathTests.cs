@@ -5,6 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using zendeDex.Database;
 using zendeDex.Models;
+using zendeDex.Resources.Strings;
 using zendeDex.Services;
 using zendeDex.Services.Backup;
 using zendeDex.Services.Ui;
@@ -69,19 +70,26 @@ public class ProgramPathTests : TempHome, IDisposable
             var reports = await ProgramWindow.OpenModuleAsync<ReportsHomeViewModel>(services, company.Id, "Report");
             reports.OpenRestoreWindowCommand.Execute(null);
             var hub = await ProgramWindow.ModalAsync<BackupRestoreHubViewModel>();
+            var view = ((ContentPage)((NavigationPage)Application.Current!.Windows[0].Page!.Navigation.ModalStack[^1]).CurrentPage).Content;
 
             await Until(() => hub.Backup!.ShowCloudUploadOption, () => "cloud option off");
             hub.Backup!.AlsoUploadToCloud = true;
             hub.Backup.Passcode = "4321";
             await RunAsync(hub.Backup.CreateBackupCommand, () => hub.Backup.StatusMessage.EndsWith("Uploaded to cloud."), () => hub.Backup.StatusMessage);
+            // The backup's cloud history offers the uploaded backup for download.
+            await Until(() => hub.Backup.CloudHistory.Count == 1, () => "no cloud history");
+            hub.Backup.SelectedCloudBackup = hub.Backup.CloudHistory[0];
+            Assert.True(ViewButtons.For(view, hub.Backup.DownloadCloudBackupCommand).Command.CanExecute(null));
             await using (var db = new CompanyDbContextFactory().CreateDbContext(company.Id))
                 await db.Employees.ExecuteDeleteAsync();
 
             var restore = hub.Restore;
-            await RunAsync(restore.RefreshCloudBackupsCommand, () => restore.CloudBackups.Count == 1, () => restore.StatusMessage);
+            await RunAsync(ViewButtons.For(view, restore.RefreshCloudBackupsCommand).Command, () => restore.CloudBackups.Count == 1, () => restore.StatusMessage);
             restore.SelectedCloudBackup = restore.CloudBackups[0];
             restore.Passcode = "4321";
-            await RunAsync(restore.UseSelectedCloudBackupCommand, () => restore.MetadataPreview.Length > 0, () => restore.StatusMessage);
+            await RunAsync(ViewButtons.For(view, restore.UseSelectedCloudBackupCommand).Command, () => restore.MetadataPreview.Length > 0, () => restore.StatusMessage);
+            ViewButtons.For(view, restore.ApplyRecommendedRestoreDefaultsCommand).Command.Execute(null);
+            Assert.Equal((AppResources.BackupRestore_StatusRecommendedApplied, true), (restore.StatusMessage, restore.RestoreDocumentsFromBackup));
             Assert.StartsWith(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "zendeDex", "Backups", company.Id.ToString("N"), "CloudDownloads"), restore.BackupFilePath);
             await RunAsync(restore.VerifyCommand, () => restore.StatusMessage.StartsWith("Backup verified: Acme Nails"), () => restore.StatusMessage);
             restore.ConfirmOverwriteAcknowledged = true;

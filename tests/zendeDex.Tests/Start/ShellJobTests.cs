@@ -97,7 +97,7 @@ public class ShellJobTests : TempHome, IDisposable
         await using (new zendeDex.Database.CompanyDbContextFactory().CreateDbContext(orphanId)) { }
         _navigation.NavigateTo<CompanyListViewModel>();
         var list = Assert.IsType<CompanyListViewModel>(_main.CurrentViewModel);
-        _ = new zendeDex.Views.Maui.CompanyListPageView { BindingContext = list };
+        var view = new zendeDex.Views.Maui.CompanyListPageView { BindingContext = list };
 
         // No company yet: the first-company prompt; its scan attaches the database found on this machine.
         var prompt = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.AccountSetup.FirstCompanySetupViewModel>();
@@ -118,6 +118,13 @@ public class ShellJobTests : TempHome, IDisposable
         var states = _services.GetRequiredService<OnboardingStateService>();
         await Until(() => window.Navigation.ModalStack.Count == 0 && states.LoadAsync().Result.LastLoginMethod == "passcode", () => setup.StatusMessage);
         Assert.Contains("\"token\"", await _services.GetRequiredService<IOnboardingApiService>().LoginAccountAsync(new AccountLoginRequest { Username = "mai", StoreId = "PC-1", Passcode = "8642" }));
+
+        // Don't ask again drops the suggestion to set a passcode for good.
+        var suggested = await states.LoadAsync();
+        suggested.SuggestPasscodeReset = true;
+        await states.SaveAsync(suggested);
+        ViewButtons.For(view, list.DontAskPasscodeAgainCommand).Command.Execute(null);
+        await Until(() => !states.LoadAsync().Result.SuggestPasscodeReset, () => "still suggested");
     }
 
     [Fact]
@@ -244,6 +251,9 @@ public class ShellJobTests : TempHome, IDisposable
             (saved.Theme, saved.UiFontScale, saved.ManagedEFileApiBaseUrl, saved.ManagedEFileApiKey, saved.AskAiPosApiBaseUrl));
         Assert.Equal(Microsoft.Maui.ApplicationModel.AppTheme.Dark, Microsoft.Maui.Controls.Application.Current!.UserAppTheme);
         Assert.Equal(fontScales.Presets[^1], fontScales.CurrentPreset);
+
+        ViewButtons.For(new zendeDex.Views.Maui.SettingsPageView { BindingContext = settings }, settings.OpenEFilePayrollGuideCommand).Command.Execute(null);
+        Assert.IsType<EFilePayrollGuideViewModel>(_main.CurrentViewModel);
     }
 
     [Fact]

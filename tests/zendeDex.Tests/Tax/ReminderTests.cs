@@ -1,11 +1,13 @@
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using zendeDex.Models.Onboarding;
+using zendeDex.Resources.Strings;
 using zendeDex.Services;
 using zendeDex.Services.Onboarding;
 using zendeDex.Services.Scheduler;
 using zendeDex.Tests.Company;
 using zendeDex.ViewModels.Settings;
+using zendeDex.Views.Maui;
 using static zendeDex.Tests.Company.AccountJobTests;
 
 namespace zendeDex.Tests.Tax;
@@ -22,13 +24,15 @@ public class ReminderTests : TempHome
         await api.RegisterAccountAsync(new AccountRegistrationRequest { Username = "mai", StoreId = "HQ-7", Phone = "9195550101", Passcode = "2468" });
         var login = await api.LoginAccountAsync(new AccountLoginRequest { Username = "mai", StoreId = "HQ-7", Passcode = "2468" });
         using var program = new ProgramWindow();
+        // Built as the shell's Settings command has the navigation service build it, before the sign-in is kept.
+        var settings = ActivatorUtilities.CreateInstance<SettingsViewModel>(program.Services);
+        var view = new SettingsPageView { BindingContext = settings };
         var states = program.Services.GetRequiredService<OnboardingStateService>();
         var state = await states.LoadAsync();
         (state.StoreId, state.AuthToken) = ("HQ-7", JsonDocument.Parse(login).RootElement.GetProperty("token").GetString());
         await states.SaveAsync(state);
 
-        // Built as the shell's Settings command has the navigation service build it.
-        var settings = ActivatorUtilities.CreateInstance<SettingsViewModel>(program.Services);
+        ViewButtons.For(view, settings.RefreshSmsCreditCommand).Command.Execute(null);
         await Until(() => settings.SmsCreditUsageSummary.Length > 0, () => "no credit summary");
         Assert.Equal("0 credits left (0 purchased, 0 sent)", settings.SmsCreditUsageSummary);
         settings.RemindersEnabled = true;
@@ -36,11 +40,19 @@ public class ReminderTests : TempHome
         settings.RemindersEmailEnabled = true;
         settings.RemindersPhone = "919-555-0101";
         settings.RemindersEmail = "owner@acme.test";
-        settings.RemindersLeadDays = "30";
-        settings.SendTestReminderCommand.Execute(null);
+        settings.RemindersLeadDays = "45";
+        ViewButtons.For(view, settings.SaveRemindersCommand).Command.Execute(null);
+        await Until(() => settings.RemindersStatus == AppResources.LiabilityReminders_StatusSaved, () => settings.RemindersStatus);
+        Assert.Equal(30, (await states.LoadAsync()).LiabilityReminders.LeadDays);
+        ViewButtons.For(view, settings.SendTestReminderCommand).Command.Execute(null);
         await Until(() => settings.RemindersStatus.StartsWith("Test sent"), () => settings.RemindersStatus);
         Assert.Equal("Test sent. SMS: Failed: out_of_credit. Email: OK..  Out of credit notice", settings.RemindersStatus);
         Assert.Contains(server.Store.Messages, m => m.Channel == "email" && m.To == "owner@acme.test");
+        // The page's tools open the tax table update and the data maintenance windows.
+        ViewButtons.For(view, settings.OpenTaxUpdateCommand).Command.Execute(null);
+        await program.ModalAsync<TaxUpdateViewModel>();
+        ViewButtons.For(view, settings.OpenDataMaintenanceCommand).Command.Execute(null);
+        await program.ModalAsync<DataMaintenanceViewModel>();
 
         // The daily run the start makes: today's $100,000+ payday makes a next-day deposit due within the lead days.
         var world = new TaxWorld();

@@ -173,6 +173,12 @@ public partial class CompanyListPageView : MacSafeContentView
         PasscodeNotNowButton.SetValue(VisualElement.StyleProperty, FindAppResource("UiGhostButton"));
         passcodeButtons.Children.Add(PasscodeNotNowButton);
 
+        var passcodeDontAskButton = new Button();
+        passcodeDontAskButton.SetBinding(Button.TextProperty, new Binding("PasscodeBannerDontAskText"));
+        passcodeDontAskButton.SetBinding(Button.CommandProperty, new Binding("DontAskPasscodeAgainCommand"));
+        passcodeDontAskButton.SetValue(VisualElement.StyleProperty, FindAppResource("UiGhostButton"));
+        passcodeButtons.Children.Add(passcodeDontAskButton);
+
         passcodeStack.Children.Add(passcodeButtons);
         passcodeBanner.Content = passcodeStack;
         pageGrid.Children.Add(passcodeBanner);
