@@ -36,6 +36,7 @@ internal static class ViewButtons
         }
 
         Walk(view);
-        return Assert.Single(buttons.Where(b => ReferenceEquals(b.Command, command)).DistinctBy(b => b.Text));
+        // With an item, only the buttons of that item's row count, not those of rows the list already shows.
+        return Assert.Single(buttons.Where(b => ReferenceEquals(b.Command, command) && (item is null || ReferenceEquals(b.BindingContext, item))).DistinctBy(b => b.Text));
     }
 }

@@ -26,7 +26,12 @@ public class BooksDetailJobTests : TempHome
     private readonly zendeDex.Models.Company _company = new() { Id = Guid.NewGuid(), Name = "Acme Nails" };
     private readonly CompanyDbContextFactory _factory = new();
 
-    public BooksDetailJobTests() => HubWorld.UseDesktop();
+    public BooksDetailJobTests()
+    {
+        HubWorld.UseDesktop();
+        // The program's App, for the styles the screens look up.
+        Microsoft.Maui.Controls.Application.Current ??= new App(new Microsoft.Extensions.DependencyInjection.ServiceCollection().BuildServiceProvider());
+    }
 
     [Fact]
     public async Task Income_drill_down_by_category_keeps_its_rows_and_exports_them()
@@ -36,10 +41,18 @@ public class BooksDetailJobTests : TempHome
         await income.AddManualIncomeAsync(_company.Id, new IncomeTransaction { TransactionDate = DateTime.Today, Amount = 90m, Category = "Retail", Description = "Polish" });
         var tracker = new IncomeTrackerViewModel(_company);
 
-        tracker.ChartDrillDownCommand.Execute("Category:Events");
+        // The Events row's View button in the category breakdown.
+        var screen = new zendeDex.Views.Maui.Modules.Accounting.IncomeTrackerModuleView { BindingContext = tracker };
+        ViewButtons.For(screen, tracker.ChartDrillDownCommand, new IncomeBreakdownRow { Name = "Events" }).Command.Execute("Category:Events");
         await Until(() => tracker.OverlayPanelViewModel is IncomeDetailViewModel, () => "no income detail");
         var detail = (IncomeDetailViewModel)tracker.OverlayPanelViewModel!;
         Assert.Equal(250m, Assert.Single(detail.Transactions).Amount);
+
+        // A tap on the Total Income card opens every line.
+        var totalCard = screen.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.View>().SelectMany(v => v.GestureRecognizers).OfType<Microsoft.Maui.Controls.TapGestureRecognizer>().Single(t => Equals(t.CommandParameter, "Card:Total"));
+        Assert.Same(tracker.CardDrillDownCommand, totalCard.Command);
+        totalCard.Command.Execute(totalCard.CommandParameter);
+        await Until(() => tracker.OverlayPanelViewModel is IncomeDetailViewModel { Transactions.Count: 2 }, () => "no card detail");
 
         var files = await HubWorld.ExportAllAsync(detail);
         Assert.Contains("Wedding party", await File.ReadAllTextAsync(files[0]));
@@ -73,7 +86,9 @@ public class BooksDetailJobTests : TempHome
         await Until(() => add.Categories.Contains("Nail Supplies") && add.Vendors.Contains("OPI"), () => add.StatusMessage);
         add.CancelCommand.Execute(null);
 
-        tracker.DrillDownCommand.Execute("Vendor:OPI");
+        // The Nail Supplies button under the expenses-by-category chart.
+        var button = ViewButtons.For(new zendeDex.Views.Maui.Modules.Accounting.ExpenseTrackerModuleView { BindingContext = tracker }, tracker.DrillDownCommand, new ChartSegmentItem { Label = "Nail Supplies" });
+        button.Command.Execute(button.CommandParameter);
         await Until(() => tracker.OverlayPanelViewModel is ExpenseDetailViewModel, () => "no expense detail");
         var files = await HubWorld.ExportAllAsync(tracker.OverlayPanelViewModel!);
         var csv = await File.ReadAllTextAsync(files[0]);
@@ -130,7 +145,10 @@ public class BooksDetailJobTests : TempHome
         var saved = await new BillLedgerService(_factory).GetBillByIdAsync(_company.Id, tracker.LedgerRows.Single().BillId);
         Assert.Equal(invoice, saved!.InvoicePath);
 
-        tracker.OpenDrillDownCommand.Execute("Vendor:Water Co");
+        // The Utilities button under the bills-by-category chart.
+        var button = ViewButtons.For(new zendeDex.Views.Maui.Modules.Accounting.BillTrackerModuleView { BindingContext = tracker }, tracker.OpenDrillDownCommand, new ChartSegmentItem { Label = "Utilities" });
+        Assert.Equal("Category:Utilities", button.CommandParameter);
+        button.Command.Execute(button.CommandParameter);
         await Until(() => tracker.OverlayViewModel is BillDetailViewModel, () => tracker.StatusMessage);
         var files = await HubWorld.ExportAllAsync(tracker.OverlayViewModel!);
         Assert.Contains("61.5", await File.ReadAllTextAsync(files[0]));

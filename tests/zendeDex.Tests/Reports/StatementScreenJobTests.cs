@@ -113,15 +113,33 @@ public class StatementScreenJobTests : TempHome
     public async Task Executive_dashboard_quick_pay_opens_the_largest_open_bill_in_its_overlay_and_records_the_payment()
     {
         var world = await CompanyWithBooksAsync();
+        var backToCenter = false;
         var dashboard = new ExecutiveDashboardViewModel(world.CompanyId, "Acme Salon", new ExecutiveDashboardService(world.CompanyDb),
-            new ExecutiveExportService(), () => { }, DateTime.Today.AddDays(-90), DateTime.Today);
+            new ExecutiveExportService(), () => backToCenter = true, DateTime.Today.AddDays(-90), DateTime.Today);
         var host = new Grid();
         var view = new ContentView();
         _ = new ReportDetailOverlayBehavior(host, view, vm => (vm as ExecutiveDashboardViewModel)?.DetailOverlayViewModel);
         view.BindingContext = dashboard;
         await Until(() => dashboard.StatusMessage.Contains("generated"), () => dashboard.StatusMessage);
 
-        dashboard.QuickPayBillCommand.Execute(null);
+        // The dashboard screen's quick action buttons: each add opens its dialog in the overlay.
+        var screen = new ExecutiveDashboardModuleView { BindingContext = dashboard };
+        foreach (var (command, dialog) in new (System.Windows.Input.ICommand, Type)[]
+        {
+            (dashboard.QuickAddIncomeCommand, typeof(zendeDex.ViewModels.Income.AddIncomeViewModel)),
+            (dashboard.QuickAddExpenseCommand, typeof(zendeDex.ViewModels.Expenses.AddExpenseViewModel)),
+            (dashboard.QuickAddBillCommand, typeof(AddBillViewModel)),
+            (dashboard.QuickAddInvoiceCommand, typeof(zendeDex.ViewModels.AR.AddInvoiceViewModel)),
+        })
+        {
+            ViewButtons.For(screen, command).Command.Execute(null);
+            Assert.IsType(dialog, dashboard.DetailOverlayViewModel);
+            dashboard.CloseDetailCommand.Execute(null);
+        }
+        ViewButtons.For(screen, dashboard.QuickRunPayrollCommand).Command.Execute(null);
+        Assert.Contains("Run Payroll", dashboard.StatusMessage);
+
+        ViewButtons.For(screen, dashboard.QuickPayBillCommand).Command.Execute(null);
         var pay = Assert.IsType<PayBillViewModel>(dashboard.DetailOverlayViewModel);
         Assert.Same(pay, ((BindableObject)Assert.Single(host.Children)).BindingContext);
         pay.AmountPaid = 200m;
@@ -132,6 +150,9 @@ public class StatementScreenJobTests : TempHome
         await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
         Assert.Equal(200m, db.BillPayments.AsEnumerable().Where(p => p.AmountPaid == 200m).Sum(p => p.AmountPaid));
         Assert.Equal("Landlord", db.BillEntries.Single(b => b.Id == db.BillPayments.Single(p => p.AmountPaid == 200m).BillEntryId).Vendor);
+
+        ViewButtons.For(screen, dashboard.QuickGenerateReportsCommand).Command.Execute(null);
+        Assert.True(backToCenter);
     }
 
     [Fact]

@@ -44,15 +44,15 @@ namespace zendeDex.Views.Maui.Modules.Accounting
             categoryChart.SetBinding(ReportBarChartView.ItemsSourceProperty, new Binding("CategoryChart"));
             pageStack.Children.Add(CreateChartRow(
                 CreateChartCard(0, AppResources.ExpenseTracker_ExpensesOverTime, trendChart),
-                CreateChartCard(1, AppResources.ExpenseTracker_ExpensesByCategory, categoryChart)));
+                CreateChartCard(1, AppResources.ExpenseTracker_ExpensesByCategory, categoryChart, CreateDrillLegend("CategoryChart", "Category"))));
 
             var vendorChart = new ReportBarChartView();
             vendorChart.SetBinding(ReportBarChartView.ItemsSourceProperty, new Binding("VendorChart"));
             var paymentChart = new ReportBarChartView();
             paymentChart.SetBinding(ReportBarChartView.ItemsSourceProperty, new Binding("PaymentChart"));
             pageStack.Children.Add(CreateChartRow(
-                CreateChartCard(0, AppResources.ExpenseTracker_ExpensesByVendor, vendorChart),
-                CreateChartCard(1, AppResources.ExpenseTracker_PaymentMethodBreakdown, paymentChart)));
+                CreateChartCard(0, AppResources.ExpenseTracker_ExpensesByVendor, vendorChart, CreateDrillLegend("VendorChart", "Vendor")),
+                CreateChartCard(1, AppResources.ExpenseTracker_PaymentMethodBreakdown, paymentChart, CreateDrillLegend("PaymentChart", "Payment"))));
 
             pageStack.Children.Add(CreateLedgerCard());
 
@@ -242,9 +242,10 @@ namespace zendeDex.Views.Maui.Modules.Accounting
         }
 
         /// <summary>
-        /// column must be 0 or 1 to match the two star columns of CreateChartRow.
+        /// column must be 0 or 1 to match the two star columns of CreateChartRow. A legend, when
+        /// given, goes under the chart.
         /// </summary>
-        private static Border CreateChartCard(int column, string title, View chart)
+        private static Border CreateChartCard(int column, string title, View chart, View? legend = null)
         {
             var card = new Border();
             Grid.SetColumn(card, column);
@@ -253,7 +254,31 @@ namespace zendeDex.Views.Maui.Modules.Accounting
 
             var titleLabel = new Label { Text = title, FontAttributes = FontAttributes.Bold };
             card.Content = new VerticalStackLayout { Spacing = 8, Children = { titleLabel, chart } };
+            if (legend != null)
+            {
+                ((VerticalStackLayout)card.Content).Children.Add(legend);
+            }
             return card;
+        }
+
+        /// <summary>
+        /// One button a chart segment, named by its label; a press drills into that segment's
+        /// expenses.
+        /// </summary>
+        private FlexLayout CreateDrillLegend(string itemsPath, string drillPrefix)
+        {
+            var legend = new FlexLayout { Wrap = FlexWrap.Wrap };
+            legend.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(itemsPath));
+            BindableLayout.SetItemTemplate(legend, new DataTemplate(() =>
+            {
+                var button = new Button { Padding = new Thickness(10, 6), Margin = new Thickness(0, 0, 8, 8) };
+                ApplyStyle(button, "UiGhostButton");
+                button.SetBinding(Button.TextProperty, new Binding("Label"));
+                button.SetBinding(Button.CommandProperty, new Binding("BindingContext.DrillDownCommand", source: PageRoot));
+                button.SetBinding(Button.CommandParameterProperty, new Binding("Label", stringFormat: drillPrefix + ":{0}"));
+                return button;
+            }));
+            return legend;
         }
 
         private static Border CreateLedgerCard()

@@ -74,10 +74,10 @@ public partial class IncomeTrackerModuleView : MacSafeContentView
 
         var breakdownStack = new VerticalStackLayout { Spacing = 10 };
         breakdownStack.Add(new Label { Text = AppResources.IncomeTracker_BreakdownTables, FontAttributes = FontAttributes.Bold });
-        AddBreakdownList(breakdownStack, AppResources.IncomeTracker_ColDate, "DailyRows", isDateRow: true);
-        AddBreakdownList(breakdownStack, AppResources.IncomeTracker_ColCategory, "CategoryRows", isDateRow: false);
-        AddBreakdownList(breakdownStack, AppResources.IncomeTracker_ColStore, "StoreRows", isDateRow: false);
-        AddBreakdownList(breakdownStack, AppResources.IncomeTracker_ColPaymentMethod, "PaymentRows", isDateRow: false);
+        AddBreakdownList(breakdownStack, AppResources.IncomeTracker_ColDate, "DailyRows", isDateRow: true, "Date");
+        AddBreakdownList(breakdownStack, AppResources.IncomeTracker_ColCategory, "CategoryRows", isDateRow: false, "Category");
+        AddBreakdownList(breakdownStack, AppResources.IncomeTracker_ColStore, "StoreRows", isDateRow: false, "Store");
+        AddBreakdownList(breakdownStack, AppResources.IncomeTracker_ColPaymentMethod, "PaymentRows", isDateRow: false, "Payment");
         pageStack.Add(new Border
         {
             Style = LookupStyle("UiFormCard"),
@@ -233,19 +233,19 @@ public partial class IncomeTrackerModuleView : MacSafeContentView
     private static FlexLayout CreateStatCards()
     {
         var cards = new FlexLayout { Wrap = FlexWrap.Wrap };
-        cards.Add(CreateStatCard(AppResources.IncomeTracker_TotalIncome, "TotalIncomeDisplay", 160, 18, wrapValue: false));
-        cards.Add(CreateStatCard(AppResources.IncomeTracker_AverageDailyIncome, "AverageDailyIncomeDisplay", 160, 18, wrapValue: false));
-        cards.Add(CreateStatCard(AppResources.IncomeTracker_HighestRevenueDay, "HighestRevenueDayDisplay", 180, 14, wrapValue: true));
-        cards.Add(CreateStatCard(AppResources.IncomeTracker_IncomeGrowth, "IncomeGrowthDisplay", 160, 18, wrapValue: false));
-        cards.Add(CreateStatCard(AppResources.IncomeTracker_ProjectedMonthEnd, "ProjectedMonthEndDisplay", 160, 18, wrapValue: false));
+        cards.Add(CreateStatCard(AppResources.IncomeTracker_TotalIncome, "TotalIncomeDisplay", 160, 18, wrapValue: false, "Card:Total"));
+        cards.Add(CreateStatCard(AppResources.IncomeTracker_AverageDailyIncome, "AverageDailyIncomeDisplay", 160, 18, wrapValue: false, "Card:Avg"));
+        cards.Add(CreateStatCard(AppResources.IncomeTracker_HighestRevenueDay, "HighestRevenueDayDisplay", 180, 14, wrapValue: true, "Card:Peak"));
+        cards.Add(CreateStatCard(AppResources.IncomeTracker_IncomeGrowth, "IncomeGrowthDisplay", 160, 18, wrapValue: false, "Card:Growth"));
+        cards.Add(CreateStatCard(AppResources.IncomeTracker_ProjectedMonthEnd, "ProjectedMonthEndDisplay", 160, 18, wrapValue: false, "Card:Proj"));
         return cards;
     }
 
     /// <summary>
     /// Height is fixed at 90 so cards in a wrapped row line up. A value longer than the space left
-    /// is clipped rather than growing the card.
+    /// is clipped rather than growing the card. A tap on the card opens its drill-down.
     /// </summary>
-    private static Border CreateStatCard(string title, string valuePath, double width, double valueFontSize, bool wrapValue)
+    private static Border CreateStatCard(string title, string valuePath, double width, double valueFontSize, bool wrapValue, string drillScope)
     {
         var stack = new VerticalStackLayout { Spacing = 4 };
         stack.Add(new Label { Text = title, Style = LookupStyle("UiSectionSubtitle") });
@@ -257,13 +257,16 @@ public partial class IncomeTrackerModuleView : MacSafeContentView
         valueLabel.SetBinding(Label.TextProperty, valuePath);
         stack.Add(valueLabel);
 
+        var tap = new TapGestureRecognizer { CommandParameter = drillScope };
+        tap.SetBinding(TapGestureRecognizer.CommandProperty, "CardDrillDownCommand");
         return new Border
         {
             Style = LookupStyle("UiFormCard"),
             Padding = new Thickness(12),
             WidthRequest = width,
             HeightRequest = 90,
-            Content = stack
+            Content = stack,
+            GestureRecognizers = { tap }
         };
     }
 
@@ -287,7 +290,7 @@ public partial class IncomeTrackerModuleView : MacSafeContentView
         return card;
     }
 
-    private static void AddBreakdownList(VerticalStackLayout host, string title, string rowsPath, bool isDateRow)
+    private void AddBreakdownList(VerticalStackLayout host, string title, string rowsPath, bool isDateRow, string drillPrefix)
     {
         host.Add(new Label { Text = title, FontAttributes = FontAttributes.Bold });
 
@@ -296,17 +299,20 @@ public partial class IncomeTrackerModuleView : MacSafeContentView
         var list = new CollectionView
         {
             MaximumHeightRequest = 180,
-            ItemTemplate = new DataTemplate(() => CreateBreakdownRow(isDateRow))
+            ItemTemplate = new DataTemplate(() => CreateBreakdownRow(isDateRow, drillPrefix))
         };
         list.SetBinding(ItemsView.ItemsSourceProperty, rowsPath);
         host.Add(list);
     }
 
-    private static Grid CreateBreakdownRow(bool isDateRow)
+    /// <summary>
+    /// The row's View button drills into that date, category, store or payment method.
+    /// </summary>
+    private Grid CreateBreakdownRow(bool isDateRow, string drillPrefix)
     {
         var row = new Grid
         {
-            ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) },
+            ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto), new ColumnDefinition(GridLength.Auto) },
             Padding = new Thickness(0, 4),
             ColumnSpacing = 8
         };
@@ -335,6 +341,12 @@ public partial class IncomeTrackerModuleView : MacSafeContentView
             converter: LookupResource("AppNumberFormatConverter") as IValueConverter,
             converterParameter: "{0:N2}"));
         row.Add(amountLabel);
+
+        var viewButton = new Button { Text = AppResources.Common_View, Style = LookupStyle("UiGhostButton"), Padding = new Thickness(10, 6) };
+        Grid.SetColumn(viewButton, 2);
+        viewButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.ChartDrillDownCommand", source: PageRoot));
+        viewButton.SetBinding(Button.CommandParameterProperty, new Binding(isDateRow ? "Date" : "Name", stringFormat: drillPrefix + (isDateRow ? ":{0:yyyy-MM-dd}" : ":{0}")));
+        row.Add(viewButton);
 
         return row;
     }
