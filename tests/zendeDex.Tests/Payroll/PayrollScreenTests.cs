@@ -251,7 +251,7 @@ public class PayrollScreenTests : TempHome
             var vm = (PaycheckHistoryViewModel)workspace.CurrentCompanyModuleViewModel!;
 
             Assert.True(vm.DeleteDraftPaycheckCommand.CanExecute(vm.Paychecks[0]));
-            vm.DeleteDraftPaycheckCommand.Execute(vm.Paychecks[0]);
+            ViewButtons.For(new zendeDex.Views.Maui.Modules.PaycheckHistoryModuleView { BindingContext = vm }, vm.DeleteDraftPaycheckCommand, vm.Paychecks[0]).Command.Execute(vm.Paychecks[0]);
             await Until(() => vm.Paychecks.Count == 0, () => vm.StatusMessage);
             Assert.Empty(await world.Paychecks.GetByEmployeeAsync(world.CompanyId, employee.Id));
             Assert.Contains(await world.Employees.GetAuditLogsAsync(world.CompanyId, employee.Id), x => x.Action == "DraftPaycheckDeleted");
@@ -263,7 +263,7 @@ public class PayrollScreenTests : TempHome
     }
 
     [Fact]
-    public async Task A_paper_paycheck_viewed_from_the_history_shows_the_check_and_exports_and_prints_it()
+    public async Task A_paper_paycheck_viewed_from_the_history_shows_the_check_and_exports_and_prints_it_and_opens_its_correction()
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -299,6 +299,11 @@ public class PayrollScreenTests : TempHome
             Assert.Contains(check.NetPay.ToString("N2", System.Globalization.CultureInfo.CurrentCulture), text);
             viewer.PrintCommand.Execute(null);
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(Assert.Single(Opened.Files)), 0, 4));
+
+            // The row's Create correction opens the corrections window on this check.
+            ViewButtons.For(screen, history.CreateCorrectionCommand, history.Paychecks[0]).Command.Execute(history.Paychecks[0]);
+            var corrections = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<PayrollCorrectionsViewModel>();
+            await Until(() => corrections.SelectedOriginalPaycheck?.Id == check.Id, () => corrections.StatusMessage);
         }
         finally
         {

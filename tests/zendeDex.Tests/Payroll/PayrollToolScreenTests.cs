@@ -64,6 +64,9 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         await Until(() => viewer.StatusMessage.StartsWith("Loaded"), () => viewer.StatusMessage);
         Assert.Contains("Acme Nails", viewer.CompanyText);
         Assert.Equal("1 row(s)", viewer.EmployeesText);
+        var item = viewer.RecommendationItems.Concat(viewer.BlockerItems).First();
+        ViewButtons.For(new zendeDex.Views.Maui.Modules.Modals.Reports.PayrollCompliancePackViewerModuleView { BindingContext = viewer }, viewer.CopyJsonPathValueCommand, item).Command.Execute(item);
+        Assert.Equal(zendeDex.Resources.Strings.AppResources.RunPayroll_CompliancePackPathValueCopied, viewer.StatusMessage);
 
         vm.MarkReviewedCommand.Execute(null);
         await Until(() => vm.IsBatchReviewed, () => vm.StatusMessage);
@@ -124,8 +127,12 @@ public class PayrollToolScreenTests : TempHome, IDisposable
             ytd, new PdfExportService(null!), new PayrollCorrectionService(world.CompanyDb, world.Employees),
             new PayrollReversalService(world.CompanyDb, world.Employees), new YtdAdjustmentService(ytd, world.Employees), () => { });
         await Until(() => vm.OriginalPaychecks.Count == 1, () => vm.StatusMessage);
+        // A check of another batch saved while the window is open is listed on Refresh.
+        await world.Paychecks.AddAsync(world.CompanyId, await world.CalculatePaycheckAsync(employee, 40m, Guid.NewGuid()));
+        ViewButtons.For(new zendeDex.Views.Maui.Modules.Modals.Payroll.PayrollCorrectionsModuleView { BindingContext = vm }, vm.LoadOriginalPayrollsCommand).Command.Execute(null);
+        await Until(() => vm.OriginalPaychecks.Count == 2, () => vm.StatusMessage);
 
-        vm.SelectedOriginalPaycheck = vm.OriginalPaychecks[0];
+        vm.SelectedOriginalPaycheck = vm.OriginalPaychecks.Single(x => x.PayrollBatchId == batch.BatchId);
         vm.RegularHoursDelta = 8m;
         vm.Description = "Missed Saturday shift";
         vm.FinalizeCorrectionCommand.Execute(null);

@@ -39,6 +39,9 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         var shell = new Shell();
         var vm = NewRun(world, shell, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
         await Until(() => vm.IsPayrollEmployeesReady && vm.PayPeriodStart == PayrollWorld.PayDate.AddDays(-13), () => vm.StatusMessage);
+        var first = Assert.Single(vm.Employees);
+        ViewButtons.For(new zendeDex.Views.Maui.Modules.RunPayrollModuleView { BindingContext = vm }, vm.ReloadEmployeesCommand).Command.Execute(null);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1 && vm.Employees[0] != first, () => vm.StatusMessage);
 
         var row = Assert.Single(vm.Employees);
         row.RegularHours = 80m;
@@ -71,9 +74,10 @@ public class RunPayrollScreenTests : TempHome, IDisposable
             world.Batches, new SettingsService(), new Shell());
         await Until(() => vm.Paychecks.Count == 1, () => vm.StatusMessage);
 
-        vm.VoidPaycheckCommand.Execute(vm.Paychecks[0]);
+        var screen = new zendeDex.Views.Maui.Modules.PaycheckHistoryModuleView { BindingContext = vm };
+        ViewButtons.For(screen, vm.VoidPaycheckCommand, vm.Paychecks[0]).Command.Execute(vm.Paychecks[0]);
         await Until(() => vm.Paychecks.Count == 1 && vm.Paychecks[0].Paycheck.IsVoid, () => vm.StatusMessage);
-        vm.RevertVoidPaycheckCommand.Execute(vm.Paychecks[0]);
+        ViewButtons.For(screen, vm.RevertVoidPaycheckCommand, vm.Paychecks[0]).Command.Execute(vm.Paychecks[0]);
         await Until(() => vm.Paychecks.Count == 1 && !vm.Paychecks[0].Paycheck.IsVoid, () => vm.StatusMessage);
     }
 
