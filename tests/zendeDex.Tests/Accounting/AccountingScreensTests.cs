@@ -188,7 +188,7 @@ public class AccountingScreensTests : TempHome, IDisposable
         screen.BeginningBalance = 0m;
         screen.EndingBalance = 488m;
 
-        await RunAsync(screen.ImportStatementCommand, () => screen.BankTransactions.Count == 2);
+        await RunAsync(ViewButtons.For(new zendeDex.Views.Maui.Modules.Reports.BankReconciliationModuleView { BindingContext = screen }, screen.ImportStatementCommand).Command, () => screen.BankTransactions.Count == 2);
         await RunAsync(screen.AutoMatchCommand, () => screen.StatusMessage == "Auto-match completed.");
         Assert.Equal(BankTransactionReviewStatus.Matched, screen.BankTransactions.Single(t => t.Amount == 500m).ReviewStatus);
         await RunAsync(screen.FinalizeCommand, () => screen.StatusMessage.StartsWith("Reconciliation saved"));

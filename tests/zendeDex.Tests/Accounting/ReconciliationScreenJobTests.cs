@@ -8,6 +8,7 @@ using zendeDex.Services.Income;
 using zendeDex.Tests.Company;
 using zendeDex.Tests.Reports;
 using zendeDex.ViewModels.Banking;
+using zendeDex.Views.Maui.Modules.Reports;
 using static zendeDex.Tests.Company.AccountJobTests;
 
 namespace zendeDex.Tests.Accounting;
@@ -26,24 +27,34 @@ public class ReconciliationScreenJobTests : TempHome
         await new ExpenseLedgerService(factory).AddEntryAsync(companyId,
             new ExpenseEntry { ExpenseDate = DateTime.Today.AddDays(-6), Vendor = "Office Depot", Category = "Supplies", Amount = 75m, PaymentMethod = "Card", StoreLocation = "Main" });
         var screen = await world.GenerateCardAsync<BankReconciliationViewModel>("bank-reconciliation");
+        var view = new BankReconciliationModuleView { BindingContext = screen };
         var service = new BankReconciliationService(factory);
-        // The file picker has no window here; the rows it would preview come from the same parser.
+        // Upload CSV's file picker has no window here and cancels; the rows it would preview come from the same parser.
+        Press(view, screen.LoadCsvCommand);
         string Day(int back) => DateTime.Today.AddDays(-back).ToString("yyyy-MM-dd");
         foreach (var row in await service.ParseCsvPreviewAsync(
             $"Date,Description,Amount\n{Day(2)},Card batch deposit,500.00\n{Day(0)},POS 4471 ODP,-75.00\n{Day(0)},Monthly service fee,-12.00\n", new BankImportColumnMapping()))
             screen.ImportPreview.Add(row);
         (screen.BeginningBalance, screen.EndingBalance) = (0m, 413m);
 
-        screen.ImportStatementCommand.Execute(null);
+        Press(view, screen.ImportStatementCommand);
         await Until(() => screen.BankTransactions.Count == 3, () => screen.StatusMessage);
-        screen.AutoMatchCommand.Execute(null);
+        Press(view, screen.AutoMatchCommand);
         await Until(() => screen.StatusMessage == "Auto-match completed.", () => screen.StatusMessage);
+        screen.SelectedBulkAction = BankBulkActionType.ApplyHighConfidenceMatches;
+        Press(view, screen.ApplyBulkActionCommand);
+        await Until(() => screen.StatusMessage.StartsWith("Bulk action 'ApplyHighConfidenceMatches' applied to "), () => screen.StatusMessage);
 
         screen.SelectedBankTransaction = screen.BankTransactions.Single(t => t.Amount == -75m);
         screen.SelectedLedgerTransaction = screen.LedgerTransactions.Single(t => Math.Abs(t.Amount) == 75m);
-        screen.MatchSelectedCommand.Execute(null);
+        Press(view, screen.MatchSelectedCommand);
         await Until(() => screen.StatusMessage == "Manual match applied and marked as cleared.", () => screen.StatusMessage);
         Assert.Equal(BankTransactionReviewStatus.Cleared, screen.BankTransactions.Single(t => t.Amount == -75m).ReviewStatus);
+        screen.SelectedBankTransaction = screen.BankTransactions.Single(t => t.Amount == 500m);
+        screen.SelectedStatusUpdate = BankTransactionReviewStatus.Cleared;
+        Press(view, screen.UpdateStatusCommand);
+        await Until(() => screen.StatusMessage == "Transaction marked as Cleared.", () => screen.StatusMessage);
+        Assert.Equal(BankTransactionReviewStatus.Cleared, screen.BankTransactions.Single(t => t.Amount == 500m).ReviewStatus);
 
         var fee = screen.BankTransactions.Single(t => t.Amount == -12m);
         screen.ExportExceptionsCsvCommand.Execute(null);
@@ -57,9 +68,9 @@ public class ReconciliationScreenJobTests : TempHome
         await Until(() => screen.StatusMessage == "Applied exception action 'ReclassifyFee'.", () => screen.StatusMessage);
         Assert.Equal(BankTransactionReviewStatus.ReconciledFee, screen.BankTransactions.Single(t => t.Id == fee.Id).ReviewStatus);
 
-        screen.FinalizeCommand.Execute(null);
+        Press(view, screen.FinalizeCommand);
         await Until(() => screen.StatusMessage.StartsWith("Reconciliation saved"), () => screen.StatusMessage);
-        screen.OpenHistoryCommand.Execute(null);
+        Press(view, screen.OpenHistoryCommand);
         var history = Assert.IsType<ReconciliationHistoryViewModel>(screen.DetailOverlayViewModel);
         await Until(() => history.Records.Count == 1, () => history.StatusMessage);
         history.SelectedRecord = history.Records[0];
@@ -71,6 +82,9 @@ public class ReconciliationScreenJobTests : TempHome
         var files = await HubWorld.ExportAllAsync(screen.DetailOverlayViewModel!);
         Assert.Contains("Card batch deposit", await File.ReadAllTextAsync(files[0]));
     }
+
+    private static void Press(BankReconciliationModuleView view, System.Windows.Input.ICommand command) =>
+        ViewButtons.For(view, command).Command.Execute(null);
 
     [Fact]
     public async Task A_threshold_profile_is_created_from_the_screen_and_cloned_with_its_values()
