@@ -57,14 +57,14 @@ public class ReconciliationScreenJobTests : TempHome
         Assert.Equal(BankTransactionReviewStatus.Cleared, screen.BankTransactions.Single(t => t.Amount == 500m).ReviewStatus);
 
         var fee = screen.BankTransactions.Single(t => t.Amount == -12m);
-        screen.ExportExceptionsCsvCommand.Execute(null);
+        Press(view, screen.ExportExceptionsCsvCommand);
         await Until(() => screen.StatusMessage.StartsWith("Exception CSV exported: "), () => screen.StatusMessage);
         Assert.Contains(fee.Id.ToString(), await File.ReadAllTextAsync(screen.StatusMessage["Exception CSV exported: ".Length..]));
-        screen.ExportExceptionsPdfCommand.Execute(null);
+        Press(view, screen.ExportExceptionsPdfCommand);
         await Until(() => screen.StatusMessage.StartsWith("Exception PDF exported: "), () => screen.StatusMessage);
         screen.SelectedException = screen.Exceptions.First(e => e.BankTransactionId == fee.Id);
         screen.SelectedExceptionAction = BankExceptionActionType.ReclassifyFee;
-        screen.ApplyExceptionActionCommand.Execute(null);
+        Press(view, screen.ApplyExceptionActionCommand);
         await Until(() => screen.StatusMessage == "Applied exception action 'ReclassifyFee'.", () => screen.StatusMessage);
         Assert.Equal(BankTransactionReviewStatus.ReconciledFee, screen.BankTransactions.Single(t => t.Id == fee.Id).ReviewStatus);
 
@@ -91,14 +91,15 @@ public class ReconciliationScreenJobTests : TempHome
     {
         using var world = await HubWorld.OpenAsync();
         var screen = await world.GenerateCardAsync<BankReconciliationViewModel>("bank-reconciliation");
+        var view = new BankReconciliationModuleView { BindingContext = screen };
         await Until(() => screen.ThresholdProfiles.Contains("Default"), () => screen.StatusMessage);
 
         screen.HighConfidenceThreshold = 97m;
         screen.NewThresholdProfileKey = "Strict";
-        screen.CreateThresholdProfileCommand.Execute(null);
+        Press(view, screen.CreateThresholdProfileCommand);
         await Until(() => screen.StatusMessage == "Threshold profile 'Strict' created.", () => screen.StatusMessage);
         screen.NewThresholdProfileKey = "Strict copy";
-        screen.DuplicateThresholdProfileCommand.Execute(null);
+        Press(view, screen.DuplicateThresholdProfileCommand);
         await Until(() => screen.StatusMessage == "Threshold profile cloned to 'Strict copy'.", () => screen.StatusMessage);
 
         Assert.Equal(["Default", "Strict", "Strict copy"], screen.ThresholdProfiles);
@@ -106,6 +107,26 @@ public class ReconciliationScreenJobTests : TempHome
         await Until(() => screen.HighConfidenceThreshold != 97m, () => screen.StatusMessage);
         screen.SelectedThresholdProfileKey = "Strict copy";
         await Until(() => screen.HighConfidenceThreshold == 97m, () => screen.StatusMessage);
+
+        screen.HighConfidenceThreshold = 96m;
+        Press(view, screen.SaveThresholdProfileCommand);
+        await Until(() => screen.StatusMessage == "Threshold profile 'Strict copy' saved.", () => screen.StatusMessage);
+        screen.SelectedThresholdProfileKey = "Strict";
+        await Until(() => screen.HighConfidenceThreshold == 97m, () => screen.StatusMessage);
+        var previousDialog = zendeDex.Services.Ui.UiServiceLocator.Dialog;
+        zendeDex.Services.Ui.UiServiceLocator.Dialog = new zendeDex.Tests.Payroll.YesDialog();
+        try
+        {
+            Press(view, screen.DeleteThresholdProfileCommand);
+            await Until(() => screen.StatusMessage == "Threshold profile deleted.", () => screen.StatusMessage);
+        }
+        finally
+        {
+            zendeDex.Services.Ui.UiServiceLocator.Dialog = previousDialog;
+        }
+        Assert.Equal(["Default", "Strict copy"], screen.ThresholdProfiles);
+        screen.SelectedThresholdProfileKey = "Strict copy";
+        await Until(() => screen.HighConfidenceThreshold == 96m, () => screen.StatusMessage);
     }
 
     [Fact]
