@@ -140,16 +140,27 @@ public class ReconciliationScreenJobTests : TempHome
         await provider.StartAsync();
         using var world = await HubWorld.OpenAsync();
         var screen = await world.GenerateCardAsync<BankReconciliationViewModel>("bank-reconciliation");
+        var view = new BankReconciliationModuleView { BindingContext = screen };
 
         (screen.SyncProviderName, screen.SyncAccountName, screen.SyncExternalAccountId) = ("Local Bank", "Operating", "ACC-1");
         (screen.SyncFeedEndpointUrl, screen.SyncApiToken) = ($"http://127.0.0.1:{port}/transactions", "feed-secret");
-        screen.SaveFeedConnectionCommand.Execute(null);
+        Press(view, screen.SaveFeedConnectionCommand);
         await Until(() => screen.SyncStatusMessage.StartsWith("Bank feed connection saved"), () => screen.SyncStatusMessage);
-        screen.RunLiveFeedSyncCommand.Execute(null);
+        Press(view, screen.RunLiveFeedSyncCommand);
         await Until(() => screen.SyncStatusMessage.StartsWith("Live sync"), () => screen.SyncStatusMessage);
 
         Assert.Equal("Live sync completed with 2 transaction(s).", screen.SyncStatusMessage);
         await Until(() => screen.BankTransactions.Count == 2, () => screen.StatusMessage);
         Assert.Equal("Success", Assert.Single(screen.FeedSyncRuns).Status);
+
+        // A previewed statement goes through the same connection.
+        foreach (var row in await new BankReconciliationService(new CompanyDbContextFactory()).ParseCsvPreviewAsync($"Date,Description,Amount\n{day},Transfer in,40.00\n", new BankImportColumnMapping()))
+            screen.ImportPreview.Add(row);
+        Press(view, screen.RunFeedSyncFromPreviewCommand);
+        await Until(() => screen.SyncStatusMessage.StartsWith("Feed sync"), () => screen.SyncStatusMessage);
+        Assert.Equal("Feed sync completed with 1 transaction(s).", screen.SyncStatusMessage);
+        Press(view, screen.DeleteFeedConnectionCommand);
+        await Until(() => screen.SyncStatusMessage == "Bank feed connection deleted.", () => screen.SyncStatusMessage);
+        Assert.Empty(screen.FeedConnections);
     }
 }

@@ -235,6 +235,7 @@ public sealed class BankReconciliationViewModel : ViewModelBase
         set
         {
             if (!SetProperty(ref _selectedFeedConnectionId, value)) return;
+            OnPropertyChanged(nameof(SelectedFeedConnection));
 
             var selected = FeedConnections.FirstOrDefault(x => x.Id == value);
             if (selected is not null)
@@ -248,6 +249,13 @@ public sealed class BankReconciliationViewModel : ViewModelBase
 
             CommandManager.InvalidateRequerySuggested();
         }
+    }
+
+    /// <summary>The connection a picker shows for SelectedFeedConnectionId.</summary>
+    public BankFeedConnectionDto? SelectedFeedConnection
+    {
+        get => FeedConnections.FirstOrDefault(x => x.Id == SelectedFeedConnectionId);
+        set => SelectedFeedConnectionId = value?.Id;
     }
 
     public string SyncProviderName
