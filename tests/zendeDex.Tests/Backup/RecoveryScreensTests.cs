@@ -143,6 +143,10 @@ public class RecoveryScreensTests : TempHome
         var vm = new DataMaintenanceViewModel(companies, _settings, new DataMaintenanceService(_companyDb), new LocalBackupService(_app, companies),
             new CloudBackupService(_settings), new RestoreService(companies), company.Id, () => { });
         await Until(() => vm.SelectedCompany?.CompanyId == company.Id);
+        // The encrypted manual backup's passcode box on the screen.
+        new zendeDex.Views.Maui.Modules.Modals.Recovery.DataMaintenanceModuleView { BindingContext = vm }
+            .GetVisualTreeDescendants().OfType<Entry>().Single(e => e.IsPassword).Text = "s3cret";
+        Assert.Equal("s3cret", vm.ManualBackupPasscode);
 
         await RunAsync(vm.RefreshPreviewCommand, () => vm.StatusMessage.Length > 0);
         Assert.Equal("Preview ready: 1 rows to delete.", vm.StatusMessage);

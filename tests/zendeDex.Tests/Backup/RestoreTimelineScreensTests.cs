@@ -129,6 +129,10 @@ public class RestoreTimelineScreensTests : TempHome, IDisposable
 
         var browser = new SnapshotBrowserViewModel(company.Id, snapshots, rollback, () => { });
         await RunAsync(browser.RefreshCommand, () => browser.Snapshots.Any(s => s.SnapshotId == snapshot.SnapshotId));
+        // The screen's type filter.
+        new zendeDex.Views.Maui.Modules.Modals.Recovery.SnapshotBrowserModuleView { BindingContext = browser }
+            .GetVisualTreeDescendants().OfType<Picker>().Single(p => p.ItemsSource == browser.TypeFilters).SelectedItem = "Employees";
+        Assert.Equal(SnapshotType.Employees, browser.SelectedTypeFilter);
         browser.SelectedSnapshot = browser.Snapshots.Single(s => s.SnapshotId == snapshot.SnapshotId);
         browser.SelectedRollbackScope = RollbackScope.Employee;
         browser.RollbackTargetId = employeeId.ToString();

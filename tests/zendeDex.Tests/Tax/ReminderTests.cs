@@ -27,6 +27,8 @@ public class ReminderTests : TempHome
         // Built as the shell's Settings command has the navigation service build it, before the sign-in is kept.
         var settings = ActivatorUtilities.CreateInstance<SettingsViewModel>(program.Services);
         var view = new SettingsPageView { BindingContext = settings };
+        view.GetVisualTreeDescendants().OfType<RadioButton>().Single(r => Equals(r.Content, AppResources.Settings_AutoBackup_Scope_FullEnvironment)).IsChecked = true;
+        Assert.True(settings.AutoBackupIsFullEnvironmentScope);
         var states = program.Services.GetRequiredService<OnboardingStateService>();
         var state = await states.LoadAsync();
         (state.StoreId, state.AuthToken) = ("HQ-7", JsonDocument.Parse(login).RootElement.GetProperty("token").GetString());

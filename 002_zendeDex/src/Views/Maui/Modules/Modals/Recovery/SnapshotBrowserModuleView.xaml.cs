@@ -1,6 +1,7 @@
 using Microsoft.Maui.Controls;
 using zendeDex.Models.Versioning;
 using zendeDex.Ui;
+using zendeDex.ViewModels.Versioning;
 
 namespace zendeDex.Views.Maui.Modules.Modals.Recovery;
 
@@ -12,5 +13,12 @@ public partial class SnapshotBrowserModuleView : MacSafeContentView
     public SnapshotBrowserModuleView()
     {
         InitializeComponent();
+    }
+
+    /// <summary>"All" is no type filter; the other entries are SnapshotType names.</summary>
+    private void OnTypeFilterChanged(object? sender, EventArgs e)
+    {
+        if (BindingContext is SnapshotBrowserViewModel vm && sender is Picker picker)
+            vm.SelectedTypeFilter = Enum.TryParse<SnapshotType>(picker.SelectedItem as string, out var type) ? type : null;
     }
 }
