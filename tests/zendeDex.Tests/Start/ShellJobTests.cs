@@ -237,11 +237,15 @@ public class ShellJobTests : TempHome, IDisposable
 
         settings.ThemePickerIndex = 1;
         settings.FontScalePickerIndex = fontScales.Presets.Count - 1;
-        settings.UseManagedEFileApiRelay = true;
-        settings.ManagedEFileApiBaseUrl = " http://127.0.0.1:5071 ";
-        settings.ManagedEFileApiKey = "relay-key";
-        settings.AskAiPosApiBaseUrl = "http://127.0.0.1:5089";
-        settings.SaveCommand.Execute(null);
+        // The integration URLs and keys are typed into the page's fields.
+        var page = new zendeDex.Views.Maui.SettingsPageView { BindingContext = settings };
+        T Field<T>(string label) where T : Microsoft.Maui.Controls.View => page.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Layout>()
+            .First(l => l.Children.OfType<Microsoft.Maui.Controls.Label>().Any(x => x.Text == label)).GetVisualTreeDescendants().OfType<T>().Single();
+        Field<Microsoft.Maui.Controls.CheckBox>(zendeDex.Resources.Strings.AppResources.Settings_ManagedFiling_UseRelay).IsChecked = true;
+        Field<Microsoft.Maui.Controls.Entry>(zendeDex.Resources.Strings.AppResources.Settings_ManagedFiling_BaseUrlLabel).Text = " http://127.0.0.1:5071 ";
+        Field<Microsoft.Maui.Controls.Entry>(zendeDex.Resources.Strings.AppResources.Settings_ManagedFiling_ApiKeyLabel).Text = "relay-key";
+        Field<Microsoft.Maui.Controls.Entry>(zendeDex.Resources.Strings.AppResources.Settings_AskAi_PosApiUrlLabel).Text = "http://127.0.0.1:5089";
+        ViewButtons.For(page, settings.SaveCommand).Command.Execute(null);
 
         await Until(() => settings.StatusMessage.Length > 0, () => "not saved");
         Assert.Contains("1 local credential file", settings.StatusMessage);
@@ -252,7 +256,7 @@ public class ShellJobTests : TempHome, IDisposable
         Assert.Equal(Microsoft.Maui.ApplicationModel.AppTheme.Dark, Microsoft.Maui.Controls.Application.Current!.UserAppTheme);
         Assert.Equal(fontScales.Presets[^1], fontScales.CurrentPreset);
 
-        ViewButtons.For(new zendeDex.Views.Maui.SettingsPageView { BindingContext = settings }, settings.OpenEFilePayrollGuideCommand).Command.Execute(null);
+        ViewButtons.For(page, settings.OpenEFilePayrollGuideCommand).Command.Execute(null);
         Assert.IsType<EFilePayrollGuideViewModel>(_main.CurrentViewModel);
     }
 
