@@ -87,13 +87,18 @@ public class BooksDetailJobTests : TempHome
         add.CancelCommand.Execute(null);
 
         // The Nail Supplies button under the expenses-by-category chart.
-        var button = ViewButtons.For(new zendeDex.Views.Maui.Modules.Accounting.ExpenseTrackerModuleView { BindingContext = tracker }, tracker.DrillDownCommand, new ChartSegmentItem { Label = "Nail Supplies" });
+        var screen = new zendeDex.Views.Maui.Modules.Accounting.ExpenseTrackerModuleView { BindingContext = tracker };
+        var button = ViewButtons.For(screen, tracker.DrillDownCommand, new ChartSegmentItem { Label = "Nail Supplies" });
         button.Command.Execute(button.CommandParameter);
         await Until(() => tracker.OverlayPanelViewModel is ExpenseDetailViewModel, () => "no expense detail");
         var files = await HubWorld.ExportAllAsync(tracker.OverlayPanelViewModel!);
         var csv = await File.ReadAllTextAsync(files[0]);
         Assert.Contains("OPI", csv);
         Assert.DoesNotContain("Landlord", csv);
+
+        // Cash basis, picked on the screen, is kept for the next visit.
+        screen.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Picker>().Single(p => ReferenceEquals(p.ItemsSource, tracker.FinanceAccountingBasisChoices)).SelectedItem = "Cash";
+        await Until(() => new zendeDex.Services.SettingsService().LoadAsync().Result.ExpenseFinanceAccountingBasis == "Cash", () => tracker.FinanceAccountingBasis);
     }
 
     [Fact]

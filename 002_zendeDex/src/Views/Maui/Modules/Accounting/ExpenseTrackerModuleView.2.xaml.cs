@@ -146,6 +146,7 @@ namespace zendeDex.Views.Maui.Modules.Accounting
             filterFields.Children.Add(CreateFilterField(AppResources.ExpenseTracker_Vendor, CreateFilterPicker("Vendors", "SelectedVendor")));
             filterFields.Children.Add(CreateFilterField(AppResources.ExpenseTracker_ColPayment, CreateFilterPicker("PaymentMethods", "SelectedPaymentMethod")));
             filterFields.Children.Add(CreateFilterField(AppResources.ExpenseTracker_ColStore, CreateFilterPicker("StoreLocations", "SelectedStoreLocation")));
+            filterFields.Children.Add(CreateFilterField(AppResources.ExpenseTracker_AccountingBasis, CreateFilterPicker("FinanceAccountingBasisChoices", "FinanceAccountingBasis")));
             filterStack.Children.Add(filterFields);
 
             var filterActions = new Grid
@@ -163,6 +164,8 @@ namespace zendeDex.Views.Maui.Modules.Accounting
             Grid.SetColumn(optionsStack, 0);
             optionsStack.Children.Add(CreateCheckOption("IncludePayrollAutoExpense", AppResources.ExpenseTracker_IncludePayrollAuto));
             optionsStack.Children.Add(CreateCheckOption("IsSimpleMode", AppResources.ExpenseTracker_SimpleMode));
+            optionsStack.Children.Add(CreateCheckOption("SplitEmployerTaxOnRemittance", AppResources.ExpenseTracker_SplitEmployerTaxRemittance));
+            optionsStack.Children.Add(CreateCheckOption("AllocatePayrollLaborByStore", AppResources.ExpenseTracker_AllocateLaborByStore));
             filterActions.Children.Add(optionsStack);
 
             var refreshButton = CreateCommandButton(AppResources.Common_Refresh, "RefreshCommand", "UiGhostButton");
