@@ -121,10 +121,21 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
 
         var orders = new GarnishmentSetupViewModel(world.CompanyId, world.Employees, world.Garnishments, () => { });
         await Until(() => orders.SelectedEmployee is not null, () => orders.StatusMessage);
-        orders.NewOrderCommand.Execute(null);
-        (orders.SelectedOrder!.IssuingAgency, orders.SelectedOrder.CaseNumber, orders.SelectedOrder.StartDate) = ("NC Child Support", "CS-7", new DateTime(2026, 1, 1));
-        orders.SaveOrderCommand.Execute(null);
-        await Until(() => orders.StatusMessage == "Garnishment order saved.", () => orders.StatusMessage);
+        // The screen's first load ends by selecting the employee's first order (none yet), which drops
+        // an order started before it; the order is started again until one is saved.
+        await Until(() =>
+        {
+            if (orders.StatusMessage == "Garnishment order saved.")
+                return true;
+            if (orders.SelectedOrder is null && world.Garnishments.GetOrdersAsync(world.CompanyId, employee.Id).Result.Count == 0)
+            {
+                orders.NewOrderCommand.Execute(null);
+                if (orders.SelectedOrder is { } order)
+                    (order.IssuingAgency, order.CaseNumber, order.StartDate) = ("NC Child Support", "CS-7", new DateTime(2026, 1, 1));
+                orders.SaveOrderCommand.Execute(null);
+            }
+            return false;
+        }, () => orders.StatusMessage);
 
         var workersComp = new WorkersCompSetupViewModel(world.CompanyId, new WorkersCompService(world.CompanyDb), () => { });
         await Until(() => workersComp.StatusMessage.StartsWith("Loaded"), () => workersComp.StatusMessage);
