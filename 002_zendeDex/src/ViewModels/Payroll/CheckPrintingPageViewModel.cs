@@ -132,6 +132,14 @@ public static class PaycheckCheckPreviewRenderer
     }
 
     /// <summary>
+    /// The company's stored layout name; a blank template name counts as the standard three-check one.
+    /// </summary>
+    public static string ResolveCompanyLayoutTemplateName(Company company, string? templateOverride = null, bool? threeUpPreprintOverride = null) =>
+        ResolveLayoutStorageTemplateName(
+            templateOverride ?? (string.IsNullOrWhiteSpace(company.CheckTemplateName) ? "StandardThreeCheck" : company.CheckTemplateName),
+            threeUpPreprintOverride ?? company.CheckThreeUpPreprintLayout);
+
+    /// <summary>
     /// True for the one-check two-stub template, whose layout already covers the detachable stub.
     /// </summary>
     public static bool TemplateHasIntegratedPaperPayStub(string? template) =>
@@ -151,9 +159,7 @@ public static class PaycheckCheckPreviewRenderer
     {
         var signaturePngBytes = CheckPrintingViewModel.DecodeSignature(company.CheckSignatureImageEncrypted);
         var page = CheckPrintPreviewBuilder.BuildPage(
-            ResolveLayoutStorageTemplateName(
-                checkTemplateOverride ?? (string.IsNullOrWhiteSpace(company.CheckTemplateName) ? "StandardThreeCheck" : company.CheckTemplateName),
-                checkThreeUpPreprintOverride ?? company.CheckThreeUpPreprintLayout),
+            ResolveCompanyLayoutTemplateName(company, checkTemplateOverride, checkThreeUpPreprintOverride),
             layoutSnapshot,
             company,
             [paycheck],

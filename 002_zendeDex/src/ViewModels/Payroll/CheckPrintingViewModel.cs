@@ -100,9 +100,7 @@ public sealed class CheckPrintingViewModel : ViewModelBase
         _openPayStubAfterClose = openPayStubAfterClose;
         // A reprint request prints the given (already printed) checks again and marks them reprinted.
         _isReprint = reprint is { Count: > 0 };
-        _layoutTemplateName = PaycheckCheckPreviewRenderer.ResolveLayoutStorageTemplateName(
-            string.IsNullOrWhiteSpace(company.CheckTemplateName) ? "StandardThreeCheck" : company.CheckTemplateName,
-            company.CheckThreeUpPreprintLayout);
+        _layoutTemplateName = PaycheckCheckPreviewRenderer.ResolveCompanyLayoutTemplateName(company);
         _payStubLayout = "Single";
         _signaturePngBytes = DecodeSignature(company.CheckSignatureImageEncrypted);
         // Setup-only opens on the layout designer.
