@@ -100,7 +100,7 @@ public class RecoveryScreensTests : TempHome
         var vm = Wizard(companies, company);
 
         await RunAsync(vm.DetectIssuesCommand, () => vm.Step == 2);
-        Assert.Equal("No critical found.", vm.StatusMessage);
+        Assert.Equal("No critical problems were found.", vm.StatusMessage);
         Assert.Contains(vm.Issues, i => i.Check == "Documents");
 
         await RunAsync(vm.AutoRepairCommand, () => vm.Step == 8);
@@ -120,8 +120,8 @@ public class RecoveryScreensTests : TempHome
 
         await RunAsync(vm.RestoreLocalCommand, () => vm.Step == 5);
 
-        Assert.EndsWith("\nCloud backup disabled.", vm.StatusMessage);
-        Assert.Contains("Trying cloud fallback", vm.StatusMessage);
+        Assert.EndsWith("\nCloud backup is turned off, so there is no cloud backup to restore.", vm.StatusMessage);
+        Assert.Contains("Trying the latest cloud backup…", vm.StatusMessage);
         await using var db = _companyDb.CreateDbContext(company.Id);
         Assert.Equal("Ana", (await db.Employees.SingleAsync()).FirstName);
     }

@@ -48,7 +48,7 @@ public class ReminderTests : TempHome
         Assert.Equal(30, (await states.LoadAsync()).LiabilityReminders.LeadDays);
         ViewButtons.For(view, settings.SendTestReminderCommand).Command.Execute(null);
         await Until(() => settings.RemindersStatus.StartsWith("Test sent"), () => settings.RemindersStatus);
-        Assert.Equal("Test sent. SMS: Failed: out_of_credit. Email: OK..  Out of credit notice", settings.RemindersStatus);
+        Assert.Equal("Test sent. SMS: failed (out_of_credit). Email: sent.  You are out of SMS credits, so text reminders cannot be sent. Buy more credits?", settings.RemindersStatus);
         Assert.Contains(server.Store.Messages, m => m.Channel == "email" && m.To == "owner@acme.test");
         // The page's tools open the tax table update and the data maintenance windows.
         ViewButtons.For(view, settings.OpenTaxUpdateCommand).Command.Execute(null);
