@@ -116,8 +116,8 @@ public class PayrollCalculator : IPayrollCalculator
         }
         else if (supplementalFedWages > 0)
         {
-            // When supplemental wages are on the same check, withholding is the increase in table
-            // tax caused by adding them, rather than a flat supplemental rate.
+            // When supplemental wages are on the same check, withholding is the regular wages' table
+            // tax plus the increase caused by adding them, rather than a flat supplemental rate.
             federalIncome = CalculateFederalIncomeTaxCombinedRegularAndSupplementalSameCheck(
                 regularFedWages,
                 supplementalFedWages,
@@ -480,9 +480,9 @@ public class PayrollCalculator : IPayrollCalculator
     }
 
     /// <summary>
-    /// Combined regular + supplemental wages on the <b>same</b> paycheck: takes the <i>incremental</i>
-    /// tax from adding this period's supplemental to regular wages (difference between two
-    /// per-period withholding amounts) instead of adding a separate supplemental pass on top.
+    /// Combined regular + supplemental wages on the <b>same</b> paycheck: the regular wages' tax plus
+    /// the <i>incremental</i> tax from adding this period's supplemental to regular wages (difference
+    /// between two per-period withholding amounts) instead of a separate supplemental pass on top.
     /// </summary>
     private static decimal CalculateFederalIncomeTaxCombinedRegularAndSupplementalSameCheck(
         decimal regularTaxableWagesThisPeriod,
@@ -515,9 +515,9 @@ public class PayrollCalculator : IPayrollCalculator
             priorYtdTaxableWages,
             priorNonVoidPaycheckCount);
 
-        // Example: combined tax 410 minus regular-only tax 260 gives 150 on the supplemental part.
-        // The result is floored at 0 in case the engine is not monotonic.
-        return Round2(Math.Max(0m, taxCombined - taxRegularOnly));
+        // Example: combined tax 410 minus regular-only tax 260 gives 150 on the supplemental part,
+        // so 260 + 150 is withheld. The increment is floored at 0 in case the engine is not monotonic.
+        return Round2(taxRegularOnly + Math.Max(0m, taxCombined - taxRegularOnly));
     }
 
     private static decimal ResolveMedicareAdditionalThreshold(FederalTaxConfig fed, EmployeeTaxSetup? taxSetup)

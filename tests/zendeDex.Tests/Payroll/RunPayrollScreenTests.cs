@@ -62,6 +62,21 @@ public class RunPayrollScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task A_bonus_on_the_check_withholds_the_table_tax_on_the_whole_gross()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await world.AddEmployeeAsync("Cara Lima", 30m);
+        var vm = NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
+        (vm.Employees[0].RegularHours, vm.Employees[0].Bonus) = (72m, 100m);
+        vm.RecalculateCommand.Execute(null);
+        await Until(() => vm.BatchGross == 2260m, () => vm.StatusMessage);
+
+        // (2,260 × 26 − 16,100 standard deduction) gives 4,871.20 a year, 187.35 a check; not 12.00 on the bonus alone.
+        Assert.Equal(187.35m, vm.Employees[0].FederalWithholding);
+    }
+
+    [Fact]
     public async Task A_paycheck_is_voided_from_the_history_and_restored()
     {
         var world = await PayrollWorld.CreateAsync();
