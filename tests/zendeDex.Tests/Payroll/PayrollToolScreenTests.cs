@@ -148,6 +148,27 @@ public class PayrollToolScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task A_bonus_correction_for_a_salaried_employee_carries_only_the_bonus()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync("Ben Ortiz");
+        (employee.PayType, employee.SalaryAmount) = (PayType.Salary, 2500m);
+        await world.Employees.UpdateAsync(world.CompanyId, employee);
+        await world.RunAsync(await world.CalculatePaycheckAsync(employee, 0m, Guid.Empty));
+        var ytd = new YtdCalculator(world.CompanyDb);
+        var vm = new PayrollCorrectionsViewModel(world.CompanyId, world.Company, world.Companies, world.Employees, world.Paychecks, world.Calculator,
+            ytd, new PdfExportService(null!), new PayrollCorrectionService(world.CompanyDb, world.Employees),
+            new PayrollReversalService(world.CompanyDb, world.Employees), new YtdAdjustmentService(ytd, world.Employees), () => { });
+        await Until(() => vm.SelectedOriginalPaycheck is not null, () => vm.StatusMessage);
+
+        vm.BonusDelta = 300m;
+        vm.FinalizeCorrectionCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Correction finalized"), () => vm.StatusMessage);
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        Assert.Equal(300m, (await db.Paychecks.SingleAsync(x => x.IsCorrection)).GrossPay);
+    }
+
+    [Fact]
     public async Task A_bonus_with_retro_pay_is_issued_as_a_supplemental_check()
     {
         var world = await PayrollWorld.CreateAsync();

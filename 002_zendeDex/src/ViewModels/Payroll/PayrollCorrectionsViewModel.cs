@@ -511,6 +511,9 @@ public sealed partial class PayrollCorrectionsViewModel : ViewModelBase
         // Bonus and commission are added to the converted PTO and sick amount and passed as one
         // supplemental figure. The three zero arguments that follow add no further pay components.
         var supplementalRegularWages = supplementalAmount + BonusDelta + CommissionDelta;
+        // The calculator adds a Salary or Hybrid employee's full SalaryAmount to every check, so it
+        // is taken back out of the adjustments and the gross holds only the deltas.
+        var salaryOnEveryCheck = SelectedEmployee.PayType is PayType.Salary or PayType.Hybrid ? SelectedEmployee.SalaryAmount : 0m;
         // The calculator receives only the deltas, so every figure in the result is a change
         // against the original paycheck, not a full recomputed check. A negative delta can
         // therefore produce negative gross, tax or net.
@@ -518,7 +521,7 @@ public sealed partial class PayrollCorrectionsViewModel : ViewModelBase
             SelectedEmployee,
             RegularHoursDelta,
             OvertimeHoursDelta,
-            supplementalRegularWages,
+            supplementalRegularWages - salaryOnEveryCheck,
             0m,
             0m,
             0m,
