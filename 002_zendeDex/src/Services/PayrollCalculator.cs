@@ -342,7 +342,8 @@ public class PayrollCalculator : IPayrollCalculator
             payPeriodsPerYear,
             priorYtdFederal,
             priorPaycheckCount,
-            cancellationToken);
+            cancellationToken,
+            supplementalPay: true);
         var local = await CalculateLocalWithholdingAsync(
             employee,
             year,
@@ -767,7 +768,8 @@ public class PayrollCalculator : IPayrollCalculator
         int payPeriodsPerYear,
         decimal priorYtdTaxableWages,
         int priorNonVoidPaycheckCount,
-        CancellationToken cancellationToken)
+        CancellationToken cancellationToken,
+        bool supplementalPay = false)
     {
         if (company == null)
             return (0m, false, null);
@@ -800,6 +802,11 @@ public class PayrollCalculator : IPayrollCalculator
         // state extra is set.
         if (stateExtra <= 0)
             stateExtra = Math.Max(0m, taxSetup?.ExtraWithholding ?? 0m);
+
+        // Supplemental pay is withheld at a flat-rate state's rate: annualized as a whole period's
+        // wages, a one-off payment would have the state's standard deduction taken from it.
+        if (supplementalPay && !stateConfig.UsesBracketMethod)
+            return (Round2(taxableWagesThisPeriod * stateConfig.FlatRate + stateExtra), false, null);
 
         var stateAmount = StateWithholdingEngine.CalculatePerPayPeriodWithholding(
             stateConfig,

@@ -196,5 +196,7 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
         var check = await db.Paychecks.SingleAsync();
         Assert.Equal((500m, 500m, 110m, true), (check.GrossPay, check.SupplementalWagesAmount, check.FederalWithholding, check.IsCorrection));
+        // NC withholds its flat 3.99% on the supplemental pay.
+        Assert.Equal(19.95m, check.StateWithholding);
     }
 }
