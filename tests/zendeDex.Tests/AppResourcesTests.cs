@@ -3,6 +3,8 @@ using zendeDex.Resources.Strings;
 
 namespace zendeDex.Tests;
 
+// In the "Home" collection: the culture is the program's own, so no test that changes it may run beside another.
+[Collection("Home")]
 public class AppResourcesTests
 {
     [Fact]
@@ -14,7 +16,7 @@ public class AppResourcesTests
         Assert.Contains("{0}", AppResources.BackupRestore_StatusCloudFailedFormat);
         var neutral = AppResources.Common_Save;
 
-        AppResources.SetUICulture(CultureInfo.GetCultureInfo("vi-VN"));
+        AppResources.SetUICulture(CultureInfo.GetCultureInfo("fr-FR"));
         Assert.Equal(neutral, AppResources.Common_Save);
         Assert.Equal("Back", AppResources.Common_Back);
         AppResources.SetUICulture(CultureInfo.InvariantCulture);

@@ -2,6 +2,7 @@ using zendeDex.Services.Documentation;
 
 namespace zendeDex.Tests.Company;
 
+[Collection("Home")]
 public class PayrollGuideTests
 {
     [Fact]

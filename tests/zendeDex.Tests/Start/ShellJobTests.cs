@@ -155,6 +155,30 @@ public class ShellJobTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Vietnamese_chosen_on_the_landing_page_shows_landing_company_list_and_payroll_texts_in_Vietnamese_until_English_is_chosen()
+    {
+        _navigation.NavigateTo<LandingPageViewModel>();
+        var landing = Assert.IsType<LandingPageViewModel>(_main.CurrentViewModel);
+        try
+        {
+            landing.LanguagePickerIndex = 1;
+            await Until(() => landing.IntroLine == "Chạy bảng lương, nộp thuế và quản lý sổ sách tại một nơi.", () => landing.IntroLine);
+            Assert.Equal("vi-VN", (await _services.GetRequiredService<ISettingsService>().LoadAsync()).PreferredLanguage);
+
+            await using var server = await AccountServerTests.StartAccountServerAsync();
+            await SignInAsync("PC-9");
+            _navigation.NavigateTo<CompanyListViewModel>();
+            Assert.Equal("Công ty", Assert.IsType<CompanyListViewModel>(_main.CurrentViewModel).PageTitle);
+            Assert.Equal("Nâng cao", new zendeDex.Views.Maui.Modules.RunPayrollModuleView().FindByName<Microsoft.Maui.Controls.Button>("AdvancedModeButton").Text);
+        }
+        finally
+        {
+            landing.LanguagePickerIndex = 0;
+        }
+        await Until(() => landing.IntroLine == "Run payroll, file taxes and keep your books in one place.", () => landing.IntroLine);
+    }
+
+    [Fact]
     public async Task Switch_account_and_exit_end_the_session_and_release_the_record_locks()
     {
         await using var server = await AccountServerTests.StartAccountServerAsync();
