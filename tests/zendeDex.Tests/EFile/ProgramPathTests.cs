@@ -229,6 +229,27 @@ public class ProgramPathTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Production_center_gate_checks_last_year_s_Q2_941_and_NC_5_and_its_940_against_their_own_periods()
+    {
+        var year = DateTime.Today.Year - 1;
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(year, 4, 20), 4864m);
+        await world.PayAsync("Bo Diaz", "987654321", new DateTime(year, 5, 4), 4864m);
+        await world.SnapshotPaychecksAsync();
+        using var program = new ProgramWindow();
+        foreach (var (form, quarter) in new[] { (PayrollEFileFormType.Form941, 2), (PayrollEFileFormType.Nc5, 2), (PayrollEFileFormType.Form940, 4) })
+            await App.EFilePackagingService!.CreateTransmissionPackageAsync(world.Company.Id, world.Company, form, year, quarter);
+        var reports = await program.OpenModuleAsync<ReportsHomeViewModel>(world.Company.Id, "Report");
+
+        reports.ShowProductionEFileCenterCommand.Execute(null);
+        var center = Assert.IsType<ProductionEFileCenterViewModel>(reports.CurrentReport);
+        await Until(() => center.IrsQueue.Count == 2 && center.NcQueue.Count == 1, () => center.StatusMessage);
+        center.RunReadinessCheckCommand.Execute(null);
+        await Until(() => center.ProductionReadinessLabel.StartsWith("Production readiness:"), () => center.ProductionReadinessLabel);
+        Assert.DoesNotContain(center.GateIssues, i => i.Source == "Gate");
+    }
+
+    [Fact]
     public async Task Production_center_uploads_the_EFW2_from_the_year_end_screen_to_SSA_and_files_the_NC_5_with_NC_DOR()
     {
         var world = await EFileWorld.CreateAsync();

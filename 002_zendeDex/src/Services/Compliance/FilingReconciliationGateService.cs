@@ -166,6 +166,12 @@ public sealed partial class FilingReconciliationGateService
             }
         }
 
+        // A bare year, as an annual return's period, selects that whole calendar year.
+        if (int.TryParse(normalized, out var taxYear))
+        {
+            return (new DateTime(taxYear, 1, 1), new DateTime(taxYear, 12, 31));
+        }
+
         // Any other parseable date selects the whole calendar month that contains it.
         if (DateTime.TryParse(normalized, out var parsed))
         {

@@ -51,7 +51,8 @@ public sealed class EFilePackagingService
             Id = Guid.NewGuid(),
             PackageId = package.PackageId,
             FormType = formType.ToString(),
-            Period = period,
+            // The reconciliation gate reads "2024-Q3" as that quarter and "2024" as that year.
+            Period = period == "Annual" ? $"{year}" : $"{year}-{period}",
             EmployerName = envelope.Returns[0].EmployerName,
             EmployerEIN = envelope.Returns[0].EmployerEIN,
             Jurisdiction = jurisdiction.ToString(),
