@@ -16,6 +16,7 @@ using zendeDex.Services.Calendar;
 using zendeDex.Services.Compliance;
 using zendeDex.Services.Diagnostics;
 using zendeDex.Services.DirectDeposit;
+using zendeDex.Services.EFW2;
 using zendeDex.Services.Garnishments;
 using zendeDex.Services.Maintenance;
 using zendeDex.Services.Legal;
@@ -196,7 +197,7 @@ public static class NavigationServiceRegistration
         services.AddSingleton<ICalendarExportService, CalendarExportService>();
         services.AddSingleton<IPortalManagementService>(_ => new PortalManagementService(new CompanyDbContextFactory()));
         // Several dependencies here come from the container, while YearEndPackageBuilder and
-        // Efw2BuilderService are built inline and owned by this service alone.
+        // Efw2GeneratorService are built inline and owned by this service alone.
         services.AddSingleton<IYearEndAutomationService>(sp =>
         {
             var companyDb = new CompanyDbContextFactory();
@@ -216,9 +217,9 @@ public static class NavigationServiceRegistration
                 sp.GetRequiredService<IYearEnd1099SummaryService>(),
                 sp.GetRequiredService<IFIREGeneratorService>(),
                 sp.GetRequiredService<IIRISGeneratorService>(),
-                new Efw2BuilderService(
+                new Efw2GeneratorService(new Efw2PayrollMapper(
                     sp.GetRequiredService<ICompanyService>(),
-                    sp.GetRequiredService<IYearEndSummaryService>()),
+                    sp.GetRequiredService<IYearEndSummaryService>())),
                 overlay,
                 pdfExport,
                 sp.GetRequiredService<IPortalManagementService>(),

@@ -143,10 +143,11 @@ public class ProgramPathTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task Year_end_menu_runs_the_close_in_its_window_and_the_history_window_lists_the_run_and_its_logs()
+    public async Task Year_end_menu_runs_the_close_in_its_window_packaging_the_SSA_EFW2_and_the_history_window_lists_the_run_and_its_logs()
     {
         var world = await EFileWorld.CreateAsync();
         await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m);
+        await world.PayAsync("Bo Diaz", "987654321", new DateTime(2025, 11, 6), 8728m);
         using var program = new ProgramWindow();
         var home = await program.OpenModuleAsync<YearEndHomeViewModel>(world.Company.Id, "YearEnd");
 
@@ -157,6 +158,15 @@ public class ProgramPathTests : TempHome, IDisposable
         run.RunYearEndCommand.Execute(null);
         await Until(() => !run.IsBusy && run.ProgressText != "Ready.", () => run.ProgressText);
         Assert.True(run.ProgressText == "Completed.", run.ProgressText);
+        using (var zip = System.IO.Compression.ZipFile.OpenRead(run.PackagePath))
+        using (var efw2 = new StreamReader(zip.Entries.Single(e => e.Name == "EFW2_2025.txt").Open()))
+        {
+            var lines = efw2.ReadToEnd().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.All(lines, l => Assert.Equal(512, l.Length));
+            Assert.Equal(new[] { "RA", "RE", "RW", "RW", "RT", "RU", "RV", "RV", "RS", "RF" }, lines.Select(l => l[..2]));
+            Assert.Equal("000000000972800", lines.Single(l => l.StartsWith("RT"))[9..24]);
+        }
+
         run.CloseCommand.Execute(null);
         await Until(() => program.Window.Navigation.ModalStack.Count == 0, () => "run window still open");
 

@@ -197,7 +197,7 @@ public class YearEndTests : TempHome
         // Wired as NavigationServiceRegistration wires it.
         var automation = new YearEndAutomationService(world.App, world.CompanyDb, world.Companies, new EmployeeService(world.CompanyDb),
             new Vendor1099DataService(world.CompanyDb), world.YearEnd, world.YearEnd1099, new FIREGeneratorService(world.Companies, world.YearEnd1099),
-            new IRISGeneratorService(world.Companies, world.YearEnd1099), new Efw2BuilderService(world.Companies, world.YearEnd), overlay, pdf, portal,
+            new IRISGeneratorService(world.Companies, world.YearEnd1099), new Efw2GeneratorService(new Efw2PayrollMapper(world.Companies, world.YearEnd)), overlay, pdf, portal,
             new ComplianceScoringService(liabilities, engine, reminders, world.App), reminders, new ComplianceCalendarBuilder(liabilities, reminders, engine, world.Companies),
             new CalendarExportService(), new YearEndPackageBuilder(pdf));
 

@@ -3,6 +3,7 @@ using zendeDex.Database;
 using zendeDex.Models;
 using zendeDex.Models.YearEnd;
 using zendeDex.Services.Compliance;
+using zendeDex.Services.EFW2;
 using zendeDex.Services.Calendar;
 using zendeDex.Services.Portal;
 using zendeDex.Services.Reminders;
@@ -25,7 +26,7 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
     private readonly IYearEnd1099SummaryService _yearEnd1099SummaryService;
     private readonly IFIREGeneratorService _fireGeneratorService;
     private readonly IIRISGeneratorService _irisGeneratorService;
-    private readonly IEfw2BuilderService _efw2BuilderService;
+    private readonly Efw2GeneratorService _efw2GeneratorService;
     private readonly IFormOverlayService _overlayService;
     private readonly IPdfExportService _pdfExportService;
     private readonly IPortalManagementService _portalManagementService;
@@ -50,7 +51,7 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
         IYearEnd1099SummaryService yearEnd1099SummaryService,
         IFIREGeneratorService fireGeneratorService,
         IIRISGeneratorService irisGeneratorService,
-        IEfw2BuilderService efw2BuilderService,
+        Efw2GeneratorService efw2GeneratorService,
         IFormOverlayService overlayService,
         IPdfExportService pdfExportService,
         IPortalManagementService portalManagementService,
@@ -69,7 +70,7 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
         _yearEnd1099SummaryService = yearEnd1099SummaryService;
         _fireGeneratorService = fireGeneratorService;
         _irisGeneratorService = irisGeneratorService;
-        _efw2BuilderService = efw2BuilderService;
+        _efw2GeneratorService = efw2GeneratorService;
         _overlayService = overlayService;
         _pdfExportService = pdfExportService;
         _portalManagementService = portalManagementService;
@@ -116,8 +117,8 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
             var outputDir = YearEndOutputPaths.GetDefaultYearEndDirectory(company.Name, year);
             Directory.CreateDirectory(outputDir);
 
-            // The W-2 models are built once and reused for the PDFs, the EFW2 file and the portal
-            // copies, so all three come from the same data.
+            // The W-2 models are built once and reused for the PDFs and the portal copies, so both
+            // come from the same data.
             var w2Models = await _yearEndSummaryService.GenerateAllW2sAsync(companyId, year, cancellationToken);
             await GenerateW2PdfsAsync(company, year, w2Models, outputDir, job, cancellationToken);
 
@@ -133,7 +134,7 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
 
             // Runs after the PDFs exist. The portal step copies the Copy B files from outputDir
             // and skips any file that is not there.
-            await GenerateElectronicFilesAsync(companyId, company, year, w2Models, outputDir, job, cancellationToken);
+            await GenerateElectronicFilesAsync(companyId, year, outputDir, job, cancellationToken);
             await UploadPortalDocumentsAsync(companyId, company, year, w2Models, necModels, miscModels, outputDir, job, cancellationToken);
             await UpdateComplianceAndReminderAndCalendarAsync(companyId, year, outputDir, job, cancellationToken);
 
@@ -261,13 +262,14 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
         job.GeneratedDocuments.Add(path);
     }
 
-    private async Task GenerateElectronicFilesAsync(Guid companyId, Company company, int year, IReadOnlyList<W2Model> w2s, string outputDir, YearEndJob job, CancellationToken cancellationToken)
+    private async Task GenerateElectronicFilesAsync(Guid companyId, int year, string outputDir, YearEndJob job, CancellationToken cancellationToken)
     {
-        // The EFW2 text is built from the same W-2 models used for the PDFs. The FIRE and IRIS
-        // files are generated from the company id and year instead.
-        var efw2 = _efw2BuilderService.BuildFromW2Models(company, year, w2s);
+        // The EFW2 file is the SSA file of the EFW2 screen's generator, which writes it into the
+        // same year-end folder; its validation errors end the run.
+        var efw2 = await _efw2GeneratorService.GenerateAsync(companyId, year, testMode: false, generateCorrectedW2C: false, cancellationToken);
+        if (efw2.ValidationErrors.Count > 0) throw new InvalidOperationException(string.Join(" ", efw2.ValidationErrors));
         var efw2Path = Path.Combine(outputDir, $"EFW2_{year}.txt");
-        await File.WriteAllTextAsync(efw2Path, efw2, cancellationToken);
+        File.Move(efw2.FilePath, efw2Path, overwrite: true);
         job.GeneratedFiles.Add(efw2Path);
 
         var fire = await _fireGeneratorService.GenerateFIREAsync(companyId, year, cancellationToken);
