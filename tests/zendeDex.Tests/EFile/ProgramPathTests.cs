@@ -74,6 +74,25 @@ public class ProgramPathTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Vendors_menu_adds_a_vendor_with_the_TIN_typed_into_the_add_card()
+    {
+        var world = await EFileWorld.CreateAsync();
+        using var program = new ProgramWindow();
+        var vm = await program.OpenModuleAsync<CompanyVendorsHomeViewModel>(world.Company.Id, "Vendors");
+        var view = new zendeDex.Views.Maui.Modules.CompanyVendorsModuleView { BindingContext = vm };
+        // The add card's TIN entry stands beside its show/hide button.
+        var tin = (Microsoft.Maui.Controls.Entry)((Microsoft.Maui.Controls.Layout)ViewButtons.For(view, vm.ToggleNewTinVisibilityCommand).Parent).Children[0];
+        vm.NewName = "Birch Supply LLC";
+        tin.Text = "12-3457788";
+        Assert.Equal("12-3457788", tin.Text);
+
+        ViewButtons.For(view, vm.AddVendorCommand).Command.Execute(null);
+        await Until(() => vm.StatusMessage == AppResources.CompanyVendors_StatusAdded, () => vm.StatusMessage);
+        await using var db = world.CompanyDb.CreateDbContext(world.Company.Id);
+        Assert.Equal("12-3457788", db.Vendors.Single().Tin);
+    }
+
+    [Fact]
     public async Task Form_941_calibration_window_opens_from_the_form_and_closes()
     {
         var world = await EFileWorld.CreateAsync();

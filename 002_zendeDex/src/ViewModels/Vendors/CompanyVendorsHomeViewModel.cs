@@ -428,9 +428,10 @@ public sealed class CompanyVendorsHomeViewModel : ViewModelBase
                 return;
             }
 
+            // NewTinDisplay is not raised: the entry keeps what the user typed rather than taking
+            // back the masked text, which it would then send on as the TIN.
             _newTin = value;
             OnPropertyChanged(nameof(NewTin));
-            OnPropertyChanged(nameof(NewTinDisplay));
         }
     }
 
