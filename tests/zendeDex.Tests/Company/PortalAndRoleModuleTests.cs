@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using zendeDex.Bootstrap;
 using zendeDex.Models;
+using zendeDex.Resources.Strings;
 using zendeDex.Services;
 using zendeDex.Services.Onboarding;
 using zendeDex.Services.Portal;
@@ -18,7 +19,7 @@ public class PortalAndRoleModuleTests : TempHome
     static PortalAndRoleModuleTests() => InlineMainThread.Use();
 
     [Fact]
-    public async Task The_portal_menu_invites_an_employee_and_the_users_menu_saves_the_access_role()
+    public async Task The_portal_menu_invites_an_employee_and_resets_the_password_showing_each_temporary_password_and_the_users_menu_saves_the_access_role()
     {
         var services = new ServiceCollection().AddPayrollCoreServices().AddPayrollNavigationServices().BuildServiceProvider();
         AppServiceStaticsBootstrap.Wire(services);
@@ -35,8 +36,12 @@ public class PortalAndRoleModuleTests : TempHome
         await Until(() => portal.SelectedEmployee?.Id == employee.Id && !portal.IsBusy, () => portal.StatusMessage);
         portal.EmployeeInviteEmail = "ana@example.com";
         portal.InviteEmployeeCommand.Execute(null);
-        await Until(() => portal.PortalUserCount == 1, () => portal.StatusMessage);
+        await Until(() => portal.InviteEmployeeCommand.CanExecute(null), () => portal.StatusMessage);
+        Assert.StartsWith(AppResources.PortalManagement_EmployeeInvitedPasswordFormat.Split("{0}")[0], portal.StatusMessage);
         Assert.Equal("ana@example.com", Assert.Single(await services.GetRequiredService<IPortalManagementService>().GetPortalUsersAsync(company.Id)).Email);
+        portal.ResetPasswordCommand.Execute(null);
+        await Until(() => portal.ResetPasswordCommand.CanExecute(null), () => portal.StatusMessage);
+        Assert.StartsWith(AppResources.PortalManagement_ResetPasswordFormat.Split("{0}")[0], portal.StatusMessage);
 
         workspace.ShowUserManagementCommand.Execute(null);
         var users = Assert.IsType<UserManagementViewModel>(workspace.CurrentCompanyModuleViewModel);

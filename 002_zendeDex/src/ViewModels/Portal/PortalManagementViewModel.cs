@@ -262,8 +262,8 @@ public sealed class PortalManagementViewModel : ViewModelBase, IDisposable
             // Surrounding whitespace is trimmed before sending; the command's predicate already
             // rejects a blank address.
             var password = await _portalService.InviteEmployeeAsync(_companyId, SelectedEmployee.Id, EmployeeInviteEmail.Trim());
-            StatusMessage = string.Format(AppResources.PortalManagement_EmployeeInvitedPasswordFormat, password);
             await RefreshAsync();
+            StatusMessage = string.Format(AppResources.PortalManagement_EmployeeInvitedPasswordFormat, password);
         }
         catch (Exception ex)
         {
@@ -286,8 +286,8 @@ public sealed class PortalManagementViewModel : ViewModelBase, IDisposable
         try
         {
             var password = await _portalService.InviteVendorAsync(_companyId, SelectedVendor.Id, VendorInviteEmail.Trim());
-            StatusMessage = string.Format(AppResources.PortalManagement_VendorInvitedPasswordFormat, password);
             await RefreshAsync();
+            StatusMessage = string.Format(AppResources.PortalManagement_VendorInvitedPasswordFormat, password);
         }
         catch (Exception ex)
         {
@@ -310,8 +310,8 @@ public sealed class PortalManagementViewModel : ViewModelBase, IDisposable
         try
         {
             var password = await _portalService.ResetPasswordAsync(_companyId, SelectedPortalUser.UserId);
-            StatusMessage = string.Format(AppResources.PortalManagement_ResetPasswordFormat, password);
             await RefreshAsync();
+            StatusMessage = string.Format(AppResources.PortalManagement_ResetPasswordFormat, password);
         }
         catch (Exception ex)
         {
