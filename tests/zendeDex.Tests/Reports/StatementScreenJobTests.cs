@@ -156,6 +156,16 @@ public class StatementScreenJobTests : TempHome
     }
 
     [Fact]
+    public async Task Executive_dashboard_total_expenses_card_shows_the_expenses()
+    {
+        var world = await CompanyWithBooksAsync();
+        var dashboard = new ExecutiveDashboardViewModel(world.CompanyId, "Acme Salon", new ExecutiveDashboardService(world.CompanyDb),
+            new ExecutiveExportService(), () => { }, DateTime.Today.AddDays(-90), DateTime.Today);
+        var card = dashboard.KpiCards.Single(c => c.Label == "Total Expenses");
+        await Until(() => dashboard.StatusMessage.Contains("generated") && card.ValueDisplay.EndsWith("120.00"), () => card.ValueDisplay);
+    }
+
+    [Fact]
     public async Task Audit_trail_filter_by_module_keeps_only_that_modules_changes()
     {
         var world = new ReportWorld();

@@ -97,7 +97,7 @@ public sealed class ExecutiveDashboardViewModel : ViewModelBase
         KpiCards = new ObservableCollection<ExecutiveKpiCardItem>
         {
             new("income", "Total Income", false),
-            new("expenses", "Total Expenses", false),
+            new("expense", "Total Expenses", false),
             new("bills", "Total Bills Due", false),
             new("profit", "Net Profit", false),
             new("cash", "Cash on Hand", false),
