@@ -129,6 +129,8 @@ public class CloseAndAuditJobTests : TempHome
         var runs = await File.ReadAllTextAsync(collections.StatusMessage["Run history CSV exported: ".Length..]);
         Assert.Contains("ARReminderBatch", runs);
         Assert.Contains("APBatchQueue", runs);
+        // Each run is dated when it ran.
+        Assert.DoesNotContain("0001-01-01", runs);
         collections.ExportDashboardCsvCommand.Execute(null);
         await Until(() => collections.StatusMessage.StartsWith("Dashboard CSV exported: "), () => collections.StatusMessage);
         Assert.Contains("Spa Group", await File.ReadAllTextAsync(collections.StatusMessage["Dashboard CSV exported: ".Length..]));

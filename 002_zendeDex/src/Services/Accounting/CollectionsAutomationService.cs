@@ -140,6 +140,7 @@ public sealed class CollectionsAutomationService
     private async Task SaveRunAsync(CollectionsAutomationRun run, CancellationToken ct)
     {
         await using var db = _dbFactory.CreateDbContext(run.CompanyId);
+        run.CreatedAtUtc = DateTime.UtcNow;
         db.CollectionsAutomationRuns.Add(run);
         await db.SaveChangesAsync(ct);
     }
