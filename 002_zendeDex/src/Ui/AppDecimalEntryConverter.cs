@@ -41,9 +41,10 @@ public sealed class AppDecimalEntryConverter : IValueConverter
     public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
     {
         var text = (value as string)?.Trim();
-        // An empty or whitespace entry is read as zero rather than kept as the previous value.
+        // An empty or whitespace entry is read as no value for a nullable decimal, else as zero,
+        // rather than kept as the previous value.
         if (string.IsNullOrEmpty(text))
-            return 0m;
+            return Nullable.GetUnderlyingType(targetType) is null ? 0m : null;
 
         // Unparsable text returns DoNothing, so the source keeps its last good value while the
         // user is still typing.

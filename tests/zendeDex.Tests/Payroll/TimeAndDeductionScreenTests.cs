@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
 using zendeDex.Models.Garnishments;
 using zendeDex.Models.TimeTracking;
 using zendeDex.Services;
@@ -23,6 +24,9 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
     private readonly IFilePickerService _previousPicker = UiServiceLocator.FilePicker;
     private readonly IDialogService _previousDialog = UiServiceLocator.Dialog;
     private readonly ILockService? _previousLocks = App.LockService;
+
+    // The program's App for the styles the views look up.
+    static TimeAndDeductionScreenTests() => Application.Current ??= new App(new Microsoft.Extensions.DependencyInjection.ServiceCollection().BuildServiceProvider());
 
     public TimeAndDeductionScreenTests()
     {
@@ -101,6 +105,39 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task An_enrollment_saved_with_its_override_entries_empty_takes_the_plans_percentage()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await world.AddEmployeeAsync();
+        await world.Benefits.SavePlanAsync(world.CompanyId, new zendeDex.Models.Benefits.BenefitPlan
+        {
+            BenefitPlanId = Guid.NewGuid(), CompanyId = world.CompanyId, Name = "Lotus 401(k)", Code = "401K", IsPreTax = true, Active = true,
+            EmployeeContributionType = zendeDex.Models.Benefits.BenefitContributionType.PercentOfGross, EmployeeContributionValue = 4m
+        });
+        var enrollments = new EmployeeBenefitsViewModel(world.CompanyId, world.Employees, world.Benefits, () => { });
+        var screen = new zendeDex.Views.Maui.Modules.Modals.Payroll.EmployeeBenefitsModuleView { BindingContext = enrollments };
+        await Until(() => enrollments.SelectedEmployee is not null && enrollments.SelectedPlan is not null, () => enrollments.StatusMessage);
+        ViewButtons.For(screen, enrollments.EnrollCommand).Command.Execute(null);
+        await Until(() => enrollments.SelectedEnrollment is not null, () => enrollments.StatusMessage);
+        // Both override entries typed in and cleared again: empty, as they were.
+        foreach (var entry in screen.GetVisualTreeDescendants().OfType<Entry>())
+        {
+            entry.Text = "5";
+            entry.Text = "";
+        }
+        enrollments.SelectedEnrollment!.EffectiveDate = new DateTime(2026, 1, 1);
+        ViewButtons.For(screen, enrollments.SaveEnrollmentCommand).Command.Execute(null);
+        await Until(() => enrollments.StatusMessage == "Enrollment updated.", () => enrollments.StatusMessage);
+
+        var run = RunPayrollScreenTests.NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => run.IsPayrollEmployeesReady && run.Employees.Count == 1, () => run.StatusMessage);
+        run.Employees[0].RegularHours = 80m;
+        run.RecalculateCommand.Execute(null);
+        await Until(() => run.BatchGross == 2000m, () => run.StatusMessage);
+        Assert.Equal(80m, run.Employees[0].BenefitPreTaxDeductions);
+    }
+
+    [Fact]
     public async Task Benefit_garnishment_and_workers_comp_setups_apply_in_a_run_and_their_reports_export()
     {
         var world = await PayrollWorld.CreateAsync();
@@ -146,7 +183,6 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
         await Until(() => workersComp.ClassCodes.Any(x => x.ClassCode == "8017") && workersComp.StatusMessage.StartsWith("Loaded"), () => workersComp.StatusMessage);
         employee.WorkersCompClassCodeId = classCodeId;
         await world.Employees.UpdateAsync(world.CompanyId, employee);
-
         var run = RunPayrollScreenTests.NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
         await Until(() => run.IsPayrollEmployeesReady && run.Employees.Count == 1, () => run.StatusMessage);
         var row = run.Employees[0];
