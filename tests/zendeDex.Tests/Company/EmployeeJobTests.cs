@@ -184,6 +184,26 @@ public class EmployeeJobTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Direct_deposit_saved_and_deleted_on_the_card_sets_whether_the_run_pays_the_employee_by_deposit()
+    {
+        var world = await zendeDex.Tests.Payroll.PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var card = OpenCard(world.CompanyId, employee.Id, world.Companies);
+        await Until(() => card.EmployeeNameDisplay == "Ana Souza", () => card.StatusMessage);
+        (card.NewBankName, card.NewRoutingNumber, card.NewAccountNumber) = ("First Bank", "021000021", "987654321");
+        card.SaveDirectDepositCommand.Execute(null);
+        await Until(() => card.StatusMessage == AppResources.EmployeeCard_StatusDirectDepositSaved, () => card.StatusMessage);
+
+        var run = zendeDex.Tests.Payroll.RunPayrollScreenTests.NewRun(world, new DateTime(2026, 11, 29), new DateTime(2026, 12, 12), new DateTime(2026, 12, 18));
+        await Until(() => run.IsPayrollEmployeesReady && run.Employees.Count == 1, () => run.StatusMessage);
+        Assert.True(run.Employees[0].IsDirectDeposit);
+
+        card.SelectedDirectDepositAccount = card.DirectDepositAccounts[0];
+        card.DeleteDirectDepositCommand.Execute(null);
+        await Until(() => !_employees.GetByIdAsync(world.CompanyId, employee.Id).Result!.DirectDepositEnabled, () => card.StatusMessage);
+    }
+
+    [Fact]
     public async Task The_roster_filters_by_search_and_status_remembers_them_and_hands_rows_to_the_shell()
     {
         var companyId = Guid.NewGuid();

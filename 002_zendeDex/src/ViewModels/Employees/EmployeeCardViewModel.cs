@@ -658,6 +658,8 @@ public class EmployeeCardViewModel : ViewModelBase
             PrenoteStatus = PrenoteStatus.NotSent
         };
         await _employeeService.SaveDirectDepositAccountAsync(_companyId, account).ConfigureAwait(true);
+        Employee.DirectDepositEnabled = true;
+        await _employeeService.UpdateAsync(_companyId, Employee).ConfigureAwait(true);
         await _prenoteService.MarkPendingAsync(_companyId, Employee.Id, account.Id).ConfigureAwait(true);
         await AddAuditAsync(AppResources.EmployeeCard_AuditActionBankInfoChanged,
             string.Format(AppResources.EmployeeCard_AuditDetailBankInfoChangedFormat,
@@ -693,6 +695,8 @@ public class EmployeeCardViewModel : ViewModelBase
             string.Format(AppResources.EmployeeCard_AuditDetailBankInfoChangedFormat, $"{account.BankName} {AppResources.Common_Delete}")).ConfigureAwait(true);
         SelectedDirectDepositAccount = null;
         await ReloadRecordsAsync().ConfigureAwait(true);
+        Employee.DirectDepositEnabled = DirectDepositAccounts.Count > 0;
+        await _employeeService.UpdateAsync(_companyId, Employee).ConfigureAwait(true);
     }
 
     private async Task AddContactAsync()
