@@ -257,7 +257,7 @@ public class CompanyDetailViewModel : ViewModelBase, ICompanyShellNavigation
         SelectedModuleKey = "Employee";
         CurrentCompanyModuleViewModel = new Employees.EmployeeCardViewModel(_companyId, employeeId,
             Get<IEmployeeService>(), Get<Services.DirectDeposit.IPrenoteService>(), Get<Services.Portal.IPortalManagementService>(),
-            _companyService, Get<IYtdCalculator>(), UiServiceLocator.FilePicker, this);
+            _companyService, Get<IYtdCalculator>(), Get<Services.Payroll.IWorkersCompService>(), UiServiceLocator.FilePicker, this);
     }
 
     public void ShowPayrollSchedule() => ShowModule("PayrollSchedule");

@@ -117,6 +117,7 @@ public class CompanyJobTests : TempHome, IDisposable
             .AddSingleton<IPaycheckService>(new PaycheckService(companyDbs))
             .AddSingleton<ISettingsService>(new SettingsService())
             .AddSingleton<IYtdCalculator>(new YtdCalculator(companyDbs))
+            .AddSingleton<IWorkersCompService>(new WorkersCompService(companyDbs))
             .AddSingleton<IPayrollLiabilityService>(liabilities)
             .AddSingleton<IPayrollBatchService>(sp => new PayrollBatchService(companyDbs, sp.GetRequiredService<IEmployeeService>()))
             .AddSingleton<zendeDex.Services.DirectDeposit.IPrenoteService>(sp => new zendeDex.Services.DirectDeposit.PrenoteService(companyDbs, sp.GetRequiredService<IEmployeeService>()))

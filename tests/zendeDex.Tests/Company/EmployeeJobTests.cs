@@ -83,7 +83,7 @@ public class EmployeeJobTests : TempHome, IDisposable
 
     private EmployeeCardViewModel OpenCard(Guid companyId, Guid? employeeId, CompanyService companies) =>
         new(companyId, employeeId, _employees, new PrenoteService(_companyDbs, _employees), new PortalManagementService(_companyDbs),
-            companies, new YtdCalculator(_companyDbs), _picker, _shell);
+            companies, new YtdCalculator(_companyDbs), new zendeDex.Services.Payroll.WorkersCompService(_companyDbs), _picker, _shell);
 
     [Fact]
     public async Task An_employee_added_and_edited_on_the_card_keeps_w4_state_setup_direct_deposit_prenote_and_archive()

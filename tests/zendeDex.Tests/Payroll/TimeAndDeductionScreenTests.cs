@@ -3,13 +3,17 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using zendeDex.Models.Garnishments;
 using zendeDex.Models.TimeTracking;
+using zendeDex.Resources.Strings;
 using zendeDex.Services;
+using zendeDex.Services.DirectDeposit;
 using zendeDex.Services.Payroll;
+using zendeDex.Services.Portal;
 using zendeDex.Services.Recovery;
 using zendeDex.Services.Sync;
 using zendeDex.Services.Ui;
 using zendeDex.Tests.Company;
 using zendeDex.ViewModels.Benefits;
+using zendeDex.ViewModels.Employees;
 using zendeDex.ViewModels.Garnishments;
 using zendeDex.ViewModels.Payroll;
 using zendeDex.ViewModels.TimeTracking;
@@ -178,11 +182,19 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
         await Until(() => workersComp.StatusMessage.StartsWith("Loaded"), () => workersComp.StatusMessage);
         workersComp.NewClassCodeCommand.Execute(null);
         (workersComp.Selected!.ClassCode, workersComp.Selected.Description, workersComp.Selected.RatePerHundred) = ("8017", "Retail store", 1.5m);
-        var classCodeId = workersComp.Selected.Id;
         workersComp.SaveClassCodeCommand.Execute(null);
         await Until(() => workersComp.ClassCodes.Any(x => x.ClassCode == "8017") && workersComp.StatusMessage.StartsWith("Loaded"), () => workersComp.StatusMessage);
-        employee.WorkersCompClassCodeId = classCodeId;
-        await world.Employees.UpdateAsync(world.CompanyId, employee);
+        // The employee card's pay setup: the class code picked from the company's codes, saved with the employee.
+        var card = new EmployeeCardViewModel(world.CompanyId, employee.Id, world.Employees, new PrenoteService(world.CompanyDb, world.Employees),
+            new PortalManagementService(world.CompanyDb), world.Companies, new YtdCalculator(world.CompanyDb), new WorkersCompService(world.CompanyDb), UiServiceLocator.FilePicker, null!);
+        await Until(() => card.EmployeeNameDisplay == "Ana Souza" && card.WorkersCompClassCodes.Count == 1, () => card.StatusMessage);
+        var picker = new zendeDex.Views.Maui.Modules.EmployeeCardModuleView { BindingContext = card }.GetVisualTreeDescendants().OfType<Picker>()
+            .Single(p => ReferenceEquals(p.ItemsSource, card.WorkersCompClassCodes));
+        picker.SelectedIndex = 0;
+        (card.Employee.FirstName, card.Employee.LastName) = ("Ana", "Souza");
+        card.SaveCommand.Execute(null);
+        await Until(() => card.StatusMessage == AppResources.EmployeeCard_StatusSavedEligible, () => card.StatusMessage);
+
         var run = RunPayrollScreenTests.NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
         await Until(() => run.IsPayrollEmployeesReady && run.Employees.Count == 1, () => run.StatusMessage);
         var row = run.Employees[0];

@@ -3,6 +3,7 @@ using System.Text.Json;
 using System.Windows.Input;
 using zendeDex.Models;
 using zendeDex.Models.DirectDeposit;
+using zendeDex.Models.Payroll;
 using zendeDex.Models.Sync;
 using zendeDex.Resources.Strings;
 using zendeDex.Services;
@@ -37,6 +38,7 @@ public class EmployeeCardViewModel : ViewModelBase
     private readonly IPortalManagementService _portalService;
     private readonly ICompanyService _companyService;
     private readonly IYtdCalculator _ytdCalculator;
+    private readonly IWorkersCompService _workersCompService;
     private readonly IFilePickerService _filePicker;
     private readonly ICompanyShellNavigation _shell;
     private readonly IPayrollReadinessService _readinessService = new PayrollReadinessService();
@@ -69,6 +71,7 @@ public class EmployeeCardViewModel : ViewModelBase
         IPortalManagementService portalService,
         ICompanyService companyService,
         IYtdCalculator ytdCalculator,
+        IWorkersCompService workersCompService,
         IFilePickerService filePicker,
         ICompanyShellNavigation shell)
     {
@@ -78,6 +81,7 @@ public class EmployeeCardViewModel : ViewModelBase
         _portalService = portalService;
         _companyService = companyService;
         _ytdCalculator = ytdCalculator;
+        _workersCompService = workersCompService;
         _filePicker = filePicker;
         _shell = shell;
         _isNewEmployee = employeeId is null || employeeId == Guid.Empty;
@@ -185,6 +189,22 @@ public class EmployeeCardViewModel : ViewModelBase
     public IReadOnlyList<DirectDepositAccountType> AccountTypes { get; } = Enum.GetValues<DirectDepositAccountType>();
     public IReadOnlyList<DepositAllocationType> DepositTypes { get; } = Enum.GetValues<DepositAllocationType>();
     public IReadOnlyList<EmployeePerformanceCategory> NoteCategories { get; } = Enum.GetValues<EmployeePerformanceCategory>();
+
+    /// <summary>The company's active workers' comp class codes, for the pay setup's class code picker.</summary>
+    public IReadOnlyList<WorkersCompClassCode> WorkersCompClassCodes { get; private set; } = [];
+
+    /// <summary>The employee's class code; the run prices the workers' comp premium by it.</summary>
+    public WorkersCompClassCode? SelectedWorkersCompClassCode
+    {
+        get => WorkersCompClassCodes.FirstOrDefault(x => x.Id == Employee.WorkersCompClassCodeId);
+        set
+        {
+            if (value is null || value.Id == Employee.WorkersCompClassCodeId)
+                return;
+            Employee.WorkersCompClassCodeId = value.Id;
+            OnPropertyChanged();
+        }
+    }
 
     public string EmployeeNameDisplay
     {
@@ -454,6 +474,8 @@ public class EmployeeCardViewModel : ViewModelBase
     private async Task LoadAsync()
     {
         _company = await _companyService.GetByIdAsync(_companyId).ConfigureAwait(true);
+        WorkersCompClassCodes = await _workersCompService.GetActiveClassCodesAsync(_companyId).ConfigureAwait(true);
+        OnPropertyChanged(nameof(WorkersCompClassCodes));
         if (!IsNewEmployee)
         {
             var employee = await _employeeService.GetByIdAsync(_companyId, Employee.Id).ConfigureAwait(true);
@@ -513,6 +535,7 @@ public class EmployeeCardViewModel : ViewModelBase
         OnPropertyChanged(nameof(IsLegacyW4));
         OnPropertyChanged(nameof(IsCurrentW4));
         OnPropertyChanged(nameof(W4OnFile));
+        OnPropertyChanged(nameof(SelectedWorkersCompClassCode));
         OnPropertyChanged(nameof(ShowEmployeePortalSummary));
         OnPropertyChanged(nameof(PortalStatusDisplay));
         NotifyAvatarChanged();
