@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Maui.ApplicationModel;
 using zendeDex.Models;
+using zendeDex.Models.DirectDeposit;
 using zendeDex.Models.Payroll;
 using zendeDex.Services;
 using zendeDex.Services.Accounting;
@@ -43,18 +44,8 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         ViewButtons.For(new zendeDex.Views.Maui.Modules.RunPayrollModuleView { BindingContext = vm }, vm.ReloadEmployeesCommand).Command.Execute(null);
         await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1 && vm.Employees[0] != first, () => vm.StatusMessage);
 
-        var row = Assert.Single(vm.Employees);
-        row.RegularHours = 80m;
-        vm.RecalculateCommand.Execute(null);
-        await Until(() => vm.BatchGross == 2000m, () => vm.StatusMessage);
-        vm.MarkReviewedCommand.Execute(null);
-        await Until(() => vm.IsBatchReviewed, () => vm.StatusMessage);
-        vm.ApproveBatchCommand.Execute(null);
-        await Until(() => vm.IsBatchApproved, () => vm.StatusMessage);
-        vm.RunPayrollCommand.Execute(null);
-        await Until(() => vm.StatusMessage.StartsWith("Payroll batch finalized") || vm.StatusMessage.StartsWith("Run payroll failed") || vm.StatusMessage.Contains("blocked"), () => vm.StatusMessage);
+        await FinalizeAsync(vm);
 
-        Assert.StartsWith("Payroll batch finalized with 1 paychecks", vm.StatusMessage);
         await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
         var check = await db.Paychecks.SingleAsync();
         Assert.Equal((employee.Id, 2000m, 156.15m), (check.EmployeeId, check.GrossPay, check.FederalWithholding));
@@ -74,6 +65,28 @@ public class RunPayrollScreenTests : TempHome, IDisposable
 
         // (2,260 × 26 − 16,100 standard deduction) gives 4,871.20 a year, 187.35 a check; not 12.00 on the bonus alone.
         Assert.Equal(187.35m, vm.Employees[0].FederalWithholding);
+    }
+
+    [Fact]
+    public async Task Generating_the_nacha_file_after_finalize_leaves_the_batch_finalized()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        await world.Employees.SaveDirectDepositAccountAsync(world.CompanyId, new DirectDepositAccount
+        {
+            Id = Guid.NewGuid(), EmployeeId = employee.Id, BankName = "Chase", RoutingNumberEncrypted = "021000021",
+            AccountNumberEncrypted = "123456789", PrenoteStatus = PrenoteStatus.Approved, DepositType = DepositAllocationType.Remainder
+        });
+        var vm = NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
+        vm.Employees[0].IsDirectDeposit = true;
+        await FinalizeAsync(vm);
+
+        vm.GenerateNachaFileCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("NACHA generated"), () => vm.StatusMessage);
+
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        Assert.Equal(PayrollBatchStatus.Finalized, (await db.PayrollBatches.SingleAsync()).Status);
     }
 
     [Fact]
@@ -116,6 +129,24 @@ public class RunPayrollScreenTests : TempHome, IDisposable
             new RetroPayService(new zendeDex.Services.TimeTracking.TimesheetService(world.TimeTracking), world.Calculator),
             new AutoBackupScheduler(settings, new LocalBackupService(app, world.Companies)), settings, shell,
             payPeriodStart: start, payPeriodEnd: end, payDate: pay);
+    }
+
+    /// <summary>Each row at 80 hours, recalculated, reviewed, approved and finalized from the screen.</summary>
+    private static async Task FinalizeAsync(RunPayrollViewModel vm)
+    {
+        foreach (var row in vm.Employees)
+            row.RegularHours = 80m;
+        vm.RecalculateCommand.Execute(null);
+        await Until(() => vm.BatchGross == 2000m * vm.Employees.Count, () => vm.StatusMessage);
+        vm.MarkReviewedCommand.Execute(null);
+        await Until(() => vm.IsBatchReviewed, () => vm.StatusMessage);
+        vm.ApproveBatchCommand.Execute(null);
+        await Until(() => vm.IsBatchApproved, () => vm.StatusMessage);
+        vm.RunPayrollCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Payroll batch finalized") || vm.StatusMessage.StartsWith("Run payroll failed") || vm.StatusMessage.Contains("blocked"), () => vm.StatusMessage);
+        Assert.StartsWith($"Payroll batch finalized with {vm.Employees.Count} paychecks", vm.StatusMessage);
+        // The run goes on to offer printing and the liabilities; it is done when processing ends.
+        await Until(() => !vm.IsPayrollProcessing, () => vm.StatusMessage);
     }
 
     private static async Task Until(Func<bool> condition, Func<string> status)

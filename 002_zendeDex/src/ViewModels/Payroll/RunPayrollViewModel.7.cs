@@ -357,8 +357,8 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
             AppResources.RunPayroll_UploadNacha,
             close => new UploadNachaViewModel(_companyId, CurrentBatch.BatchId, CurrentBatch.NachaFilePath, _nachaFileGenerator, close));
 
-        // The upload dialog can change the batch, so it is saved and reloaded after the dialog
-        // closes.
+        // A draft is saved again after the upload dialog closes; a finalized batch is left as
+        // stored.
         CurrentBatch = await EnsureDraftBatchAsync();
     }
 
@@ -410,6 +410,12 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
 
     private async Task<PayrollBatch> EnsureDraftBatchAsync()
     {
+        // A finalized batch is left as stored; only a draft is saved again.
+        if (IsPayrollFinalized)
+        {
+            return CurrentBatch!;
+        }
+
         // The snapshot reads bound collections and properties, so it must be built on the main
         // thread even when this method resumes off it.
         var snapshot = MainThread.IsMainThread
