@@ -90,6 +90,24 @@ public class RunPayrollScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Print_checks_after_finalize_prints_the_saved_paychecks()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await world.AddEmployeeAsync();
+        var vm = NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
+        await FinalizeAsync(vm);
+        // The printing screen opens on the program's window, which this run has from here on.
+        using var window = new zendeDex.Tests.Tax.ProgramWindow();
+
+        vm.OpenCheckPrintingCommand.Execute(null);
+        var print = await window.ModalAsync<CheckPrintingViewModel>();
+
+        var saved = await world.Paychecks.GetByBatchAsync(world.CompanyId, vm.CurrentBatch!.BatchId);
+        Assert.Equal(saved.Select(x => x.Id), print.FilteredPrintQueue.Select(x => x.Paycheck.Id));
+    }
+
+    [Fact]
     public async Task A_paycheck_is_voided_from_the_history_and_restored()
     {
         var world = await PayrollWorld.CreateAsync();

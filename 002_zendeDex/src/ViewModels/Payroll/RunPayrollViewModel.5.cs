@@ -308,6 +308,13 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
             return;
         }
 
+        if (IsPayrollFinalized)
+        {
+            // A finalized batch prints its saved paychecks, which keep their ids and check numbers.
+            await OpenCheckPrintingWindowAsync(await _paycheckService.GetByBatchAsync(_companyId, CurrentBatch!.BatchId), CurrentBatch.BatchId, company);
+            return;
+        }
+
         var batch = await EnsureDraftBatchAsync();
         var checks = new List<Paycheck>();
         foreach (var row in included)
