@@ -1,3 +1,8 @@
+using Microsoft.Extensions.DependencyInjection;
+using zendeDex.Models;
+using zendeDex.Models.Payroll;
+using zendeDex.Services;
+using zendeDex.Services.Payroll;
 using zendeDex.ViewModels.Accounting;
 using zendeDex.ViewModels.Reports;
 using zendeDex.Tests.Company;
@@ -37,6 +42,29 @@ public class AccountingExportJobTests : TempHome
 
         Assert.Equal(5, export.ExportHistory.Select(h => h.FilePath).Distinct().Count());
         Assert.All(export.ExportHistory, h => Assert.True(File.Exists(h.FilePath)));
+    }
+
+    [Fact]
+    public async Task A_run_the_program_finalized_is_listed_for_the_journal_export()
+    {
+        using var world = await HubWorld.OpenAsync();
+        // The tax tables the start loads, which finalizing checks the run against.
+        await zendeDex.Bootstrap.TaxTableBootstrap.EnsureBundledTaxTablesAsync(world.Services.GetRequiredService<ITaxSyncService>());
+        var payDate = new DateTime(2026, 12, 18);
+        var employee = new Employee { Id = Guid.NewGuid(), CompanyId = world.Company.Id, FullName = "Pat Lee", Status = EmployeeStatus.Active, IsActive = true, HireDate = payDate.AddYears(-1) };
+        await world.Services.GetRequiredService<IEmployeeService>().AddAsync(world.Company.Id, employee);
+        var batches = world.Services.GetRequiredService<IPayrollBatchService>();
+        var draft = await batches.SaveDraftAsync(world.Company.Id, new PayrollBatch { BatchId = Guid.NewGuid(), PayDate = payDate, PayPeriodStart = new DateTime(2026, 11, 29), PayPeriodEnd = new DateTime(2026, 12, 12) });
+        await batches.FinalizeBatchAsync(world.Company.Id, draft, [new Paycheck
+        {
+            Id = Guid.NewGuid(), EmployeeId = employee.Id, PayrollBatchId = draft.BatchId, PayDate = payDate, PeriodStart = draft.PayPeriodStart, PeriodEnd = draft.PayPeriodEnd,
+            HoursWorked = 80m, GrossPay = 1000m, SocialSecurityTax = 62m, MedicareTax = 14.5m, NetPay = 923.5m
+        }], "tester", requireApproval: false);
+
+        world.Hub.OpenPayrollExportWindowCommand.Execute(null);
+        var export = await world.DialogAsync<PayrollExportViewModel>();
+        await Until(() => export.Formats.Count == 5, () => export.StatusMessage);
+        Assert.Equal(draft.BatchId, export.SelectedBatch?.BatchId);
     }
 
     [Fact]

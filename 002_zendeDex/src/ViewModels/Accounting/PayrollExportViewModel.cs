@@ -218,9 +218,9 @@ public sealed class PayrollExportViewModel : ViewModelBase
     {
         var batches = await _batchService.GetBatchesAsync(_companyId);
         Batches.Clear();
-        // Only runs that are Calculated, Approved or Paid have figures that can be exported. Draft
-        // or other states are left out.
-        foreach (var item in batches.Where(x => x.Status is PayrollBatchStatus.Calculated or PayrollBatchStatus.Approved or PayrollBatchStatus.Paid))
+        // Only runs that are Finalized (or since printed), Calculated, Approved or Paid have figures
+        // that can be exported. Draft or other states are left out.
+        foreach (var item in batches.Where(x => x.Status is PayrollBatchStatus.Finalized or PayrollBatchStatus.Printed or PayrollBatchStatus.Calculated or PayrollBatchStatus.Approved or PayrollBatchStatus.Paid))
         {
             Batches.Add(item);
         }
