@@ -19,9 +19,13 @@ namespace zendeDex.Tests.Payroll;
 [Collection("Home")]
 public class RunPayrollScreenTests : TempHome, IDisposable
 {
+    private readonly Microsoft.Maui.Controls.Application? _previousApp = Microsoft.Maui.Controls.Application.Current;
+
     public RunPayrollScreenTests()
     {
         InlineMainThread.Use();
+        // The app's resources without a window left by an earlier test: the printing screen a finalized run offers returns at once.
+        Microsoft.Maui.Controls.Application.Current = new App(new Microsoft.Extensions.DependencyInjection.ServiceCollection().BuildServiceProvider());
         // The user answers Yes to the run's confirmations (finalize over advisory warnings, void a check).
         UiServiceLocator.Dialog = new YesDialog();
     }
@@ -29,6 +33,7 @@ public class RunPayrollScreenTests : TempHome, IDisposable
     public new void Dispose()
     {
         UiServiceLocator.Dialog = new MauiDialogService();
+        Microsoft.Maui.Controls.Application.Current = _previousApp;
         base.Dispose();
     }
 
