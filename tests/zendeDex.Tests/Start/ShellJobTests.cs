@@ -365,11 +365,29 @@ public class ShellJobTests : TempHome, IDisposable
         forgot.OtpCode = AccountServerTests.LastCodeSentTo(server.Store, "919-555-0103");
         forgot.VerifyOtpCommand.Execute(null);
 
-        await Until(() => _main.CurrentViewModel is CompanyListViewModel, () => forgot.StatusMessage);
+        await Until(() => _main.CurrentViewModel is CompanyListViewModel { ShowPasscodeSetupBanner: true }, () => forgot.StatusMessage);
         var state = await _services.GetRequiredService<OnboardingStateService>().LoadAsync();
         Assert.Equal(("FP-2", "an", "otp"), (state.StoreId, state.AccountFullName, state.LastLoginMethod));
         var devices = await api.GetDevicesAsync(state.AuthToken, state.DeviceId);
         Assert.True(Assert.Single(devices.Devices).IsThisDevice);
+    }
+
+    [Fact]
+    public async Task Signing_in_with_the_texted_code_on_the_login_page_shows_the_set_passcode_banner_on_the_company_list()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        await _services.GetRequiredService<IOnboardingApiService>().RegisterAccountAsync(
+            new AccountRegistrationRequest { Username = "an", StoreId = "OT-1", Phone = "919-555-0104", Passcode = "1357" });
+        _navigation.NavigateTo<LoginViewModel>();
+        var login = Assert.IsType<LoginViewModel>(_main.CurrentViewModel);
+        login.SelectOtpModeCommand.Execute(null);
+        (login.Username, login.StoreId, login.Phone) = ("an", "OT-1", "919 555 0104");
+        login.SendOtpCommand.Execute(null);
+        await Until(() => login.IsOtpSent, () => login.StatusMessage);
+        login.OtpCode = AccountServerTests.LastCodeSentTo(server.Store, "919-555-0104");
+        login.LoginCommand.Execute(null);
+
+        await Until(() => _main.CurrentViewModel is CompanyListViewModel { ShowPasscodeSetupBanner: true }, () => login.StatusMessage);
     }
 
     [Fact]

@@ -515,6 +515,7 @@ public sealed class ForgotPasscodeViewModel : ViewModelBase
         if (!string.IsNullOrWhiteSpace(Phone))
             state.AccountPhone = Phone.Trim();
         state.LastLoginMethod = "otp";
+        state.SuggestPasscodeReset = true;
         state.LastLoginAtUtc = DateTime.UtcNow;
 
         // The order matters. The device identity is filled in first because registration below

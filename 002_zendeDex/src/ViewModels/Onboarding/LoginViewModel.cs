@@ -439,6 +439,7 @@ public sealed class LoginViewModel : ViewModelBase
         if (!string.IsNullOrWhiteSpace(Phone))
             state.AccountPhone = Phone.Trim();
         state.LastLoginMethod = method;
+        state.SuggestPasscodeReset |= method == "otp";
         state.LastLoginAtUtc = DateTime.UtcNow;
 
         if (string.IsNullOrWhiteSpace(state.DeviceId))
