@@ -414,7 +414,7 @@ public sealed class AccountStore
             switch (action)
             {
                 case "deactivate":
-                    device.Status = "inactive";
+                    device.Status = "revoked";
                     device.RevokedUtc = DateTime.UtcNow;
                     break;
                 case "block":

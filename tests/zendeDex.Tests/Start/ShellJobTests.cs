@@ -285,7 +285,7 @@ public class ShellJobTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task Manage_devices_from_settings_lists_the_store_devices_and_deactivates_another_one()
+    public async Task Manage_devices_from_settings_lists_the_store_devices_and_deactivates_another_one_which_it_can_reactivate()
     {
         await using var server = await AccountServerTests.StartAccountServerAsync();
         var state = await SignInAsync("DV-1");
@@ -308,6 +308,11 @@ public class ShellJobTests : TempHome, IDisposable
         await Until(() => till.Status != "active", () => devices.StatusMessage);
         Assert.Equal("revoked", (await api.SendDeviceHeartbeatAsync(state.AuthToken, "till")).Status);
         Assert.True((await api.SendDeviceHeartbeatAsync(state.AuthToken, "office")).Success);
+
+        // The deactivated row offers Reactivate and Delete.
+        Assert.True(till.DeleteCommand.CanExecute(null));
+        till.ReactivateCommand.Execute(null);
+        await Until(() => till.Status == "active", () => devices.StatusMessage);
     }
 
     [Fact]
