@@ -316,6 +316,37 @@ public class ShellJobTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Renaming_a_device_while_a_dialog_is_open_asks_the_new_name_on_the_dialog_and_renames_it()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        var state = await SignInAsync("RN-1");
+        var api = _services.GetRequiredService<IOnboardingApiService>();
+        await api.RegisterDeviceAsync(new DeviceRegistrationRequest { DeviceId = "till", MachineName = "Front till", StoreId = "RN-1" }, state.AuthToken);
+        App.Services = _services;
+        var app = new App(_services);
+        Microsoft.Maui.Controls.Application.Current = app;
+        var window = (Microsoft.Maui.Controls.Window)((Microsoft.Maui.IApplication)app).CreateWindow(null);
+        // No company yet: the company list opens the first-company prompt (a NavigationPage on the window's modal stack).
+        _navigation.NavigateTo<CompanyListViewModel>();
+        _ = new zendeDex.Views.Maui.CompanyListPageView { BindingContext = _main.CurrentViewModel };
+        await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.AccountSetup.FirstCompanySetupViewModel>();
+        var dialog = ((Microsoft.Maui.Controls.NavigationPage)window.Navigation.ModalStack[^1]).CurrentPage;
+        var askedOn = new List<Microsoft.Maui.Controls.Page>();
+        new PromptAnswers((page, _) => { askedOn.Add(page); return "Back office"; }).Attach(window, dialog);
+
+        _main.SettingsCommand.Execute(null);
+        ((SettingsViewModel)_main.CurrentViewModel!).OpenManageDevicesCommand.Execute(null);
+        var devices = Assert.IsType<ManageDevicesViewModel>(_main.CurrentViewModel);
+        await Until(() => devices.Devices.Count == 1 && devices.IsNotBusy, () => devices.StatusMessage);
+        var till = devices.Devices[0];
+        // Pressed off the test's thread: a rename that never returns must fail the wait below, not hang the run.
+        _ = Task.Run(() => till.RenameCommand.Execute(null));
+        await Until(() => till.MachineName == "Back office", () => "still named " + till.MachineName);
+        Assert.Same(dialog, Assert.Single(askedOn));
+        Assert.Equal("Back office", (await api.GetDevicesAsync(state.AuthToken, "office")).Devices.Single().MachineName);
+    }
+
+    [Fact]
     public async Task The_heartbeat_offers_the_device_list_for_a_new_device_and_a_deactivated_device_leaves_the_workspace_for_it()
     {
         await using var server = await AccountServerTests.StartAccountServerAsync();

@@ -36,8 +36,8 @@ public static class MauiNavigationHelper
     }
 
     /// <summary>
-    /// Uses the first window only, descends through the modal pages, then takes the top of the last
-    /// navigation stack.
+    /// Uses the first window only, takes its top modal page (a page's ModalStack is its window's),
+    /// then the top of that page's navigation stack.
     /// </summary>
     public static Page? GetTopmostPage()
     {
@@ -55,7 +55,7 @@ public static class MauiNavigationHelper
 
         var navigation = current.Navigation;
 
-        while (navigation.ModalStack.Count > 0)
+        if (navigation.ModalStack.Count > 0)
         {
             var modalPage = navigation.ModalStack[^1];
             if (modalPage is NavigationPage modalNavigationPage)
