@@ -15,7 +15,7 @@ namespace zendeDex.Tests.Backup;
 [Collection("Home")]
 public class PortalTests : TempHome
 {
-    private static async Task<(Microsoft.AspNetCore.Builder.WebApplication Server, string Url)> StartPortalAsync(string dataFolder)
+    internal static async Task<(Microsoft.AspNetCore.Builder.WebApplication Server, string Url)> StartPortalAsync(string dataFolder)
     {
         var port = Loopback.FreePort();
         var server = zendeDex.PortalServer.PortalServer.Create(port, "portal-key", dataFolder);
@@ -23,7 +23,7 @@ public class PortalTests : TempHome
         return (server, $"http://127.0.0.1:{port}");
     }
 
-    private static async Task ConfigureCloudAsync(string url, string apiKey)
+    internal static async Task ConfigureCloudAsync(string url, string apiKey)
     {
         var settings = new SettingsService();
         var s = await settings.LoadAsync();

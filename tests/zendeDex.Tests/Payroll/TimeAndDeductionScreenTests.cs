@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -139,6 +140,29 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
         run.RecalculateCommand.Execute(null);
         await Until(() => run.BatchGross == 2000m, () => run.StatusMessage);
         Assert.Equal(80m, run.Employees[0].BenefitPreTaxDeductions);
+    }
+
+    [Fact]
+    public async Task A_timesheet_approval_held_on_another_workstation_turns_editable_when_its_release_arrives()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var (portal, url) = await zendeDex.Tests.Backup.PortalTests.StartPortalAsync(Path.Combine(Home, "portal"));
+        await using var _ = portal;
+        await zendeDex.Tests.Backup.PortalTests.ConfigureCloudAsync(url, "portal-key");
+        using var other = new HttpClient { BaseAddress = new Uri(url) };
+        other.DefaultRequestHeaders.Add("X-Backup-Api-Key", "portal-key");
+        var held = await (await other.PostAsJsonAsync("/api/lock/acquire", new
+            {
+                companyId = world.CompanyId, entityName = "TimesheetApproval", entityId = world.CompanyId.ToString("N") + "-approval",
+                lockedByUserId = "maria", lockedByDeviceId = "OFFICE-PC", lockType = 0, durationSeconds = 300
+            })).Content.ReadFromJsonAsync<System.Text.Json.JsonElement>();
+        App.LockService = new LockService(new SettingsService(), new RecoveryLogService(world.App));
+        var vm = new TimesheetApprovalViewModel(world.CompanyId, world.TimeTracking, world.Employees, () => { });
+        await Until(() => vm.LockBannerMessage == "This record is currently being edited by maria on OFFICE-PC.", () => vm.LockBannerMessage);
+        Assert.False(vm.IsEditEnabled);
+
+        await other.PostAsJsonAsync("/api/lock/release", new { companyId = world.CompanyId, lockId = held.GetProperty("lock").GetProperty("lockId").GetGuid(), lockedByUserId = "maria", lockedByDeviceId = "OFFICE-PC" });
+        await Until(() => vm.IsEditEnabled && vm.LockBannerMessage.Length == 0, () => vm.LockBannerMessage);
     }
 
     [Fact]

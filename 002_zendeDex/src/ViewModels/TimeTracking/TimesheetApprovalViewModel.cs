@@ -285,7 +285,7 @@ public sealed class TimesheetApprovalViewModel : ViewModelBase
             _activeLock = e.Lock;
             var selfLock = string.Equals(e.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(e.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
-            IsReadOnlyLockMode = !selfLock;
+            IsReadOnlyLockMode = !selfLock && e.EventType is not ("released" or "expired");
             LockBannerMessage = IsReadOnlyLockMode
                 ? $"This record is currently being edited by {e.Lock.LockedByUserId} on {e.Lock.LockedByDeviceId}."
                 : string.Empty;
