@@ -1,6 +1,7 @@
 // Stand-in for the account server: sign-in, one-time codes, accounts, stores and stations, devices
-// and heartbeats, subscription status and the text/e-mail reminder relay. It keeps what it is sent
-// in memory while it runs and answers from it. Codes and reminders are recorded, never sent.
+// and heartbeats, subscription status, the text/e-mail reminder relay and the AskAI chat (answered
+// as the AskAI relay stand-in answers it). It keeps what it is sent in memory while it runs and
+// answers from it. Codes and reminders are recorded, never sent.
 // Billing is not rebuilt: every store's subscription answers an expired (unpaid) trial; only a
 // test, through AccountStore.MarkPaid in its own process, makes a store paid.
 using System.Security.Cryptography;
@@ -150,6 +151,8 @@ public static class AccountServer
         });
         app.MapGet("/api/sms/credits", (HttpRequest request) =>
             store.Session(request) is { } session ? Results.Json(store.Credits(session, PurchaseUrl(request)), Json) : Unauthorized());
+        // AskAI chat: the program sends it to this address when it is set in the environment.
+        zendeDex.AskAiRelay.AskAiRelay.MapChat(app);
 
         return app;
     }

@@ -30,10 +30,14 @@ public static class AskAiRelay
         builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
         builder.Logging.ClearProviders();
         var app = builder.Build();
-        app.MapPost("/api/ai/chat", (ChatRequest request) =>
-            string.IsNullOrWhiteSpace(request.Message) ? Results.BadRequest() : Results.Ok(new { reply = Reply(request) }));
+        MapChat(app);
         return app;
     }
+
+    /// <summary>The chat route, also answered by the account server stand-in, the program's one backend.</summary>
+    public static void MapChat(IEndpointRouteBuilder app) =>
+        app.MapPost("/api/ai/chat", (ChatRequest request) =>
+            string.IsNullOrWhiteSpace(request.Message) ? Results.BadRequest() : Results.Ok(new { reply = Reply(request) }));
 
     public static string Reply(ChatRequest request)
     {

@@ -32,17 +32,12 @@ public class AskAiMenuTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task The_company_menu_refuses_AskAI_unpaid_and_opens_the_chat_once_the_account_server_says_paid()
+    public async Task The_company_menu_refuses_AskAI_unpaid_and_opens_the_chat_once_the_account_server_says_paid_which_also_answers_it()
     {
+        // The program pointed at the account server as the README says; it also answers the chat.
         await using var account = await AccountServerTests.StartAccountServerAsync();
-        var port = Loopback.FreePort();
-        await using var relay = zendeDex.AskAiRelay.AskAiRelay.Create(port);
-        await relay.StartAsync();
         var services = ProgramWindow.Start();
         var settingsService = services.GetRequiredService<ISettingsService>();
-        var settings = await settingsService.LoadAsync();
-        settings.AskAiPosApiBaseUrl = $"http://127.0.0.1:{port}";
-        await settingsService.SaveAsync(settings);
         var api = new OnboardingApiService(settingsService);
         await api.RegisterAccountAsync(new AccountRegistrationRequest { Username = "mai", StoreId = "HQ-7", Phone = "(919) 555-0101", Passcode = "2468" });
         var token = System.Text.Json.JsonDocument.Parse(await api.LoginAccountAsync(new AccountLoginRequest { Username = "mai", StoreId = "HQ-7", Passcode = "2468" }))
@@ -78,8 +73,6 @@ public class AskAiMenuTests : TempHome, IDisposable
             workspace.OpenAskAiAssistantCommand.Execute(null);
             await Until(() => workspace.CurrentCompanyModuleViewModel is AskAiChatViewModel, () => workspace.SelectedModuleKey ?? "");
             var chat = (AskAiChatViewModel)workspace.CurrentCompanyModuleViewModel!;
-            // The POS address in the environment (the account server here) wins over the saved relay URL; this run's chat relay is a separate stand-in.
-            Environment.SetEnvironmentVariable("ZENDEDEX_POS_API_BASE_URL", null);
             chat.CurrentPrompt = "How do I file form 941?";
             chat.SendMessageCommand.Execute(null);
             await Until(() => chat.Messages.Count == 2, () => chat.StatusMessage);
