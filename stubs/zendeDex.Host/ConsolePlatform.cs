@@ -22,10 +22,10 @@ public static class ConsolePlatform
             new Func<bool>(() => loop.IsMainThread),
             new Action<Action>(action => ((IDispatcher)loop).Dispatch(action)));
 
-        // A Mac home always has a Documents folder, where the app keeps its data, and its
-        // application-data folders; a fresh HOME here gets them as the platform would have them.
+        // A Mac home always has a Documents folder, where the app keeps its data, a Desktop folder
+        // and its application-data folders; a fresh HOME here gets them as the platform would have them.
         var home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-        foreach (var folder in new[] { "Documents", ".config", ".local/share" })
+        foreach (var folder in new[] { "Documents", "Desktop", ".config", ".local/share" })
             Directory.CreateDirectory(Path.Combine(home, folder));
         var fileSystem = new AppFileSystem();
         Internal(typeof(FileSystem), "SetCurrent", fileSystem);
