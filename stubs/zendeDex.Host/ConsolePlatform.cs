@@ -37,14 +37,19 @@ public static class ConsolePlatform
     }
 
     /// <summary>
-    /// Builds the app and opens its window as a platform does at launch: the application asks for
-    /// its window, which is then told it was created and activated (this starts the app).
+    /// Builds the app and opens its window as a platform does at launch: the application gets its
+    /// handler holding the app's MauiContext, asks for its window, which is then told it was
+    /// created and activated (this starts the app).
     /// </summary>
     public static Window Launch()
     {
         var mauiApp = MauiProgram.CreateMauiApp();
+        var context = new MauiContext(mauiApp.Services);
         var application = mauiApp.Services.GetRequiredService<IApplication>();
-        var window = application.CreateWindow(new ActivationState(new MauiContext(mauiApp.Services)));
+        var handler = new ConsoleApplicationHandler();
+        handler.SetMauiContext(context);
+        application.Handler = handler;
+        var window = application.CreateWindow(new ActivationState(context));
         window.Created();
         window.Activated();
         return (Window)window;
@@ -96,6 +101,12 @@ public static class ConsolePlatform
                 continue;
             yield return $"{property.Name} = {value}";
         }
+    }
+
+    /// <summary>The application's handler; its platform object is this console, which has none of its own.</summary>
+    private sealed class ConsoleApplicationHandler : Microsoft.Maui.Handlers.ApplicationHandler
+    {
+        protected override object CreatePlatformElement() => new();
     }
 
     /// <summary>The Essentials setters a platform calls are internal to the package.</summary>

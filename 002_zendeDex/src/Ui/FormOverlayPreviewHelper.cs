@@ -7,8 +7,9 @@ namespace zendeDex.Ui;
 public static class FormOverlayPreviewHelper
 {
     /// <summary>
-    /// Reads the private _overlayService, _model and _company fields by reflection, so renaming
-    /// those fields breaks this at run time with an InvalidOperationException.
+    /// Reads the private _overlayService, _model and _company fields (of the view model's class or
+    /// its base) by reflection, so renaming those fields breaks this at run time with an
+    /// InvalidOperationException.
     /// </summary>
     public static FormOverlayRenderSpec? Resolve(object? viewModel)
     {
@@ -45,9 +46,8 @@ public static class FormOverlayPreviewHelper
 
     private static TField GetField<TField>(object target, string name)
     {
-        var field = target.GetType().GetField(name,
-            System.Reflection.BindingFlags.Instance |
-            System.Reflection.BindingFlags.NonPublic);
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var field = target.GetType().GetField(name, flags) ?? target.GetType().BaseType?.GetField(name, flags);
         if (field is null)
             throw new InvalidOperationException($"Field '{name}' was not found on {target.GetType().Name}.");
         // A null field value is cast through unchecked and reaches the overlay builder as null.

@@ -111,6 +111,44 @@ public class ProgramPathTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Form_941_official_form_preview_opens_on_the_host_s_window_with_the_941_figures_and_exports()
+    {
+        var previous = (Microsoft.Maui.Controls.Application.Current, App.WorkspaceSubscription, UiServiceLocator.Print, UiServiceLocator.Lifecycle, UiServiceLocator.SecurityScopedFolders);
+        InlineMainThread.Use();
+        (App.EFileTransmissionRepository, App.SnapshotService) = (null, null);
+        var window = zendeDex.Host.ConsolePlatform.Launch();
+        try
+        {
+            await Until(() => zendeDex.Host.ConsolePlatform.CurrentViewModel(window) is not null, () => zendeDex.Host.ConsolePlatform.Describe(window));
+            // The start wires the platform's pickers and dialogs; this test answers them itself.
+            (UiServiceLocator.Dialog, UiServiceLocator.FilePicker) = (_dialog, new AcceptSuggestedName());
+            var world = await EFileWorld.CreateAsync();
+            await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m, 2000m);
+            var reports = await zendeDex.Tests.Backup.ProgramWindow.OpenModuleAsync<ReportsHomeViewModel>(App.Services, world.Company.Id, "Report");
+            reports.ShowForm941Command.Execute(null);
+            var form = Assert.IsType<Form941ViewModel>(reports.CurrentReport);
+            (form.SelectedYear, form.SelectedQuarter) = (2025, 2);
+            form.GenerateReportCommand.Execute(null);
+            await Until(() => form.HasReport, () => "no 941");
+
+            form.PreviewOfficialFormCommand.Execute(null);
+            var preview = await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<Form941PreviewViewModel>();
+            var page = (Microsoft.Maui.Controls.ContentPage)((Microsoft.Maui.Controls.NavigationPage)window.Page!.Navigation.ModalStack[^1]).CurrentPage;
+            var overlay = page.Content.GetVisualTreeDescendants().OfType<zendeDex.Views.Maui.Modules.FormOverlayPreviewContentView>().Single();
+            Assert.Equal(preview.PdfFieldValues, overlay.RenderSpec!.Values);
+            Assert.Contains("3,000.00", overlay.RenderSpec.Values.Values);
+            preview.ExportCommand.Execute(null);
+            await Until(() => Directory.EnumerateFiles(Home, "Form941_Official_Q2_2025.pdf", SearchOption.AllDirectories).Any(), () => string.Join(" ", _dialog.Alerts));
+        }
+        finally
+        {
+            // The start's statics go back as they were for the tests after this one.
+            (Microsoft.Maui.Controls.Application.Current, App.WorkspaceSubscription, UiServiceLocator.Print, UiServiceLocator.Lifecycle, UiServiceLocator.SecurityScopedFolders) = previous;
+            App.Navigation = null;
+        }
+    }
+
+    [Fact]
     public async Task Reports_hub_takes_a_941_from_the_generator_through_the_outbox_dashboard_retry_and_analytics()
     {
         var world = await EFileWorld.CreateAsync();

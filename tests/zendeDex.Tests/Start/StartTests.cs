@@ -48,8 +48,8 @@ public class StartTests : IDisposable
 
     private string RunHost()
     {
-        // The host is built beside the tests (a project reference that is not copied here), in its
-        // own output folder: tests/zendeDex.Tests/bin/<config>/<tfm> -> stubs/zendeDex.Host/bin/<config>/<tfm>.
+        // The host is built beside the tests (a project reference) and runs from its own output
+        // folder: tests/zendeDex.Tests/bin/<config>/<tfm> -> stubs/zendeDex.Host/bin/<config>/<tfm>.
         var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
         var host = Path.Combine(output.Parent!.Parent!.Parent!.Parent!.Parent!.FullName, "stubs", "zendeDex.Host", "bin", output.Parent.Name, output.Name, "zendeDex.Host.dll");
         var start = new ProcessStartInfo("dotnet", $"\"{host}\" --seconds 3") { RedirectStandardOutput = true, RedirectStandardError = true };
