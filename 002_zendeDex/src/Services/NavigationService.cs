@@ -35,7 +35,8 @@ public sealed class NavigationService : INavigationService
 
         var type = typeof(TViewModel);
         // The company list and a company's workspace are kept per company until the cache is
-        // cleared, so going back to them keeps their state.
+        // cleared, so going back to them keeps their state; the list shown again loads its
+        // companies as they are now.
         var memoize = type == typeof(CompanyListViewModel) || type == typeof(CompanyDetailViewModel);
         if (!memoize || !_shellCache.TryGetValue((type, parameter), out var viewModel))
         {
@@ -43,6 +44,8 @@ public sealed class NavigationService : INavigationService
             if (memoize)
                 _shellCache[(type, parameter)] = viewModel;
         }
+        else if (viewModel is CompanyListViewModel list)
+            list.Initialization = list.RefreshAsync();
 
         _main.CurrentViewModel = viewModel;
     }

@@ -129,8 +129,8 @@ namespace zendeDex.ViewModels
 
         public ObservableCollection<CompanyListRowViewModel> Companies { get; }
 
-        /// <summary>The list's first load, which its page waits for before offering first-company setup.</summary>
-        public Task Initialization { get; }
+        /// <summary>The list's last load (the first, or the one when it is shown again), which its page waits for before offering first-company setup.</summary>
+        public Task Initialization { get; internal set; }
         public ICollectionView FilteredCompaniesView { get; }
         public ObservableCollection<string> ViewModes { get; }
         public ObservableCollection<string> BusinessCategoryOptions { get; }

@@ -127,6 +127,41 @@ public class ShellJobTests : TempHome, IDisposable
         await Until(() => !states.LoadAsync().Result.SuggestPasscodeReset, () => "still suggested");
     }
 
+    /// <summary>The app's window showing the shell as the start shows it: each screen navigated to gets its page there.</summary>
+    private Microsoft.Maui.Controls.Window ShowShell()
+    {
+        App.Services = _services;
+        var app = new App(_services);
+        Microsoft.Maui.Controls.Application.Current = app;
+        var window = (Microsoft.Maui.Controls.Window)((Microsoft.Maui.IApplication)app).CreateWindow(null);
+        window.Page = _services.GetRequiredService<ShellHostPage>();
+        return window;
+    }
+
+    [Fact]
+    public async Task The_company_list_shown_again_lists_the_companies_added_and_deleted_meanwhile()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        await SignInAsync("CL-1");
+        var window = ShowShell();
+        _navigation.NavigateTo<CompanyListViewModel>();
+        var list = (CompanyListViewModel)_main.CurrentViewModel!;
+        // No company yet: the first-company prompt opens (and is left open).
+        await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.AccountSetup.FirstCompanySetupViewModel>();
+        _main.SetupGuideCommand.Execute(null);
+        foreach (var (name, ein) in new[] { ("Birch Lane Nails LLC", "12-3457701"), ("Cedar Nails LLC", "12-3457702"), ("Maple Spa LLC", "12-3457703") })
+            await _services.GetRequiredService<ICompanyService>().AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = name, EIN = ein, IsActive = true });
+
+        _main.MainCommand.Execute(null);
+        await Until(() => _main.CurrentViewModel == list && list.Companies.Count == 3, () => $"{list.Companies.Count} rows");
+        list.OpenCompanyCardCommand.Execute(list.Companies[0]);
+        await Until(() => _main.CurrentViewModel is zendeDex.ViewModels.CompanyProfiles.CompanyCardViewModel, () => list.Companies[0].InlineStatusMessage);
+        ((zendeDex.ViewModels.CompanyProfiles.CompanyCardViewModel)_main.CurrentViewModel!).DeleteCompanyCommand.Execute(null);
+        await Until(() => _main.CurrentViewModel == list && list.Companies.Count == 2, () => $"{list.Companies.Count} rows");
+        // Shown with its companies, the list offered no second first-company prompt.
+        Assert.Single(window.Navigation.ModalStack);
+    }
+
     [Fact]
     public async Task The_update_gate_shows_the_manifest_message_then_routes_a_new_user_to_landing()
     {
