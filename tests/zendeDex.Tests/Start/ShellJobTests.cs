@@ -163,6 +163,29 @@ public class ShellJobTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task One_press_of_scan_on_a_company_list_visited_before_opens_one_scan_window()
+    {
+        await using var server = await AccountServerTests.StartAccountServerAsync();
+        await SignInAsync("SC-1");
+        var settings = _services.GetRequiredService<ISettingsService>();
+        var saved = await settings.LoadAsync();
+        saved.FirstCompanySetupDismissedByStore["SC-1"] = true;
+        await settings.SaveAsync(saved);
+        var window = ShowShell();
+        for (var visit = 0; visit < 3; visit++)
+        {
+            _navigation.NavigateTo<CompanyListViewModel>();
+            _main.SetupGuideCommand.Execute(null);
+        }
+
+        _navigation.NavigateTo<CompanyListViewModel>();
+        var page = ((ShellHostPage)window.Page!).CurrentView!;
+        ViewButtons.For(page, ((CompanyListViewModel)_main.CurrentViewModel!).ScanLocalCompaniesCommand).Command.Execute(null);
+        await zendeDex.Tests.Backup.ProgramWindow.ModalAsync<zendeDex.ViewModels.AccountSetup.DiscoverLocalCompaniesViewModel>();
+        Assert.Single(window.Navigation.ModalStack);
+    }
+
+    [Fact]
     public async Task The_update_gate_shows_the_manifest_message_then_routes_a_new_user_to_landing()
     {
         var port = Loopback.FreePort();

@@ -129,6 +129,14 @@ public partial class CompanyListPageView
         _ = OfferFirstCompanySetupAsync(_hostedViewModel);
     }
 
+    /// <summary>A page taken off the window lets go of the list, which the navigation keeps for the next page.</summary>
+    protected override void OnParentSet()
+    {
+        base.OnParentSet();
+        if (Parent is null)
+            BindingContext = null;
+    }
+
     /// <summary>
     /// With no company yet, the first-company prompt opens unless it was turned off for this store;
     /// closing it ("remind later") goes on to Add Company like its add button.
