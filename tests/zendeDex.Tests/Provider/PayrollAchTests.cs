@@ -24,28 +24,7 @@ public class PayrollAchTests : TempHome
         await server.StartAsync();
         var world = await ProviderWorld.CreateAsync(new ProviderPlatformOptions { DwollaApiBaseUrl = $"http://127.0.0.1:{port}" });
 
-        var batchId = Guid.NewGuid();
-        var employeeId = Guid.NewGuid();
-        await using (var db = world.CompanyDb.CreateDbContext(world.Company.Id))
-        {
-            db.Employees.Add(new Employee { Id = employeeId, CompanyId = world.Company.Id, FirstName = "Ana", LastName = "Souza", FullName = "Ana Souza", Email = "ana@example.com" });
-            db.PayrollBatches.Add(new PayrollBatch
-            {
-                BatchId = batchId, CompanyId = world.Company.Id, PayPeriodStart = new DateTime(2026, 3, 1), PayPeriodEnd = new DateTime(2026, 3, 14),
-                PayDate = new DateTime(2026, 3, 18), Status = PayrollBatchStatus.Finalized, DirectDepositTotal = 812.40m, CreatedAt = DateTime.UtcNow
-            });
-            db.Paychecks.Add(new Paycheck
-            {
-                Id = Guid.NewGuid(), EmployeeId = employeeId, PayrollBatchId = batchId, PayDate = new DateTime(2026, 3, 18),
-                PeriodStart = new DateTime(2026, 3, 1), PeriodEnd = new DateTime(2026, 3, 14), GrossPay = 1000m, NetPay = 812.40m, IsDirectDeposit = true
-            });
-            await db.SaveChangesAsync();
-        }
-        await world.Employees.SaveDirectDepositAccountAsync(world.Company.Id, new DirectDepositAccount
-        {
-            Id = Guid.NewGuid(), EmployeeId = employeeId, BankName = "First Bank", RoutingNumberEncrypted = "011000015", AccountNumberEncrypted = "123456789",
-            AccountType = DirectDepositAccountType.Checking, DepositType = DepositAllocationType.Remainder, PrenoteStatus = PrenoteStatus.Approved
-        });
+        var batchId = await FinalizedDirectDepositBatchAsync(world);
 
         var vm = new ProviderAdminCenterViewModel(world.Company.Id, world.Platform, world.Vault, world.Settings);
         for (var i = 0; i < 600 && vm.SelectedPayrollBatch is null; i++)
@@ -80,5 +59,63 @@ public class PayrollAchTests : TempHome
         Assert.False(vm.CanSubmitBatchAch);
         await using (var db = world.CompanyDb.CreateDbContext(world.Company.Id))
             Assert.Equal("Submitted", (await db.PayrollBatches.SingleAsync()).AchProviderStatus);
+    }
+
+    /// <summary>A finalized batch paying Ana $812.40 by direct deposit to her approved checking account.</summary>
+    private static async Task<Guid> FinalizedDirectDepositBatchAsync(ProviderWorld world)
+    {
+        var batchId = Guid.NewGuid();
+        var employeeId = Guid.NewGuid();
+        await using (var db = world.CompanyDb.CreateDbContext(world.Company.Id))
+        {
+            db.Employees.Add(new Employee { Id = employeeId, CompanyId = world.Company.Id, FirstName = "Ana", LastName = "Souza", FullName = "Ana Souza", Email = "ana@example.com" });
+            db.PayrollBatches.Add(new PayrollBatch
+            {
+                BatchId = batchId, CompanyId = world.Company.Id, PayPeriodStart = new DateTime(2026, 3, 1), PayPeriodEnd = new DateTime(2026, 3, 14),
+                PayDate = new DateTime(2026, 3, 18), Status = PayrollBatchStatus.Finalized, DirectDepositTotal = 812.40m, CreatedAt = DateTime.UtcNow
+            });
+            db.Paychecks.Add(new Paycheck
+            {
+                Id = Guid.NewGuid(), EmployeeId = employeeId, PayrollBatchId = batchId, PayDate = new DateTime(2026, 3, 18),
+                PeriodStart = new DateTime(2026, 3, 1), PeriodEnd = new DateTime(2026, 3, 14), GrossPay = 1000m, NetPay = 812.40m, IsDirectDeposit = true
+            });
+            await db.SaveChangesAsync();
+        }
+        await world.Employees.SaveDirectDepositAccountAsync(world.Company.Id, new DirectDepositAccount
+        {
+            Id = Guid.NewGuid(), EmployeeId = employeeId, BankName = "First Bank", RoutingNumberEncrypted = "011000015", AccountNumberEncrypted = "123456789",
+            AccountType = DirectDepositAccountType.Checking, DepositType = DepositAllocationType.Remainder, PrenoteStatus = PrenoteStatus.Approved
+        });
+        return batchId;
+    }
+
+    [Fact]
+    public async Task A_submit_refused_for_a_wrong_secret_is_sent_with_the_corrected_secret()
+    {
+        var port = Loopback.FreePort();
+        var sandbox = new zendeDex.ProviderSandbox.ProviderSandbox("key-1", "secret-1", "iris-client", "iris-secret");
+        sandbox.AddFundingSource("employer-src", "Acme operating");
+        await using var server = sandbox.Create(port);
+        await server.StartAsync();
+        var world = await ProviderWorld.CreateAsync(new ProviderPlatformOptions { DwollaApiBaseUrl = $"http://127.0.0.1:{port}" });
+        await FinalizedDirectDepositBatchAsync(world);
+        var vm = new ProviderAdminCenterViewModel(world.Company.Id, world.Platform, world.Vault, world.Settings);
+        var screen = new zendeDex.Views.Maui.Modules.ReportsHub.ProviderAdminCenterModuleView { BindingContext = vm };
+        for (var i = 0; i < 600 && vm.SelectedPayrollBatch is null; i++)
+            await Task.Delay(20);
+        (vm.DwollaKey, vm.DwollaSecret, vm.EmployerFundingSourceId) = ("key-1", "secret-1", "employer-src");
+        await ProviderWorld.RunAsync(vm.SaveCredentialsCommand);
+        await ProviderWorld.RunAsync(vm.ProvisionBatchFundingSourcesCommand);
+        Assert.True(vm.CanSubmitBatchAch);
+
+        vm.DwollaSecret = "wrong";
+        await ProviderWorld.RunAsync(vm.SaveCredentialsCommand);
+        await ProviderWorld.RunAsync(vm.SubmitBatchAchCommand, () => vm.StatusMessage.Contains("(401)"));
+        vm.DwollaSecret = "secret-1";
+        await ProviderWorld.RunAsync(vm.SaveCredentialsCommand);
+        await ProviderWorld.RunAsync(vm.LoadBatchAchPreviewCommand);
+        Assert.True(vm.CanSubmitBatchAch);
+        await ProviderWorld.RunAsync(ViewButtons.For(screen, vm.SubmitBatchAchCommand).Command, () => !vm.CanSubmitBatchAch);
+        Assert.Equal(("employer-src", 812.40m), (sandbox.Transfers.Values.Single().SourceId, sandbox.Transfers.Values.Single().Amount));
     }
 }

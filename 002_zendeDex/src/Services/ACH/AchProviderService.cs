@@ -53,7 +53,7 @@ public sealed class AchProviderService
         var live = _client.IsConfigured && _options.IsDwollaConfigured(credentials?.DwollaKey, secret);
         var settlement = credentials?.ProviderSettlementFundingSourceId?.Trim();
 
-        var debit = await CreateTransferAsync(new AchTransferRequest
+        var debitRequest = new AchTransferRequest
         {
             CompanyId = companyId,
             PayrollBatchId = payrollBatchId,
@@ -61,7 +61,11 @@ public sealed class AchProviderService
             DestinationFundingSourceId = settlement ?? string.Empty,
             Direction = AchTransferDirection.EmployerDebit,
             Amount = employees.Sum(x => x.NetPay)
-        }, live && !string.IsNullOrWhiteSpace(settlement), cancellationToken).ConfigureAwait(false);
+        };
+        // A debit that is not sent (no settlement source) is recorded once the first credit has gone
+        // out, so a submit refused before any money moved (a wrong secret) leaves the batch open.
+        var sendDebit = live && !string.IsNullOrWhiteSpace(settlement);
+        var debit = sendDebit ? await CreateTransferAsync(debitRequest, true, cancellationToken).ConfigureAwait(false) : null;
 
         var creditSource = string.IsNullOrWhiteSpace(settlement) ? employerFundingSourceId : settlement;
         foreach (var (employeeId, netPay, fundingSourceId) in employees)
@@ -76,9 +80,10 @@ public sealed class AchProviderService
                 Direction = AchTransferDirection.EmployeeCredit,
                 Amount = netPay
             }, live, cancellationToken).ConfigureAwait(false);
+            debit ??= await CreateTransferAsync(debitRequest, false, cancellationToken).ConfigureAwait(false);
         }
 
-        return debit;
+        return debit ?? await CreateTransferAsync(debitRequest, false, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>

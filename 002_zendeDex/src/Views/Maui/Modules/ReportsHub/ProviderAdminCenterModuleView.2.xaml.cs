@@ -4,4 +4,8 @@ using Microsoft.Maui.Graphics;
 namespace zendeDex.Views.Maui.Modules.ReportsHub;
 public partial class ProviderAdminCenterModuleView : zendeDex.Ui.MacSafeContentView
 {
+    public ProviderAdminCenterModuleView()
+    {
+        InitializeComponent();
+    }
 }
