@@ -14,11 +14,7 @@ public class DirectDepositTests : TempHome
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
-        await world.Employees.SaveDirectDepositAccountAsync(world.CompanyId, new DirectDepositAccount
-        {
-            Id = Guid.NewGuid(), EmployeeId = employee.Id, BankName = "Chase", RoutingNumberEncrypted = "021000021",
-            AccountNumberEncrypted = "123456789", PrenoteStatus = PrenoteStatus.Approved, DepositType = DepositAllocationType.Remainder
-        });
+        await world.AddApprovedAccountAsync(employee);
         var newAccount = new DirectDepositAccount
         {
             Id = Guid.NewGuid(), EmployeeId = employee.Id, BankName = "Wells", RoutingNumberEncrypted = "121000248",

@@ -64,11 +64,7 @@ public class PayrollScreenTests : TempHome
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
-        await world.Employees.SaveDirectDepositAccountAsync(world.CompanyId, new DirectDepositAccount
-        {
-            Id = Guid.NewGuid(), EmployeeId = employee.Id, BankName = "Chase", RoutingNumberEncrypted = "021000021",
-            AccountNumberEncrypted = "123456789", PrenoteStatus = PrenoteStatus.Approved, DepositType = DepositAllocationType.Remainder
-        });
+        await world.AddApprovedAccountAsync(employee);
         var check = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty, directDeposit: true);
         var batch = await world.RunAsync(check);
         var generator = new NachaFileGenerator(world.Companies, world.CompanyDb, new NachaBatchBuilder(),

@@ -80,6 +80,13 @@ internal sealed class PayrollWorld
         return (await Employees.GetByIdAsync(CompanyId, employee.Id))!;
     }
 
+    /// <summary>The employee's approved Chase account, taking the whole net pay by direct deposit.</summary>
+    public Task AddApprovedAccountAsync(Employee employee) => Employees.SaveDirectDepositAccountAsync(CompanyId, new DirectDepositAccount
+    {
+        Id = Guid.NewGuid(), EmployeeId = employee.Id, BankName = "Chase", RoutingNumberEncrypted = "021000021",
+        AccountNumberEncrypted = "123456789", PrenoteStatus = PrenoteStatus.Approved, DepositType = DepositAllocationType.Remainder
+    });
+
     /// <summary>A paycheck from the calculator's result, as the run's employee row builds it.</summary>
     public async Task<Paycheck> CalculatePaycheckAsync(Employee employee, decimal hours, Guid batchId, bool directDeposit = false)
     {

@@ -77,11 +77,7 @@ public class RunPayrollScreenTests : TempHome, IDisposable
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
-        await world.Employees.SaveDirectDepositAccountAsync(world.CompanyId, new DirectDepositAccount
-        {
-            Id = Guid.NewGuid(), EmployeeId = employee.Id, BankName = "Chase", RoutingNumberEncrypted = "021000021",
-            AccountNumberEncrypted = "123456789", PrenoteStatus = PrenoteStatus.Approved, DepositType = DepositAllocationType.Remainder
-        });
+        await world.AddApprovedAccountAsync(employee);
         var vm = NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
         await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
         vm.Employees[0].IsDirectDeposit = true;
