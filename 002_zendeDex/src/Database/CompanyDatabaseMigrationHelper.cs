@@ -523,18 +523,19 @@ public static class CompanyDatabaseMigrationHelper
     {
         try
         {
+            var statusColumnAdded = !ColumnExists(db, "Employees", "Status");
             EnsureColumnExists(db, "Employees", "Status", "TEXT NOT NULL DEFAULT 'Active'");
 
-            // Rewrites Status from IsActive only for rows where Status is null or blank. Rows
-            // holding any other value, including the column default set by ADD COLUMN, are kept as
-            // they are. The statement reads IsActive, so the Employees columns from
+            // Rewrites Status from IsActive for rows where Status is null or blank, and for every
+            // row when the Status column was just added here. Otherwise rows holding any other
+            // value are kept as they are. The statement reads IsActive, so the Employees columns from
             // EnsureEmployeeProfilePhase41 must already exist, or it throws and is ignored.
             db.Database.ExecuteSqlRaw(@"UPDATE Employees
 SET Status = CASE
     WHEN IsActive = 1 THEN 'Active'
     ELSE 'Inactive'
 END
-WHERE Status IS NULL OR TRIM(Status) = '';");
+WHERE Status IS NULL OR TRIM(Status) = '' OR {0} = 1;", statusColumnAdded ? 1 : 0);
         }
         catch
         {
