@@ -21,9 +21,10 @@ public static class DatabaseMigrationHelper
             var n = Convert.ToInt64(pragma.ExecuteScalar());
             if (n > 0)
                 return;
-            // The default is an expression in parentheses. SQLite refuses a non-constant default
-            // in ADD COLUMN, so if that throws, the catch hides it and the column stays absent.
-            db.Database.ExecuteSqlRaw("ALTER TABLE TaxTables ADD COLUMN UpdatedAt TEXT NOT NULL DEFAULT (datetime('now'));");
+            // SQLite refuses a non-constant default in ADD COLUMN, so the column takes a constant
+            // default and existing rows are then stamped with the current time.
+            db.Database.ExecuteSqlRaw("ALTER TABLE TaxTables ADD COLUMN UpdatedAt TEXT NOT NULL DEFAULT '';");
+            db.Database.ExecuteSqlRaw("UPDATE TaxTables SET UpdatedAt = datetime('now') WHERE UpdatedAt = '';");
         }
         catch
         {
