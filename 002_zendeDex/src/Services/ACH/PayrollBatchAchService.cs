@@ -111,11 +111,22 @@ public sealed class PayrollBatchAchService
         var rows = new List<PayrollBatchAchPreviewRow>();
         foreach (var check in checks)
         {
-            // Paychecks whose employee no longer resolves are left out of the preview entirely, so
-            // they are never validated or paid.
+            // Paychecks whose employee no longer resolves get a row with an issue, so they block
+            // submission in ValidateRows.
             var employee = await _employeeService.GetByIdAsync(companyId, check.EmployeeId, cancellationToken);
             if (employee == null)
+            {
+                rows.Add(new PayrollBatchAchPreviewRow
+                {
+                    EmployeeId = check.EmployeeId,
+                    EmployeeName = check.EmployeeId.ToString(),
+                    NetPay = check.NetPay,
+                    DirectDepositAccountId = null,
+                    ProviderFundingSourceId = string.Empty,
+                    Issue = "Employee not found."
+                });
                 continue;
+            }
 
             var accounts = await _prenoteService.GetByEmployeeAsync(companyId, check.EmployeeId, cancellationToken);
             // A row gets an issue when the employee has no approved account, or when the approved
