@@ -97,7 +97,7 @@ internal sealed class StorePerformanceService
         // Store names must be unique ignoring case, or ToDictionary throws.
         var incomeByStore = income.StoreRows.ToDictionary(x => x.Store, x => x.Amount, StringComparer.OrdinalIgnoreCase);
         var expensesByStore = expense.LedgerRows
-            .GroupBy(x => string.IsNullOrWhiteSpace(x.StoreLocation) ? "Main" : x.StoreLocation)
+            .GroupBy(x => string.IsNullOrWhiteSpace(x.StoreLocation) ? "Main" : x.StoreLocation, StringComparer.OrdinalIgnoreCase)
             .ToDictionary(g => g.Key, g => g.ToList(), StringComparer.OrdinalIgnoreCase);
 
         // Covers stores that appear on only one side. Missing revenue or cost counts as 0.
