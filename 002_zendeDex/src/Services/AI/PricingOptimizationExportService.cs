@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 
 namespace zendeDex.Services.AI;
@@ -21,14 +22,14 @@ public sealed class PricingOptimizationExportService
                 Escape(row.ItemName),
                 Escape(row.Category),
                 Escape(row.Store),
-                row.CurrentPrice.ToString("0.00"),
-                row.RecommendedPrice.ToString("0.00"),
-                row.MarginPercent.ToString("0.00"),
-                row.DemandScore.ToString("0.00"),
-                row.InventoryLevel.ToString("0.00"),
-                row.ElasticityScore.ToString("0.00"),
-                row.ExpectedRevenueImpactPercent.ToString("0.00"),
-                row.ExpectedMarginImpactPercent.ToString("0.00"),
+                row.CurrentPrice.ToString("0.00", CultureInfo.InvariantCulture),
+                row.RecommendedPrice.ToString("0.00", CultureInfo.InvariantCulture),
+                row.MarginPercent.ToString("0.00", CultureInfo.InvariantCulture),
+                row.DemandScore.ToString("0.00", CultureInfo.InvariantCulture),
+                row.InventoryLevel.ToString("0.00", CultureInfo.InvariantCulture),
+                row.ElasticityScore.ToString("0.00", CultureInfo.InvariantCulture),
+                row.ExpectedRevenueImpactPercent.ToString("0.00", CultureInfo.InvariantCulture),
+                row.ExpectedMarginImpactPercent.ToString("0.00", CultureInfo.InvariantCulture),
                 Escape(row.RiskWarning)));
         }
 
