@@ -182,6 +182,7 @@ public sealed class ARAggregationService
         else
         {
             // CompanyId and CreatedAt keep their stored values; a null Notes is stored as empty.
+            await AccountingPeriodLockService.EnsureDateUnlockedAsync(db, companyId, existing.InvoiceDate, "ARInvoice", ct);
             existing.InvoiceDate = invoice.InvoiceDate;
             existing.DueDate = invoice.DueDate;
             existing.CustomerName = invoice.CustomerName.Trim();
