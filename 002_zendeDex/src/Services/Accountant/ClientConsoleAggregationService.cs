@@ -188,10 +188,9 @@ public sealed partial class ClientConsoleAggregationService : IClientConsoleAggr
             !paychecksThisYear.Any(p => p.EmployeeId == e.Id));
         var hasCompanySignature = !string.IsNullOrWhiteSpace(company.CheckSignatureImageEncrypted);
 
-        // Employee and vendor address gaps are added together. W-2 readiness is therefore also
-        // blocked by vendor addresses, and MissingEmployeeAddressCount holds this combined count.
-        var missingAddressCount = missingEmployeeAddressCount
-                                  + missingVendorAddressCount;
+        // Only employee address gaps are counted here. Vendor addresses affect 1099 readiness
+        // alone, and MissingEmployeeAddressCount holds the employee count.
+        var missingAddressCount = missingEmployeeAddressCount;
 
         var yearEnd = new ClientConsoleYearEndReadiness
         {
