@@ -71,8 +71,20 @@ public sealed class AccountingIntegrityService
 
         DetectIncomeIssues(incomes, issues);
         DetectExpenseIssues(expenses, issues);
-        DetectBillIssues(bills, billPayments, issues);
-        DetectArIssues(arInvoices, arPayments, issues);
+        var paidBillIds = billPayments.Select(x => x.BillEntryId).Distinct().ToList();
+        var knownBillIds = (await db.BillEntries.AsNoTracking()
+            .Where(x => x.CompanyId == companyId && paidBillIds.Contains(x.Id))
+            .Select(x => x.Id)
+            .ToListAsync(ct)).ToHashSet();
+
+        var paidInvoiceIds = arPayments.Select(x => x.InvoiceId).Distinct().ToList();
+        var knownInvoiceIds = (await db.ARInvoices.AsNoTracking()
+            .Where(x => x.CompanyId == companyId && paidInvoiceIds.Contains(x.Id))
+            .Select(x => x.Id)
+            .ToListAsync(ct)).ToHashSet();
+
+        DetectBillIssues(bills, billPayments.Where(x => !knownBillIds.Contains(x.BillEntryId)).ToList(), issues);
+        DetectArIssues(arInvoices, arPayments.Where(x => !knownInvoiceIds.Contains(x.InvoiceId)).ToList(), issues);
         // Net drift compares only in-range totals, so payments for bills or invoices dated outside
         // the range still count toward the drift.
         DetectCrossModuleNetDrift(incomes, expenses, billPayments, arPayments, issues);
@@ -378,8 +390,8 @@ public sealed class AccountingIntegrityService
         IReadOnlyList<BillPaymentEntry> payments,
         ICollection<AccountingIntegrityIssue> issues)
     {
-        // A payment counts as orphaned when its bill is not in the date-filtered list, so a
-        // payment in range for a bill dated outside the range is also reported as critical.
+        // A payment counts as orphaned when its bill is not in the date-filtered list; the caller
+        // passes only payments whose bill cannot be found at all.
         var billIds = bills.Select(x => x.Id).ToHashSet();
 
         foreach (var bill in bills.Where(x => x.AmountPaid < 0 || x.AmountPaid > x.Amount))
@@ -412,8 +424,7 @@ public sealed class AccountingIntegrityService
         IReadOnlyList<ARPaymentEntry> payments,
         ICollection<AccountingIntegrityIssue> issues)
     {
-        // As with bills, an invoice dated outside the range makes its in-range payments show up as
-        // orphans.
+        // As with bills, the caller passes only payments whose invoice cannot be found at all.
         var invoiceIds = invoices.Select(x => x.Id).ToHashSet();
 
         foreach (var invoice in invoices.Where(x => x.AmountPaid < 0 || x.AmountPaid > x.TotalAmount))
