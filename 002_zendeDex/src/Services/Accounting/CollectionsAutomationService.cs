@@ -331,16 +331,16 @@ public sealed class CollectionsAutomationService
     }
 
     /// <summary>
-    /// The score is 20 when the bill is not overdue, otherwise 1.5 per overdue day capped at 80.
+    /// The score is 20 when the bill is not overdue, otherwise 20 plus 1.5 per overdue day capped at 80.
     /// One point per 500 of balance is added, capped at 20, so the total tops out at 100. Example:
-    /// 30 days overdue with a 5000 balance gives 45 + 10 = 55, which is High. A bill not yet due
+    /// 30 days overdue with a 5000 balance gives 65 + 10 = 75, which is High. A bill not yet due
     /// can reach at most 40, so it is always Normal. The score depends on today's date, so it
     /// shifts from day to day.
     /// </summary>
     private static decimal RiskScore(DateTime dueDate, decimal balance)
     {
         var overdueDays = (DateTime.Today.Date - dueDate.Date).Days;
-        var base1 = overdueDays <= 0 ? 20m : Math.Min(80m, overdueDays * 1.5m);
+        var base1 = overdueDays <= 0 ? 20m : Math.Min(80m, 20m + overdueDays * 1.5m);
         var base2 = Math.Min(20m, balance / 500m);
         return base1 + base2;
     }
