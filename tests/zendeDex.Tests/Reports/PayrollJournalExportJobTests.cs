@@ -22,15 +22,16 @@ public class PayrollJournalExportJobTests : TempHome
         var lines = await File.ReadAllLinesAsync(path);
         var trns = lines.Where(l => l.StartsWith("TRNS\t")).Select(l => l.Split('\t')).ToList();
         var spl = lines.Where(l => l.StartsWith("SPL\t")).Select(l => l.Split('\t')).ToList();
-        // Gross wages, federal and state withholding; no employer tax rows on cash basis.
-        Assert.Equal(new[] { "1000.00", "100.00", "40.00" }, trns.Select(x => x[5]));
+        // Gross wages, federal and state withholding, employee Social Security and Medicare; no
+        // employer tax rows on cash basis.
+        Assert.Equal(new[] { "1000.00", "100.00", "40.00", "76.50" }, trns.Select(x => x[5]));
         Assert.Equal("6000 Payroll Wages Expense", trns[0][3]);
         Assert.Equal("1010 Payroll Checking Account", spl[0][3]);
         Assert.Equal(0m, trns.Concat(spl).Sum(x => decimal.Parse(x[5], System.Globalization.CultureInfo.InvariantCulture)));
         Assert.All(trns, x => Assert.Equal(payDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), x[2]));
 
         var history = Assert.Single(await service.GetExportHistoryAsync(world.CompanyId));
-        Assert.Equal((path, 3, "QuickBooks Desktop (IIF)"), (history.FilePath, history.EntryCount, history.ExportFormat));
+        Assert.Equal((path, 4, "QuickBooks Desktop (IIF)"), (history.FilePath, history.EntryCount, history.ExportFormat));
         await Assert.ThrowsAsync<InvalidOperationException>(() =>
             service.ExportAsync(world.CompanyId, batchId, AccountingBasis.Cash, "Sage", Path.Combine(Home, "journals")));
     }

@@ -92,8 +92,8 @@ public sealed class PayrollJournalBuilder : IPayrollJournalBuilder
                     gross, "Gross wages", store, p.IsCorrection);
 
                 // The federal and state rows are gated on the rounded total of all employee taxes,
-                // which includes Social Security and Medicare, but only federal, state and local
-                // withholding are posted here.
+                // which includes Social Security and Medicare; employee Social Security and Medicare
+                // are posted with federal, state and local withholding here.
                 if (taxes != 0m)
                 {
                     Add(entries, companyId, payrollBatchId, date,
@@ -103,6 +103,10 @@ public sealed class PayrollJournalBuilder : IPayrollJournalBuilder
                     Add(entries, companyId, payrollBatchId, date,
                         Map(map, p.IsDirectDeposit ? "DirectDepositClearing" : "PayrollChecking"), Map(map, "StateWithholdingLiability"),
                         (p.StateWithholding + p.LocalWithholding) * ratio, "State withholding liability", store, p.IsCorrection);
+
+                    Add(entries, companyId, payrollBatchId, date,
+                        Map(map, p.IsDirectDeposit ? "DirectDepositClearing" : "PayrollChecking"), Map(map, "FederalWithholdingLiability"),
+                        (p.SocialSecurityTax + p.MedicareTax) * ratio, "Employee FICA liability", store, p.IsCorrection);
                 }
 
                 if (p.GarnishmentWithholding != 0m)
