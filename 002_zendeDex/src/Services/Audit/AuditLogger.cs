@@ -227,11 +227,12 @@ public sealed class AuditLogger
                 continue;
             }
 
+            var masked = property.Metadata.Name.Contains("password", StringComparison.OrdinalIgnoreCase);
             changes.Add(new AuditFieldChange
             {
                 FieldName = property.Metadata.Name,
-                OldValue = oldValue,
-                NewValue = newValue
+                OldValue = masked && oldValue.Length > 0 ? "***" : oldValue,
+                NewValue = masked && newValue.Length > 0 ? "***" : newValue
             });
         }
 
