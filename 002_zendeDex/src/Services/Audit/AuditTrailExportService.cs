@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -22,7 +23,7 @@ public sealed class AuditTrailExportService
         foreach (var row in rows)
         {
             sb.AppendLine(
-                $"{row.TimestampUtc:yyyy-MM-dd HH:mm:ss},{Esc(row.User)},{Esc(row.Module)},{Esc(row.ActionType)},{Esc(row.FieldChanged)},{Esc(row.OldValue)},{Esc(row.NewValue)},{Esc(row.StoreLocation)},{Esc(row.DeviceIp)},{Esc(row.Reference)},{Esc(row.RiskLevel)},{row.RiskScore:N2}");
+                $"{row.TimestampUtc:yyyy-MM-dd HH:mm:ss},{Esc(row.User)},{Esc(row.Module)},{Esc(row.ActionType)},{Esc(row.FieldChanged)},{Esc(row.OldValue)},{Esc(row.NewValue)},{Esc(row.StoreLocation)},{Esc(row.DeviceIp)},{Esc(row.Reference)},{Esc(row.RiskLevel)},{row.RiskScore.ToString("F2", CultureInfo.InvariantCulture)}");
         }
         // Encoding.UTF8 writes a byte order mark, which helps spreadsheet programs detect the
         // encoding.
