@@ -1,3 +1,4 @@
+using System.Globalization;
 using zendeDex.Models;
 using zendeDex.Models.Backup;
 
@@ -108,7 +109,7 @@ public sealed class AutoBackupScheduler : IAutoBackupScheduler
         }
 
         var text = await File.ReadAllTextAsync(markerPath, cancellationToken);
-        if (!DateTime.TryParse(text, out var lastRun))
+        if (!DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var lastRun))
         {
             return true;
         }
