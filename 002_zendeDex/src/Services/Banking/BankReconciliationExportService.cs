@@ -13,15 +13,14 @@ public sealed class BankReconciliationExportService
         var sb = new StringBuilder();
         sb.AppendLine("Bank Reconciliation Summary");
         // N2 formats with the current culture's group separator, so 1234.5 becomes "1,234.50". In
-        // this CSV that comma splits the value across two columns unless the culture uses another
-        // separator.
-        sb.AppendLine($"Beginning Balance,{summary.BeginningBalance:N2}");
-        sb.AppendLine($"Ending Balance,{summary.EndingBalance:N2}");
-        sb.AppendLine($"Cleared Balance,{summary.ClearedBalance:N2}");
-        sb.AppendLine($"Deposits In Transit,{summary.DepositsInTransit:N2}");
-        sb.AppendLine($"Outstanding Checks,{summary.OutstandingChecks:N2}");
-        sb.AppendLine($"Adjusted Book Balance,{summary.AdjustedBookBalance:N2}");
-        sb.AppendLine($"Difference,{summary.Difference:N2}");
+        // this CSV the value is quoted so that comma stays inside a single column.
+        sb.AppendLine($"Beginning Balance,{Esc($"{summary.BeginningBalance:N2}")}");
+        sb.AppendLine($"Ending Balance,{Esc($"{summary.EndingBalance:N2}")}");
+        sb.AppendLine($"Cleared Balance,{Esc($"{summary.ClearedBalance:N2}")}");
+        sb.AppendLine($"Deposits In Transit,{Esc($"{summary.DepositsInTransit:N2}")}");
+        sb.AppendLine($"Outstanding Checks,{Esc($"{summary.OutstandingChecks:N2}")}");
+        sb.AppendLine($"Adjusted Book Balance,{Esc($"{summary.AdjustedBookBalance:N2}")}");
+        sb.AppendLine($"Difference,{Esc($"{summary.Difference:N2}")}");
         sb.AppendLine($"Unmatched Transactions,{summary.UnmatchedTransactions}");
         sb.AppendLine();
 
@@ -29,10 +28,10 @@ public sealed class BankReconciliationExportService
         sb.AppendLine("Date,Description,Amount,Type,Status,Confidence");
         foreach (var tx in matched)
         {
-            // Only text fields go through Esc. Amounts and confidence are formatted with N2, so
-            // any value of 1,000 or more picks up an unquoted thousands separator and shifts the
-            // later columns.
-            sb.AppendLine($"{tx.TransactionDate:yyyy-MM-dd},{Esc(tx.Description)},{tx.Amount:N2},{Esc(tx.TransactionType)},{tx.ReviewStatus},{tx.MatchConfidence:N2}");
+            // Text fields and the N2 amount go through Esc. Confidence is formatted with N2 unquoted,
+            // so a confidence of 1,000 or more would pick up an unquoted thousands separator and
+            // shift the later columns.
+            sb.AppendLine($"{tx.TransactionDate:yyyy-MM-dd},{Esc(tx.Description)},{Esc($"{tx.Amount:N2}")},{Esc(tx.TransactionType)},{tx.ReviewStatus},{tx.MatchConfidence:N2}");
         }
         sb.AppendLine();
 
@@ -40,7 +39,7 @@ public sealed class BankReconciliationExportService
         sb.AppendLine("Date,Description,Amount,Type,Status");
         foreach (var tx in unmatchedBank)
         {
-            sb.AppendLine($"{tx.TransactionDate:yyyy-MM-dd},{Esc(tx.Description)},{tx.Amount:N2},{Esc(tx.TransactionType)},{tx.ReviewStatus}");
+            sb.AppendLine($"{tx.TransactionDate:yyyy-MM-dd},{Esc(tx.Description)},{Esc($"{tx.Amount:N2}")},{Esc(tx.TransactionType)},{tx.ReviewStatus}");
         }
         sb.AppendLine();
 
@@ -48,7 +47,7 @@ public sealed class BankReconciliationExportService
         sb.AppendLine("Date,Description,Amount,Source,Store,Category");
         foreach (var tx in unmatchedLedger)
         {
-            sb.AppendLine($"{tx.TransactionDate:yyyy-MM-dd},{Esc(tx.Description)},{tx.Amount:N2},{Esc(tx.SourceType)},{Esc(tx.StoreLocation)},{Esc(tx.Category)}");
+            sb.AppendLine($"{tx.TransactionDate:yyyy-MM-dd},{Esc(tx.Description)},{Esc($"{tx.Amount:N2}")},{Esc(tx.SourceType)},{Esc(tx.StoreLocation)},{Esc(tx.Category)}");
         }
 
         // Encoding.UTF8 writes a byte-order mark, which spreadsheet apps use to detect UTF-8 when
@@ -206,7 +205,7 @@ public sealed class BankReconciliationExportService
         {
             // Type and the Guid ids are written unquoted. A null TransactionDate or id comes out
             // as an empty field.
-            sb.AppendLine($"{item.Type},{Esc(item.Severity)},{Esc(item.Message)},{Esc(item.SuggestedAction)},{item.TransactionDate:yyyy-MM-dd},{item.Amount:N2},{item.BankTransactionId},{item.LedgerTransactionId}");
+            sb.AppendLine($"{item.Type},{Esc(item.Severity)},{Esc(item.Message)},{Esc(item.SuggestedAction)},{item.TransactionDate:yyyy-MM-dd},{Esc($"{item.Amount:N2}")},{item.BankTransactionId},{item.LedgerTransactionId}");
         }
 
         File.WriteAllText(path, sb.ToString(), Encoding.UTF8);
