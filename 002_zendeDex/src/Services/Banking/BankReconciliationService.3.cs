@@ -33,7 +33,7 @@ public sealed partial class BankReconciliationService
         switch (actionType)
         {
             case BankExceptionActionType.MarkAsReviewed:
-                tx.ReviewStatus = BankTransactionReviewStatus.RequiresReview;
+                tx.ReviewStatus = BankTransactionReviewStatus.Cleared;
                 break;
             case BankExceptionActionType.IgnoreTransaction:
                 // Ignoring also drops the match and its confidence, so the line no longer counts
