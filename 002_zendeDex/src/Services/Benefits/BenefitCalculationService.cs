@@ -159,9 +159,14 @@ public sealed class BenefitCalculationService : IBenefitCalculationService
     // Payroll Calculation
     // ═════════════════════════════════════════════
 
-    public async Task<BenefitCalculationResult> CalculateForEmployeeAsync(
+    public Task<BenefitCalculationResult> CalculateForEmployeeAsync(
         Guid companyId, Guid employeeId, decimal grossPay, DateTime payDate,
         CancellationToken cancellationToken = default)
+        => CalculateForEmployeeCoreAsync(companyId, employeeId, grossPay, payDate, null, cancellationToken);
+
+    private async Task<BenefitCalculationResult> CalculateForEmployeeCoreAsync(
+        Guid companyId, Guid employeeId, decimal grossPay, DateTime payDate,
+        Guid? excludedBatchId, CancellationToken cancellationToken)
     {
         await using var db = _companyDbFactory.CreateDbContext(companyId);
 
@@ -193,6 +198,7 @@ public sealed class BenefitCalculationService : IBenefitCalculationService
         var ytdAmounts = await db.BenefitContributionTransactions
             .AsNoTracking()
             .Where(t => t.PayDate.Date >= yearStart && t.PayDate.Date <= payDate.Date)
+            .Where(t => excludedBatchId == null || t.PayrollBatchId != excludedBatchId)
             .Join(db.EmployeeBenefitEnrollments.AsNoTracking(),
                 t => t.EnrollmentId,
                 e => e.EnrollmentId,
@@ -285,10 +291,10 @@ public sealed class BenefitCalculationService : IBenefitCalculationService
         foreach (var paycheck in paychecks)
         {
             // Each paycheck is calculated from transactions already in the database. Rows added
-            // earlier in this loop are not saved yet, and the removals of old batch rows are also
-            // still pending.
-            var calcResult = await CalculateForEmployeeAsync(
-                companyId, paycheck.EmployeeId, paycheck.GrossPay, paycheck.PayDate, cancellationToken);
+            // earlier in this loop are not saved yet, and rows of this batch are left out of the
+            // year-to-date totals because their removals are still pending.
+            var calcResult = await CalculateForEmployeeCoreAsync(
+                companyId, paycheck.EmployeeId, paycheck.GrossPay, paycheck.PayDate, payrollBatchId, cancellationToken);
 
             foreach (var line in calcResult.Lines)
             {
