@@ -8,7 +8,7 @@ public static class PaycheckTaxableWageHelper
         => Math.Max(0m, TaxableWagesCore(p) + p.BenefitImputedIncome);
 
     public static decimal FicaTaxableWages(Paycheck p)
-        => Math.Max(0m, TaxableWagesCore(p) + p.BenefitImputedIncome);
+        => Math.Max(0m, TaxableWagesCore(p) + p.BenefitEmployeeTraditional401k + p.BenefitImputedIncome);
 
     private static decimal TaxableWagesCore(Paycheck p)
     {
