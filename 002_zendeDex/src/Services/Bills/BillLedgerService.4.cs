@@ -37,14 +37,6 @@ public sealed partial class BillLedgerService
         if (!string.Equals(filter.Category, "All", StringComparison.OrdinalIgnoreCase))
             query = query.Where(x => x.Category.ToLower() == filter.Category.ToLower());
 
-        if (!string.Equals(filter.Vendor, "All", StringComparison.OrdinalIgnoreCase))
-        {
-            var normalizedVendorFilter = NormalizeVendorKey(filter.Vendor);
-            // Both sides pass through NormalizeVendorKey, so vendor names that differ only in the
-            // ways it normalizes still match.
-            query = query.Where(x => NormalizeVendorKey(x.Vendor) == normalizedVendorFilter);
-        }
-
         if (!string.Equals(filter.Store, "All", StringComparison.OrdinalIgnoreCase))
             query = query.Where(x => x.StoreLocation.ToLower() == filter.Store.ToLower());
 
@@ -56,6 +48,14 @@ public sealed partial class BillLedgerService
         }
 
         var rows = await query.ToListAsync(ct);
+
+        if (!string.Equals(filter.Vendor, "All", StringComparison.OrdinalIgnoreCase))
+        {
+            var normalizedVendorFilter = NormalizeVendorKey(filter.Vendor);
+            // Both sides pass through NormalizeVendorKey, so vendor names that differ only in the
+            // ways it normalizes still match.
+            rows = rows.Where(x => NormalizeVendorKey(x.Vendor) == normalizedVendorFilter).ToList();
+        }
 
         return rows
             .Select(x => new BillLedgerRow
