@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using zendeDex.Models.Calendar;
@@ -26,7 +28,7 @@ namespace zendeDex.Services.Calendar
             // the order of the input list.
             foreach (var evt in events.OrderBy(e => e.StartDate).ThenBy(e => e.Title))
             {
-                var uid = $"{Guid.NewGuid()}@iquickpayroll.local";
+                var uid = $"{StableUid(evt)}@iquickpayroll.local";
                 var startDate = evt.StartDate.Date.ToString("yyyyMMdd");
                 // For all-day VALUE=DATE events DTEND is exclusive, so one day is added. A one-day
                 // event on 2024-04-15 gets DTEND 20240416.
@@ -58,6 +60,25 @@ namespace zendeDex.Services.Calendar
                 .Replace(",", "\\,", StringComparison.Ordinal)
                 .Replace("\r\n", "\\n", StringComparison.Ordinal)
                 .Replace("\n", "\\n", StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// Derives a UID from the event's dates, title, jurisdiction and type so the same event
+        /// keeps the same UID across exports.
+        /// </summary>
+        private static string StableUid(ComplianceCalendarEvent evt)
+        {
+            var key = string.Join("|",
+                evt.StartDate.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
+                evt.EndDate.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
+                evt.Title ?? string.Empty,
+                evt.Jurisdiction ?? string.Empty,
+                evt.LiabilityType ?? string.Empty);
+            using (var sha = SHA256.Create())
+            {
+                var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(key));
+                return BitConverter.ToString(hash, 0, 16).Replace("-", string.Empty).ToLowerInvariant();
+            }
         }
     }
 }
