@@ -89,9 +89,10 @@ public sealed class ComplianceScoringService : IComplianceScoringService
             AddFactor(factors, "No late filing alerts in active set", ComplianceFactorSeverity.Low, 10, ref score);
         }
 
-        var lateNextDay = liabilities.Count(l => l.IsNextDayRequired && !IsOnTimePaid(l));
+        var lateNextDay = liabilities.Count(l => l.IsNextDayRequired && !IsOnTimePaid(l)
+            && (l.Status == PayrollLiabilityStatus.Overdue || l.Status == PayrollLiabilityStatus.Paid));
         // A next-day deposit required for today adds one to the violation count on top of the
-        // unpaid next-day liabilities.
+        // overdue or underpaid next-day liabilities.
         if (nextDayRequired)
         {
             lateNextDay++;
