@@ -86,6 +86,16 @@ public sealed class MultiCompanyComplianceService : IMultiCompanyComplianceServi
             });
         }
 
+        // Sorted by risk level, then lowest score, then most overdue items, then earliest due
+        // date, with companies having no next date placed last. The cache keeps this same order,
+        // so a cache hit returns summaries sorted the same way.
+        summaries = summaries
+            .OrderBy(s => s.RiskLevel)
+            .ThenBy(s => s.ComplianceScore)
+            .ThenByDescending(s => s.OverdueItemsCount)
+            .ThenBy(s => s.NextDueDate ?? DateTime.MaxValue)
+            .ToList();
+
         lock (_cacheLock)
         {
             // The cache keeps its own copies, so changes to the returned list never reach it.
@@ -93,15 +103,7 @@ public sealed class MultiCompanyComplianceService : IMultiCompanyComplianceServi
             _cacheCreatedUtc = DateTime.UtcNow;
         }
 
-        // Sorted by risk level, then lowest score, then most overdue items, then earliest due
-        // date, with companies having no next date placed last. Only this fresh result is sorted;
-        // a cache hit returns summaries in the order the companies were loaded.
-        return summaries
-            .OrderBy(s => s.RiskLevel)
-            .ThenBy(s => s.ComplianceScore)
-            .ThenByDescending(s => s.OverdueItemsCount)
-            .ThenBy(s => s.NextDueDate ?? DateTime.MaxValue)
-            .ToList();
+        return summaries;
     }
 
     private static MultiCompanyComplianceSummary Clone(MultiCompanyComplianceSummary s) => new()
