@@ -120,7 +120,6 @@ public sealed partial class NachaFileGenerator : INachaFileGenerator
             // Prenotes always go in their own PPD batch after the payment batch, so batch numbers
             // run 1, 2 in that order.
             lines.AddRange(_batchBuilder.BuildBatch(company, batch.PayDate, prenoteEntries, batchNumber++, "PPD"));
-            await _prenoteService.MarkSentAsync(companyId, approvedDepositAccountIds, cancellationToken);
         }
 
         // If only the header is present, no batch was built, so nothing is written or saved.
@@ -151,6 +150,11 @@ public sealed partial class NachaFileGenerator : INachaFileGenerator
         batch.NachaGeneratedAt = DateTime.UtcNow;
         batch.DirectDepositTotal = totalDepositAmount;
         await dbContext.SaveChangesAsync(cancellationToken);
+
+        if (prenoteEntries.Count > 0)
+        {
+            await _prenoteService.MarkSentAsync(companyId, approvedDepositAccountIds, cancellationToken);
+        }
 
         await _companyService.AddAuditLogAsync(new CompanyAuditLog
         {
