@@ -31,8 +31,9 @@ public sealed class Efw2GeneratorService
         string contactEmail = string.IsNullOrWhiteSpace(company.OwnerPrincipalEmail) ? company.Email ?? string.Empty : company.OwnerPrincipalEmail.Trim();
         string address = company.Address ?? string.Empty;
         string city = ExtractCity(address);
-        // The ZIP is every digit in the whole address, so a street number is included as well.
-        string zip = Efw2FieldFormatter.DigitsOnly(address);
+        // The ZIP is the first five digits of the last token in the address, so a street number is
+        // excluded.
+        string zip = ExtractZip(address);
         // EIN takes precedence over FederalEIN. Anything other than 9 digits is recorded as an
         // error and blocks the file write.
         string ein = Efw2FieldFormatter.DigitsOnly(company.EIN ?? company.FederalEIN);
@@ -190,5 +191,18 @@ public sealed class Efw2GeneratorService
         // Takes the second-to-last comma part, so "1 Main St, Springfield, NC 27601" yields
         // "Springfield".
         return parts.Length < 2 ? string.Empty : parts[^2];
+    }
+
+    private static string ExtractZip(string address)
+    {
+        if (string.IsNullOrWhiteSpace(address))
+        {
+            return string.Empty;
+        }
+
+        string[] tokens = address.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+        // A ZIP+4 such as "27601-1234" keeps only its first five digits.
+        string digits = tokens.Length == 0 ? string.Empty : Efw2FieldFormatter.DigitsOnly(tokens[^1]);
+        return digits.Length > 5 ? digits[..5] : digits;
     }
 }
