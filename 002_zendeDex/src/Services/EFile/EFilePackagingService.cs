@@ -198,13 +198,8 @@ public sealed class EFilePackagingService
 
         // Serializing into memory first means a serializer failure happens before the zip file is
         // created.
-        var envelopeSerializer = new XmlSerializer(typeof(EFileEnvelope));
-        string envelopeXml;
-        using (var writer = new StringWriter())
-        {
-            envelopeSerializer.Serialize(writer, envelope);
-            envelopeXml = writer.ToString();
-        }
+        // The declaration states UTF-8, the encoding the zip entry is written in.
+        var envelopeXml = _xmlGenerator.Serialize(envelope);
 
         using (var fileStream = new FileStream(packagePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
         using (var archive = new ZipArchive(fileStream, ZipArchiveMode.Create, leaveOpen: false))

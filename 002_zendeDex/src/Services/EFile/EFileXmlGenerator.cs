@@ -79,7 +79,7 @@ public sealed class EFileXmlGenerator
             Encoding = new UTF8Encoding(false),
         };
 
-        using StringWriter textWriter = new();
+        using StringWriter textWriter = new Utf8StringWriter();
         // The writer is disposed before ToString so all buffered output is flushed into the
         // StringWriter.
         using (XmlWriter xmlWriter = XmlWriter.Create(textWriter, settings))
@@ -107,7 +107,7 @@ public sealed class EFileXmlGenerator
             Encoding = new UTF8Encoding(false),
         };
 
-        using StringWriter textWriter = new();
+        using StringWriter textWriter = new Utf8StringWriter();
         using (XmlWriter xmlWriter = XmlWriter.Create(textWriter, settings))
         {
             serializer.Serialize(xmlWriter, model);
@@ -166,6 +166,12 @@ public sealed class EFileXmlGenerator
         }
 
         return errors;
+    }
+
+    /// <summary>String writer that reports UTF-8 so the XML declaration matches.</summary>
+    private sealed class Utf8StringWriter : StringWriter
+    {
+        public override Encoding Encoding => new UTF8Encoding(false);
     }
 
     /// <summary>Resolves schema path by form type.</summary>
