@@ -212,9 +212,11 @@ public sealed class MeFProductionSubmissionService
         if (!record.IsProduction || !string.Equals(record.Jurisdiction, "IRS", StringComparison.OrdinalIgnoreCase))
             throw new InvalidOperationException("Submission is not an IRS production submission.");
 
-        // The polling URL is read from the stored receipt XML only. A receipt that was parsed from
-        // JSON contains no XML PollingUrl element, so this check throws for it.
+        // The polling URL is read from the stored receipt's PollingUrl element; when that is absent,
+        // including for a JSON receipt, it is derived from the receipt id and the production endpoint.
         var pollingUrl = ExtractPollingUrl(record.ProductionSubmissionReceiptXml);
+        if (string.IsNullOrWhiteSpace(pollingUrl))
+            pollingUrl = ParseReceipt(record.ProductionSubmissionReceiptXml, record.ProductionEndpointUrl ?? string.Empty).PollingUrl;
         if (string.IsNullOrWhiteSpace(pollingUrl))
             throw new InvalidOperationException("PollingUrl is missing from production receipt.");
 
