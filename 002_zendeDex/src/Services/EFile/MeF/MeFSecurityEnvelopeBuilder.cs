@@ -84,13 +84,13 @@ public sealed class MeFSecurityEnvelopeBuilder
     }
 
     /// <summary>
-    /// If the key is missing or cannot be imported as PKCS#8, the value returned is the plain
-    /// SHA-256 digest of the payload rather than an RSA signature, and no error is raised.
+    /// If the key is missing or cannot be imported as PKCS#8, an exception is thrown rather than
+    /// returning a value that is not an RSA signature.
     /// </summary>
     private static string ComputeSignatureBase64(string payload, byte[] privateKeyBytes)
     {
         if (privateKeyBytes is null || privateKeyBytes.Length == 0)
-            return ComputeSha256Base64(payload);
+            throw new InvalidOperationException("Credentials do not contain a TDS private key.");
 
         try
         {
@@ -104,7 +104,7 @@ public sealed class MeFSecurityEnvelopeBuilder
         }
         catch
         {
-            return ComputeSha256Base64(payload);
+            throw;
         }
     }
 }
