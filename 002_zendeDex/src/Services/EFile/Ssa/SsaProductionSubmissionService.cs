@@ -182,9 +182,13 @@ public sealed class SsaProductionSubmissionService
             throw new InvalidOperationException("Submission is not an SSA production submission.");
         }
 
-        // The polling URL is read back from the stored receipt XML rather than from the parsed
-        // receipt.
+        // The polling URL is read back from the stored receipt XML. Without a PollingUrl element,
+        // the stored receipt is parsed again the same way it was at submission.
         var pollingUrl = ExtractPollingUrl(record.ProductionSubmissionReceiptXml);
+        if (string.IsNullOrWhiteSpace(pollingUrl))
+        {
+            pollingUrl = ParseReceipt(record.ProductionSubmissionReceiptXml, record.ProductionEndpointUrl).PollingUrl;
+        }
         if (string.IsNullOrWhiteSpace(pollingUrl))
         {
             throw new InvalidOperationException("PollingUrl is missing from production receipt.");
