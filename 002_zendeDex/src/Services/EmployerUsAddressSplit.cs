@@ -88,11 +88,11 @@ internal static partial class EmployerUsAddressSplit
                 var streetPart = lines[0];
                 if (lines.Length > 2)
                 {
-                    // Lines between the first and last are folded into the city, e.g. "Suite 4"
-                    // and "Bldg B" give a city of "Suite 4, Bldg B, Springfield".
+                    // Lines between the first and last are folded into the street, e.g. "Suite 4"
+                    // and "Bldg B" give a street of "12 Main St, Suite 4, Bldg B".
                     var mid = string.Join(", ", lines.Skip(1).Take(lines.Length - 2));
-                    var cityWithMid = string.IsNullOrEmpty(mid) ? city : mid + ", " + city;
-                    result = (streetPart, cityWithMid, st, zip);
+                    var streetWithMid = string.IsNullOrEmpty(mid) ? streetPart : streetPart + ", " + mid;
+                    result = (streetWithMid, city, st, zip);
                 }
                 else
                     result = (streetPart, city, st, zip);
