@@ -60,11 +60,10 @@ internal sealed class StorePerformanceService
         IReadOnlyDictionary<string, decimal> incomeByStore,
         IReadOnlyList<ExpenseLedgerRow> expenseRows)
     {
-        // Rows with a blank store location are pooled under "Main". Grouping itself is
-        // case-sensitive, so ToDictionary throws on keys that differ only by case, such as "Store
-        // A" and "store a".
+        // Rows with a blank store location are pooled under "Main". Grouping ignores case, so
+        // keys that differ only by case, such as "Store A" and "store a", share one group.
         Dictionary<string, List<ExpenseLedgerRow>> expenseByStore = expenseRows
-            .GroupBy(x => string.IsNullOrWhiteSpace(x.StoreLocation) ? "Main" : x.StoreLocation)
+            .GroupBy(x => string.IsNullOrWhiteSpace(x.StoreLocation) ? "Main" : x.StoreLocation, StringComparer.OrdinalIgnoreCase)
             .ToDictionary(g => g.Key, g => g.ToList(), StringComparer.OrdinalIgnoreCase);
 
         // The store list merges names from both sources without regard to case. A store with only

@@ -110,7 +110,7 @@ public sealed class IncomeAggregationService
                 .OrderByDescending(x => x.Amount)
                 .ToList(),
             StoreRows = filtered
-                .GroupBy(x => string.IsNullOrWhiteSpace(x.Store) ? "Main" : x.Store.Trim())
+                .GroupBy(x => string.IsNullOrWhiteSpace(x.Store) ? "Main" : x.Store.Trim(), StringComparer.OrdinalIgnoreCase)
                 .Select(g => new IncomeStoreBreakdown { Store = g.Key, Amount = Round2(g.Sum(x => x.Amount)) })
                 .OrderByDescending(x => x.Amount)
                 .ToList(),
