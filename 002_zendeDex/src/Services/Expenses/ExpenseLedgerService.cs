@@ -105,12 +105,12 @@ public sealed class ExpenseLedgerService
     private static ExpenseLedgerRow MapToLedgerRow(ExpenseEntry entry, decimal running)
     {
         var vendor = entry.Vendor ?? string.Empty;
-        // A row is flagged auto only when the vendor holds "(auto)" and either starts with
-        // "Payroll" or holds "1099 auto". "Payroll taxes (auto)" passes because of the "Payroll"
+        // A row is flagged auto when the vendor either starts with "Payroll" and holds "(auto)",
+        // or holds "1099 auto". "Payroll taxes (auto)" passes because of the "Payroll"
         // prefix.
-        bool isPayrollAuto = vendor.Contains("(auto)", StringComparison.OrdinalIgnoreCase)
-            && (vendor.StartsWith("Payroll", StringComparison.OrdinalIgnoreCase)
-                || vendor.Contains("1099 auto", StringComparison.OrdinalIgnoreCase));
+        bool isPayrollAuto = (vendor.Contains("(auto)", StringComparison.OrdinalIgnoreCase)
+                && vendor.StartsWith("Payroll", StringComparison.OrdinalIgnoreCase))
+            || vendor.Contains("1099 auto", StringComparison.OrdinalIgnoreCase);
 
         return new ExpenseLedgerRow
         {
