@@ -79,8 +79,7 @@ public sealed class Federal940Service
     }
 
     /// <summary>
-    /// The submission status is not checked, so a Rejected or already submitted record can be
-    /// transmitted again.
+    /// Only a submission in Validated status can be transmitted.
     /// </summary>
     public async Task<Federal940SubmissionResult> SubmitViaMeFAsync(
         Guid companyId,
@@ -92,6 +91,10 @@ public sealed class Federal940Service
     {
         var existing = await _repository.GetFilingSubmissionAsync(companyId, submissionId, cancellationToken)
             ?? throw new InvalidOperationException("940 submission not found.");
+        if (existing.Status != ProviderSubmissionStatus.Validated)
+        {
+            throw new InvalidOperationException("940 submission is not in a submittable state.");
+        }
         // The transmission record comes from the caller and is not checked against the stored
         // PayloadXml.
         var response = await _mefSubmission.SubmitTransmissionRecordAsync(

@@ -82,8 +82,7 @@ public sealed class Federal941Service
     }
 
     /// <summary>
-    /// Any stored submission can be sent, whatever its current status, including one that failed
-    /// validation.
+    /// Only a submission in Validated status can be transmitted.
     /// </summary>
     public async Task<Federal941SubmissionResult> SubmitViaMeFAsync(
         Guid companyId,
@@ -95,6 +94,10 @@ public sealed class Federal941Service
     {
         var existing = await _repository.GetFilingSubmissionAsync(companyId, submissionId, cancellationToken)
             ?? throw new InvalidOperationException("941 submission not found.");
+        if (existing.Status != ProviderSubmissionStatus.Validated)
+        {
+            throw new InvalidOperationException("941 submission is not in a submittable state.");
+        }
         var response = await _mefSubmission.SubmitTransmissionRecordAsync(
             transmissionRecord,
             submittedByUser,
