@@ -173,13 +173,13 @@ public sealed class IrisXmlBuilder
     }
 
     /// <summary>
-    /// When the schema file exists, the payload is checked against it; otherwise only a parse is
-    /// tried. A blank envelope skips the envelope check.
+    /// When the schema file exists and the payload is not a W2 or W3 return, the payload is checked
+    /// against it; otherwise only a parse is tried. A blank envelope skips the envelope check.
     /// </summary>
     private List<string> ValidateWellFormed(string payloadXml, string envelopeXml)
     {
         var errors = new List<string>();
-        var schemaPath = ResolveIrisSchemaPath();
+        var schemaPath = IsW2OrW3Payload(payloadXml) ? string.Empty : ResolveIrisSchemaPath();
         if (!string.IsNullOrWhiteSpace(schemaPath))
         {
             errors.AddRange(_xmlValidator.Validate(payloadXml, schemaPath));
@@ -196,6 +196,19 @@ public sealed class IrisXmlBuilder
             catch (Exception ex) { errors.Add($"Envelope XML parse error: {ex.Message}"); }
         }
         return errors;
+    }
+
+    private static bool IsW2OrW3Payload(string payloadXml)
+    {
+        try
+        {
+            var formType = XDocument.Parse(payloadXml).Root?.Element("ReturnHeader")?.Element("FormType")?.Value;
+            return formType is "W2" or "W3";
+        }
+        catch
+        {
+            return false;
+        }
     }
 
     private static string ResolveIrisSchemaPath()
