@@ -174,10 +174,15 @@ namespace zendeDex.Services.Garnishments
             if (paychecks.Count == 0) return;
 
             await using var db = _companyDbFactory.CreateDbContext(companyId);
-            // Recording a batch again replaces its earlier transactions. The removals and the new
-            // rows are written together by the single save at the end.
+            // Recording a batch again replaces its earlier transactions. The removals are saved
+            // first so they no longer count toward monthly totals; the new rows are written by the
+            // save at the end.
             var existing = await db.GarnishmentTransactions.Where(x => x.PayrollBatchId == payrollBatchId).ToListAsync(cancellationToken);
-            if (existing.Count > 0) db.GarnishmentTransactions.RemoveRange(existing);
+            if (existing.Count > 0)
+            {
+                db.GarnishmentTransactions.RemoveRange(existing);
+                await db.SaveChangesAsync(cancellationToken);
+            }
 
             foreach (var paycheck in paychecks)
             {
@@ -239,13 +244,15 @@ namespace zendeDex.Services.Garnishments
 
             foreach (var item in tx)
             {
+                var wasConfirmed = item.RemittanceStatus == GarnishmentRemittanceStatus.Confirmed;
                 item.RemittanceStatus = status;
                 item.RemittedTimestamp = DateTime.UtcNow;
                 // A transaction whose order no longer exists still gets its status changed, but no
                 // order totals are updated.
                 if (!orders.TryGetValue(item.GarnishmentId, out var order)) continue;
-                // Every transaction marked here, whatever the status, adds its amount to the
-                // order's remitted total. Arrears outstanding never go below zero.
+                // Only a transaction newly marked as confirmed adds its amount to the order's
+                // remitted total. Arrears outstanding never go below zero.
+                if (status != GarnishmentRemittanceStatus.Confirmed || wasConfirmed) continue;
                 order.RemittedAmount = Round2(order.RemittedAmount + item.AmountWithheld);
                 order.OutstandingArrears = Round2(Math.Max(0m, order.TotalArrears - order.RemittedAmount));
             }
