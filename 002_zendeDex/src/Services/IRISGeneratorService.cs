@@ -89,10 +89,17 @@ public sealed class IRISGeneratorService : IIRISGeneratorService
 		// The writer is disposed before the builder is read so the buffered output is flushed. The
 		// declaration states utf-8, but the text comes from a StringBuilder, so a caller writing
 		// it to a file chooses the real encoding.
-		using (var writer = XmlWriter.Create(sb, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = false }))
+		using (var writer = XmlWriter.Create(new Utf8StringWriter(sb), new XmlWriterSettings { Indent = true, OmitXmlDeclaration = false }))
 		{
 			doc.Save(writer);
 		}
 		return sb.ToString();
+	}
+
+	private sealed class Utf8StringWriter : StringWriter
+	{
+		public Utf8StringWriter(StringBuilder sb) : base(sb, CultureInfo.InvariantCulture) { }
+
+		public override Encoding Encoding => Encoding.UTF8;
 	}
 }
