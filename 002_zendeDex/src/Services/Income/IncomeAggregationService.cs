@@ -73,12 +73,15 @@ public sealed class IncomeAggregationService
             : ((total - previousTotal) / previousTotal) * 100;
         var previousRounded = Round2(previousTotal);
 
-        // The projection scales the income per day up to EndDate's month, counting elapsed days
+        // The projection scales the income within EndDate's month per day up to that month, counting elapsed days
         // from the 1st even when StartDate is later. Example: 1,500 by the 10th of a 30-day month
         // projects 4,500.
         var monthDays = DateTime.DaysInMonth(filter.EndDate.Year, filter.EndDate.Month);
         var elapsedDays = Math.Max(1, filter.EndDate.Day);
-        var projected = (total / elapsedDays) * monthDays;
+        var monthTotal = filtered
+            .Where(x => x.TransactionDate.Year == filter.EndDate.Year && x.TransactionDate.Month == filter.EndDate.Month)
+            .Sum(x => x.Amount);
+        var projected = (monthTotal / elapsedDays) * monthDays;
 
         return new IncomeDashboardData
         {
