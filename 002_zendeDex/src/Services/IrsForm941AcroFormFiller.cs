@@ -349,8 +349,18 @@ internal static partial class IrsForm941AcroFormFiller
         }
 
         var t = s.Trim();
-        // The current culture is tried first so local currency input like "$1,234.50" parses. The
-        // invariant culture is the fallback. Either way the result is "1234.50".
+        // A plain invariant decimal is read as is. Otherwise the current culture is tried so local
+        // currency input like "$1,234.50" parses. The invariant culture is the fallback. Either
+        // way the result is "1234.50".
+        if (decimal.TryParse(
+            t,
+            NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
+            CultureInfo.InvariantCulture,
+            out var dp))
+        {
+            return dp.ToString("0.00", CultureInfo.InvariantCulture);
+        }
+
         if (decimal.TryParse(
             t,
             NumberStyles.Currency,

@@ -282,7 +282,10 @@ internal static partial class IrsForm941AcroFormStaticBake
                         continue;
                     }
 
-                    var inset = InsetRect(rect, 0.35);
+                    // The rectangle is in bottom-left PDF space; graphics use a top-left origin.
+                    var inset = InsetRect(
+                        new XRect(rect.X, gfx.PageSize.Height - rect.Y - rect.Height, rect.Width, rect.Height),
+                        0.35);
                     // The rectangle shrinks by 0.35pt on each side, so 20x10 becomes 19.3x9.3. If
                     // either side ends up under 2pt, nothing is drawn, but the widget is still
                     // removed because its rectangle stays in draws.
@@ -324,7 +327,7 @@ internal static partial class IrsForm941AcroFormStaticBake
     }
 
     /// <summary>
-    /// Formats a money value as <c>0.00</c>, parsing with the current culture first and then the invariant culture;
+    /// Formats a money value as <c>0.00</c>, reading a plain invariant decimal first, then parsing with the current culture and then the invariant culture;
     /// text that does not parse is returned trimmed.
     /// </summary>
     private static string? NormalizeMoney(IReadOnlyDictionary<string, string> d, string key)
@@ -335,9 +338,14 @@ internal static partial class IrsForm941AcroFormStaticBake
         }
 
         var noPref = raw.Trim();
-        // The value is parsed with the current culture first, so local currency symbols and
-        // separators are accepted. It is then written invariantly: "$1,234.5" in en-US becomes
-        // "1234.50".
+        // A plain invariant decimal is read as is. Otherwise the value is parsed with the current
+        // culture, so local currency symbols and separators are accepted. It is then written
+        // invariantly: "$1,234.5" in en-US becomes "1234.50".
+        if (decimal.TryParse(noPref, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var vp))
+        {
+            return vp.ToString("0.00", CultureInfo.InvariantCulture);
+        }
+
         if (decimal.TryParse(noPref, NumberStyles.Currency, CultureInfo.CurrentCulture, out var vc))
         {
             return vc.ToString("0.00", CultureInfo.InvariantCulture);
