@@ -254,8 +254,8 @@ public sealed class EftpsPaymentService : IEftpsPaymentService
     private static EftpsPaymentType? ParsePaymentType(string paymentType)
     {
         // Enum.TryParse also accepts numeric strings, so a value such as "0" parses to whichever
-        // member has that value.
-        if (Enum.TryParse<EftpsPaymentType>(paymentType, true, out var parsed))
+        // member has that value; a number with no member, such as "941", is not taken here.
+        if (Enum.TryParse<EftpsPaymentType>(paymentType, true, out var parsed) && Enum.IsDefined(parsed))
         {
             return parsed;
         }

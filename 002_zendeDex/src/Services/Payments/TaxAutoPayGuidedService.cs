@@ -88,14 +88,16 @@ public sealed class TaxAutoPayGuidedService : ITaxAutoPayGuidedService
         string paymentType,
         out EftpsPaymentType parsed)
     {
-        if (Enum.TryParse(paymentType, ignoreCase: true, out parsed))
-            return true;
-
         if (paymentType.Equals("941", StringComparison.OrdinalIgnoreCase))
         {
             parsed = EftpsPaymentType.Form941Deposit;
             return true;
         }
+
+        if (Enum.TryParse(paymentType, ignoreCase: true, out parsed) &&
+            Enum.IsDefined(parsed) &&
+            !long.TryParse(paymentType, out _))
+            return true;
 
         parsed = EftpsPaymentType.Form941Deposit;
         return false;
