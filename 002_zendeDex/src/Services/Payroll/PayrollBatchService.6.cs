@@ -35,8 +35,8 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         var activeBatch = await db.PayrollBatches.FirstOrDefaultAsync(
             x => x.BatchId == batch.BatchId,
             cancellationToken).ConfigureAwait(false);
-        // A locked batch for the same period blocks finalization. The batch being finalized is
-        // excluded, so it is never blocked by its own lock.
+        // A locked batch for the same period blocks finalization, and so does a lock on the
+        // batch being finalized.
         var periodLockedBatch = await db.PayrollBatches.AsNoTracking().FirstOrDefaultAsync(
             x => x.CompanyId == companyId
                  && x.IsPeriodLocked
@@ -44,7 +44,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
                  && x.PayPeriodEnd == batch.PayPeriodEnd
                  && x.BatchId != batch.BatchId,
             cancellationToken).ConfigureAwait(false);
-        if (periodLockedBatch != null)
+        if (periodLockedBatch != null || activeBatch?.IsPeriodLocked == true)
         {
             throw new InvalidOperationException("This payroll period is locked. Create a correction batch if changes are needed.");
         }
