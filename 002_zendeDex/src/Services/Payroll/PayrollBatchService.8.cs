@@ -99,6 +99,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             return;
 
         history.ReprintedAt = DateTime.UtcNow;
+        history.PrintLayout = layout;
 
         // The reprint date is saved before the audit entry is written through the employee
         // service, so it stays saved even if that call fails.
