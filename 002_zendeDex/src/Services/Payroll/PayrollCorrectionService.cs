@@ -90,9 +90,24 @@ public sealed class PayrollCorrectionService : IPayrollCorrectionService
             db.Entry(existingBatch).CurrentValues.SetValues(correctionBatch);
         }
 
-        // The paycheck is always added, never looked up, so finalizing the same correction twice
-        // inserts a second paycheck row.
-        db.Paychecks.Add(correctionPaycheck);
+        // The paycheck is looked up by its correction, so finalizing the same correction twice
+        // updates the existing paycheck row (keeping its key) instead of inserting a second one.
+        var existingPaycheck = await db.Paychecks.FirstOrDefaultAsync(x => x.PayrollCorrectionId == correction.CorrectionId, cancellationToken);
+        if (existingPaycheck is null)
+        {
+            db.Paychecks.Add(correctionPaycheck);
+        }
+        else
+        {
+            var existingPaycheckEntry = db.Entry(existingPaycheck);
+            var incomingPaycheck = db.Entry(correctionPaycheck).CurrentValues.Clone();
+            foreach (var keyProperty in existingPaycheckEntry.Metadata.FindPrimaryKey()!.Properties)
+            {
+                incomingPaycheck[keyProperty] = existingPaycheckEntry.CurrentValues[keyProperty];
+            }
+
+            existingPaycheckEntry.CurrentValues.SetValues(incomingPaycheck);
+        }
         // One SaveChanges writes the correction, batch and paycheck together, so a failure here
         // leaves none of them saved.
         await db.SaveChangesAsync(cancellationToken);
