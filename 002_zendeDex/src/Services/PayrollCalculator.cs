@@ -77,11 +77,11 @@ public class PayrollCalculator : IPayrollCalculator
 
         var federalTaxableWages = Round2(Math.Max(0m, gross - federalIncomeExcludableAmount + imputedIncomeSubjectToTax));
         var ficaTaxableWages = Round2(Math.Max(0m, gross - ficaExcludableAmount + imputedIncomeSubjectToTax));
-        var supplementalFedWages = Math.Max(0m, adjustments);
+        var supplementalFedWages = Math.Min(Math.Max(0m, adjustments), federalTaxableWages);
         // Adjustments are treated as supplemental wages, and the regular part is whatever taxable
         // wages remain. Example: gross 2,500 with a 500 adjustment and 200 pre-tax gives federal
         // taxable 2,300, supplemental 500 and regular 1,800. When exclusions exceed the base pay,
-        // the supplemental part can exceed the whole taxable total.
+        // the supplemental part is limited to the whole taxable total.
         var regularFedWages = Math.Max(0m, federalTaxableWages - supplementalFedWages);
 
         var payPeriodsPerYear = ResolvePayPeriodsPerYear(employee.PayFrequency);
