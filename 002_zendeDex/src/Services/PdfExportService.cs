@@ -35,8 +35,8 @@ public class PdfExportService : IPdfExportService
         => PrintReports(new[] { surface }, documentDescription);
 
     /// <summary>
-    /// Blocks the caller until printing finishes; the async path resumes on the captured context
-    /// after printing.
+    /// Blocks the caller until printing finishes; the async path does not resume on the captured
+    /// context after printing.
     /// </summary>
     public void PrintReports(IReadOnlyList<object> surfaces, string documentDescription)
         => PrintReportsAsync(surfaces, documentDescription).GetAwaiter().GetResult();
@@ -67,7 +67,7 @@ public class PdfExportService : IPdfExportService
         var tempPdf = System.IO.Path.Combine(tempDir, $"print_{Guid.NewGuid():N}.pdf");
 
         // A single surface goes through ExportInternalAsync, which also validates it and
-        // configures fonts; the multi-surface branch does neither and skips null entries.
+        // configures fonts; the multi-surface branch only configures fonts and skips null entries.
         if (surfaces.Count == 1)
         {
             await ExportInternalAsync(surfaces[0], tempPdf, paperSize, cancellationToken).ConfigureAwait(false);
@@ -76,6 +76,7 @@ public class PdfExportService : IPdfExportService
         {
             // All surfaces land in one document so the printer receives a single job, in list
             // order.
+            PdfSharpFontBootstrapper.EnsureConfigured();
             using var doc = new PdfDocument();
             foreach (var surface in surfaces.Where(s => s is not null))
                 AppendSurface(doc, surface, paperSize);
@@ -83,7 +84,7 @@ public class PdfExportService : IPdfExportService
         }
 
         await _printService.PrintPdfAsync(tempPdf, documentDescription, printerName, paperSize, cancellationToken)
-            .ConfigureAwait(true);
+            .ConfigureAwait(false);
     }
 
     private static Task ExportInternalAsync(object surface, string filePath, string? paperSize, CancellationToken cancellationToken)
