@@ -252,7 +252,8 @@ WHERE Id = $id;";
     private static string GenerateTempPassword() => "Temp!" + Convert.ToHexString(RandomNumberGenerator.GetBytes(6));
 
     /// <summary>
-    /// Either inserts a new account or takes over the one with the same normalized email. In both
+    /// Either inserts a new account or takes over the one with the same normalized email, unless
+    /// that account is held by another company. In both
     /// cases the password is replaced, the status becomes Pending and the account ends up with
     /// exactly the given role.
     /// </summary>
@@ -302,6 +303,11 @@ VALUES (
             await insertCmd.ExecuteNonQueryAsync(cancellationToken);
             await EnsureUserRoleAsync(conn, userId, roleId, cancellationToken);
             return (userId, email);
+        }
+
+        if (existing.CompanyId != Guid.Empty && existing.CompanyId != companyId)
+        {
+            throw new InvalidOperationException("Email is already in use by another portal account.");
         }
 
         // On an existing account the company and both links are overwritten; an employee link and
