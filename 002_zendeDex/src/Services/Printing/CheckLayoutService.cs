@@ -206,7 +206,14 @@ public sealed class CheckLayoutService : ICheckLayoutService
             // This reads the current object shape with positions, overrides and hidden fields.
             // Null collections from older payloads are replaced with case-insensitive empty ones,
             // so callers never get null.
-            var current = JsonSerializer.Deserialize<CheckLayoutFieldState>(json);
+            // An object without any of the state property names is the flat name-to-point map.
+            using var doc = JsonDocument.Parse(json);
+            var root = doc.RootElement;
+            bool isCurrentShape = root.ValueKind != JsonValueKind.Object
+                || root.TryGetProperty(nameof(CheckLayoutFieldState.FieldPositions), out _)
+                || root.TryGetProperty(nameof(CheckLayoutFieldState.FieldTextOverrides), out _)
+                || root.TryGetProperty(nameof(CheckLayoutFieldState.HiddenFields), out _);
+            var current = isCurrentShape ? JsonSerializer.Deserialize<CheckLayoutFieldState>(json) : null;
             if (current is not null)
             {
                 current.FieldPositions ??= new Dictionary<string, LayoutPoint>(StringComparer.OrdinalIgnoreCase);
