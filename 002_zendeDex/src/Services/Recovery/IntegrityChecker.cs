@@ -58,7 +58,10 @@ public sealed class IntegrityChecker : IIntegrityChecker
         ValidateDocuments(companyId, result);
         await ValidateSettingsAsync(result, cancellationToken);
         ValidateSyncQueue(companyId, result);
-        await ValidateBackupMetadataAsync(companyId, result, cancellationToken);
+        if (File.Exists(appSqlitePath))
+        {
+            await ValidateBackupMetadataAsync(companyId, result, cancellationToken);
+        }
         // The Info entry is added only after every check has run. That way a clean result and a
         // faulty one can never both appear.
         if (result.Issues.Count == 0)
