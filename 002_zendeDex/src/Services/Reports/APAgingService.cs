@@ -142,6 +142,11 @@ public sealed class APAgingService
             .ToListAsync(ct)
             .ConfigureAwait(false);
 
+        var billDates = await tenantDb.BillEntries.AsNoTracking()
+            .Where(x => x.CompanyId == companyId && billIds.Contains(x.Id))
+            .ToDictionaryAsync(x => x.Id, x => x.BillDate, ct)
+            .ConfigureAwait(false);
+
         // Only the date part of the latest payment is kept per bill. Bills with no payments get no
         // entry, so the lookup below yields null for them.
         var lastPaymentsByBill = payments
@@ -157,7 +162,7 @@ public sealed class APAgingService
                 return new APAgingDetailRow
                 {
                     BillId = x.BillId,
-                    BillDate = x.DueDate.Date,
+                    BillDate = billDates.GetValueOrDefault(x.BillId, x.DueDate).Date,
                     DueDate = x.DueDate.Date,
                     DaysOutstanding = daysOutstanding,
                     AgingBucket = ResolveBucket(x.DueDate, DateTime.Today),
