@@ -44,21 +44,21 @@ public sealed class CashflowAggregationService
         var detail = await LoadDetailContextAsync(companyId, filter, ct);
         var beginning = await GetBeginningBalanceAsync(companyId, filter, ct);
 
-        var incomeTotal = detail.IncomeRows.Sum(x => x.Amount);
-        var expenseTotal = detail.ExpenseRows.Sum(x => x.Amount);
-        var billPaymentsTotal = detail.BillPayments.Sum(x => x.AmountPaid);
+        var incomeTotal = detail.IncomeRows.Where(x => !IsFinancingIn(x.Category, x.Description, x.IncomeType) && !IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount);
+        var expenseTotal = detail.ExpenseRows.Where(x => !IsFinancingOut(x.Category, x.Description) && !IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount);
+        var billPaymentsTotal = detail.BillPayments.Where(x => !(detail.BillById.TryGetValue(x.BillEntryId, out var bill) && IsFinancingOut(bill.Category, bill.Description))).Sum(x => x.AmountPaid);
         // Only bills marked Unpaid or Overdue count, and only by their remaining balance. A bill
         // with 40 of 100 paid adds 60.
         var unpaidBillsAdjustment = filter.IncludeUnpaidBills
             ? detail.BillRows.Where(x => x.Status == Models.Bills.BillStatus.Unpaid || x.Status == Models.Bills.BillStatus.Overdue).Sum(x => x.BalanceRemaining)
             : 0m;
 
-        // Operating is taken over every income, expense and payment row. That includes rows that
-        // the investing and financing rules also match below.
+        // Operating is taken over the income, expense and payment rows that the investing and
+        // financing rules below do not match. Financing takes precedence over investing.
         var operating = incomeTotal - expenseTotal - billPaymentsTotal - unpaidBillsAdjustment;
 
-        var investingOut = detail.ExpenseRows.Where(x => IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount);
-        var investingIn = detail.IncomeRows.Where(x => IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount);
+        var investingOut = detail.ExpenseRows.Where(x => !IsFinancingOut(x.Category, x.Description) && IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount);
+        var investingIn = detail.IncomeRows.Where(x => !IsFinancingIn(x.Category, x.Description, x.IncomeType) && IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount);
         var investingNet = investingIn - investingOut;
 
         var financingIn = detail.IncomeRows.Where(x => IsFinancingIn(x.Category, x.Description, x.IncomeType)).Sum(x => x.Amount);
@@ -319,12 +319,12 @@ public sealed class CashflowAggregationService
         // These are the same section formulas as GetStatementAsync without the unpaid adjustment.
         // Keep the two in step, or the ending balance of one range will not equal the opening
         // balance of the next.
-        var operating = prior.IncomeRows.Sum(x => x.Amount)
-            - prior.ExpenseRows.Sum(x => x.Amount)
-            - prior.BillPayments.Sum(x => x.AmountPaid);
+        var operating = prior.IncomeRows.Where(x => !IsFinancingIn(x.Category, x.Description, x.IncomeType) && !IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount)
+            - prior.ExpenseRows.Where(x => !IsFinancingOut(x.Category, x.Description) && !IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount)
+            - prior.BillPayments.Where(x => !(prior.BillById.TryGetValue(x.BillEntryId, out var bill) && IsFinancingOut(bill.Category, bill.Description))).Sum(x => x.AmountPaid);
 
-        var investing = prior.IncomeRows.Where(x => IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount)
-            - prior.ExpenseRows.Where(x => IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount);
+        var investing = prior.IncomeRows.Where(x => !IsFinancingIn(x.Category, x.Description, x.IncomeType) && IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount)
+            - prior.ExpenseRows.Where(x => !IsFinancingOut(x.Category, x.Description) && IsInvestingCategory(x.Category, x.Description)).Sum(x => x.Amount);
 
         var financing = prior.IncomeRows.Where(x => IsFinancingIn(x.Category, x.Description, x.IncomeType)).Sum(x => x.Amount)
             - prior.ExpenseRows.Where(x => IsFinancingOut(x.Category, x.Description)).Sum(x => x.Amount)
