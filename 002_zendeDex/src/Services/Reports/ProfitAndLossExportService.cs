@@ -113,17 +113,29 @@ public sealed class ProfitAndLossExportService
             foreach (var line in section.Rows.Take(12))
             {
                 ct.ThrowIfCancellationRequested();
+                if (y > page.Height.Point - 80)
+                {
+                    page = document.AddPage();
+                    gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(page);
+                    y = 24;
+                }
                 gfx.DrawString($"{line.Category}: {line.Amount:N2}", smallFont, PdfSharp.Drawing.XBrushes.Black,
                     new PdfSharp.Drawing.XRect(28, y, page.Width.Point - 56, 14), PdfSharp.Drawing.XStringFormats.TopLeft);
                 y += 13;
             }
 
+            if (y > page.Height.Point - 80)
+            {
+                page = document.AddPage();
+                gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(page);
+                y = 24;
+            }
             gfx.DrawString($"Subtotal: {section.Subtotal:N2}", normalFont, PdfSharp.Drawing.XBrushes.Black,
                 new PdfSharp.Drawing.XRect(28, y, page.Width.Point - 56, 16), PdfSharp.Drawing.XStringFormats.TopLeft);
             y += 18;
 
-            // The page-break check runs only after a whole section, so one long section can run
-            // past the bottom margin before a new page starts.
+            // The page-break check also runs after each section, so the next section starts on a
+            // new page when the current one is near the bottom margin.
             if (y > page.Height.Point - 80)
             {
                 page = document.AddPage();
