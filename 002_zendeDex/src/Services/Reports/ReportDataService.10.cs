@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using zendeDex.Models;
@@ -120,7 +121,7 @@ public sealed partial class ReportDataService : IReportDataService
 
     public async Task<YtdTotalsReportDto> GetYtdTotalsReportAsync(ReportFilter filter, CancellationToken cancellationToken = default)
     {
-        var rows = await WithContextAsync(filter, context => context.Paychecks
+        var rows = await WithContextAsync(filter with { StartDate = new DateTime(filter.EndDate.Year, 1, 1, 0, 0, 0, filter.EndDate.Kind) }, context => context.Paychecks
             .Where(p => p.PayDate.Year == filter.EndDate.Year)
             .GroupBy(p => p.EmployeeId)
             .Select(g =>
@@ -193,11 +194,10 @@ public sealed partial class ReportDataService : IReportDataService
     {
         var rows = await WithContextAsync(filter, context =>
         {
-            // The week key is the year plus the two-digit week. A contribution counts only if its
-            // PayPeriod string matches one of these keys exactly. With custom DateTime formats,
-            // "ww" is not a week-of-year specifier.
+            // The week key is the ISO year plus the two-digit ISO week. A contribution counts only if
+            // its PayPeriod string matches one of these keys exactly.
             var payPeriodKeys = context.Paychecks
-                .Select(p => p.PayPeriodStart.ToString("yyyyww"))
+                .Select(p => $"{ISOWeek.GetYear(p.PayPeriodStart):0000}{ISOWeek.GetWeekOfYear(p.PayPeriodStart):00}")
                 .ToHashSet();
 
             var contributions = context.BenefitContributionTransactions
@@ -236,9 +236,9 @@ public sealed partial class ReportDataService : IReportDataService
     public async Task<GarnishmentSummaryReportDto> GetGarnishmentSummaryReportAsync(ReportFilter filter, CancellationToken cancellationToken = default)
     {
         var rows = await WithContextAsync(filter, context => context.GarnishmentOrders
-            .GroupBy(g => g.GarnishmentId)
+            .GroupBy(g => g.EmployeeId)
             .Select(g => new GarnishmentSummaryRowDto(
-                context.EmployeesById.Values.FirstOrDefault(e => e.Id == g.Key)?.FullName ?? g.Key.ToString("N"),
+                context.EmployeesById.GetValueOrDefault(g.Key)?.FullName ?? g.Key.ToString("N"),
                 g.Sum(x => x.AmountRequired),
                 g.Sum(x => x.AmountPaid),
                 g.Sum(x => x.Balance)))
@@ -347,6 +347,7 @@ public sealed partial class ReportDataService : IReportDataService
     {
         var rows = await WithContextAsync(filter, context => context.ComplianceHistory
             .Where(h => h.Timestamp >= filter.StartDate && h.Timestamp <= filter.EndDate)
+            .OrderByDescending(h => h.Timestamp)
             .Take(30)
             .Select(h => new ComplianceScoringRowDto(h.Timestamp, h.Score))
             .ToArray(), cancellationToken);
