@@ -144,10 +144,10 @@ public sealed partial class ReportDataService
                     ? (x.tc.IsApproved ? "Approved" : "Submitted")
                     : x.tc.GpsStatus,
                 ResolveCheckNumber(x.tc.GpsStatus, x.e.FullName, x.tc.WorkDate),
-                Math.Round(x.tc.RegularPayAmount + x.tc.OvertimePayAmount, 2),
+                Math.Round(x.tc.RegularPayAmount + x.tc.OvertimePayAmount - ((x.tc.RegularPayAmount + x.tc.OvertimePayAmount) * 0.22m) - ((x.tc.RegularPayAmount + x.tc.OvertimePayAmount) * 0.05m), 2),
                 Math.Round((x.tc.RegularPayAmount + x.tc.OvertimePayAmount) * 0.22m, 2),
                 Math.Round((x.tc.RegularPayAmount + x.tc.OvertimePayAmount) * 0.05m, 2),
-                Math.Round(x.tc.RegularPayAmount + x.tc.OvertimePayAmount + ((x.tc.RegularPayAmount + x.tc.OvertimePayAmount) * 0.22m) + ((x.tc.RegularPayAmount + x.tc.OvertimePayAmount) * 0.05m), 2)))
+                Math.Round(x.tc.RegularPayAmount + x.tc.OvertimePayAmount, 2)))
             .ToListAsync(cancellationToken);
 
         var checksV2 = from c in db.PayrollChecksV2.AsNoTracking()
