@@ -62,7 +62,8 @@ public sealed partial class ReportDataService
         var company = await db.Companies.AsNoTracking().FirstOrDefaultAsync(c => c.Id == companyId, cancellationToken);
         var records = await db.EFileSubmissionRecords
             .AsNoTracking()
-            .Where(r => r.FiledDate.Date >= filter.StartDate.Date &&
+            .Where(r => r.CompanyId == companyId &&
+                        r.FiledDate.Date >= filter.StartDate.Date &&
                         r.FiledDate.Date <= filter.EndDate.Date)
             .ToListAsync(cancellationToken);
 

@@ -1174,8 +1174,8 @@ public sealed partial class ReportDataService
         // holds snapshot rows alone.
         if (company is not null)
         {
-            // An empty EIN set disables the payer filter below, so every submission in the
-            // range is considered, not none.
+            // Only submissions filed under one of the company's EINs are considered; with no EIN
+            // on file, none are.
             var eins = CandidateEins(company).ToHashSet(StringComparer.OrdinalIgnoreCase);
             await using var appDb = await _appDbFactory.CreateDbContextAsync(cancellationToken);
             // The date filter runs in the database, but the EIN and status filters run in
@@ -1186,7 +1186,7 @@ public sealed partial class ReportDataService
                 .OrderByDescending(x => x.SubmittedUtc)
                 .ToListAsync(cancellationToken);
             foreach (var submission in submissions
-                         .Where(x => eins.Count == 0 || eins.Contains(x.EmployerEIN))
+                         .Where(x => eins.Contains(x.EmployerEIN))
                          .Where(x => x.Status == "Rejected" || x.Status == "Failed" || x.Status == "NeedsCorrection")
                          .ToList())
             {
