@@ -144,10 +144,9 @@ public sealed partial class ReportDataService
             var companyRow = await companyCtx2.Companies.AsNoTracking().FirstAsync(cancellationToken);
             var transmissionAdapterId = companyRow.BusinessDataFileTransmissionAdapterId;
             var stateAdapters = TaxRegulatoryOutputDeliveryExpectations.GenerationAdapterIdsWithTransmissionStatusExpectations;
-            // The state rows are narrowed by the fixed set of adapters that have
-            // transmission-status expectations, not by the selected adapter id, so outputs from
-            // another adapter in that set also count.
-            var stateRows = submissions.Where(s => stateAdapters.Contains(s.AdapterId)).ToList();
+            // The state rows are narrowed by the selected adapter id, so outputs from another
+            // adapter do not count.
+            var stateRows = submissions.Where(s => string.Equals(s.AdapterId, transmissionAdapterId, StringComparison.OrdinalIgnoreCase)).ToList();
             if (string.IsNullOrWhiteSpace(transmissionAdapterId))
             {
                 exceptions.Add(new FilingGateExceptionRowDto(filter.StartDate, "", "Filing readiness", "State output file", "Needs action", "No state transmission adapter is selected on this company. Pick one adapter and click Generate per state — the same shared action works for brameTia native BDF and every catalog adapter.", period));
