@@ -30,7 +30,7 @@ public sealed partial class ReportDataService
 
 		var orders = await db.GarnishmentOrders
 			.AsNoTracking()
-			.ToDictionaryAsync(o => o.GarnishmentId, cancellationToken);
+			.ToDictionaryAsync(o => o.Id, cancellationToken);
 
 		var employees = await db.Employees
 			.AsNoTracking()
