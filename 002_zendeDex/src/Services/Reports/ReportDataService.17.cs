@@ -34,12 +34,12 @@ public sealed partial class ReportDataService
             return new PayrollCorrectionsAuditRowDto(
                 c.CorrectionDate,
                 c.Type.ToString(),
-                e.FullName,
+                e?.FullName ?? string.Empty,
                 c.OriginalAmount,
                 c.CorrectAmount,
                 c.DifferenceAmount,
                 c.ReferencePayDate,
-                e.CreatedBy,
+                e is null ? default : e.CreatedBy,
                 c.CreatedBy);
         })
         .OrderBy(r => r.CorrectionDate)
