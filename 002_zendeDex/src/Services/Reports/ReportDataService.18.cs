@@ -77,6 +77,7 @@ public sealed partial class ReportDataService
     {
         await using var db = _companyDbFactory.CreateDbContext(companyId);
         var corrections = await db.PayrollCorrections.AsNoTracking()
+            .Include(c => c.Details)
             .Where(c => c.CorrectionType == CorrectionType.Retroactive &&
                         c.CreatedAt.Date >= filter.StartDate.Date &&
                         c.CreatedAt.Date <= filter.EndDate.Date)
