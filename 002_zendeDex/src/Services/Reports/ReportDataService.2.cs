@@ -145,7 +145,7 @@ public sealed partial class ReportDataService
                 return new GarnishmentSummaryRowDto(
                     Employee: employee?.FullName ?? g.Key.ToString("N"),
                     Withheld: Round2(g.Sum(x => x.GarnishmentWithholding)),
-                    Remaining: Round2(Math.Max(0m, g.Sum(x => (2500m - x.NetPay)))));
+                    Remaining: Round2(Math.Max(0m, 2500m - g.Sum(x => x.GarnishmentWithholding))));
             })
             .OrderBy(x => x.Employee)
             .ToList();
