@@ -125,10 +125,10 @@ public sealed partial class ReportDataService
                     lastRefreshedUtc.HasValue ? lastRefreshedUtc.Value.ToString("g") : "n/a"
                 );
             })
-            .Where(row => string.IsNullOrWhiteSpace(filter.PeriodKey)
+            .Where(row => (string.IsNullOrWhiteSpace(filter.PeriodKey)
                      || filter.PeriodKey!.Equals(row.FreshnessMinutes.ToString(), StringComparison.OrdinalIgnoreCase)
                      || (!string.IsNullOrWhiteSpace(row.NoOpBuckets) && row.NoOpBuckets.Contains(filter.PeriodKey, StringComparison.OrdinalIgnoreCase))
-                     || row.LastFreshnessSignal.Contains(filter.PeriodKey, StringComparison.OrdinalIgnoreCase)
+                     || row.LastFreshnessSignal.Contains(filter.PeriodKey, StringComparison.OrdinalIgnoreCase))
                      && (string.IsNullOrWhiteSpace(filter.JobCode) || filter.JobCode == null || row.NoOpBuckets.Contains(filter.JobCode, StringComparison.OrdinalIgnoreCase)))
             .OrderBy(row => row.FreshnessMinutes)
             .ThenByDescending(row => row.SyncRuns)
