@@ -59,8 +59,14 @@ public static class SecretProtector
         var cipher = encryptedData.Skip(ivLength).ToArray();
         var plain = decryptor.TransformFinalBlock(cipher, 0, cipher.Length);
 
-        if (optionalEntropy is { Length: > 0 } && plain.Length >= optionalEntropy.Length)
+        if (optionalEntropy is { Length: > 0 })
         {
+            if (plain.Length < optionalEntropy.Length ||
+                !CryptographicOperations.FixedTimeEquals(plain.AsSpan(plain.Length - optionalEntropy.Length), optionalEntropy))
+            {
+                throw new CryptographicException("The supplied entropy does not match the protected data.");
+            }
+
             var originalLength = plain.Length - optionalEntropy.Length;
             return plain.Take(originalLength).ToArray();
         }
