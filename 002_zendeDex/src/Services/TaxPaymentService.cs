@@ -250,6 +250,17 @@ public sealed class TaxPaymentService : ITaxPaymentService
                 }, null);
             }
 
+            if (history.Status == PaymentScheduleStatus.Completed || history.Method == PaymentMethod.OwnerCheck)
+            {
+                return (new EftpsPaymentResult
+                {
+                    Success = false,
+                    Status = EftpsPaymentStatus.Failed,
+                    Message = "This payment has already been recorded.",
+                    RawResponse = "{\"error\":\"scheduled_payment_already_recorded\"}"
+                }, null);
+            }
+
             // Amount, dates and period are replaced with the values from the confirmation. They
             // may differ from what was queued.
             history.Amount = amount;
@@ -607,6 +618,18 @@ public sealed class TaxPaymentService : ITaxPaymentService
                     Success = false,
                     ErrorMessage = "Scheduled payment not found.",
                     RawResponse = "{\"error\":\"scheduled_payment_missing\"}"
+                }, null);
+            }
+
+            // A refresh completes a queued state row by its date alone, with no confirmation yet;
+            // only a row that already holds a confirmation has been recorded.
+            if (history.Status == PaymentScheduleStatus.Completed && !string.IsNullOrWhiteSpace(history.ConfirmationNumber))
+            {
+                return (new StatePaymentResult
+                {
+                    Success = false,
+                    ErrorMessage = "This payment has already been recorded.",
+                    RawResponse = "{\"error\":\"scheduled_payment_already_recorded\"}"
                 }, null);
             }
 
