@@ -3,6 +3,7 @@ using zendeDex.Models;
 using zendeDex.Models.Timeline;
 using zendeDex.Services.Versioning;
 using Microsoft.EntityFrameworkCore;
+using System.Globalization;
 using System.Text.Json;
 
 namespace zendeDex.Services.Timeline;
@@ -392,7 +393,7 @@ public sealed class TimelineService : ITimelineService
                     // A missing timestamp, a non-string timestamp or one that fails to parse falls
                     // back to the current time. Such a row then sorts at the top of the timeline.
                     var ts = (root.TryGetProperty("TimestampUtc", out var tsProp) || root.TryGetProperty("timestamp", out tsProp)) && tsProp.ValueKind == JsonValueKind.String
-                        ? (DateTime.TryParse(tsProp.GetString(), out var parsed) ? parsed : DateTime.UtcNow)
+                        ? (DateTime.TryParse(tsProp.GetString(), null, DateTimeStyles.AdjustToUniversal, out var parsed) ? parsed : DateTime.UtcNow)
                         : DateTime.UtcNow;
                     events.Add(new TimelineEvent
                     {
