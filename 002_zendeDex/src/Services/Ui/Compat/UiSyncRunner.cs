@@ -14,7 +14,18 @@ internal static class UiSyncRunner
         if (!MainThread.IsMainThread)
             return MainThread.InvokeOnMainThreadAsync(work).GetAwaiter().GetResult();
 
-        return work().ConfigureAwait(true).GetAwaiter().GetResult();
+        // On the main thread the work starts here without the main thread's context, so its
+        // continuations run on the thread pool instead of waiting for this blocked thread.
+        var context = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(null);
+        try
+        {
+            return work().GetAwaiter().GetResult();
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(context);
+        }
     }
 
     internal static void Run(Func<Task> work)
