@@ -50,9 +50,9 @@ internal static class MacNativeFileDialogs
         });
 
         // Spins the main run loop so the picker can show and call back while this call waits.
-        // After two minutes the pump gives up; if the task is still not done, GetResult below
-        // keeps waiting without pumping.
-        MacDialogPresenter.PumpUntilCompleted(done.Task);
+        // Each pump gives up after two minutes, so it is restarted until the task is done.
+        while (!done.Task.IsCompleted)
+            MacDialogPresenter.PumpUntilCompleted(done.Task);
         return done.Task.GetAwaiter().GetResult();
     }
 
@@ -114,7 +114,8 @@ internal static class MacNativeFileDialogs
             }
         });
 
-        MacDialogPresenter.PumpUntilCompleted(done.Task);
+        while (!done.Task.IsCompleted)
+            MacDialogPresenter.PumpUntilCompleted(done.Task);
         return done.Task.GetAwaiter().GetResult();
     }
 
@@ -232,7 +233,8 @@ internal static class MacNativeFileDialogs
             }
         });
 
-        MacDialogPresenter.PumpUntilCompleted(done.Task);
+        while (!done.Task.IsCompleted)
+            MacDialogPresenter.PumpUntilCompleted(done.Task);
         return done.Task.GetAwaiter().GetResult();
     }
 

@@ -89,7 +89,8 @@ internal static class MacSyncDialog
 
         // Blocks here but keeps the main thread's event loop running, so the alert can still be
         // answered.
-        MacDialogPresenter.PumpUntilCompleted(done.Task);
+        while (!done.Task.IsCompleted)
+            MacDialogPresenter.PumpUntilCompleted(done.Task);
         return done.Task.GetAwaiter().GetResult();
     }
 
@@ -140,7 +141,8 @@ internal static class MacSyncDialog
             }
         });
 
-        MacDialogPresenter.PumpUntilCompleted(done.Task);
+        while (!done.Task.IsCompleted)
+            MacDialogPresenter.PumpUntilCompleted(done.Task);
         return done.Task.GetAwaiter().GetResult();
     }
 
