@@ -23,5 +23,6 @@ public class SnapshotPayloadEnvelope
     public List<EmployeeLeaveBalances>? EmployeeLeaveBalances { get; set; }
     public List<EmployeeBenefitEnrollment>? EmployeeBenefitEnrollments { get; set; }
     public PayrollBatch? PayrollBatch { get; set; }
+    public List<PayrollBatch>? PayrollBatches { get; set; }
     public List<Paycheck>? Paychecks { get; set; }
 }

@@ -225,6 +225,7 @@ public sealed class RollbackService : IRollbackService
         if (envelope.EmployeeTaxSetups?.Count > 0) db.EmployeeTaxSetups.AddRange(envelope.EmployeeTaxSetups);
         if (envelope.EmployeeLeaveBalances?.Count > 0) db.EmployeeLeaveBalances.AddRange(envelope.EmployeeLeaveBalances);
         if (envelope.EmployeeBenefitEnrollments?.Count > 0) db.EmployeeBenefitEnrollments.AddRange(envelope.EmployeeBenefitEnrollments);
+        if (envelope.PayrollBatches?.Count > 0) db.PayrollBatches.AddRange(envelope.PayrollBatches);
         if (envelope.Paychecks?.Count > 0) db.Paychecks.AddRange(envelope.Paychecks);
         await db.SaveChangesAsync(cancellationToken);
         await ReindexAsync(db, cancellationToken);

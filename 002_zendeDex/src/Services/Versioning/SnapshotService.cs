@@ -224,6 +224,7 @@ public sealed class SnapshotService : ISnapshotService
                 envelope.EmployeeLeaveBalances = await companyDb.EmployeeLeaveBalances.AsNoTracking().ToListAsync(cancellationToken);
                 envelope.EmployeeBenefitEnrollments = await companyDb.EmployeeBenefitEnrollments.AsNoTracking().ToListAsync(cancellationToken);
                 envelope.PayrollBatch = null;
+                envelope.PayrollBatches = await companyDb.PayrollBatches.AsNoTracking().ToListAsync(cancellationToken);
                 envelope.Paychecks = await companyDb.Paychecks.AsNoTracking().ToListAsync(cancellationToken);
                 break;
         }
