@@ -101,12 +101,12 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
         // Listed before the first save, so GetJobStatusAsync can find the job even while that save
         // is still running.
         _runningJobs[job.JobId] = job;
-        // The first save inserts the row; every later SaveJobAsync call updates that same row by
-        // JobId.
-        await SaveJobAsync(job, cancellationToken);
 
         try
         {
+            // The first save inserts the row; every later SaveJobAsync call updates that same row
+            // by JobId.
+            await SaveJobAsync(job, cancellationToken);
             job.Status = YearEndJobStatus.Running;
             await SaveJobAsync(job, cancellationToken);
 
@@ -158,8 +158,14 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
             job.Errors.Add(ex.Message);
             job.Status = YearEndJobStatus.Failed;
             job.CompletedAt = DateTime.UtcNow;
-            await SaveJobAsync(job, cancellationToken);
-            _runningJobs.TryRemove(job.JobId, out _);
+            try
+            {
+                await SaveJobAsync(job, CancellationToken.None);
+            }
+            finally
+            {
+                _runningJobs.TryRemove(job.JobId, out _);
+            }
             return job;
         }
     }
