@@ -136,10 +136,13 @@ public sealed class YearEnd1099SummaryService : IYearEnd1099SummaryService
 
         // Counts only vendors that passed the filters in the two GenerateAll methods, not every
         // vendor on file.
-        var totalForms = necList.Count + miscList.Count;
-        // Federal withholding is summed from both form lists, so a vendor with amounts on both
-        // forms counts twice here and adds two forms to the count above.
-        var totalFed = necList.Sum(x => x.FederalWithholding) + miscList.Sum(x => x.FederalWithholding);
+        // Both models carry the vendor's full withholding and state amounts, so a vendor already on
+        // the NEC list adds a MISC form only when it has MISC income, and its withholding counts once.
+        var necVendorIds = necList.Select(x => x.VendorId).ToHashSet();
+        var totalForms = necList.Count + miscList.Count(x =>
+            !necVendorIds.Contains(x.VendorId) || x.Rent + x.Royalties + x.OtherIncome > 0);
+        var totalFed = necList.Sum(x => x.FederalWithholding)
+            + miscList.Where(x => !necVendorIds.Contains(x.VendorId)).Sum(x => x.FederalWithholding);
         // MISC payments are the three income boxes; withholding and state amounts are kept out of
         // the payment total.
         var totalPayments = necList.Sum(x => x.NonEmployeeCompensation)
