@@ -7,7 +7,7 @@ public static class Application
     /// </summary>
     public static StreamResourceInfo? GetResourceStream(System.Uri uri)
     {
-        string raw = uri.ToString().Replace("pack://application:,,,/", string.Empty).Replace('/', System.IO.Path.DirectorySeparatorChar);
+        string raw = uri.ToString().Replace("pack://application:,,,/", string.Empty).Replace('/', System.IO.Path.DirectorySeparatorChar).TrimStart(System.IO.Path.DirectorySeparatorChar);
         string path = System.IO.Path.Combine(System.AppContext.BaseDirectory, raw);
         // A missing file returns null instead of throwing.
         if (!System.IO.File.Exists(path))
