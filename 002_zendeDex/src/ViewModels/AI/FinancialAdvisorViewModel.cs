@@ -183,9 +183,18 @@ public sealed class FinancialAdvisorViewModel : ViewModelBase
     /// </summary>
     private async Task InitializeAsync()
     {
-        FinancialAdvisorFilterOptions options = await _service
-            .GetFilterOptionsAsync(_companyId)
-            .ConfigureAwait(true);
+        FinancialAdvisorFilterOptions options;
+        try
+        {
+            options = await _service
+                .GetFilterOptionsAsync(_companyId)
+                .ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to load advisor filters: " + ex.Message;
+            return;
+        }
 
         // These lists are cleared and refilled from the service. The "All" entry survives only if
         // the service includes it.
