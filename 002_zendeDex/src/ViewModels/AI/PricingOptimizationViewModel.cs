@@ -288,22 +288,29 @@ public sealed class PricingOptimizationViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        // ConfigureAwait(true) brings execution back to the captured context. The bound
-        // collections and properties are then changed on the thread that awaited.
-        var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        ReplaceItems(Stores, options.Stores);
-        ReplaceItems(Categories, options.Categories);
-        ReplaceItems(CostLayerModes, options.CostLayerModes);
-
-        if (!Stores.Contains(SelectedStore))
+        try
         {
-            // The initial store can arrive from the caller. If the loaded options do not contain
-            // it, the first option is selected instead. "All" is used only when the option list is
-            // empty.
-            SelectedStore = Stores.FirstOrDefault() ?? "All";
-        }
+            // ConfigureAwait(true) brings execution back to the captured context. The bound
+            // collections and properties are then changed on the thread that awaited.
+            var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            ReplaceItems(Stores, options.Stores);
+            ReplaceItems(Categories, options.Categories);
+            ReplaceItems(CostLayerModes, options.CostLayerModes);
 
-        await RefreshAsync().ConfigureAwait(true);
+            if (!Stores.Contains(SelectedStore))
+            {
+                // The initial store can arrive from the caller. If the loaded options do not contain
+                // it, the first option is selected instead. "All" is used only when the option list is
+                // empty.
+                SelectedStore = Stores.FirstOrDefault() ?? "All";
+            }
+
+            await RefreshAsync().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Unable to load pricing optimization: {ex.Message}";
+        }
     }
 
     private async Task RefreshAsync()
@@ -369,13 +376,20 @@ public sealed class PricingOptimizationViewModel : ViewModelBase
 
         // History is fetched before the overlay opens. The panel therefore appears only once the
         // data has arrived, and a failed fetch leaves the current overlay unchanged.
-        var history = await _service.GetDetailHistoryAsync(_companyId, row).ConfigureAwait(true);
-        OverlayViewModel = new PricingDetailViewModel(
-            _companyName,
-            row,
-            history,
-            _exportService,
-            () => OverlayViewModel = null);
+        try
+        {
+            var history = await _service.GetDetailHistoryAsync(_companyId, row).ConfigureAwait(true);
+            OverlayViewModel = new PricingDetailViewModel(
+                _companyName,
+                row,
+                history,
+                _exportService,
+                () => OverlayViewModel = null);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Unable to load pricing detail: {ex.Message}";
+        }
     }
 
     private void BuildCharts(PricingOptimizationData data)
