@@ -17,6 +17,7 @@ public sealed class AccountMappingViewModel : ViewModelBase
     private readonly IAccountMappingService _service;
     private readonly Action _close;
     private string _statusMessage = string.Empty;
+    private bool _loaded;
 
     public AccountMappingViewModel(Guid companyId, IAccountMappingService service, Action close)
     {
@@ -26,8 +27,8 @@ public sealed class AccountMappingViewModel : ViewModelBase
         Mappings = new ObservableCollection<AccountMapping>();
         SaveCommand = new AsyncRelayCommand(SaveAsync);
         CloseCommand = new RelayCommand(_close);
-        // The load is started without being awaited, so an exception from it is not observed here
-        // and the list may still be empty when the view first shows.
+        // The load is started without being awaited, so the list may still be empty when the view
+        // first shows; a failed load is shown in the status and keeps the save from running.
         LoadAsync();
     }
 
@@ -45,16 +46,29 @@ public sealed class AccountMappingViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var mappings = await _service.GetMappingsAsync(_companyId);
-        Mappings.Clear();
-        foreach (var mapping in mappings)
+        try
         {
-            Mappings.Add(mapping);
+            var mappings = await _service.GetMappingsAsync(_companyId);
+            Mappings.Clear();
+            foreach (var mapping in mappings)
+            {
+                Mappings.Add(mapping);
+            }
+            _loaded = true;
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Account mappings could not be loaded: " + ex.Message;
         }
     }
 
     private async Task SaveAsync()
     {
+        if (!_loaded)
+        {
+            StatusMessage = "Account mappings are not loaded; nothing was saved.";
+            return;
+        }
         // The full current list is sent, not only changed rows; ToList takes a snapshot so later
         // edits to Mappings do not affect the save in progress.
         await _service.SaveMappingsAsync(_companyId, Mappings.ToList());
