@@ -32,6 +32,7 @@ public partial class AddCompanyViewModel : ViewModelBase
     private bool _isReadinessPassed;
     private int _selectedTabIndex;
     private bool _syncingAddressParts;
+    private bool _isSaving;
 
     /// <summary>
     /// Builds its own SettingsService for callers that do not pass one; the default US state still
@@ -272,34 +273,48 @@ public partial class AddCompanyViewModel : ViewModelBase
             return;
         }
 
-        // The current company count decides whether the subscription allows one more. If the gate
-        // refuses, nothing is saved and the page stays open.
-        var existingCompanies = await _companyService.GetAllAsync().ConfigureAwait(true);
-        if (!await SubscriptionUiGate.EnsureCanAddCompanyAsync(existingCompanies.Count, Resources.Strings.AppResources.AddCompany_Title).ConfigureAwait(true))
+        if (_isSaving)
             return;
-
-        // One timestamp for both fields, so a new record has CreatedAt equal to UpdatedAt.
-        var now = DateTime.UtcNow;
-        // Blank optional fields are saved as null, not as empty strings. Name is never blank here
-        // because readiness requires it.
-        var company = new Company
+        _isSaving = true;
+        try
         {
-            Id = Guid.NewGuid(),
-            Name = Name.Trim(),
-            EIN = string.IsNullOrWhiteSpace(EIN) ? null : EIN.Trim(),
-            Address = string.IsNullOrWhiteSpace(Address) ? null : Address.Trim(),
-            Phone = string.IsNullOrWhiteSpace(Phone) ? null : Phone.Trim(),
-            Email = string.IsNullOrWhiteSpace(Email) ? null : Email.Trim(),
-            State = UsState.SelectedCode,
-            StartDate = StartDate,
-            Notes = string.IsNullOrWhiteSpace(Notes) ? null : Notes.Trim(),
-            CreatedAt = now,
-            UpdatedAt = now
-        };
+            // The current company count decides whether the subscription allows one more. If the gate
+            // refuses, nothing is saved and the page stays open.
+            var existingCompanies = await _companyService.GetAllAsync().ConfigureAwait(true);
+            if (!await SubscriptionUiGate.EnsureCanAddCompanyAsync(existingCompanies.Count, Resources.Strings.AppResources.AddCompany_Title).ConfigureAwait(true))
+                return;
 
-        await _companyService.AddAsync(company);
-        // Returns to the list only after AddAsync completes.
-        _navigation.NavigateTo<CompanyListViewModel>();
+            // One timestamp for both fields, so a new record has CreatedAt equal to UpdatedAt.
+            var now = DateTime.UtcNow;
+            // Blank optional fields are saved as null, not as empty strings. Name is never blank here
+            // because readiness requires it.
+            var company = new Company
+            {
+                Id = Guid.NewGuid(),
+                Name = Name.Trim(),
+                EIN = string.IsNullOrWhiteSpace(EIN) ? null : EIN.Trim(),
+                Address = string.IsNullOrWhiteSpace(Address) ? null : Address.Trim(),
+                Phone = string.IsNullOrWhiteSpace(Phone) ? null : Phone.Trim(),
+                Email = string.IsNullOrWhiteSpace(Email) ? null : Email.Trim(),
+                State = UsState.SelectedCode,
+                StartDate = StartDate,
+                Notes = string.IsNullOrWhiteSpace(Notes) ? null : Notes.Trim(),
+                CreatedAt = now,
+                UpdatedAt = now
+            };
+
+            await _companyService.AddAsync(company).ConfigureAwait(true);
+            // Returns to the list only after AddAsync completes.
+            _navigation.NavigateTo<CompanyListViewModel>();
+        }
+        catch (Exception ex)
+        {
+            ValidationMessage = ex.Message;
+        }
+        finally
+        {
+            _isSaving = false;
+        }
     }
 
     private void Cancel()
@@ -429,16 +444,17 @@ public partial class AddCompanyViewModel : ViewModelBase
             var zipMatch = Regex.Match(cityStateZipLine, @"\b\d{5}(?:-\d{4})?\b");
             _addressZipInput = zipMatch.Success ? zipMatch.Value : string.Empty;
 
-            // The first standalone two-letter word is taken as the state. For "Springfield, IL
+            // The last standalone two-letter word is taken as the state. For "Springfield, IL
             // 62701" that is "IL", and the city is "Springfield".
-            var stateMatch = Regex.Match(cityStateZipLine, @"\b[A-Za-z]{2}\b");
-            if (stateMatch.Success)
-                UsState.SetCode(stateMatch.Value);
+            var stateMatch = Regex.Match(cityStateZipLine, @"\b[A-Za-z]{2}\b", RegexOptions.RightToLeft);
 
             var cityPart = cityStateZipLine;
             if (stateMatch.Success)
                 cityPart = cityPart.Substring(0, stateMatch.Index);
             _addressCityInput = cityPart.Replace(",", string.Empty).Trim();
+
+            if (stateMatch.Success)
+                UsState.SetCode(stateMatch.Value);
         }
 
         OnPropertyChanged(nameof(AddressStreetInput));
