@@ -38,8 +38,8 @@ public sealed class AsyncRelayCommand : ICommand
         CommandManager.InvalidateRequerySuggested();
         try
         {
-            // The code after this await is not tied to the UI context.
-            await _execute().ConfigureAwait(false);
+            // The code after this await resumes on the captured UI context.
+            await _execute();
 
         }
         catch (Exception ex)
