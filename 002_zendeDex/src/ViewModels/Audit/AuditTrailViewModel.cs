@@ -88,8 +88,8 @@ public sealed class AuditTrailViewModel : ViewModelBase
         OpenDetailCommand = new AsyncRelayCommand<object?>(OpenDetailAsync);
         CloseDetailCommand = new RelayCommand(() => DetailOverlayViewModel = null);
 
-        // Fire-and-forget: the constructor cannot await. Errors from loading filter options are
-        // not caught here; only RefreshAsync reports failures in the status line.
+        // Fire-and-forget: the constructor cannot await. A failed filter-option load keeps the
+        // "All" lists and RefreshAsync still runs and reports failures in the status line.
         _ = InitializeAsync();
     }
 
@@ -216,13 +216,20 @@ public sealed class AuditTrailViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        ReplaceItems(Users, options.Users);
-        ReplaceItems(Modules, options.Modules);
-        ReplaceItems(Actions, options.Actions);
-        ReplaceItems(Stores, options.Stores);
-        ReplaceItems(RiskLevels, options.RiskLevels);
-        ReplaceItems(Devices, options.DevicesOrIps);
+        try
+        {
+            var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            ReplaceItems(Users, options.Users);
+            ReplaceItems(Modules, options.Modules);
+            ReplaceItems(Actions, options.Actions);
+            ReplaceItems(Stores, options.Stores);
+            ReplaceItems(RiskLevels, options.RiskLevels);
+            ReplaceItems(Devices, options.DevicesOrIps);
+        }
+        catch
+        {
+            // keep the "All" defaults; the refresh below reports any failure
+        }
 
         // Entries are loaded after the filter lists are filled so the view shows valid choices
         // first.
@@ -261,13 +268,20 @@ public sealed class AuditTrailViewModel : ViewModelBase
 
         // The history spans every change to the same entity type and id, not just the entries
         // matching the current filters.
-        var timeline = await _service.GetTimelineForRecordAsync(_companyId, entry.EntityType, entry.EntityId).ConfigureAwait(true);
-        DetailOverlayViewModel = new AuditTrailDetailViewModel(
-            _companyName,
-            entry,
-            timeline,
-            _exportService,
-            () => DetailOverlayViewModel = null);
+        try
+        {
+            var timeline = await _service.GetTimelineForRecordAsync(_companyId, entry.EntityType, entry.EntityId).ConfigureAwait(true);
+            DetailOverlayViewModel = new AuditTrailDetailViewModel(
+                _companyName,
+                entry,
+                timeline,
+                _exportService,
+                () => DetailOverlayViewModel = null);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Unable to load record history: {ex.Message}";
+        }
     }
 
     /// <summary>
