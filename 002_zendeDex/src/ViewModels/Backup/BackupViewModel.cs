@@ -298,6 +298,10 @@ public sealed class BackupViewModel : ViewModelBase
         // Only read here, so a later Settings change takes effect only when this view model is
         // built again.
         _optInCloudBackup = settings.OptInCloudBackup;
+        OnPropertyChanged(nameof(ShowCloudUploadOption));
+        OnPropertyChanged(nameof(IsCloudBackupOptInEnabled));
+        OnPropertyChanged(nameof(LocalBackupHistoryGridColumnSpan));
+        OnPropertyChanged(nameof(ShowCloudRetentionForUpload));
 
         if (!_optInCloudBackup)
         {
