@@ -795,8 +795,9 @@ public sealed partial class UnifiedRestoreViewModel : ViewModelBase
                     SelectedCloudBackup.BackupId,
                     outputDir);
             }
-            // Any earlier preview belongs to another file and is not cleared at this point.
+            // Any earlier preview belongs to another file and is cleared at this point.
             BackupFilePath = downloadedPath;
+            ClearPreviewState();
             StatusMessage = string.Format(AppResources.BackupRestore_StatusCloudLoadedFormat, Path.GetFileName(downloadedPath));
             // The preview runs automatically only if a passcode has already been typed. Otherwise
             // the user has to enter one and preview manually.
