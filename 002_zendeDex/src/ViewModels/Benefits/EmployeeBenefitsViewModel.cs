@@ -133,8 +133,8 @@ public sealed class EmployeeBenefitsViewModel : ViewModelBase
         }
 
         // Setting SelectedEmployee already starts an enrollment load through its setter. The
-        // explicit await below then runs a second load, and the two can interleave on the same
-        // Enrollments collection.
+        // explicit await below then runs a second load; each one replaces the Enrollments
+        // collection in a single step after its fetch completes.
         SelectedEmployee = _initialEmployeeId.HasValue
             ? Employees.FirstOrDefault(x => x.Id == _initialEmployeeId.Value)
             : Employees.FirstOrDefault();
@@ -153,13 +153,20 @@ public sealed class EmployeeBenefitsViewModel : ViewModelBase
 
     private async Task LoadEmployeeEnrollmentsAsync()
     {
-        Enrollments.Clear();
         if (SelectedEmployee is null)
+        {
+            Enrollments.Clear();
+            return;
+        }
+
+        var employee = SelectedEmployee;
+        var enrollments = await _benefitService.GetEnrollmentsAsync(_companyId, employee.Id);
+        if (!ReferenceEquals(employee, SelectedEmployee))
         {
             return;
         }
 
-        var enrollments = await _benefitService.GetEnrollmentsAsync(_companyId, SelectedEmployee.Id);
+        Enrollments.Clear();
         foreach (var enrollment in enrollments)
         {
             Enrollments.Add(enrollment);
