@@ -66,12 +66,22 @@ public sealed class BillTrackerViewModel : ViewModelBase
         OpenVendorManagerCommand = new RelayCommand(OpenVendorManager);
         OpenPayBillCommand = new AsyncRelayCommand<object?>(OpenPayBillAsync);
         OpenEditBillCommand = new AsyncRelayCommand<object?>(OpenEditBillAsync);
-        OpenDrillDownCommand = new AsyncRelayCommand<object?>(OpenDrillDownAsync);
+        OpenDrillDownCommand = new AsyncRelayCommand<object?>(async parameter =>
+        {
+            try
+            {
+                await OpenDrillDownAsync(parameter).ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                StatusMessage = $"Bill detail failed: {ex.Message}";
+            }
+        });
         CloseOverlayCommand = new RelayCommand(() => OverlayViewModel = null);
 
         // Fire-and-forget so construction returns at once; filter options load before the first
-        // refresh, so the first query runs with the loaded "All" selections. Failures in the
-        // options load are not caught here.
+        // refresh, so the first query runs with the loaded "All" selections. A failed options
+        // load keeps the current lists and the refresh still runs and reports its own failure.
         _ = InitializeAsync();
     }
 
@@ -170,7 +180,14 @@ public sealed class BillTrackerViewModel : ViewModelBase
     {
         // ConfigureAwait(true) keeps continuations on the captured context, which the collection
         // and property updates below rely on.
-        await LoadFilterOptionsAsync().ConfigureAwait(true);
+        try
+        {
+            await LoadFilterOptionsAsync().ConfigureAwait(true);
+        }
+        catch
+        {
+            // keep the current lists; the refresh below reports any failure
+        }
         await RefreshAsync().ConfigureAwait(true);
     }
 
@@ -364,10 +381,9 @@ public sealed class BillTrackerViewModel : ViewModelBase
 
     private void OnOverlaySaved()
     {
-        // Both calls are started without awaiting, so the refresh can run before the options
-        // reload has reset the selections.
-        _ = LoadFilterOptionsAsync();
-        _ = RefreshAsync();
+        // The options reload finishes before the refresh starts, so the refresh uses the reset
+        // selections.
+        _ = InitializeAsync();
     }
 
     private BillFilter BuildFilter()
