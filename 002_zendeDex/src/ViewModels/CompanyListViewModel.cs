@@ -889,10 +889,10 @@ namespace zendeDex.ViewModels
             if (fresh is not null)
                 row.RefreshSecurityFrom(fresh);
 
-            // This check reads the flag from the row's original Company object, not from the fresh
-            // copy, and a company that does not require a passcode opens at once. The setup hint
-            // is still written to the row so the user is nudged to add one.
-            if (!company.RequirePasscodeOnOpen)
+            // This check reads the flag from the fresh copy when one was found, and a company that
+            // does not require a passcode opens at once. The setup hint is still written to the
+            // row so the user is nudged to add one.
+            if (!(fresh ?? company).RequirePasscodeOnOpen)
             {
                 row.InlineStatusMessage = AppResources.CompanyList_StatusSetupPasscode;
                 return true;
