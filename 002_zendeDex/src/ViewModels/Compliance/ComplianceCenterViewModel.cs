@@ -36,6 +36,7 @@ public sealed class ComplianceCenterViewModel : ViewModelBase
     private AlertDetailModel? _alertDetail;
 
     private ComplianceSummary? _currentSummary;
+    private int _refreshVersion;
 
     public ComplianceCenterViewModel(
         ComplianceAggregationService aggregationService,
@@ -213,8 +214,11 @@ public sealed class ComplianceCenterViewModel : ViewModelBase
 
     private async Task RefreshAsync()
     {
+        var version = ++_refreshVersion;
         var companyId = SelectedCompany?.CompanyId;
         var summary = await _aggregationService.GetSummaryAsync(companyId, SelectedYear);
+        // Only the most recently started refresh applies its result.
+        if (version != _refreshVersion) return;
         // The summary is cached so that changing the month rebuilds the calendar without calling
         // the service again. The month setter relies on this.
         _currentSummary = summary;
