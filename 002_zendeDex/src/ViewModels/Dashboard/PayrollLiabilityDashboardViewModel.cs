@@ -497,7 +497,7 @@ public sealed class PayrollLiabilityDashboardViewModel : ViewModelBase
         }
     }
 
-    private void OnPayNow(object? parameter)
+    private async void OnPayNow(object? parameter)
     {
         var liability = parameter as PayrollLiabilitySummary ?? SelectedLiability;
         if (liability is null)
@@ -536,7 +536,7 @@ public sealed class PayrollLiabilityDashboardViewModel : ViewModelBase
                 PayrollLiabilityType.Form940Annual => EftpsPaymentType.Form940Annual,
                 _ => EftpsPaymentType.FederalPayrollTaxLiability
             };
-            ModalModuleHost.ShowDialogAsync(
+            await ModalModuleHost.ShowDialogAsync(
                 "Pay Federal Payroll Tax (EFTPS)",
                 close => new Taxes.PayTaxViewModel(
                     _companyId,
@@ -551,7 +551,7 @@ public sealed class PayrollLiabilityDashboardViewModel : ViewModelBase
                     initialNextDayRequired: liability.IsNextDayRequired,
                     taxLiabilityContext: TaxLiabilityPaymentContext.FromSummary(liability)));
             LogPaymentActionAsync(liability, "federal_pay_window_closed");
-            // Liabilities are reloaded after the payment dialog is launched.
+            // Liabilities are reloaded after the payment dialog closes.
             _ = RefreshAsync();
             return;
         }
@@ -560,7 +560,7 @@ public sealed class PayrollLiabilityDashboardViewModel : ViewModelBase
         var stateType = liability.LiabilityType == PayrollLiabilityType.Suta
             ? StateTaxPaymentType.Suta
             : StateTaxPaymentType.Withholding;
-        ModalModuleHost.ShowDialogAsync(
+        await ModalModuleHost.ShowDialogAsync(
             "Pay State Tax",
             close => new Taxes.PayStateTaxViewModel(
                 _companyId,
