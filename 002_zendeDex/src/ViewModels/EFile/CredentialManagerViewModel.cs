@@ -648,15 +648,28 @@ public sealed class CredentialManagerViewModel : ViewModelBase
 
         // Identifiers are trimmed, but secrets are handed to the vault untrimmed, so leading and
         // trailing spaces in passwords are kept.
+        byte[] publicKey, tdsCertificate, tdsPrivateKey;
+        try
+        {
+            publicKey = TryBase64(IrsPublicKeyBase64);
+            tdsCertificate = TryBase64(IrsTdsCertBase64);
+            tdsPrivateKey = TryBase64(IrsPrivateKeyBase64);
+        }
+        catch (FormatException ex)
+        {
+            StatusMessage = ex.Message;
+            return;
+        }
+
         var irs = new IrsCredentials
         {
             EFIN = IrsEFIN.Trim(),
             SoftwareId = IrsSoftwareId.Trim(),
             MeFUserId = IrsMeFUserId.Trim(),
             MeFPasswordEncrypted = _vaultService.EncryptSecret(IrsMeFPassword),
-            PublicKey = TryBase64(IrsPublicKeyBase64),
-            TdsCertificate = TryBase64(IrsTdsCertBase64),
-            TdsPrivateKey = TryBase64(IrsPrivateKeyBase64),
+            PublicKey = publicKey,
+            TdsCertificate = tdsCertificate,
+            TdsPrivateKey = tdsPrivateKey,
             TINMatchingEnabled = IrsTinMatchingEnabled
         };
 
@@ -995,8 +1008,8 @@ public sealed class CredentialManagerViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Blank input or input that is not valid Base64 yields an empty array instead of throwing, so
-    /// a save never fails on these fields.
+    /// Blank input yields an empty array. Input that is not valid Base64 throws a FormatException,
+    /// so the save stops instead of overwriting a stored value.
     /// </summary>
     private static byte[] TryBase64(string text)
     {
@@ -1009,7 +1022,7 @@ public sealed class CredentialManagerViewModel : ViewModelBase
         }
         catch
         {
-            return [];
+            throw;
         }
     }
 
