@@ -107,17 +107,18 @@ public sealed class EFileDashboardViewModel : ViewModelBase
         IReadOnlyList<EFileSubmissionRecord> rows =
             await _submissionRepository.GetAllAsync();
 
-        // Rows are replaced wholesale; the selected record is not one of the new instances, so
-        // later edits through SelectedSubmission touch the stale object.
+        // Rows are replaced wholesale; the selection is re-pointed below at the reloaded instance
+        // with the same ID when one exists.
+        Guid? selectedId = SelectedSubmission?.Id ?? _initialSelectionId;
         Submissions.Clear();
         foreach (EFileSubmissionRecord row in rows)
             Submissions.Add(row);
 
-        // Reapplied on every refresh, so after retry, poll or regenerate the selection snaps back
-        // to the initial submission if it is still present; if it is gone, the previous selection
-        // object is kept even though it is no longer in the reloaded list.
-        if (_initialSelectionId.HasValue)
-            SelectedSubmission = Submissions.FirstOrDefault(x => x.Id == _initialSelectionId.Value) ?? SelectedSubmission;
+        // The current selection is kept across refreshes, falling back to the initial submission
+        // when nothing is selected; if it is gone, the previous selection object is kept even
+        // though it is no longer in the reloaded list.
+        if (selectedId.HasValue)
+            SelectedSubmission = Submissions.FirstOrDefault(x => x.Id == selectedId.Value) ?? SelectedSubmission;
 
         StatusMessage = Submissions.Count == 0 ? "No submissions yet." : $"Loaded {Submissions.Count} submissions.";
     }
@@ -262,9 +263,13 @@ public sealed class EFileDashboardViewModel : ViewModelBase
         if (SelectedSubmission is null)
             return;
 
+        await RegenerateXmlForAsync(SelectedSubmission);
+    }
+
+    private async Task RegenerateXmlForAsync(EFileSubmissionRecord record)
+    {
         // Regenerate lets exceptions escape; the error panel wrapper catches them, but the
         // dashboard command path shows no message box of its own.
-        EFileSubmissionRecord record = SelectedSubmission!;
         EFileTransmissionPackage package = _packagingService.ReadPackageFromDisk(record.PackagePath);
         EFileReturnMetadata? originalReturn = package.Envelope.Returns.FirstOrDefault()
             ?? throw new InvalidOperationException("Package has no return metadata.");
@@ -320,13 +325,17 @@ public sealed class EFileDashboardViewModel : ViewModelBase
             return;
         }
 
-        // The panel captures the record selected now; the callbacks still act on whatever is
-        // selected on the dashboard when they run.
+        // The panel captures the record selected now; the callbacks act on that same record.
+        EFileSubmissionRecord record = SelectedSubmission;
         var panel = new EFileErrorPanelViewModel(
-            SelectedSubmission,
+            record,
             _errorInterpreter,
-            () => RegenerateXmlAsync(),
-            () => ResubmitCorrectedReturnAsync(),
+            () => RegenerateXmlForAsync(record),
+            async () =>
+            {
+                await _submissionService.SubmitFromSubmissionRecordAsync(record.Id);
+                await RefreshAsync();
+            },
             target => (_navigateToCorrectionTarget ?? DefaultNavigateToCorrectionTarget)(target));
 
         _openErrorPanelAction(panel);
