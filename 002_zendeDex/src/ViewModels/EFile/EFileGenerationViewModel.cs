@@ -144,21 +144,21 @@ public sealed class EFileGenerationViewModel : ViewModelBase
         try
         {
             // Quarterly forms pass SelectedQuarter; annual forms ignore it. Mapping runs with
-            // ConfigureAwait(false), so the code after it may resume off the UI thread.
+            // ConfigureAwait(true), so the code after it resumes on the captured context.
             object payload = SelectedFormType switch
             {
                 PayrollEFileFormType.Form941 => await _mapper
                     .MapForm941Async(_companyId, _company, SelectedYear, SelectedQuarter)
-                    .ConfigureAwait(false),
+                    .ConfigureAwait(true),
                 PayrollEFileFormType.Form940 => await _mapper
                     .MapForm940Async(_companyId, _company, SelectedYear)
-                    .ConfigureAwait(false),
+                    .ConfigureAwait(true),
                 PayrollEFileFormType.Nc5 => await _mapper
                     .MapNc5Async(_companyId, _company, SelectedYear, SelectedQuarter)
-                    .ConfigureAwait(false),
+                    .ConfigureAwait(true),
                 PayrollEFileFormType.Nc3 => await _mapper
                     .MapNc3Async(_companyId, _company, SelectedYear)
-                    .ConfigureAwait(false),
+                    .ConfigureAwait(true),
                 _ => throw new InvalidOperationException("Unsupported e-file form type."),
             };
 
