@@ -69,6 +69,7 @@ public sealed class EFileAnalyticsDashboardViewModel : ViewModelBase
     private double _successRatePercent;
     private string _statusMessage = string.Empty;
     private PointCollection _lineChartPoints = new PointCollection();
+    private int _refreshVersion;
 
     public EFileAnalyticsDashboardViewModel(
         EFileAnalyticsService analyticsService,
@@ -281,7 +282,13 @@ public sealed class EFileAnalyticsDashboardViewModel : ViewModelBase
             TimeGrouping = SelectedTimeGrouping
         };
 
+        var version = ++_refreshVersion;
         var summary = await _analyticsService.GetSummaryAsync(filter);
+        if (version != _refreshVersion)
+        {
+            return;
+        }
+
         TotalSubmissions = summary.TotalSubmissions;
         AcceptedCount = summary.AcceptedCount;
         RejectedCount = summary.RejectedCount;
@@ -434,6 +441,11 @@ public sealed class EFileAnalyticsDashboardViewModel : ViewModelBase
     /// </summary>
     private static string BuildPieSlicePath(double cx, double cy, double r, double startDeg, double sweepDeg)
     {
+        if (sweepDeg >= 360d)
+        {
+            return $"M {cx - r},{cy} A {r},{r} 0 1 1 {cx + r},{cy} A {r},{r} 0 1 1 {cx - r},{cy} Z";
+        }
+
         var endDeg = startDeg + sweepDeg;
         var startRad = Math.PI * startDeg / 180d;
         var endRad = Math.PI * endDeg / 180d;
