@@ -336,11 +336,11 @@ public sealed class ExpenseTrackerViewModel : ViewModelBase
         {
             if (!SetProperty(ref _financeAccountingBasis, value))
                 return;
+            // FinanceSplitTaxEnabled is derived from the basis, so it is re-notified here, also
+            // while preferences are being applied.
+            OnPropertyChanged(nameof(FinanceSplitTaxEnabled));
             if (_isApplyingFinancePrefs)
                 return;
-            // FinanceSplitTaxEnabled is derived from the basis, so it is re-notified here. While
-            // preferences are being applied the setter returns before this line.
-            OnPropertyChanged(nameof(FinanceSplitTaxEnabled));
             _ = PersistFinanceOptionsAsync();
             _ = RefreshAsync();
         }
@@ -515,7 +515,14 @@ public sealed class ExpenseTrackerViewModel : ViewModelBase
         await LoadSimpleModePreferenceAsync();
         await LoadPayrollAutoPreferenceAsync();
         await LoadFinanceOptionsAsync();
-        await LoadFilterOptionsAsync();
+        try
+        {
+            await LoadFilterOptionsAsync();
+        }
+        catch
+        {
+            // keep the "All" defaults; the refresh below reports any failure
+        }
         await ApplyDatePresetAndRefreshAsync();
     }
 
@@ -766,10 +773,21 @@ public sealed class ExpenseTrackerViewModel : ViewModelBase
 
     private void OnOverlaySaved()
     {
-        // Both calls are fire-and-forget and run concurrently. Reloading the options also resets
+        // The options reload first and the refresh follows it. Reloading the options also resets
         // the selections to "All".
-        _ = LoadFilterOptionsAsync();
-        _ = RefreshAsync();
+        _ = ReloadOptionsThenRefreshAsync();
+    }
+
+    private async Task ReloadOptionsThenRefreshAsync()
+    {
+        try
+        {
+            await LoadFilterOptionsAsync();
+        }
+        finally
+        {
+            await RefreshAsync();
+        }
     }
 
     private async Task OpenDrillDownAsync(object? parameter)
