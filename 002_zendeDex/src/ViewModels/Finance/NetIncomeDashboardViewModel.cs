@@ -74,8 +74,7 @@ public sealed class NetIncomeDashboardViewModel : ViewModelBase
         OpenDetailCommand = new FinanceAsyncRelayCommand<object?>(OpenDetailAsync);
         CloseOverlayCommand = new RelayCommand(() => OverlayViewModel = null);
 
-        // Not awaited. The load steps run in order, and errors from the filter-option load are not
-        // caught here.
+        // Not awaited. The load steps run in order, and each step handles its own errors.
         _ = InitializeAsync();
     }
 
@@ -220,7 +219,14 @@ public sealed class NetIncomeDashboardViewModel : ViewModelBase
     private async Task InitializeAsync()
     {
         await LoadSimpleModePreferenceAsync().ConfigureAwait(true);
-        await LoadFilterOptionsAsync().ConfigureAwait(true);
+        try
+        {
+            await LoadFilterOptionsAsync().ConfigureAwait(true);
+        }
+        catch
+        {
+            // keep the "All" defaults; the refresh below reports any failure
+        }
         await RefreshAsync().ConfigureAwait(true);
     }
 
@@ -406,16 +412,25 @@ public sealed class NetIncomeDashboardViewModel : ViewModelBase
     /// </summary>
     private async Task OpenDetailAsync(object? _)
     {
-        var filter = BuildFilter();
-        var details = await _aggregationService
-            .GetDetailAsync(_companyId, filter)
-            .ConfigureAwait(true);
+        try
+        {
+            var filter = BuildFilter();
+            var details = await _aggregationService
+                .GetDetailAsync(_companyId, filter)
+                .ConfigureAwait(true);
 
-        // The overlay closes by clearing OverlayViewModel, which also updates HasOverlay.
-        OverlayViewModel = new NetIncomeDetailViewModel(
-            details,
-            _exportService,
-            () => OverlayViewModel = null);
+            // The overlay closes by clearing OverlayViewModel, which also updates HasOverlay.
+            OverlayViewModel = new NetIncomeDetailViewModel(
+                details,
+                _exportService,
+                () => OverlayViewModel = null);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = string.Format(
+                Resources.Strings.AppResources.NetIncomeDashboard_StatusFailedFormat,
+                ex.Message);
+        }
     }
 
     private NetIncomeFilter BuildFilter()
