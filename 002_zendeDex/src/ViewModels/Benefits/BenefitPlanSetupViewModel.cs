@@ -202,14 +202,13 @@ public sealed class BenefitPlanSetupViewModel : ViewModelBase
             RecordLockType.Record,
             requestOverrideIfExpired: requestOverrideIfExpired);
 
-        // The returned lock is kept even when another owner holds it; the ownership check below
-        // decides editability.
-        _activeLock = result.Lock;
         // Ownership needs both the device and the user to match, ignoring case; the same user on
         // another device is read-only.
         var isOwner = result.Lock != null &&
                       string.Equals(result.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase) &&
                       string.Equals(result.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+        // Only a lock this device and user hold is kept, so close never releases another owner's.
+        _activeLock = result.Granted && isOwner ? result.Lock : null;
         IsReadOnlyLockMode = !result.Granted || !isOwner;
         LockBannerMessage = IsReadOnlyLockMode && result.Lock != null
             ? $"This record is currently being edited by {result.Lock.LockedByUserId} on {result.Lock.LockedByDeviceId}."
@@ -266,9 +265,9 @@ public sealed class BenefitPlanSetupViewModel : ViewModelBase
                 return;
             }
 
-            _activeLock = e.Lock;
             var isOwner = string.Equals(e.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase) &&
                           string.Equals(e.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+            _activeLock = isOwner ? e.Lock : null;
             IsReadOnlyLockMode = !isOwner;
             LockBannerMessage = IsReadOnlyLockMode
                 ? $"This record is currently being edited by {e.Lock.LockedByUserId} on {e.Lock.LockedByDeviceId}."

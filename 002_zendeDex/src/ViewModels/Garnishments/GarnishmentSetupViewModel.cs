@@ -145,8 +145,13 @@ public sealed class GarnishmentSetupViewModel : ViewModelBase
             Employees.Add(emp);
         }
 
-        SelectedEmployee = Employees.FirstOrDefault();
-        await LoadEmployeeDataAsync();
+        var firstEmployee = Employees.FirstOrDefault();
+        var employeeUnchanged = EqualityComparer<Employee?>.Default.Equals(SelectedEmployee, firstEmployee);
+        SelectedEmployee = firstEmployee;
+        if (employeeUnchanged)
+        {
+            await LoadEmployeeDataAsync();
+        }
     }
 
     private async Task LoadEmployeeDataAsync()
@@ -268,12 +273,12 @@ public sealed class GarnishmentSetupViewModel : ViewModelBase
             fieldName: null,
             requestOverrideIfExpired: requestOverrideIfExpired);
 
-        _activeLock = result.Lock;
         // A granted result alone is not enough. The lock must be held by this device and this
         // user, compared without regard to case.
         var htHolder = result.Lock is not null &&
             string.Equals(result.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase) &&
             string.Equals(result.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+        _activeLock = result.Granted && htHolder ? result.Lock : null;
 
         IsReadOnlyLockMode = !result.Granted || !htHolder;
         // The banner is shown only when a holder is known. A refused request with no lock gives
@@ -326,9 +331,9 @@ public sealed class GarnishmentSetupViewModel : ViewModelBase
                 return;
             }
 
-            _activeLock = e.Lock;
             var holderIsCurrent = string.Equals(e.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(e.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+            _activeLock = holderIsCurrent ? e.Lock : null;
             IsReadOnlyLockMode = !holderIsCurrent;
             LockBannerMessage = IsReadOnlyLockMode
                 ? $"This record is currently being edited by {e.Lock.LockedByUserId} on {e.Lock.LockedByDeviceId}."

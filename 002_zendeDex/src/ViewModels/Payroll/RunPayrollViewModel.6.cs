@@ -419,12 +419,12 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
             return;
         }
 
-        _activeLock = result.Lock;
         // The lock counts as held only when both the device id and the user id match this client.
         // If the same user has the lock on another device, this screen is read-only.
         var isOwner = result.Lock is not null
             && string.Equals(result.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase)
             && string.Equals(result.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+        _activeLock = result.Granted && isOwner ? result.Lock : null;
         IsReadOnlyLockMode = !result.Granted || !isOwner;
         // The banner appears only when read-only mode has a known holder. A denied request that
         // returns no lock makes the screen read-only with an empty banner.
@@ -479,9 +479,9 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
                 return;
             }
 
-            _activeLock = e.Lock;
             var isOwner = string.Equals(e.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(e.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+            _activeLock = isOwner ? e.Lock : null;
             IsReadOnlyLockMode = !isOwner;
             LockBannerMessage = IsReadOnlyLockMode
                 ? $"This record is currently being edited by {e.Lock.LockedByUserId} on {e.Lock.LockedByDeviceId}."

@@ -246,11 +246,11 @@ public sealed class TimesheetApprovalViewModel : ViewModelBase
 
         var entityId = _companyId.ToString("N") + "-approval";
         var result = await App.LockService.AcquireLockAsync(_companyId, "TimesheetApproval", entityId, zendeDex.Models.Sync.RecordLockType.Record, null, requestOverrideIfExpired);
-        _activeLock = result.Lock;
 
         var isSelf = result.Lock is not null
             && string.Equals(result.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase)
             && string.Equals(result.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+        _activeLock = result.Granted && isSelf ? result.Lock : null;
 
         IsReadOnlyLockMode = !result.Granted || !isSelf;
         LockBannerMessage = IsReadOnlyLockMode && result.Lock is not null
@@ -282,9 +282,9 @@ public sealed class TimesheetApprovalViewModel : ViewModelBase
                 return;
             }
 
-            _activeLock = e.Lock;
             var selfLock = string.Equals(e.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(e.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+            _activeLock = selfLock ? e.Lock : null;
             IsReadOnlyLockMode = !selfLock && e.EventType is not ("released" or "expired");
             LockBannerMessage = IsReadOnlyLockMode
                 ? $"This record is currently being edited by {e.Lock.LockedByUserId} on {e.Lock.LockedByDeviceId}."
