@@ -796,10 +796,21 @@ namespace zendeDex.ViewModels.Income
 
         private void OnOverlaySaved()
         {
-            // Both calls are started without waiting and may overlap. The refresh can use the old
-            // selections if it reads them before the filter options finish loading.
-            _ = LoadFilterOptionsAsync();
-            _ = RefreshAsync();
+            // The reload is started without waiting. The refresh runs after the filter options
+            // finish loading, so it reads the current selections.
+            _ = ReloadAfterOverlaySavedAsync();
+        }
+
+        private async Task ReloadAfterOverlaySavedAsync()
+        {
+            try
+            {
+                await LoadFilterOptionsAsync().ConfigureAwait(true);
+            }
+            finally
+            {
+                await RefreshAsync().ConfigureAwait(true);
+            }
         }
 
         private Services.Income.IncomeFilter BuildFilter()
