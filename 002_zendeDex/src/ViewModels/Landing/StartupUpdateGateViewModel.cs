@@ -241,22 +241,31 @@ public sealed class StartupUpdateGateViewModel : ViewModelBase
             return;
         }
 
-        // Onboarding state is loaded off the UI thread; only the navigation decision is marshalled
-        // back.
-        var state = await _onboardingStateService.LoadAsync().ConfigureAwait(false);
-
-        await MainThread.InvokeOnMainThreadAsync(() =>
+        try
         {
-            // Users with neither full onboarding nor a known account go to the start page;
-            // everyone else goes to sign-in.
-            if (!OnboardingProgress.IsFullyOnboarded(state) && !OnboardingProgress.HasKnownAccountIdentity(state))
-            {
-                _navigation.NavigateTo<LandingPageViewModel>();
-                return;
-            }
+            // Onboarding state is loaded off the UI thread; only the navigation decision is marshalled
+            // back.
+            var state = await _onboardingStateService.LoadAsync().ConfigureAwait(false);
 
-            _navigation.NavigateTo<LoginViewModel>();
-        }).ConfigureAwait(false);
+            await MainThread.InvokeOnMainThreadAsync(() =>
+            {
+                // Users with neither full onboarding nor a known account go to the start page;
+                // everyone else goes to sign-in.
+                if (!OnboardingProgress.IsFullyOnboarded(state) && !OnboardingProgress.HasKnownAccountIdentity(state))
+                {
+                    _navigation.NavigateTo<LandingPageViewModel>();
+                    return;
+                }
+
+                _navigation.NavigateTo<LoginViewModel>();
+            }).ConfigureAwait(false);
+        }
+        catch
+        {
+            // Clears the flag so a later caller can still navigate.
+            Interlocked.Exchange(ref _navigated, 0);
+            throw;
+        }
     }
 
     private string L(string key) => _localizer[key];
