@@ -420,7 +420,7 @@ public class MainWindowViewModel : ViewModelBase
             return;
         }
 
-        await _accountSessionService.ClearSignedInSessionAsync().ConfigureAwait(false);
+        await _accountSessionService.ClearSignedInSessionAsync().ConfigureAwait(true);
         await RefreshWorkstationActivationStateAsync();
         UpgradeNotice = string.Empty;
         SubscriptionStatusNotice = string.Empty;
