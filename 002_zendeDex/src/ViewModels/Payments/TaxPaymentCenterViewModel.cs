@@ -212,7 +212,7 @@ public sealed class TaxPaymentCenterViewModel : ViewModelBase
         StatusMessage = "Preparing auto-pay…";
         try
         {
-            var cred = await _eftpsPaymentService.ValidateCredentialsAsync(_companyId).ConfigureAwait(false);
+            var cred = await _eftpsPaymentService.ValidateCredentialsAsync(_companyId).ConfigureAwait(true);
             if (!cred.IsValid)
             {
                 await UiDialogHelper.ShowInfoAsync(
@@ -228,8 +228,8 @@ public sealed class TaxPaymentCenterViewModel : ViewModelBase
             var dbFactory = new AppDbContextFactory(options);
             var guided = new TaxAutoPayGuidedService(dbFactory, _paymentSchedulerService, _eftpsPaymentService);
 
-            var created = await guided.EnsureScheduleGeneratedAsync(_companyId).ConfigureAwait(false);
-            var due = await guided.GetDueAutoPayItemsAsync(_companyId).ConfigureAwait(false);
+            var created = await guided.EnsureScheduleGeneratedAsync(_companyId).ConfigureAwait(true);
+            var due = await guided.GetDueAutoPayItemsAsync(_companyId).ConfigureAwait(true);
 
             // An empty due list gets one of two messages. One is used when this run just generated
             // tasks and still found nothing due; the other is used when nothing was generated
@@ -262,7 +262,7 @@ public sealed class TaxPaymentCenterViewModel : ViewModelBase
                 {
                     var stateCreds = await _taxPaymentService
                         .LoadStateCredentialsAsync(_companyId, stateCode)
-                        .ConfigureAwait(false);
+                        .ConfigureAwait(true);
                     if (stateCreds is null
                         || string.IsNullOrWhiteSpace(stateCreds.Username)
                         || string.IsNullOrWhiteSpace(stateCreds.Password))
