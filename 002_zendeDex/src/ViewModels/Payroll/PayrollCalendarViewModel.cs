@@ -333,7 +333,7 @@ public sealed class PayrollCalendarViewModel : ViewModelBase
                 // An open detail is rebuilt from the freshly loaded data so it reflects the
                 // current filters' reload. Its liabilities come only from the visible grid range,
                 // so a selected date outside that range would show no liabilities.
-                if (SelectedDayDetail is not null)
+                if (SelectedDayDetail is not null && IsDetailPopupOpen)
                     RebuildDayDetail(SelectedDayDetail.Date, batches, liabilities);
             }).ConfigureAwait(false);
         }
