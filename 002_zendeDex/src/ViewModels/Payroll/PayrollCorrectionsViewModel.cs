@@ -723,9 +723,23 @@ public sealed partial class PayrollCorrectionsViewModel : ViewModelBase
                 sourceBatch,
                 string.IsNullOrWhiteSpace(Description) ? "Manual reversal" : Description.Trim(),
                 Environment.UserName);
-            // YTD is refreshed here only for the selected employee and the current year, even
-            // though the reversal service receives the whole batch.
-            await _ytdAdjustmentService.RecalculateYtdAsync(_companyId, SelectedEmployee.Id, DateTime.Today.Year, DateTime.Today, "Payroll batch reversal");
+            // YTD is refreshed for every employee paid in the reversed batch, for the year of each
+            // original pay date and for the current year.
+            foreach (var employee in await _employeeService.GetAllAsync(_companyId))
+            {
+                var checks = await _paycheckService.GetByEmployeeAsync(_companyId, employee.Id);
+                var years = checks.Where(x => x.PayrollBatchId == sourceBatch).Select(x => x.PayDate.Year).ToList();
+                if (years.Count == 0)
+                {
+                    continue;
+                }
+
+                years.Add(DateTime.Today.Year);
+                foreach (var taxYear in years.Distinct())
+                {
+                    await _ytdAdjustmentService.RecalculateYtdAsync(_companyId, employee.Id, taxYear, DateTime.Today, "Payroll batch reversal");
+                }
+            }
             StatusMessage = $"Batch reversed into correction batch {reversalBatchId}.";
             await LoadOriginalPaychecksAsync();
         }
