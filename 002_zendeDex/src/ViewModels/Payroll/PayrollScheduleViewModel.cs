@@ -170,7 +170,7 @@ public sealed class PayrollScheduleViewModel : ViewModelBase
                 CompanyPaySchedule.Weekly => next.AddDays(7),
                 CompanyPaySchedule.Biweekly => next.AddDays(14),
                 CompanyPaySchedule.SemiMonthly => next.AddDays(15),
-                CompanyPaySchedule.Monthly => next.AddMonths(1),
+                CompanyPaySchedule.Monthly => anchorDate.Date.AddMonths(i + 1),
                 _ => next.AddDays(14)
             };
 

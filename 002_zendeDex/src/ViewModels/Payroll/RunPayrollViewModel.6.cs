@@ -604,7 +604,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
                 CompanyPaySchedule.Weekly => anchor.AddDays(7),
                 CompanyPaySchedule.Biweekly => anchor.AddDays(14),
                 CompanyPaySchedule.SemiMonthly => anchor.AddDays(15),
-                CompanyPaySchedule.Monthly => anchor.AddMonths(1),
+                CompanyPaySchedule.Monthly => anchorDate.Date.AddMonths(i + 1),
                 _ => anchor.AddDays(14)
             };
 
