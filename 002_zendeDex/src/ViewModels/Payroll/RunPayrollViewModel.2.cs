@@ -273,7 +273,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
             {
                 var row = new PayrollRunEmployeeRow(t.Employee);
                 row.DeltaAnomalyThresholdPercent = threshold;
-                var fedW4 = t.Setup!.FederalW4Version;
+                var fedW4 = t.Setup?.FederalW4Version;
                 // A blank W-4 version is treated as "2020OrLater".
                 row.FederalW4Version = string.IsNullOrWhiteSpace(fedW4) ? "2020OrLater" : fedW4;
                 row.OutstandingDeferredFederal = t.Deferred;
