@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using zendeDex.Services;
 using zendeDex.Services.Copilot;
@@ -304,12 +305,12 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         }
 
         // The prompt is matched by keyword on trimmed lowercase text, so "Tips" and "OVERTIME"
-        // both match. " ot" needs a leading space so it does not match inside other words.
+        // both match. "ot" must stand as a whole word so it does not match inside other words.
         var prompt = (CopilotPrompt ?? string.Empty).Trim().ToLowerInvariant();
         var onlyHourly = prompt.Contains("hourly", StringComparison.Ordinal);
         var onlySalary = prompt.Contains("salary", StringComparison.Ordinal);
         var includeTips = prompt.Contains("tip", StringComparison.Ordinal);
-        var includeOvertime = prompt.Contains("overtime", StringComparison.Ordinal) || prompt.Contains(" ot", StringComparison.Ordinal);
+        var includeOvertime = prompt.Contains("overtime", StringComparison.Ordinal) || Regex.IsMatch(prompt, @"\bot\b");
         var applyToSelected = prompt.Contains("selected", StringComparison.Ordinal) || prompt.Contains("chosen", StringComparison.Ordinal);
         // Batch totals are captured before any change so the summary and scenarios can show before
         // and after.
