@@ -243,7 +243,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         // added back and the adjusted federal figure subtracted instead. Example: engine net 900,
         // engine federal 40, adjusted 50 gives 890.
         var netBeforeGarnish = FederalIncomeTaxCarryforwardLedger.Round2(
-            result.NetPay - result.FederalWithholding + federalWithheld);
+            result.NetPay + result.FederalWithholding - federalWithheld);
         // Garnishments are subtracted last, after the federal adjustment, and the result is
         // rounded to cents away from zero.
         var finalNet = decimal.Round(netBeforeGarnish - garnishments.TotalWithheld, 2, MidpointRounding.AwayFromZero);
@@ -329,6 +329,13 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
     private void AssignCheckNumbersToPaychecks(IReadOnlyList<Paycheck> paychecks)
     {
         var nextCheckNumber = StartingCheckNumber;
+        foreach (var pre in paychecks.Where(x => !x.IsDirectDeposit && !x.IsVoid && x.NetPay > 0))
+        {
+            if (pre.CheckNumber is int used && used > 0)
+            {
+                nextCheckNumber = Math.Max(nextCheckNumber, used + 1);
+            }
+        }
 
         // Only paper checks with positive net get a number, and they are taken in EmployeeId order
         // so a rerun numbers the same checks the same way.
