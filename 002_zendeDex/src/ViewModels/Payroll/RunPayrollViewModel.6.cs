@@ -552,14 +552,14 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
     {
         var start = PayPeriodStart.Date;
         // For Weekly, the period runs over 7 inclusive days, so it ends on start+6 and pays on
-        // start+7. Monthly ends one full month after start and pays the day after that. Unknown
-        // schedules are treated as biweekly.
+        // start+7. Monthly ends the day before the same date next month and pays one month and
+        // one day after start. Unknown schedules are treated as biweekly.
         var period = _companyPaySchedule switch
         {
             CompanyPaySchedule.Weekly => start.AddDays(6),
             CompanyPaySchedule.Biweekly => start.AddDays(13),
             CompanyPaySchedule.SemiMonthly => start.AddDays(14),
-            CompanyPaySchedule.Monthly => start.AddMonths(1),
+            CompanyPaySchedule.Monthly => start.AddMonths(1).AddDays(-1),
             _ => start.AddDays(13)
         };
 
