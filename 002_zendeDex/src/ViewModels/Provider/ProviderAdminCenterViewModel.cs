@@ -516,6 +516,12 @@ public sealed class ProviderAdminCenterViewModel : ViewModelBase
                 rows,
                 true);
 
+            // The submitted preview is dropped at once so it cannot be submitted again, even if
+            // the rebuild below fails.
+            _batchAchPreview = null;
+            BatchAchPreviewRows.Clear();
+            OnPropertyChanged(nameof(CanSubmitBatchAch));
+
             StatusMessage = string.Format(
                 CultureInfo.CurrentCulture,
                 Strings.AppResources.ProviderAdmin_BatchAchSubmittedFormat,
