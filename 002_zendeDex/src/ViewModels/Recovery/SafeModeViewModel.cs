@@ -32,6 +32,7 @@ public sealed class SafeModeViewModel : ViewModelBase
     private readonly ICloudBackupService _cloudBackupService;
     private readonly Action _close;
     private string _statusMessage = "Safe Mode active (read-only).";
+    private string? _currentExportDir;
 
     public SafeModeViewModel(
         Guid companyId,
@@ -83,14 +84,20 @@ public sealed class SafeModeViewModel : ViewModelBase
 
     private async Task ExportDataAsync()
     {
-        // Each export method also builds its own directory name, and the name includes the current
-        // second.
+        // Each export method writes into the directory chosen here while the full export runs.
         var exportDir = GetSafeModeExportDir();
         Directory.CreateDirectory(exportDir);
-
-        await ExportEmployeesAsync();
-        await ExportPayrollHistoryAsync();
-        await ExportSettingsAsync();
+        _currentExportDir = exportDir;
+        try
+        {
+            await ExportEmployeesAsync();
+            await ExportPayrollHistoryAsync();
+            await ExportSettingsAsync();
+        }
+        finally
+        {
+            _currentExportDir = null;
+        }
 
         StatusMessage = "Data exported to " + exportDir;
     }
@@ -101,7 +108,7 @@ public sealed class SafeModeViewModel : ViewModelBase
     /// </summary>
     private async Task ExportPayrollHistoryAsync()
     {
-        var exportDir = GetSafeModeExportDir();
+        var exportDir = _currentExportDir ?? GetSafeModeExportDir();
         Directory.CreateDirectory(exportDir);
 
         var employees = await _employeeService.GetAllAsync(_companyId);
@@ -128,7 +135,7 @@ public sealed class SafeModeViewModel : ViewModelBase
 
     private async Task ExportEmployeesAsync()
     {
-        var exportDir = GetSafeModeExportDir();
+        var exportDir = _currentExportDir ?? GetSafeModeExportDir();
         Directory.CreateDirectory(exportDir);
         var employees = await _employeeService.GetAllAsync(_companyId);
         var rows = new StringBuilder();
@@ -149,7 +156,7 @@ public sealed class SafeModeViewModel : ViewModelBase
 
     private async Task ExportSettingsAsync()
     {
-        var exportDir = GetSafeModeExportDir();
+        var exportDir = _currentExportDir ?? GetSafeModeExportDir();
         Directory.CreateDirectory(exportDir);
         var settings = await _settingsService.LoadAsync();
         var json = JsonSerializer.Serialize(settings, new JsonSerializerOptions
