@@ -226,9 +226,16 @@ public sealed class AccountingCloseIntegrityViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        await RefreshLocksAsync().ConfigureAwait(true);
-        await RefreshHistoryAsync().ConfigureAwait(true);
-        StatusMessage = "Accounting close controls ready.";
+        try
+        {
+            await RefreshLocksAsync().ConfigureAwait(true);
+            await RefreshHistoryAsync().ConfigureAwait(true);
+            StatusMessage = "Accounting close controls ready.";
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Unable to load accounting close controls: {ex.Message}";
+        }
     }
 
     private async Task AddLockAsync()
