@@ -40,6 +40,7 @@ public sealed class CashflowStatementViewModel : ViewModelBase
     private string _totalNetCashflowDisplay = "$0.00";
     private string _endingCashBalanceDisplay = "$0.00";
     private CashflowStatementData? _latestStatement;
+    private CashflowFilter? _latestFilter;
 
     public CashflowStatementViewModel(
         Guid companyId,
@@ -256,9 +257,10 @@ public sealed class CashflowStatementViewModel : ViewModelBase
             var statement = await _service.GetStatementAsync(_companyId, filter);
             var timeline = await _service.GetTimelineAsync(_companyId, filter);
 
-            // The statement is cached so the detail overlay and the PDF export can reuse it
-            // without fetching again.
+            // The statement is cached with its filter so the detail overlay and the PDF export can
+            // reuse it without fetching again.
             _latestStatement = statement;
+            _latestFilter = filter;
             ReplaceItems(Sections, statement.Sections);
             ReplaceItems(
                 ActivityMix,
@@ -317,7 +319,8 @@ public sealed class CashflowStatementViewModel : ViewModelBase
     {
         // A non-string parameter, or none, opens the detail view for all categories.
         var category = parameter as string ?? "All";
-        var detailRows = await _service.GetDetailRowsAsync(_companyId, BuildFilter(), category);
+        var filter = _latestFilter ?? BuildFilter();
+        var detailRows = await _service.GetDetailRowsAsync(_companyId, filter, category);
 
         // If no statement has loaded yet, the detail rows that were fetched are discarded and no
         // overlay opens.
@@ -328,8 +331,8 @@ public sealed class CashflowStatementViewModel : ViewModelBase
 
         DetailOverlayViewModel = new CashflowDetailViewModel(
             _companyName,
-            StartDate,
-            EndDate,
+            filter.StartDate,
+            filter.EndDate,
             _latestStatement,
             detailRows,
             _exportService,
