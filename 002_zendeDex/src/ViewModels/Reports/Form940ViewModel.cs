@@ -147,14 +147,15 @@ public class Form940ViewModel : ViewModelBase
 
     private async Task ExportPdfAsync()
     {
-        // Example: selected year 2024 gives "Form940_2024.pdf".
-        var defaultFile = $"Form940_{SelectedYear}.pdf";
+        // Example: a report for 2024 gives "Form940_2024.pdf".
+        var year = Report?.Year ?? SelectedYear;
+        var defaultFile = $"Form940_{year}.pdf";
         await ReportPdfUiHelper.TryExportPdfAsync(
             GetExportSurface(),
             HasReport,
             _pdfExportService,
             Company,
-            SelectedYear,
+            year,
             defaultFile,
             "Form 940 Summary").ConfigureAwait(true);
     }

@@ -156,13 +156,14 @@ public class Form941ViewModel : ViewModelBase
     {
         // Year comes before quarter here, for example "Form941_2024_Q2.pdf", unlike the official
         // preview name.
-        var defaultFile = $"Form941_{SelectedYear}_Q{SelectedQuarter}.pdf";
+        var year = Report?.Year ?? SelectedYear;
+        var defaultFile = $"Form941_{year}_Q{Report?.Quarter ?? SelectedQuarter}.pdf";
         await ReportPdfUiHelper.TryExportPdfAsync(
             GetExportSurface(),
             HasReport,
             _pdfExportService,
             Company,
-            SelectedYear,
+            year,
             defaultFile,
             "Form 941 Summary").ConfigureAwait(true);
     }

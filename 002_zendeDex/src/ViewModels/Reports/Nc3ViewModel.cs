@@ -163,13 +163,14 @@ public class Nc3ViewModel : ViewModelBase
 
     private async Task ExportPdfAsync()
     {
-        string fileName = $"NC3_{SelectedYear}.pdf";
+        int year = Report?.Year ?? SelectedYear;
+        string fileName = $"NC3_{year}.pdf";
         await ReportPdfUiHelper.TryExportPdfAsync(
             GetExportSurface(),
             HasReport,
             _pdfExportService,
             Company,
-            SelectedYear,
+            year,
             fileName,
             "NC-3 Summary");
     }
