@@ -487,10 +487,10 @@ public sealed partial class ReportCenterViewModel : ViewModelBase
                 EmployeeId = card.SelectedEmployee?.Id
             };
 
-            // After ConfigureAwait(false), the rest of this method may run off the UI thread. That
-            // includes the status update and the _openViewer call.
-            var table = await _reportEngine.GenerateAsync(_companyId, card.Definition.Key, filter).ConfigureAwait(false);
-            var companyDisplayName = await _dataService.GetCompanyDisplayNameAsync(_companyId).ConfigureAwait(false);
+            // These awaits keep the caller's context, so the rest of this method stays on the UI
+            // thread. That includes the status update and the _openViewer call.
+            var table = await _reportEngine.GenerateAsync(_companyId, card.Definition.Key, filter);
+            var companyDisplayName = await _dataService.GetCompanyDisplayNameAsync(_companyId);
             table.CompanyName = companyDisplayName;
             // The local wall-clock time of generation, not UTC.
             table.GeneratedAtLocal = DateTime.Now;
