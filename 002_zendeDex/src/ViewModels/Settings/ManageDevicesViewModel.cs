@@ -375,6 +375,7 @@ public sealed class ManageDevicesViewModel : ViewModelBase
         }
 
         var notifyCurrentDeviceDeactivated = false;
+        var mutationSucceeded = false;
         try
         {
             IsBusy = true;
@@ -424,6 +425,7 @@ public sealed class ManageDevicesViewModel : ViewModelBase
             // when navigation starts.
             notifyCurrentDeviceDeactivated = row.IsThisDevice
                 && action is DeviceActionKind.Remove or DeviceActionKind.Block;
+            mutationSucceeded = true;
         }
         catch (OnboardingApiException apiEx)
         {
@@ -452,7 +454,8 @@ public sealed class ManageDevicesViewModel : ViewModelBase
 
         // Reactivating this machine only matters when leaving the screen is gated on it. Otherwise
         // the row update above is enough.
-        if (action == DeviceActionKind.Reactivate
+        if (mutationSucceeded
+            && action == DeviceActionKind.Reactivate
             && row.IsThisDevice
             && BlockBackUntilThisDeviceActive)
         {
