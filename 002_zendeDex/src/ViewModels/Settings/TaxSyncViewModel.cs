@@ -162,6 +162,8 @@ public class TaxSyncViewModel : ViewModelBase
             OnPropertyChanged(nameof(OfficialSourceUrl));
             OnPropertyChanged(nameof(OfficialSourceHint));
             OnPropertyChanged(nameof(CanOpenOfficialSource));
+            IsImportValidated = false;
+            _validatedImportJson = string.Empty;
             CommandManager.InvalidateRequerySuggested();
             _ = OnStateChangedAsync();
         }
@@ -180,6 +182,8 @@ public class TaxSyncViewModel : ViewModelBase
             OnPropertyChanged(nameof(SelectionSummary));
             OnPropertyChanged(nameof(ExpectedFileName));
             OnPropertyChanged(nameof(ExpectedFilePath));
+            IsImportValidated = false;
+            _validatedImportJson = string.Empty;
             _ = RefreshSelectionMetadataAsync();
         }
     }
@@ -735,6 +739,12 @@ public class TaxSyncViewModel : ViewModelBase
 
     private async Task AutoApplyManagedUpdatesAsync()
     {
+        if (!IsDualApprovalSatisfied())
+        {
+            SetStatus("Dual approval is required. Provide preparer/reviewer and reviewer confirmation.", SyncStatusKind.Error);
+            return;
+        }
+
         IsBusy = true;
         SetStatus(string.Empty, SyncStatusKind.None);
         try
@@ -831,9 +841,9 @@ public class TaxSyncViewModel : ViewModelBase
                     ImportedBy = Environment.UserName,
                     MachineName = Environment.MachineName,
                     DiffSummary = diff,
-                    DualApprovalRequired = false,
+                    DualApprovalRequired = RequireDualApprovalForImport,
                     PreparedBy = "ManagedAutoApply",
-                    ReviewedBy = Environment.UserName
+                    ReviewedBy = RequireDualApprovalForImport ? ReviewedBy : Environment.UserName
                 }).ConfigureAwait(true);
             }
 
