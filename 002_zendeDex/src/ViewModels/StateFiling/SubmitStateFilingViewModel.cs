@@ -36,6 +36,7 @@ public sealed class SubmitStateFilingViewModel : ViewModelBase
     private string _status = string.Empty;
     private string _statusMessage = string.Empty;
     private bool _isBusy;
+    private int _prefillVersion;
 
     public SubmitStateFilingViewModel(
         Guid companyId,
@@ -124,8 +125,8 @@ public sealed class SubmitStateFilingViewModel : ViewModelBase
                 OnPropertyChanged(nameof(SelectedPathwayBadgeForeground));
 
                 // Changing the type to NC5 also sets the state to "NC", so both setters may start
-                // a pre-fill. The two calls can overlap, and the one that finishes last sets the
-                // amounts.
+                // a pre-fill. The two calls can overlap, and only the most recently started one
+                // sets the amounts.
                 _ = PrefillFromLiabilityAsync();
             }
         }
@@ -263,6 +264,7 @@ public sealed class SubmitStateFilingViewModel : ViewModelBase
 
     private async Task PrefillFromLiabilityAsync()
     {
+        var version = ++_prefillVersion;
         IsBusy = true;
         StatusMessage = string.Empty;
 
@@ -281,6 +283,11 @@ public sealed class SubmitStateFilingViewModel : ViewModelBase
             var liabilities = await _payrollLiabilityService.GetLiabilitiesAsync(
                 _companyId,
                 new DateRange(new DateTime(year, 1, 1), new DateTime(year, 12, 31)));
+
+            if (version != _prefillVersion)
+            {
+                return;
+            }
 
             // NC3 is an annual filing. It sums every NC withholding row whose period starts with
             // "YYYY-Q", then rewrites Period to the bare year. For example, rows of 100.00 and
@@ -328,11 +335,17 @@ public sealed class SubmitStateFilingViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            StatusMessage = $"Could not pre-fill liability: {ex.Message}";
+            if (version == _prefillVersion)
+            {
+                StatusMessage = $"Could not pre-fill liability: {ex.Message}";
+            }
         }
         finally
         {
-            IsBusy = false;
+            if (version == _prefillVersion)
+            {
+                IsBusy = false;
+            }
         }
     }
 
