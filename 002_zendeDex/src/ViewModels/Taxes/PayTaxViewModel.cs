@@ -138,9 +138,9 @@ public sealed class PayTaxViewModel : ViewModelBase
 
         if (initialPaymentType.HasValue)
         {
-            // The SelectedPaymentType setter starts its own estimate when the value changes; the
-            // default value leaves the setter's early return in place.
-            SelectedPaymentType = initialPaymentType.Value;
+            // The backing field is assigned directly, because the SelectedPaymentType setter would
+            // start its own estimate and overwrite the caller's amount and period.
+            _selectedPaymentType = initialPaymentType.Value;
         }
 
         if (initialAmount.HasValue)
