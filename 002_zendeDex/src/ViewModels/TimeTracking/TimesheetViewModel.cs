@@ -30,6 +30,7 @@ public sealed class TimesheetViewModel : ViewModelBase
     private TimesheetSummary? _currentSummary;
     private TimeEntry? _selectedEntry;
     private RecordLock? _activeLock;
+    private string? _ownedLockEntityId;
     private string _statusMessage = string.Empty;
     private bool _isReadOnlyLockMode;
     private string _lockBannerMessage = string.Empty;
@@ -289,16 +290,24 @@ public sealed class TimesheetViewModel : ViewModelBase
         // start as yyyyMMdd. OnLockChanged builds the same string, so both formats must stay
         // identical.
         string entityId = $"{SelectedEmployee!.Id:N}-{WeekStart:yyyyMMdd}";
+        if (_activeLock is not null && _ownedLockEntityId is not null
+            && !string.Equals(_ownedLockEntityId, entityId, StringComparison.OrdinalIgnoreCase))
+        {
+            await App.LockService.ReleaseLockAsync(_companyId, _activeLock.LockId);
+            _ownedLockEntityId = null;
+        }
+
         var result = await App.LockService.AcquireLockAsync(
             _companyId, "Timesheet", entityId,
             RecordLockType.Record, requestOverrideIfExpired: requestOverrideIfExpired);
-        _activeLock = result.Lock;
         // The caller owns the lock only when both the device id and the user id match, ignoring
         // case. A granted result whose lock belongs to someone else still puts the screen in
         // read-only mode.
         var isLockOwner = result.Lock is not null
                           && string.Equals(result.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase)
                           && string.Equals(result.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+        _activeLock = result.Granted && isLockOwner ? result.Lock : null;
+        _ownedLockEntityId = result.Granted && isLockOwner ? entityId : null;
         IsReadOnlyLockMode = !result.Granted || !isLockOwner;
         // The banner appears only when read-only mode comes with a known holder; a refusal with no
         // lock returned leaves read-only mode on but the banner empty.
@@ -348,9 +357,10 @@ public sealed class TimesheetViewModel : ViewModelBase
                 return;
             }
 
-            _activeLock = e.Lock;
             var isLocallyOwned = string.Equals(e.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase)
                                  && string.Equals(e.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
+            _activeLock = isLocallyOwned ? e.Lock : null;
+            _ownedLockEntityId = isLocallyOwned ? entityId : null;
             IsReadOnlyLockMode = !isLocallyOwned;
             LockBannerMessage = IsReadOnlyLockMode
                 ? $"This record is currently being edited by {e.Lock.LockedByUserId} on {e.Lock.LockedByDeviceId}."
