@@ -29,6 +29,7 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
     private Snapshot? _linkedSnapshot;
     private string _statusMessage = string.Empty;
     private string _snapshotPreview = string.Empty;
+    private int _loadVersion;
 
     /// <summary>
     /// Initializes a new instance of <see cref="TimelineEventDetailViewModel"/>.
@@ -77,8 +78,8 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
                 return;
             }
 
-            // Fire-and-forget: fast switches between events can let an earlier load finish after a
-            // later one and add rows to the same collections.
+            // Fire-and-forget: a load that finishes after a later selection discards its results,
+            // so only the current event fills the collections.
             _ = LoadDetailsAsync();
             CommandManager.InvalidateRequerySuggested();
         }
@@ -156,6 +157,7 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
 
     private async Task LoadDetailsAsync()
     {
+        var version = ++_loadVersion;
         // Everything is reset before the null check, so clearing the selection empties the panel.
         MetadataRows.Clear();
         AuditRows.Clear();
@@ -191,7 +193,13 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
         {
             // The snapshot is looked up by id; if it is not found, LinkedSnapshot stays null and
             // the snapshot commands stay disabled.
-            LinkedSnapshot = await _snapshotService.GetSnapshotAsync(SelectedEvent.SnapshotId.Value);
+            var snapshot = await _snapshotService.GetSnapshotAsync(SelectedEvent.SnapshotId.Value);
+            if (version != _loadVersion)
+            {
+                return;
+            }
+
+            LinkedSnapshot = snapshot;
             if (LinkedSnapshot is not null)
             {
                 SnapshotPreview = $"Type: {LinkedSnapshot.SnapshotType}\n" +
@@ -222,8 +230,8 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
         StatusMessage = "Loading snapshot preview...";
         try
         {
-            // ConfigureAwait(false) means the code after this await may run off the UI thread.
-            var json = await _snapshotService.GetDecryptedPayloadJsonAsync(LinkedSnapshot).ConfigureAwait(false);
+            // The code after this await resumes on the calling (UI) thread.
+            var json = await _snapshotService.GetDecryptedPayloadJsonAsync(LinkedSnapshot);
             await ModalModuleHost.ShowDialogAsync(
                 $"Snapshot {LinkedSnapshot.SnapshotId}",
                 close => new JsonTextPreviewViewModel($"Snapshot {LinkedSnapshot.SnapshotId}", json, close));
