@@ -29,6 +29,7 @@ public sealed class TimelineViewModel : ViewModelBase
     private string _deviceFilter = string.Empty;
     private string _storeFilter = string.Empty;
     private int _page = 1;
+    private int _refreshVersion;
 
     public TimelineViewModel(Guid companyId, ITimelineService timelineService, ISnapshotService snapshotService, IRollbackService rollbackService, Action close)
     {
@@ -196,9 +197,12 @@ public sealed class TimelineViewModel : ViewModelBase
             Keyword = string.IsNullOrWhiteSpace(SearchKeyword) ? null : SearchKeyword.Trim()
         };
 
-        // Each filter setter starts a refresh without awaiting it, so several loads can overlap
-        // and whichever finishes last fills the list.
+        // Each filter setter starts a refresh without awaiting it, so several loads can overlap;
+        // only the most recently started one fills the list.
+        var version = ++_refreshVersion;
         var list = await _timelineService.GetTimelineAsync(_companyId, query);
+        if (version != _refreshVersion)
+            return;
         // The list is cleared and refilled from the returned page rather than appended, so only
         // one page is ever shown.
         Events.Clear();
