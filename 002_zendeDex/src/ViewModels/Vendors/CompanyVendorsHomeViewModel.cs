@@ -56,6 +56,7 @@ public sealed class CompanyVendorsHomeViewModel : ViewModelBase
     private CancellationTokenSource? _editAddressSuggestionCts;
     private bool _isNewTinRevealed;
     private bool _isEditTinRevealed;
+    private int _paymentsRefreshVersion;
 
     public CompanyVendorsHomeViewModel(
         Guid companyId,
@@ -872,6 +873,7 @@ public sealed class CompanyVendorsHomeViewModel : ViewModelBase
 
     private async Task RefreshPaymentsAsync()
     {
+        var version = ++_paymentsRefreshVersion;
         PaymentsForYear.Clear();
         if (SelectedVendor == null)
         {
@@ -884,6 +886,10 @@ public sealed class CompanyVendorsHomeViewModel : ViewModelBase
         // sorted by pay date. The totals below are raised in both branches, so an empty selection
         // shows zero.
         var all = await _vendor1099Data.GetPaymentsForYearAsync(_companyId, SelectedYear).ConfigureAwait(true);
+        if (version != _paymentsRefreshVersion)
+        {
+            return;
+        }
         foreach (var p in all.Where(x => x.VendorId == SelectedVendor.Id).OrderBy(x => x.PayDate))
         {
             PaymentsForYear.Add(p);
