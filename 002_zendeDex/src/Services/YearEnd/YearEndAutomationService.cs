@@ -207,16 +207,22 @@ public sealed class YearEndAutomationService : IYearEndAutomationService
 
     private async Task GenerateW2PdfsAsync(Company company, int year, IReadOnlyList<W2Model> models, string outputDir, YearEndJob job, CancellationToken cancellationToken)
     {
+        var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         foreach (var model in models)
         {
-            // Five copies per employee, so 3 employees give 15 PDFs. The file names here must
-            // match the Copy B path rebuilt in UploadPortalDocumentsAsync.
+            // Spaces become underscores before sanitizing, so "Ann Lee" becomes part of
+            // "W2_Ann_Lee_2024_CopyB.pdf"; a repeated name gets a numeric suffix so each employee
+            // keeps its own files.
+            var baseName = ReportOutputPaths.SanitizeFileName(model.EmployeeName.Replace(' ', '_'));
+            var safeName = baseName;
+            var n = 1;
+            while (!usedNames.Add(safeName)) { safeName = $"{baseName}_{++n}"; }
+            // Five copies per employee, so 3 employees give 15 PDFs. The unsuffixed file names
+            // here must match the Copy B path rebuilt in UploadPortalDocumentsAsync, which matches
+            // employees by name.
             foreach (var copy in new[] { "A", "B", "C", "2", "D" })
             {
                 var spec = _overlayService.BuildW2Overlay(model, copy);
-                // Spaces become underscores before sanitizing, so "Ann Lee" becomes part of
-                // "W2_Ann_Lee_2024_CopyB.pdf".
-                var safeName = ReportOutputPaths.SanitizeFileName(model.EmployeeName.Replace(' ', '_'));
                 var path = Path.Combine(outputDir, $"W2_{safeName}_{year}_Copy{copy}.pdf");
                 await _pdfExportService.ExportOverlayAsync(spec, path, cancellationToken);
                 job.GeneratedDocuments.Add(path);

@@ -244,10 +244,9 @@ namespace zendeDex.ViewModels.YearEnd
                 // Yields once so the "Generating" status and the busy state can reach the UI
                 // before the service call starts.
                 await Task.Yield();
-                // ConfigureAwait(false) means the empty-result branch below can run off the UI
-                // thread; StatusMessage and the dialog call there rely on whatever marshalling the
-                // base class and UiDialogHelper do.
-                var models = await _yearEndService.GenerateAllW2sAsync(_companyId, SelectedYear).ConfigureAwait(false);
+                // ConfigureAwait(true) keeps the empty-result branch below on the UI thread, so
+                // StatusMessage and the dialog call there run on the UI side.
+                var models = await _yearEndService.GenerateAllW2sAsync(_companyId, SelectedYear).ConfigureAwait(true);
                 // An empty list is a normal outcome rather than an error, so the folder is not
                 // created and the user is told to add employees and run payroll first.
                 if (models.Count == 0)
@@ -267,6 +266,7 @@ namespace zendeDex.ViewModels.YearEnd
                 // employees give 20 files.
                 var copies = new[] { "A", "B", "C", "2", "D" };
                 var pdfCount = 0;
+                var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                 // The PDF loop runs on the thread pool so rendering many overlays does not block
                 // the UI; it resumes on the captured context afterwards so StatusMessage and the
@@ -275,13 +275,16 @@ namespace zendeDex.ViewModels.YearEnd
                 {
                     foreach (var model in models)
                     {
+                        // Spaces become underscores before sanitizing, and a null name falls
+                        // back to "Employee"; a repeated name gets a numeric suffix so each
+                        // employee keeps its own files.
+                        var baseName = ReportOutputPaths.SanitizeFileName((model.EmployeeName ?? "Employee").Replace(' ', '_'));
+                        var safe = baseName;
+                        var n = 1;
+                        while (!usedNames.Add(safe)) { safe = $"{baseName}_{++n}"; }
                         foreach (var copy in copies)
                         {
                             var spec = _overlayService.BuildW2Overlay(model, copy);
-                            // Spaces become underscores before sanitizing, and a null name falls
-                            // back to "Employee"; two employees with the same name map to the same
-                            // path, so the later file overwrites the earlier one.
-                            var safe = ReportOutputPaths.SanitizeFileName((model.EmployeeName ?? "Employee").Replace(' ', '_'));
                             var path = Path.Combine(dir, $"W2_{safe}_{SelectedYear}_Copy{copy}.pdf");
                             await _pdfExportService.ExportOverlayAsync(spec, path).ConfigureAwait(false);
                             pdfCount++;
