@@ -247,6 +247,7 @@ public partial class CompanyDetailPageView : MacSafeContentView
     {
         // Abort first so a running width animation cannot keep writing WidthRequest after an
         // immediate or new target is applied.
+        _menuAnimationSession++;
         this.AbortAnimation("CompanyMenuWidth");
         UpdateMenuClip(width);
 
@@ -271,7 +272,7 @@ public partial class CompanyDetailPageView : MacSafeContentView
         SetToggleEnabled(false);
         // Capture the session before Commit; comparing against the field inside the callbacks is
         // what makes older animations inert.
-        var session = ++_menuAnimationSession;
+        var session = _menuAnimationSession;
         var fromWidth = CompanyMenuPanel.WidthRequest;
         var opening = width > fromWidth;
         // CubicOut when opening and CubicIn when closing; the direction comes from the current
