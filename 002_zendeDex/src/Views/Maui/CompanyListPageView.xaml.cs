@@ -607,6 +607,7 @@ public partial class CompanyListPageView : MacSafeContentView
         grid.Children.Add(actionStack);
 
         var passcodeRow = new HorizontalStackLayout { Spacing = 8d, HorizontalOptions = LayoutOptions.Fill };
+        passcodeRow.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsPasscodeProtected"));
         Grid.SetRow(passcodeRow, 1);
         Grid.SetColumn(passcodeRow, 0);
 
