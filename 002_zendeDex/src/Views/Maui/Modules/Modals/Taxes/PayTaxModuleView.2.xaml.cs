@@ -18,11 +18,12 @@ public partial class PayTaxModuleView : MacSafeContentView
     SetTab(1);
 
   /// <summary>
-  /// Writes the tab to the popup, which the XAML does not read; the tab chips and panels bind to
-  /// this view's SelectedTabIndex instead.
+  /// Writes the tab to this view's SelectedTabIndex, which the tab chips and panels bind to, and
+  /// also to the popup, which the XAML does not read.
   /// </summary>
   private void SetTab(int tabIndex)
   {
+    SelectedTabIndex = tabIndex;
     if (BindingContext is PayTaxPopup popup)
     {
       popup.SelectedTabIndex = tabIndex;
