@@ -19,6 +19,7 @@ public partial class RunPayrollEmployeeListView : ContentView
     private string _webRouteStamp = "";
     private processing? _processing;
     private int _fmMaxWorkDaysInCurrentFrequency;
+    private readonly object _sendLock = new object();
 
     public RunPayrollEmployeeListView()
     {
@@ -187,6 +188,8 @@ public partial class RunPayrollEmployeeListView : ContentView
         // Database work and the send run off the UI thread, and the caller does not wait for them.
         _ = Task.Run(() =>
         {
+            lock (_sendLock)
+            {
             string SQL = $"Select * from tmpPayrollRunPayrmast";
             dynamic pDataTable = _processing.GetTable(SQL);
             ForwardWeb.BindingInfoClient = this.InforBindingContext;
@@ -230,6 +233,7 @@ public partial class RunPayrollEmployeeListView : ContentView
                 // The ready flag is set only after the JSON send has completed.
                 ForwardWeb.isReady = true;
             }).GetAwaiter().GetResult();
+            }
         });
     }
     /// <summary>
