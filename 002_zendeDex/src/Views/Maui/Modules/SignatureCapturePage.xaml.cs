@@ -99,10 +99,11 @@ public partial class SignatureCapturePage : ContentPage, ISignatureCaptureResult
                 SignatureCanvas.InvalidateSurface();
                 break;
             case SKTouchAction.Moved:
-                // A move with no open stroke, for example after Clear during a drag, starts a new
-                // stroke instead of being dropped.
+                // A move in contact with no open stroke, for example after Clear during a drag,
+                // starts a new stroke instead of being dropped.
                 if (_currentStroke is null)
                 {
+                    if (!e.InContact) break;
                     _currentStroke = [point];
                     _strokes.Add(_currentStroke);
                 }
@@ -235,7 +236,11 @@ public partial class SignatureCapturePage : ContentPage, ISignatureCaptureResult
             foreach (var point in stroke)
             {
                 var radius = _paint.StrokeWidth / 2f;
-                bounds.Union(SKRect.Create(point.X - radius, point.Y - radius, radius * 2, radius * 2));
+                var rect = SKRect.Create(point.X - radius, point.Y - radius, radius * 2, radius * 2);
+                if (bounds.IsEmpty)
+                    bounds = rect;
+                else
+                    bounds.Union(rect);
             }
         }
         if (bounds.Width <= 0 || bounds.Height <= 0) return null;
@@ -249,8 +254,8 @@ public partial class SignatureCapturePage : ContentPage, ISignatureCaptureResult
         using var surface = SKSurface.Create(new SKImageInfo(width, height));
         var canvas = surface.Canvas;
         canvas.Clear(SKColors.White);
-        canvas.Translate(-bounds.Left + 8, -bounds.Top + 8);
         canvas.Scale(scale);
+        canvas.Translate(-bounds.Left + 8, -bounds.Top + 8);
         DrawStrokes(canvas);
 
         using var image = surface.Snapshot();
