@@ -54,7 +54,7 @@ public static class PayTaxGuidedLauncher
             // upper-cased, e.g. " ca " becomes "CA", and "NC" is the fallback when neither is set.
             var stateCode = !string.IsNullOrWhiteSpace(scheduledPayment.StateCode)
                 ? scheduledPayment.StateCode.Trim().ToUpperInvariant()
-                : company.State?.Trim().ToUpperInvariant() ?? "NC";
+                : !string.IsNullOrWhiteSpace(company.State) ? company.State.Trim().ToUpperInvariant() : "NC";
 
             PayStateTaxViewModel? vm = null;
             return ShowDialogAndGetResultAsync(
@@ -99,7 +99,8 @@ public static class PayTaxGuidedLauncher
     {
         // Accepts enum member names in any case; the bare form number "941" is also mapped to a
         // Form 941 deposit.
-        if (Enum.TryParse<EftpsPaymentType>(paymentType, ignoreCase: true, out var type))
+        if (Enum.TryParse<EftpsPaymentType>(paymentType, ignoreCase: true, out var type)
+            && Enum.IsDefined(typeof(EftpsPaymentType), type))
             return type;
 
         // Any other unknown text yields null, leaving the payment type unset.
@@ -111,7 +112,8 @@ public static class PayTaxGuidedLauncher
     private static StateTaxPaymentType ParseStatePaymentType(string paymentType)
     {
         // Unrecognised text falls back to Withholding instead of failing.
-        if (Enum.TryParse<StateTaxPaymentType>(paymentType, ignoreCase: true, out var type))
+        if (Enum.TryParse<StateTaxPaymentType>(paymentType, ignoreCase: true, out var type)
+            && Enum.IsDefined(typeof(StateTaxPaymentType), type))
             return type;
 
         return StateTaxPaymentType.Withholding;
