@@ -58,6 +58,24 @@ public class FederalEFileTests : TempHome
     }
 
     [Fact]
+    public async Task A_401k_deferral_stays_in_the_941_social_security_and_medicare_wages()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m);
+        await using (var db = world.CompanyDb.CreateDbContext(world.Company.Id))
+        {
+            var check = await db.Paychecks.SingleAsync();
+            (check.BenefitEmployeeTraditional401k, check.BenefitPreTaxDeductions) = (100m, 100m);
+            await db.SaveChangesAsync();
+        }
+
+        var report = await world.Reports.GenerateForm941Async(world.Company.Id, 2025, 2);
+
+        // The deferral leaves federal wages but is still subject to Social Security and Medicare.
+        Assert.Equal((900m, 1000m, 1000m), (report.TotalWages, report.SocialSecurityWages, report.MedicareWages));
+    }
+
+    [Fact]
     public async Task Return_without_a_nine_digit_EIN_fails_the_bundled_schema()
     {
         var world = await EFileWorld.CreateAsync(ein: "12-34");
