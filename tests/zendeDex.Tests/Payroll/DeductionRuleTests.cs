@@ -82,4 +82,21 @@ public class DeductionRuleTests : TempHome
         Assert.Equal(1000m, result.DisposableEarnings);
         Assert.Equal(expected.Select(x => (decimal)x), result.Lines.Select(x => x.Amount));
     }
+
+    [Fact]
+    public async Task Recording_a_batch_again_withholds_a_monthly_order_in_full()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        await world.Garnishments.SaveOrderAsync(world.CompanyId, new GarnishmentOrder { EmployeeId = employee.Id, Type = GarnishmentType.Creditor, CaseNumber = "CV-3", OrderAmountType = GarnishmentOrderAmountType.FixedAmount, OrderAmountValue = 100m, Frequency = GarnishmentFrequency.Monthly, StartDate = new DateTime(2026, 1, 1) });
+        var check = await world.CalculatePaycheckAsync(employee, 80m, Guid.Empty);
+        // Paid this month, the month the recorded withholdings are stamped in.
+        check.PayDate = DateTime.UtcNow.Date;
+        var batchId = Guid.NewGuid();
+
+        await world.Garnishments.RecordBatchTransactionsAsync(world.CompanyId, batchId, [check]);
+        await world.Garnishments.RecordBatchTransactionsAsync(world.CompanyId, batchId, [check]);
+
+        Assert.Equal(100m, Assert.Single(await world.Garnishments.GetTransactionsAsync(world.CompanyId)).AmountWithheld);
+    }
 }
