@@ -166,6 +166,27 @@ public class StatementScreenJobTests : TempHome
     }
 
     [Fact]
+    public async Task Executive_dashboard_pools_store_names_that_differ_only_in_case()
+    {
+        var world = new ReportWorld();
+        var day = DateTime.Today.AddDays(-10);
+        foreach (var store in new[] { "Store A", "store a" })
+        {
+            await new IncomeAggregationService(world.CompanyDb).AddManualIncomeAsync(world.CompanyId,
+                new IncomeTransaction { CompanyId = world.CompanyId, TransactionDate = day, Amount = 500m, Description = "Cuts", Store = store });
+            await new ExpenseLedgerService(world.CompanyDb).AddEntryAsync(world.CompanyId,
+                new ExpenseEntry { CompanyId = world.CompanyId, ExpenseDate = day, Amount = 100m, Category = "Supplies", Vendor = "Sally", StoreLocation = store, PaymentMethod = "Card" });
+        }
+
+        var dashboard = new ExecutiveDashboardViewModel(world.CompanyId, "Acme Salon", new ExecutiveDashboardService(world.CompanyDb),
+            new ExecutiveExportService(), () => { }, DateTime.Today.AddDays(-90), DateTime.Today);
+        await Until(() => dashboard.StatusMessage.Contains("generated"), () => dashboard.StatusMessage);
+
+        var row = Assert.Single(dashboard.StoreRows);
+        Assert.Equal((1000m, 200m), (row.Income, row.Expenses));
+    }
+
+    [Fact]
     public async Task Audit_trail_filter_by_module_keeps_only_that_modules_changes()
     {
         var world = new ReportWorld();
