@@ -375,6 +375,7 @@ public class EFileScreenTests : TempHome
         await Until(() => vm.SaveCredentialsCommand.CanExecute(null), () => vm.StatusMessage);
         vm.IrsEFIN = " 123456 ";
         vm.IrsMeFPassword = " secret ";
+        vm.IrsPublicKeyBase64 = "AQID";
         vm.SaveCredentialsCommand.Execute(null);
         await Until(() => vm.StatusMessage == zendeDex.Resources.Strings.AppResources.CredentialManager_CredentialsSaved, () => vm.StatusMessage);
         Assert.Equal("123456", (await vault.LoadIrsCredentialsAsync(world.Company.Id))!.EFIN);
@@ -388,6 +389,12 @@ public class EFileScreenTests : TempHome
         await Until(() => reopened.ValidationMessages.Count > 0 && reopened.StatusMessage == string.Format(
             zendeDex.Resources.Strings.AppResources.CredentialManager_ValidationCompletedFormat, reopened.ValidationMessages.Count), () => reopened.StatusMessage);
         Assert.DoesNotContain(zendeDex.Resources.Strings.AppResources.CredentialManager_AllGroupsValid, reopened.ValidationMessages);
+        // A key box that is not Base64 is refused, and the stored key stays.
+        reopened.IrsPublicKeyBase64 = "AQID-";
+        reopened.SaveCredentialsCommand.Execute(null);
+        await Until(() => reopened.SaveCredentialsCommand.CanExecute(null), () => reopened.StatusMessage);
+        Assert.NotEqual(zendeDex.Resources.Strings.AppResources.CredentialManager_CredentialsSaved, reopened.StatusMessage);
+        Assert.Equal(new byte[] { 1, 2, 3 }, (await vault.LoadIrsCredentialsAsync(world.Company.Id))!.PublicKey);
 
         var s = await settings.LoadAsync();
         s.UseManagedEFileApiRelay = true;
