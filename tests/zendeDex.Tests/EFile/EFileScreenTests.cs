@@ -324,6 +324,42 @@ public class EFileScreenTests : TempHome
     }
 
     [Fact]
+    public async Task The_dashboard_keeps_the_picked_submission_and_its_error_panel_corrects_the_one_it_shows()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 2, 7), 4000m);
+        var transmissions = new EFileTransmissionRepository(world.App);
+        var submissions = new EFileSubmissionRepository(world.App);
+        var packaging = new EFilePackagingService(new PayrollToEFileMapper(world.Reports), new EFileXmlGenerator(), transmissions);
+        var offline = new HttpClient(new FederalEFileTests.UnreachableHandler());
+        var submitter = new EFileSubmissionService(submissions, packaging, offline);
+        var acks = new EFileAcknowledgmentService(submissions, new EFileErrorMapper(), offline);
+        var package = await packaging.CreateTransmissionPackageAsync(world.Company.Id, world.Company, PayrollEFileFormType.Form941, 2025, 1, zendeDex.EFile.Models.EFile.EFileFilingType.Original);
+        var first = await submitter.SubmitPackageAsync(package);
+        var second = await submitter.SubmitPackageAsync(package);
+
+        EFileErrorPanelViewModel? panel = null;
+        var dashboard = new EFileDashboardViewModel(world.Company.Id, world.Company, submissions, submitter, acks, packaging,
+            new EFileErrorInterpreter(new EFileErrorMapper()), null, first.Id, _ => { }, p => panel = p);
+        await Until(() => dashboard.SelectedSubmission?.Id == first.Id, () => dashboard.StatusMessage);
+        dashboard.OpenErrorPanelCommand.Execute(null);
+        Assert.Equal(first.Id, panel!.Record.Id);
+
+        // The user picks the other filing and polls its acknowledgment; the pick stays.
+        dashboard.SelectedSubmission = dashboard.Submissions.Single(s => s.Id == second.Id);
+        dashboard.PollAcknowledgmentCommand.Execute(null);
+        await Until(() => dashboard.Submissions.Single(s => s.Id == second.Id).Status != "Pending", () => dashboard.StatusMessage);
+        Assert.Equal(second.Id, dashboard.SelectedSubmission!.Id);
+
+        // The panel still shows the first filing, and that is the one it repackages.
+        panel.RegenerateXmlCommand.Execute(null);
+        await Until(() => panel.StatusMessage.StartsWith("Regenerated"), () => panel.StatusMessage);
+        var stored = await submissions.GetAllAsync();
+        Assert.Equal("CorrectedRepackaged", stored.Single(s => s.Id == first.Id).Status);
+        Assert.NotEqual("CorrectedRepackaged", stored.Single(s => s.Id == second.Id).Status);
+    }
+
+    [Fact]
     public async Task Vendor_1099_data_entered_on_screen_gives_the_1099_NEC_and_its_preview_PDF()
     {
         var world = await EFileWorld.CreateAsync();
