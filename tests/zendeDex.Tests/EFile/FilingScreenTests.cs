@@ -124,4 +124,20 @@ public class FilingScreenTests : TempHome, IDisposable
         foreach (var copy in new[] { "A", "B", "C", "2", "D" })
             Assert.NotEmpty(Written($"W2_Ann_Lee_2025_Copy{copy}.pdf"));
     }
+
+    [Fact]
+    public async Task Year_end_screen_keeps_the_W2s_of_two_employees_with_the_same_name()
+    {
+        var world = await EFileWorld.CreateAsync();
+        await world.PayAsync("Ann Lee", "123456789", new DateTime(2025, 5, 2), 1000m);
+        await world.PayAsync("Ann Lee", "987654321", new DateTime(2025, 5, 2), 2000m);
+        var vm = new YearEndHomeViewModel(world.Company.Id, world.Company, new EmployeeService(world.CompanyDb), world.YearEnd, world.YearEnd1099,
+            new Vendor1099DataService(world.CompanyDb), null!, null!, _overlay, _pdf, world.Companies, null!, null!, null!) { SelectedYear = 2025 };
+
+        vm.GenerateAllW2sCommand.Execute(null);
+        await Until(() => !vm.IsBusy && vm.StatusMessage.StartsWith("Generated"), () => vm.StatusMessage);
+
+        Assert.StartsWith("Generated 2 W-2 set(s) (10 PDF files) in ", vm.StatusMessage);
+        Assert.Equal(10, Directory.EnumerateFiles(Home, "W2_Ann_Lee*_2025_Copy*.pdf", SearchOption.AllDirectories).Count());
+    }
 }
