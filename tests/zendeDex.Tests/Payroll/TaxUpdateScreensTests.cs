@@ -214,4 +214,35 @@ public class TaxUpdateScreensTests : TempHome
             App.SnapshotService = null;
         }
     }
+
+    [Fact]
+    public async Task A_json_validated_for_one_year_is_not_applied_to_the_year_selected_after()
+    {
+        var settings = new SettingsService();
+        var factory = TestDatabases.CreateAppFactory();
+        App.SnapshotService = new SnapshotService(factory, new CompanyDbContextFactory(), settings, new RecoveryLogService(factory), new CompanyService(factory));
+        try
+        {
+            await _taxSync.SyncStateAsync("NC", 2025);
+            await _taxSync.SyncStateAsync("NC", 2026);
+            var table2025 = (await _taxSync.GetAsync("NC", 2025))!.JsonData;
+            var vm = await OpenTaxSyncAsync();
+            vm.SelectedYear = 2026;
+            vm.ImportFilePath = Path.Combine(PublishTables(0.0425m), "NC_2026.json");
+            await RunAsync(vm.ValidateImportCommand, () => vm.HasStatusMessage && !vm.IsBusy);
+            Assert.True(vm.IsImportValidated, vm.ImportValidationSummary);
+
+            vm.SelectedYear = 2025;
+            await SettleAsync(vm);
+            Assert.False(vm.ApplyValidatedImportCommand.CanExecute(null));
+            vm.ApplyValidatedImportCommand.Execute(null);
+            await SettleAsync(vm);
+
+            Assert.Equal(table2025, (await _taxSync.GetAsync("NC", 2025))!.JsonData);
+        }
+        finally
+        {
+            App.SnapshotService = null;
+        }
+    }
 }
