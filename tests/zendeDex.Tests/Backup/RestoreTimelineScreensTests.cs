@@ -141,4 +141,42 @@ public class RestoreTimelineScreensTests : TempHome, IDisposable
         await using (var db = _companyDb.CreateDbContext(company.Id))
             Assert.Equal("Ana", (await db.Employees.SingleAsync()).FirstName);
     }
+
+    [Fact]
+    public async Task The_snapshot_browser_rolls_the_whole_company_back_and_keeps_its_payroll_batches()
+    {
+        var (_, company, snapshots, rollback) = await CompanyWithAnaAsync();
+        var batchId = Guid.NewGuid();
+        await using (var db = _companyDb.CreateDbContext(company.Id))
+        {
+            var employeeId = (await db.Employees.SingleAsync()).Id;
+            db.PayrollBatches.Add(new PayrollBatch
+            {
+                BatchId = batchId, CompanyId = company.Id, PayDate = DateTime.Today, PayPeriodStart = DateTime.Today.AddDays(-13), PayPeriodEnd = DateTime.Today,
+                Status = PayrollBatchStatus.Finalized, CreatedAt = DateTime.UtcNow, TotalGross = 800m
+            });
+            db.Paychecks.Add(new Paycheck { Id = Guid.NewGuid(), EmployeeId = employeeId, PayrollBatchId = batchId, PayDate = DateTime.Today, GrossPay = 800m, NetPay = 700m });
+            await db.SaveChangesAsync();
+        }
+
+        // The browser's Create snapshot button, with its default type Full.
+        var browser = new SnapshotBrowserViewModel(company.Id, snapshots, rollback, () => { });
+        await RunAsync(browser.CreateSnapshotCommand, () => browser.Snapshots.Any(s => s.SnapshotType == SnapshotType.Full));
+        await using (var db = _companyDb.CreateDbContext(company.Id))
+        {
+            (await db.Employees.SingleAsync()).FirstName = "Anna";
+            await db.SaveChangesAsync();
+        }
+
+        browser.SelectedSnapshot = browser.Snapshots.Single(s => s.SnapshotType == SnapshotType.Full);
+        Assert.Equal(RollbackScope.EntireCompany, browser.SelectedRollbackScope);
+        await RunAsync(browser.RollbackCommand, () => !string.IsNullOrEmpty(browser.StatusMessage) && browser.Snapshots.Count > 1);
+
+        await using (var db = _companyDb.CreateDbContext(company.Id))
+        {
+            Assert.Equal("Ana", (await db.Employees.SingleAsync()).FirstName);
+            Assert.Equal(800m, (await db.PayrollBatches.SingleAsync(b => b.BatchId == batchId)).TotalGross);
+            Assert.Equal(batchId, (await db.Paychecks.SingleAsync()).PayrollBatchId);
+        }
+    }
 }
