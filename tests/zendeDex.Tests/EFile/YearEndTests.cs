@@ -92,6 +92,25 @@ public class YearEndTests : TempHome
     }
 
     [Fact]
+    public async Task The_1096_counts_a_contractor_s_federal_withholding_and_form_once()
+    {
+        var world = await EFileWorld.CreateAsync();
+        var contractor = await world.AddVendorAsync("Nail Pro LLC", "98-7654321", new DateTime(2025, 4, 1), 1200m);
+        await world.AddVendorAsync("Landlord Inc", "11-2223333", new DateTime(2025, 4, 1), 0m, rent: 24000m);
+        await using (var db = world.CompanyDb.CreateDbContext(world.Company.Id))
+        {
+            db.Vendor1099Payments.Add(new Vendor1099Payment { Id = Guid.NewGuid(), VendorId = contractor.Id, PayDate = new DateTime(2025, 6, 1), FederalWithholding = 100m });
+            await db.SaveChangesAsync();
+        }
+
+        var form1096 = await world.YearEnd1099.Generate1096Async(world.Company.Id, 2025);
+
+        Assert.Equal(2, form1096.TotalForms);
+        Assert.Equal(100m, form1096.TotalFederalWithholding);
+        Assert.Equal(25200m, form1096.TotalPayments);
+    }
+
+    [Fact]
     public async Task Filing_center_lists_the_payees_and_test_files_FIRE_and_IRIS_with_fix_suggestions_for_each_acknowledgment()
     {
         var world = await EFileWorld.CreateAsync();
