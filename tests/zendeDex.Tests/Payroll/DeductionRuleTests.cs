@@ -62,6 +62,25 @@ public class DeductionRuleTests : TempHome
         Assert.Empty(await world.Garnishments.GetTransactionsAsync(world.CompanyId, includeRemitted: false));
     }
 
+    [Fact]
+    public async Task Recording_a_batch_again_keeps_its_limit_capped_benefit_amount()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        var plan = new BenefitPlan { BenefitPlanId = Guid.NewGuid(), Name = "HSA", Type = BenefitPlanType.Hsa, Active = true, IsPreTax = true, EmployeeContributionType = BenefitContributionType.FixedAmount, EmployeeContributionValue = 100m, EmployerContributionType = BenefitContributionType.FixedAmount, EmployerContributionValue = 0m, AnnualLimitType = AnnualLimitType.Custom, AnnualLimitAmount = 150m };
+        await world.Benefits.SavePlanAsync(world.CompanyId, plan);
+        await world.Benefits.SaveEnrollmentAsync(world.CompanyId, new EmployeeBenefitEnrollment { EnrollmentId = Guid.NewGuid(), BenefitPlanId = plan.BenefitPlanId, EmployeeId = employee.Id, EffectiveDate = new DateTime(2026, 1, 1) });
+        var batchId = Guid.NewGuid();
+        var check = await world.CalculatePaycheckAsync(employee, 80m, batchId);
+
+        await world.Benefits.RecordBatchTransactionsAsync(world.CompanyId, batchId, [check]);
+        await world.Benefits.RecordBatchTransactionsAsync(world.CompanyId, batchId, [check]);
+
+        // The batch's own earlier rows are replaced, not counted toward the 150 limit.
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        Assert.Equal(100m, (await db.BenefitContributionTransactions.SingleAsync()).EmployeeContributionAmount);
+    }
+
     [Theory]
     [InlineData(false, 500, new[] { 250.0 })]
     [InlineData(true, 500, new[] { 300.0, 350.0 })]
