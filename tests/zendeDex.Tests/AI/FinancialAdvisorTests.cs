@@ -51,4 +51,30 @@ public class FinancialAdvisorTests : TempHome
         detail.CloseCommand.Execute(null);
         Assert.False(vm.HasDetailOverlay);
     }
+
+    [Fact]
+    public async Task Advisor_counts_store_names_typed_in_another_case_as_one_store()
+    {
+        var companyId = Guid.NewGuid();
+        var factory = new CompanyDbContextFactory();
+        var income = new IncomeAggregationService(factory);
+        var expenses = new ExpenseLedgerService(factory);
+        foreach (var (name, amount) in new[] { ("North", 1000m), ("north", 500m) })
+        {
+            await income.AddManualIncomeAsync(companyId, new IncomeTransaction { TransactionDate = new DateTime(2026, 3, 10), Amount = amount, Store = name });
+            await expenses.AddEntryAsync(companyId, new ExpenseEntry
+            {
+                ExpenseDate = new DateTime(2026, 3, 12), Vendor = "Landlord", Category = "Rent", Amount = amount / 5m, PaymentMethod = "ACH", StoreLocation = name
+            });
+        }
+
+        var vm = new FinancialAdvisorViewModel(companyId, "Acme Salon", new FinancialAdvisorService(factory), new FinancialAdvisorExportService(), () => { },
+            new DateTime(2026, 3, 1), new DateTime(2026, 3, 31));
+        for (var i = 0; i < 1500 && !vm.StatusMessage.StartsWith("Advisor updated") && !vm.StatusMessage.StartsWith("Unable"); i++)
+            await Task.Delay(20);
+
+        Assert.Equal("Advisor updated for 2026-03-01 to 2026-03-31.", vm.StatusMessage);
+        var store = Assert.Single(vm.StoreInsights);
+        Assert.Equal(("North", 1200m), (store.StoreName, store.Profitability));
+    }
 }
