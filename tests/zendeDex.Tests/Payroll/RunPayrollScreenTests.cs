@@ -73,6 +73,33 @@ public class RunPayrollScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task A_federal_carryforward_recovered_on_the_run_is_taken_out_of_the_net_pay()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        await using (var seed = world.CompanyDb.CreateDbContext(world.CompanyId))
+        {
+            seed.PayrollTaxDeferralBalances.Add(new PayrollTaxDeferralBalance
+            {
+                Id = Guid.NewGuid(), CompanyId = world.CompanyId, EmployeeId = employee.Id, TaxType = "FederalCf",
+                OutstandingAmount = 40m, LastAccruedAtUtc = DateTime.UtcNow, LastReason = "Withheld short"
+            });
+            await seed.SaveChangesAsync();
+        }
+
+        var vm = NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
+        await FinalizeAsync(vm);
+
+        // 40.00 spread over 4 pays: 10.00 more federal tax on top of the table's 156.15, and 10.00 less net.
+        await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
+        var check = await db.Paychecks.SingleAsync();
+        Assert.Equal(166.15m, check.FederalWithholding);
+        Assert.Equal(check.GrossPay - check.FederalWithholding - check.StateWithholding - check.LocalWithholding
+            - check.SocialSecurityTax - check.MedicareTax, check.NetPay);
+    }
+
+    [Fact]
     public async Task Generating_the_nacha_file_after_finalize_leaves_the_batch_finalized()
     {
         var world = await PayrollWorld.CreateAsync();
