@@ -100,6 +100,22 @@ public class RunPayrollScreenTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task A_monthly_run_started_on_the_first_ends_on_the_last_day_of_the_month()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await world.AddEmployeeAsync();
+        var company = await world.Companies.GetByIdAsync(world.CompanyId);
+        company.PaySchedule = CompanyPaySchedule.Monthly;
+        await world.Companies.UpdateAsync(company);
+        var vm = NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
+
+        // The user types the period start; the end fills in so the next period (April 1) does not overlap it.
+        vm.PayPeriodStart = new DateTime(2026, 3, 1);
+        Assert.Equal(new DateTime(2026, 3, 31), vm.PayPeriodEnd);
+    }
+
+    [Fact]
     public async Task Generating_the_nacha_file_after_finalize_leaves_the_batch_finalized()
     {
         var world = await PayrollWorld.CreateAsync();
