@@ -199,4 +199,31 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         // NC withholds its flat 3.99% on the supplemental pay.
         Assert.Equal(19.95m, check.StateWithholding);
     }
+
+    [Fact]
+    public async Task Retro_pay_counts_every_week_from_the_start_through_the_end_date()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var employee = await world.AddEmployeeAsync();
+        // An 8-hour shift on Mondays 2 and 9 March and on Thursday 12 March, after the range.
+        foreach (var day in new[] { new DateTime(2026, 3, 2), new DateTime(2026, 3, 9), new DateTime(2026, 3, 12) })
+        {
+            var entry = await world.TimeTracking.AddOrUpdateEntryAsync(world.CompanyId, new TimeEntry
+            {
+                EmployeeId = employee.Id, StoreId = "Main", ClockIn = day.AddHours(8), ClockOut = day.AddHours(16)
+            }, "manager", "timecard");
+            await world.TimeTracking.ApproveAsync(world.CompanyId, entry.EntryId, "manager");
+        }
+        var vm = new SupplementalPayrollViewModel(world.CompanyId, world.Company, world.Employees, world.Calculator,
+            new PayrollCorrectionService(world.CompanyDb, world.Employees), new RetroPayService(new zendeDex.Services.TimeTracking.TimesheetService(world.TimeTracking), world.Calculator),
+            new YtdAdjustmentService(new YtdCalculator(world.CompanyDb), world.Employees), () => { });
+        await Until(() => vm.SelectedEmployee is not null, () => vm.StatusMessage);
+
+        (vm.OldRate, vm.NewRate, vm.RetroFrom, vm.RetroTo) = (25m, 27m, new DateTime(2026, 3, 1), new DateTime(2026, 3, 10));
+        vm.CalculateRetroCommand.Execute(null);
+        await Until(() => vm.StatusMessage.StartsWith("Retro computed"), () => vm.StatusMessage);
+
+        // 16 hours in the range at a 2.00 raise.
+        Assert.Equal(32m, vm.RetroPayAmount);
+    }
 }
