@@ -110,6 +110,34 @@ public class PaymentTests : TempHome
     }
 
     [Fact]
+    public async Task A_queued_payment_is_recorded_once_and_a_second_record_of_it_posts_nothing()
+    {
+        var world = new TaxWorld();
+        var federal = new EftpsPaymentRequest
+        {
+            PaymentType = EftpsPaymentType.Form941Deposit, Amount = 1265m, PaymentDate = DateTime.Today, TaxPeriod = $"{LastYear}-Q1", EIN = "12-3456789"
+        };
+        var (_, federalRow) = await world.Payments.SchedulePaymentAsync(world.CompanyId, federal, Credentials(), saveCredentials: false);
+        Assert.True((await world.Payments.RecordExternalEftpsPaymentAsync(world.CompanyId, federal, "270512345678901", federalRow!.Id)).Result.Success);
+        Assert.False((await world.Payments.RecordExternalEftpsPaymentAsync(world.CompanyId, federal, "270512345678901", federalRow.Id)).Result.Success);
+
+        var state = new StatePaymentRequest
+        {
+            CompanyId = world.CompanyId, StateCode = "NC", PaymentType = StateTaxPaymentType.Withholding, Amount = 400m, PaymentDate = DateTime.Today, TaxPeriod = $"{LastYear}-Q1"
+        };
+        var credentials = new StatePortalCredentials { CompanyId = world.CompanyId, StateCode = "NC", Username = "acme", Password = "portal-pass" };
+        var (_, stateRow) = await world.Payments.ScheduleStatePaymentAsync(state, credentials, saveCredentials: false);
+        // A refresh completes the queued state row by its date before the portal confirmation is recorded.
+        Assert.Equal(PaymentScheduleStatus.Completed, (await world.Payments.RefreshPaymentStatusAsync(world.CompanyId, stateRow!.Id))!.Status);
+        Assert.True((await world.Payments.RecordExternalStatePaymentAsync(state, "NC-778899", stateRow.Id)).Result.Success);
+        Assert.False((await world.Payments.RecordExternalStatePaymentAsync(state, "NC-778899", stateRow.Id)).Result.Success);
+
+        await using var db = world.App.CreateDbContext();
+        Assert.Equal(2, await db.PaymentHistory.CountAsync());
+        Assert.Equal([-1265m, -400m], (await db.AccountingEntries.ToListAsync()).Select(x => x.Amount).OrderBy(x => x));
+    }
+
+    [Fact]
     public async Task Scheduler_turns_outstanding_liabilities_into_auto_pay_tasks_once()
     {
         var world = new TaxWorld();
