@@ -83,4 +83,34 @@ public class StatementRuleTests : TempHome
         Assert.Equal(marginPercent, statement.Summary.NetMarginPercent);
         Assert.Equal(totalBills, statement.Sections.Single(x => x.SectionName.StartsWith("Bills")).Subtotal);
     }
+
+    [Fact]
+    public async Task Cashflow_counts_investing_and_financing_rows_once_in_the_period_and_in_the_opening_balance()
+    {
+        var income = new IncomeAggregationService(_factory);
+        var expenses = new ExpenseLedgerService(_factory);
+        // The same activity 40 days ago (before the range) and today: sales 2,000 and loan proceeds
+        // 1,000 in; rent 500, an equipment purchase 800 and an owner draw 300 out.
+        foreach (var day in new[] { DateTime.Today.AddDays(-40), DateTime.Today })
+        {
+            await income.AddManualIncomeAsync(_companyId, new IncomeTransaction { TransactionDate = day, Category = "Sales", Amount = 2000m });
+            await income.AddManualIncomeAsync(_companyId, new IncomeTransaction { TransactionDate = day, Category = "Loan proceeds", Amount = 1000m });
+            foreach (var (category, amount) in new[] { ("Rent", 500m), ("Equipment", 800m), ("Owner draw", 300m) })
+            {
+                await expenses.AddEntryAsync(_companyId, new ExpenseEntry
+                {
+                    ExpenseDate = day, Vendor = "Vendor", Category = category, Amount = amount, PaymentMethod = "ACH", StoreLocation = "Main"
+                });
+            }
+        }
+
+        var statement = await new CashflowAggregationService(_factory).GetStatementAsync(_companyId, new CashflowFilter
+        {
+            StartDate = DateTime.Today.AddDays(-30), EndDate = DateTime.Today
+        });
+
+        var summary = statement.Summary;
+        Assert.Equal((1500m, -800m, 700m), (summary.NetOperatingCashflow, summary.NetInvestingCashflow, summary.NetFinancingCashflow));
+        Assert.Equal((1400m, 1400m, 2800m), (summary.TotalNetCashflow, summary.BeginningCashBalance, summary.EndingCashBalance));
+    }
 }
