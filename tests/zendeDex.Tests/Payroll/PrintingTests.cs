@@ -56,4 +56,24 @@ public class PrintingTests : TempHome
         Assert.Equal("C001001 A*****0196 ********6789", spec.Values["MicrLine"]);
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(path), 0, 4));
     }
+
+    [Fact]
+    public async Task A_check_layout_saved_as_the_oldest_flat_position_map_keeps_its_field_positions()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await using (var db = world.CompanyDb.CreateDbContext(world.CompanyId))
+        {
+            db.Add(new zendeDex.Models.Printing.CheckLayoutSetting
+            {
+                Id = Guid.NewGuid(), CompanyId = world.CompanyId, TemplateName = "StandardThreeCheck", PrinterName = "Default", UpdatedAt = DateTime.UtcNow,
+                FieldPositionsJson = "{\"Payee\":{\"X\":40,\"Y\":90},\"s2_Payee\":{\"X\":40,\"Y\":350}}"
+            });
+            await db.SaveChangesAsync();
+        }
+
+        var layout = await new CheckLayoutService(world.CompanyDb).GetLayoutAsync(world.CompanyId, "StandardThreeCheck", "Default");
+
+        Assert.Equal(new zendeDex.Models.Printing.LayoutPoint(40, 90), layout.FieldPositions["Payee"]);
+        Assert.Equal(new zendeDex.Models.Printing.LayoutPoint(40, 350), layout.FieldPositions["Slot2_Payee"]);
+    }
 }
