@@ -38,6 +38,26 @@ public class PortalAccessTests : TempHome
         await Assert.ThrowsAsync<InvalidOperationException>(() => portal.ResetPasswordAsync(Guid.NewGuid(), user.UserId));
     }
 
+    [Fact]
+    public async Task Another_company_inviting_the_same_email_leaves_the_first_company_s_portal_login_alone()
+    {
+        var companyDbs = new CompanyDbContextFactory();
+        var portal = new PortalManagementService(companyDbs);
+        var (first, second) = (Guid.NewGuid(), Guid.NewGuid());
+        var ana = new Employee { Id = Guid.NewGuid(), CompanyId = first, FullName = "Ana Souza" };
+        var other = new Employee { Id = Guid.NewGuid(), CompanyId = second, FullName = "Ana S." };
+        await new EmployeeService(companyDbs).AddAsync(first, ana);
+        await new EmployeeService(companyDbs).AddAsync(second, other);
+        var tempPassword = await portal.InviteEmployeeAsync(first, ana.Id, "ana@example.com");
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => portal.InviteEmployeeAsync(second, other.Id, "ANA@example.com"));
+
+        var user = Assert.Single(await portal.GetPortalUsersAsync(first));
+        Assert.Equal(ana.Id, user.LinkedEmployeeId);
+        Assert.Equal(PasswordVerificationResult.Success, VerifyStoredPassword(user.UserId, tempPassword));
+        Assert.Empty(await portal.GetPortalUsersAsync(second));
+    }
+
     private static PasswordVerificationResult VerifyStoredPassword(string userId, string password)
     {
         using var conn = new SqliteConnection("Data Source=" + PortalPathHelper.GetPortalDatabaseFilePath() + ";Pooling=False");
