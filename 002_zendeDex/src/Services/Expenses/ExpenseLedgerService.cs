@@ -44,7 +44,7 @@ public sealed class ExpenseLedgerService
         }
         catch (DbUpdateException ex) when (LooksLikeLegacyExpenseSchemaIssue(ex))
         {
-            // Production DB may predate phase 61; repair schema then retry once.
+            // Production DB may predate the expense tracker tables; repair schema then retry once.
             db.ChangeTracker.Clear();
             CompanyDatabaseMigrationHelper.EnsureExpenseTrackerPhase61(db);
             db.ExpenseEntries.Add(entry);
