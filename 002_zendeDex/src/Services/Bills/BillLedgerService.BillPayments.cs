@@ -8,13 +8,13 @@ public sealed partial class BillLedgerService
 {
     public async Task RecordBillPaymentAsync(Guid companyId, Guid billId, BillPaymentEntry payment, CancellationToken ct = default)
     {
-        await using var dbx = _companyDbContextFactory.CreateDbContext(companyId);
+        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
         // The payment date must fall in an unlocked accounting period before anything is read or
         // changed.
-        await zendeDex.Services.Accounting.AccountingPeriodLockService.EnsureDateUnlockedAsync(dbx, companyId, payment.PaymentDate, "Bills", ct);
+        await zendeDex.Services.Accounting.AccountingPeriodLockService.EnsureDateUnlockedAsync(db, companyId, payment.PaymentDate, "Bills", ct);
         // An unknown bill or one belonging to another company is silently ignored, and no payment
         // row is written.
-        var bill = await dbx.BillEntries.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == billId, ct);
+        var bill = await db.BillEntries.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == billId, ct);
         if (bill is not null)
         {
             payment.CompanyId = companyId;
@@ -29,8 +29,8 @@ public sealed partial class BillLedgerService
             bill.UpdatedAt = DateTime.UtcNow;
             // Status is recomputed after AmountPaid changes so it reflects the new total.
             bill.Status = ResolveStatus(bill.DueDate, bill.Amount, bill.AmountPaid);
-            dbx.BillPaymentEntries.Add(payment);
-            await dbx.SaveChangesAsync(ct);
+            db.BillPaymentEntries.Add(payment);
+            await db.SaveChangesAsync(ct);
         }
     }
 
