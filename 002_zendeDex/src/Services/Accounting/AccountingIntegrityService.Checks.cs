@@ -89,7 +89,7 @@ public sealed class AccountingIntegrityService
         // the range still count toward the drift.
         DetectCrossModuleNetDrift(incomes, expenses, billPayments, arPayments, issues);
 
-        var report = new AccountingIntegrityReport
+        return new AccountingIntegrityReport
         {
             GeneratedAtUtc = DateTime.UtcNow,
             Issues = issues
@@ -98,8 +98,6 @@ public sealed class AccountingIntegrityService
                 .ThenBy(x => x.Code)
                 .ToList()
         };
-
-        return report;
     }
 
     public async Task<AccountingIntegrityReport> RunAndStoreAsync(
