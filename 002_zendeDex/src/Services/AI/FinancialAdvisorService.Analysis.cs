@@ -165,8 +165,8 @@ public sealed class FinancialAdvisorService
             expenseDashboard.DailyTrend,
             billDashboard.Timeline);
 
-        var previousMonthData = await LoadPreviousPeriodMetrics(companyId, filter, ct);
-        var incomeChangePercent = PercentChange(incomeDashboard.Summary.TotalIncome, previousMonthData.PreviousIncome);
+        var previousPeriod = await LoadPreviousPeriodMetrics(companyId, filter, ct);
+        var incomeChangePercent = PercentChange(incomeDashboard.Summary.TotalIncome, previousPeriod.PreviousIncome);
         var budgetVariancePercent = budgetSnapshot.ExpenseVariancePercent;
         // With zero or negative ending cash the ratio is pinned at 10. Otherwise it is outstanding
         // bills divided by cash, and the divisor is held at no less than 1 so tiny balances cannot
