@@ -75,7 +75,7 @@ public sealed class PayrollJournalBuilder : IPayrollJournalBuilder
             // Employer tax is only computed on accrual basis, so cash-basis journals carry no
             // employer payroll tax rows. Example: gross 1,000.00 at 0.0765 gives 76.50.
             decimal employerTax = basis == AccountingBasis.Accrual
-                ? Math.Round(p.GrossPay * EmployerSurchargeRate, 2, MidpointRounding.AwayFromZero)
+                ? Math.Round(p.GrossPay * EmployerPayrollTaxRate, 2, MidpointRounding.AwayFromZero)
                 : 0m;
 
             foreach ((string store, decimal ratio) in allocations)
@@ -263,5 +263,5 @@ public sealed class PayrollJournalBuilder : IPayrollJournalBuilder
         return grouped.Select(x => (x.Store, Math.Round(x.Hours / total, 6, MidpointRounding.AwayFromZero))).ToList();
     }
 
-    private static readonly decimal EmployerSurchargeRate = 0.0765m;
+    private static readonly decimal EmployerPayrollTaxRate = 0.0765m;
 }
