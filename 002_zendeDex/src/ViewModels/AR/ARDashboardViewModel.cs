@@ -354,7 +354,7 @@ public sealed class ARDashboardViewModel : ViewModelBase
         // because the ratio reaches 1.
         for (var step = 1; step <= 22; step++)
         {
-            var ratio = (decimal)step / 22m;
+            var ratio = step / 22m;
             TotalOutstandingDisplay = FormatCurrency(_kpiTargets["outstanding"] * ratio);
             TotalOverdueDisplay = FormatCurrency(_kpiTargets["overdue"] * ratio);
             AverageDaysToCollectDisplay = $"{(_kpiTargets["avg"] * ratio):N2}";

@@ -300,7 +300,7 @@ public sealed class AuditTrailViewModel : ViewModelBase
         for (var i = 1; i <= 20; i++)
         {
             // Step fraction from 0.05 to 1, so the last frame always shows the exact target.
-            var t = (decimal)i / 20m;
+            var t = i / 20m;
             // Formatted in the culture captured at construction, with group separators.
             TotalChangesDisplay = Math.Round(_kpiTargets["total"] * t, 0).ToString("N0", _culture);
             HighRiskDisplay = Math.Round(_kpiTargets["risk"] * t, 0).ToString("N0", _culture);
