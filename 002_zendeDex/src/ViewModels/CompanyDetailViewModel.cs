@@ -283,7 +283,7 @@ public class CompanyDetailViewModel : ViewModelBase, ICompanyShellNavigation
 
         SelectedModuleKey = "RunPayroll";
         CurrentCompanyModuleViewModel = Create<Payroll.RunPayrollViewModel>(
-            new object[] { _companyId, (ICompanyShellNavigation)this, new Services.Payroll.PayrollReadinessService() }.Concat(seed).ToArray());
+            new object[] { _companyId, this, new Services.Payroll.PayrollReadinessService() }.Concat(seed).ToArray());
     }
 
     public void ShowPaycheckHistory(Guid employeeId) => _ = ShowPaycheckHistoryAsync(employeeId);
@@ -293,7 +293,7 @@ public class CompanyDetailViewModel : ViewModelBase, ICompanyShellNavigation
         var employee = await Get<IEmployeeService>().GetByIdAsync(_companyId, employeeId).ConfigureAwait(true);
         SelectedModuleKey = "Employee";
         CurrentCompanyModuleViewModel = Create<Payroll.PaycheckHistoryViewModel>(
-            _companyId, employeeId, employee?.FullName ?? string.Empty, (ICompanyShellNavigation)this);
+            _companyId, employeeId, employee?.FullName ?? string.Empty, this);
     }
 
     /// <summary>Opens the payroll setup guide, which comes back to this workspace.</summary>
@@ -369,11 +369,11 @@ public class CompanyDetailViewModel : ViewModelBase, ICompanyShellNavigation
     {
         "Home" => new CompanyHomeViewModel(company, _services.GetRequiredService<IComplianceScoringService>(),
             OpenCompanyCard, OpenSetupGuide, () => ShowModule("Compliance")),
-        "Employee" => Create<EmployeeScreens.EmployeeListViewModel>(_companyId, (ICompanyShellNavigation)this),
-        "PayrollSchedule" => Create<Payroll.PayrollScheduleViewModel>(_companyId, (ICompanyShellNavigation)this),
-        "PayrollCalendar" => Create<Payroll.PayrollCalendarViewModel>(_companyId, (ICompanyShellNavigation)this),
+        "Employee" => Create<EmployeeScreens.EmployeeListViewModel>(_companyId, this),
+        "PayrollSchedule" => Create<Payroll.PayrollScheduleViewModel>(_companyId, this),
+        "PayrollCalendar" => Create<Payroll.PayrollCalendarViewModel>(_companyId, this),
         "PayrollLiabilities" => Create<Dashboard.PayrollLiabilityDashboardViewModel>(_companyId, company),
-        "Vendors" => Create<Vendors.CompanyVendorsHomeViewModel>(_companyId, (Action)(() => ShowModule("YearEnd"))),
+        "Vendors" => Create<Vendors.CompanyVendorsHomeViewModel>(_companyId, () => ShowModule("YearEnd")),
         "Income" => new Income.IncomeTrackerViewModel(company),
         "Expense" => new Expenses.ExpenseTrackerViewModel(company),
         "Bills" => new Bills.BillTrackerViewModel(company),
