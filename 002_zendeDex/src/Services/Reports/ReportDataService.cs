@@ -634,7 +634,7 @@ public sealed partial class ReportDataService
         }
     }
 
-    public async Task<IReadOnlyList<Summary1099RowDto>> GetVendor1099Summary2Async(
+    public async Task<IReadOnlyList<Summary1099RowDto>> GetSummary1099Async(
         Guid companyId,
         ReportFilter filter,
         CancellationToken cancellationToken = default)

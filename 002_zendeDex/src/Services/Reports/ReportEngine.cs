@@ -98,7 +98,7 @@ public sealed class ReportEngine
             "state-withholding-summary" => ToTable("State Withholding Summary", await _dataService.GetStateWithholdingSummaryAsync(companyId, filter, cancellationToken)),
             "futa-suta-summary" => ToTable("FUTA/SUTA Summary", await _dataService.GetFutaSutaSummaryAsync(companyId, filter, cancellationToken)),
             "w2-w3-preview" => ToTable("W-2/W-3 Preview Report", await _dataService.GetW2W3PreviewAsync(companyId, filter, cancellationToken)),
-            "summary-1099" => ToTable("1099 Summary Report", await _dataService.GetVendor1099Summary2Async(companyId, filter, cancellationToken)),
+            "summary-1099" => ToTable("1099 Summary Report", await _dataService.GetSummary1099Async(companyId, filter, cancellationToken)),
             "efile-status" => ToTable("E-File Status Report", await _dataService.GetEFileStatusAsync(companyId, filter, cancellationToken)),
             "payroll-register-by-check-date" => ToTable("Payroll register (by check date)", await _dataService.GetPayrollRegisterByCheckDateAsync(companyId, filter, cancellationToken)),
             "multi-store-labor-allocation" => ToTable("Multi-store labor allocation report", await _dataService.GetMultiStoreLaborAllocationAsync(companyId, filter, cancellationToken)),
