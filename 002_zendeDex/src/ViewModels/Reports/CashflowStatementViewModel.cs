@@ -318,9 +318,9 @@ public sealed class CashflowStatementViewModel : ViewModelBase
     private async Task OpenDetailAsync(object? parameter)
     {
         // A non-string parameter, or none, opens the detail view for all categories.
-        var category = parameter as string ?? "All";
+        var scope = parameter as string ?? "All";
         var filter = _latestFilter ?? BuildFilter();
-        var detailRows = await _service.GetDetailRowsAsync(_companyId, filter, category);
+        var detailRows = await _service.GetDetailRowsAsync(_companyId, filter, scope);
 
         // If no statement has loaded yet, the detail rows that were fetched are discarded and no
         // overlay opens.

@@ -206,13 +206,13 @@ public sealed class CashflowTimelineViewModel : ViewModelBase
 
     private async Task OpenDetailAsync(object? parameter)
     {
-        var bucket = parameter as string ?? "All";
+        var scope = parameter as string ?? "All";
         if (_latestStatement is null)
         {
             return;
         }
 
-        var rows = await _service.GetDetailRowsAsync(_companyId, BuildFilter(), bucket).ConfigureAwait(true);
+        var rows = await _service.GetDetailRowsAsync(_companyId, BuildFilter(), scope).ConfigureAwait(true);
         DetailOverlayViewModel = new CashflowDetailViewModel(_companyName, StartDate, EndDate, _latestStatement, rows, _exportService, () => DetailOverlayViewModel = null);
     }
 

@@ -428,21 +428,21 @@ public sealed class ProfitAndLossReportViewModel : ViewModelBase
         // A chart can pass "Category:", "Vendor:" or "Store:" followed by a name to narrow the
         // rows, matched without regard to case. Any other string, or a non-string parameter,
         // leaves all rows from the current filter in place.
-        if (parameter is string namedChart && !string.IsNullOrWhiteSpace(namedChart))
+        if (parameter is string scope && !string.IsNullOrWhiteSpace(scope))
         {
-            if (namedChart.StartsWith("Category:", StringComparison.OrdinalIgnoreCase))
+            if (scope.StartsWith("Category:", StringComparison.OrdinalIgnoreCase))
             {
-                var key = namedChart["Category:".Length..];
+                var key = scope["Category:".Length..];
                 detailRows = detailRows.Where(x => x.Category.Equals(key, StringComparison.OrdinalIgnoreCase)).ToList();
             }
-            else if (namedChart.StartsWith("Vendor:", StringComparison.OrdinalIgnoreCase))
+            else if (scope.StartsWith("Vendor:", StringComparison.OrdinalIgnoreCase))
             {
-                var key = namedChart["Vendor:".Length..];
+                var key = scope["Vendor:".Length..];
                 detailRows = detailRows.Where(x => x.Vendor.Equals(key, StringComparison.OrdinalIgnoreCase)).ToList();
             }
-            else if (namedChart.StartsWith("Store:", StringComparison.OrdinalIgnoreCase))
+            else if (scope.StartsWith("Store:", StringComparison.OrdinalIgnoreCase))
             {
-                var key = namedChart["Store:".Length..];
+                var key = scope["Store:".Length..];
                 detailRows = detailRows.Where(x => x.Store.Equals(key, StringComparison.OrdinalIgnoreCase)).ToList();
             }
         }
