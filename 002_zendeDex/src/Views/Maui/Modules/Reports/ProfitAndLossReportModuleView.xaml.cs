@@ -13,7 +13,7 @@ public partial class ProfitAndLossReportModuleView : MacSafeContentView
         _ = new ReportDetailOverlayBehavior(
             DetailHost,
             this,
-            BindingContext => BindingContext is ProfitAndLossReportViewModel viewModel && viewModel.HasDetailOverlay
+            context => context is ProfitAndLossReportViewModel viewModel && viewModel.HasDetailOverlay
                 ? viewModel.DetailOverlayViewModel
                 : null);
     }
