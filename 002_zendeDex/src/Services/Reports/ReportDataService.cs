@@ -406,15 +406,15 @@ public sealed partial class ReportDataService
             .Where(e => filter.Department == "All" || string.Equals(e.Department, filter.Department, StringComparison.OrdinalIgnoreCase))
             .Select(e =>
             {
-                var liability = leave.GetValueOrDefault(e.Id)?.PTORemaining ?? 0m;
+                var ptoHours = leave.GetValueOrDefault(e.Id)?.PTORemaining ?? 0m;
                 // PayRate is used when it is positive, and HourlyRate otherwise. An employee with
                 // no leave balance record shows 0 hours and 0 liability.
                 var rate = e.PayRate > 0m ? e.PayRate : e.HourlyRate;
                 return new PtoLiabilityRowDto(
                     Employee: e.FullName,
-                    PtoHours: Round2(liability),
+                    PtoHours: Round2(ptoHours),
                     PayRate: Round2(rate),
-                    LiabilityAmount: Round2(liability * rate));
+                    LiabilityAmount: Round2(ptoHours * rate));
             })
             .OrderBy(x => x.Employee)
             .ToList();
