@@ -297,9 +297,9 @@ public sealed class CashflowAggregationService
         // The opening balance only counts activity from ten years before today. When the range
         // starts on or before that point, there is nothing earlier to sum and the opening balance
         // is 0.
-        var startHint = DateTime.Today.AddYears(-10);
+        var historyStart = DateTime.Today.AddYears(-10);
         var priorEnd = filter.StartDate.Date.AddDays(-1);
-        if (priorEnd < startHint)
+        if (priorEnd < historyStart)
         {
             return 0m;
         }
@@ -308,7 +308,7 @@ public sealed class CashflowAggregationService
         // moved before the start date.
         var prior = await LoadDetailContextAsync(companyId, new CashflowFilter
         {
-            StartDate = startHint,
+            StartDate = historyStart,
             EndDate = priorEnd,
             Store = filter.Store,
             Category = filter.Category,
