@@ -39,13 +39,13 @@ public sealed partial class ReportDataService
         return payChecks
             .Select(p =>
             {
-                var employe = employees.TryGetValue(p.EmployeeId, out var emp) ? emp : null;
+                var employee = employees.TryGetValue(p.EmployeeId, out var emp) ? emp : null;
                 var account = accounts.TryGetValue(p.EmployeeId, out var acc) ? acc : null;
 
                 return new DirectDepositBatchRowDto(
 
                     p.PayDate,
-                    employe is null ? $"Employee #{p.EmployeeId}" : $"{employe.LastName}, {employe.FirstName}",
+                    employee is null ? $"Employee #{p.EmployeeId}" : $"{employee.LastName}, {employee.FirstName}",
                     p.NetPay,
                     account?.IsCanada == true ? "Canada EFT" : "US ACH",
                     p.Id);
