@@ -86,9 +86,8 @@ public partial class Nc5ViewModel : ViewModelBase
         GenerateEFileCommand = new AsyncRelayCommand(GenerateEFileAsync, _ => HasReport);
         GenerateTransmissionCommand = new AsyncRelayCommand(GenerateTransmissionAsync, _ => HasReport);
         SubmitTransmissionCommand = new RelayCommand(OpenSubmissionWindow, () => HasReport);
-        // This casts null to pick the parameterless-predicate overload. With no predicate, the
-        // command is always executable.
-        OpenCalibrationCommand = new RelayCommand(OpenCalibrationWindow, (Func<bool>?)null);
+        // With no predicate, the command is always executable.
+        OpenCalibrationCommand = new RelayCommand(OpenCalibrationWindow, null);
         // This is fire-and-forget, because a constructor cannot await. Any exception from the year
         // query is not observed here, and the year list fills in after the view is already bound.
         LoadYearsAsync();

@@ -50,11 +50,11 @@ public class OfficialFormPreviewViewModel : ViewModelBase
         PdfFieldValues = pdfFieldValues;
         FormFieldMapKey = formFieldMapKey;
         ExportCommand = new AsyncRelayCommand(ExportAsync, null);
-        PrintCommand = new RelayCommand(Print, (Func<bool>?)null);
+        PrintCommand = new RelayCommand(Print, null);
         // Printing the official PDF stays disabled until the view supplies a web view print
         // handler through SetOfficialWebViewPrintHandler.
         PrintOfficialPdfCommand = new AsyncRelayCommand(PrintOfficialPdfAsync, _ => _officialWebViewPrintAsync != null);
-        CloseCommand = new RelayCommand(closeWindow, (Func<bool>?)null);
+        CloseCommand = new RelayCommand(closeWindow, null);
     }
 
     public object OverlayContent { get; }

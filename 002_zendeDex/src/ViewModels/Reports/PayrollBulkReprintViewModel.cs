@@ -82,7 +82,7 @@ public sealed class PayrollBulkReprintViewModel : ViewModelBase
 
         // Back is always enabled; the print commands re-evaluate through CommandManager requery
         // when rows change.
-        BackCommand = new RelayCommand(_navigateBack, (Func<bool>?)null);
+        BackCommand = new RelayCommand(_navigateBack, null);
         RefreshCommand = new AsyncRelayCommand(RefreshAsync, null);
         ClearSearchCommand = new RelayCommand(_ => ClearSearch(), _ => IsSearchActive);
         PrintAllPayStubsCommand = new AsyncRelayCommand(PrintAllPayStubsAsync, _ => Rows.Count > 0);
