@@ -7,7 +7,7 @@ namespace zendeDex.Services.Reports;
 
 public sealed partial class ReportDataService
 {
-    #region Direct Deposit Batch Reports (131)
+    #region Direct Deposit Batch Reports
 
     public sealed partial record DirectDepositBatchRowDto(DateTime PayDate, string Employee, string? BankName, decimal Amount, string PrenoteStatus);
 
