@@ -3,6 +3,8 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Controls.Shapes;
+using zendeDex.ViewModels.Shared;
 
 namespace zendeDex.Views.Maui.Modules;
 
