@@ -24,7 +24,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         _companyService = companyService;
     }
 
-    // ─── U.7 — Batch list ────────────────────────────────────────────────────
+    // ─── Batch list ──────────────────────────────────────────────────────────
 
     public async Task<IReadOnlyList<PayrollBatch>> GetBatchesAsync(
         Guid companyId,
