@@ -238,7 +238,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         db.AuditTrailEntries.Add(
             BuildFinalizationGateCertificateAudit(companyId, batch, paychecks, changedBy, requireApproval, taxSnapshotCapture));
 
-        // The deferral ledger entries are applied with void_ false and tied to this batch in the
+        // The deferral ledger entries are applied with reverse false and tied to this batch in the
         // same save as the paychecks.
         MutateTaxDeferralLedgerForChecks(
             db,

@@ -264,7 +264,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
     {
         // The company id is written without dashes (format N), and the code is upper-cased. The
         // cache key therefore matches a ruleset regardless of the jurisdiction's casing. The
-        // database lookup at 662 compares the raw code instead.
+        // database lookup in FinalizeBatchAsync compares the raw code instead.
         return $"{companyId:N}|{jurisdictionCode.Trim().ToUpperInvariant()}|{taxYear}|{versionKey.Trim()}";
     }
 
