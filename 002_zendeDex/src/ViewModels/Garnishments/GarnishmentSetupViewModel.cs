@@ -275,12 +275,12 @@ public sealed class GarnishmentSetupViewModel : ViewModelBase
 
         // A granted result alone is not enough. The lock must be held by this device and this
         // user, compared without regard to case.
-        var htHolder = result.Lock is not null &&
+        var isLockHolder = result.Lock is not null &&
             string.Equals(result.Lock.LockedByDeviceId, App.LockService.DeviceId, StringComparison.OrdinalIgnoreCase) &&
             string.Equals(result.Lock.LockedByUserId, App.LockService.CurrentUserId, StringComparison.OrdinalIgnoreCase);
-        _activeLock = result.Granted && htHolder ? result.Lock : null;
+        _activeLock = result.Granted && isLockHolder ? result.Lock : null;
 
-        IsReadOnlyLockMode = !result.Granted || !htHolder;
+        IsReadOnlyLockMode = !result.Granted || !isLockHolder;
         // The banner is shown only when a holder is known. A refused request with no lock gives
         // read-only mode and an empty banner.
         LockBannerMessage = IsReadOnlyLockMode && result.Lock is not null
