@@ -131,8 +131,8 @@ public static class StateWithholdingEngine
             return taxableWagesThisPeriod * periods;
 
         var cumulative = priorYtdTaxableWages + taxableWagesThisPeriod;
-        var nPops = priorNonVoidPaycheckCount + 1;
-        return (cumulative / nPops) * periods;
+        var periodsToDate = priorNonVoidPaycheckCount + 1;
+        return (cumulative / periodsToDate) * periods;
     }
 
     public static decimal CalculateProgressiveTax(decimal taxable, IReadOnlyList<FederalBracket> brackets)
