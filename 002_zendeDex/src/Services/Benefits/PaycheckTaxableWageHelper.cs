@@ -16,14 +16,14 @@ public static class PaycheckTaxableWageHelper
         if (!HasBenefitBreakdown(p))
             return Math.Max(0m, p.GrossPay - p.BenefitPreTaxDeductions);
 
-        var fica401 = p.BenefitEmployeeTraditional401k + p.BenefitEmployeeSection125 + p.BenefitEmployeeHsa;
+        var preTaxTotal = p.BenefitEmployeeTraditional401k + p.BenefitEmployeeSection125 + p.BenefitEmployeeHsa;
 
         // Pre-tax deductions beyond the itemised buckets are also subtracted: 1,000 declared
         // against 900 itemised removes the extra 100.
-        var section125Cap = Math.Max(0m, p.BenefitPreTaxDeductions - (p.BenefitEmployeeTraditional401k + p.BenefitEmployeeSection125 + p.BenefitEmployeeHsa));
-        fica401 += section125Cap;
+        var unitemisedPreTax = Math.Max(0m, p.BenefitPreTaxDeductions - (p.BenefitEmployeeTraditional401k + p.BenefitEmployeeSection125 + p.BenefitEmployeeHsa));
+        preTaxTotal += unitemisedPreTax;
 
-        return Math.Max(0m, p.GrossPay - fica401);
+        return Math.Max(0m, p.GrossPay - preTaxTotal);
     }
 
     /// <summary>
