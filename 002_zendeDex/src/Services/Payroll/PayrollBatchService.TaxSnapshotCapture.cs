@@ -46,7 +46,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         // Prior-pay history for every employee in the batch is loaded once and filtered per check
         // below. Voided checks are excluded so they never inflate year-to-date wages or the prior
         // period count.
-        var batchChecks = await db.Paychecks
+        var priorPaychecks = await db.Paychecks
             .AsNoTracking()
             .Where(p => employeeIds.Contains(p.EmployeeId)
                         && taxYears.Contains(p.PayDate.Year)
@@ -80,7 +80,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
                 stateCache[stateCacheKey] = stateConfig;
             }
 
-            var taxableWages = Round2(check.GrossPay - check.FederalWithholding - check.StateWithholding - check.LocalWithholding
+            var recomputedNetPay = Round2(check.GrossPay - check.FederalWithholding - check.StateWithholding - check.LocalWithholding
                                       - check.SocialSecurityTax - check.MedicareTax - check.BenefitPreTaxDeductions
                                       - check.BenefitPostTaxDeductions - check.GarnishmentWithholding
                                       - check.OtherDeductions - check.AdditionalDeductions);
@@ -102,14 +102,14 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             // The recomputed net is gross less every deduction and tax recorded on the check, so a
             // check off by more than five cents from its own components fails outright, whatever
             // the tax replay says.
-            if (Math.Abs(check.NetPay - taxableWages) > 0.05m)
-                result.Failures.Add($"Net pay mismatch for employee {check.EmployeeId}: expected {taxableWages:N2} got {check.NetPay:N2}.");
+            if (Math.Abs(check.NetPay - recomputedNetPay) > 0.05m)
+                result.Failures.Add($"Net pay mismatch for employee {check.EmployeeId}: expected {recomputedNetPay:N2} got {check.NetPay:N2}.");
 
             // The recorded filing status falls back to "Unknown", while the bracket lookup below
             // falls back to "Single". The snapshot therefore can show a status different from the
             // one used for the replay.
-            var filingStatus = employeeTaxSetups.TryGetValue(check.EmployeeId, out var taxSetupForFrequency)
-                ? string.IsNullOrWhiteSpace(taxSetupForFrequency.FilingStatus) ? "Unknown" : taxSetupForFrequency.FilingStatus
+            var filingStatus = employeeTaxSetups.TryGetValue(check.EmployeeId, out var taxSetupForStatus)
+                ? string.IsNullOrWhiteSpace(taxSetupForStatus.FilingStatus) ? "Unknown" : taxSetupForStatus.FilingStatus
                 : "Unknown";
             var snapTaxableWages = Round2(Benefits.PaycheckTaxableWageHelper.FederalTaxableWages(check));
             employeeTaxSetups.TryGetValue(check.EmployeeId, out var taxSetup);
@@ -124,7 +124,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             // Only checks dated strictly before this one count toward the year-to-date figures.
             // Because the query stopped at the batch's latest pay date, two checks for one
             // employee on the same date never see each other as prior pay.
-            var priorChecksSameYear = batchChecks.Where(p => p.EmployeeId == check.EmployeeId && p.PayDate.Year == year && p.PayDate < check.PayDate).ToList();
+            var priorChecksSameYear = priorPaychecks.Where(p => p.EmployeeId == check.EmployeeId && p.PayDate.Year == year && p.PayDate < check.PayDate).ToList();
             var priorWagesSameYear = Round2(priorChecksSameYear.Sum(p =>
                 Benefits.PaycheckTaxableWageHelper.FederalTaxableWages(p)));
             var priorPeriodsSameYear = priorChecksSameYear.Count;
@@ -209,7 +209,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
                     deltaFederal = deltaFed,
                     deltaState,
                     deferrals = deferralCodes,
-                    methodologyNetPay = taxableWages,
+                    methodologyNetPay = recomputedNetPay,
                     checkNetPay = check.NetPay
                 }),
                 ValidationStatus = status,
