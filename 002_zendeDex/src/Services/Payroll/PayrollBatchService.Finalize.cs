@@ -32,7 +32,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             throw new InvalidOperationException("Cannot finalize payroll because this company has no active employees.");
         }
 
-        var activeBatch = await db.PayrollBatches.FirstOrDefaultAsync(
+        var storedBatch = await db.PayrollBatches.FirstOrDefaultAsync(
             x => x.BatchId == batch.BatchId,
             cancellationToken).ConfigureAwait(false);
         // A locked batch for the same period blocks finalization, and so does a lock on the
@@ -44,7 +44,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
                  && x.PayPeriodEnd == batch.PayPeriodEnd
                  && x.BatchId != batch.BatchId,
             cancellationToken).ConfigureAwait(false);
-        if (periodLockedBatch != null || activeBatch?.IsPeriodLocked == true)
+        if (periodLockedBatch != null || storedBatch?.IsPeriodLocked == true)
         {
             throw new InvalidOperationException("This payroll period is locked. Create a correction batch if changes are needed.");
         }
@@ -52,22 +52,22 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         // The stored approval wins over the caller's copy, so a caller cannot bypass approval by
         // passing a batch marked Approved. The stored review, approval and lock fields are then
         // copied back so the update below keeps them.
-        var effectiveApprovalStatus = activeBatch?.ApprovalStatus ?? batch.ApprovalStatus;
+        var effectiveApprovalStatus = storedBatch?.ApprovalStatus ?? batch.ApprovalStatus;
         if (requireApproval && effectiveApprovalStatus != PayrollBatchApprovalStatus.Approved)
         {
             throw new InvalidOperationException("Payroll batch must be approved before finalization.");
         }
 
-        if (activeBatch != null)
+        if (storedBatch != null)
         {
-            batch.ApprovalStatus = activeBatch.ApprovalStatus;
-            batch.ReviewedBy = activeBatch.ReviewedBy;
-            batch.ReviewedAt = activeBatch.ReviewedAt;
-            batch.ApprovedBy = activeBatch.ApprovedBy;
-            batch.ApprovedAt = activeBatch.ApprovedAt;
-            batch.IsPeriodLocked = activeBatch.IsPeriodLocked;
-            batch.PeriodLockedBy = activeBatch.PeriodLockedBy;
-            batch.PeriodLockedAt = activeBatch.PeriodLockedAt;
+            batch.ApprovalStatus = storedBatch.ApprovalStatus;
+            batch.ReviewedBy = storedBatch.ReviewedBy;
+            batch.ReviewedAt = storedBatch.ReviewedAt;
+            batch.ApprovedBy = storedBatch.ApprovedBy;
+            batch.ApprovedAt = storedBatch.ApprovedAt;
+            batch.IsPeriodLocked = storedBatch.IsPeriodLocked;
+            batch.PeriodLockedBy = storedBatch.PeriodLockedBy;
+            batch.PeriodLockedAt = storedBatch.PeriodLockedAt;
         }
 
         batch.CompanyId = companyId;
@@ -79,7 +79,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         // A batch's first CreatedAt is kept when it is set again on re-finalization.
         batch.CreatedAt = batch.CreatedAt == default ? DateTime.UtcNow : batch.CreatedAt;
 
-        if (activeBatch == null)
+        if (storedBatch == null)
         {
             db.PayrollBatches.Add(batch);
         }
@@ -88,8 +88,8 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             // SetValues copies only scalar properties onto the tracked row, so the Employees
             // navigation has to be assigned separately or the tracked entity keeps its old
             // collection.
-            db.Entry(activeBatch).CurrentValues.SetValues(batch);
-            activeBatch.Employees = batch.Employees;
+            db.Entry(storedBatch).CurrentValues.SetValues(batch);
+            storedBatch.Employees = batch.Employees;
         }
 
         // Periods are compared by date only, so a time of day on the batch does not hide a
