@@ -215,17 +215,17 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
             .ComputeEmployerPremiumAsync(_companyId, row.Employee.WorkersCompClassCodeId, result.GrossPay)
             .ConfigureAwait(false);
 
-        // Despite its name, this sums federal, state, local, Social Security and Medicare. It goes
+        // This sums federal, state, local, Social Security and Medicare. It goes
         // to the garnishment service together with benefit deductions, so disposable earnings are
         // taken from the engine's unadjusted federal figure rather than the carryforward-adjusted
         // one.
-        var federalWithholdingComputed = result.FederalWithholding + result.StateWithholding + result.LocalWithholding +
+        var employeeTaxesComputed = result.FederalWithholding + result.StateWithholding + result.LocalWithholding +
                                          result.SocialSecurityTax + result.MedicareTax;
         var garnishments = await _garnishmentCalculationService.CalculateForEmployeeAsync(
             _companyId,
             row.Employee.Id,
             result.GrossPay,
-            federalWithholdingComputed + benefits.TotalEmployeeDeductions,
+            employeeTaxesComputed + benefits.TotalEmployeeDeductions,
             PayDate).ConfigureAwait(false);
 
         var fedComputed = result.FederalWithholding;
