@@ -180,8 +180,8 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         var stressTaxes = copilotTaxes + (stressOtDelta * 0.22m);
         // This is the batch's non-tax deductions (gross minus net minus taxes), clamped at zero.
         // The stress net assumes these stay fixed while only overtime pay and its tax change.
-        var baselineNetBeforeDeductions = Math.Max(0m, BatchGross - BatchNet - BatchTaxes);
-        var stressNet = Math.Max(0m, stressGross - stressTaxes - baselineNetBeforeDeductions);
+        var batchNonTaxDeductions = Math.Max(0m, BatchGross - BatchNet - BatchTaxes);
+        var stressNet = Math.Max(0m, stressGross - stressTaxes - batchNonTaxDeductions);
         CopilotScenarios.Add(new PayrollCopilotScenarioRow(
             "Overtime Stress (+25% OT rate impact)",
             stressGross,
