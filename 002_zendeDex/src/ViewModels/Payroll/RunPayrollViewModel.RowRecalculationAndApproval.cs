@@ -193,11 +193,11 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
 
     private async Task RecalculateRowAsync(PayrollRunEmployeeRow row, bool logOverride)
     {
-        var commissionTotal = row.Bonus + row.Commission + row.PieceWork + row.TipTotal;
+        var extraEarnings = row.Bonus + row.Commission + row.PieceWork + row.TipTotal;
         var leaveHoursPay = row.Employee.PayType == PayType.Hourly
             ? (row.PtoHours + row.SickHours + row.HolidayHours) * row.Employee.HourlyRate
             : 0m;
-        var adjustments = leaveHoursPay + commissionTotal;
+        var adjustments = leaveHoursPay + extraEarnings;
         var estimatedGross = ComputeGrossEstimate(row, adjustments);
         var benefits = await _benefitCalculationService.CalculateForEmployeeAsync(_companyId, row.Employee.Id, estimatedGross, PayDate);
         var (taxTreatment, benefitBreakdown) = BenefitTaxClassification.Compute(benefits, benefits.TotalPreTaxEmployee);
