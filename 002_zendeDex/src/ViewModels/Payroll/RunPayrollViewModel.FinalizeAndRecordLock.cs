@@ -554,7 +554,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         // For Weekly, the period runs over 7 inclusive days, so it ends on start+6 and pays on
         // start+7. Monthly ends the day before the same date next month and pays one month and
         // one day after start. Unknown schedules are treated as biweekly.
-        var period = _companyPaySchedule switch
+        var periodEnd = _companyPaySchedule switch
         {
             CompanyPaySchedule.Weekly => start.AddDays(6),
             CompanyPaySchedule.Biweekly => start.AddDays(13),
@@ -577,7 +577,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         _isAutoFillingPayrollDates = true;
         try
         {
-            PayPeriodEnd = period;
+            PayPeriodEnd = periodEnd;
             PayDate = payDate;
         }
         finally
