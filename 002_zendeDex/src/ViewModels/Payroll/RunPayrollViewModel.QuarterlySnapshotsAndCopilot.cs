@@ -68,29 +68,29 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
             .ToList();
     }
 
-    private string BuildQuarterlyTooltip(QuarterlyPeriodSnapshot check)
+    private string BuildQuarterlyTooltip(QuarterlyPeriodSnapshot snapshot)
         => string.Format(
             AppResources.RunPayroll_QuarterlyChangeTooltipFormat,
-            check.PeriodStart,
-            check.PeriodEnd,
-            check.PayDate,
-            check.GrossPay,
-            check.NetPay,
-            check.HoursTotal,
-            check.FederalWithholding,
-            check.StateWithholding,
-            check.LocalWithholding,
-            check.SocialSecurityTax,
-            check.MedicareTax,
-            check.TotalTaxWithholding);
+            snapshot.PeriodStart,
+            snapshot.PeriodEnd,
+            snapshot.PayDate,
+            snapshot.GrossPay,
+            snapshot.NetPay,
+            snapshot.HoursTotal,
+            snapshot.FederalWithholding,
+            snapshot.StateWithholding,
+            snapshot.LocalWithholding,
+            snapshot.SocialSecurityTax,
+            snapshot.MedicareTax,
+            snapshot.TotalTaxWithholding);
 
-    private decimal GetQuarterlyMetricValue(QuarterlyPeriodSnapshot check)
+    private decimal GetQuarterlyMetricValue(QuarterlyPeriodSnapshot snapshot)
     {
         return _selectedQuarterlyChangeMetric switch
         {
-            QuarterlyChangeMetric.Net => check.NetPay,
-            QuarterlyChangeMetric.Hours => Math.Max(0m, check.HoursTotal),
-            _ => check.GrossPay
+            QuarterlyChangeMetric.Net => snapshot.NetPay,
+            QuarterlyChangeMetric.Hours => Math.Max(0m, snapshot.HoursTotal),
+            _ => snapshot.GrossPay
         };
     }
 
