@@ -179,7 +179,7 @@ public sealed class BenefitCalculationService : IBenefitCalculationService
         // included. Dates are compared by day, so the end date counts as the last included day.
         var enrollments = await db.EmployeeBenefitEnrollments
             .AsNoTracking()
-            .Where(x => x.EmployeeId == employeeId && x.Status == 0
+            .Where(x => x.EmployeeId == employeeId && x.Status == EnrollmentStatus.Active
                 && x.EffectiveDate.Date <= payDate.Date
                 && (!x.EndDate.HasValue || x.EndDate.Value.Date >= payDate.Date))
             .ToListAsync(cancellationToken);
