@@ -191,7 +191,6 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
             return $"{normalizedState.ToLowerInvariant()}:{year}:missing";
         }
 
-        var state = $"{normalizedState}";
         var brackets = config.Brackets.Count == 0
             ? string.Empty
             : string.Join(",", config.Brackets.OrderBy(x => x.Min).Select(x => $"{x.Min}-{x.Max}:{x.Rate}"));
@@ -203,7 +202,7 @@ public sealed partial class PayrollBatchService : IPayrollBatchService
         // Any change to the method, flat rate, deductions, allowance credit, brackets or local
         // rates yields a new version key, and so a new ruleset row.
         var signature = $"{year}|{config.CalculationMethod}|{config.FlatRate}|{config.StandardDeductionSingle}|{config.StandardDeductionMarried}|{config.AllowanceAnnualCredit}|{brackets}|{jurisdictions}";
-        return $"{state.ToLowerInvariant()}:{year}:{StableHash(signature)}";
+        return $"{normalizedState.ToLowerInvariant()}:{year}:{StableHash(signature)}";
     }
 
     private static int ResolvePayPeriodsPerYear(PayFrequency frequency)
