@@ -358,10 +358,9 @@ namespace zendeDex.ViewModels.Payroll
         {
             // The parameter "all", compared without case, selects the company-wide view; any other
             // value, including null, selects the current employee.
-            var scope = string.Equals(parameter?.ToString(), "all", StringComparison.OrdinalIgnoreCase)
+            _quarterlyChangeScope = string.Equals(parameter?.ToString(), "all", StringComparison.OrdinalIgnoreCase)
                 ? QuarterlyChangeScope.AllEmployees
                 : QuarterlyChangeScope.SelectedEmployee;
-            _quarterlyChangeScope = scope;
 
             await RefreshQuarterlyPayrollChangeBarsAsync();
             await Services.Ui.PayrollChangeChartHost.ShowAsync(this).ConfigureAwait(true);
@@ -461,8 +460,7 @@ namespace zendeDex.ViewModels.Payroll
                 }
 
                 var snapshots = await BuildEmployeeQuarterlySnapshotsAsync(quarterStart, quarterEnd, SelectedRow);
-                var employeeName = SelectedRow.Employee.FullName;
-                candidates.AddRange(BuildTopChangeCandidates(snapshots, SelectedRow.Employee.Id, employeeName, canJump: false));
+                candidates.AddRange(BuildTopChangeCandidates(snapshots, SelectedRow.Employee.Id, SelectedRow.Employee.FullName, canJump: false));
             }
             else
             {

@@ -319,8 +319,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         var checks = new List<Paycheck>();
         foreach (var row in included)
         {
-            var check = row.ToPaycheck(PayPeriodStart, PayPeriodEnd, PayDate, batch.BatchId);
-            checks.Add(check);
+            checks.Add(row.ToPaycheck(PayPeriodStart, PayPeriodEnd, PayDate, batch.BatchId));
         }
 
         await OpenCheckPrintingWindowAsync(checks, batch.BatchId, company);
