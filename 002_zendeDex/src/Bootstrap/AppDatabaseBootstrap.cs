@@ -29,8 +29,8 @@ public static class AppDatabaseBootstrap
     }
 
     /// <summary>
-    /// The steps run in a fixed order. The phase numbers in the names do not set the order, so a
-    /// later step may depend on tables created by an earlier one. Call this after Initialize.
+    /// The steps run in a fixed order, so a later step may depend on tables created by an earlier
+    /// one. Call this after Initialize.
     /// </summary>
     public static void RunSchemaMigrations(AppDbContextFactory contextFactory)
     {
@@ -41,15 +41,15 @@ public static class AppDatabaseBootstrap
         DatabaseMigrationHelper.EnsureComplianceScoreHistoryTable(contextFactory);
         DatabaseMigrationHelper.EnsureStateFilingHistoryTable(contextFactory);
         DatabaseMigrationHelper.EnsureYearEndJobsTable(contextFactory);
-        DatabaseMigrationHelper.EnsureCompanyCardPhase43(contextFactory);
-        DatabaseMigrationHelper.EnsureMarylandLocalTaxPhase93(contextFactory);
-        DatabaseMigrationHelper.EnsureWorkersCompCompanyPolicyPhase84(contextFactory);
-        DatabaseMigrationHelper.EnsurePayrollJournalPhase47(contextFactory);
-        DatabaseMigrationHelper.EnsureBackupPhase51(contextFactory);
-        DatabaseMigrationHelper.EnsureRecoveryPhase52(contextFactory);
-        DatabaseMigrationHelper.EnsureVersioningPhase54(contextFactory);
-        DatabaseMigrationHelper.EnsureEFileTransmissionOutboxPhase14(contextFactory);
-        DatabaseMigrationHelper.EnsureEFileSubmissionHistoryPhase15(contextFactory);
+        DatabaseMigrationHelper.EnsureCompanyCard(contextFactory);
+        DatabaseMigrationHelper.EnsureMarylandLocalTax(contextFactory);
+        DatabaseMigrationHelper.EnsureWorkersCompCompanyPolicy(contextFactory);
+        DatabaseMigrationHelper.EnsurePayrollJournal(contextFactory);
+        DatabaseMigrationHelper.EnsureBackupMetadata(contextFactory);
+        DatabaseMigrationHelper.EnsureRecoveryLogs(contextFactory);
+        DatabaseMigrationHelper.EnsureVersioningSnapshots(contextFactory);
+        DatabaseMigrationHelper.EnsureEFileTransmissionOutbox(contextFactory);
+        DatabaseMigrationHelper.EnsureEFileSubmissionHistory(contextFactory);
         DatabaseMigrationHelper.EnsurePayrollAccountStoreScope(contextFactory);
     }
 

@@ -142,7 +142,7 @@ public static class CompanyDatabaseMigrationHelper
     /// already ran stay applied, because each statement takes effect on its own. A later start
     /// retries only what is still missing.
     /// </summary>
-    public static void EnsureEmployeeProfilePhase41(CompanyDbContext db)
+    public static void EnsureEmployeeProfile(CompanyDbContext db)
     {
         try
         {
@@ -242,7 +242,7 @@ public static class CompanyDatabaseMigrationHelper
         }
     }
 
-    public static void EnsureTimeTrackingPhase42(CompanyDbContext db)
+    public static void EnsureTimeTracking(CompanyDbContext db)
     {
         try
         {
@@ -297,10 +297,10 @@ public static class CompanyDatabaseMigrationHelper
     }
 
     /// <summary>
-    /// The later phases that add PayrollBatches columns depend on this table being created here
+    /// The later steps that add PayrollBatches columns depend on this table being created here
     /// first.
     /// </summary>
-    public static void EnsurePayrollPhase44(CompanyDbContext db)
+    public static void EnsurePayrollBatches(CompanyDbContext db)
     {
         try
         {
@@ -352,11 +352,11 @@ public static class CompanyDatabaseMigrationHelper
         }
     }
 
-    public static void EnsureDirectDepositPhase45(CompanyDbContext db)
+    public static void EnsureDirectDeposit(CompanyDbContext db)
     {
         try
         {
-            // Needs PayrollBatches from EnsurePayrollPhase44. If that table is absent, the first
+            // Needs PayrollBatches from EnsurePayrollBatches. If that table is absent, the first
             // ALTER throws and the DirectDepositAccounts table is not created either.
             EnsureColumnExists(db, "PayrollBatches", "NachaFilePath", "TEXT NULL");
             EnsureColumnExists(db, "PayrollBatches", "NachaGeneratedAt", "TEXT NULL");
@@ -383,7 +383,7 @@ public static class CompanyDatabaseMigrationHelper
         }
     }
 
-    public static void EnsurePayrollCorrectionsPhase46(CompanyDbContext db)
+    public static void EnsurePayrollCorrections(CompanyDbContext db)
     {
         try
         {
@@ -421,7 +421,7 @@ public static class CompanyDatabaseMigrationHelper
         }
     }
 
-    public static void EnsureGarnishmentsPhase48(CompanyDbContext db)
+    public static void EnsureGarnishments(CompanyDbContext db)
     {
         try
         {
@@ -461,7 +461,7 @@ public static class CompanyDatabaseMigrationHelper
         }
     }
 
-    public static void EnsureBenefitsPhase49(CompanyDbContext db)
+    public static void EnsureBenefits(CompanyDbContext db)
     {
         try
         {
@@ -519,7 +519,7 @@ public static class CompanyDatabaseMigrationHelper
         }
     }
 
-    public static void EnsureEmployeeStatusPhase55(CompanyDbContext db)
+    public static void EnsureEmployeeStatus(CompanyDbContext db)
     {
         try
         {
@@ -529,7 +529,7 @@ public static class CompanyDatabaseMigrationHelper
             // Rewrites Status from IsActive for rows where Status is null or blank, and for every
             // row when the Status column was just added here. Otherwise rows holding any other
             // value are kept as they are. The statement reads IsActive, so the Employees columns from
-            // EnsureEmployeeProfilePhase41 must already exist, or it throws and is ignored.
+            // EnsureEmployeeProfile must already exist, or it throws and is ignored.
             db.Database.ExecuteSqlRaw(@"UPDATE Employees
 SET Status = CASE
     WHEN IsActive = 1 THEN 'Active'
@@ -543,7 +543,7 @@ WHERE Status IS NULL OR TRIM(Status) = '' OR {0} = 1;", statusColumnAdded ? 1 : 
         }
     }
 
-    public static void EnsureEmployeeOnboardingPhase56(CompanyDbContext db)
+    public static void EnsureEmployeeOnboarding(CompanyDbContext db)
     {
         try
         {
@@ -572,7 +572,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsurePayrollFinancePhase80(CompanyDbContext db)
+    public static void EnsurePayrollFinance(CompanyDbContext db)
     {
         try
         {
@@ -584,7 +584,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureWorkersCompEmployeeCertPhase84(CompanyDbContext db)
+    public static void EnsureWorkersCompEmployeeCert(CompanyDbContext db)
     {
         try
         {
@@ -596,7 +596,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureVendorExtendedPhase85(CompanyDbContext db)
+    public static void EnsureVendorExtendedColumns(CompanyDbContext db)
     {
         try
         {
@@ -611,7 +611,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureWorkersCompPhase81(CompanyDbContext db)
+    public static void EnsureWorkersComp(CompanyDbContext db)
     {
         try
         {
@@ -636,7 +636,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsurePayrollApprovalPhase57(CompanyDbContext db)
+    public static void EnsurePayrollApproval(CompanyDbContext db)
     {
         try
         {
@@ -655,7 +655,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureCheckPrintingPhase58(CompanyDbContext db)
+    public static void EnsureCheckPrinting(CompanyDbContext db)
     {
         try
         {
@@ -676,7 +676,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsurePayrollTipsPhase59(CompanyDbContext db)
+    public static void EnsurePayrollTips(CompanyDbContext db)
     {
         try
         {
@@ -691,7 +691,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureIncomeTrackerPhase60(CompanyDbContext db)
+    public static void EnsureIncomeTracker(CompanyDbContext db)
     {
         try
         {
@@ -714,7 +714,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureExpenseTrackerPhase61(CompanyDbContext db)
+    public static void EnsureExpenseTracker(CompanyDbContext db)
     {
         try
         {
@@ -757,11 +757,11 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureIncomeTypePhase62(CompanyDbContext db)
+    public static void EnsureIncomeType(CompanyDbContext db)
     {
         try
         {
-            // IncomeTransactions comes from EnsureIncomeTrackerPhase60. If that table is missing,
+            // IncomeTransactions comes from EnsureIncomeTracker. If that table is missing,
             // the ALTER throws and IncomeTypes is not created.
             EnsureColumnExists(db, "IncomeTransactions", "IncomeType", "TEXT NOT NULL DEFAULT 'Other Income'");
             EnsureTableExists(db, "IncomeTypes", @"CREATE TABLE IncomeTypes (
@@ -779,7 +779,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureBillTrackerPhase63(CompanyDbContext db)
+    public static void EnsureBillTracker(CompanyDbContext db)
     {
         try
         {
@@ -851,7 +851,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureAccountsReceivablePhase64(CompanyDbContext db)
+    public static void EnsureAccountsReceivable(CompanyDbContext db)
     {
         try
         {
@@ -904,7 +904,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureBankReconciliationPhase65(CompanyDbContext db)
+    public static void EnsureBankReconciliation(CompanyDbContext db)
     {
         try
         {
@@ -977,7 +977,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureAuditTrailPhase66(CompanyDbContext db)
+    public static void EnsureAuditTrail(CompanyDbContext db)
     {
         try
         {
@@ -1042,7 +1042,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         db.Database.ExecuteSqlRaw($"ALTER TABLE {oldTableName} RENAME TO {newTableName};");
     }
 
-    public static void EnsureAiPricingPhase67(CompanyDbContext db)
+    public static void EnsureAiPricing(CompanyDbContext db)
     {
         try
         {
@@ -1067,7 +1067,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureAccountingClosePhase68(CompanyDbContext db)
+    public static void EnsureAccountingClose(CompanyDbContext db)
     {
         try
         {
@@ -1088,7 +1088,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureAccountingIntegrityHistoryPhase69(CompanyDbContext db)
+    public static void EnsureAccountingIntegrityHistory(CompanyDbContext db)
     {
         try
         {
@@ -1113,7 +1113,7 @@ WHERE (StoreAssignment IS NULL OR TRIM(StoreAssignment) = '')
         }
     }
 
-    public static void EnsureBankThresholdProfilesPhase70(CompanyDbContext db)
+    public static void EnsureBankThresholdProfiles(CompanyDbContext db)
     {
         try
         {
@@ -1139,7 +1139,7 @@ ON BankMatchingThresholdProfiles (CompanyId, ProfileKey);");
         }
     }
 
-    public static void EnsureCollectionsAutomationRunsPhase71(CompanyDbContext db)
+    public static void EnsureCollectionsAutomationRuns(CompanyDbContext db)
     {
         try
         {
@@ -1161,10 +1161,10 @@ ON BankMatchingThresholdProfiles (CompanyId, ProfileKey);");
     }
 
     /// <summary>
-    /// The table comes from EnsureAiPricingPhase67, so that method must run first or these ALTERs
+    /// The table comes from EnsureAiPricing, so that method must run first or these ALTERs
     /// throw.
     /// </summary>
-    public static void EnsureAiPricingCostLayerPhase72(CompanyDbContext db)
+    public static void EnsureAiPricingCostLayer(CompanyDbContext db)
     {
         try
         {
@@ -1181,10 +1181,10 @@ ON BankMatchingThresholdProfiles (CompanyId, ProfileKey);");
 
     /// <summary>
     /// Each index needs its table and columns to exist already. IncomeType, for example, comes from
-    /// EnsureIncomeTypePhase62. One failing statement skips every index after it in this method. IF
+    /// EnsureIncomeType. One failing statement skips every index after it in this method. IF
     /// NOT EXISTS makes the statements that succeed harmless to repeat.
     /// </summary>
-    public static void EnsurePerformanceIndexesPhase73(CompanyDbContext db)
+    public static void EnsurePerformanceIndexes(CompanyDbContext db)
     {
         try
         {
@@ -1220,7 +1220,7 @@ ON BankMatchingThresholdProfiles (CompanyId, ProfileKey);");
         }
     }
 
-    public static void EnsurePayrollTaxSnapshotsPhase74(CompanyDbContext db)
+    public static void EnsurePayrollTaxSnapshots(CompanyDbContext db)
     {
         try
         {
@@ -1258,7 +1258,7 @@ ON PayrollTaxComputationSnapshots (CompanyId, CapturedAtUtc);");
         }
     }
 
-    public static void EnsurePayrollTaxRulesetVersionPhase75(CompanyDbContext db)
+    public static void EnsurePayrollTaxRulesetVersion(CompanyDbContext db)
     {
         try
         {
@@ -1282,7 +1282,7 @@ ON PayrollTaxRulesetVersions (CompanyId, JurisdictionCode, TaxYear, VersionKey);
         }
     }
 
-    public static void EnsureBankFeedSyncPhase76(CompanyDbContext db)
+    public static void EnsureBankFeedSync(CompanyDbContext db)
     {
         try
         {
@@ -1333,7 +1333,7 @@ ON BankFeedSyncRuns (CompanyId, ConnectionProfileId, StartedAtUtc);");
         }
     }
 
-    public static void EnsurePayrollTaxDeferralPhase77(CompanyDbContext db)
+    public static void EnsurePayrollTaxDeferral(CompanyDbContext db)
     {
         try
         {
@@ -1374,7 +1374,7 @@ ON PayrollTaxDeferralBalances (CompanyId, EmployeeId, TaxType);");
         }
     }
 
-    public static void EnsureFederalW4VersionPhase78(CompanyDbContext db)
+    public static void EnsureFederalW4Version(CompanyDbContext db)
     {
         try
         {
@@ -1392,7 +1392,7 @@ WHERE FederalW4Version IS NULL OR TRIM(FederalW4Version) = '';");
         }
     }
 
-    public static void EnsureCompanyLegalEntityTypePhase79(CompanyDbContext db)
+    public static void EnsureCompanyLegalEntityType(CompanyDbContext db)
     {
         try
         {
@@ -1404,7 +1404,7 @@ WHERE FederalW4Version IS NULL OR TRIM(FederalW4Version) = '';");
         }
     }
 
-    public static void EnsurePayrollTaxLiabilityAccrualPhase86(CompanyDbContext db)
+    public static void EnsurePayrollTaxLiabilityAccrualTable(CompanyDbContext db)
     {
         try
         {
@@ -1435,7 +1435,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
         }
     }
 
-    public static void EnsurePaycheckSupplementalWagesPhase88(CompanyDbContext db)
+    public static void EnsurePaycheckSupplementalWages(CompanyDbContext db)
     {
         try
         {
@@ -1447,7 +1447,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
         }
     }
 
-    public static void EnsureEmployeeTaxSetupLegacyW4Phase89(CompanyDbContext db)
+    public static void EnsureEmployeeTaxSetupLegacyW4(CompanyDbContext db)
     {
         try
         {
@@ -1460,7 +1460,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
         }
     }
 
-    public static void EnsurePaycheckBenefitTaxBreakdownPhase90(CompanyDbContext db)
+    public static void EnsurePaycheckBenefitTaxBreakdown(CompanyDbContext db)
     {
         try
         {
@@ -1476,7 +1476,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
         }
     }
 
-    public static void EnsureEmployeeGenderPhase91(CompanyDbContext db)
+    public static void EnsureEmployeeGender(CompanyDbContext db)
     {
         try
         {
@@ -1488,7 +1488,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
         }
     }
 
-    public static void EnsureEmployeeStateW4Phase92(CompanyDbContext db)
+    public static void EnsureEmployeeStateW4(CompanyDbContext db)
     {
         try
         {
@@ -1501,7 +1501,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
         }
     }
 
-    public static void EnsureMarylandLocalTaxPhase93(CompanyDbContext db)
+    public static void EnsureMarylandLocalTax(CompanyDbContext db)
     {
         try
         {
@@ -1517,7 +1517,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
         }
     }
 
-    public static void EnsureSalonManagementPayrollImportPhase94(CompanyDbContext db)
+    public static void EnsureSalonManagementPayrollImport(CompanyDbContext db)
     {
         try
         {
@@ -1531,7 +1531,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
         }
     }
 
-    public static void EnsureProviderPlatformPhase95(CompanyDbContext db)
+    public static void EnsureProviderPlatformTables(CompanyDbContext db)
     {
         try
         {
@@ -1622,7 +1622,7 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
     /// Needs DirectDepositAccounts and PayrollBatches to exist. A failure on the first call skips
     /// the PayrollBatches columns too.
     /// </summary>
-    public static void EnsureProviderPlatformPhase96(CompanyDbContext db)
+    public static void EnsureProviderPlatformAchColumns(CompanyDbContext db)
     {
         try
         {
@@ -1637,9 +1637,9 @@ ON PayrollTaxLiabilityAccruals (CompanyId, TaxYear, TaxQuarter);");
     }
 
     /// <summary>
-    /// Extends the table from EnsurePayrollTaxLiabilityAccrualPhase86, which must run first.
+    /// Extends the table from EnsurePayrollTaxLiabilityAccrualTable, which must run first.
     /// </summary>
-    public static void EnsurePayrollTaxLiabilityAccrualPhase87_Extensions(CompanyDbContext db)
+    public static void EnsurePayrollTaxLiabilityAccrualPeriodAndGlColumns(CompanyDbContext db)
     {
         try
         {

@@ -90,7 +90,7 @@ CREATE TABLE IF NOT EXISTS PaymentHistory (
 );
 """);
             // These calls go through EnsureColumnExistsSafe, so one failed ALTER is swallowed and
-            // the rest still run. EnsureCompanyCardPhase43 uses EnsureColumnExists directly, so
+            // the rest still run. EnsureCompanyCard uses EnsureColumnExists directly, so
             // the first failure there skips every later column and both CREATE TABLE statements.
             EnsureColumnExistsSafe(db, "PaymentHistory", "StateCode", "TEXT NULL");
             EnsureColumnExistsSafe(db, "PaymentHistory", "JurisdictionType", "TEXT NOT NULL DEFAULT 'Federal'");
@@ -295,17 +295,17 @@ CREATE TABLE IF NOT EXISTS YearEndJobs (
     /// This overload creates and disposes its own context. The AppDbContext overload lets a caller
     /// reuse a context it already holds.
     /// </summary>
-    public static void EnsureCompanyCardPhase43(IDbContextFactory<AppDbContext> factory)
+    public static void EnsureCompanyCard(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
-        EnsureCompanyCardPhase43(db);
+        EnsureCompanyCard(db);
     }
 
     /// <summary>
     /// All work shares one try block: any failed step ends the method silently and leaves the rest
     /// of the schema unapplied until the next startup.
     /// </summary>
-    public static void EnsureCompanyCardPhase43(AppDbContext db)
+    public static void EnsureCompanyCard(AppDbContext db)
     {
         try
         {
@@ -419,7 +419,7 @@ CREATE TABLE IF NOT EXISTS CompanyAuditLogs (
             // best-effort upgrade — never crash startup
         }
     }
-    public static void EnsurePayrollJournalPhase47(IDbContextFactory<AppDbContext> factory)
+    public static void EnsurePayrollJournal(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
         try
@@ -455,7 +455,7 @@ CREATE TABLE IF NOT EXISTS PayrollExportHistory (
         }
     }
 
-    public static void EnsureBackupPhase51(IDbContextFactory<AppDbContext> factory)
+    public static void EnsureBackupMetadata(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
         try
@@ -488,7 +488,7 @@ CREATE TABLE IF NOT EXISTS BackupMetadata (
         }
     }
 
-    public static void EnsureRecoveryPhase52(IDbContextFactory<AppDbContext> factory)
+    public static void EnsureRecoveryLogs(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
         try
@@ -510,7 +510,7 @@ CREATE TABLE IF NOT EXISTS RecoveryLogs (
         }
     }
 
-    public static void EnsureVersioningPhase54(IDbContextFactory<AppDbContext> factory)
+    public static void EnsureVersioningSnapshots(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
         try
@@ -542,7 +542,7 @@ ON Snapshots(CompanyId, CreatedAtUtc);
         }
     }
 
-    public static void EnsureEFileTransmissionOutboxPhase14(IDbContextFactory<AppDbContext> factory)
+    public static void EnsureEFileTransmissionOutbox(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
         try
@@ -572,17 +572,17 @@ ON EFileTransmissionRecords(CreatedUtc DESC);
             // best-effort upgrade, do not crash startup
         }
     }
-    public static void EnsureMarylandLocalTaxPhase93(IDbContextFactory<AppDbContext> factory)
+    public static void EnsureMarylandLocalTax(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
-        EnsureMarylandLocalTaxPhase93(db);
+        EnsureMarylandLocalTax(db);
     }
 
     /// <summary>
     /// Swallows every error, so a failed repair leaves the misspelled column in place and it is
     /// retried on the next startup.
     /// </summary>
-    public static void EnsureMarylandLocalTaxPhase93(AppDbContext db)
+    public static void EnsureMarylandLocalTax(AppDbContext db)
     {
         try
         {
@@ -597,17 +597,17 @@ ON EFileTransmissionRecords(CreatedUtc DESC);
         }
     }
 
-    public static void EnsureWorkersCompCompanyPolicyPhase84(IDbContextFactory<AppDbContext> factory)
+    public static void EnsureWorkersCompCompanyPolicy(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
-        EnsureWorkersCompCompanyPolicyPhase84(db);
+        EnsureWorkersCompCompanyPolicy(db);
     }
 
     /// <summary>
     /// The columns are added in order inside one try block. A failure stops the rest until the next
     /// startup, and columns already added stay.
     /// </summary>
-    public static void EnsureWorkersCompCompanyPolicyPhase84(AppDbContext db)
+    public static void EnsureWorkersCompCompanyPolicy(AppDbContext db)
     {
         try
         {
@@ -622,7 +622,7 @@ ON EFileTransmissionRecords(CreatedUtc DESC);
         }
     }
 
-    public static void EnsureEFileSubmissionHistoryPhase15(IDbContextFactory<AppDbContext> factory)
+    public static void EnsureEFileSubmissionHistory(IDbContextFactory<AppDbContext> factory)
     {
         using var db = factory.CreateDbContext();
         try

@@ -46,7 +46,7 @@ public sealed class ExpenseLedgerService
         {
             // Production DB may predate the expense tracker tables; repair schema then retry once.
             db.ChangeTracker.Clear();
-            CompanyDatabaseMigrationHelper.EnsureExpenseTrackerPhase61(db);
+            CompanyDatabaseMigrationHelper.EnsureExpenseTracker(db);
             db.ExpenseEntries.Add(entry);
             await db.SaveChangesAsync(ct);
         }
@@ -748,7 +748,7 @@ public sealed class ExpenseLedgerService
         catch (Exception ex) when (LooksLikeLegacyExpenseSchemaIssue(ex))
         {
             db.ChangeTracker.Clear();
-            CompanyDatabaseMigrationHelper.EnsureExpenseTrackerPhase61(db);
+            CompanyDatabaseMigrationHelper.EnsureExpenseTracker(db);
 
             var hasCategories = await db.ExpenseCategories.AnyAsync(x => x.CompanyId == companyId, ct);
             if (!hasCategories)

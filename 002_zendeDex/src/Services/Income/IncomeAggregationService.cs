@@ -304,8 +304,8 @@ public sealed class IncomeAggregationService
         {
             // Heal legacy company DBs that didn't get migration-added columns/tables.
             db.ChangeTracker.Clear();
-            CompanyDatabaseMigrationHelper.EnsureIncomeTrackerPhase60(db);
-            CompanyDatabaseMigrationHelper.EnsureIncomeTypePhase62(db);
+            CompanyDatabaseMigrationHelper.EnsureIncomeTracker(db);
+            CompanyDatabaseMigrationHelper.EnsureIncomeType(db);
             db.IncomeTransactions.Add(transaction);
             await db.SaveChangesAsync(ct);
         }
