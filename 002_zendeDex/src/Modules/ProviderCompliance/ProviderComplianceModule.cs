@@ -33,7 +33,7 @@ public sealed class ProviderComplianceModule
     public Task<EmployerComplianceEvaluation> EvaluateEmployerAsync(Guid companyId, CancellationToken cancellationToken = default) =>
         EmployerCompliance.EvaluateAsync(companyId, cancellationToken);
 
-    /// <summary>Lists persisted open compliance alerts for a company (B-100).</summary>
+    /// <summary>Lists persisted open compliance alerts for a company.</summary>
     public Task<IReadOnlyList<ProviderComplianceAlert>> ListOpenAlertsAsync(
         Guid companyId,
         IProviderPlatformRepository repository,

@@ -21,7 +21,7 @@ public sealed class ProviderOnboardingModule
         Compliance = compliance;
     }
 
-    /// <summary>Evaluates employer completeness before payroll or filing operations (C-033 ON-C-01).</summary>
+    /// <summary>Evaluates employer completeness before payroll or filing operations.</summary>
     public Task<EmployerComplianceEvaluation> RunEmployerOnboardingCheckAsync(
         Guid companyId,
         CancellationToken cancellationToken = default)
@@ -31,7 +31,7 @@ public sealed class ProviderOnboardingModule
         return Compliance.EvaluateEmployerAsync(companyId, cancellationToken);
     }
 
-    /// <summary>Evaluates employee onboarding completeness for payroll readiness (C-033 ON-C-03).</summary>
+    /// <summary>Evaluates employee onboarding completeness for payroll readiness.</summary>
     public Task<EmployeeComplianceEvaluation> RunEmployeeOnboardingCheckAsync(
         Guid companyId,
         Guid employeeId,
