@@ -38,7 +38,7 @@ namespace zendeDex.Database.CompiledModels
             // a new Guid on insert, while any non-empty Guid set by the caller is kept. The Throw
             // save rule means changing the key of a saved plan raises an error instead of issuing
             // an update.
-            var bENEFIT_PLAN_ID = runtimeEntityType.AddProperty(
+            var benefitPlanId = runtimeEntityType.AddProperty(
                 "BenefitPlanId",
                 typeof(Guid),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("BenefitPlanId", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -49,9 +49,9 @@ namespace zendeDex.Database.CompiledModels
                 afterSaveBehavior: PropertySaveBehavior.Throw,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 sentinel: new Guid("00000000-0000-0000-0000-000000000000"));
-            bENEFIT_PLAN_ID.TypeMapping = SqliteGuidTypeMapping.Default;
+            benefitPlanId.TypeMapping = SqliteGuidTypeMapping.Default;
 
-            var aCTIVE_Active = runtimeEntityType.AddProperty(
+            var active = runtimeEntityType.AddProperty(
                 "Active",
                 typeof(bool),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("Active", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -65,7 +65,7 @@ namespace zendeDex.Database.CompiledModels
             // Bools are stored in an SQLite INTEGER column as 0 or 1. The three comparers compare
             // by plain equality, and the snapshot is the value itself because a bool cannot be
             // changed in place.
-            aCTIVE_Active.TypeMapping = Microsoft.EntityFrameworkCore.Storage.BoolTypeMapping.Default.Clone(
+            active.TypeMapping = Microsoft.EntityFrameworkCore.Storage.BoolTypeMapping.Default.Clone(
                 comparer: new ValueComparer<bool>(
                     (bool v1, bool v2) => v1 == v2,
                     (bool v) => v.GetHashCode(),
@@ -82,7 +82,7 @@ namespace zendeDex.Database.CompiledModels
                     storeTypeName: "INTEGER"));
             // A null AnnualLimitAmount means the plan carries no annual limit. This is the only
             // nullable numeric column on the entity.
-            var aNNUALLIMITAMOUNT_AnnualLimitAmount = runtimeEntityType.AddProperty(
+            var annualLimitAmount = runtimeEntityType.AddProperty(
                 "AnnualLimitAmount",
                 typeof(decimal?),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("AnnualLimitAmount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -97,8 +97,8 @@ namespace zendeDex.Database.CompiledModels
             // Precision 18 and scale 4 are metadata only, for example 1250.5 has scale 1 and fits,
             // and 0.12345 has scale 5 and exceeds it. This SQLite decimal mapping does not round
             // values to that scale.
-            aNNUALLIMITAMOUNT_AnnualLimitAmount.TypeMapping = SqliteDecimalTypeMapping.Default;
-            var aNNUALLIMITTYPE_AnnualLimitType = runtimeEntityType.AddProperty(
+            annualLimitAmount.TypeMapping = SqliteDecimalTypeMapping.Default;
+            var annualLimitType = runtimeEntityType.AddProperty(
                 "AnnualLimitType",
                 typeof(global::zendeDex.Models.Benefits.AnnualLimitType),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("AnnualLimitType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -112,7 +112,7 @@ namespace zendeDex.Database.CompiledModels
             // The enum is stored by member name, not by number. ToString() writes the text and
             // ConvertToEnum parses it back by name. Reordering or renumbering members is harmless,
             // but renaming one leaves existing rows holding text that no longer names a member.
-            aNNUALLIMITTYPE_AnnualLimitType.TypeMapping = SqliteStringTypeMapping.Default.Clone(
+            annualLimitType.TypeMapping = SqliteStringTypeMapping.Default.Clone(
                 comparer: new ValueComparer<global::zendeDex.Models.Benefits.AnnualLimitType>(
                     (Expression<Func<global::zendeDex.Models.Benefits.AnnualLimitType, global::zendeDex.Models.Benefits.AnnualLimitType, bool>>)((v1, v2) => object.Equals((object)v1, (object)v2)),
                     (Expression<Func<global::zendeDex.Models.Benefits.AnnualLimitType, int>>)(v => v.GetHashCode()),
@@ -136,10 +136,10 @@ namespace zendeDex.Database.CompiledModels
             // The sentinel is the CLR value EF treats as "not set" when a plan is inserted. It is
             // given as the stored text, so it only resolves if AnnualLimitType still has a member
             // whose ToString() is exactly "Irs".
-            aNNUALLIMITTYPE_AnnualLimitType.SetSentinelFromProviderValue("Irs");
+            annualLimitType.SetSentinelFromProviderValue("Irs");
             // Code is non-nullable, so a null Code fails on save. This mapping places no
             // uniqueness rule on Code, per company or otherwise.
-            var cODE_Code = runtimeEntityType.AddProperty(
+            var code = runtimeEntityType.AddProperty(
                 "Code",
                 typeof(string),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("Code", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -149,11 +149,11 @@ namespace zendeDex.Database.CompiledModels
                 valueGenerated: ValueGenerated.Never,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 beforeSaveBehavior: PropertySaveBehavior.Save);
-            cODE_Code.TypeMapping = SqliteStringTypeMapping.Default;
+            code.TypeMapping = SqliteStringTypeMapping.Default;
             // CompanyId is never generated, so the caller must assign the owning company before
             // saving. Its sentinel is also the empty Guid, but with no generation nothing replaces
             // it, and it is written as given.
-            var cOMPANYID_CompanyId = runtimeEntityType.AddProperty(
+            var companyId = runtimeEntityType.AddProperty(
                 "CompanyId",
                 typeof(Guid),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("CompanyId", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -164,10 +164,10 @@ namespace zendeDex.Database.CompiledModels
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 sentinel: new Guid("00000000-0000-0000-0000-000000000000"));
-            cOMPANYID_CompanyId.TypeMapping = SqliteGuidTypeMapping.Default;
+            companyId.TypeMapping = SqliteGuidTypeMapping.Default;
             // This is the contribution rule for the employee share. It is stored as text through
             // the converter below.
-            var eMPLOYEECONTRIBUTIONTYPE_EmployeeContributionType = runtimeEntityType.AddProperty(
+            var employeeContributionType = runtimeEntityType.AddProperty(
                 "EmployeeContributionType",
                 typeof(global::zendeDex.Models.Benefits.BenefitContributionType),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("EmployeeContributionType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -178,7 +178,7 @@ namespace zendeDex.Database.CompiledModels
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 providerPropertyType: typeof(string));
-            eMPLOYEECONTRIBUTIONTYPE_EmployeeContributionType.TypeMapping = SqliteStringTypeMapping.Default.Clone(
+            employeeContributionType.TypeMapping = SqliteStringTypeMapping.Default.Clone(
                 comparer: new ValueComparer<global::zendeDex.Models.Benefits.BenefitContributionType>(
                     (Expression<Func<global::zendeDex.Models.Benefits.BenefitContributionType, global::zendeDex.Models.Benefits.BenefitContributionType, bool>>)((v1, v2) => object.Equals((object)v1, (object)v2)),
                     (Expression<Func<global::zendeDex.Models.Benefits.BenefitContributionType, int>>)(v => v.GetHashCode()),
@@ -201,11 +201,11 @@ namespace zendeDex.Database.CompiledModels
                         v => StringEnumConverter<global::zendeDex.Models.Benefits.BenefitContributionType, string, global::zendeDex.Models.Benefits.BenefitContributionType>.ConvertToEnum(v))));
             // The sentinel is given as stored text and parsed back into BenefitContributionType.
             // Renaming or removing the member that prints as "PercentOfGross" breaks this line.
-            eMPLOYEECONTRIBUTIONTYPE_EmployeeContributionType.SetSentinelFromProviderValue("PercentOfGross");
+            employeeContributionType.SetSentinelFromProviderValue("PercentOfGross");
             // The employee contribution value is read together with EmployeeContributionType. The
             // same number means a percentage under one type and an amount under another. Zero is
             // the CLR default and is stored like any other value.
-            var eMPLOYEECONTRIBUTIONVALUE_EmployeeContributionValue = runtimeEntityType.AddProperty(
+            var employeeContributionValue = runtimeEntityType.AddProperty(
                 "EmployeeContributionValue",
                 typeof(decimal),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("EmployeeContributionValue", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -220,10 +220,10 @@ namespace zendeDex.Database.CompiledModels
                 sentinel: 0m);
             // Decimals go through the SQLite decimal mapping rather than a REAL column, which
             // avoids the binary rounding a double would introduce.
-            eMPLOYEECONTRIBUTIONVALUE_EmployeeContributionValue.TypeMapping = SqliteDecimalTypeMapping.Default;
+            employeeContributionValue.TypeMapping = SqliteDecimalTypeMapping.Default;
             // This is the contribution rule for the employer share. It uses the same enum and
             // storage as the employee share.
-            var eMPLOYERCONTRIBUTIONTYPE_EmployerContributionType = runtimeEntityType.AddProperty(
+            var employerContributionType = runtimeEntityType.AddProperty(
                 "EmployerContributionType",
                 typeof(global::zendeDex.Models.Benefits.BenefitContributionType),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("EmployerContributionType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -234,7 +234,7 @@ namespace zendeDex.Database.CompiledModels
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 providerPropertyType: typeof(string));
-            eMPLOYERCONTRIBUTIONTYPE_EmployerContributionType.TypeMapping = SqliteStringTypeMapping.Default.Clone(
+            employerContributionType.TypeMapping = SqliteStringTypeMapping.Default.Clone(
                 comparer: new ValueComparer<global::zendeDex.Models.Benefits.BenefitContributionType>(
                     (Expression<Func<global::zendeDex.Models.Benefits.BenefitContributionType, global::zendeDex.Models.Benefits.BenefitContributionType, bool>>)((v1, v2) => object.Equals((object)v1, (object)v2)),
                     (Expression<Func<global::zendeDex.Models.Benefits.BenefitContributionType, int>>)(v => v.GetHashCode()),
@@ -257,10 +257,10 @@ namespace zendeDex.Database.CompiledModels
                         v => StringEnumConverter<global::zendeDex.Models.Benefits.BenefitContributionType, string, global::zendeDex.Models.Benefits.BenefitContributionType>.ConvertToEnum(v))));
             // Same rule as the employee side. The employer contribution type shares the
             // BenefitContributionType enum and its "PercentOfGross" sentinel.
-            eMPLOYERCONTRIBUTIONTYPE_EmployerContributionType.SetSentinelFromProviderValue("PercentOfGross");
+            employerContributionType.SetSentinelFromProviderValue("PercentOfGross");
             // This mirrors the employee contribution: a value with precision 18 and scale 4 whose
             // meaning depends on EmployerContributionType.
-            var eMPLOYERCONTRIBUTIONVALUE_EmployerContributionValue = runtimeEntityType.AddProperty(
+            var employerContributionValue = runtimeEntityType.AddProperty(
                 "EmployerContributionValue",
                 typeof(decimal),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("EmployerContributionValue", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -273,11 +273,11 @@ namespace zendeDex.Database.CompiledModels
                 precision: 18,
                 scale: 4,
                 sentinel: 0m);
-            eMPLOYERCONTRIBUTIONVALUE_EmployerContributionValue.TypeMapping = SqliteDecimalTypeMapping.Default;
+            employerContributionValue.TypeMapping = SqliteDecimalTypeMapping.Default;
             // IsPostTax and IsPreTax are separate columns. Nothing in this mapping stops both from
             // being true or both false, so any rule tying them together must live outside the
             // model.
-            var iSPOSTTAX_IsPostTax = runtimeEntityType.AddProperty(
+            var isPostTax = runtimeEntityType.AddProperty(
                 "IsPostTax",
                 typeof(bool),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("IsPostTax", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -289,7 +289,7 @@ namespace zendeDex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 sentinel: false);
             // Same INTEGER 0/1 storage and value comparers as Active.
-            iSPOSTTAX_IsPostTax.TypeMapping = Microsoft.EntityFrameworkCore.Storage.BoolTypeMapping.Default.Clone(
+            isPostTax.TypeMapping = Microsoft.EntityFrameworkCore.Storage.BoolTypeMapping.Default.Clone(
                 comparer: new ValueComparer<bool>(
                     (bool v1, bool v2) => v1 == v2,
                     (bool v) => v.GetHashCode(),
@@ -304,7 +304,7 @@ namespace zendeDex.Database.CompiledModels
                     (bool v) => v),
                 mappingInfo: new RelationalTypeMappingInfo(
                     storeTypeName: "INTEGER"));
-            var iSPRETAX_IsPreTax = runtimeEntityType.AddProperty(
+            var isPreTax = runtimeEntityType.AddProperty(
                 "IsPreTax",
                 typeof(bool),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("IsPreTax", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -316,7 +316,7 @@ namespace zendeDex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 sentinel: false);
             // Same INTEGER 0/1 storage as Active and IsPostTax.
-            iSPRETAX_IsPreTax.TypeMapping = Microsoft.EntityFrameworkCore.Storage.BoolTypeMapping.Default.Clone(
+            isPreTax.TypeMapping = Microsoft.EntityFrameworkCore.Storage.BoolTypeMapping.Default.Clone(
                 comparer: new ValueComparer<bool>(
                     (bool v1, bool v2) => v1 == v2,
                     (bool v) => v.GetHashCode(),
@@ -333,7 +333,7 @@ namespace zendeDex.Database.CompiledModels
                     storeTypeName: "INTEGER"));
             // Name is non-nullable, like Code. It is stored as plain SQLite text with no length
             // limit set here.
-            var nAME_Name = runtimeEntityType.AddProperty(
+            var name = runtimeEntityType.AddProperty(
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -343,10 +343,10 @@ namespace zendeDex.Database.CompiledModels
                 valueGenerated: ValueGenerated.Never,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 beforeSaveBehavior: PropertySaveBehavior.Save);
-            nAME_Name.TypeMapping = SqliteStringTypeMapping.Default;
+            name.TypeMapping = SqliteStringTypeMapping.Default;
             // This is the plan type. It is stored as member-name text, like the other enum
             // columns.
-            var tYPE_Type = runtimeEntityType.AddProperty(
+            var type = runtimeEntityType.AddProperty(
                 "Type",
                 typeof(global::zendeDex.Models.Benefits.BenefitPlanType),
                 propertyInfo: typeof(global::zendeDex.Models.Benefits.BenefitPlan).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -357,7 +357,7 @@ namespace zendeDex.Database.CompiledModels
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 providerPropertyType: typeof(string));
-            tYPE_Type.TypeMapping = SqliteStringTypeMapping.Default.Clone(
+            type.TypeMapping = SqliteStringTypeMapping.Default.Clone(
                 comparer: new ValueComparer<global::zendeDex.Models.Benefits.BenefitPlanType>(
                     (Expression<Func<global::zendeDex.Models.Benefits.BenefitPlanType, global::zendeDex.Models.Benefits.BenefitPlanType, bool>>)((v1, v2) => object.Equals((object)v1, (object)v2)),
                     (Expression<Func<global::zendeDex.Models.Benefits.BenefitPlanType, int>>)(v => v.GetHashCode()),
@@ -380,11 +380,11 @@ namespace zendeDex.Database.CompiledModels
                         v => StringEnumConverter<global::zendeDex.Models.Benefits.BenefitPlanType, string, global::zendeDex.Models.Benefits.BenefitPlanType>.ConvertToEnum(v))));
             // Same sentinel rule as the other enum columns. BenefitPlanType must keep a member
             // that prints as "Retirement401k", or resolving this sentinel from text will fail.
-            tYPE_Type.SetSentinelFromProviderValue("Retirement401k");
+            type.SetSentinelFromProviderValue("Retirement401k");
             // The primary key is only BenefitPlanId. CompanyId is not part of it, so plan ids must
             // be unique across all companies.
             var key = runtimeEntityType.AddKey(
-                new[] { bENEFIT_PLAN_ID });
+                new[] { benefitPlanId });
             runtimeEntityType.SetPrimaryKey(key);
 
             return runtimeEntityType;

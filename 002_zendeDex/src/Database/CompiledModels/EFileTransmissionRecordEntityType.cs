@@ -116,7 +116,7 @@ namespace zendeDex.Database.CompiledModels
             period.TypeMapping = global::Microsoft.EntityFrameworkCore.Sqlite.Storage.Internal.SqliteStringTypeMapping.Default;
             // Status is non-nullable and never generated; PreferField means EF reads and writes
             // the backing field directly, skipping any property logic.
-            var statusNotNull = runtimeEntityType.AddProperty(
+            var status = runtimeEntityType.AddProperty(
                 "Status",
                 typeof(global::zendeDex.Models.EFileTransmissionStatus),
                 propertyInfo: typeof(global::zendeDex.Models.EFileTransmissionRecord).GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -166,7 +166,7 @@ namespace zendeDex.Database.CompiledModels
                     null));
             // The string mapping is cloned with the converter and comparers attached, so the
             // column stays TEXT while the property stays an enum in code.
-            statusNotNull.TypeMapping = typeMapping.Clone(
+            status.TypeMapping = typeMapping.Clone(
                 null,
                 null,
                 converter,
@@ -180,7 +180,7 @@ namespace zendeDex.Database.CompiledModels
             // converted back to the enum. EF treats a Status equal to PackagedNotSent as "not set"
             // when inserting, which matters only if a store default exists; renaming that member
             // breaks this lookup.
-            statusNotNull.SetSentinelFromProviderValue("PackagedNotSent");
+            status.SetSentinelFromProviderValue("PackagedNotSent");
             // Single-column primary key on Id; no other keys or indexes are declared, so
             // duplicates in PackageId or other columns are not rejected by the database.
             var key = runtimeEntityType.AddKey(

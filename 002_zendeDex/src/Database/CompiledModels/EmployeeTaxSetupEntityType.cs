@@ -171,7 +171,7 @@ namespace zendeDex.Database.CompiledModels
 
             // FederalW4Version is non-nullable, so saving a setup whose version is null fails on
             // insert or update. A null sentinel only marks the CLR default for a reference type.
-            var federalW4version = runtimeEntityType.AddProperty(
+            var federalW4Version = runtimeEntityType.AddProperty(
                 "FederalW4Version",
                 typeof(string),
                 propertyInfo: typeof(EmployeeTaxSetup).GetProperty("FederalW4Version", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
@@ -181,7 +181,7 @@ namespace zendeDex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 sentinel: null);
-            federalW4version.TypeMapping = SqliteStringTypeMapping.Default;
+            federalW4Version.TypeMapping = SqliteStringTypeMapping.Default;
 
             var federalWithholdingAllowances = runtimeEntityType.AddProperty(
                 "FederalWithholdingAllowances",

@@ -89,7 +89,7 @@ namespace zendeDex.Database.CompiledModels
                 sentinel: false);
             // Booleans go into an INTEGER column as 0 or 1. The cast to RelationalTypeMapping is
             // needed because Clone with mappingInfo is defined on the relational mapping.
-            var autoPayEnabledtypeMapping = (RelationalTypeMapping)BoolTypeMapping.Default;
+            var autoPayEnabledTypeMapping = (RelationalTypeMapping)BoolTypeMapping.Default;
             // These three comparers are plain value equality. The variables are reused for the
             // later properties, which works only because each Clone call has already captured the
             // instances before the variables are assigned again.
@@ -98,7 +98,7 @@ namespace zendeDex.Database.CompiledModels
             ValueComparer providerValueComparer = new ValueComparer<bool>((v1, v2) => v1 == v2, v => v.GetHashCode(), v => v);
             // Clone returns a new mapping. The shared default BoolTypeMapping instance is left
             // unchanged for other properties.
-            autoPayEnabled.TypeMapping = autoPayEnabledtypeMapping.Clone(
+            autoPayEnabled.TypeMapping = autoPayEnabledTypeMapping.Clone(
                 comparer: comparer,
                 keyComparer: keyComparer,
                 providerValueComparer: providerValueComparer,
@@ -204,13 +204,13 @@ namespace zendeDex.Database.CompiledModels
                 sentinel: false);
             // IsPartial repeats the AutoPayEnabled setup: an INTEGER column holding 0 or 1, with
             // false as the "not set" value.
-            var isPartialtypeMapping = (RelationalTypeMapping)BoolTypeMapping.Default;
+            var isPartialTypeMapping = (RelationalTypeMapping)BoolTypeMapping.Default;
             // The assignments must stay before the Clone below, because the Clone reads whatever
             // these variables hold at that moment.
             comparer = new ValueComparer<bool>((v1, v2) => v1 == v2, v => v.GetHashCode(), v => v);
             keyComparer = new ValueComparer<bool>((v1, v2) => v1 == v2, v => v.GetHashCode(), v => v);
             providerValueComparer = new ValueComparer<bool>((v1, v2) => v1 == v2, v => v.GetHashCode(), v => v);
-            isPartial.TypeMapping = isPartialtypeMapping.Clone(
+            isPartial.TypeMapping = isPartialTypeMapping.Clone(
                 comparer: comparer,
                 keyComparer: keyComparer,
                 providerValueComparer: providerValueComparer,

@@ -89,49 +89,49 @@ namespace zendeDex.Database.CompiledModels
             fieldInfo: typeof(global::zendeDex.Models.Bills.RecurringBillEntry).GetField("<Frequency>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
             valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
             providerPropertyType: typeof(string));
-            var frequency0TypeMapping = global::Microsoft.EntityFrameworkCore.Sqlite.Storage.Internal.SqliteStringTypeMapping.Default;
+            var frequencyTypeMapping = global::Microsoft.EntityFrameworkCore.Sqlite.Storage.Internal.SqliteStringTypeMapping.Default;
 
             // Frequency is written as the enum member's name, not its number, so renaming a member
             // leaves existing rows holding text that no longer maps back to a member on read.
-            var frequency0Converter = new global::Microsoft.EntityFrameworkCore.Storage.ValueConversion.ValueConverter<global::zendeDex.Models.Bills.RecurringFrequency, string>(
+            var frequencyConverter = new global::Microsoft.EntityFrameworkCore.Storage.ValueConversion.ValueConverter<global::zendeDex.Models.Bills.RecurringFrequency, string>(
             v => v.ToString(),
             v => global::Microsoft.EntityFrameworkCore.Storage.ValueConversion.Internal.StringEnumConverter<global::zendeDex.Models.Bills.RecurringFrequency, string, global::zendeDex.Models.Bills.RecurringFrequency>.ConvertToEnum(v));
 
             // Enum values are immutable, so the snapshot step can return the value itself instead
             // of copying it.
-            var frequency0Comparer = new global::Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<global::zendeDex.Models.Bills.RecurringFrequency>(
+            var frequencyComparer = new global::Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<global::zendeDex.Models.Bills.RecurringFrequency>(
             (v1, v2) => object.Equals(v1, v2),
             v => v.GetHashCode(),
             v => v);
 
-            var frequency0KeyComparer = new global::Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<global::zendeDex.Models.Bills.RecurringFrequency>(
+            var frequencyKeyComparer = new global::Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<global::zendeDex.Models.Bills.RecurringFrequency>(
             (v1, v2) => object.Equals(v1, v2),
             v => v.GetHashCode(),
             v => v);
 
             // Compares the stored text with ordinal string equality, so "Weekly" and "weekly"
             // count as different provider values.
-            var frequency0ProviderComparer = new global::Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<string>(
+            var frequencyProviderComparer = new global::Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<string>(
             (v1, v2) => v1 == v2,
             v => v.GetHashCode(),
             v => v);
 
             // Reads and writes Frequency inside JSON through the same name-based conversion as the
             // column, so the two stored forms stay alike.
-            var frequency0ValueReaderWriter = new global::Microsoft.EntityFrameworkCore.Storage.Json.JsonConvertedValueReaderWriter<global::zendeDex.Models.Bills.RecurringFrequency, string>(
+            var frequencyValueReaderWriter = new global::Microsoft.EntityFrameworkCore.Storage.Json.JsonConvertedValueReaderWriter<global::zendeDex.Models.Bills.RecurringFrequency, string>(
             global::Microsoft.EntityFrameworkCore.Storage.Json.JsonStringReaderWriter.Instance,
             new global::Microsoft.EntityFrameworkCore.Storage.ValueConversion.ValueConverter<global::zendeDex.Models.Bills.RecurringFrequency, string>(
             v => v.ToString(),
             v => global::Microsoft.EntityFrameworkCore.Storage.ValueConversion.Internal.StringEnumConverter<global::zendeDex.Models.Bills.RecurringFrequency, string, global::zendeDex.Models.Bills.RecurringFrequency>.ConvertToEnum(v)));
             // The shared string mapping is cloned rather than changed, so other string properties
             // keep the default mapping without the Frequency converter.
-            frequency.TypeMapping = (global::Microsoft.EntityFrameworkCore.Storage.CoreTypeMapping)frequency0TypeMapping.Clone(
-            converter: frequency0Converter,
-            comparer: frequency0Comparer,
-            keyComparer: frequency0KeyComparer,
-            providerValueComparer: frequency0ProviderComparer,
+            frequency.TypeMapping = (global::Microsoft.EntityFrameworkCore.Storage.CoreTypeMapping)frequencyTypeMapping.Clone(
+            converter: frequencyConverter,
+            comparer: frequencyComparer,
+            keyComparer: frequencyKeyComparer,
+            providerValueComparer: frequencyProviderComparer,
             mappingInfo: (global::Microsoft.EntityFrameworkCore.Storage.RelationalTypeMappingInfo?)null,
-            jsonValueReaderWriter: frequency0ValueReaderWriter);
+            jsonValueReaderWriter: frequencyValueReaderWriter);
             // Frequency's "unset" value is taken from the stored text "Weekly", so an entity whose
             // Frequency is the enum member named Weekly looks unset to EF Core; renaming or
             // removing that member breaks this sentinel when the model loads.
