@@ -31,7 +31,7 @@ public static class ResponsiveCardTabBarHelper
             // Only the first window is checked, so in a multi-window app another window's width
             // can decide the mode.
             var win = Application.Current?.Windows.FirstOrDefault();
-            var wideAct =
+            var isWide =
                 hostW >= WideHostWidthThreshold ||
                 (win != null && win.Width >= 1400);
 
@@ -39,15 +39,15 @@ public static class ResponsiveCardTabBarHelper
             {
                 if (child is not Button b)
                     continue;
-                FlexLayout.SetGrow(b, wideAct ? 1f : 0f);
+                FlexLayout.SetGrow(b, isWide ? 1f : 0f);
                 // Basis 0 with grow 1 splits the width evenly; Auto keeps each button at its natural
                 // size so the row overflows into the scroll view.
-                FlexLayout.SetBasis(b, wideAct ? 0 : Microsoft.Maui.Layouts.FlexBasis.Auto);
-                FlexLayout.SetShrink(b, wideAct ? 1f : 0f);
-                b.HorizontalOptions = wideAct ? LayoutOptions.Fill : LayoutOptions.Start;
+                FlexLayout.SetBasis(b, isWide ? 0 : Microsoft.Maui.Layouts.FlexBasis.Auto);
+                FlexLayout.SetShrink(b, isWide ? 1f : 0f);
+                b.HorizontalOptions = isWide ? LayoutOptions.Fill : LayoutOptions.Start;
             }
 
-            if (wideAct)
+            if (isWide)
             {
                 // The tab bar can have only one parent, so it is detached from the scroll view
                 // before going into root, and removed from root before becoming scroll content.
