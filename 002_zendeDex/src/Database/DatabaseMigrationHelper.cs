@@ -725,9 +725,9 @@ ON EFileSubmissionRecords(SubmittedUtc DESC);
         EnsureColumnExists(db, table, "LocalTaxJurisdictionCode", "TEXT NULL");
         // Copies values from the misspelled column into the correctly spelled one only where the
         // new column is null or empty, so a value already set in the new column is kept. The
-        // interpolated names are constant literals, so only the table name varies; it comes from
-        // the caller and is not quoted.
-        db.Database.ExecuteSqlRaw($"UPDATE {table} SET {"LocalTaxJurisdictionCode"} = {"LocalTaxJurishdictionCode"} WHERE {"LocalTaxJurishdictionCode"} IS NOT NULL AND ({"LocalTaxJurisdictionCode"} IS NULL OR {"LocalTaxJurisdictionCode"} = '');");
+        // column names are fixed, so only the table name varies; it comes from the caller and is
+        // not quoted.
+        db.Database.ExecuteSqlRaw($"UPDATE {table} SET LocalTaxJurisdictionCode = LocalTaxJurishdictionCode WHERE LocalTaxJurishdictionCode IS NOT NULL AND (LocalTaxJurisdictionCode IS NULL OR LocalTaxJurisdictionCode = '');");
     }
 
     private static bool ColumnExists(AppDbContext db, string table, string column)
