@@ -163,9 +163,9 @@ public sealed class Efw2GeneratorService
         for (int i = 0; i < lines.Count; i++)
         {
             // Every record must be exactly 512 characters long.
-            if (lines[i].Length != 512)
+            if (lines[i].Length != Efw2FieldFormatter.RecordLength)
             {
-                errors.Add($"Record at line {i + 1} does not match {512} characters.");
+                errors.Add($"Record at line {i + 1} does not match {Efw2FieldFormatter.RecordLength} characters.");
             }
         }
 
