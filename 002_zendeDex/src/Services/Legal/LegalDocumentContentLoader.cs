@@ -24,10 +24,10 @@ public static class LegalDocumentContentLoader
 
     static string? ReadIfExists(string baseName, string languageCode)
     {
-        var includeNeutralHop = $"{baseName}.{languageCode}.txt";
+        var fileName = $"{baseName}.{languageCode}.txt";
         // The path under Resources is tried first, then a top-level Legal folder.
-        var absolute = BundledResourcePathResolver.ResolveFile("Resources", "Legal", includeNeutralHop)
-            ?? BundledResourcePathResolver.ResolveFile("Legal", includeNeutralHop);
+        var absolute = BundledResourcePathResolver.ResolveFile("Resources", "Legal", fileName)
+            ?? BundledResourcePathResolver.ResolveFile("Legal", fileName);
         if (absolute is null || !File.Exists(absolute))
             return null;
 
