@@ -20,7 +20,7 @@ internal static partial class IrsForm941AcroFormStaticBake
         annots = null;
         // /Annots may be stored directly or as an indirect reference. Any other form counts as
         // having no annotations.
-        if (!((PdfDictionary)page).Elements.TryGetValue("/Annots", out var annItem) || annItem is null)
+        if (!page.Elements.TryGetValue("/Annots", out var annItem) || annItem is null)
         {
             return false;
         }
@@ -639,12 +639,12 @@ internal static partial class IrsForm941AcroFormStaticBake
     {
         try
         {
-            if (!((PdfDictionary)tf).Elements.ContainsKey("/V"))
+            if (!tf.Elements.ContainsKey("/V"))
             {
                 return null;
             }
 
-            if (((PdfDictionary)tf).Elements["/V"] is PdfString ps)
+            if (tf.Elements["/V"] is PdfString ps)
             {
                 var s = ps.Value;
                 return string.IsNullOrWhiteSpace(s) ? null : s;
@@ -674,8 +674,8 @@ internal static partial class IrsForm941AcroFormStaticBake
         {
             // Only the first kid is used, so a field with several widgets is drawn and matched at
             // its first widget's position only.
-            if (((PdfDictionary)field).Elements.ContainsKey("/Kids") &&
-                ((PdfDictionary)field).Elements["/Kids"] is PdfArray kids &&
+            if (field.Elements.ContainsKey("/Kids") &&
+                field.Elements["/Kids"] is PdfArray kids &&
                 kids.Elements.Count > 0)
             {
                 if (kids.Elements[0] is not PdfReference kidRef)
@@ -707,7 +707,7 @@ internal static partial class IrsForm941AcroFormStaticBake
                 return TryResolvePageForWidget(doc, widget, kidRef, out page);
             }
 
-            if (!((PdfDictionary)field).Elements.TryGetValue("/Rect", out var r) || r is null)
+            if (!field.Elements.TryGetValue("/Rect", out var r) || r is null)
             {
                 return false;
             }
@@ -723,8 +723,8 @@ internal static partial class IrsForm941AcroFormStaticBake
             // reference is the widget referenced from the page /Annots.
             widgetRef = field.Reference;
 
-            if (((PdfDictionary)field).Elements.ContainsKey("/P") &&
-                ((PdfDictionary)field).Elements["/P"] is PdfReference pageRef)
+            if (field.Elements.ContainsKey("/P") &&
+                field.Elements["/P"] is PdfReference pageRef)
             {
                 foreach (var p in doc.Pages)
                 {
@@ -973,7 +973,7 @@ internal static partial class IrsForm941AcroFormStaticBake
                     continue;
                 }
 
-                if (!((PdfDictionary)ann).Elements.TryGetValue("/Subtype", out var subtypeItem) ||
+                if (!ann.Elements.TryGetValue("/Subtype", out var subtypeItem) ||
                     subtypeItem is not PdfName sn ||
                     sn != "/Widget")
                 {
@@ -1028,7 +1028,7 @@ internal static partial class IrsForm941AcroFormStaticBake
             // fall through to Rect elements
         }
 
-        if (!((PdfDictionary)ann).Elements.TryGetValue("/Rect", out var rectItem) || rectItem is null)
+        if (!ann.Elements.TryGetValue("/Rect", out var rectItem) || rectItem is null)
         {
             return false;
         }
@@ -1078,10 +1078,10 @@ internal static partial class IrsForm941AcroFormStaticBake
 
         void StripFieldAndKids(PdfAcroField field)
         {
-            StripOneDict(((PdfDictionary)field).Elements);
+            StripOneDict(field.Elements);
 
-            if (!((PdfDictionary)field).Elements.ContainsKey("/Kids") ||
-                ((PdfDictionary)field).Elements["/Kids"] is not PdfArray kids)
+            if (!field.Elements.ContainsKey("/Kids") ||
+                field.Elements["/Kids"] is not PdfArray kids)
             {
                 return;
             }
@@ -1136,9 +1136,9 @@ internal static partial class IrsForm941AcroFormStaticBake
         try
         {
             var catalog = doc.Internals.Catalog;
-            if (((PdfDictionary)catalog).Elements.ContainsKey("/AcroForm"))
+            if (catalog.Elements.ContainsKey("/AcroForm"))
             {
-                ((PdfDictionary)catalog).Elements.Remove("/AcroForm");
+                catalog.Elements.Remove("/AcroForm");
             }
         }
         catch
