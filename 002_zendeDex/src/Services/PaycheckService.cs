@@ -206,7 +206,7 @@ public class PaycheckService : IPaycheckService
 
         // Employees with no matching rows are absent from the dictionary, and callers must treat
         // them as zero. Each tax type is clamped at zero per employee.
-        var dict = rows
+        return rows
             .GroupBy(x => x.EmployeeId)
             .ToDictionary(
                 g => g.Key,
@@ -218,8 +218,6 @@ public class PaycheckService : IPaycheckService
                     var medicare = Math.Max(0m, g.Where(x => string.Equals(x.TaxType, "Medicare", StringComparison.OrdinalIgnoreCase)).Sum(x => x.OutstandingAmount));
                     return (federal, state, ss, medicare);
                 });
-
-        return dict;
     }
 
     public async Task<(decimal Federal, decimal State, decimal SocialSecurity, decimal Medicare)>

@@ -201,7 +201,7 @@ public static partial class CheckPrintPreviewBuilder
         string customBottomText)
     {
         var netPay = paycheck.NetPay;
-        var dict = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        return new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             ["CompanyName"] = company.Name,
             ["CompanyAddress"] = FormatCompanyAddress(company),
@@ -214,8 +214,6 @@ public static partial class CheckPrintPreviewBuilder
             ["BottomNote"] = BuildBottomNote(paycheck, includePayPeriodOnCheck, customBottomText),
             ["MicrLine"] = $"C{(paycheck.CheckNumber ?? 0):000000} A{MaskDigits(company.RoutingNumberEncrypted)} {MaskDigits(company.AccountNumberEncrypted)}"
         };
-
-        return dict;
     }
 
     private static string BuildBottomNote(

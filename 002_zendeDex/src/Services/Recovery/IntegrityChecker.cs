@@ -269,8 +269,7 @@ public sealed class IntegrityChecker : IIntegrityChecker
     {
         await using var cmd = conn.CreateCommand();
         cmd.CommandText = sql;
-        var value = Convert.ToInt64(await cmd.ExecuteScalarAsync(cancellationToken));
-        return value;
+        return Convert.ToInt64(await cmd.ExecuteScalarAsync(cancellationToken));
     }
 
     private static async Task<string> RunIntegrityCheckAsync(SqliteConnection conn, CancellationToken cancellationToken)
