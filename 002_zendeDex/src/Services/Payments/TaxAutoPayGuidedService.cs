@@ -54,7 +54,7 @@ public sealed class TaxAutoPayGuidedService : ITaxAutoPayGuidedService
             .Where(x =>
                 x.CompanyId == companyId &&
                 x.AutoPayEnabled &&
-                x.Status == 0 &&
+                x.Status == PaymentScheduleStatus.Scheduled &&
                 x.DueDate.Date <= DateTime.Today)
             .OrderBy(x => x.DueDate)
             .ThenBy(x => x.JurisdictionType)
