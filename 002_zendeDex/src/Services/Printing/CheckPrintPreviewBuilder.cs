@@ -336,9 +336,9 @@ public sealed class CheckPrintFieldPosition
 
 public sealed class CheckPrintRenderSpec
 {
-    public double Width { get; init; } = 816;
+    public double Width { get; init; } = CheckPrintFieldCatalog.PageWidth;
 
-    public double Height { get; init; } = 1056;
+    public double Height { get; init; } = CheckPrintFieldCatalog.PageHeight;
 
     public string PageLabel { get; init; } = string.Empty;
 
