@@ -99,14 +99,8 @@ public sealed class PayrollCorrectionService : IPayrollCorrectionService
         }
         else
         {
-            var existingPaycheckEntry = db.Entry(existingPaycheck);
-            var incomingPaycheck = db.Entry(correctionPaycheck).CurrentValues.Clone();
-            foreach (var keyProperty in existingPaycheckEntry.Metadata.FindPrimaryKey()!.Properties)
-            {
-                incomingPaycheck[keyProperty] = existingPaycheckEntry.CurrentValues[keyProperty];
-            }
-
-            existingPaycheckEntry.CurrentValues.SetValues(incomingPaycheck);
+            correctionPaycheck.Id = existingPaycheck.Id;
+            db.Entry(existingPaycheck).CurrentValues.SetValues(correctionPaycheck);
         }
         // One SaveChanges writes the correction, batch and paycheck together, so a failure here
         // leaves none of them saved.
