@@ -16,13 +16,8 @@ public sealed class RetroPayService(ITimesheetService timesheetService, IPayroll
         decimal hours;
         if (employee.PayType is PayType.Hourly or PayType.Hybrid)
         {
-            hours = decimal.Zero;
-            for (var weekDate = fromDate; weekDate.Date <= toDate.Date; weekDate = weekDate.AddDays(7))
-            {
-                var timesheet = await timesheetService.GetWeeklyTimesheet(companyId, employee.Id, weekDate, cancellationToken);
-                // The last week may run past toDate; its later days are left out.
-                hours += timesheet.DailyEntries.Where(x => x.ClockIn.Date <= toDate.Date).Sum(x => x.RegularHours + x.OvertimeHours);
-            }
+            var timesheet = await timesheetService.GetTimesheet(companyId, employee.Id, fromDate, toDate, cancellationToken);
+            hours = timesheet.TotalRegularHours + timesheet.TotalOvertimeHours;
         }
         else
         {

@@ -11,4 +11,5 @@ public interface ITimesheetService
     Task<TimesheetSummary> GetWeeklyTimesheet(Guid companyId, Guid employeeId, DateTime weekStart, CancellationToken cancellationToken = default);
     Task<TimesheetSummary> GetBiWeeklyTimesheet(Guid companyId, Guid employeeId, DateTime anchorStart, CancellationToken cancellationToken = default);
     Task<TimesheetSummary> GetMonthlyTimesheet(Guid companyId, Guid employeeId, DateTime month, CancellationToken cancellationToken = default);
+    Task<TimesheetSummary> GetTimesheet(Guid companyId, Guid employeeId, DateTime start, DateTime end, CancellationToken cancellationToken = default);
 }

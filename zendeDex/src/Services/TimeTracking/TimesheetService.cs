@@ -34,6 +34,12 @@ public sealed class TimesheetService : ITimesheetService
         return await BuildSummaryAsync(companyId, employeeId, start, end, cancellationToken);
     }
 
+    public async Task<TimesheetSummary> GetTimesheet(Guid companyId, Guid employeeId, DateTime start, DateTime end, CancellationToken cancellationToken = default)
+    {
+        // Both days are whole: entries late on the end day are included.
+        return await BuildSummaryAsync(companyId, employeeId, start.Date, end.Date.AddDays(1).AddTicks(-1), cancellationToken);
+    }
+
     /// <summary>
     /// Only approved entries count; the other statuses add nothing to any total.
     /// </summary>

@@ -86,18 +86,7 @@ namespace zendeDex.ViewModels.Payroll
             _suppressRowAutoRecalc = true;
             foreach (var row in Employees)
             {
-                // Every week of the pay period is read; days after the period's end are left out.
-                var entries = new List<TimeEntry>();
-                for (var week = PayPeriodStart.Date; week <= PayPeriodEnd.Date; week = week.AddDays(7))
-                    entries.AddRange((await _timesheetService.GetWeeklyTimesheet(_companyId, row.Employee.Id, week)).DailyEntries.Where(x => x.ClockIn.Date <= PayPeriodEnd.Date));
-                var ts = new TimesheetSummary
-                {
-                    TotalRegularHours = entries.Sum(x => x.RegularHours),
-                    TotalOvertimeHours = entries.Sum(x => x.OvertimeHours),
-                    PTOHours = entries.Where(x => x.EntryType == TimeEntryType.PTO).Sum(x => x.RegularHours),
-                    SickHours = entries.Where(x => x.EntryType == TimeEntryType.Sick).Sum(x => x.RegularHours),
-                    HolidayHours = entries.Where(x => x.EntryType == TimeEntryType.Holiday).Sum(x => x.RegularHours)
-                };
+                var ts = await _timesheetService.GetTimesheet(_companyId, row.Employee.Id, PayPeriodStart, PayPeriodEnd);
                 // PTO/Sick/Holiday come back as separate buckets from the timesheet; pull them back out of RegularHours.
                 row.RegularHours = ts.TotalRegularHours - ts.PTOHours - ts.SickHours - ts.HolidayHours;
                 row.OvertimeHours = ts.TotalOvertimeHours;
