@@ -59,6 +59,27 @@ public class BankReconciliationJobTests : TempHome
         else await Assert.ThrowsAsync<UnauthorizedAccessException>(run);
     }
 
+    [Theory]
+    [InlineData("Client", false)]
+    [InlineData("Accountant", true)]
+    public async Task Saving_syncing_and_deleting_a_feed_connection_need_a_management_role(string role, bool allowed)
+    {
+        var service = new BankReconciliationService(_factory);
+        var connection = await service.SaveConnectionSettingsAsync(_companyId, "Local Bank", "Operating", "ACC-1", "", "", isActive: true);
+        var request = new BankStatementImportRequest { StatementName = "Feed", PeriodStart = DateTime.Today, PeriodEnd = DateTime.Today, Transactions = [] };
+
+        Func<Task>[] jobs =
+        [
+            () => service.SaveFeedConnectionAsync(_companyId, "Local Bank", "Payroll", "ACC-2", actorRole: role),
+            () => service.RunFeedSyncFromTransactionsAsync(_companyId, connection.Id, request, role),
+            () => service.DeleteFeedConnectionAsync(_companyId, connection.Id, role)
+        ];
+
+        foreach (var job in jobs)
+            if (allowed) await job();
+            else await Assert.ThrowsAsync<UnauthorizedAccessException>(job);
+    }
+
     [Fact]
     public async Task Saved_threshold_profiles_are_listed_read_back_and_cloned()
     {

@@ -70,6 +70,7 @@ namespace zendeDex.Services.Banking
             string feedEndpointUrl = "",
             string apiToken = "",
             bool isActive = true,
+            string actorRole = "System",
             CancellationToken ct = default)
         {
             var provider = (providerName ?? "").Trim();
@@ -95,14 +96,14 @@ namespace zendeDex.Services.Banking
                 throw new InvalidOperationException("Feed endpoint URL must be a valid absolute URL.");
             }
 
-            await EnsureManagementRoleAsync(companyId, "Administrator", "save-bank-feed-connection", ct);
+            await EnsureManagementRoleAsync(companyId, actorRole, "save-bank-feed-connection", ct);
 
             return await SaveConnectionSettingsAsync(companyId, provider, account, extId, feedEndpointUrl, apiToken, isActive, ct);
         }
 
-        public async Task<bool> DeleteFeedConnectionAsync(Guid companyId, Guid connectionId, CancellationToken ct = default)
+        public async Task<bool> DeleteFeedConnectionAsync(Guid companyId, Guid connectionId, string actorRole = "System", CancellationToken ct = default)
         {
-            await EnsureManagementRoleAsync(companyId, "Administrator", "delete-bank-feed-connection", ct);
+            await EnsureManagementRoleAsync(companyId, actorRole, "delete-bank-feed-connection", ct);
             return await DeleteConnectionProfileAsync(companyId, connectionId, ct);
         }
 
@@ -121,7 +122,7 @@ namespace zendeDex.Services.Banking
             string triggeredBy = "System",
             CancellationToken ct = default)
         {
-            await EnsureManagementRoleAsync(companyId, "Administrator", "run-bank-feed-sync", ct);
+            await EnsureManagementRoleAsync(companyId, triggeredBy, "run-bank-feed-sync", ct);
             await using var db = _dbFactory.CreateDbContext(companyId);
             var connection = await db.BankFeedConnectionProfiles
                 .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == connectionProfileId, ct);
@@ -145,7 +146,7 @@ namespace zendeDex.Services.Banking
             string triggeredBy = "System",
             CancellationToken ct = default)
         {
-            await EnsureManagementRoleAsync(companyId, "Administrator", "run-remote-bank-feed-sync", ct);
+            await EnsureManagementRoleAsync(companyId, triggeredBy, "run-remote-bank-feed-sync", ct);
             await using var db = _dbFactory.CreateDbContext(companyId);
             var connection = await db.BankFeedConnectionProfiles
                 .FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == connectionProfileId, ct);

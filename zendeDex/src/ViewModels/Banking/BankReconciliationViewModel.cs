@@ -711,7 +711,8 @@ public sealed class BankReconciliationViewModel : ViewModelBase
             SyncExternalAccountId,
             SyncFeedEndpointUrl,
             SyncApiToken,
-            isActive: true);
+            isActive: true,
+            actorRole: OperatorRole);
         await LoadFeedSyncDataAsync();
         SelectedFeedConnectionId = saved.Id;
         SyncStatusMessage = $"Bank feed connection saved: {saved.ProviderName} / {saved.AccountName}.";
@@ -724,7 +725,7 @@ public sealed class BankReconciliationViewModel : ViewModelBase
             return;
         }
 
-        var deleted = await _service.DeleteFeedConnectionAsync(_companyId, SelectedFeedConnectionId.Value);
+        var deleted = await _service.DeleteFeedConnectionAsync(_companyId, SelectedFeedConnectionId.Value, OperatorRole);
         await LoadFeedSyncDataAsync();
         SyncStatusMessage = deleted ? "Bank feed connection deleted." : "Connection not found.";
     }
