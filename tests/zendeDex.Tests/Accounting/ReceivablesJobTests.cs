@@ -28,4 +28,19 @@ public class ReceivablesJobTests : TempHome
         Assert.Equal(60m, Assert.Single(await service.GetPaymentHistoryAsync(companyId, filter)).AmountPaid);
         Assert.Equal(150m, (await service.GetDashboardAsync(companyId, filter)).TotalOverdue);
     }
+
+    [Fact]
+    public async Task A_payment_that_settles_an_invoice_counts_as_received_on_the_dashboard()
+    {
+        var companyId = Guid.NewGuid();
+        var service = new ARAggregationService(new CompanyDbContextFactory());
+        var invoice = new ARInvoice { CustomerName = "House Account", Category = "Service", StoreLocation = "Main", InvoiceDate = DateTime.Today.AddDays(-20), DueDate = DateTime.Today.AddDays(-5) };
+        await service.UpsertInvoiceAsync(companyId, invoice, new[] { new ARInvoiceLineItem { Description = "Consulting", Quantity = 1, Rate = 100m } });
+        await service.RecordPaymentAsync(companyId, invoice.Id, new ARPaymentEntry { PaymentDate = DateTime.Today, AmountPaid = 100m, PaymentMethod = "Check" });
+
+        var data = await service.GetDashboardAsync(companyId, new ARFilter { StartDate = DateTime.Today.AddMonths(-1), EndDate = DateTime.Today });
+
+        Assert.Equal(100m, data.PaymentsReceived);
+        Assert.Equal((DateTime.Today, 100m), Assert.Single(data.PaymentsTrend));
+    }
 }

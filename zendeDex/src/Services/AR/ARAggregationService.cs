@@ -278,9 +278,16 @@ public sealed class ARAggregationService
 
         var top = byCustomer.FirstOrDefault();
 
-        // Payments cover the invoices picked by the due-date filter. Only the received total is
-        // narrowed to payment dates inside the range.
-        var payments = await GetPaymentHistoryAsync(companyId, filter, "All", ct);
+        // Payments cover every invoice picked by the due-date filter, paid ones included (the
+        // detail rows above hold open invoices only). Only the received total is narrowed to
+        // payment dates inside the range.
+        var invoiceIds = (await GetInvoicesAsync(companyId, filter, ct)).Select(x => x.Id).ToList();
+        await using var db = _companyDbContextFactory.CreateDbContext(companyId);
+        var payments = (await db.ARPaymentEntries.AsNoTracking()
+            .Where(x => x.CompanyId == companyId && invoiceIds.Contains(x.InvoiceId))
+            .ToListAsync(ct))
+            .Select(x => (x.PaymentDate, AmountPaid: Round2(x.AmountPaid)))
+            .ToList();
         var paymentsReceived = Round2(payments
             .Where(x => x.PaymentDate.Date >= filter.StartDate.Date && x.PaymentDate.Date <= filter.EndDate.Date)
             .Sum(x => x.AmountPaid));
