@@ -46,4 +46,14 @@ public class DirectDepositTests : TempHome
         Assert.Equal(result.FilePath, (await db.PayrollBatches.SingleAsync()).NachaFilePath);
     }
 
+    [Fact]
+    public void An_entry_keeps_discretionary_data_before_the_addenda_indicator()
+    {
+        var entry = new NachaPaymentEntry { EmployeeId = Guid.NewGuid(), EmployeeName = "Ann Lee", RoutingNumber = "021000021", AccountNumber = "123456789", AmountInCents = 12345 };
+
+        var lines = new NachaBatchBuilder().BuildBatch(new zendeDex.Models.Company { Name = "Acme", OriginatingDFI = "05300019" }, DateTime.Today, new[] { entry }, 1, "PPD");
+
+        Assert.Equal("  0", lines[1][76..79]);
+    }
+
 }

@@ -71,8 +71,8 @@ public sealed partial class NachaBatchBuilder : INachaBatchBuilder
                               entry.AmountInCents.ToString("0000000000") +
                               PadNumbers(entry.EmployeeId.ToString("N").Substring(0, 15), 15) +
                               Pad(entry.EmployeeName.ToUpperInvariant(), 22) +
-                              "0" +
                               "  " +
+                              "0" +
                               traceNumber;
             lines.Add(Pad(entryDetail, 94));
             traceSequence++;
