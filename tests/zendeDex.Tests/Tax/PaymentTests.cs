@@ -157,4 +157,20 @@ public class PaymentTests : TempHome
         var guided = new TaxAutoPayGuidedService(world.App, scheduler, eftps);
         Assert.Equal(EftpsPaymentType.Form941Deposit, guided.BuildEftpsRequest(tasks[0], "123456789").PaymentType);
     }
+
+    [Fact]
+    public async Task Scheduler_makes_a_new_task_for_a_balance_whose_task_was_rejected()
+    {
+        var world = new TaxWorld();
+        await world.PostPaychecksAsync(DateTime.Today, 4000m);
+        var nc = new NcDorPaymentService(world.App, world.Payments, world.Companies);
+        var scheduler = new PaymentSchedulerService(world.App, world.Companies, world.Liabilities, new EftpsPaymentService(world.App, world.Payments, world.Companies), nc);
+        var task = (await scheduler.GeneratePaymentTasksAsync(world.CompanyId)).Single(t => t.PaymentType == "NC5Payment");
+
+        // No NC DOR credentials are saved, so the submit is turned down.
+        Assert.Equal(PaymentScheduleStatus.Rejected, (await nc.SubmitPaymentAsync(task.Id, "owner", "127.0.0.1")).Status);
+
+        var retry = Assert.Single(await scheduler.GeneratePaymentTasksAsync(world.CompanyId));
+        Assert.Equal(("NC5Payment", 160m), (retry.PaymentType, retry.Amount));
+    }
 }

@@ -76,16 +76,16 @@ public sealed class PaymentSchedulerService : IPaymentSchedulerService
                 continue;
             }
 
-            // A row is skipped when an unsent task already exists for the same type, period and
-            // due day. Submitted or confirmed tasks do not count, so a row with a remaining
-            // balance gets a new task even after an earlier payment went out.
+            // A row is skipped when an unsent (Scheduled) task already exists for the same type,
+            // period and due day. Sent, confirmed, rejected or failed tasks do not count, so a row
+            // with a remaining balance gets a new task even after an earlier payment went out or
+            // was turned down.
             var exists = await context.PaymentHistory.AsNoTracking().AnyAsync(
                 x => x.CompanyId == companyId
                      && x.PaymentType == taxType
                      && x.TaxPeriod == row.Period
                      && x.DueDate.Date == row.DueDate.Date
-                     && x.Status != PaymentScheduleStatus.Submitted
-                     && x.Status != PaymentScheduleStatus.Accepted,
+                     && x.Status == PaymentScheduleStatus.Scheduled,
                 cancellationToken);
 
             if (exists)
@@ -137,8 +137,7 @@ public sealed class PaymentSchedulerService : IPaymentSchedulerService
                 x => x.CompanyId == companyId
                      && x.PaymentType == "NC3AnnualPayment"
                      && x.TaxPeriod == nc3Period
-                     && x.Status != PaymentScheduleStatus.Submitted
-                     && x.Status != PaymentScheduleStatus.Accepted,
+                     && x.Status == PaymentScheduleStatus.Scheduled,
                 cancellationToken);
 
             if (!exists)
