@@ -173,4 +173,21 @@ public class PaymentTests : TempHome
         var retry = Assert.Single(await scheduler.GeneratePaymentTasksAsync(world.CompanyId));
         Assert.Equal(("NC5Payment", 160m), (retry.PaymentType, retry.Amount));
     }
+
+    [Theory]
+    [InlineData("NC5Payment", "Withholding")]
+    public async Task Nc_dor_submits_a_task_under_its_tax_type(string taskType, string sentType)
+    {
+        var world = new TaxWorld();
+        await world.PostPaychecksAsync(DateTime.Today, 4000m);
+        var nc = new NcDorPaymentService(world.App, world.Payments, world.Companies);
+        var scheduler = new PaymentSchedulerService(world.App, world.Companies, world.Liabilities, new EftpsPaymentService(world.App, world.Payments, world.Companies), nc);
+        var task = (await scheduler.GeneratePaymentTasksAsync(world.CompanyId)).Single(t => t.PaymentType == taskType);
+        await new StatePortalCredentialStore().SaveAsync(new StatePortalCredentials { CompanyId = world.CompanyId, StateCode = "NC", Username = "acme", Password = "portal-pass" });
+
+        var sent = await nc.SubmitPaymentAsync(task.Id, "owner", "127.0.0.1");
+
+        Assert.Equal(PaymentScheduleStatus.Submitted, sent.Status);
+        Assert.Contains($"\"paymentType\":\"{sentType}\"", sent.RawResponse);
+    }
 }

@@ -131,7 +131,7 @@ public sealed class NcDorPaymentService : INcDorPaymentService
 
         if (result.Success)
         {
-            record.ConfirmationNumber = result.ConfirmationNumber;
+            record.ConfirmationNumber = result.ConfirmationNumber ?? string.Empty;
             record.Status = PaymentScheduleStatus.Submitted;
             record.SubmittedUtc = DateTime.UtcNow;
             record.SubmittedByUser = submittedByUser ?? string.Empty;
