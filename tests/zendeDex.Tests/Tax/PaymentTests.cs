@@ -176,6 +176,7 @@ public class PaymentTests : TempHome
 
     [Theory]
     [InlineData("NC5Payment", "Withholding")]
+    [InlineData("NCSutaPayment", "Suta")]
     public async Task Nc_dor_submits_a_task_under_its_tax_type(string taskType, string sentType)
     {
         var world = new TaxWorld();

@@ -102,7 +102,7 @@ public sealed class NcDorPaymentService : INcDorPaymentService
         {
             CompanyId = record.CompanyId,
             StateCode = "NC",
-            PaymentType = record.PaymentType.Contains("NC3", StringComparison.OrdinalIgnoreCase) ? StateTaxPaymentType.Withholding : StateTaxPaymentType.Withholding,
+            PaymentType = record.PaymentType.Contains("Suta", StringComparison.OrdinalIgnoreCase) ? StateTaxPaymentType.Suta : StateTaxPaymentType.Withholding,
             Amount = record.Amount,
             PaymentDate = record.DueDate == default ? record.PaymentDate : record.DueDate,
             TaxPeriod = record.TaxPeriod,
