@@ -115,4 +115,21 @@ public class PortalTests : TempHome
         Assert.True(locks.CanEdit(companyId, "Employee", "E1"));
         Assert.Equal(granted.Lock!.LockId, (await locks.GetStatusAsync(companyId, "Employee", "E1"))!.LockId);
     }
+
+    [Fact]
+    public async Task A_lock_server_unreachable_at_the_first_acquire_is_used_once_it_answers()
+    {
+        var port = Loopback.FreePort();
+        await ConfigureCloudAsync($"http://127.0.0.1:{port}", "portal-key");
+        var locks = new LockService(new SettingsService(), new RecoveryLogService(TestDatabases.CreateAppFactory()));
+        var companyId = Guid.NewGuid();
+        Assert.True((await locks.AcquireLockAsync(companyId, "Employee", "E1")).IsOfflineMode);
+
+        await using var server = zendeDex.PortalServer.PortalServer.Create(port, "portal-key", Path.Combine(Home, "portal"));
+        await server.StartAsync();
+        var granted = await locks.AcquireLockAsync(companyId, "Employee", "E2");
+
+        Assert.True(granted.Granted);
+        Assert.False(granted.IsOfflineMode);
+    }
 }

@@ -420,9 +420,13 @@ public sealed class LockService : ILockService
 
                     RaiseLockChanged(evt.CompanyId, evt.Lock.EntityName, evt.Lock.EntityId, evt.Lock.FieldName, evt.EventType, evt.Lock);
                 });
+            }
 
-                // Runs only on first creation; after that, reconnection is left to automatic
-                // reconnect.
+            // Started when never started, after a failed start, or once automatic reconnect has
+            // given up; a fresh connection is in no company's group yet.
+            if (_hubConnection.State == HubConnectionState.Disconnected)
+            {
+                _joinedCompanies.Clear();
                 await _hubConnection.StartAsync(cancellationToken);
             }
 
