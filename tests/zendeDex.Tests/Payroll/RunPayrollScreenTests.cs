@@ -171,6 +171,30 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         await Until(() => vm.Paychecks.Count == 1 && !vm.Paychecks[0].Paycheck.IsVoid, () => vm.StatusMessage);
     }
 
+    [Fact]
+    public async Task The_advanced_sidebar_lists_the_period_warnings()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        await world.AddEmployeeAsync();
+        var vm = NewRun(world, PayrollWorld.PayDate.AddDays(-13), PayrollWorld.PayDate, PayrollWorld.PayDate);
+        await Until(() => vm.IsPayrollEmployeesReady && vm.Employees.Count == 1, () => vm.StatusMessage);
+        vm.ShowAdvancedModeCommand.Execute(null);
+        vm.Employees[0].RegularHours = 80m;
+        vm.RecalculateCommand.Execute(null);
+        await Until(() => vm.BatchGross == 2000m, () => vm.StatusMessage);
+        vm.RunPreflightCommand.Execute(null);
+        // Warnings (batch not approved, company details missing) and no blocker.
+        await Until(() => vm.ShowAdvancedPeriodWarnings && vm.FinalizationReadinessRecommendations.Count > 0 && !vm.HasReadinessBlockers, () => vm.PreflightSummary);
+
+        var sidebar = new zendeDex.Views.Maui.Modules.RunPayrollAdvancedSidebarView { BindingContext = vm };
+        var shown = sidebar.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Label>()
+            .Where(Shown).Select(l => l.Text).ToList();
+        Assert.Contains(vm.SimpleFooterWarnings[0].Message, shown);
+
+        static bool Shown(Microsoft.Maui.Controls.Element? e) =>
+            e is null || ((e as Microsoft.Maui.Controls.VisualElement)?.IsVisible ?? true) && Shown(e.Parent);
+    }
+
     internal static RunPayrollViewModel NewRun(PayrollWorld world, DateTime start, DateTime end, DateTime pay) => NewRun(world, new Shell(), start, end, pay);
 
     private static RunPayrollViewModel NewRun(PayrollWorld world, ICompanyShellNavigation shell, DateTime? start = null, DateTime? end = null, DateTime? pay = null)

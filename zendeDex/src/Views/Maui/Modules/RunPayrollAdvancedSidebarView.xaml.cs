@@ -107,10 +107,10 @@ public partial class RunPayrollAdvancedSidebarView : ContentView
         var autoFillHint = new Label { FontSize = 12, LineBreakMode = LineBreakMode.WordWrap };
         autoFillHint.SetBinding(Label.TextProperty, new Binding(nameof(RunPayrollViewModel.PayrollDateAutoFillHint)));
 
-        // No ItemsSource is bound here, so the warnings template only renders items if ItemsSource
-        // is assigned elsewhere; visibility alone does not populate it.
+        // The period warnings are the view model's footer warnings, each shown with its severity.
         var warnings = new VerticalStackLayout { Spacing = 4 };
         BindableLayout.SetItemTemplate(warnings, CreatePreflightIssueTemplate());
+        warnings.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(RunPayrollViewModel.SimpleFooterWarnings)));
         warnings.SetBinding(IsVisibleProperty, new Binding(nameof(RunPayrollViewModel.ShowAdvancedPeriodWarnings)));
 
         return new VerticalStackLayout
