@@ -172,7 +172,7 @@ public class RunPayrollScreenTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task The_advanced_sidebar_lists_the_period_warnings()
+    public async Task The_advanced_sidebar_lists_the_period_warnings_and_the_readiness_recommendations()
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync();
@@ -190,6 +190,8 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         var shown = sidebar.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Label>()
             .Where(Shown).Select(l => l.Text).ToList();
         Assert.Contains(vm.SimpleFooterWarnings[0].Message, shown);
+        // A warning is listed twice: among the period warnings and among the readiness recommendations.
+        Assert.Equal(2, shown.Count(t => t == vm.FinalizationReadinessRecommendations[0]));
 
         static bool Shown(Microsoft.Maui.Controls.Element? e) =>
             e is null || ((e as Microsoft.Maui.Controls.VisualElement)?.IsVisible ?? true) && Shown(e.Parent);

@@ -310,6 +310,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
         }
 
         OnPropertyChanged(nameof(HasReadinessBlockers));
+        OnPropertyChanged(nameof(HasReadinessRecommendations));
     }
 
     private void OpenCompliancePackViewer()

@@ -826,6 +826,7 @@ public sealed partial class RunPayrollViewModel : ViewModelBase
 
     public bool HasBlockingPreflightIssues => PreflightIssues.Any(x => x.Severity == PayrollPreflightSeverity.Blocker);
     public bool HasReadinessBlockers => FinalizationReadinessBlockers.Count > 0;
+    public bool HasReadinessRecommendations => FinalizationReadinessRecommendations.Count > 0;
     public bool HasCopilotInsights => CopilotInsights.Count > 0;
 
     public bool ShowOvertimeColumn => IsPayrollFieldEnabled("overtime");

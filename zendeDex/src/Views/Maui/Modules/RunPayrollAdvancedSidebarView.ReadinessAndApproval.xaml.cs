@@ -27,9 +27,7 @@ public partial class RunPayrollAdvancedSidebarView : ContentView
         blockers.SetBinding(BindableLayout.ItemsSourceProperty, static (RunPayrollViewModel vm) => vm.FinalizationReadinessBlockers);
 
         var recommendations = new VerticalStackLayout();
-        // Recommendations share the blockers flag, so they are hidden whenever there are no
-        // blockers, even if the list has items.
-        recommendations.SetBinding(VisualElement.IsVisibleProperty, static (RunPayrollViewModel vm) => vm.HasReadinessBlockers);
+        recommendations.SetBinding(VisualElement.IsVisibleProperty, static (RunPayrollViewModel vm) => vm.HasReadinessRecommendations);
         recommendations.SetBinding(BindableLayout.ItemsSourceProperty, static (RunPayrollViewModel vm) => vm.FinalizationReadinessRecommendations);
 
         return new VerticalStackLayout
