@@ -142,6 +142,34 @@ public class PayrollScreenTests : TempHome
     }
 
     [Fact]
+    public async Task A_signature_drawn_past_the_pad_left_edge_is_saved_whole()
+    {
+        var world = await PayrollWorld.CreateAsync();
+        var check = await world.CalculatePaycheckAsync(await world.AddEmployeeAsync(), 80m, Guid.Empty);
+        var batch = await world.RunAsync(check);
+        var vm = new CheckPrintingViewModel(world.CompanyId, world.Company, world.Batches, world.Paychecks, world.Employees, world.Companies,
+            new CheckLayoutService(world.CompanyDb), new SettingsService(), new PdfExportService(new MauiPrintService()),
+            [check], batch.BatchId, passcode => world.Companies.ValidatePasscodeAsync(world.CompanyId, passcode), () => { });
+        var view = new zendeDex.Views.Maui.Modules.CheckPrintingModuleView { BindingContext = vm };
+        vm.SetSignatureCapturePresenter(view.CaptureSignatureAsync);
+        var overlay = view.FindByName<zendeDex.Views.Maui.Modules.SignatureCaptureOverlayView>("SignatureOverlay");
+
+        vm.DrawSignatureCommand.Execute(null);
+        Microsoft.Maui.IGraphicsView pad = overlay.FindByName<Microsoft.Maui.Controls.GraphicsView>("SignatureCanvas");
+        pad.StartInteraction([new Microsoft.Maui.Graphics.PointF(-10, 20)]);
+        pad.DragInteraction([new Microsoft.Maui.Graphics.PointF(40, 20)]);
+        pad.EndInteraction([new Microsoft.Maui.Graphics.PointF(40, 20)], true);
+        ((Microsoft.Maui.Controls.IButtonController)overlay.FindByName<Microsoft.Maui.Controls.Button>("SaveButton")).SendClicked();
+        await Until(() => vm.StatusMessage == zendeDex.Resources.Strings.AppResources.CheckPrinting_SignatureCaptured, () => vm.StatusMessage);
+
+        // The 50-unit stroke at 3x is at least 150 pixels of ink, clear of the image's left edge.
+        var png = Convert.FromBase64String((await world.Companies.GetByIdAsync(world.CompanyId)).CheckSignatureImageEncrypted!);
+        using var bitmap = SkiaSharp.SKBitmap.Decode(png);
+        var inked = Enumerable.Range(0, bitmap.Width).Where(x => Enumerable.Range(0, bitmap.Height).Any(y => bitmap.GetPixel(x, y).Red < 128)).ToList();
+        Assert.True(inked[0] > 0 && inked[^1] - inked[0] >= 150, $"ink from {inked[0]} to {inked[^1]} of {bitmap.Width}");
+    }
+
+    [Fact]
     public async Task Garnishment_withholdings_are_remitted_per_agency_sent_then_confirmed()
     {
         var world = await PayrollWorld.CreateAsync();

@@ -224,7 +224,8 @@ public partial class SignatureCaptureOverlayView : ContentView
         var canvas = surface.Canvas;
         // The white fill makes the PNG opaque instead of transparent behind the black ink.
         canvas.Clear(SKColors.White);
-        canvas.Translate(-bounds.Left + padding, -bounds.Top + padding);
+        // The offset is in pixels, so it is scaled too: the bounds' corner lands at the padding.
+        canvas.Translate((-bounds.Left + padding) * scale, (-bounds.Top + padding) * scale);
         canvas.Scale(scale);
 
         using var paint = new SKPaint
