@@ -167,6 +167,8 @@ public class PayrollScreenTests : TempHome
         using var bitmap = SkiaSharp.SKBitmap.Decode(png);
         var inked = Enumerable.Range(0, bitmap.Width).Where(x => Enumerable.Range(0, bitmap.Height).Any(y => bitmap.GetPixel(x, y).Red < 128)).ToList();
         Assert.True(inked[0] > 0 && inked[^1] - inked[0] >= 150, $"ink from {inked[0]} to {inked[^1]} of {bitmap.Width}");
+        // Cropped to the stroke: (3-unit ink + 16 padding) x 3 high, not down from the pad's top.
+        Assert.Equal(57, bitmap.Height);
     }
 
     [Fact]

@@ -203,9 +203,11 @@ public partial class SignatureCaptureOverlayView : ContentView
             foreach (var point in stroke)
             {
                 // A 1.5 half-size matches half the 3-unit stroke width, so even a single-point
-                // stroke gives bounds with a non-zero area.
+                // stroke gives bounds with a non-zero area. The first point starts the bounds, since
+                // a union with the empty rect would take in the pad's origin.
                 const float half = 1.5f;
-                bounds.Union(SKRect.Create(point.X - half, point.Y - half, half * 2f, half * 2f));
+                var rect = SKRect.Create(point.X - half, point.Y - half, half * 2f, half * 2f);
+                bounds = bounds.IsEmpty ? rect : SKRect.Union(bounds, rect);
             }
         }
 
