@@ -343,6 +343,32 @@ public class ShellJobTests : TempHome, IDisposable
     }
 
     [Fact]
+    public async Task Settings_save_whose_snapshot_cannot_read_a_damaged_settings_file_says_the_save_failed()
+    {
+        Microsoft.Maui.Controls.Application.Current ??= new App(_services);
+        var factory = TestDatabases.CreateAppFactory();
+        App.SnapshotService = new zendeDex.Services.Versioning.SnapshotService(factory, new zendeDex.Database.CompanyDbContextFactory(),
+            new SettingsService(), new zendeDex.Services.Recovery.RecoveryLogService(factory), new CompanyService(factory));
+        try
+        {
+            _main.SettingsCommand.Execute(null);
+            var settings = Assert.IsType<SettingsViewModel>(_main.CurrentViewModel);
+            await Until(() => settings.PermissionPreviewRows[1].IsAllowed, () => settings.Theme);
+
+            // A settings file cut short mid-write: the snapshot before the save cannot read it.
+            File.WriteAllText(SettingsService.GetSettingsFilePath(), "{ \"Theme\": ");
+            settings.SaveCommand.Execute(null);
+
+            await Until(() => settings.StatusMessage.Length > 0, () => "no status");
+            Assert.StartsWith("Save failed: ", settings.StatusMessage);
+        }
+        finally
+        {
+            App.SnapshotService = null;
+        }
+    }
+
+    [Fact]
     public async Task Manage_devices_from_settings_lists_the_store_devices_and_deactivates_another_one_which_it_can_reactivate()
     {
         await using var server = await AccountServerTests.StartAccountServerAsync();

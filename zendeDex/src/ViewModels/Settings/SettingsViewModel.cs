@@ -656,28 +656,29 @@ public class SettingsViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// The handler is async void because it is a command. The snapshot is taken before the settings
-    /// are loaded and overwritten.
+    /// The handler is async void because it is a command, so every step sits inside the try. The
+    /// snapshot is taken before the settings are loaded and overwritten; if it fails, the save is
+    /// reported as failed and nothing is written.
     /// </summary>
     private async void Save()
     {
         StatusMessage = string.Empty;
         
-        // Automatic Snapshot
-        if (App.SnapshotService != null)
-        {
-            await App.SnapshotService.CreateSettingsSnapshotAsync(
-                Guid.Empty,
-                "Automatic snapshot before settings change.",
-                "Pre-SettingsChange",
-                Environment.UserName);
-        }
-
-        // Always re-load AppSettings from disk before mutating to avoid wiping
-        // unrelated fields (e.g. dashboard layout preferences) that may have
-        // been updated elsewhere since this view model initialized.
         try
         {
+            // Automatic Snapshot
+            if (App.SnapshotService != null)
+            {
+                await App.SnapshotService.CreateSettingsSnapshotAsync(
+                    Guid.Empty,
+                    "Automatic snapshot before settings change.",
+                    "Pre-SettingsChange",
+                    Environment.UserName);
+            }
+
+            // Always re-load AppSettings from disk before mutating to avoid wiping
+            // unrelated fields (e.g. dashboard layout preferences) that may have
+            // been updated elsewhere since this view model initialized.
             var settings = await _settingsService.LoadAsync();
             // Records the relay mode as it was before this save. Credentials are purged only when
             // the mode goes from off to on.
