@@ -138,6 +138,8 @@ public class RestoreTimelineScreensTests : TempHome, IDisposable
         browser.RollbackTargetId = employeeId.ToString();
         await RunAsync(browser.RollbackCommand, () => !string.IsNullOrEmpty(browser.StatusMessage) && browser.Snapshots.Count > 1);
 
+        // The rollback's own result stays on the status line after the list reloads.
+        Assert.Equal("Rollback completed successfully.", browser.StatusMessage);
         await using (var db = _companyDb.CreateDbContext(company.Id))
             Assert.Equal("Ana", (await db.Employees.SingleAsync()).FirstName);
     }

@@ -379,8 +379,9 @@ public sealed class SnapshotBrowserViewModel : ViewModelBase
             Environment.UserName,
             Environment.MachineName);
 
-        StatusMessage = result.Message;
-        // The list is reloaded because a rollback can create or change snapshots.
+        // The list is reloaded because a rollback can create or change snapshots. The result is
+        // shown after the reload, whose own status line would replace it.
         await RefreshAsync();
+        StatusMessage = result.Message;
     }
 }
