@@ -109,6 +109,28 @@ public class StatementScreenJobTests : TempHome
         Assert.Same((object)vm.DetailOverlayViewModel, ((BindableObject)Assert.Single(host.Children)).BindingContext);
     }
 
+    public static TheoryData<string> Reports => ["profit-and-loss", "cashflow-timeline", "cashflow", "ap-aging", "ar-aging"];
+
+    [Theory]
+    [MemberData(nameof(Reports))]
+    public async Task A_report_whose_company_file_cannot_be_read_when_it_opens_says_it_could_not_be_generated(string report)
+    {
+        var world = new ReportWorld();
+        // A damaged company file: the filter options cannot be loaded.
+        File.WriteAllText(zendeDex.Database.DatabasePathHelper.GetCompanyDatabaseFilePath(world.CompanyId), "not a database");
+        var (start, end) = (DateTime.Today.AddDays(-90), DateTime.Today);
+        dynamic vm = report switch
+        {
+            "profit-and-loss" => new ProfitAndLossReportViewModel(world.CompanyId, "Acme Salon", new ProfitAndLossService(world.CompanyDb), new ProfitAndLossExportService(), () => { }, start, end),
+            "cashflow-timeline" => new CashflowTimelineViewModel(world.CompanyId, "Acme Salon", new CashflowAggregationService(world.CompanyDb), new CashflowExportService(), () => { }, start, end),
+            "cashflow" => new CashflowStatementViewModel(world.CompanyId, "Acme Salon", new CashflowAggregationService(world.CompanyDb), new CashflowExportService(), () => { }, start, end),
+            "ap-aging" => new APAgingReportViewModel(world.CompanyId, "Acme Salon", new APAgingService(world.CompanyDb), new APAgingExportService(), () => { }, start, end),
+            _ => new ARAgingReportViewModel(world.CompanyId, "Acme Salon", new ARAggregationService(world.CompanyDb), new ARExportService(), () => { }, start, end),
+        };
+
+        await Until(() => ((string)vm.StatusMessage).StartsWith("Unable to generate"), () => (string)vm.StatusMessage);
+    }
+
     [Fact]
     public async Task Executive_dashboard_quick_pay_opens_the_largest_open_bill_in_its_overlay_and_records_the_payment()
     {

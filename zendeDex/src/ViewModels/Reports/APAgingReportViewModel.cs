@@ -137,15 +137,23 @@ public sealed class APAgingReportViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        ReplaceItems(Vendors, options.Vendors);
-        ReplaceItems(Categories, options.Categories);
-        ReplaceItems(Stores, options.Stores);
-        ReplaceItems(Statuses, options.Statuses);
-        // A store passed in that is not among the loaded options falls back to the first option,
-        // or "All" if the list is empty, so the picker never holds a value it cannot show.
-        if (!Stores.Contains(SelectedStore)) SelectedStore = Stores.FirstOrDefault() ?? "All";
-        await RefreshAsync().ConfigureAwait(true);
+        try
+        {
+            var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            ReplaceItems(Vendors, options.Vendors);
+            ReplaceItems(Categories, options.Categories);
+            ReplaceItems(Stores, options.Stores);
+            ReplaceItems(Statuses, options.Statuses);
+            // A store passed in that is not among the loaded options falls back to the first
+            // option, or "All" if the list is empty, so the picker never holds a value it cannot
+            // show.
+            if (!Stores.Contains(SelectedStore)) SelectedStore = Stores.FirstOrDefault() ?? "All";
+            await RefreshAsync().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to generate AP Aging: " + ex.Message;
+        }
     }
 
     private async Task ApplyDatePresetAndRefreshAsync()

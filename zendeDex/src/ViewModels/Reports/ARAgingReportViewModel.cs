@@ -99,15 +99,22 @@ public sealed class ARAgingReportViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        ReplaceItems(Customers, options.Customers);
-        ReplaceItems(Categories, options.Categories);
-        ReplaceItems(Stores, options.Stores);
-        ReplaceItems(Statuses, options.Statuses);
-        // A store not among the loaded options falls back to the first option, or "All" if none
-        // were returned.
-        if (!Stores.Contains(SelectedStore)) SelectedStore = Stores.FirstOrDefault() ?? "All";
-        await RefreshAsync().ConfigureAwait(true);
+        try
+        {
+            var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            ReplaceItems(Customers, options.Customers);
+            ReplaceItems(Categories, options.Categories);
+            ReplaceItems(Stores, options.Stores);
+            ReplaceItems(Statuses, options.Statuses);
+            // A store not among the loaded options falls back to the first option, or "All" if none
+            // were returned.
+            if (!Stores.Contains(SelectedStore)) SelectedStore = Stores.FirstOrDefault() ?? "All";
+            await RefreshAsync().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to generate AR Aging: " + ex.Message;
+        }
     }
 
     private async Task RefreshAsync()

@@ -204,17 +204,24 @@ public sealed class CashflowStatementViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var options = await _service.GetFilterOptionsAsync(_companyId);
-        ReplaceItems(Stores, options.Stores);
-        ReplaceItems(Categories, options.Categories);
-        // A store passed in from the caller that the service no longer lists falls back to the
-        // first option, or to "All" if the list is empty.
-        if (!Stores.Contains(SelectedStore))
+        try
         {
-            SelectedStore = Stores.FirstOrDefault() ?? "All";
-        }
+            var options = await _service.GetFilterOptionsAsync(_companyId);
+            ReplaceItems(Stores, options.Stores);
+            ReplaceItems(Categories, options.Categories);
+            // A store passed in from the caller that the service no longer lists falls back to the
+            // first option, or to "All" if the list is empty.
+            if (!Stores.Contains(SelectedStore))
+            {
+                SelectedStore = Stores.FirstOrDefault() ?? "All";
+            }
 
-        await RefreshAsync();
+            await RefreshAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to generate cashflow statement: " + ex.Message;
+        }
     }
 
     private async Task ApplyDatePresetAndRefreshAsync()

@@ -139,17 +139,24 @@ public sealed class CashflowTimelineViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        ReplaceItems(Stores, options.Stores);
-        ReplaceItems(Categories, options.Categories);
-        ReplaceItems(Vendors, options.Vendors);
-
-        if (!Stores.Contains(SelectedStore))
+        try
         {
-            SelectedStore = Stores.FirstOrDefault() ?? "All";
-        }
+            var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            ReplaceItems(Stores, options.Stores);
+            ReplaceItems(Categories, options.Categories);
+            ReplaceItems(Vendors, options.Vendors);
 
-        await RefreshAsync().ConfigureAwait(true);
+            if (!Stores.Contains(SelectedStore))
+            {
+                SelectedStore = Stores.FirstOrDefault() ?? "All";
+            }
+
+            await RefreshAsync().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Unable to generate cashflow timeline: {ex.Message}";
+        }
     }
 
     private async Task RefreshAsync()

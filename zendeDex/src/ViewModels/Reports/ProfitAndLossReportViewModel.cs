@@ -286,21 +286,28 @@ public sealed class ProfitAndLossReportViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-
-        // Each list is cleared and refilled, so "All" stays only if the service returns it.
-        ReplaceItems(Stores, options.Stores);
-        ReplaceItems(Vendors, options.Vendors);
-        ReplaceItems(PaymentMethods, options.PaymentMethods);
-
-        // A store passed in at construction that the company doesn't have falls back to the first
-        // option, so the picker never holds a value missing from its list.
-        if (!Stores.Contains(SelectedStore))
+        try
         {
-            SelectedStore = Stores.FirstOrDefault() ?? "All";
-        }
+            var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
 
-        await RefreshAsync().ConfigureAwait(true);
+            // Each list is cleared and refilled, so "All" stays only if the service returns it.
+            ReplaceItems(Stores, options.Stores);
+            ReplaceItems(Vendors, options.Vendors);
+            ReplaceItems(PaymentMethods, options.PaymentMethods);
+
+            // A store passed in at construction that the company doesn't have falls back to the
+            // first option, so the picker never holds a value missing from its list.
+            if (!Stores.Contains(SelectedStore))
+            {
+                SelectedStore = Stores.FirstOrDefault() ?? "All";
+            }
+
+            await RefreshAsync().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Unable to generate P&L: {ex.Message}";
+        }
     }
 
     private async Task ApplyDatePresetAndRefreshAsync()
