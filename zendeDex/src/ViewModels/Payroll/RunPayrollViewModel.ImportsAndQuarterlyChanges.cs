@@ -81,28 +81,34 @@ namespace zendeDex.ViewModels.Payroll
             }
 
             // Recalculation is suppressed while each field is set, so the row is recalculated once
-            // at the end instead of on every property change. This flag is not reset if a
-            // timesheet call throws.
+            // at the end instead of on every property change. The finally block clears the flag
+            // even if a timesheet call throws.
             _suppressRowAutoRecalc = true;
-            foreach (var row in Employees)
+            try
             {
-                var ts = await _timesheetService.GetTimesheet(_companyId, row.Employee.Id, PayPeriodStart, PayPeriodEnd);
-                // PTO/Sick/Holiday come back as separate buckets from the timesheet; pull them back out of RegularHours.
-                row.RegularHours = ts.TotalRegularHours - ts.PTOHours - ts.SickHours - ts.HolidayHours;
-                row.OvertimeHours = ts.TotalOvertimeHours;
-                row.PtoHours = ts.PTOHours;
-                row.SickHours = ts.SickHours;
-                row.HolidayHours = ts.HolidayHours;
-                row.SourceImported = true;
-                // The imported values are kept separately from the editable ones, so later manual
-                // edits can be compared against what was imported.
-                row.ImportedRegularHours = row.RegularHours;
-                row.ImportedOvertimeHours = row.OvertimeHours;
-                row.ImportedPtoHours = row.PtoHours;
-                row.ImportedSickHours = row.SickHours;
-                await RecalculateRowAsync(row, logOverride: false);
+                foreach (var row in Employees)
+                {
+                    var ts = await _timesheetService.GetTimesheet(_companyId, row.Employee.Id, PayPeriodStart, PayPeriodEnd);
+                    // PTO/Sick/Holiday come back as separate buckets from the timesheet; pull them back out of RegularHours.
+                    row.RegularHours = ts.TotalRegularHours - ts.PTOHours - ts.SickHours - ts.HolidayHours;
+                    row.OvertimeHours = ts.TotalOvertimeHours;
+                    row.PtoHours = ts.PTOHours;
+                    row.SickHours = ts.SickHours;
+                    row.HolidayHours = ts.HolidayHours;
+                    row.SourceImported = true;
+                    // The imported values are kept separately from the editable ones, so later
+                    // manual edits can be compared against what was imported.
+                    row.ImportedRegularHours = row.RegularHours;
+                    row.ImportedOvertimeHours = row.OvertimeHours;
+                    row.ImportedPtoHours = row.PtoHours;
+                    row.ImportedSickHours = row.SickHours;
+                    await RecalculateRowAsync(row, logOverride: false);
+                }
             }
-            _suppressRowAutoRecalc = false;
+            finally
+            {
+                _suppressRowAutoRecalc = false;
+            }
             // Batch totals are recalculated once after all rows are updated rather than once per
             // row.
             await RecalculateBatchAsync();
@@ -177,50 +183,56 @@ namespace zendeDex.ViewModels.Payroll
             var result = _salonImportService.MatchEmployees(employees, payload, _enabledPayrollFieldKeys);
 
             _suppressRowAutoRecalc = true;
-            foreach (var apply in result.Matched)
+            try
             {
-                // Matches whose employee has no row in this run are skipped.
-                var row = Employees.FirstOrDefault(x => x.Employee.Id == apply.EmployeeId);
-                if (row is null)
+                foreach (var apply in result.Matched)
                 {
-                    continue;
+                    // Matches whose employee has no row in this run are skipped.
+                    var row = Employees.FirstOrDefault(x => x.Employee.Id == apply.EmployeeId);
+                    if (row is null)
+                    {
+                        continue;
+                    }
+
+                    row.RegularHours = apply.RegularHours;
+                    row.ImportedRegularHours = apply.RegularHours;
+                    // Commission and tip amounts are applied only when present in the payload and
+                    // enabled for this company; otherwise the row keeps its current value.
+                    if (apply.Commission.HasValue && IsPayrollFieldEnabled("commission"))
+                    {
+                        row.Commission = apply.Commission.Value;
+                    }
+
+                    if (apply.TipCash.HasValue && IsPayrollFieldEnabled("tip_cash"))
+                    {
+                        row.TipCash = apply.TipCash.Value;
+                    }
+
+                    if (apply.TipCheck.HasValue && IsPayrollFieldEnabled("tip_check"))
+                    {
+                        row.TipCheck = apply.TipCheck.Value;
+                    }
+
+                    row.SourceImported = true;
+                    await RecalculateRowAsync(row, logOverride: false);
                 }
 
-                row.RegularHours = apply.RegularHours;
-                row.ImportedRegularHours = apply.RegularHours;
-                // Commission and tip amounts are applied only when present in the payload and
-                // enabled for this company; otherwise the row keeps its current value.
-                if (apply.Commission.HasValue && IsPayrollFieldEnabled("commission"))
+                // New salon id mappings are saved and also copied onto the in-memory employee, so
+                // the next import in this session sees them.
+                foreach (var (employeeId, nailTechId) in result.NewNailTechMappings)
                 {
-                    row.Commission = apply.Commission.Value;
+                    await _employeeService.SetSalonNailTechIdAsync(_companyId, employeeId, nailTechId);
+                    var row = Employees.FirstOrDefault(x => x.Employee.Id == employeeId);
+                    if (row != null)
+                    {
+                        row.Employee.SalonNailTechId = nailTechId;
+                    }
                 }
-
-                if (apply.TipCash.HasValue && IsPayrollFieldEnabled("tip_cash"))
-                {
-                    row.TipCash = apply.TipCash.Value;
-                }
-
-                if (apply.TipCheck.HasValue && IsPayrollFieldEnabled("tip_check"))
-                {
-                    row.TipCheck = apply.TipCheck.Value;
-                }
-
-                row.SourceImported = true;
-                await RecalculateRowAsync(row, logOverride: false);
             }
-
-            // New salon id mappings are saved and also copied onto the in-memory employee, so the
-            // next import in this session sees them.
-            foreach (var (employeeId, nailTechId) in result.NewNailTechMappings)
+            finally
             {
-                await _employeeService.SetSalonNailTechIdAsync(_companyId, employeeId, nailTechId);
-                var row = Employees.FirstOrDefault(x => x.Employee.Id == employeeId);
-                if (row != null)
-                {
-                    row.Employee.SalonNailTechId = nailTechId;
-                }
+                _suppressRowAutoRecalc = false;
             }
-            _suppressRowAutoRecalc = false;
 
             await RecalculateBatchAsync();
             StatusMessage = result.SummaryMessage;
