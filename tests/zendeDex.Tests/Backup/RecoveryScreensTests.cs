@@ -21,8 +21,9 @@ public class RecoveryScreensTests : TempHome
 {
     private sealed class Answer(bool yes) : IDialogService
     {
+        public List<string> Questions { get; } = new();
         public Task ShowAlertAsync(string title, string message, string cancel = "OK") => Task.CompletedTask;
-        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") => Task.FromResult(yes);
+        public Task<bool> ShowConfirmAsync(string title, string message, string accept = "OK", string cancel = "Cancel") { Questions.Add(message); return Task.FromResult(yes); }
     }
 
     /// <summary>Every thread counts as the main thread, as on a screen where commands run on it.</summary>
@@ -168,5 +169,40 @@ public class RecoveryScreensTests : TempHome
         Assert.Equal(confirm, File.Exists(vm.LastBackupPath));
         if (confirm)
             Assert.StartsWith("Cleanup complete: 1 rows deleted", vm.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Data_maintenance_asks_about_the_rows_a_lowered_retention_day_will_delete_after_an_earlier_preview()
+    {
+        var companies = new CompanyService(_app);
+        var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Acme Nails", EIN = "12-3456789" });
+        await using (var db = _companyDb.CreateDbContext(company.Id))
+        {
+            db.AuditTrailEntries.AddRange(
+                new AuditTrailEntry { Id = Guid.NewGuid(), CompanyId = company.Id, TimestampUtc = DateTime.UtcNow.AddDays(-1200) },
+                new AuditTrailEntry { Id = Guid.NewGuid(), CompanyId = company.Id, TimestampUtc = DateTime.UtcNow.AddDays(-10) });
+            await db.SaveChangesAsync();
+        }
+        var vm = new DataMaintenanceViewModel(companies, _settings, new DataMaintenanceService(_companyDb), new LocalBackupService(_app, companies),
+            new CloudBackupService(_settings), new RestoreService(companies), company.Id, () => { }) { CreateBackupBeforeCleanup = false };
+        await Until(() => vm.SelectedCompany?.CompanyId == company.Id);
+        await RunAsync(vm.RefreshPreviewCommand, () => vm.StatusMessage.Length > 0);
+        Assert.Equal("Rows to delete: 1", vm.TotalRowsToDeleteLabel);
+
+        vm.AuditTrailRetentionDays = 5;
+        var answer = new Answer(true);
+        var previous = UiServiceLocator.Dialog;
+        UiServiceLocator.Dialog = answer;
+        try
+        {
+            await RunAsync(vm.RunCleanupCommand, () => vm.StatusMessage.StartsWith("Cleanup complete"));
+        }
+        finally
+        {
+            UiServiceLocator.Dialog = previous;
+        }
+
+        Assert.StartsWith("Delete 2 rows from Acme Nails?", Assert.Single(answer.Questions));
+        Assert.StartsWith("Cleanup complete: 2 rows deleted", vm.StatusMessage);
     }
 }

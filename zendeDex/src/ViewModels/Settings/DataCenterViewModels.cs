@@ -313,8 +313,9 @@ public sealed class DataMaintenanceViewModel : ViewModelBase
 
         try
         {
-            if (PreviewRows.Count == 0)
-                await RefreshPreviewAsync();
+            // The preview is rebuilt from the current day values, so the count confirmed below is
+            // the one the cleanup deletes even when a day value changed after an earlier preview.
+            await RefreshPreviewAsync();
 
             var totalRows = PreviewRows.Sum(x => x.RowsToDelete);
             if (!await UiDialogHelper.ShowYesNoAsync(
@@ -330,8 +331,8 @@ public sealed class DataMaintenanceViewModel : ViewModelBase
             if (CreateBackupBeforeCleanup)
                 await CreateBackupInternalAsync(SelectedCompany, triggeredByCleanup: true);
 
-            // The policy is rebuilt here from the current day values rather than taken from the
-            // preview, so the rows deleted can differ from the count shown in the confirmation.
+            // The policy is rebuilt here from the same current day values the preview above was
+            // built from.
             var result = await _dataMaintenanceService.RunCleanupAsync(
                 SelectedCompany.CompanyId,
                 BuildRetentionPolicy(),
