@@ -131,6 +131,36 @@ public class StatementScreenJobTests : TempHome
         await Until(() => ((string)vm.StatusMessage).StartsWith("Unable to generate"), () => (string)vm.StatusMessage);
     }
 
+    public static TheoryData<string, string> BookScreens => new()
+    {
+        { "ar-dashboard", "Unable to generate AR dashboard: " }, { "add-invoice", "Could not load invoice options: " },
+        { "add-payment", "Could not load open invoices: " }, { "add-bill", "Could not load bill options: " },
+        { "pay-bill", "Could not load the bill: " }, { "recurring-bills", "Could not load recurring bills: " },
+        { "bill-categories", "Could not load categories: " }, { "bill-vendors", "Could not load vendors: " },
+    };
+
+    [Theory]
+    [MemberData(nameof(BookScreens))]
+    public async Task A_bill_or_receivable_screen_whose_company_file_cannot_be_read_when_it_opens_says_it_could_not_load(string screen, string failure)
+    {
+        var world = new ReportWorld();
+        File.WriteAllText(zendeDex.Database.DatabasePathHelper.GetCompanyDatabaseFilePath(world.CompanyId), "not a database");
+        var (ar, bills) = (new ARAggregationService(world.CompanyDb), new BillLedgerService(world.CompanyDb));
+        dynamic vm = screen switch
+        {
+            "ar-dashboard" => new zendeDex.ViewModels.AR.ARDashboardViewModel(world.Company),
+            "add-invoice" => new zendeDex.ViewModels.AR.AddInvoiceViewModel(world.CompanyId, ar, _ => { }),
+            "add-payment" => new zendeDex.ViewModels.AR.AddPaymentViewModel(world.CompanyId, ar, _ => { }),
+            "add-bill" => new AddBillViewModel(world.CompanyId, bills, () => { }, () => { }),
+            "pay-bill" => new PayBillViewModel(world.CompanyId, Guid.NewGuid(), bills, () => { }, () => { }),
+            "recurring-bills" => new RecurringBillViewModel(world.CompanyId, bills, () => { }, () => { }),
+            "bill-categories" => new BillCategoryManagerViewModel(world.CompanyId, bills, () => { }, () => { }),
+            _ => new BillVendorManagerViewModel(world.CompanyId, bills, () => { }, () => { }),
+        };
+
+        await Until(() => ((string)vm.StatusMessage).StartsWith(failure), () => (string)vm.StatusMessage);
+    }
+
     [Fact]
     public async Task Executive_dashboard_quick_pay_opens_the_largest_open_bill_in_its_overlay_and_records_the_payment()
     {

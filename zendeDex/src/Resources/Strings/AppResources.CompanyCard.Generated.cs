@@ -185,6 +185,7 @@ public static partial class AppResources
     public static string CompanyCard_LockIndicatorFree => Get(nameof(CompanyCard_LockIndicatorFree));
     public static string CompanyCard_StatusRecordLocked => Get(nameof(CompanyCard_StatusRecordLocked));
     public static string CompanyCard_StatusLegalNameRequired => Get(nameof(CompanyCard_StatusLegalNameRequired));
+    public static string CompanyCard_StatusLoadFailedFormat => Get(nameof(CompanyCard_StatusLoadFailedFormat));
     public static string CompanyCard_StatusEinRequired => Get(nameof(CompanyCard_StatusEinRequired));
     /// <summary>
     /// The Status entries for validation (legal name, EIN, owner SSN, date of birth in the future

@@ -99,6 +99,7 @@ namespace zendeDex.Resources.Strings {
         public static string CredentialManager_EnableOwnCredentials => Get("CredentialManager_EnableOwnCredentials");
         public static string CredentialManager_EnableOwnCredentialsHint => Get("CredentialManager_EnableOwnCredentialsHint");
         public static string CredentialManager_StatusEnableOwnCredentialsToEdit => Get("CredentialManager_StatusEnableOwnCredentialsToEdit");
+        public static string CredentialManager_StatusLoadFailedFormat => Get("CredentialManager_StatusLoadFailedFormat");
         public static string CredentialManager_OwnCredentialsRoleRestrictedFormat => Get("CredentialManager_OwnCredentialsRoleRestrictedFormat");
         public static string CredentialManager_RelayConfiguredYes => Get("CredentialManager_RelayConfiguredYes");
         public static string CredentialManager_RelayConfiguredNo => Get("CredentialManager_RelayConfiguredNo");

@@ -261,6 +261,7 @@ public static partial class AppResources
     public static string BackupRestore_StatusCloudListFailedFormat => Get(nameof(BackupRestore_StatusCloudListFailedFormat));
     public static string BackupRestore_StatusCloudDownloadFailedFormat => Get(nameof(BackupRestore_StatusCloudDownloadFailedFormat));
     public static string BackupRestore_StatusFullBackupNotAllowedPasscode => Get(nameof(BackupRestore_StatusFullBackupNotAllowedPasscode));
+    public static string BackupRestore_StatusHistoryLoadFailedFormat => Get(nameof(BackupRestore_StatusHistoryLoadFailedFormat));
     public static string BackupRestore_StatusCompanyScopeRequired => Get(nameof(BackupRestore_StatusCompanyScopeRequired));
     public static string BackupRestore_StatusCreating => Get(nameof(BackupRestore_StatusCreating));
     public static string BackupRestore_StatusSavedFormat => Get(nameof(BackupRestore_StatusSavedFormat));

@@ -208,9 +208,16 @@ public sealed class ARDashboardViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        await LoadSimpleModePreferenceAsync().ConfigureAwait(true);
-        await ReloadFilterOptionsAsync().ConfigureAwait(true);
-        await RefreshAsync().ConfigureAwait(true);
+        try
+        {
+            await LoadSimpleModePreferenceAsync().ConfigureAwait(true);
+            await ReloadFilterOptionsAsync().ConfigureAwait(true);
+            await RefreshAsync().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to generate AR dashboard: " + ex.Message;
+        }
     }
 
     private async Task LoadSimpleModePreferenceAsync()

@@ -169,38 +169,45 @@ public sealed class AddInvoiceViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        // The lookup list is refilled from scratch, so reopening never duplicates customers.
-        _customers.Clear();
-        var customers = await _service.GetCustomersAsync(_companyId).ConfigureAwait(true);
-        // Customers are kept sorted by name for lookup; the visible Customers list uses the
-        // service order.
-        foreach (var customer in customers.OrderBy(x => x.Name))
+        try
         {
-            _customers.Add(customer);
+            var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            // The lookup list is refilled from scratch, so reopening never duplicates customers.
+            _customers.Clear();
+            var customers = await _service.GetCustomersAsync(_companyId).ConfigureAwait(true);
+            // Customers are kept sorted by name for lookup; the visible Customers list uses the
+            // service order.
+            foreach (var customer in customers.OrderBy(x => x.Name))
+            {
+                _customers.Add(customer);
+            }
+
+            ReplaceItems(Customers, customers.Select(x => x.Name));
+            // A list of one or fewer options (for example only "All") falls back to the built-in
+            // choices; otherwise the "All" filter entry is dropped because it is not a real value.
+            ReplaceItems(Categories, options.Categories.Count <= 1
+                ? ["Service", "Product", "Credit Sale"]
+                : options.Categories.Where(x => !x.Equals("All", StringComparison.OrdinalIgnoreCase)));
+            ReplaceItems(Stores, options.Stores.Count <= 1
+                ? ["Main"]
+                : options.Stores.Where(x => !x.Equals("All", StringComparison.OrdinalIgnoreCase)));
+
+            // Setting the first customer also pulls in that customer's default category and store
+            // through the Customer setter.
+            Customer = Customers.FirstOrDefault() ?? "Walk-in Customer";
+            if (string.IsNullOrWhiteSpace(Category))
+            {
+                Category = Categories.FirstOrDefault() ?? "Service";
+            }
+
+            if (string.IsNullOrWhiteSpace(StoreLocation))
+            {
+                StoreLocation = Stores.FirstOrDefault() ?? "Main";
+            }
         }
-
-        ReplaceItems(Customers, customers.Select(x => x.Name));
-        // A list of one or fewer options (for example only "All") falls back to the built-in
-        // choices; otherwise the "All" filter entry is dropped because it is not a real value.
-        ReplaceItems(Categories, options.Categories.Count <= 1
-            ? ["Service", "Product", "Credit Sale"]
-            : options.Categories.Where(x => !x.Equals("All", StringComparison.OrdinalIgnoreCase)));
-        ReplaceItems(Stores, options.Stores.Count <= 1
-            ? ["Main"]
-            : options.Stores.Where(x => !x.Equals("All", StringComparison.OrdinalIgnoreCase)));
-
-        // Setting the first customer also pulls in that customer's default category and store
-        // through the Customer setter.
-        Customer = Customers.FirstOrDefault() ?? "Walk-in Customer";
-        if (string.IsNullOrWhiteSpace(Category))
+        catch (Exception ex)
         {
-            Category = Categories.FirstOrDefault() ?? "Service";
-        }
-
-        if (string.IsNullOrWhiteSpace(StoreLocation))
-        {
-            StoreLocation = Stores.FirstOrDefault() ?? "Main";
+            StatusMessage = "Could not load invoice options: " + ex.Message;
         }
     }
 

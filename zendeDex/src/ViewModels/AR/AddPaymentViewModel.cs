@@ -99,29 +99,36 @@ public sealed class AddPaymentViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        // The window runs from five years back to one year ahead, so invoices dated outside it
-        // never appear.
-        var invoices = await _service.GetInvoicesAsync(_companyId, new ARFilter
+        try
         {
-            StartDate = DateTime.Today.AddYears(-5),
-            EndDate = DateTime.Today.AddYears(1),
-            Customer = "All",
-            Category = "All",
-            Store = "All",
-            Status = "All"
-        }).ConfigureAwait(true);
+            // The window runs from five years back to one year ahead, so invoices dated outside it
+            // never appear.
+            var invoices = await _service.GetInvoicesAsync(_companyId, new ARFilter
+            {
+                StartDate = DateTime.Today.AddYears(-5),
+                EndDate = DateTime.Today.AddYears(1),
+                Customer = "All",
+                Category = "All",
+                Store = "All",
+                Status = "All"
+            }).ConfigureAwait(true);
 
-        OpenInvoices.Clear();
-        // Both the status and the computed balance must show money still owed; listing oldest due
-        // date first puts the most overdue invoice first and makes it the default selection.
-        foreach (var invoice in invoices
-                     .Where(x => x.Status != ARInvoiceStatus.Paid && (x.TotalAmount - x.AmountPaid) > 0m)
-                     .OrderBy(x => x.DueDate))
-        {
-            OpenInvoices.Add(invoice);
+            OpenInvoices.Clear();
+            // Both the status and the computed balance must show money still owed; listing oldest due
+            // date first puts the most overdue invoice first and makes it the default selection.
+            foreach (var invoice in invoices
+                         .Where(x => x.Status != ARInvoiceStatus.Paid && (x.TotalAmount - x.AmountPaid) > 0m)
+                         .OrderBy(x => x.DueDate))
+            {
+                OpenInvoices.Add(invoice);
+            }
+
+            SelectedInvoice = OpenInvoices.FirstOrDefault();
         }
-
-        SelectedInvoice = OpenInvoices.FirstOrDefault();
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load open invoices: " + ex.Message;
+        }
     }
 
     private async Task SaveAsync()

@@ -229,18 +229,25 @@ public sealed class ClientConsoleViewModel : ViewModelBase
 
     private async Task InitializeAndLoadAsync()
     {
-        var settings = await _settingsService.LoadAsync();
-        if (Enum.TryParse(settings.ClientConsoleRole, ignoreCase: true, out ClientConsoleRole parsed))
-            _currentRole = parsed;
+        try
+        {
+            var settings = await _settingsService.LoadAsync();
+            if (Enum.TryParse(settings.ClientConsoleRole, ignoreCase: true, out ClientConsoleRole parsed))
+                _currentRole = parsed;
 
-        RebuildRoleFilterOptions();
-        OnPropertyChanged(nameof(CurrentRole));
-        OnPropertyChanged(nameof(CurrentRoleDisplay));
-        NotifyAccessLines();
-        OnPropertyChanged(nameof(CanRunBulkActions));
-        OnPropertyChanged(nameof(CanSwitchCompany));
-        OnPropertyChanged(nameof(IsReadOnlyRole));
-        await LoadAsync();
+            RebuildRoleFilterOptions();
+            OnPropertyChanged(nameof(CurrentRole));
+            OnPropertyChanged(nameof(CurrentRoleDisplay));
+            NotifyAccessLines();
+            OnPropertyChanged(nameof(CanRunBulkActions));
+            OnPropertyChanged(nameof(CanSwitchCompany));
+            OnPropertyChanged(nameof(IsReadOnlyRole));
+            await LoadAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = string.Format(AppResources.ClientConsole_StatusErrorFormat, ex.Message);
+        }
     }
 
     private void RebuildRoleFilterOptions()

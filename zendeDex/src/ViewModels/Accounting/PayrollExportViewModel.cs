@@ -89,7 +89,7 @@ public sealed class PayrollExportViewModel : ViewModelBase
         CloseCommand = new RelayCommand(_close);
 
         // Fire-and-forget: the constructor cannot await, so a failure in loading batches, formats
-        // or history is not caught here and the lists simply stay empty.
+        // or history is caught in LoadAsync and shown in the status; the lists stay empty.
         _ = LoadAsync();
     }
 
@@ -216,31 +216,38 @@ public sealed class PayrollExportViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var batches = await _batchService.GetBatchesAsync(_companyId);
-        Batches.Clear();
-        // Only runs that are Finalized (or since printed), Calculated, Approved or Paid have figures
-        // that can be exported. Draft or other states are left out.
-        foreach (var item in batches.Where(x => x.Status is PayrollBatchStatus.Finalized or PayrollBatchStatus.Printed or PayrollBatchStatus.Calculated or PayrollBatchStatus.Approved or PayrollBatchStatus.Paid))
+        try
         {
-            Batches.Add(item);
-        }
+            var batches = await _batchService.GetBatchesAsync(_companyId);
+            Batches.Clear();
+            // Only runs that are Finalized (or since printed), Calculated, Approved or Paid have figures
+            // that can be exported. Draft or other states are left out.
+            foreach (var item in batches.Where(x => x.Status is PayrollBatchStatus.Finalized or PayrollBatchStatus.Printed or PayrollBatchStatus.Calculated or PayrollBatchStatus.Approved or PayrollBatchStatus.Paid))
+            {
+                Batches.Add(item);
+            }
 
-        // Picking the first batch also starts the per-batch deferred lookup through the setter. If
-        // no run qualifies, this is null and Preview and Export stay disabled.
-        SelectedBatch = Batches.FirstOrDefault();
-        Formats.Clear();
-        foreach (var format in _exportService.Formats)
+            // Picking the first batch also starts the per-batch deferred lookup through the setter. If
+            // no run qualifies, this is null and Preview and Export stay disabled.
+            SelectedBatch = Batches.FirstOrDefault();
+            Formats.Clear();
+            foreach (var format in _exportService.Formats)
+            {
+                Formats.Add(format);
+            }
+
+            SelectedFormat = Formats.FirstOrDefault();
+            await LoadHistoryAsync();
+            await RefreshDeferredWidgetAsync();
+            // Running it again here makes sure the per-batch totals come after the company-wide ones,
+            // even though the SelectedBatch setter may already have started the same lookup.
+            await RefreshSelectedBatchDeferredAsync();
+            await LoadPresetsAsync();
+        }
+        catch (Exception ex)
         {
-            Formats.Add(format);
+            StatusMessage = $"Unable to load payroll export: {ex.Message}";
         }
-
-        SelectedFormat = Formats.FirstOrDefault();
-        await LoadHistoryAsync();
-        await RefreshDeferredWidgetAsync();
-        // Running it again here makes sure the per-batch totals come after the company-wide ones,
-        // even though the SelectedBatch setter may already have started the same lookup.
-        await RefreshSelectedBatchDeferredAsync();
-        await LoadPresetsAsync();
     }
 
     private async Task PreviewAsync()
@@ -314,23 +321,30 @@ public sealed class PayrollExportViewModel : ViewModelBase
 
     private async Task RefreshSelectedBatchDeferredAsync()
     {
-        // With no batch, or a batch that has no employees, both totals are reset to zero instead
-        // of keeping the previous batch's figures.
-        if (SelectedBatch is null || SelectedBatch.Employees.Count == 0)
+        try
         {
-            SelectedBatchDeferredFederal = 0m;
-            SelectedBatchDeferredState = 0m;
-            return;
-        }
+            // With no batch, or a batch that has no employees, both totals are reset to zero instead
+            // of keeping the previous batch's figures.
+            if (SelectedBatch is null || SelectedBatch.Employees.Count == 0)
+            {
+                SelectedBatchDeferredFederal = 0m;
+                SelectedBatchDeferredState = 0m;
+                return;
+            }
 
-        // Distinct stops an employee who appears more than once in the batch from being looked up
-        // twice.
-        var employeeIds = SelectedBatch.Employees.Select(x => x.EmployeeId).Distinct().ToList();
-        var map = await _paycheckService.GetOutstandingTaxDeferralsByEmployeesAsync(_companyId, employeeIds);
-        // These are all the employees' outstanding deferrals, not only what this batch deferred,
-        // so they can include amounts carried over from earlier runs.
-        SelectedBatchDeferredFederal = map.Values.Sum(x => x.Federal);
-        SelectedBatchDeferredState = map.Values.Sum(x => x.State);
+            // Distinct stops an employee who appears more than once in the batch from being looked up
+            // twice.
+            var employeeIds = SelectedBatch.Employees.Select(x => x.EmployeeId).Distinct().ToList();
+            var map = await _paycheckService.GetOutstandingTaxDeferralsByEmployeesAsync(_companyId, employeeIds);
+            // These are all the employees' outstanding deferrals, not only what this batch deferred,
+            // so they can include amounts carried over from earlier runs.
+            SelectedBatchDeferredFederal = map.Values.Sum(x => x.Federal);
+            SelectedBatchDeferredState = map.Values.Sum(x => x.State);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Unable to load payroll export: {ex.Message}";
+        }
     }
 
     private async Task LoadPresetsAsync()

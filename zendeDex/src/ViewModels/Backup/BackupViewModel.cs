@@ -294,24 +294,31 @@ public sealed class BackupViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var settings = await _settingsService.LoadAsync();
-        // Only read here, so a later Settings change takes effect only when this view model is
-        // built again.
-        _optInCloudBackup = settings.OptInCloudBackup;
-        OnPropertyChanged(nameof(ShowCloudUploadOption));
-        OnPropertyChanged(nameof(IsCloudBackupOptInEnabled));
-        OnPropertyChanged(nameof(LocalBackupHistoryGridColumnSpan));
-        OnPropertyChanged(nameof(ShowCloudRetentionForUpload));
-
-        if (!_optInCloudBackup)
+        try
         {
-            // Clears any upload choice when cloud is off; CreateBackupAsync also checks opt-in
-            // before uploading.
-            AlsoUploadToCloud = false;
-        }
+            var settings = await _settingsService.LoadAsync();
+            // Only read here, so a later Settings change takes effect only when this view model is
+            // built again.
+            _optInCloudBackup = settings.OptInCloudBackup;
+            OnPropertyChanged(nameof(ShowCloudUploadOption));
+            OnPropertyChanged(nameof(IsCloudBackupOptInEnabled));
+            OnPropertyChanged(nameof(LocalBackupHistoryGridColumnSpan));
+            OnPropertyChanged(nameof(ShowCloudRetentionForUpload));
 
-        await LoadHistoryAsync();
-        await RefreshEstimatedBackupSizeAsync();
+            if (!_optInCloudBackup)
+            {
+                // Clears any upload choice when cloud is off; CreateBackupAsync also checks opt-in
+                // before uploading.
+                AlsoUploadToCloud = false;
+            }
+
+            await LoadHistoryAsync();
+            await RefreshEstimatedBackupSizeAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = string.Format(Resources.Strings.AppResources.BackupRestore_StatusHistoryLoadFailedFormat, ex.Message);
+        }
     }
 
     private async Task CreateBackupAsync()

@@ -325,26 +325,33 @@ public sealed partial class UnifiedRestoreViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        // If either service or, in workspace mode, the company id is missing, the settings are
-        // never read. Cloud restore then stays unavailable for the life of the dialog.
-        if (_cloudBackupService is null || _settingsService is null)
-            return;
-        if (!_isStandalone && _workspaceCompanyId is null)
-            return;
+        try
+        {
+            // If either service or, in workspace mode, the company id is missing, the settings are
+            // never read. Cloud restore then stays unavailable for the life of the dialog.
+            if (_cloudBackupService is null || _settingsService is null)
+                return;
+            if (!_isStandalone && _workspaceCompanyId is null)
+                return;
 
-        var settings = await _settingsService.LoadAsync();
-        _cloudRestoreOptedIn = settings.OptInCloudBackupEnabled;
-        // The portal store id takes precedence, and the onboarding store id is the fallback. If
-        // both are blank, the cloud listing and download methods return without doing anything.
-        if (_isStandalone)
-            _standaloneStoreId = !string.IsNullOrWhiteSpace(settings.PortalBackupStoreId)
-                ? settings.PortalBackupStoreId
-                : settings.Onboarding.StoreId ?? string.Empty;
-        OnPropertyChanged(nameof(IsCloudRestoreAvailable));
-        CommandManager.InvalidateRequerySuggested();
-        // The first cloud listing loads automatically once availability is known.
-        if (IsCloudRestoreAvailable)
-            await LoadCloudBackupsAsync();
+            var settings = await _settingsService.LoadAsync();
+            _cloudRestoreOptedIn = settings.OptInCloudBackupEnabled;
+            // The portal store id takes precedence, and the onboarding store id is the fallback. If
+            // both are blank, the cloud listing and download methods return without doing anything.
+            if (_isStandalone)
+                _standaloneStoreId = !string.IsNullOrWhiteSpace(settings.PortalBackupStoreId)
+                    ? settings.PortalBackupStoreId
+                    : settings.Onboarding.StoreId ?? string.Empty;
+            OnPropertyChanged(nameof(IsCloudRestoreAvailable));
+            CommandManager.InvalidateRequerySuggested();
+            // The first cloud listing loads automatically once availability is known.
+            if (IsCloudRestoreAvailable)
+                await LoadCloudBackupsAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = string.Format(AppResources.BackupRestore_StatusCloudListFailedFormat, ex.Message);
+        }
     }
 
     private void BrowseFile()

@@ -498,11 +498,18 @@ public sealed class BankReconciliationViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        await LoadThresholdProfilesAsync();
-        await LoadThresholdProfileAsync(SelectedThresholdProfileKey);
-        await LoadFeedSyncDataAsync();
-        await ReloadStatementsAsync();
-        await RefreshWorkspaceAsync();
+        try
+        {
+            await LoadThresholdProfilesAsync();
+            await LoadThresholdProfileAsync(SelectedThresholdProfileKey);
+            await LoadFeedSyncDataAsync();
+            await ReloadStatementsAsync();
+            await RefreshWorkspaceAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to load workspace: " + ex.Message;
+        }
     }
 
     private async Task ReloadStatementsAsync()
@@ -1035,12 +1042,19 @@ public sealed class BankReconciliationViewModel : ViewModelBase
 
     private async Task LoadThresholdProfileAsync(string profileKey)
     {
-        var profile = await _service.GetThresholdsAsync(_companyId, profileKey);
-        HighConfidenceThreshold = profile.HighConfidencePercent;
-        MediumConfidenceThreshold = profile.MediumConfidencePercent;
-        AutoClearThreshold = profile.AutoClearThresholdPercent;
-        SuspiciousDaysThreshold = profile.SuspiciousDateDistanceDays;
-        SuspiciousSimilarityThreshold = profile.SuspiciousDescriptionSimilarityPercent;
+        try
+        {
+            var profile = await _service.GetThresholdsAsync(_companyId, profileKey);
+            HighConfidenceThreshold = profile.HighConfidencePercent;
+            MediumConfidenceThreshold = profile.MediumConfidencePercent;
+            AutoClearThreshold = profile.AutoClearThresholdPercent;
+            SuspiciousDaysThreshold = profile.SuspiciousDateDistanceDays;
+            SuspiciousSimilarityThreshold = profile.SuspiciousDescriptionSimilarityPercent;
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to load workspace: " + ex.Message;
+        }
     }
 
     private async Task LoadThresholdProfilesAsync()

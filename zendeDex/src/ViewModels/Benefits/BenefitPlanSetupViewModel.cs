@@ -109,17 +109,24 @@ public sealed class BenefitPlanSetupViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        // The lock is requested before plans are read, so the read-only state is known when the
-        // list appears.
-        await AcquireRecordLockAsync();
-        var plans = await _service.GetPlansAsync(_companyId);
-        Plans.Clear();
-        foreach (var plan in plans)
+        try
         {
-            Plans.Add(plan);
-        }
+            // The lock is requested before plans are read, so the read-only state is known when the
+            // list appears.
+            await AcquireRecordLockAsync();
+            var plans = await _service.GetPlansAsync(_companyId);
+            Plans.Clear();
+            foreach (var plan in plans)
+            {
+                Plans.Add(plan);
+            }
 
-        SelectedPlan = Plans.FirstOrDefault();
+            SelectedPlan = Plans.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load benefit plans: " + ex.Message;
+        }
     }
 
     private void NewPlan()

@@ -121,62 +121,76 @@ public sealed class EmployeeBenefitsViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var employees = await _employeeService.GetAllAsync(_companyId);
-        var plans = await _benefitService.GetPlansAsync(_companyId);
-
-        Employees.Clear();
-        // Inactive employees are hidden, except for the one passed in as the initial employee.
-        // That keeps the preselection working even if that person is no longer active.
-        foreach (var employee in employees.Where(x => x.IsActive || (_initialEmployeeId.HasValue && x.Id == _initialEmployeeId.Value)))
+        try
         {
-            Employees.Add(employee);
+            var employees = await _employeeService.GetAllAsync(_companyId);
+            var plans = await _benefitService.GetPlansAsync(_companyId);
+
+            Employees.Clear();
+            // Inactive employees are hidden, except for the one passed in as the initial employee.
+            // That keeps the preselection working even if that person is no longer active.
+            foreach (var employee in employees.Where(x => x.IsActive || (_initialEmployeeId.HasValue && x.Id == _initialEmployeeId.Value)))
+            {
+                Employees.Add(employee);
+            }
+
+            // Setting SelectedEmployee already starts an enrollment load through its setter. The
+            // explicit await below then runs a second load; each one replaces the Enrollments
+            // collection in a single step after its fetch completes.
+            SelectedEmployee = _initialEmployeeId.HasValue
+                ? Employees.FirstOrDefault(x => x.Id == _initialEmployeeId.Value)
+                : Employees.FirstOrDefault();
+
+            Plans.Clear();
+            foreach (var plan in plans.Where(x => x.Active))
+            {
+                Plans.Add(plan);
+            }
+
+            SelectedPlan = Plans.FirstOrDefault();
+            // This waits for the enrollment load so that a caller awaiting LoadAsync (for example
+            // Refresh) sees enrollments and estimates filled in.
+            await LoadEmployeeEnrollmentsAsync();
         }
-
-        // Setting SelectedEmployee already starts an enrollment load through its setter. The
-        // explicit await below then runs a second load; each one replaces the Enrollments
-        // collection in a single step after its fetch completes.
-        SelectedEmployee = _initialEmployeeId.HasValue
-            ? Employees.FirstOrDefault(x => x.Id == _initialEmployeeId.Value)
-            : Employees.FirstOrDefault();
-
-        Plans.Clear();
-        foreach (var plan in plans.Where(x => x.Active))
+        catch (Exception ex)
         {
-            Plans.Add(plan);
+            StatusMessage = "Could not load benefits: " + ex.Message;
         }
-
-        SelectedPlan = Plans.FirstOrDefault();
-        // This waits for the enrollment load so that a caller awaiting LoadAsync (for example
-        // Refresh) sees enrollments and estimates filled in.
-        await LoadEmployeeEnrollmentsAsync();
     }
 
     private async Task LoadEmployeeEnrollmentsAsync()
     {
-        if (SelectedEmployee is null)
+        try
         {
+            if (SelectedEmployee is null)
+            {
+                Enrollments.Clear();
+                return;
+            }
+
+            var employee = SelectedEmployee;
+            var enrollments = await _benefitService.GetEnrollmentsAsync(_companyId, employee.Id);
+            if (!ReferenceEquals(employee, SelectedEmployee))
+            {
+                return;
+            }
+
             Enrollments.Clear();
-            return;
-        }
+            foreach (var enrollment in enrollments)
+            {
+                Enrollments.Add(enrollment);
+            }
 
-        var employee = SelectedEmployee;
-        var enrollments = await _benefitService.GetEnrollmentsAsync(_companyId, employee.Id);
-        if (!ReferenceEquals(employee, SelectedEmployee))
+            // Selecting the first enrollment triggers a recalculation through the setter, and the call
+            // below recalculates again. If the list is empty and the selection was already null, the
+            // setter does nothing, and only the explicit call refreshes the estimates.
+            SelectedEnrollment = Enrollments.FirstOrDefault();
+            await RecalculateEstimateAsync();
+        }
+        catch (Exception ex)
         {
-            return;
+            StatusMessage = "Could not load benefits: " + ex.Message;
         }
-
-        Enrollments.Clear();
-        foreach (var enrollment in enrollments)
-        {
-            Enrollments.Add(enrollment);
-        }
-
-        // Selecting the first enrollment triggers a recalculation through the setter, and the call
-        // below recalculates again. If the list is empty and the selection was already null, the
-        // setter does nothing, and only the explicit call refreshes the estimates.
-        SelectedEnrollment = Enrollments.FirstOrDefault();
-        await RecalculateEstimateAsync();
     }
 
     private async Task EnrollAsync()
@@ -235,39 +249,46 @@ public sealed class EmployeeBenefitsViewModel : ViewModelBase
     /// </summary>
     private async Task RecalculateEstimateAsync()
     {
-        if (SelectedEmployee is null)
+        try
         {
-            EstimatePerPay = 0m;
-            EstimateYtd = 0m;
-            EstimateEmployerPerPay = 0m;
-            return;
+            if (SelectedEmployee is null)
+            {
+                EstimatePerPay = 0m;
+                EstimateYtd = 0m;
+                EstimateEmployerPerPay = 0m;
+                return;
+            }
+
+            // Pay per period is estimated from the employee record: salaried staff use SalaryAmount,
+            // hourly staff use HourlyRate (or PayRate when HourlyRate is zero or less) times 80 hours,
+            // and hybrid staff get both summed. For example, a hybrid employee with SalaryAmount 1,000
+            // and HourlyRate 20 gives 1,000 + 20 × 80 = 2,600.
+            var estimatedCurrentPay = SelectedEmployee.PayType switch
+            {
+                PayType.Salary => SelectedEmployee.SalaryAmount,
+                PayType.Hybrid => SelectedEmployee.SalaryAmount + ((SelectedEmployee.HourlyRate > 0 ? SelectedEmployee.HourlyRate : SelectedEmployee.PayRate) * 80m),
+                _ => (SelectedEmployee.HourlyRate > 0 ? SelectedEmployee.HourlyRate : SelectedEmployee.PayRate) * 80m
+            };
+
+            var estimate = await _benefitService.CalculateForEmployeeAsync(_companyId, SelectedEmployee.Id, estimatedCurrentPay, DateTime.Today);
+            EstimatePerPay = estimate.TotalEmployeeDeductions;
+            EstimateYtd = estimate.Lines.Sum(x => x.YtdEmployeeAmount);
+            EstimateEmployerPerPay = estimate.TotalEmployerContributions;
+
+            // Lines that still have some headroom but no more than 500 remaining are flagged. A
+            // RemainingLimit of zero or less is left out, so a plan already at its limit gets no
+            // warning here.
+            var nearLimit = estimate.Lines.Where(x => x.RemainingLimit > 0m && x.RemainingLimit <= 500m).ToList();
+            if (nearLimit.Count > 0)
+            {
+                // This overwrites any earlier status, such as the "Enrolled …" text that was just set.
+                // When nothing is near a limit, the previous message stays.
+                StatusMessage = "Limit watch: " + string.Join(", ", nearLimit.Select(x => $"{x.PlanName} ({x.RemainingLimit:C} left)"));
+            }
         }
-
-        // Pay per period is estimated from the employee record: salaried staff use SalaryAmount,
-        // hourly staff use HourlyRate (or PayRate when HourlyRate is zero or less) times 80 hours,
-        // and hybrid staff get both summed. For example, a hybrid employee with SalaryAmount 1,000
-        // and HourlyRate 20 gives 1,000 + 20 × 80 = 2,600.
-        var estimatedCurrentPay = SelectedEmployee.PayType switch
+        catch (Exception ex)
         {
-            PayType.Salary => SelectedEmployee.SalaryAmount,
-            PayType.Hybrid => SelectedEmployee.SalaryAmount + ((SelectedEmployee.HourlyRate > 0 ? SelectedEmployee.HourlyRate : SelectedEmployee.PayRate) * 80m),
-            _ => (SelectedEmployee.HourlyRate > 0 ? SelectedEmployee.HourlyRate : SelectedEmployee.PayRate) * 80m
-        };
-
-        var estimate = await _benefitService.CalculateForEmployeeAsync(_companyId, SelectedEmployee.Id, estimatedCurrentPay, DateTime.Today);
-        EstimatePerPay = estimate.TotalEmployeeDeductions;
-        EstimateYtd = estimate.Lines.Sum(x => x.YtdEmployeeAmount);
-        EstimateEmployerPerPay = estimate.TotalEmployerContributions;
-
-        // Lines that still have some headroom but no more than 500 remaining are flagged. A
-        // RemainingLimit of zero or less is left out, so a plan already at its limit gets no
-        // warning here.
-        var nearLimit = estimate.Lines.Where(x => x.RemainingLimit > 0m && x.RemainingLimit <= 500m).ToList();
-        if (nearLimit.Count > 0)
-        {
-            // This overwrites any earlier status, such as the "Enrolled …" text that was just set.
-            // When nothing is near a limit, the previous message stays.
-            StatusMessage = "Limit watch: " + string.Join(", ", nearLimit.Select(x => $"{x.PlanName} ({x.RemainingLimit:C} left)"));
+            StatusMessage = "Could not load benefits: " + ex.Message;
         }
     }
 }

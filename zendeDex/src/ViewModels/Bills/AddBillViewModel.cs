@@ -124,60 +124,67 @@ public sealed class AddBillViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        Categories.Clear();
-        Vendors.Clear();
-
-        var categories = await _ledgerService.GetCategoriesAsync(_companyId).ConfigureAwait(true);
-        foreach (var category in categories)
+        try
         {
-            Categories.Add(category);
-        }
+            Categories.Clear();
+            Vendors.Clear();
 
-        var vendors = await _ledgerService.GetVendorsAsync(_companyId).ConfigureAwait(true);
-        foreach (var vendor in vendors)
-        {
-            Vendors.Add(vendor);
-        }
-
-        var options = await _ledgerService.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        Stores.Clear();
-        // "All" is dropped from the stores offered by the service because a new bill needs a
-        // concrete store.
-        foreach (var store in options.Stores.Where(x => !string.Equals(x, "All", StringComparison.OrdinalIgnoreCase)))
-        {
-            Stores.Add(store);
-        }
-
-        // Keeps at least one store in the list, so Stores[0] below always exists.
-        if (Stores.Count == 0)
-        {
-            Stores.Add("Main");
-        }
-
-        // StoreLocation starts as "Main", so this only runs when it has been cleared before
-        // loading finished.
-        if (string.IsNullOrWhiteSpace(StoreLocation))
-        {
-            StoreLocation = Stores[0];
-        }
-
-        // Runs last so that the values of the stored bill win over the defaults chosen above. If
-        // no bill is found, the form keeps its defaults, but a save still uses the edit id.
-        if (_editBillId.HasValue)
-        {
-            var existing = await _ledgerService.GetBillByIdAsync(_companyId, _editBillId.Value).ConfigureAwait(true);
-            if (existing is not null)
+            var categories = await _ledgerService.GetCategoriesAsync(_companyId).ConfigureAwait(true);
+            foreach (var category in categories)
             {
-                BillDate = existing.BillDate;
-                DueDate = existing.DueDate;
-                Vendor = existing.Vendor;
-                Category = existing.Category;
-                Amount = existing.Amount;
-                PaymentTerms = existing.PaymentTerms;
-                StoreLocation = existing.StoreLocation;
-                Notes = existing.Notes;
-                InvoicePath = existing.InvoicePath;
+                Categories.Add(category);
             }
+
+            var vendors = await _ledgerService.GetVendorsAsync(_companyId).ConfigureAwait(true);
+            foreach (var vendor in vendors)
+            {
+                Vendors.Add(vendor);
+            }
+
+            var options = await _ledgerService.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            Stores.Clear();
+            // "All" is dropped from the stores offered by the service because a new bill needs a
+            // concrete store.
+            foreach (var store in options.Stores.Where(x => !string.Equals(x, "All", StringComparison.OrdinalIgnoreCase)))
+            {
+                Stores.Add(store);
+            }
+
+            // Keeps at least one store in the list, so Stores[0] below always exists.
+            if (Stores.Count == 0)
+            {
+                Stores.Add("Main");
+            }
+
+            // StoreLocation starts as "Main", so this only runs when it has been cleared before
+            // loading finished.
+            if (string.IsNullOrWhiteSpace(StoreLocation))
+            {
+                StoreLocation = Stores[0];
+            }
+
+            // Runs last so that the values of the stored bill win over the defaults chosen above. If
+            // no bill is found, the form keeps its defaults, but a save still uses the edit id.
+            if (_editBillId.HasValue)
+            {
+                var existing = await _ledgerService.GetBillByIdAsync(_companyId, _editBillId.Value).ConfigureAwait(true);
+                if (existing is not null)
+                {
+                    BillDate = existing.BillDate;
+                    DueDate = existing.DueDate;
+                    Vendor = existing.Vendor;
+                    Category = existing.Category;
+                    Amount = existing.Amount;
+                    PaymentTerms = existing.PaymentTerms;
+                    StoreLocation = existing.StoreLocation;
+                    Notes = existing.Notes;
+                    InvoicePath = existing.InvoicePath;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load bill options: " + ex.Message;
         }
     }
 

@@ -69,11 +69,18 @@ public sealed class BillCategoryManagerViewModel : ViewModelBase
     /// </summary>
     private async Task LoadAsync()
     {
-        Items.Clear();
-        var categories = await _ledgerService.GetCategoriesAsync(_companyId).ConfigureAwait(true);
-        foreach (var category in categories)
+        try
         {
-            Items.Add(category);
+            Items.Clear();
+            var categories = await _ledgerService.GetCategoriesAsync(_companyId).ConfigureAwait(true);
+            foreach (var category in categories)
+            {
+                Items.Add(category);
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load categories: " + ex.Message;
         }
     }
 

@@ -53,12 +53,19 @@ public sealed class BillVendorManagerViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        // Cleared before the query, so the list is briefly empty and any unsaved edits in Items
-        // are discarded.
-        Items.Clear();
-        foreach (var item in await _ledgerService.GetVendorsAsync(_companyId).ConfigureAwait(true))
+        try
         {
-            Items.Add(item);
+            // Cleared before the query, so the list is briefly empty and any unsaved edits in Items
+            // are discarded.
+            Items.Clear();
+            foreach (var item in await _ledgerService.GetVendorsAsync(_companyId).ConfigureAwait(true))
+            {
+                Items.Add(item);
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load vendors: " + ex.Message;
         }
     }
 

@@ -86,19 +86,26 @@ public sealed class PayBillViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var bill = await _ledgerService.GetBillByIdAsync(_companyId, _billId).ConfigureAwait(true);
-        // An unknown bill leaves the amount at zero and the summary empty, so saving is refused
-        // until the user types a positive amount.
-        if (bill == null)
+        try
         {
-            return;
-        }
+            var bill = await _ledgerService.GetBillByIdAsync(_companyId, _billId).ConfigureAwait(true);
+            // An unknown bill leaves the amount at zero and the summary empty, so saving is refused
+            // until the user types a positive amount.
+            if (bill == null)
+            {
+                return;
+            }
 
-        // Clamped at zero so an overpaid bill prefills 0 rather than a negative figure, e.g.
-        // amount 100 and paid 120 gives 0, not -20.
-        var remaining = Math.Max(0m, bill.Amount - bill.AmountPaid);
-        AmountPaid = remaining;
-        BillSummary = $"{bill.Vendor} | Due {bill.DueDate:yyyy-MM-dd} | Remaining {remaining:N2}";
+            // Clamped at zero so an overpaid bill prefills 0 rather than a negative figure, e.g.
+            // amount 100 and paid 120 gives 0, not -20.
+            var remaining = Math.Max(0m, bill.Amount - bill.AmountPaid);
+            AmountPaid = remaining;
+            BillSummary = $"{bill.Vendor} | Due {bill.DueDate:yyyy-MM-dd} | Remaining {remaining:N2}";
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load the bill: " + ex.Message;
+        }
     }
 
     private async Task SaveAsync()

@@ -77,12 +77,19 @@ public sealed class RecurringBillViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        // The list is cleared before the await, so it shows empty while the fetch runs, and a
-        // failed fetch leaves it empty.
-        Items.Clear();
-        foreach (var item in await _ledgerService.GetRecurringAsync(_companyId).ConfigureAwait(true))
+        try
         {
-            Items.Add(item);
+            // The list is cleared before the await, so it shows empty while the fetch runs, and a
+            // failed fetch leaves it empty.
+            Items.Clear();
+            foreach (var item in await _ledgerService.GetRecurringAsync(_companyId).ConfigureAwait(true))
+            {
+                Items.Add(item);
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load recurring bills: " + ex.Message;
         }
     }
 

@@ -245,18 +245,25 @@ public partial class CompanyCardViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        if (!IsNewCompany)
+        try
         {
-            var company = await _companyService.GetByIdAsync(_company.Id).ConfigureAwait(true);
-            if (company is not null)
-                Company = company;
-            await ReloadHistoryAsync().ConfigureAwait(true);
-            await RefreshBackupFreshnessAsync().ConfigureAwait(true);
-            await AcquireRecordLockAsync().ConfigureAwait(true);
-        }
+            if (!IsNewCompany)
+            {
+                var company = await _companyService.GetByIdAsync(_company.Id).ConfigureAwait(true);
+                if (company is not null)
+                    Company = company;
+                await ReloadHistoryAsync().ConfigureAwait(true);
+                await RefreshBackupFreshnessAsync().ConfigureAwait(true);
+                await AcquireRecordLockAsync().ConfigureAwait(true);
+            }
 
-        StoresInput = string.Join(", ", Company.StoreList);
-        RefreshCompanyDisplays();
+            StoresInput = string.Join(", ", Company.StoreList);
+            RefreshCompanyDisplays();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = string.Format(AppResources.CompanyCard_StatusLoadFailedFormat, ex.Message);
+        }
     }
 
     private async Task ReloadHistoryAsync()

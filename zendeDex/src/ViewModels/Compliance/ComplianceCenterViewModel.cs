@@ -200,45 +200,59 @@ public sealed class ComplianceCenterViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        CompanyOptions.Clear();
-        CompanyOptions.Add(new CompanyFilterItem { CompanyId = null, Name = "All Companies" });
-        var companies = await _aggregationService.GetCompaniesAsync();
-        foreach (var c in companies)
-            CompanyOptions.Add(new CompanyFilterItem { CompanyId = c.CompanyId, Name = c.Name });
+        try
+        {
+            CompanyOptions.Clear();
+            CompanyOptions.Add(new CompanyFilterItem { CompanyId = null, Name = "All Companies" });
+            var companies = await _aggregationService.GetCompaniesAsync();
+            foreach (var c in companies)
+                CompanyOptions.Add(new CompanyFilterItem { CompanyId = c.CompanyId, Name = c.Name });
 
-        // Setting SelectedCompany here starts a refresh through its setter, and the next line
-        // awaits a second one. Both can be running at the same time.
-        SelectedCompany = CompanyOptions.FirstOrDefault();
-        await RefreshAsync();
+            // Setting SelectedCompany here starts a refresh through its setter, and the next line
+            // awaits a second one. Both can be running at the same time.
+            SelectedCompany = CompanyOptions.FirstOrDefault();
+            await RefreshAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load compliance data: " + ex.Message;
+        }
     }
 
     private async Task RefreshAsync()
     {
-        var version = ++_refreshVersion;
-        var companyId = SelectedCompany?.CompanyId;
-        var summary = await _aggregationService.GetSummaryAsync(companyId, SelectedYear);
-        // Only the most recently started refresh applies its result.
-        if (version != _refreshVersion) return;
-        // The summary is cached so that changing the month rebuilds the calendar without calling
-        // the service again. The month setter relies on this.
-        _currentSummary = summary;
+        try
+        {
+            var version = ++_refreshVersion;
+            var companyId = SelectedCompany?.CompanyId;
+            var summary = await _aggregationService.GetSummaryAsync(companyId, SelectedYear);
+            // Only the most recently started refresh applies its result.
+            if (version != _refreshVersion) return;
+            // The summary is cached so that changing the month rebuilds the calendar without calling
+            // the service again. The month setter relies on this.
+            _currentSummary = summary;
 
-        FilingsAccepted = summary.FilingsAccepted;
-        FilingsRejected = summary.FilingsRejected;
-        FilingsPending = summary.FilingsPending;
-        PaymentsDue = summary.PaymentsDue;
-        PaymentsOverdue = summary.PaymentsOverdue;
+            FilingsAccepted = summary.FilingsAccepted;
+            FilingsRejected = summary.FilingsRejected;
+            FilingsPending = summary.FilingsPending;
+            PaymentsDue = summary.PaymentsDue;
+            PaymentsOverdue = summary.PaymentsOverdue;
 
-        // Filings are shown newest submitted first, payments by earliest due date, and alerts
-        // newest first.
-        Replace(FilingStatuses, summary.FilingStatuses.OrderByDescending(x => x.SubmittedUtc));
-        Replace(PaymentObligations, summary.PaymentObligations.OrderBy(x => x.DueDate));
-        Replace(Alerts, summary.Alerts.OrderByDescending(x => x.CreatedAt));
-        BuildEFileStatusSummary(summary.FilingStatuses);
+            // Filings are shown newest submitted first, payments by earliest due date, and alerts
+            // newest first.
+            Replace(FilingStatuses, summary.FilingStatuses.OrderByDescending(x => x.SubmittedUtc));
+            Replace(PaymentObligations, summary.PaymentObligations.OrderBy(x => x.DueDate));
+            Replace(Alerts, summary.Alerts.OrderByDescending(x => x.CreatedAt));
+            BuildEFileStatusSummary(summary.FilingStatuses);
 
-        BuildCalendarFromCurrentSummary();
+            BuildCalendarFromCurrentSummary();
 
-        StatusMessage = $"Loaded {FilingStatuses.Count} filings, {PaymentObligations.Count} payments, {Alerts.Count} alerts.";
+            StatusMessage = $"Loaded {FilingStatuses.Count} filings, {PaymentObligations.Count} payments, {Alerts.Count} alerts.";
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load compliance data: " + ex.Message;
+        }
     }
 
     private void BuildCalendarFromCurrentSummary()

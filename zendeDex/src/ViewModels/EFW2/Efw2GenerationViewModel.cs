@@ -94,14 +94,21 @@ public sealed class Efw2GenerationViewModel : ViewModelBase
 
     public async Task LoadCompaniesAsync()
     {
-        var companies = await _companyService.GetAllAsync();
-        Companies.Clear();
-        foreach (var company in companies)
-            Companies.Add(company);
+        try
+        {
+            var companies = await _companyService.GetAllAsync();
+            Companies.Clear();
+            foreach (var company in companies)
+                Companies.Add(company);
 
-        SelectedCompany = _initialCompanyId is null
-            ? Companies.FirstOrDefault()
-            : Companies.FirstOrDefault(c => c.Id == _initialCompanyId.Value) ?? Companies.FirstOrDefault();
+            SelectedCompany = _initialCompanyId is null
+                ? Companies.FirstOrDefault()
+                : Companies.FirstOrDefault(c => c.Id == _initialCompanyId.Value) ?? Companies.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Could not load companies: {ex.Message}";
+        }
     }
 
     private async Task GenerateEfw2FileAsync()

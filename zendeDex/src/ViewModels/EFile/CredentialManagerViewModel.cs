@@ -576,36 +576,43 @@ public sealed class CredentialManagerViewModel : ViewModelBase
 
     private async Task LoadEnvironmentAsync()
     {
-        var settings = await _settingsService.LoadAsync();
-        SelectedEnvironment = settings.CurrentEFileEnvironment;
-        UseManagedApiRelay = settings.UseManagedEFileApiRelay;
-        var resolvedRole = _authorizationService.ResolveRole(settings.ClientConsoleRole);
-        _currentRoleLabel = _authorizationService.ToDisplayLabel(resolvedRole);
-        CanCurrentRoleManageCredentials = _authorizationService.CanAccess(
-            AppCapability.ManagementOperations,
-            resolvedRole);
-        // A role without management rights forces the override off, so relay-mode users cannot
-        // keep editing local credentials.
-        if (!CanCurrentRoleManageCredentials)
+        try
         {
-            AllowUserProvidedCredentials = false;
+            var settings = await _settingsService.LoadAsync();
+            SelectedEnvironment = settings.CurrentEFileEnvironment;
+            UseManagedApiRelay = settings.UseManagedEFileApiRelay;
+            var resolvedRole = _authorizationService.ResolveRole(settings.ClientConsoleRole);
+            _currentRoleLabel = _authorizationService.ToDisplayLabel(resolvedRole);
+            CanCurrentRoleManageCredentials = _authorizationService.CanAccess(
+                AppCapability.ManagementOperations,
+                resolvedRole);
+            // A role without management rights forces the override off, so relay-mode users cannot
+            // keep editing local credentials.
+            if (!CanCurrentRoleManageCredentials)
+            {
+                AllowUserProvidedCredentials = false;
+            }
+            // The trailing slash is trimmed here so line 973 can add exactly one.
+            _managedApiBaseUrl = settings.ManagedEFileApiBaseUrl?.Trim().TrimEnd('/') ?? string.Empty;
+            _managedApiKey = settings.ManagedEFileApiKey?.Trim() ?? string.Empty;
+            IrsTestEndpoint = settings.IrsTestEndpoint;
+            IrsProductionEndpoint = settings.IrsProductionEndpoint;
+            SsaTestEndpoint = settings.SsaTestEndpoint;
+            SsaProductionEndpoint = settings.SsaProductionEndpoint;
+            NcTestEndpoint = settings.NcTestEndpoint;
+            NcProductionEndpoint = settings.NcProductionEndpoint;
+            NcTestTokenEndpoint = settings.NcTestTokenEndpoint;
+            NcProductionTokenEndpoint = settings.NcProductionTokenEndpoint;
+            NcOAuthScope = settings.NcOAuthScope;
+            // The relay summary is awaited before the checklist is computed, because relay-mode
+            // readiness reads the relay flags.
+            await LoadRelayCredentialSummaryAsync();
+            RefreshSetupChecklist();
         }
-        // The trailing slash is trimmed here so line 973 can add exactly one.
-        _managedApiBaseUrl = settings.ManagedEFileApiBaseUrl?.Trim().TrimEnd('/') ?? string.Empty;
-        _managedApiKey = settings.ManagedEFileApiKey?.Trim() ?? string.Empty;
-        IrsTestEndpoint = settings.IrsTestEndpoint;
-        IrsProductionEndpoint = settings.IrsProductionEndpoint;
-        SsaTestEndpoint = settings.SsaTestEndpoint;
-        SsaProductionEndpoint = settings.SsaProductionEndpoint;
-        NcTestEndpoint = settings.NcTestEndpoint;
-        NcProductionEndpoint = settings.NcProductionEndpoint;
-        NcTestTokenEndpoint = settings.NcTestTokenEndpoint;
-        NcProductionTokenEndpoint = settings.NcProductionTokenEndpoint;
-        NcOAuthScope = settings.NcOAuthScope;
-        // The relay summary is awaited before the checklist is computed, because relay-mode
-        // readiness reads the relay flags.
-        await LoadRelayCredentialSummaryAsync();
-        RefreshSetupChecklist();
+        catch (Exception ex)
+        {
+            StatusMessage = string.Format(AppResources.CredentialManager_StatusLoadFailedFormat, ex.Message);
+        }
     }
 
     /// <summary>
@@ -717,65 +724,72 @@ public sealed class CredentialManagerViewModel : ViewModelBase
     /// </summary>
     private async Task LoadCredentialsAsync()
     {
-        var settings = await _settingsService.LoadAsync();
-        UseManagedApiRelay = settings.UseManagedEFileApiRelay;
-
-        // When editing is blocked, the fields are cleared so decrypted secrets never stay in the
-        // bound properties.
-        if (!IsLocalCredentialEditingEnabled)
+        try
         {
-            ClearLocalCredentialFields();
-            // The credential properties are plain auto-properties without change notification, so
-            // an empty property name tells bindings that every property changed.
+            var settings = await _settingsService.LoadAsync();
+            UseManagedApiRelay = settings.UseManagedEFileApiRelay;
+
+            // When editing is blocked, the fields are cleared so decrypted secrets never stay in the
+            // bound properties.
+            if (!IsLocalCredentialEditingEnabled)
+            {
+                ClearLocalCredentialFields();
+                // The credential properties are plain auto-properties without change notification, so
+                // an empty property name tells bindings that every property changed.
+                OnPropertyChanged(string.Empty);
+                RefreshSetupChecklist();
+                return;
+            }
+
+            var irs = _companyId.HasValue
+                ? await _vaultService.LoadIrsCredentialsAsync(_companyId.Value)
+                : await _vaultService.LoadIrsCredentialsAsync();
+            // A missing group (null) leaves the current field values untouched instead of clearing
+            // them.
+            if (irs is not null)
+            {
+                IrsEFIN = irs.EFIN;
+                IrsSoftwareId = irs.SoftwareId;
+                IrsMeFUserId = irs.MeFUserId;
+                IrsMeFPassword = _vaultService.DecryptSecret(irs.MeFPasswordEncrypted);
+                // Empty byte arrays map back to an empty string, so the boxes stay blank rather than
+                // showing empty Base64.
+                IrsPublicKeyBase64 = irs.PublicKey.Length == 0 ? string.Empty : Convert.ToBase64String(irs.PublicKey);
+                IrsTdsCertBase64 = irs.TdsCertificate.Length == 0 ? string.Empty : Convert.ToBase64String(irs.TdsCertificate);
+                IrsPrivateKeyBase64 = irs.TdsPrivateKey.Length == 0 ? string.Empty : Convert.ToBase64String(irs.TdsPrivateKey);
+                IrsTinMatchingEnabled = irs.TINMatchingEnabled;
+            }
+
+            var ssa = _companyId.HasValue
+                ? await _vaultService.LoadSsaCredentialsAsync(_companyId.Value)
+                : await _vaultService.LoadSsaCredentialsAsync();
+            if (ssa is not null)
+            {
+                SsaSubmitterId = ssa.SubmitterId;
+                SsaTransmitterPin = ssa.TransmitterPin;
+                SsaEmployerPin = ssa.EmployerPin;
+                SsaUsername = ssa.BsoUsername;
+                SsaPassword = _vaultService.DecryptSecret(ssa.BsoPasswordEncrypted);
+            }
+
+            var nc = _companyId.HasValue
+                ? await _vaultService.LoadNcDorCredentialsAsync(_companyId.Value)
+                : await _vaultService.LoadNcDorCredentialsAsync();
+            if (nc is not null)
+            {
+                NcApiKey = nc.ApiKey;
+                NcClientId = nc.ClientId;
+                NcClientSecret = _vaultService.DecryptSecret(nc.ClientSecretEncrypted);
+                NcOAuthToken = _vaultService.DecryptSecret(nc.OAuthTokenEncrypted);
+            }
+
             OnPropertyChanged(string.Empty);
             RefreshSetupChecklist();
-            return;
         }
-
-        var irs = _companyId.HasValue
-            ? await _vaultService.LoadIrsCredentialsAsync(_companyId.Value)
-            : await _vaultService.LoadIrsCredentialsAsync();
-        // A missing group (null) leaves the current field values untouched instead of clearing
-        // them.
-        if (irs is not null)
+        catch (Exception ex)
         {
-            IrsEFIN = irs.EFIN;
-            IrsSoftwareId = irs.SoftwareId;
-            IrsMeFUserId = irs.MeFUserId;
-            IrsMeFPassword = _vaultService.DecryptSecret(irs.MeFPasswordEncrypted);
-            // Empty byte arrays map back to an empty string, so the boxes stay blank rather than
-            // showing empty Base64.
-            IrsPublicKeyBase64 = irs.PublicKey.Length == 0 ? string.Empty : Convert.ToBase64String(irs.PublicKey);
-            IrsTdsCertBase64 = irs.TdsCertificate.Length == 0 ? string.Empty : Convert.ToBase64String(irs.TdsCertificate);
-            IrsPrivateKeyBase64 = irs.TdsPrivateKey.Length == 0 ? string.Empty : Convert.ToBase64String(irs.TdsPrivateKey);
-            IrsTinMatchingEnabled = irs.TINMatchingEnabled;
+            StatusMessage = string.Format(AppResources.CredentialManager_StatusLoadFailedFormat, ex.Message);
         }
-
-        var ssa = _companyId.HasValue
-            ? await _vaultService.LoadSsaCredentialsAsync(_companyId.Value)
-            : await _vaultService.LoadSsaCredentialsAsync();
-        if (ssa is not null)
-        {
-            SsaSubmitterId = ssa.SubmitterId;
-            SsaTransmitterPin = ssa.TransmitterPin;
-            SsaEmployerPin = ssa.EmployerPin;
-            SsaUsername = ssa.BsoUsername;
-            SsaPassword = _vaultService.DecryptSecret(ssa.BsoPasswordEncrypted);
-        }
-
-        var nc = _companyId.HasValue
-            ? await _vaultService.LoadNcDorCredentialsAsync(_companyId.Value)
-            : await _vaultService.LoadNcDorCredentialsAsync();
-        if (nc is not null)
-        {
-            NcApiKey = nc.ApiKey;
-            NcClientId = nc.ClientId;
-            NcClientSecret = _vaultService.DecryptSecret(nc.ClientSecretEncrypted);
-            NcOAuthToken = _vaultService.DecryptSecret(nc.OAuthTokenEncrypted);
-        }
-
-        OnPropertyChanged(string.Empty);
-        RefreshSetupChecklist();
     }
 
     private async Task ValidateCredentialsAsync()
@@ -820,19 +834,26 @@ public sealed class CredentialManagerViewModel : ViewModelBase
 
     private async Task LoadForm8655AuthorizationAsync()
     {
-        // Form 8655 tracking needs a company. Both the load and the save silently do nothing when
-        // there is no company or when it is not found.
-        if (!CanTrackForm8655 || !_companyId.HasValue)
-            return;
+        try
+        {
+            // Form 8655 tracking needs a company. Both the load and the save silently do nothing when
+            // there is no company or when it is not found.
+            if (!CanTrackForm8655 || !_companyId.HasValue)
+                return;
 
-        var company = await _companyService.GetByIdAsync(_companyId.Value);
-        if (company is null)
-            return;
+            var company = await _companyService.GetByIdAsync(_companyId.Value);
+            if (company is null)
+                return;
 
-        Form8655Status = company.Form8655Status;
-        Form8655ReferenceNumber = company.Form8655ReferenceNumber ?? string.Empty;
-        Form8655SignedAtUtc = company.Form8655SignedAtUtc;
-        Form8655ApprovedAtUtc = company.Form8655ApprovedAtUtc;
+            Form8655Status = company.Form8655Status;
+            Form8655ReferenceNumber = company.Form8655ReferenceNumber ?? string.Empty;
+            Form8655SignedAtUtc = company.Form8655SignedAtUtc;
+            Form8655ApprovedAtUtc = company.Form8655ApprovedAtUtc;
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = string.Format(AppResources.CredentialManager_StatusLoadFailedFormat, ex.Message);
+        }
     }
 
     private async Task SaveForm8655AuthorizationAsync()
