@@ -261,58 +261,72 @@ public sealed class EFileAnalyticsDashboardViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        // Options come from an unfiltered load, once. Refreshes never rebuild them, so picking one
-        // filter does not shrink the choices in the others.
-        var initial = await _analyticsService.GetSummaryAsync(new EFileAnalyticsFilter());
-        PopulateFilterOptions(initial.FilteredSubmissions);
-        await RefreshAsync();
+        try
+        {
+            // Options come from an unfiltered load, once. Refreshes never rebuild them, so picking
+            // one filter does not shrink the choices in the others.
+            var initial = await _analyticsService.GetSummaryAsync(new EFileAnalyticsFilter());
+            PopulateFilterOptions(initial.FilteredSubmissions);
+            await RefreshAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Unable to load e-file analytics: {ex.Message}";
+        }
     }
 
     public async Task RefreshAsync()
     {
-        // "All" is passed through unchanged, so the service must treat it as no filter.
-        var filter = new EFileAnalyticsFilter
+        try
         {
-            StartDateUtc = StartDate,
-            EndDateUtc = EndDate,
-            Company = SelectedCompany,
-            FormType = SelectedFormType,
-            Jurisdiction = SelectedJurisdiction,
-            Status = SelectedStatus,
-            TimeGrouping = SelectedTimeGrouping
-        };
+            // "All" is passed through unchanged, so the service must treat it as no filter.
+            var filter = new EFileAnalyticsFilter
+            {
+                StartDateUtc = StartDate,
+                EndDateUtc = EndDate,
+                Company = SelectedCompany,
+                FormType = SelectedFormType,
+                Jurisdiction = SelectedJurisdiction,
+                Status = SelectedStatus,
+                TimeGrouping = SelectedTimeGrouping
+            };
 
-        var version = ++_refreshVersion;
-        var summary = await _analyticsService.GetSummaryAsync(filter);
-        if (version != _refreshVersion)
-        {
-            return;
+            var version = ++_refreshVersion;
+            var summary = await _analyticsService.GetSummaryAsync(filter);
+            if (version != _refreshVersion)
+            {
+                return;
+            }
+
+            TotalSubmissions = summary.TotalSubmissions;
+            AcceptedCount = summary.AcceptedCount;
+            RejectedCount = summary.RejectedCount;
+            PendingCount = summary.PendingCount;
+            SuccessRatePercent = summary.SuccessRatePercent;
+
+            Submissions.Clear();
+            foreach (var record in summary.FilteredSubmissions)
+            {
+                Submissions.Add(record);
+            }
+
+            BuildFormBars(summary.SubmissionsByFormType);
+            BuildStatusPie(summary.AcceptedCount, summary.RejectedCount, summary.PendingCount);
+            BuildTimeSeries(summary.SubmissionsOverTime);
+
+            TopErrorCodes.Clear();
+            foreach (var error in summary.TopErrorCodes)
+            {
+                TopErrorCodes.Add(error);
+            }
+
+            // The count reflects the filtered list, not every filing.
+            StatusMessage = $"Showing {Submissions.Count} submissions.";
         }
-
-        TotalSubmissions = summary.TotalSubmissions;
-        AcceptedCount = summary.AcceptedCount;
-        RejectedCount = summary.RejectedCount;
-        PendingCount = summary.PendingCount;
-        SuccessRatePercent = summary.SuccessRatePercent;
-
-        Submissions.Clear();
-        foreach (var record in summary.FilteredSubmissions)
+        catch (Exception ex)
         {
-            Submissions.Add(record);
+            StatusMessage = $"Unable to load e-file analytics: {ex.Message}";
         }
-
-        BuildFormBars(summary.SubmissionsByFormType);
-        BuildStatusPie(summary.AcceptedCount, summary.RejectedCount, summary.PendingCount);
-        BuildTimeSeries(summary.SubmissionsOverTime);
-
-        TopErrorCodes.Clear();
-        foreach (var error in summary.TopErrorCodes)
-        {
-            TopErrorCodes.Add(error);
-        }
-
-        // The count reflects the filtered list, not every filing.
-        StatusMessage = $"Showing {Submissions.Count} submissions.";
     }
 
     private void PopulateFilterOptions(IReadOnlyList<EFileSubmissionRecord> records)

@@ -473,28 +473,35 @@ public class EmployeeCardViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        _company = await _companyService.GetByIdAsync(_companyId).ConfigureAwait(true);
-        WorkersCompClassCodes = await _workersCompService.GetActiveClassCodesAsync(_companyId).ConfigureAwait(true);
-        OnPropertyChanged(nameof(WorkersCompClassCodes));
-        if (!IsNewEmployee)
+        try
         {
-            var employee = await _employeeService.GetByIdAsync(_companyId, Employee.Id).ConfigureAwait(true);
-            if (employee is not null)
-                Employee = employee;
-            TaxSetup = await _employeeService.GetTaxSetupAsync(_companyId, Employee.Id).ConfigureAwait(true)
-                       ?? new EmployeeTaxSetup { EmployeeId = Employee.Id };
-            if (string.IsNullOrWhiteSpace(TaxSetup.FederalW4Version))
-                TaxSetup.FederalW4Version = W4Version2020OrLater;
-            LeaveBalances = await _employeeService.GetLeaveBalancesAsync(_companyId, Employee.Id).ConfigureAwait(true)
-                            ?? new EmployeeLeaveBalances { EmployeeId = Employee.Id };
-            await ReloadRecordsAsync().ConfigureAwait(true);
-            await RefreshYtdAsync().ConfigureAwait(true);
-            await AcquireRecordLockAsync().ConfigureAwait(true);
-        }
+            _company = await _companyService.GetByIdAsync(_companyId).ConfigureAwait(true);
+            WorkersCompClassCodes = await _workersCompService.GetActiveClassCodesAsync(_companyId).ConfigureAwait(true);
+            OnPropertyChanged(nameof(WorkersCompClassCodes));
+            if (!IsNewEmployee)
+            {
+                var employee = await _employeeService.GetByIdAsync(_companyId, Employee.Id).ConfigureAwait(true);
+                if (employee is not null)
+                    Employee = employee;
+                TaxSetup = await _employeeService.GetTaxSetupAsync(_companyId, Employee.Id).ConfigureAwait(true)
+                           ?? new EmployeeTaxSetup { EmployeeId = Employee.Id };
+                if (string.IsNullOrWhiteSpace(TaxSetup.FederalW4Version))
+                    TaxSetup.FederalW4Version = W4Version2020OrLater;
+                LeaveBalances = await _employeeService.GetLeaveBalancesAsync(_companyId, Employee.Id).ConfigureAwait(true)
+                                ?? new EmployeeLeaveBalances { EmployeeId = Employee.Id };
+                await ReloadRecordsAsync().ConfigureAwait(true);
+                await RefreshYtdAsync().ConfigureAwait(true);
+                await AcquireRecordLockAsync().ConfigureAwait(true);
+            }
 
-        _savedPayRate = Employee.PayRate;
-        _savedTaxSetupJson = JsonSerializer.Serialize(TaxSetup);
-        RefreshEmployeeDisplays();
+            _savedPayRate = Employee.PayRate;
+            _savedTaxSetupJson = JsonSerializer.Serialize(TaxSetup);
+            RefreshEmployeeDisplays();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Could not load employee: {ex.Message}";
+        }
     }
 
     private async Task ReloadRecordsAsync()

@@ -268,25 +268,32 @@ public sealed class ExecutiveDashboardViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        // The preference loads first so the mode is in place before the first refresh draws the
-        // charts.
-        await LoadSimpleModePreferenceAsync().ConfigureAwait(true);
-
-        var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        ReplaceItems(Stores, options.Stores);
-        ReplaceItems(Categories, options.Categories);
-        ReplaceItems(Vendors, options.Vendors);
-        ReplaceItems(Customers, options.Customers);
-        ReplaceItems(Statuses, options.Statuses);
-
-        // A store passed in at construction that is not among the loaded options is replaced by
-        // the first option, or "All" when the list is empty.
-        if (!Stores.Contains(SelectedStore))
+        try
         {
-            SelectedStore = Stores.FirstOrDefault() ?? "All";
-        }
+            // The preference loads first so the mode is in place before the first refresh draws the
+            // charts.
+            await LoadSimpleModePreferenceAsync().ConfigureAwait(true);
 
-        await RefreshAsync().ConfigureAwait(true);
+            var options = await _service.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            ReplaceItems(Stores, options.Stores);
+            ReplaceItems(Categories, options.Categories);
+            ReplaceItems(Vendors, options.Vendors);
+            ReplaceItems(Customers, options.Customers);
+            ReplaceItems(Statuses, options.Statuses);
+
+            // A store passed in at construction that is not among the loaded options is replaced by
+            // the first option, or "All" when the list is empty.
+            if (!Stores.Contains(SelectedStore))
+            {
+                SelectedStore = Stores.FirstOrDefault() ?? "All";
+            }
+
+            await RefreshAsync().ConfigureAwait(true);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to generate executive dashboard: " + ex.Message;
+        }
     }
 
     private async Task LoadSimpleModePreferenceAsync()

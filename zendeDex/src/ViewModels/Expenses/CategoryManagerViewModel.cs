@@ -42,8 +42,8 @@ public sealed class CategoryManagerViewModel : ViewModelBase
         DeleteSelectedCommand = new AsyncRelayCommand(DeleteSelectedAsync);
         CloseCommand = new RelayCommand(() => _close());
 
-        // Fire-and-forget initial load; unlike AddExpenseViewModel, LoadAsync has no catch, so a
-        // failure here is not shown in StatusMessage.
+        // Fire-and-forget initial load; LoadAsync catches its own failure and shows it in
+        // StatusMessage.
         _ = LoadAsync();
     }
 
@@ -79,12 +79,19 @@ public sealed class CategoryManagerViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        // Clearing first means a reload shows an empty list while the query runs.
-        Categories.Clear();
-        var rows = await _ledgerService.GetCategoriesAsync(_companyId).ConfigureAwait(true);
-        foreach (var row in rows)
+        try
         {
-            Categories.Add(row);
+            // Clearing first means a reload shows an empty list while the query runs.
+            Categories.Clear();
+            var rows = await _ledgerService.GetCategoriesAsync(_companyId).ConfigureAwait(true);
+            foreach (var row in rows)
+            {
+                Categories.Add(row);
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load categories: " + ex.Message;
         }
     }
 

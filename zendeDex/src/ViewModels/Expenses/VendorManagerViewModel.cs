@@ -77,13 +77,20 @@ public sealed class VendorManagerViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        // The list is cleared before the fetch, so it stays empty while the fetch runs and stays
-        // empty if the fetch throws.
-        Vendors.Clear();
-        var rows = await _ledgerService.GetVendorsAsync(_companyId).ConfigureAwait(true);
-        foreach (var row in rows)
+        try
         {
-            Vendors.Add(row);
+            // The list is cleared before the fetch, so it stays empty while the fetch runs and
+            // stays empty if the fetch throws.
+            Vendors.Clear();
+            var rows = await _ledgerService.GetVendorsAsync(_companyId).ConfigureAwait(true);
+            foreach (var row in rows)
+            {
+                Vendors.Add(row);
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load vendors: " + ex.Message;
         }
     }
 

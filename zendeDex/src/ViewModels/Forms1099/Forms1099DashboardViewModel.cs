@@ -155,28 +155,35 @@ public sealed class Forms1099DashboardViewModel : ViewModelBase
 
     private async Task LoadPayersAsync()
     {
-        var companies = await _companyService.GetAllAsync();
-        Payers.Clear();
-        foreach (var c in companies)
-            Payers.Add(c);
-
-        // An initial company id that matches no loaded company falls back to the first payer, so
-        // the screen still opens on some company. With no companies at all, selected is null and
-        // LoadPayeesAsync returns without doing anything.
-        var selected = _initialCompanyId is null
-            ? Payers.FirstOrDefault()
-            : Payers.FirstOrDefault(c => c.Id == _initialCompanyId.Value) ?? Payers.FirstOrDefault();
-        // Assigns the backing field directly instead of going through SelectedPayer, because the
-        // setter would start its own LoadPayeesAsync and the await below would then load the
-        // payees a second time. The change notice and the command re-query are raised by hand to
-        // stand in for what the setter would have done.
-        if (!ReferenceEquals(_selectedPayer, selected))
+        try
         {
-            _selectedPayer = selected;
-            OnPropertyChanged(nameof(SelectedPayer));
-            CommandManager.InvalidateRequerySuggested();
+            var companies = await _companyService.GetAllAsync();
+            Payers.Clear();
+            foreach (var c in companies)
+                Payers.Add(c);
+
+            // An initial company id that matches no loaded company falls back to the first payer,
+            // so the screen still opens on some company. With no companies at all, selected is null
+            // and LoadPayeesAsync returns without doing anything.
+            var selected = _initialCompanyId is null
+                ? Payers.FirstOrDefault()
+                : Payers.FirstOrDefault(c => c.Id == _initialCompanyId.Value) ?? Payers.FirstOrDefault();
+            // Assigns the backing field directly instead of going through SelectedPayer, because
+            // the setter would start its own LoadPayeesAsync and the await below would then load
+            // the payees a second time. The change notice and the command re-query are raised by
+            // hand to stand in for what the setter would have done.
+            if (!ReferenceEquals(_selectedPayer, selected))
+            {
+                _selectedPayer = selected;
+                OnPropertyChanged(nameof(SelectedPayer));
+                CommandManager.InvalidateRequerySuggested();
+            }
+            await LoadPayeesAsync();
         }
-        await LoadPayeesAsync();
+        catch (Exception ex)
+        {
+            StatusMessage = $"Could not load 1099 data: {ex.Message}";
+        }
     }
 
     private async Task LoadPayeesAsync()

@@ -70,33 +70,40 @@ public sealed class GarnishmentRemittanceViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var orders = (await _garnishmentService.GetOrdersAsync(_companyId)).ToDictionary(x => x.GarnishmentId);
-        var open = await _garnishmentService.GetTransactionsAsync(_companyId, includeRemitted: false);
-        Rows.Clear();
-        foreach (var group in open
-                     .GroupBy(x => orders.TryGetValue(x.GarnishmentId, out var order) && !string.IsNullOrWhiteSpace(order.IssuingAgency)
-                         ? order.IssuingAgency.Trim()
-                         : "(no agency)")
-                     .OrderBy(x => x.Key, StringComparer.OrdinalIgnoreCase))
+        try
         {
-            var transactions = group.ToList();
-            Rows.Add(new GarnishmentRemittanceRow
+            var orders = (await _garnishmentService.GetOrdersAsync(_companyId)).ToDictionary(x => x.GarnishmentId);
+            var open = await _garnishmentService.GetTransactionsAsync(_companyId, includeRemitted: false);
+            Rows.Clear();
+            foreach (var group in open
+                         .GroupBy(x => orders.TryGetValue(x.GarnishmentId, out var order) && !string.IsNullOrWhiteSpace(order.IssuingAgency)
+                             ? order.IssuingAgency.Trim()
+                             : "(no agency)")
+                         .OrderBy(x => x.Key, StringComparer.OrdinalIgnoreCase))
             {
-                Agency = group.Key,
-                StartDate = transactions.Min(x => x.Timestamp).Date,
-                EndDate = transactions.Max(x => x.Timestamp).Date,
-                TransactionCount = transactions.Count,
-                TotalAmount = transactions.Sum(x => x.AmountWithheld),
-                PendingTransactionIds = transactions.Where(x => x.RemittanceStatus == GarnishmentRemittanceStatus.Pending).Select(x => x.TransactionId).ToList(),
-                TransactionIds = transactions.Select(x => x.TransactionId).ToList()
-            });
-        }
+                var transactions = group.ToList();
+                Rows.Add(new GarnishmentRemittanceRow
+                {
+                    Agency = group.Key,
+                    StartDate = transactions.Min(x => x.Timestamp).Date,
+                    EndDate = transactions.Max(x => x.Timestamp).Date,
+                    TransactionCount = transactions.Count,
+                    TotalAmount = transactions.Sum(x => x.AmountWithheld),
+                    PendingTransactionIds = transactions.Where(x => x.RemittanceStatus == GarnishmentRemittanceStatus.Pending).Select(x => x.TransactionId).ToList(),
+                    TransactionIds = transactions.Select(x => x.TransactionId).ToList()
+                });
+            }
 
-        SelectedRow = Rows.FirstOrDefault();
-        StatusMessage = Rows.Count == 0
-            ? "No garnishment withholdings are waiting to be remitted."
-            : $"{Rows.Sum(x => x.TransactionCount)} withholding(s) to remit to {Rows.Count} agency(ies).";
-        CommandManager.InvalidateRequerySuggested();
+            SelectedRow = Rows.FirstOrDefault();
+            StatusMessage = Rows.Count == 0
+                ? "No garnishment withholdings are waiting to be remitted."
+                : $"{Rows.Sum(x => x.TransactionCount)} withholding(s) to remit to {Rows.Count} agency(ies).";
+            CommandManager.InvalidateRequerySuggested();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Could not load garnishment remittances: {ex.Message}";
+        }
     }
 
     /// <summary>Sent covers the row's pending withholdings; confirmed closes all of them.</summary>

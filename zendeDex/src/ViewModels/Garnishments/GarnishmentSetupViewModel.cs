@@ -134,53 +134,67 @@ public sealed class GarnishmentSetupViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        // The lock is requested before any data is loaded, so the read-only banner can appear
-        // before the lists fill.
-        await AcquireRecordLockAsync();
-        var all = await _employeeService.GetAllAsync(_companyId);
-        Employees.Clear();
-        // Only active employees are listed.
-        foreach (var emp in all.Where(x => x.IsActive))
+        try
         {
-            Employees.Add(emp);
-        }
+            // The lock is requested before any data is loaded, so the read-only banner can appear
+            // before the lists fill.
+            await AcquireRecordLockAsync();
+            var all = await _employeeService.GetAllAsync(_companyId);
+            Employees.Clear();
+            // Only active employees are listed.
+            foreach (var emp in all.Where(x => x.IsActive))
+            {
+                Employees.Add(emp);
+            }
 
-        var firstEmployee = Employees.FirstOrDefault();
-        var employeeUnchanged = EqualityComparer<Employee?>.Default.Equals(SelectedEmployee, firstEmployee);
-        SelectedEmployee = firstEmployee;
-        if (employeeUnchanged)
+            var firstEmployee = Employees.FirstOrDefault();
+            var employeeUnchanged = EqualityComparer<Employee?>.Default.Equals(SelectedEmployee, firstEmployee);
+            SelectedEmployee = firstEmployee;
+            if (employeeUnchanged)
+            {
+                await LoadEmployeeDataAsync();
+            }
+        }
+        catch (Exception ex)
         {
-            await LoadEmployeeDataAsync();
+            StatusMessage = $"Could not load garnishment setup: {ex.Message}";
         }
     }
 
     private async Task LoadEmployeeDataAsync()
     {
-        Orders.Clear();
-        Transactions.Clear();
-
-        if (SelectedEmployee is null)
+        try
         {
-            return;
-        }
+            Orders.Clear();
+            Transactions.Clear();
 
-        var orders = await _service.GetOrdersAsync(_companyId, SelectedEmployee.Id);
-        foreach (var order in orders)
+            if (SelectedEmployee is null)
+            {
+                return;
+            }
+
+            var orders = await _service.GetOrdersAsync(_companyId, SelectedEmployee.Id);
+            foreach (var order in orders)
+            {
+                Orders.Add(order);
+            }
+
+            // The true flag is passed through unchanged. Transactions are kept only when they
+            // belong to one of this employee's orders, and at most the first 200 matches are shown.
+            var txs = await _service.GetTransactionsAsync(_companyId, true);
+            var ids = orders.Select(x => x.GarnishmentId).ToHashSet();
+            foreach (var tx in txs.Where(x => ids.Contains(x.GarnishmentId)).Take(200))
+            {
+                Transactions.Add(tx);
+            }
+
+            // An empty order list leaves SelectedOrder null, which disables Save and Delete.
+            SelectedOrder = Orders.FirstOrDefault();
+        }
+        catch (Exception ex)
         {
-            Orders.Add(order);
+            StatusMessage = $"Could not load garnishment setup: {ex.Message}";
         }
-
-        // The true flag is passed through unchanged. Transactions are kept only when they belong
-        // to one of this employee's orders, and at most the first 200 matches are shown.
-        var txs = await _service.GetTransactionsAsync(_companyId, true);
-        var ids = orders.Select(x => x.GarnishmentId).ToHashSet();
-        foreach (var tx in txs.Where(x => ids.Contains(x.GarnishmentId)).Take(200))
-        {
-            Transactions.Add(tx);
-        }
-
-        // An empty order list leaves SelectedOrder null, which disables Save and Delete.
-        SelectedOrder = Orders.FirstOrDefault();
     }
 
     private void NewOrder()

@@ -116,41 +116,49 @@ public sealed class AddIncomeViewModel : ViewModelBase
 
     private async Task LoadOptionsAsync()
     {
-        var types = await _aggregationService.GetIncomeTypesAsync(_companyId).ConfigureAwait(true);
-        IncomeTypes.Clear();
-        foreach (var type in types)
+        try
         {
-            IncomeTypes.Add(type);
-        }
+            var types = await _aggregationService.GetIncomeTypesAsync(_companyId).ConfigureAwait(true);
+            IncomeTypes.Clear();
+            foreach (var type in types)
+            {
+                IncomeTypes.Add(type);
+            }
 
-        // Keeps the resource default type when the company has it (case-insensitive match);
-        // otherwise falls back to the first loaded type.
-        if (IncomeTypes.Count > 0 && IncomeTypes.All(x => !string.Equals(x.Name, IncomeType, StringComparison.OrdinalIgnoreCase)))
+            // Keeps the resource default type when the company has it (case-insensitive match);
+            // otherwise falls back to the first loaded type.
+            if (IncomeTypes.Count > 0 && IncomeTypes.All(x => !string.Equals(x.Name, IncomeType, StringComparison.OrdinalIgnoreCase)))
+            {
+                IncomeType = IncomeTypes[0].Name;
+            }
+
+            var filters = await _aggregationService.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
+            Stores.Clear();
+            // "All" is a filter choice, not a real store, so it is left out of the entry list.
+            foreach (var store in filters.Stores.Where(x => !string.Equals(x, "All", StringComparison.OrdinalIgnoreCase)))
+            {
+                Stores.Add(store);
+            }
+
+            // Guarantees at least one store so Stores[0] below cannot fail.
+            if (Stores.Count == 0)
+            {
+                Stores.Add(AppResources.AddIncome_DefaultStoreMain);
+            }
+
+            if (!Stores.Contains(StoreLocation))
+            {
+                StoreLocation = Stores[0];
+            }
+
+            // Runs again even if the type setter already did, because Stores was rebuilt in
+            // between.
+            ApplyTypeDefaults();
+        }
+        catch (Exception ex)
         {
-            IncomeType = IncomeTypes[0].Name;
+            StatusMessage = "Could not load income options: " + BuildDetailedErrorMessage(ex);
         }
-
-        var filters = await _aggregationService.GetFilterOptionsAsync(_companyId).ConfigureAwait(true);
-        Stores.Clear();
-        // "All" is a filter choice, not a real store, so it is left out of the entry list.
-        foreach (var store in filters.Stores.Where(x => !string.Equals(x, "All", StringComparison.OrdinalIgnoreCase)))
-        {
-            Stores.Add(store);
-        }
-
-        // Guarantees at least one store so Stores[0] below cannot fail.
-        if (Stores.Count == 0)
-        {
-            Stores.Add(AppResources.AddIncome_DefaultStoreMain);
-        }
-
-        if (!Stores.Contains(StoreLocation))
-        {
-            StoreLocation = Stores[0];
-        }
-
-        // Runs again even if the type setter already did, because Stores was rebuilt in between.
-        ApplyTypeDefaults();
     }
 
     private void ApplyTypeDefaults()

@@ -371,10 +371,17 @@ namespace zendeDex.ViewModels.Income
         /// </summary>
         private async Task InitializeAsync()
         {
-            await LoadSimpleModePreferenceAsync().ConfigureAwait(true);
-            await LoadPaycheckFallbackPreferenceAsync().ConfigureAwait(true);
-            await LoadFilterOptionsAsync().ConfigureAwait(true);
-            await ApplyDatePresetAndRefreshAsync().ConfigureAwait(true);
+            try
+            {
+                await LoadSimpleModePreferenceAsync().ConfigureAwait(true);
+                await LoadPaycheckFallbackPreferenceAsync().ConfigureAwait(true);
+                await LoadFilterOptionsAsync().ConfigureAwait(true);
+                await ApplyDatePresetAndRefreshAsync().ConfigureAwait(true);
+            }
+            catch (System.Exception ex)
+            {
+                StatusMessage = System.String.Format(AppResources.IncomeTracker_StatusFailedFormat, ex.Message);
+            }
         }
 
         private async Task LoadSimpleModePreferenceAsync()

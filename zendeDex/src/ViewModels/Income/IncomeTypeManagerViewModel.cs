@@ -89,11 +89,18 @@ public sealed class IncomeTypeManagerViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        IncomeTypes.Clear();
-        var rows = await _aggregationService.GetIncomeTypesAsync(_companyId).ConfigureAwait(true);
-        foreach (var row in rows)
+        try
         {
-            IncomeTypes.Add(row);
+            IncomeTypes.Clear();
+            var rows = await _aggregationService.GetIncomeTypesAsync(_companyId).ConfigureAwait(true);
+            foreach (var row in rows)
+            {
+                IncomeTypes.Add(row);
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load income types: " + ex.Message;
         }
     }
 

@@ -439,27 +439,34 @@ public sealed class CheckPrintingViewModel : ViewModelBase
 
     private async Task RefreshPreviewAsync()
     {
-        var paychecks = SelectedQueueItem is { } selected
-            ? new List<Paycheck> { selected.Paycheck }
-            : FilteredPrintQueue.Select(x => x.Paycheck).Take(3).ToList();
-        PreviewPage = CheckPrintPreviewBuilder.BuildPage(
-            _layoutTemplateName,
-            _layout,
-            _company,
-            paychecks,
-            ResolveEmployeeName,
-            _signaturePngBytes ?? [],
-            _company.CheckSignatureScalePercent,
-            _company.CheckFaceFontScalePercent,
-            includePayPeriodOnCheck: true,
-            customBottomText: string.Empty,
-            pageLabel: AppResources.CheckPrinting_Preview,
-            paperSize: _company.CheckPaperSize);
-
-        if (SelectedQueueItem is { } item)
+        try
         {
-            var stub = await BuildPayStubAsync(item.Paycheck);
-            PreviewSummary = stub is null ? string.Empty : PayStubDocumentBuilder.FormatPreviewText(stub);
+            var paychecks = SelectedQueueItem is { } selected
+                ? new List<Paycheck> { selected.Paycheck }
+                : FilteredPrintQueue.Select(x => x.Paycheck).Take(3).ToList();
+            PreviewPage = CheckPrintPreviewBuilder.BuildPage(
+                _layoutTemplateName,
+                _layout,
+                _company,
+                paychecks,
+                ResolveEmployeeName,
+                _signaturePngBytes ?? [],
+                _company.CheckSignatureScalePercent,
+                _company.CheckFaceFontScalePercent,
+                includePayPeriodOnCheck: true,
+                customBottomText: string.Empty,
+                pageLabel: AppResources.CheckPrinting_Preview,
+                paperSize: _company.CheckPaperSize);
+
+            if (SelectedQueueItem is { } item)
+            {
+                var stub = await BuildPayStubAsync(item.Paycheck);
+                PreviewSummary = stub is null ? string.Empty : PayStubDocumentBuilder.FormatPreviewText(stub);
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = ex.Message;
         }
     }
 

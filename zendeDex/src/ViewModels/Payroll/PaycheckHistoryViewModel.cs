@@ -423,29 +423,36 @@ public partial class PaycheckHistoryViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var paychecks = await _paycheckService.GetByEmployeeAsync(_companyId, _employeeId);
-        // Counts only non-void corrections per pay period, keyed by start and end date without
-        // time, so a voided original is labeled as replaced only while a live correction exists
-        // for the same period.
-        var correctionCountsByPeriod = paychecks
-            .Where(x => x.IsCorrection && !x.IsVoid)
-            .GroupBy(x => (x.PeriodStart.Date, x.PeriodEnd.Date))
-            .ToDictionary(g => g.Key, g => g.Count());
-
-        _allPaycheckRows.Clear();
-        foreach (var p in paychecks)
+        try
         {
-            var key = (p.PeriodStart.Date, p.PeriodEnd.Date);
-            // A period with a non-void correction makes every void paycheck in it "Original
-            // replaced"; non-void originals are not affected because GetRelationLabel checks the
-            // void flag first.
-            var hasReplacement = correctionCountsByPeriod.TryGetValue(key, out var count) && count > 0;
-            var relation = GetRelationLabel(p, hasReplacement);
-            _allPaycheckRows.Add(new PaycheckHistoryRow(p, relation));
-        }
+            var paychecks = await _paycheckService.GetByEmployeeAsync(_companyId, _employeeId);
+            // Counts only non-void corrections per pay period, keyed by start and end date without
+            // time, so a voided original is labeled as replaced only while a live correction exists
+            // for the same period.
+            var correctionCountsByPeriod = paychecks
+                .Where(x => x.IsCorrection && !x.IsVoid)
+                .GroupBy(x => (x.PeriodStart.Date, x.PeriodEnd.Date))
+                .ToDictionary(g => g.Key, g => g.Count());
 
-        _showAllPaychecks = false;
-        RebuildDisplayedPaychecks();
+            _allPaycheckRows.Clear();
+            foreach (var p in paychecks)
+            {
+                var key = (p.PeriodStart.Date, p.PeriodEnd.Date);
+                // A period with a non-void correction makes every void paycheck in it "Original
+                // replaced"; non-void originals are not affected because GetRelationLabel checks
+                // the void flag first.
+                var hasReplacement = correctionCountsByPeriod.TryGetValue(key, out var count) && count > 0;
+                var relation = GetRelationLabel(p, hasReplacement);
+                _allPaycheckRows.Add(new PaycheckHistoryRow(p, relation));
+            }
+
+            _showAllPaychecks = false;
+            RebuildDisplayedPaychecks();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load paychecks: " + ex.Message;
+        }
     }
 
     private void SetShowAllPaychecks(bool showAll)

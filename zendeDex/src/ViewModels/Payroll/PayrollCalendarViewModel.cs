@@ -358,13 +358,20 @@ public sealed class PayrollCalendarViewModel : ViewModelBase
 
     private async Task SelectDayAsync(DateTime date)
     {
-        var allBatches = await _payrollBatchService.GetBatchesAsync(_companyId);
-        // The liability window is 14 days either side of the date, although only the selected
-        // date's own due items are kept by RebuildDayDetail.
-        var range = new DateRange(date.AddDays(-14), date.AddDays(14));
-        var allLiabilities = await _payrollLiabilityService.GetLiabilitiesAsync(_companyId, range);
+        try
+        {
+            var allBatches = await _payrollBatchService.GetBatchesAsync(_companyId);
+            // The liability window is 14 days either side of the date, although only the selected
+            // date's own due items are kept by RebuildDayDetail.
+            var range = new DateRange(date.AddDays(-14), date.AddDays(14));
+            var allLiabilities = await _payrollLiabilityService.GetLiabilitiesAsync(_companyId, range);
 
-        RebuildDayDetail(date.Date, allBatches, allLiabilities);
+            RebuildDayDetail(date.Date, allBatches, allLiabilities);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Could not load payroll calendar: {ex.Message}";
+        }
     }
 
     private void RebuildDayDetail(

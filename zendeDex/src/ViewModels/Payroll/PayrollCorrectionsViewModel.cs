@@ -251,77 +251,91 @@ public sealed partial class PayrollCorrectionsViewModel : ViewModelBase
 
     private async Task LoadEmployeesAsync()
     {
-        var employees = await _employeeService.GetAllAsync(_companyId);
-        Employees.Clear();
-        // Only active employees with no blocking readiness issues are listed. This costs one
-        // tax-setup lookup per active employee.
-        foreach (var employee in employees.Where(x => x.Status == EmployeeStatus.Active))
+        try
         {
-            var setup = await _employeeService.GetTaxSetupAsync(_companyId, employee.Id);
-            var issues = _payrollReadinessService.Validate(employee, setup);
-            if (_payrollReadinessService.HasBlockingIssues(issues))
+            var employees = await _employeeService.GetAllAsync(_companyId);
+            Employees.Clear();
+            // Only active employees with no blocking readiness issues are listed. This costs one
+            // tax-setup lookup per active employee.
+            foreach (var employee in employees.Where(x => x.Status == EmployeeStatus.Active))
             {
-                continue;
+                var setup = await _employeeService.GetTaxSetupAsync(_companyId, employee.Id);
+                var issues = _payrollReadinessService.Validate(employee, setup);
+                if (_payrollReadinessService.HasBlockingIssues(issues))
+                {
+                    continue;
+                }
+
+                Employees.Add(employee);
             }
 
-            Employees.Add(employee);
+            if (_initialEmployeeId.HasValue)
+            {
+                // If the requested employee is not in the filtered list, selection falls back to
+                // the first listed employee, or to null when the list is empty.
+                SelectedEmployee = Employees.FirstOrDefault(x => x.Id == _initialEmployeeId.Value) ??
+                                   Employees.FirstOrDefault();
+            }
+            else
+            {
+                SelectedEmployee = Employees.FirstOrDefault();
+            }
         }
-
-        if (_initialEmployeeId.HasValue)
+        catch (Exception ex)
         {
-            // If the requested employee is not in the filtered list, selection falls back to the
-            // first listed employee, or to null when the list is empty.
-            SelectedEmployee = Employees.FirstOrDefault(x => x.Id == _initialEmployeeId.Value) ??
-                               Employees.FirstOrDefault();
-        }
-        else
-        {
-            SelectedEmployee = Employees.FirstOrDefault();
+            StatusMessage = ex.Message;
         }
     }
 
     private async Task LoadOriginalPaychecksAsync()
     {
-        OriginalPaychecks.Clear();
-        if (SelectedEmployee is null)
+        try
         {
-            return;
-        }
+            OriginalPaychecks.Clear();
+            if (SelectedEmployee is null)
+            {
+                return;
+            }
 
-        var rows = await _paycheckService.GetByEmployeeAsync(_companyId, SelectedEmployee.Id);
-        // Only original paychecks that belong to a batch are listed, newest pay date first.
-        // Correction paychecks and paychecks with no batch are excluded.
-        foreach (var paycheck in rows
-                     .Where(x => !x.IsCorrection && x.PayrollBatchId.HasValue)
-                     .OrderByDescending(x => x.PayDate))
+            var rows = await _paycheckService.GetByEmployeeAsync(_companyId, SelectedEmployee.Id);
+            // Only original paychecks that belong to a batch are listed, newest pay date first.
+            // Correction paychecks and paychecks with no batch are excluded.
+            foreach (var paycheck in rows
+                         .Where(x => !x.IsCorrection && x.PayrollBatchId.HasValue)
+                         .OrderByDescending(x => x.PayDate))
+            {
+                OriginalPaychecks.Add(paycheck);
+            }
+
+            if (_initialPaycheckId.HasValue)
+            {
+                SelectedOriginalPaycheck = OriginalPaychecks.FirstOrDefault(x => x.Id == _initialPaycheckId.Value) ??
+                                           OriginalPaychecks.FirstOrDefault();
+            }
+            else
+            {
+                SelectedOriginalPaycheck = OriginalPaychecks.FirstOrDefault();
+            }
+
+            // The preselected paycheck id applies only to the first load; clearing it here lets
+            // later reloads (after finalize, reverse or date correction) fall back to the newest
+            // paycheck instead of re-pinning the old one.
+            _initialPaycheckId = null;
+
+            // The initial description is copied in only while the user has typed nothing, so a
+            // reload never overwrites text already entered.
+            if (!string.IsNullOrWhiteSpace(_initialDescription) && string.IsNullOrWhiteSpace(Description))
+            {
+                Description = _initialDescription;
+            }
+
+            RefreshCorrectedDatesFromSelection();
+            OnPropertyChanged(nameof(CanApplyPostedDateCorrection));
+        }
+        catch (Exception ex)
         {
-            OriginalPaychecks.Add(paycheck);
+            StatusMessage = ex.Message;
         }
-
-        if (_initialPaycheckId.HasValue)
-        {
-            SelectedOriginalPaycheck = OriginalPaychecks.FirstOrDefault(x => x.Id == _initialPaycheckId.Value) ??
-                                       OriginalPaychecks.FirstOrDefault();
-        }
-        else
-        {
-            SelectedOriginalPaycheck = OriginalPaychecks.FirstOrDefault();
-        }
-
-        // The preselected paycheck id applies only to the first load; clearing it here lets later
-        // reloads (after finalize, reverse or date correction) fall back to the newest paycheck
-        // instead of re-pinning the old one.
-        _initialPaycheckId = null;
-
-        // The initial description is copied in only while the user has typed nothing, so a reload
-        // never overwrites text already entered.
-        if (!string.IsNullOrWhiteSpace(_initialDescription) && string.IsNullOrWhiteSpace(Description))
-        {
-            Description = _initialDescription;
-        }
-
-        RefreshCorrectedDatesFromSelection();
-        OnPropertyChanged(nameof(CanApplyPostedDateCorrection));
     }
 
     private void RefreshCorrectedDatesFromSelection()

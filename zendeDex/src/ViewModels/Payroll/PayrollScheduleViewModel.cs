@@ -93,17 +93,24 @@ public sealed class PayrollScheduleViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        _company = await _companyService.GetByIdAsync(_companyId);
-        if (_company is null)
+        try
         {
-            StatusMessage = "Company was not found.";
-            return;
-        }
+            _company = await _companyService.GetByIdAsync(_companyId);
+            if (_company is null)
+            {
+                StatusMessage = "Company was not found.";
+                return;
+            }
 
-        SelectedPaySchedule = _company.PaySchedule;
-        FirstPayrollDate = (_company.FirstPayrollDate ?? DateTime.Today).Date;
-        IsPayrollScheduled = _company.AutoCreateDraftOnRunDate;
-        StatusMessage = "Configure payroll scheduling defaults for this company.";
+            SelectedPaySchedule = _company.PaySchedule;
+            FirstPayrollDate = (_company.FirstPayrollDate ?? DateTime.Today).Date;
+            IsPayrollScheduled = _company.AutoCreateDraftOnRunDate;
+            StatusMessage = "Configure payroll scheduling defaults for this company.";
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Could not load payroll schedule: " + ex.Message;
+        }
     }
 
     private async Task SaveAsync()

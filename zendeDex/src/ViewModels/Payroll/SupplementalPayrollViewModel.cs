@@ -114,25 +114,32 @@ public sealed class SupplementalPayrollViewModel : ViewModelBase
 
     private async Task LoadEmployeesAsync()
     {
-        var employees = await _employeeService.GetAllAsync(_companyId);
-        Employees.Clear();
-
-        // Only active employees whose tax setup has no blocking readiness issues are offered, so a
-        // check is never issued for an employee who fails validation.
-        foreach (var employee in employees.Where(x => x.Status == EmployeeStatus.Active))
+        try
         {
-            // One tax-setup lookup per active employee, run one after another.
-            var setup = await _employeeService.GetTaxSetupAsync(_companyId, employee.Id);
-            var issues = _payrollReadinessService.Validate(employee, setup);
-            if (!_payrollReadinessService.HasBlockingIssues(issues))
-            {
-                Employees.Add(employee);
-            }
-        }
+            var employees = await _employeeService.GetAllAsync(_companyId);
+            Employees.Clear();
 
-        // Picks the first eligible employee, or null when none qualify, which leaves every
-        // employee-bound command disabled.
-        SelectedEmployee = Employees.FirstOrDefault();
+            // Only active employees whose tax setup has no blocking readiness issues are offered,
+            // so a check is never issued for an employee who fails validation.
+            foreach (var employee in employees.Where(x => x.Status == EmployeeStatus.Active))
+            {
+                // One tax-setup lookup per active employee, run one after another.
+                var setup = await _employeeService.GetTaxSetupAsync(_companyId, employee.Id);
+                var issues = _payrollReadinessService.Validate(employee, setup);
+                if (!_payrollReadinessService.HasBlockingIssues(issues))
+                {
+                    Employees.Add(employee);
+                }
+            }
+
+            // Picks the first eligible employee, or null when none qualify, which leaves every
+            // employee-bound command disabled.
+            SelectedEmployee = Employees.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Could not load payroll employees: {ex.Message}";
+        }
     }
 
     private async Task CalculateRetroAsync()

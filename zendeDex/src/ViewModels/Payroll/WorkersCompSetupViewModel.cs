@@ -40,7 +40,7 @@ public sealed class WorkersCompSetupViewModel : ViewModelBase
         ExportCsvCommand = new AsyncRelayCommand(ExportCsvAsync);
         CloseCommand = new RelayCommand(_close);
 
-        // Loading starts without awaiting; failures in this initial load are not caught.
+        // Loading starts without awaiting; LoadAsync shows a failure in StatusMessage.
         _ = LoadAsync();
     }
 
@@ -75,14 +75,21 @@ public sealed class WorkersCompSetupViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var codes = await _service.GetAllClassCodesAsync(_companyId);
-        ClassCodes.Clear();
-        foreach (var code in codes)
+        try
         {
-            ClassCodes.Add(code);
+            var codes = await _service.GetAllClassCodesAsync(_companyId);
+            ClassCodes.Clear();
+            foreach (var code in codes)
+            {
+                ClassCodes.Add(code);
+            }
+            Selected = ClassCodes.FirstOrDefault();
+            StatusMessage = $"Loaded {ClassCodes.Count} class code(s).";
         }
-        Selected = ClassCodes.FirstOrDefault();
-        StatusMessage = $"Loaded {ClassCodes.Count} class code(s).";
+        catch (Exception ex)
+        {
+            StatusMessage = ex.Message;
+        }
     }
 
     private void NewClassCode()
