@@ -375,6 +375,8 @@ namespace zendeDex.Resources.Strings
 
         public static string DataCenter_StatusCleanupFailedFormat => Get("DataCenter_StatusCleanupFailedFormat");
 
+        public static string DataCenter_StatusLoadFailedFormat => Get("DataCenter_StatusLoadFailedFormat");
+
         public static string DataCenter_StatusManualBackupFailedFormat => Get("DataCenter_StatusManualBackupFailedFormat");
 
         public static string DataCenter_StatusSettingsSaved => Get("DataCenter_StatusSettingsSaved");

@@ -75,7 +75,7 @@ public sealed class ProviderAdminCenterViewModel : ViewModelBase
         // The constructor cannot await, so loading starts here and its task is discarded. Each
         // step below runs in order; LoadCredentialsAsync, LoadIrsIdentityAsync and
         // RefreshFilingEndpointsSummaryAsync have no try/catch, so a failure in any of them stops
-        // the later steps without setting StatusMessage.
+        // the later steps and is shown in StatusMessage by InitializeAsync's catch.
         _ = InitializeAsync();
     }
 
@@ -249,11 +249,18 @@ public sealed class ProviderAdminCenterViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        await LoadCredentialsAsync();
-        await LoadIrsIdentityAsync();
-        await RefreshFilingEndpointsSummaryAsync();
-        await RefreshDashboardAsync();
-        await LoadPayrollBatchesAsync();
+        try
+        {
+            await LoadCredentialsAsync();
+            await LoadIrsIdentityAsync();
+            await RefreshFilingEndpointsSummaryAsync();
+            await RefreshDashboardAsync();
+            await LoadPayrollBatchesAsync();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"{Strings.AppResources.ProviderAdmin_RefreshFailed}: {ex.Message}";
+        }
     }
 
     private async Task LoadIrsIdentityAsync()

@@ -86,7 +86,7 @@ public sealed class DataMaintenanceViewModel : ViewModelBase
         OpenLastBackupPathCommand = new RelayCommand(_ => OpenLastBackupPath(), _ => !string.IsNullOrWhiteSpace(LastBackupPath));
         CloseCommand = new RelayCommand(_ => _close());
         // Loading starts without being awaited, so the screen shows the field defaults until
-        // settings and companies arrive; an exception inside InitializeAsync is not observed here.
+        // settings and companies arrive; a failure inside InitializeAsync is shown in the status.
         _ = InitializeAsync();
     }
 
@@ -265,32 +265,40 @@ public sealed class DataMaintenanceViewModel : ViewModelBase
 
     private async Task InitializeAsync()
     {
-        var settings = await _settingsService.LoadAsync();
-        // The clamp is repeated on load so a bad stored value is corrected before it reaches the
-        // bound field.
-        AuditTrailRetentionDays = Math.Max(1, settings.DataMaintenanceAuditTrailRetentionDays);
-        EmployeeAuditRetentionDays = Math.Max(1, settings.DataMaintenanceEmployeeAuditRetentionDays);
-        PrintedHistoryRetentionDays = Math.Max(1, settings.DataMaintenancePrintedHistoryRetentionDays);
-        TaxSnapshotRetentionDays = Math.Max(1, settings.DataMaintenanceTaxSnapshotRetentionDays);
-        TaxRulesetRetentionDays = Math.Max(1, settings.DataMaintenanceTaxRulesetRetentionDays);
-        VacuumAfterCleanup = settings.DataMaintenanceVacuumAfterCleanup;
-        ManualBackupFolderPath = string.IsNullOrWhiteSpace(settings.DataMaintenanceManualBackupFolderPath)
-            ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "zendeDex", "MaintenanceBackups")
-            : settings.DataMaintenanceManualBackupFolderPath;
-        // The stored passphrase is loaded into the box, so encrypted backups work without retyping
-        // it; the save above keeps this value.
-        ManualBackupPasscode = settings.BackupEncryptionPassphrase ?? string.Empty;
+        try
+        {
+            var settings = await _settingsService.LoadAsync();
+            // The clamp is repeated on load so a bad stored value is corrected before it reaches
+            // the bound field.
+            AuditTrailRetentionDays = Math.Max(1, settings.DataMaintenanceAuditTrailRetentionDays);
+            EmployeeAuditRetentionDays = Math.Max(1, settings.DataMaintenanceEmployeeAuditRetentionDays);
+            PrintedHistoryRetentionDays = Math.Max(1, settings.DataMaintenancePrintedHistoryRetentionDays);
+            TaxSnapshotRetentionDays = Math.Max(1, settings.DataMaintenanceTaxSnapshotRetentionDays);
+            TaxRulesetRetentionDays = Math.Max(1, settings.DataMaintenanceTaxRulesetRetentionDays);
+            VacuumAfterCleanup = settings.DataMaintenanceVacuumAfterCleanup;
+            ManualBackupFolderPath = string.IsNullOrWhiteSpace(settings.DataMaintenanceManualBackupFolderPath)
+                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "zendeDex", "MaintenanceBackups")
+                : settings.DataMaintenanceManualBackupFolderPath;
+            // The stored passphrase is loaded into the box, so encrypted backups work without
+            // retyping it; the save above keeps this value.
+            ManualBackupPasscode = settings.BackupEncryptionPassphrase ?? string.Empty;
 
-        var companies = await _companyService.GetAllAsync();
-        Companies.Clear();
-        foreach (var company in companies)
-            Companies.Add(new CompanySelectionOption(company.Id, company.Name));
+            var companies = await _companyService.GetAllAsync();
+            Companies.Clear();
+            foreach (var company in companies)
+                Companies.Add(new CompanySelectionOption(company.Id, company.Name));
 
-        // A requested company that is no longer in the list falls back to the first company; with
-        // no companies, SelectedCompany stays null and the company-bound commands stay disabled.
-        SelectedCompany = _initialCompanyId is Guid companyId
-            ? Companies.FirstOrDefault(x => x.CompanyId == companyId) ?? Companies.FirstOrDefault()
-            : Companies.FirstOrDefault();
+            // A requested company that is no longer in the list falls back to the first company;
+            // with no companies, SelectedCompany stays null and the company-bound commands stay
+            // disabled.
+            SelectedCompany = _initialCompanyId is Guid companyId
+                ? Companies.FirstOrDefault(x => x.CompanyId == companyId) ?? Companies.FirstOrDefault()
+                : Companies.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = string.Format(AppResources.DataCenter_StatusLoadFailedFormat, ex.Message);
+        }
     }
 
     private async Task RefreshPreviewAsync()

@@ -587,72 +587,79 @@ public class SettingsViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var settings = await _settingsService.LoadAsync();
-        Theme = string.IsNullOrWhiteSpace(settings.Theme) ? "Light" : settings.Theme.Trim();
-        SelectedUiFontScale = settings.UiFontScale;
-        // notify is false so that loading the stored state does not look like a
-        // user selection.
-        DefaultUsState.SetCode(settings.DefaultState, notify: false);
-        AutoUpdateTaxTables = settings.AutoUpdateTaxTables;
-        RequireDualApprovalForTaxTableImport = settings.RequireDualApprovalForTaxTableImport;
-        DataFolderPath = settings.DataFolderPath;
-        PortalBackupApiBaseUrl = settings.PortalBackupApiBaseUrl ?? string.Empty;
-        PortalBackupApiKey = settings.PortalBackupApiKey ?? string.Empty;
-        PortalBackupApiPassword = settings.PortalBackupApiPassword ?? string.Empty;
-        // A blank backup username or store id falls back to the onboarding account email or store
-        // id. Saving later stores that fallback as the value.
-        PortalBackupUsername = !string.IsNullOrWhiteSpace(settings.PortalBackupUsername)
-            ? settings.PortalBackupUsername
-            : settings.Onboarding.AccountEmail ?? string.Empty;
-        PortalBackupStoreId = !string.IsNullOrWhiteSpace(settings.PortalBackupStoreId)
-            ? settings.PortalBackupStoreId
-            : settings.Onboarding.StoreId ?? string.Empty;
-        PortalBackupUserPasscode = settings.PortalBackupUserPasscode ?? string.Empty;
-        // The retention count is never allowed below 1. A stored 0 or a negative number loads as
-        // 1.
-        CloudBackupRetentionCount = Math.Max(1, settings.CloudBackupRetentionCount);
-        OptInCloudBackupEnabled = settings.OptInCloudBackupEnabled;
-        AutoBackupEnabled = settings.AutoBackupEnabled;
-        AutoBackupFrequency = string.IsNullOrWhiteSpace(settings.AutoBackupFrequency)
-            ? "Daily"
-            : settings.AutoBackupFrequency.Trim();
-        AutoBackupBeforePayrollRun = settings.AutoBackupBeforePayrollRun;
-        AutoBackupBeforeYearEndRun = settings.AutoBackupBeforeYearEndRun;
-        AutoBackupBeforeUpdates = settings.AutoBackupBeforeUpdates;
-        AutoBackupFolderPath = settings.AutoBackupFolderPath ?? string.Empty;
-        _autoBackupFolderBookmark = settings.AutoBackupFolderBookmark;
+        try
+        {
+            var settings = await _settingsService.LoadAsync();
+            Theme = string.IsNullOrWhiteSpace(settings.Theme) ? "Light" : settings.Theme.Trim();
+            SelectedUiFontScale = settings.UiFontScale;
+            // notify is false so that loading the stored state does not look like a
+            // user selection.
+            DefaultUsState.SetCode(settings.DefaultState, notify: false);
+            AutoUpdateTaxTables = settings.AutoUpdateTaxTables;
+            RequireDualApprovalForTaxTableImport = settings.RequireDualApprovalForTaxTableImport;
+            DataFolderPath = settings.DataFolderPath;
+            PortalBackupApiBaseUrl = settings.PortalBackupApiBaseUrl ?? string.Empty;
+            PortalBackupApiKey = settings.PortalBackupApiKey ?? string.Empty;
+            PortalBackupApiPassword = settings.PortalBackupApiPassword ?? string.Empty;
+            // A blank backup username or store id falls back to the onboarding account email or
+            // store id. Saving later stores that fallback as the value.
+            PortalBackupUsername = !string.IsNullOrWhiteSpace(settings.PortalBackupUsername)
+                ? settings.PortalBackupUsername
+                : settings.Onboarding.AccountEmail ?? string.Empty;
+            PortalBackupStoreId = !string.IsNullOrWhiteSpace(settings.PortalBackupStoreId)
+                ? settings.PortalBackupStoreId
+                : settings.Onboarding.StoreId ?? string.Empty;
+            PortalBackupUserPasscode = settings.PortalBackupUserPasscode ?? string.Empty;
+            // The retention count is never allowed below 1. A stored 0 or a negative number loads
+            // as 1.
+            CloudBackupRetentionCount = Math.Max(1, settings.CloudBackupRetentionCount);
+            OptInCloudBackupEnabled = settings.OptInCloudBackupEnabled;
+            AutoBackupEnabled = settings.AutoBackupEnabled;
+            AutoBackupFrequency = string.IsNullOrWhiteSpace(settings.AutoBackupFrequency)
+                ? "Daily"
+                : settings.AutoBackupFrequency.Trim();
+            AutoBackupBeforePayrollRun = settings.AutoBackupBeforePayrollRun;
+            AutoBackupBeforeYearEndRun = settings.AutoBackupBeforeYearEndRun;
+            AutoBackupBeforeUpdates = settings.AutoBackupBeforeUpdates;
+            AutoBackupFolderPath = settings.AutoBackupFolderPath ?? string.Empty;
+            _autoBackupFolderBookmark = settings.AutoBackupFolderBookmark;
 
-        // The scope string is parsed and written back in its persisted form, so unknown values are
-        // normalized. The field is set directly, so both radio flags are raised by hand
-        // afterwards.
-        _autoBackupEnvironmentScope = BackupEnvironmentScopeHelper.ToPersistedString(
-            BackupEnvironmentScopeHelper.Parse(settings.AutoBackupEnvironmentScope));
-        OnPropertyChanged(nameof(AutoBackupIsCompanyOnlyScope));
-        OnPropertyChanged(nameof(AutoBackupIsFullEnvironmentScope));
+            // The scope string is parsed and written back in its persisted form, so unknown values
+            // are normalized. The field is set directly, so both radio flags are raised by hand
+            // afterwards.
+            _autoBackupEnvironmentScope = BackupEnvironmentScopeHelper.ToPersistedString(
+                BackupEnvironmentScopeHelper.Parse(settings.AutoBackupEnvironmentScope));
+            OnPropertyChanged(nameof(AutoBackupIsCompanyOnlyScope));
+            OnPropertyChanged(nameof(AutoBackupIsFullEnvironmentScope));
 
-        AutoBackupIncludeSettings = settings.AutoBackupIncludeSettings;
-        UseManagedEFileApiRelay = settings.UseManagedEFileApiRelay;
-        ManagedEFileApiBaseUrl = settings.ManagedEFileApiBaseUrl ?? string.Empty;
-        ManagedEFileApiKey = settings.ManagedEFileApiKey ?? string.Empty;
-        OpenAiApiKey = settings.OpenAiApiKey ?? string.Empty;
-        OpenAiApiUrl = settings.OpenAiApiUrl ?? string.Empty;
-        OpenAiModel = settings.OpenAiModel ?? string.Empty;
-        AskAiPosApiBaseUrl = settings.AskAiPosApiBaseUrl ?? string.Empty;
-        // A value of 0 or less means unset and becomes 20. Anything else is clamped to the range 1
-        // to 200. Examples: 0 gives 20, 0.5 gives 1, 350 gives 200.
-        PayrollDeltaAnomalyThresholdPercent = Math.Clamp(
-            settings.PayrollDeltaAnomalyThresholdPercent <= 0m ? 20m : settings.PayrollDeltaAnomalyThresholdPercent,
-            1m,
-            200m);
-        // Default to Accountant when the preference is unset.
-        SelectedAccessRole = string.IsNullOrWhiteSpace(settings.ClientConsoleRole) ? "Accountant" : settings.ClientConsoleRole;
-        DashboardSimpleModeDefault = settings.DashboardSimpleModeDefault;
-        ServiceBureauEroLegalName = settings.ServiceBureauEroLegalName ?? string.Empty;
-        ServiceBureauEroId = settings.ServiceBureauEroId ?? string.Empty;
-        ServiceBureauTransmissionSoftwareId = settings.ServiceBureauTransmissionSoftwareId ?? string.Empty;
-        // Runs the preview even when the role did not change, so the rows are filled on first
-        // load.
-        RefreshPermissionPreview();
+            AutoBackupIncludeSettings = settings.AutoBackupIncludeSettings;
+            UseManagedEFileApiRelay = settings.UseManagedEFileApiRelay;
+            ManagedEFileApiBaseUrl = settings.ManagedEFileApiBaseUrl ?? string.Empty;
+            ManagedEFileApiKey = settings.ManagedEFileApiKey ?? string.Empty;
+            OpenAiApiKey = settings.OpenAiApiKey ?? string.Empty;
+            OpenAiApiUrl = settings.OpenAiApiUrl ?? string.Empty;
+            OpenAiModel = settings.OpenAiModel ?? string.Empty;
+            AskAiPosApiBaseUrl = settings.AskAiPosApiBaseUrl ?? string.Empty;
+            // A value of 0 or less means unset and becomes 20. Anything else is clamped to the
+            // range 1 to 200. Examples: 0 gives 20, 0.5 gives 1, 350 gives 200.
+            PayrollDeltaAnomalyThresholdPercent = Math.Clamp(
+                settings.PayrollDeltaAnomalyThresholdPercent <= 0m ? 20m : settings.PayrollDeltaAnomalyThresholdPercent,
+                1m,
+                200m);
+            // Default to Accountant when the preference is unset.
+            SelectedAccessRole = string.IsNullOrWhiteSpace(settings.ClientConsoleRole) ? "Accountant" : settings.ClientConsoleRole;
+            DashboardSimpleModeDefault = settings.DashboardSimpleModeDefault;
+            ServiceBureauEroLegalName = settings.ServiceBureauEroLegalName ?? string.Empty;
+            ServiceBureauEroId = settings.ServiceBureauEroId ?? string.Empty;
+            ServiceBureauTransmissionSoftwareId = settings.ServiceBureauTransmissionSoftwareId ?? string.Empty;
+            // Runs the preview even when the role did not change, so the rows are filled on first
+            // load.
+            RefreshPermissionPreview();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Load failed: " + ex.Message;
+        }
     }
 
     /// <summary>

@@ -137,14 +137,21 @@ public sealed class ClockInOutViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var all = await _employeeService.GetAllAsync(_companyId);
-        Employees.Clear();
-        foreach (var employee in all.Where(x => x.IsActive))
+        try
         {
-            Employees.Add(employee);
-        }
+            var all = await _employeeService.GetAllAsync(_companyId);
+            Employees.Clear();
+            foreach (var employee in all.Where(x => x.IsActive))
+            {
+                Employees.Add(employee);
+            }
 
-        SelectedEmployee = Employees.FirstOrDefault();
+            SelectedEmployee = Employees.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Load failed: {ex.Message}";
+        }
     }
 
     private async Task LoadOpenShiftAsync()

@@ -123,12 +123,19 @@ public sealed class TimesheetApprovalViewModel : ViewModelBase
 
     private async Task LoadPendingAsync()
     {
-        await AcquireRecordLockAsync();
+        try
+        {
+            await AcquireRecordLockAsync();
 
-        var items = await _timeTrackingService.GetPendingApprovalsAsync(_companyId);
-        PendingEntries.Clear();
-        foreach (var e in items) PendingEntries.Add(e);
-        SelectedEntry = PendingEntries.FirstOrDefault();
+            var items = await _timeTrackingService.GetPendingApprovalsAsync(_companyId);
+            PendingEntries.Clear();
+            foreach (var e in items) PendingEntries.Add(e);
+            SelectedEntry = PendingEntries.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = $"Load failed: {ex.Message}";
+        }
     }
     private async Task ApproveAsync()
     {

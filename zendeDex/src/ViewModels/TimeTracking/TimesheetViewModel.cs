@@ -75,7 +75,7 @@ public sealed class TimesheetViewModel : ViewModelBase
             App.LockService.LockChanged += OnLockChanged;
         }
 
-        // Fire-and-forget load; any exception from the employee service is not observed here.
+        // Fire-and-forget load; a failure is caught inside it and shown in StatusMessage.
         _ = LoadEmployeesAsync();
     }
 
@@ -212,19 +212,26 @@ public sealed class TimesheetViewModel : ViewModelBase
 
     private async Task LoadEmployeesAsync()
     {
-        var employees = await _employeeService.GetAllAsync(_companyId);
-        Employees.Clear();
-        // Only active employees are listed; the first of them is selected automatically, and if
-        // none are active the list stays empty and no week is loaded.
-        foreach (var employee in employees.Where(x => x.IsActive))
+        try
         {
-            Employees.Add(employee);
-        }
+            var employees = await _employeeService.GetAllAsync(_companyId);
+            Employees.Clear();
+            // Only active employees are listed; the first of them is selected automatically, and if
+            // none are active the list stays empty and no week is loaded.
+            foreach (var employee in employees.Where(x => x.IsActive))
+            {
+                Employees.Add(employee);
+            }
 
-        SelectedEmployee = Employees.FirstOrDefault();
-        if (SelectedEmployee is not null)
+            SelectedEmployee = Employees.FirstOrDefault();
+            if (SelectedEmployee is not null)
+            {
+                await LoadWeekAsync();
+            }
+        }
+        catch (Exception ex)
         {
-            await LoadWeekAsync();
+            StatusMessage = $"Load failed: {ex.Message}";
         }
     }
 

@@ -157,66 +157,74 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
 
     private async Task LoadDetailsAsync()
     {
-        var version = ++_loadVersion;
-        // Everything is reset before the null check, so clearing the selection empties the panel.
-        MetadataRows.Clear();
-        AuditRows.Clear();
-        LinkedSnapshot = null;
-        SnapshotPreview = string.Empty;
-        StatusMessage = string.Empty;
-
-        if (SelectedEvent is null)
+        try
         {
-            return;
-        }
+            var version = ++_loadVersion;
+            // Everything is reset before the null check, so clearing the selection empties the
+            // panel.
+            MetadataRows.Clear();
+            AuditRows.Clear();
+            LinkedSnapshot = null;
+            SnapshotPreview = string.Empty;
+            StatusMessage = string.Empty;
 
-        // Metadata is shown one row per top-level property. If the JSON does not parse, or its
-        // root is not an object, the raw text is shown as a single "Metadata" row instead; rows
-        // added before the failure remain.
-        if (!string.IsNullOrWhiteSpace(SelectedEvent.MetadataJson))
-        {
-            try
-            {
-                using var parsed = JsonDocument.Parse(SelectedEvent.MetadataJson);
-                foreach (var property in parsed.RootElement.EnumerateObject())
-                {
-                    MetadataRows.Add(new KeyValuePair<string, string>(property.Name, property.Value.ToString()));
-                }
-            }
-            catch
-            {
-                MetadataRows.Add(new KeyValuePair<string, string>("Metadata", SelectedEvent.MetadataJson));
-            }
-        }
-
-        if (SelectedEvent.SnapshotId is not null)
-        {
-            // The snapshot is looked up by id; if it is not found, LinkedSnapshot stays null and
-            // the snapshot commands stay disabled.
-            var snapshot = await _snapshotService.GetSnapshotAsync(SelectedEvent.SnapshotId.Value);
-            if (version != _loadVersion)
+            if (SelectedEvent is null)
             {
                 return;
             }
 
-            LinkedSnapshot = snapshot;
-            if (LinkedSnapshot is not null)
+            // Metadata is shown one row per top-level property. If the JSON does not parse, or its
+            // root is not an object, the raw text is shown as a single "Metadata" row instead; rows
+            // added before the failure remain.
+            if (!string.IsNullOrWhiteSpace(SelectedEvent.MetadataJson))
             {
-                SnapshotPreview = $"Type: {LinkedSnapshot.SnapshotType}\n" +
-                                  $"By: {LinkedSnapshot.CreatedByUserId}\n" +
-                                  $"Tag: {LinkedSnapshot.VersionTag ?? "(none)"}\n" +
-                                  $"Desc: {LinkedSnapshot.Description}";
+                try
+                {
+                    using var parsed = JsonDocument.Parse(SelectedEvent.MetadataJson);
+                    foreach (var property in parsed.RootElement.EnumerateObject())
+                    {
+                        MetadataRows.Add(new KeyValuePair<string, string>(property.Name, property.Value.ToString()));
+                    }
+                }
+                catch
+                {
+                    MetadataRows.Add(new KeyValuePair<string, string>("Metadata", SelectedEvent.MetadataJson));
+                }
+            }
 
-                // The format specifier "u" writes a sortable universal date-time.
-                AuditRows.Add($"Snapshot {LinkedSnapshot.SnapshotId} created at {LinkedSnapshot.CreatedAtUtc:u}");
+            if (SelectedEvent.SnapshotId is not null)
+            {
+                // The snapshot is looked up by id; if it is not found, LinkedSnapshot stays null
+                // and the snapshot commands stay disabled.
+                var snapshot = await _snapshotService.GetSnapshotAsync(SelectedEvent.SnapshotId.Value);
+                if (version != _loadVersion)
+                {
+                    return;
+                }
+
+                LinkedSnapshot = snapshot;
+                if (LinkedSnapshot is not null)
+                {
+                    SnapshotPreview = $"Type: {LinkedSnapshot.SnapshotType}\n" +
+                                      $"By: {LinkedSnapshot.CreatedByUserId}\n" +
+                                      $"Tag: {LinkedSnapshot.VersionTag ?? "(none)"}\n" +
+                                      $"Desc: {LinkedSnapshot.Description}";
+
+                    // The format specifier "u" writes a sortable universal date-time.
+                    AuditRows.Add($"Snapshot {LinkedSnapshot.SnapshotId} created at {LinkedSnapshot.CreatedAtUtc:u}");
+                }
+            }
+
+            AuditRows.Add($"Event: {SelectedEvent.Title}");
+            AuditRows.Add($"Type: {SelectedEvent.EventType}");
+            if (!string.IsNullOrWhiteSpace(SelectedEvent.EntityName))
+            {
+                AuditRows.Add($"Entity: {SelectedEvent.EntityName} ({SelectedEvent.EntityId})");
             }
         }
-
-        AuditRows.Add($"Event: {SelectedEvent.Title}");
-        AuditRows.Add($"Type: {SelectedEvent.EventType}");
-        if (!string.IsNullOrWhiteSpace(SelectedEvent.EntityName))
+        catch (Exception ex)
         {
-            AuditRows.Add($"Entity: {SelectedEvent.EntityName} ({SelectedEvent.EntityId})");
+            StatusMessage = $"Failed to load snapshot: {ex.Message}";
         }
     }
 

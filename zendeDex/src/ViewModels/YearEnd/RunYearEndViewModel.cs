@@ -126,14 +126,21 @@ public sealed class RunYearEndViewModel : ViewModelBase
 
     private async Task LoadCompaniesAsync(Guid initialCompanyId)
     {
-        var all = await _companyService.GetAllAsync();
-        Companies.Clear();
-        foreach (var item in all)
-            Companies.Add(item);
+        try
+        {
+            var all = await _companyService.GetAllAsync();
+            Companies.Clear();
+            foreach (var item in all)
+                Companies.Add(item);
 
-        // Prefers the company the window was opened for and falls back to the first company; it
-        // stays null when there are none.
-        SelectedCompany = Companies.FirstOrDefault(c => c.Id == initialCompanyId) ?? Companies.FirstOrDefault();
+            // Prefers the company the window was opened for and falls back to the first company; it
+            // stays null when there are none.
+            SelectedCompany = Companies.FirstOrDefault(c => c.Id == initialCompanyId) ?? Companies.FirstOrDefault();
+        }
+        catch (Exception ex)
+        {
+            ResultMessage = $"Unable to load companies: {ex.Message}";
+        }
     }
 
     private async Task RunYearEndAsync()

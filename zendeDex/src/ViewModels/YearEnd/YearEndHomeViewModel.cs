@@ -176,8 +176,8 @@ namespace zendeDex.ViewModels.YearEnd
             RunYearEndCommand = new AsyncRelayCommand(OpenRunYearEndWindowAsync);
             OpenYearEndHistoryCommand = new RelayCommand(OpenYearEndHistoryWindow);
 
-            // Both loads are fire-and-forget, so an exception they throw is not observed here and
-            // the lists may still be empty right after construction.
+            // Both loads are fire-and-forget and show a failure in StatusMessage; the lists may
+            // still be empty right after construction.
             _ = LoadEmployeesAsync();
             _ = LoadVendorsAsync();
         }
@@ -186,20 +186,34 @@ namespace zendeDex.ViewModels.YearEnd
 
         private async Task LoadEmployeesAsync()
         {
-            var employees = await _employeeService.GetAllAsync(_companyId);
-            Employees.Clear();
-            foreach (var emp in employees) { Employees.Add(emp); }
-            // Selects the first row so the single-form commands can be used without a click; an
-            // empty list leaves the earlier selection in place.
-            if (Employees.Count > 0) { SelectedEmployee = Employees[0]; }
+            try
+            {
+                var employees = await _employeeService.GetAllAsync(_companyId);
+                Employees.Clear();
+                foreach (var emp in employees) { Employees.Add(emp); }
+                // Selects the first row so the single-form commands can be used without a click; an
+                // empty list leaves the earlier selection in place.
+                if (Employees.Count > 0) { SelectedEmployee = Employees[0]; }
+            }
+            catch (Exception ex)
+            {
+                StatusMessage = "Failed to load employees: " + ex.Message;
+            }
         }
 
         private async Task LoadVendorsAsync()
         {
-            var vendors = await _vendor1099DataService.GetVendorsAsync(_companyId);
-            Vendors.Clear();
-            foreach (var vendor in vendors) { Vendors.Add(vendor); }
-            if (Vendors.Count > 0) { SelectedVendor = Vendors[0]; }
+            try
+            {
+                var vendors = await _vendor1099DataService.GetVendorsAsync(_companyId);
+                Vendors.Clear();
+                foreach (var vendor in vendors) { Vendors.Add(vendor); }
+                if (Vendors.Count > 0) { SelectedVendor = Vendors[0]; }
+            }
+            catch (Exception ex)
+            {
+                StatusMessage = "Failed to load vendors: " + ex.Message;
+            }
         }
 
         private async Task OpenVendorManageAsync()
