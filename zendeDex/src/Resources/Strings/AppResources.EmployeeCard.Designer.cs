@@ -133,6 +133,7 @@ namespace zendeDex.Resources.Strings
         public static string EmployeeCard_StatusSavedEligible => Get("EmployeeCard_StatusSavedEligible");
         public static string EmployeeCard_StatusSavedNotEligible => Get("EmployeeCard_StatusSavedNotEligible");
         public static string EmployeeCard_StatusSaveFailedFormat => Get("EmployeeCard_StatusSaveFailedFormat");
+        public static string EmployeeCard_StatusLoadFailedFormat => Get("EmployeeCard_StatusLoadFailedFormat");
         public static string EmployeeCard_UploadEmployeeDocument => Get("EmployeeCard_UploadEmployeeDocument");
         public static string EmployeeCard_UploadEmployeeDocumentFilter => Get("EmployeeCard_UploadEmployeeDocumentFilter");
         public static string EmployeeCard_StatusDirectDepositSaved => Get("EmployeeCard_StatusDirectDepositSaved");

@@ -294,6 +294,12 @@ namespace zendeDex.Resources.Strings {
             }
         }
         
+        public static string AddIncome_StatusLoadFailedFormat {
+            get {
+                return Get("AddIncome_StatusLoadFailedFormat");
+            }
+        }
+        
         public static string AddIncome_DefaultCategoryGeneral {
             get {
                 return Get("AddIncome_DefaultCategoryGeneral");
@@ -447,6 +453,12 @@ namespace zendeDex.Resources.Strings {
         public static string IncomeTypeManager_StatusReady {
             get {
                 return Get("IncomeTypeManager_StatusReady");
+            }
+        }
+        
+        public static string IncomeTypeManager_StatusLoadFailedFormat {
+            get {
+                return Get("IncomeTypeManager_StatusLoadFailedFormat");
             }
         }
         

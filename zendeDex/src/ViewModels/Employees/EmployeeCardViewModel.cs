@@ -500,7 +500,7 @@ public class EmployeeCardViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            StatusMessage = $"Could not load employee: {ex.Message}";
+            StatusMessage = string.Format(AppResources.EmployeeCard_StatusLoadFailedFormat, ex.Message);
         }
     }
 

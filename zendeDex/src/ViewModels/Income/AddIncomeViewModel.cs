@@ -157,7 +157,7 @@ public sealed class AddIncomeViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            StatusMessage = "Could not load income options: " + BuildDetailedErrorMessage(ex);
+            StatusMessage = string.Format(AppResources.AddIncome_StatusLoadFailedFormat, BuildDetailedErrorMessage(ex));
         }
     }
 

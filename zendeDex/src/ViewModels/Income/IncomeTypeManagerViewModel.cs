@@ -100,7 +100,7 @@ public sealed class IncomeTypeManagerViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            StatusMessage = "Could not load income types: " + ex.Message;
+            StatusMessage = string.Format(AppResources.IncomeTypeManager_StatusLoadFailedFormat, ex.Message);
         }
     }
 
