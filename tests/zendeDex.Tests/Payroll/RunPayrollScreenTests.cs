@@ -38,7 +38,7 @@ public class RunPayrollScreenTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task Payroll_is_run_from_the_screen_hours_recalculate_approve_and_finalize()
+    public Task Payroll_is_run_from_the_screen_hours_recalculate_approve_and_finalize() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -55,10 +55,10 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         var check = await db.Paychecks.SingleAsync();
         Assert.Equal((employee.Id, 2000m, 156.15m), (check.EmployeeId, check.GrossPay, check.FederalWithholding));
         Assert.Equal(PayrollBatchStatus.Finalized, (await db.PayrollBatches.SingleAsync()).Status);
-    }
+    });
 
     [Fact]
-    public async Task A_bonus_on_the_check_withholds_the_table_tax_on_the_whole_gross()
+    public Task A_bonus_on_the_check_withholds_the_table_tax_on_the_whole_gross() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync("Cara Lima", 30m);
@@ -70,10 +70,10 @@ public class RunPayrollScreenTests : TempHome, IDisposable
 
         // (2,260 × 26 − 16,100 standard deduction) gives 4,871.20 a year, 187.35 a check; not 12.00 on the bonus alone.
         Assert.Equal(187.35m, vm.Employees[0].FederalWithholding);
-    }
+    });
 
     [Fact]
-    public async Task A_federal_carryforward_recovered_on_the_run_is_taken_out_of_the_net_pay()
+    public Task A_federal_carryforward_recovered_on_the_run_is_taken_out_of_the_net_pay() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -97,10 +97,10 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         Assert.Equal(166.15m, check.FederalWithholding);
         Assert.Equal(check.GrossPay - check.FederalWithholding - check.StateWithholding - check.LocalWithholding
             - check.SocialSecurityTax - check.MedicareTax, check.NetPay);
-    }
+    });
 
     [Fact]
-    public async Task A_monthly_run_started_on_the_first_ends_on_the_last_day_of_the_month()
+    public Task A_monthly_run_started_on_the_first_ends_on_the_last_day_of_the_month() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync();
@@ -113,10 +113,10 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         // The user types the period start; the end fills in so the next period (April 1) does not overlap it.
         vm.PayPeriodStart = new DateTime(2026, 3, 1);
         Assert.Equal(new DateTime(2026, 3, 31), vm.PayPeriodEnd);
-    }
+    });
 
     [Fact]
-    public async Task Generating_the_nacha_file_after_finalize_leaves_the_batch_finalized()
+    public Task Generating_the_nacha_file_after_finalize_leaves_the_batch_finalized() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -131,10 +131,10 @@ public class RunPayrollScreenTests : TempHome, IDisposable
 
         await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
         Assert.Equal(PayrollBatchStatus.Finalized, (await db.PayrollBatches.SingleAsync()).Status);
-    }
+    });
 
     [Fact]
-    public async Task Print_checks_after_finalize_prints_the_saved_paychecks()
+    public Task Print_checks_after_finalize_prints_the_saved_paychecks() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync();
@@ -149,10 +149,10 @@ public class RunPayrollScreenTests : TempHome, IDisposable
 
         var saved = await world.Paychecks.GetByBatchAsync(world.CompanyId, vm.CurrentBatch!.BatchId);
         Assert.Equal(saved.Select(x => x.Id), print.FilteredPrintQueue.Select(x => x.Paycheck.Id));
-    }
+    });
 
     [Fact]
-    public async Task A_paycheck_is_voided_from_the_history_and_restored()
+    public Task A_paycheck_is_voided_from_the_history_and_restored() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -169,10 +169,10 @@ public class RunPayrollScreenTests : TempHome, IDisposable
         await Until(() => vm.Paychecks.Count == 1 && vm.Paychecks[0].Paycheck.IsVoid, () => vm.StatusMessage);
         ViewButtons.For(screen, vm.RevertVoidPaycheckCommand, vm.Paychecks[0]).Command.Execute(vm.Paychecks[0]);
         await Until(() => vm.Paychecks.Count == 1 && !vm.Paychecks[0].Paycheck.IsVoid, () => vm.StatusMessage);
-    }
+    });
 
     [Fact]
-    public async Task The_advanced_sidebar_lists_the_period_warnings_and_the_readiness_recommendations()
+    public Task The_advanced_sidebar_lists_the_period_warnings_and_the_readiness_recommendations() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync();
@@ -195,7 +195,7 @@ public class RunPayrollScreenTests : TempHome, IDisposable
 
         static bool Shown(Microsoft.Maui.Controls.Element? e) =>
             e is null || ((e as Microsoft.Maui.Controls.VisualElement)?.IsVisible ?? true) && Shown(e.Parent);
-    }
+    });
 
     internal static RunPayrollViewModel NewRun(PayrollWorld world, DateTime start, DateTime end, DateTime pay) => NewRun(world, new Shell(), start, end, pay);
 
