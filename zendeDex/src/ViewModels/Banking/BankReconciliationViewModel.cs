@@ -965,15 +965,22 @@ public sealed class BankReconciliationViewModel : ViewModelBase
 
     private async Task OpenDetailFromRecordAsync(ReconciliationHistoryRecord record)
     {
-        var data = await _service.GetDetailForRecordAsync(_companyId, record.ReconciliationId);
-        DetailOverlayViewModel = new BankReconciliationDetailViewModel(
-            _companyName,
-            data.Summary,
-            data.MatchedBankTransactions,
-            data.UnmatchedBankTransactions,
-            data.UnmatchedLedgerTransactions,
-            _exportService,
-            () => DetailOverlayViewModel = null);
+        try
+        {
+            var data = await _service.GetDetailForRecordAsync(_companyId, record.ReconciliationId);
+            DetailOverlayViewModel = new BankReconciliationDetailViewModel(
+                _companyName,
+                data.Summary,
+                data.MatchedBankTransactions,
+                data.UnmatchedBankTransactions,
+                data.UnmatchedLedgerTransactions,
+                _exportService,
+                () => DetailOverlayViewModel = null);
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = "Unable to load reconciliation detail: " + ex.Message;
+        }
     }
 
     private Task OpenDetailAsync()
