@@ -41,7 +41,7 @@ public class PayrollToolScreenTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task Copilot_compliance_pack_and_quarterly_chart_work_on_a_run()
+    public Task Copilot_compliance_pack_and_quarterly_chart_work_on_a_run() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync();
@@ -77,10 +77,10 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         // With no window the chart host returns at once; the bars it shows are built first.
         vm.OpenQuarterlyChangeWindowCommand.Execute("all");
         await Until(() => vm.QuarterlyPayrollChangeBars.Count > 0, () => vm.QuarterlyChangeSummary);
-    }
+    });
 
     [Fact]
-    public async Task Schedule_and_calendar_open_from_the_workspace_and_a_draft_day_continues_the_run()
+    public Task Schedule_and_calendar_open_from_the_workspace_and_a_draft_day_continues_the_run() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync();
@@ -113,10 +113,10 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         calendar.ContinuePayrollCommand.Execute(null);
         var run = Assert.IsType<RunPayrollViewModel>(workspace.CurrentCompanyModuleViewModel);
         Assert.Equal(DateTime.Today, run.PayDate);
-    }
+    });
 
     [Fact]
-    public async Task A_posted_check_is_corrected_and_its_batch_reversed()
+    public Task A_posted_check_is_corrected_and_its_batch_reversed() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -145,10 +145,10 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         await Until(() => vm.StatusMessage.StartsWith("Batch reversed"), () => vm.StatusMessage);
         await using (var db = world.CompanyDb.CreateDbContext(world.CompanyId))
             Assert.Contains(await db.Paychecks.Where(x => x.IsCorrection).ToListAsync(), x => x.GrossPay == -2000m);
-    }
+    });
 
     [Fact]
-    public async Task A_bonus_correction_for_a_salaried_employee_carries_only_the_bonus()
+    public Task A_bonus_correction_for_a_salaried_employee_carries_only_the_bonus() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync("Ben Ortiz");
@@ -166,10 +166,10 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         await Until(() => vm.StatusMessage.StartsWith("Correction finalized"), () => vm.StatusMessage);
         await using var db = world.CompanyDb.CreateDbContext(world.CompanyId);
         Assert.Equal(300m, (await db.Paychecks.SingleAsync(x => x.IsCorrection)).GrossPay);
-    }
+    });
 
     [Fact]
-    public async Task A_bonus_with_retro_pay_is_issued_as_a_supplemental_check()
+    public Task A_bonus_with_retro_pay_is_issued_as_a_supplemental_check() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -198,10 +198,10 @@ public class PayrollToolScreenTests : TempHome, IDisposable
         Assert.Equal((500m, 500m, 110m, true), (check.GrossPay, check.SupplementalWagesAmount, check.FederalWithholding, check.IsCorrection));
         // NC withholds its flat 3.99% on the supplemental pay.
         Assert.Equal(19.95m, check.StateWithholding);
-    }
+    });
 
     [Fact]
-    public async Task Retro_pay_counts_every_week_from_the_start_through_the_end_date()
+    public Task Retro_pay_counts_every_week_from_the_start_through_the_end_date() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -225,5 +225,5 @@ public class PayrollToolScreenTests : TempHome, IDisposable
 
         // 16 hours in the range at a 2.00 raise.
         Assert.Equal(32m, vm.RetroPayAmount);
-    }
+    });
 }

@@ -46,7 +46,7 @@ public class RunPayrollImportTests : TempHome, IDisposable
     };
 
     [Fact]
-    public async Task Salon_hours_commission_and_tips_come_into_the_run_from_the_salon_system()
+    public Task Salon_hours_commission_and_tips_come_into_the_run_from_the_salon_system() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -69,7 +69,7 @@ public class RunPayrollImportTests : TempHome, IDisposable
         Assert.Equal((4.5m, 80m, 20m, 10m), (row.RegularHours, row.Commission, row.TipCash, row.TipCheck));
         Assert.Equal("Salon import: 1 technician(s) matched, 1 unmatched, 1 new nail-tech link(s).", vm.StatusMessage);
         Assert.Equal(7, (await world.Employees.GetByIdAsync(world.CompanyId, employee.Id))!.SalonNailTechId);
-    }
+    });
 
     [Theory]
     [InlineData(true, 80.0)]
@@ -95,7 +95,7 @@ public class RunPayrollImportTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task Approved_timesheet_hours_come_into_the_run()
+    public Task Approved_timesheet_hours_come_into_the_run() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -121,7 +121,7 @@ public class RunPayrollImportTests : TempHome, IDisposable
 
         Assert.Equal((40m, 5m, true), (row.RegularHours, row.OvertimeHours, row.SourceImported));
         await Until(() => vm.BatchGross == 40m * 25m + 5m * 37.5m, () => vm.BatchGross.ToString());
-    }
+    });
 
     [Fact]
     public async Task The_program_builds_the_run_screen_with_its_import_services_from_its_registrations()

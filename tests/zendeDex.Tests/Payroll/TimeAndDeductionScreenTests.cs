@@ -110,7 +110,7 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task An_enrollment_saved_with_its_override_entries_empty_takes_the_plans_percentage()
+    public Task An_enrollment_saved_with_its_override_entries_empty_takes_the_plans_percentage() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         await world.AddEmployeeAsync();
@@ -140,7 +140,7 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
         run.RecalculateCommand.Execute(null);
         await Until(() => run.BatchGross == 2000m, () => run.StatusMessage);
         Assert.Equal(80m, run.Employees[0].BenefitPreTaxDeductions);
-    }
+    });
 
     [Fact]
     public async Task A_timesheet_approval_held_on_another_workstation_turns_editable_when_its_release_arrives()
@@ -166,7 +166,7 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task Benefit_garnishment_and_workers_comp_setups_apply_in_a_run_and_their_reports_export()
+    public Task Benefit_garnishment_and_workers_comp_setups_apply_in_a_run_and_their_reports_export() => OnMainLoop.Run(async () =>
     {
         var world = await PayrollWorld.CreateAsync();
         var employee = await world.AddEmployeeAsync();
@@ -251,5 +251,5 @@ public class TimeAndDeductionScreenTests : TempHome, IDisposable
         await Until(() => workersComp.StatusMessage.Contains(premiums), () => workersComp.StatusMessage);
         Assert.Contains(",\"Ana Souza\",", File.ReadAllText(premiums));
         Assert.Contains(",\"NC\",\"8017\",\"Retail store\",2000.00,1.5000,30.00", File.ReadAllText(premiums));
-    }
+    });
 }
