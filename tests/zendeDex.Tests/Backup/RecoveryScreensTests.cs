@@ -127,10 +127,8 @@ public class RecoveryScreensTests : TempHome
         Assert.Equal("Ana", (await db.Employees.SingleAsync()).FirstName);
     }
 
-    [Theory]
-    [InlineData(true, 1)]
-    [InlineData(false, 0)]
-    public async Task Data_maintenance_previews_the_rows_past_retention_and_deletes_them_after_a_backup_only_when_confirmed(bool confirm, int deleted)
+    /// <summary>The data maintenance screen on a company with one audit row past the default retention and one inside it.</summary>
+    private async Task<DataMaintenanceViewModel> MaintenanceScreenAsync()
     {
         var companies = new CompanyService(_app);
         var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Acme Nails", EIN = "12-3456789" });
@@ -144,6 +142,15 @@ public class RecoveryScreensTests : TempHome
         var vm = new DataMaintenanceViewModel(companies, _settings, new DataMaintenanceService(_companyDb), new LocalBackupService(_app, companies),
             new CloudBackupService(_settings), new RestoreService(companies), company.Id, () => { });
         await Until(() => vm.SelectedCompany?.CompanyId == company.Id);
+        return vm;
+    }
+
+    [Theory]
+    [InlineData(true, 1)]
+    [InlineData(false, 0)]
+    public async Task Data_maintenance_previews_the_rows_past_retention_and_deletes_them_after_a_backup_only_when_confirmed(bool confirm, int deleted)
+    {
+        var vm = await MaintenanceScreenAsync();
         // The encrypted manual backup's passcode box on the screen.
         new zendeDex.Views.Maui.Modules.Modals.Recovery.DataMaintenanceModuleView { BindingContext = vm }
             .GetVisualTreeDescendants().OfType<Entry>().Single(e => e.IsPassword).Text = "s3cret";
@@ -164,7 +171,7 @@ public class RecoveryScreensTests : TempHome
             UiServiceLocator.Dialog = previous;
         }
 
-        await using (var db = _companyDb.CreateDbContext(company.Id))
+        await using (var db = _companyDb.CreateDbContext(vm.SelectedCompany!.CompanyId))
             Assert.Equal(2 - deleted, await db.AuditTrailEntries.CountAsync());
         Assert.Equal(confirm, File.Exists(vm.LastBackupPath));
         if (confirm)
@@ -174,18 +181,8 @@ public class RecoveryScreensTests : TempHome
     [Fact]
     public async Task Data_maintenance_asks_about_the_rows_a_lowered_retention_day_will_delete_after_an_earlier_preview()
     {
-        var companies = new CompanyService(_app);
-        var company = await companies.AddAsync(new zendeDex.Models.Company { Id = Guid.NewGuid(), Name = "Acme Nails", EIN = "12-3456789" });
-        await using (var db = _companyDb.CreateDbContext(company.Id))
-        {
-            db.AuditTrailEntries.AddRange(
-                new AuditTrailEntry { Id = Guid.NewGuid(), CompanyId = company.Id, TimestampUtc = DateTime.UtcNow.AddDays(-1200) },
-                new AuditTrailEntry { Id = Guid.NewGuid(), CompanyId = company.Id, TimestampUtc = DateTime.UtcNow.AddDays(-10) });
-            await db.SaveChangesAsync();
-        }
-        var vm = new DataMaintenanceViewModel(companies, _settings, new DataMaintenanceService(_companyDb), new LocalBackupService(_app, companies),
-            new CloudBackupService(_settings), new RestoreService(companies), company.Id, () => { }) { CreateBackupBeforeCleanup = false };
-        await Until(() => vm.SelectedCompany?.CompanyId == company.Id);
+        var vm = await MaintenanceScreenAsync();
+        vm.CreateBackupBeforeCleanup = false;
         await RunAsync(vm.RefreshPreviewCommand, () => vm.StatusMessage.Length > 0);
         Assert.Equal("Rows to delete: 1", vm.TotalRowsToDeleteLabel);
 
