@@ -45,6 +45,22 @@ public class BankReconciliationJobTests : TempHome
         Assert.NotNull(await service.GetDetailForRecordAsync(_companyId, recordId));
     }
 
+    [Fact]
+    public async Task Ignored_checks_and_duplicates_leave_the_unmatched_list()
+    {
+        var service = new BankReconciliationService(_factory);
+        var day = DateTime.Today.ToString("yyyy-MM-dd");
+        var statementId = await ImportAsync(service, $"Date,Description,Amount,Type\n{day},Check 1001,200.00,Check\n{day},Transfer,40.00,Credit\n{day},Transfer,40.00,Credit\n");
+        var duplicate = (await service.GetWorkspaceAsync(_companyId, statementId)).BankTransactions.First(x => x.Description == "Transfer");
+
+        await service.ApplyExceptionActionAsync(_companyId, duplicate.Id, BankExceptionActionType.IgnoreDuplicate);
+        Assert.Equal(1, await service.ApplyBulkActionAsync(_companyId, statementId, BankBulkActionType.IgnoreChecks));
+
+        var left = Assert.Single((await service.GetWorkspaceAsync(_companyId, statementId)).UnmatchedBankTransactions);
+        Assert.Equal("Transfer", left.Description);
+        Assert.NotEqual(duplicate.Id, left.Id);
+    }
+
     [Theory]
     [InlineData("Client", false)]
     [InlineData("Accountant", true)]

@@ -123,6 +123,8 @@ public sealed partial class BankReconciliationService
         await AccountingPeriodLockService.EnsureDateUnlockedAsync(db, companyId, tx.TransactionDate, "BankReconciliationStatus", ct);
 
         tx.ReviewStatus = status;
+        // The Ignored status is what ignores the line; any other status set here brings it back.
+        tx.IsIgnored = status == BankTransactionReviewStatus.Ignored;
         tx.MatchedLedgerTransactionId = matchedLedgerTransactionId;
         // Confidence is rounded to two decimals, for example 87.456 becomes 87.46.
         tx.MatchConfidence = Round2(confidencePercent);

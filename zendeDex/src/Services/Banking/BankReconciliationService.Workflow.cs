@@ -420,6 +420,7 @@ namespace zendeDex.Services.Banking
             {
                 case BankExceptionActionType.IgnoreDuplicate:
                     desiredStatus = BankTransactionReviewStatus.Ignored;
+                    tx.IsIgnored = true;
                     message = "Marked duplicate as ignored";
                     break;
                 case BankExceptionActionType.ReclassifyFee:
