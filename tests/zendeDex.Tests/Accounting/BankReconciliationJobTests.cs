@@ -61,6 +61,22 @@ public class BankReconciliationJobTests : TempHome
         Assert.NotEqual(duplicate.Id, left.Id);
     }
 
+    [Fact]
+    public async Task Marking_a_line_reviewed_and_ignoring_the_unmatched_lines_in_bulk_change_the_lines()
+    {
+        var service = new BankReconciliationService(_factory);
+        var day = DateTime.Today.ToString("yyyy-MM-dd");
+        var statementId = await ImportAsync(service, $"Date,Description,Amount,Type\n{day},Deposit,500.00,Credit\n{day},Fee,12.00,Debit\n");
+        var deposit = (await service.GetWorkspaceAsync(_companyId, statementId)).BankTransactions.Single(x => x.Amount == 500m);
+
+        Assert.True(await service.ApplyExceptionActionAsync(_companyId, deposit.Id, BankExceptionActionType.MarkAsReviewed, "Accountant"));
+        Assert.Equal(1, await service.ApplyBulkActionAsync(_companyId, statementId, BankBulkActionType.IgnoreUnmatchedBank, actorRole: "Accountant"));
+
+        var workspace = await service.GetWorkspaceAsync(_companyId, statementId);
+        Assert.Equal(BankTransactionReviewStatus.Cleared, workspace.BankTransactions.Single(x => x.Id == deposit.Id).ReviewStatus);
+        Assert.Empty(workspace.UnmatchedBankTransactions);
+    }
+
     [Theory]
     [InlineData("Client", false)]
     [InlineData("Accountant", true)]

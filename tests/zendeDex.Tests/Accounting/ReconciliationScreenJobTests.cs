@@ -67,6 +67,7 @@ public class ReconciliationScreenJobTests : TempHome
         Press(view, screen.ApplyExceptionActionCommand);
         await Until(() => screen.StatusMessage == "Applied exception action 'ReclassifyFee'.", () => screen.StatusMessage);
         Assert.Equal(BankTransactionReviewStatus.ReconciledFee, screen.BankTransactions.Single(t => t.Id == fee.Id).ReviewStatus);
+        Assert.Equal("Ready to Reconcile", screen.ReconciliationStatus);
 
         Press(view, screen.FinalizeCommand);
         await Until(() => screen.StatusMessage.StartsWith("Reconciliation saved"), () => screen.StatusMessage);

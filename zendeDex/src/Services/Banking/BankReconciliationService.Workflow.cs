@@ -341,6 +341,8 @@ namespace zendeDex.Services.Banking
             CancellationToken ct = default)
         {
             thresholds ??= await GetThresholdsAsync(companyId, ct: ct);
+            if (action is BankBulkActionType.MarkUnmatchedAsReview or BankBulkActionType.IgnoreUnmatchedBank or BankBulkActionType.ClearHighConfidence)
+                return await ApplyBulkActionAsync(companyId, statementId, actorRole, action, thresholds, ct);
 
             var requiresManagementRole = action is BankBulkActionType.ClearSuggested or BankBulkActionType.ApplyHighConfidenceMatches;
             if (requiresManagementRole)
@@ -408,6 +410,9 @@ namespace zendeDex.Services.Banking
             string actorRole = "System",
             CancellationToken ct = default)
         {
+            if (actionType is BankExceptionActionType.MarkAsReviewed or BankExceptionActionType.IgnoreTransaction or BankExceptionActionType.ClearMatch)
+                return await HandleExceptionActionAsync(companyId, bankTransactionId, actorRole, actionType, ct);
+
             await using var db = _dbFactory.CreateDbContext(companyId);
             var tx = await db.BankTransactionEntries.FirstOrDefaultAsync(x => x.CompanyId == companyId && x.Id == bankTransactionId, ct)
                 ?? throw new InvalidOperationException("Bank transaction was not found.");
@@ -544,7 +549,7 @@ namespace zendeDex.Services.Banking
             var ending = Round2(statement.EndingBalance);
 
             var cleared = bankTransactions
-                .Where(x => x.ReviewStatus == BankTransactionReviewStatus.Cleared && !x.IsIgnored)
+                .Where(x => x.ReviewStatus is BankTransactionReviewStatus.Cleared or BankTransactionReviewStatus.ReconciledFee && !x.IsIgnored)
                 .Sum(x => x.Amount);
             var clearedBalance = Round2(beginning + cleared);
 
