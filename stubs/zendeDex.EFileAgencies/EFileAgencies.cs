@@ -64,7 +64,7 @@ public static class EFileAgencies
                 errors.Add(("R0000-922-01", "The EFIN must be six digits.", "EFIN"));
 
             var body = envelope.Descendants(Soap + "Body").FirstOrDefault()?.Value ?? string.Empty;
-            var digest = Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(body)));
+            var digest = BodyDigest(text);
             if (envelope.Descendants(Ds + "DigestValue").FirstOrDefault()?.Value != digest)
                 errors.Add(("R0000-922-01", "The payload digest does not match the signed digest.", "Signature"));
             CheckReturn(body, errors, federal: true);
@@ -239,6 +239,19 @@ public static class EFileAgencies
             return false;
         return (expectedUser is null || decoded[..colon] == expectedUser)
                && (expectedPassword is null || decoded[(colon + 1)..] == expectedPassword);
+    }
+
+    /// <summary>SHA-256 of the SOAP Body element in Canonical XML, as the signature's reference names no transform.</summary>
+    private static string BodyDigest(string envelope)
+    {
+        var signed = new System.Xml.XmlDocument { PreserveWhitespace = true };
+        signed.LoadXml(envelope);
+        if (signed.GetElementsByTagName("Body", Soap.NamespaceName)[0] is not { } body)
+            return string.Empty;
+        var c14n = new System.Security.Cryptography.Xml.XmlDsigC14NTransform();
+        c14n.LoadInput(body.SelectNodes("descendant-or-self::node() | descendant-or-self::*/@* | descendant-or-self::*/namespace::*")!);
+        using var sha = SHA256.Create();
+        return Convert.ToBase64String(c14n.GetDigestedOutput(sha));
     }
 
     private static bool IsDigits(string? value, int length) => value is not null && value.Length == length && value.All(char.IsDigit);

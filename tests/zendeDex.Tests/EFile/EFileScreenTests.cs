@@ -231,6 +231,11 @@ public class EFileScreenTests : TempHome
 
         var row = Assert.Single(vm.ProductionHistory);
         Assert.Equal(expectedStatus, row.Status);
+        var sent = new System.Xml.XmlDocument { PreserveWhitespace = true };
+        sent.Load(Directory.EnumerateFiles(Path.Combine(Home, "agencies", "mef"), "*.received").Single());
+        var signed = new WsuSignedXml(sent);
+        signed.LoadXml((System.Xml.XmlElement)sent.GetElementsByTagName("Signature", "http://www.w3.org/2000/09/xmldsig#")[0]!);
+        Assert.True(signed.CheckSignature(rsa), "the envelope's XML signature does not verify");
         Assert.Equal(expectedStatus == "Accepted" ? 0 : 1, vm.IrsQueue.Count);
         var dialog = new RecordingDialog();
         var previousDialog = UiServiceLocator.Dialog;
@@ -462,6 +467,13 @@ public class EFileScreenTests : TempHome
         public Task<string?> PickSaveFileAsync(string title, string suggestedFileName, IReadOnlyList<(string Description, IReadOnlyList<string> Extensions)> fileTypes, string? initialDirectory = null)
             => Task.FromResult<string?>(Path.Combine(initialDirectory!, suggestedFileName));
         public Task<FolderPickResult?> PickFolderAsync(string title, string? initialDirectory = null) => Task.FromResult<FolderPickResult?>(null);
+    }
+
+    /// <summary>A standard XML-DSig verifier that finds the referenced element by its WS-Security wsu:Id.</summary>
+    private sealed class WsuSignedXml(System.Xml.XmlDocument document) : System.Security.Cryptography.Xml.SignedXml(document)
+    {
+        public override System.Xml.XmlElement? GetIdElement(System.Xml.XmlDocument? document, string idValue)
+            => document?.SelectSingleNode($"//*[@*[local-name()='Id']='{idValue}']") as System.Xml.XmlElement;
     }
 
     /// <summary>Keeps each alert's text and answers every question with <paramref name="confirm"/>.</summary>

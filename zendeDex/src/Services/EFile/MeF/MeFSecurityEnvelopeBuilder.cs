@@ -1,5 +1,7 @@
 using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
 using System.Text;
+using System.Xml;
 using System.Xml.Linq;
 using zendeDex.EFile.Models.EFile;
 using zendeDex.Models.EFile.Credentials;
@@ -7,8 +9,8 @@ using zendeDex.Models.EFile.Credentials;
 namespace zendeDex.Services.EFile.MeF;
 
 /// <summary>
-/// Builds the WS-Security SOAP envelope: a timestamp, the certificate token, a digest and signature
-/// over the payloads, transmission data, and the payloads as CDATA in the body.
+/// Builds the WS-Security SOAP envelope: a timestamp, the certificate token, an XML signature whose
+/// reference digests the body, transmission data, and the payloads as CDATA in the body.
 /// </summary>
 public sealed class MeFSecurityEnvelopeBuilder
 {
@@ -20,12 +22,8 @@ public sealed class MeFSecurityEnvelopeBuilder
         var created = DateTime.UtcNow;
         // The security timestamp is valid for 10 minutes from creation.
         var expires = created.AddMinutes(10);
-        // The digest and the signature both cover the exact text that goes into the body. If the
-        // joining separator changes, both must still be computed over the same string that is
-        // placed in the CDATA.
+        // The digest and the signature are filled in once the envelope is built (see below).
         var payloadConcat = string.Join(Environment.NewLine, package.RawPayloads);
-        var digest = ComputeSha256Base64(payloadConcat);
-        var signature = ComputeSignatureBase64(payloadConcat, credentials.TdsPrivateKey);
 
         const string soapNs = "http://schemas.xmlsoap.org/soap/envelope/";
         const string wsseNs = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
@@ -62,8 +60,8 @@ public sealed class MeFSecurityEnvelopeBuilder
                                 new XElement(ds + "Reference",
                                     new XAttribute("URI", "#PayloadBody"),
                                     new XElement(ds + "DigestMethod", new XAttribute("Algorithm", "http://www.w3.org/2001/04/xmlenc#sha256")),
-                                    new XElement(ds + "DigestValue", digest))),
-                            new XElement(ds + "SignatureValue", signature))),
+                                    new XElement(ds + "DigestValue", string.Empty))),
+                            new XElement(ds + "SignatureValue", string.Empty))),
                     new XElement(mef + "TransmissionData",
                         new XElement(mef + "EFIN", credentials.EFIN),
                         new XElement(mef + "SoftwareId", credentials.SoftwareId),
@@ -74,7 +72,23 @@ public sealed class MeFSecurityEnvelopeBuilder
                     new XAttribute(wsu + "Id", "PayloadBody"),
                     new XCData(payloadConcat))));
 
-        return doc.ToString();
+        // As XML-DSig declares them: the digest covers the Body canonicalized (Canonical XML, as the
+        // reference names no transform) and the signature the SignedInfo canonicalized with its
+        // exclusive c14n, both read from the envelope as sent, as a receiver parses it.
+        var xml = new XmlDocument { PreserveWhitespace = true };
+        xml.LoadXml(doc.ToString());
+        xml.GetElementsByTagName("DigestValue", dsNs)[0]!.InnerText =
+            ComputeSha256Base64(Canonicalize(xml.GetElementsByTagName("Body", soapNs)[0]!, new XmlDsigC14NTransform()));
+        xml.GetElementsByTagName("SignatureValue", dsNs)[0]!.InnerText =
+            ComputeSignatureBase64(Canonicalize(xml.GetElementsByTagName("SignedInfo", dsNs)[0]!, new XmlDsigExcC14NTransform()), credentials.TdsPrivateKey);
+        return xml.OuterXml;
+    }
+
+    private static string Canonicalize(XmlNode element, Transform transform)
+    {
+        transform.LoadInput(element.SelectNodes("descendant-or-self::node() | descendant-or-self::*/@* | descendant-or-self::*/namespace::*")!);
+        using var reader = new StreamReader((Stream)transform.GetOutput(typeof(Stream)), Encoding.UTF8);
+        return reader.ReadToEnd();
     }
 
     private static string ComputeSha256Base64(string input)
