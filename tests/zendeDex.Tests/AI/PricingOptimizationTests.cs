@@ -40,6 +40,10 @@ public class PricingOptimizationTests : TempHome
         Assert.Equal("Gel Manicure", row.ItemName);
         Assert.Equal(44m, row.CurrentPrice);
         Assert.Same(row, vm.SelectedRecommendation);
+        // 5 sales leave 65 in stock, so the stock rule caps the price at +3%; the impacts follow it.
+        Assert.Equal(45.32m, row.RecommendedPrice);
+        Assert.Equal(Math.Round((45.32m - row.EffectiveUnitCost) / 45.32m * 100m - (44m - row.EffectiveUnitCost) / 44m * 100m, 2), row.ExpectedMarginImpactPercent);
+        Assert.Equal(Math.Round((1.03m * (1m - row.ElasticityScore / 100m * 0.03m * 1.5m) * (0.9m + row.DemandScore / 250m) - 1m) * 100m, 2), row.ExpectedRevenueImpactPercent, 1);
 
         // A price 10% above the current one: demand loss from elasticity, lift from demand above 50.
         vm.WhatIfPrice = 48.40m;

@@ -106,7 +106,7 @@ public sealed class PricingOptimizationService
             var targetMarginPercent = Math.Clamp(28m + budget.MarginTargetBoost + expenseSignal.MarginAdjustment, 20m, 45m);
             // A zero or negative price gives a margin of 0 instead of a division by zero.
             var currentMarginPercent = row.CurrentPrice <= 0m ? 0m : ((row.CurrentPrice - effectiveCost) / row.CurrentPrice) * 100m;
-            var rule = _ruleEngine.Evaluate(new PricingRuleInput
+            var ruleInput = new PricingRuleInput
             {
                 ItemName = row.ItemName,
                 Category = row.Category,
@@ -121,9 +121,10 @@ public sealed class PricingOptimizationService
                 SalesVelocity = row.SalesVelocity,
                 SeasonalityFactor = seasonality,
                 StorePerformanceFactor = storeFactor
-            });
+            };
+            var rule = _ruleEngine.Evaluate(ruleInput);
             // The stock rule runs after the rule engine, so it can override the engine's price.
-            // The margin is then recomputed from the adjusted price.
+            // The margin and both impacts are then recomputed from the adjusted price.
             var stockAdjusted = ApplyStockConstraint(rule.RecommendedPrice, row.CurrentPrice, stock, row.SalesVelocity, out var stockConstraintPercent);
             var stockAdjustedMarginPercent = stockAdjusted <= 0m
                 ? 0m
@@ -143,8 +144,8 @@ public sealed class PricingOptimizationService
                 InventoryLevel = Round2(stock),
                 ElasticityScore = Round2(elasticity),
                 SeasonalAdjustmentFactor = Round2(seasonality),
-                ExpectedRevenueImpactPercent = Round2(rule.RevenueImpactPercent),
-                ExpectedMarginImpactPercent = Round2(rule.MarginImpactPercent),
+                ExpectedRevenueImpactPercent = Round2(PricingRuleEngine.EstimateRevenueImpactPercent(ruleInput, stockAdjusted)),
+                ExpectedMarginImpactPercent = Round2(stockAdjustedMarginPercent - currentMarginPercent),
                 EffectiveUnitCost = Round2(effectiveCost),
                 CostDeltaPercent = Round2(costDeltaPercent),
                 CostLayerMode = string.IsNullOrWhiteSpace(filter.CostLayerMode) ? "Average" : filter.CostLayerMode,

@@ -98,7 +98,7 @@ public sealed class PricingRuleEngine
         };
     }
 
-    private static decimal EstimateRevenueImpactPercent(PricingRuleInput input, decimal recommendedPrice)
+    internal static decimal EstimateRevenueImpactPercent(PricingRuleInput input, decimal recommendedPrice)
     {
         if (input.CurrentPrice <= 0) return 0m;
         var priceDelta = (recommendedPrice - input.CurrentPrice) / input.CurrentPrice;
