@@ -405,9 +405,9 @@ public sealed partial class ReportDataService : IReportDataService
                 .Select(x =>
                 {
                     var employee = context.EmployeesById.GetValueOrDefault(x.EmployeeId);
-                    // Accrued and used hours are both multiplied by the rate and added together.
-                    // For example, 40 × 1.5 + 10 × 1.5 gives 75.
-                    var estimatedLiability = Round2((x.AccruedHours * x.AccrualRateUsed) + (x.UsedHours * x.AccrualRateUsed));
+                    // The remaining hours (accrued less used) are multiplied by the rate.
+                    // For example, (40 − 10) × 1.5 gives 45.
+                    var estimatedLiability = Round2((x.AccruedHours - x.UsedHours) * x.AccrualRateUsed);
                     return new PtoLiabilityRowDto(
                         EmployeeName: employee?.FullName ?? x.EmployeeId.ToString("N"),
                         Store: x.Store,
