@@ -141,7 +141,7 @@ public class ProgramPathTests : TempHome, IDisposable
     }
 
     [Fact]
-    public async Task A_timeline_snapshot_opens_as_json_and_the_snapshot_before_it_is_diffed_against_current_data()
+    public async Task A_timeline_snapshot_opens_as_json_and_the_snapshot_before_it_is_diffed_against_it()
     {
         var (services, company) = await CompanyWithAnaAsync();
         await App.SnapshotService!.CreateEmployeesSnapshotAsync(company.Id, "Before raise", "v1", "owner");
@@ -152,6 +152,11 @@ public class ProgramPathTests : TempHome, IDisposable
         }
         await Task.Delay(20);
         var latest = await App.SnapshotService.CreateEmployeesSnapshotAsync(company.Id, "After raise", "v2", "owner");
+        await using (var db = new CompanyDbContextFactory().CreateDbContext(company.Id))
+        {
+            (await db.Employees.SingleAsync()).FirstName = "Annie";
+            await db.SaveChangesAsync();
+        }
 
         var reports = await ProgramWindow.OpenModuleAsync<ReportsHomeViewModel>(services, company.Id, "Report");
         reports.OpenTimelineWindowCommand.Execute(null);
@@ -168,6 +173,7 @@ public class ProgramPathTests : TempHome, IDisposable
 
         detail.CompareToPreviousSnapshotCommand.Execute(null);
         var diff = await ProgramWindow.ModalAsync<SnapshotDiffViewModel>();
+        Assert.Equal(AppResources.TimelineEventDetail_CompareToPreviousSnapshot, ((NavigationPage)Application.Current!.Windows[0].Page!.Navigation.ModalStack[^1]).CurrentPage.Title);
         await Until(() => diff.StatusMessage.EndsWith("detected."), () => diff.StatusMessage);
         var row = Assert.Single(diff.Rows, r => r.SnapshotValue == "Ana");
         Assert.Equal("Anna", row.CurrentValue);

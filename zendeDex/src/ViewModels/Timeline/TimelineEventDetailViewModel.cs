@@ -275,10 +275,10 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
         }
 
         var snapshots = await _snapshotService.ListSnapshotsAsync(_companyId);
-        // Only snapshots created strictly earlier are considered, and the newest of them is
-        // picked; a snapshot with exactly the same timestamp is not treated as previous.
+        // Only snapshots of the same type and target created strictly earlier are considered, and
+        // the newest of them is picked; a snapshot with exactly the same timestamp is not treated as previous.
         var previous = snapshots
-            .Where(x => x.CreatedAtUtc < LinkedSnapshot.CreatedAtUtc)
+            .Where(x => x.CreatedAtUtc < LinkedSnapshot.CreatedAtUtc && x.SnapshotType == LinkedSnapshot.SnapshotType && x.TargetEntityId == LinkedSnapshot.TargetEntityId)
             .OrderByDescending(x => x.CreatedAtUtc)
             .FirstOrDefault();
 
@@ -290,8 +290,8 @@ public sealed class TimelineEventDetailViewModel : ViewModelBase
 
         // The dialog is not awaited, so this method finishes while the dialog is still open.
         _ = ModalModuleHost.ShowDialogAsync(
-            AppResources.TimelineEventDetail_CompareToCurrent,
-            close => new SnapshotDiffViewModel(_snapshotService, previous, close));
+            AppResources.TimelineEventDetail_CompareToPreviousSnapshot,
+            close => new SnapshotDiffViewModel(_snapshotService, previous, close, LinkedSnapshot));
     }
 
     private async Task RollbackToSnapshotAsync()

@@ -17,20 +17,22 @@ public sealed class SnapshotDiffRow
 }
 
 /// <summary>
-/// Compares the decrypted snapshot payload with a payload built from current data and lists only
-/// the fields that differ.
+/// Compares the decrypted snapshot payload with a payload built from current data (or, when given,
+/// with a later snapshot's payload) and lists only the fields that differ.
 /// </summary>
 public sealed class SnapshotDiffViewModel : ViewModelBase
 {
     private readonly ISnapshotService _snapshotService;
     private readonly Snapshot _snapshot;
+    private readonly Snapshot? _against;
     private readonly Action _close;
     private string _statusMessage = string.Empty;
 
-    public SnapshotDiffViewModel(ISnapshotService snapshotService, Snapshot snapshot, Action close)
+    public SnapshotDiffViewModel(ISnapshotService snapshotService, Snapshot snapshot, Action close, Snapshot? against = null)
     {
         _snapshotService = snapshotService;
         _snapshot = snapshot;
+        _against = against;
         _close = close;
         Rows = [];
         CloseCommand = new RelayCommand(_close);
@@ -53,7 +55,9 @@ public sealed class SnapshotDiffViewModel : ViewModelBase
             StatusMessage = "Comparing snapshot to current data...";
 
             var snapshotJson = await _snapshotService.GetDecryptedPayloadJsonAsync(_snapshot);
-            var currentJson = await _snapshotService.BuildCurrentPayloadJsonAsync(_snapshot);
+            var currentJson = _against is null
+                ? await _snapshotService.BuildCurrentPayloadJsonAsync(_snapshot)
+                : await _snapshotService.GetDecryptedPayloadJsonAsync(_against);
 
             // Flattening and comparison run off the UI thread. ConfigureAwait(true) returns to the
             // UI context before Rows is changed.
