@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
 using zendeDex.Models;
 using zendeDex.Models.Backup;
 using zendeDex.Services;
@@ -131,5 +132,35 @@ public class PortalTests : TempHome
 
         Assert.True(granted.Granted);
         Assert.False(granted.IsOfflineMode);
+    }
+
+    [Fact]
+    public async Task A_lock_hub_that_cannot_be_set_up_leaves_the_lock_to_the_server_and_a_cancelled_acquire_grants_nothing()
+    {
+        var port = Loopback.FreePort();
+        await ConfigureCloudAsync($"http://127.0.0.1:{port}", "portal-key");
+        await using var server = zendeDex.PortalServer.PortalServer.Create(port, "portal-key", Path.Combine(Home, "portal"));
+        var hang = false;
+        server.Use(async (context, next) =>
+        {
+            if (context.Request.Path.StartsWithSegments("/lockHub"))
+                context.Response.StatusCode = 503;
+            else if (hang)
+                await Task.Delay(Timeout.Infinite, context.RequestAborted);
+            else
+                await next();
+        });
+        await server.StartAsync();
+        var locks = new LockService(new SettingsService(), new RecoveryLogService(TestDatabases.CreateAppFactory()));
+        var companyId = Guid.NewGuid();
+
+        var granted = await locks.AcquireLockAsync(companyId, "Employee", "E1");
+        Assert.True(granted.Granted);
+        Assert.False(granted.IsOfflineMode);
+
+        hang = true;
+        using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(1));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => locks.AcquireLockAsync(companyId, "Employee", "E2", cancellationToken: cancel.Token));
+        Assert.False(locks.CanEdit(companyId, "Employee", "E2"));
     }
 }

@@ -72,8 +72,15 @@ public sealed class LockService : ILockService
         try
         {
             // Joins the company's live lock group before asking for the lock, so events for this
-            // company can arrive once it is held.
-            await EnsureHubConnectedAsync(baseUrl, settings.PortalBackupApiKey, companyId, cancellationToken);
+            // company can arrive once it is held. A hub that cannot be set up only costs those
+            // events; the lock is still asked of the server below.
+            try
+            {
+                await EnsureHubConnectedAsync(baseUrl, settings.PortalBackupApiKey, companyId, cancellationToken);
+            }
+            catch when (!cancellationToken.IsCancellationRequested)
+            {
+            }
 
             var payload = new AcquireLockRequest
             {
@@ -136,7 +143,7 @@ public sealed class LockService : ILockService
                 Message = result.Message
             };
         }
-        catch
+        catch when (!cancellationToken.IsCancellationRequested)
         {
             return await AcquireOfflineAsync(companyId, entityName, entityId, lockType, fieldName, now, "Offline safe mode lock.");
         }
